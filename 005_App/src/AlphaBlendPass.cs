@@ -1,0 +1,23 @@
+using SharpDX.Toolkit.Graphics;
+
+
+internal sealed class AlphaBlendPass : TwoTextureBlendPass
+{
+    public override Texture2DBase BlendTextures(Texture2DBase image, Texture2DBase pixelMask)
+    {
+
+        FirstTextureParameter.SetResource(image);
+        SecondTextureParameter.SetResource(pixelMask);
+
+        // Non-premultiplied blending is set before the pass runs, so the mask's alpha weights the
+        // image over the cleared target.
+        device.SetBlendState(device.BlendStates.NonPremultiplied);
+        Clear();
+        var ret = Apply6();
+
+        return ret;
+    }
+
+
+
+}

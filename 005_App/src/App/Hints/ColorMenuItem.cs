@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+namespace App.Hints
+{
+    public sealed class ColorMenuItem : MenuItem
+    {
+        public static readonly DependencyProperty ColorProp = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
+        public static readonly DependencyProperty TextProp = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+
+        /// <summary>
+        /// Only these wrappers refresh the swatch. Values set through SetValue or bindings bypass
+        /// them and show at the next refresh or Loaded.
+        /// </summary>
+        public Color Color { get { return (Color)GetValue(ColorProp); } set { SetValue(ColorProp, value); UpdateSwatch(); } }
+        public string Text { get { return (string)GetValue(TextProp); } set { SetValue(TextProp, value); UpdateSwatch(); } }
+
+        readonly Rectangle _swatch;
+        readonly AccessText _header;
+
+        void UpdateSwatch()
+        {
+            _swatch.Fill = new SolidColorBrush(Color);
+            _header.Text = Text;
+        }
+
+        /// <summary>
+        /// Syncs the swatch and header with values set before the template parts were ready.
+        /// </summary>
+        private void Color_Header_Loaded(object sender, RoutedEventArgs e)
+        {
+            UpdateSwatch();
+        }
+    }
+}

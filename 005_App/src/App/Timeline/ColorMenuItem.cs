@@ -1,0 +1,56 @@
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+
+namespace App.Timeline
+{
+    public sealed class ColorMenuItem : MenuItem
+    {
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+
+        private readonly Rectangle _colorRectangle;
+        private readonly AccessText _accessText;
+
+
+        public Color Color
+        {
+            get { return (Color)GetValue(ColorProperty); }
+            set
+            {
+                SetValue(ColorProperty, value);
+
+                this.Update();
+            }
+        }
+
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set
+            {
+                SetValue(TextProperty, value);
+
+                this.Update();
+            }
+        }
+
+
+        /// <summary>
+        /// Values set through bindings or styles skip these CLR setters, so copying both properties
+        /// onto the swatch and label is repeated on load to pick them up.
+        /// </summary>
+        private void Update()
+        {
+            this._colorRectangle.Fill = new SolidColorBrush(Color);
+            this._accessText.Text = Text;
+        }
+
+        private void ColorMenuItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.Update();
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using System.Windows;
+using System.Windows.Media;
+
+namespace App.Ui
+{
+	public sealed class ColorMenuItem : MenuItem
+	{
+		public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
+
+		public Color Color
+		{
+			get { return (Color)GetValue(ColorProperty); }
+			set
+			{
+				SetValue(ColorProperty, value);
+				UpdateIndicator();
+			}
+		}
+
+		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+
+		public string Text
+		{
+			get { return (string)GetValue(TextProperty); }
+			set
+			{
+				SetValue(TextProperty, value);
+				UpdateIndicator();
+			}
+		}
+
+		readonly Rectangle _indicator;
+		readonly AccessText _accessText;
+
+		void UpdateIndicator()
+		{
+			_indicator.Fill = new SolidColorBrush(Color);
+			_accessText.Text = Text;
+		}
+
+		/// <summary>
+		/// Values applied by bindings, styles or SetValue bypass the Color and Text setters, so the
+		/// swatch and caption are refreshed again once the item loads.
+		/// </summary>
+		void HandleColorPickerItemLoaded(object sender, RoutedEventArgs e)
+		{
+			UpdateIndicator();
+		}
+	}
+}

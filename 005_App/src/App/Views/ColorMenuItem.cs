@@ -1,0 +1,45 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+namespace App.Views {
+    public sealed class ColorMenuItem : MenuItem {
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(StringTable.pxg(1111051050), typeof (Color), typeof (ColorMenuItem));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(StringTable.pxg(1110992031), typeof (string), typeof (ColorMenuItem));
+
+        readonly Rectangle colorRectangle;
+        readonly AccessText accessText;
+
+        /// <summary>
+        /// The setter updates the visuals directly; bindings and styles bypass it, which is why
+        /// OnLoaded refreshes too.
+        /// </summary>
+        public Color Color {
+            get { return (Color) GetValue(ColorProperty); }
+            set {
+                SetValue(ColorProperty, value); UpdateVisuals();
+            }
+        }
+
+        public string Text {
+            get { return (string) GetValue(TextProperty); }
+            set {
+                SetValue(TextProperty, value); UpdateVisuals();
+            }
+        }
+
+        /// <summary>
+        /// colorRectangle and accessText must exist before any property setter runs. Each call
+        /// creates a new brush.
+        /// </summary>
+        void UpdateVisuals() {
+            colorRectangle.Fill = new SolidColorBrush(Color);
+            accessText.Text = Text;
+        }
+
+        void OnLoaded(object a, System.Windows.RoutedEventArgs b) {
+            UpdateVisuals();
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+namespace App.Views;
+
+public sealed class StudioMenuItem : MenuItem
+{
+    public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194548379), typeof(Color), typeof(StudioMenuItem));
+
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194589567), typeof(string), typeof(StudioMenuItem));
+
+    private readonly Rectangle colorRect = new Rectangle
+    {
+        Width = 40.0,
+        Margin = new Thickness(4.0, 1.0, 6.0, 1.0)
+    };
+
+    private readonly AccessText accessTextCtrl = new AccessText();
+
+    public Color Color
+    {
+        get
+        {
+            return (Color)GetValue(ColorProperty);
+        }
+        set
+        {
+            SetValue(ColorProperty, value);
+            // The header updates here only when the value is set through this property.
+            UpdateContent();
+        }
+    }
+
+    public string Text
+    {
+        get
+        {
+            return (string)GetValue(TextProperty);
+        }
+        set
+        {
+            SetValue(TextProperty, value);
+            UpdateContent();
+        }
+    }
+
+    public StudioMenuItem()
+    {
+        // The header is built once. UpdateContent only swaps the rectangle's fill and the access
+        // text, so the layout is kept.
+        base.Header = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Children = { colorRect, (UIElement)accessTextCtrl }
+        };
+        // Bindings, styles and XAML can set Color and Text through SetValue without calling these
+        // wrappers, so the swatch and text are refreshed once more when the item loads.
+        base.Loaded += LocalLoadEvent;
+    }
+
+    private void UpdateContent()
+    {
+        colorRect.Fill = new SolidColorBrush(Color);
+        accessTextCtrl.Text = Text;
+    }
+
+    private void LocalLoadEvent(object sender, RoutedEventArgs e)
+    {
+        UpdateContent();
+    }
+}

@@ -1,0 +1,328 @@
+using System;
+using System.Text;
+using System.Windows;
+using evveTix;
+using evveTix.ModelData;
+using evveTix.CharacterAnimation;
+using evveTix.MotionCapture;
+
+sealed partial class ActionTrackingSettings : CommandHandlerBase
+{
+
+
+    public override ApiResponse Execute(CommandRequest request)
+    {
+        // The command only applies to action projects. Other project kinds get an error before the
+        // action name is read.
+        if (GetProjectService().Project.GetProjectKind() != evveTix.MotionCapture.ProjectSubKind.Action)
+            return ApiResponse.CreateError(Messages.GetString34(), Array.Empty<object>());
+
+        string action = request.GetActionName();
+        if (action == "Get")
+            return Dispatch(new Func<ApiResponse>(GetTracking));
+        if (action == ResourceStrings4.GetString(-194599395))
+            return Dispatch(new Action(() => ApplyTracking(request)));
+
+        // Unrecognised actions fall through to the base handler instead of being rejected here.
+        return base.Execute(request);
+
+    }
+    private ApiResponse GetTracking()
+    {
+        Props props=new Props();
+        GetTracking(props);
+        return ApiResponse.CreateSuccess(props);
+    }
+
+    private void GetTracking(Props p)
+    {
+
+        
+
+        // Fast tracking is only reported when every condition that ValidateOfflineSettings checks
+        // on a set also holds: offline, one character and one GPU. Otherwise the field stays null
+        // and the key is left out of the reply.
+        if (GetProjectService().ProjectDescriptor.CanUseFastTracking() && GetProjectService().ProjectDescriptor.IsLiveSession == false && GetProjectService().CharacterCount == 1 && GetProjectService().Scene.GpusInUse.Count == 1)
+        {
+            p.UseFastTrackingAlgorithm = GetProjectService().UseGaussianCostForTracking;
+        }
+
+        p.FeetTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().FootTrackingMode);
+
+        p.EnableGroundCollisions= GetProjectService().GroundCollisionsEnabled;
+
+        p.HeadTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().HeadTrackingMode);
+        p.HandsTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().HandTrackingMode);
+        // Shoulders are stored as a flag but exposed as an int mode, 1 for on and 0 for off, to
+        // match the other mode fields.
+        p.ShouldersTrackingMode = GetProjectService().ShoulderTrackingEnabled?1:0;
+        p.SpineTrackingMode = GetProjectService().SpineFlexibility;
+        p.TrackingResolution = GetProjectService().LevelOfDetail;
+
+      
+
+
+        // Live and offline replies carry disjoint filter fields: a live session reports only the
+        // smoothing coefficient, an offline one only jitter removal and trajectory passes,
+        // matching ValidateLiveSettings and ValidateOfflineSettings.
+        if (GetProjectService().ProjectDescriptor.IsLiveSession)
+        {
+           
+            p.LiveSmoothingFilter = GetProjectService().LiveFilterSmoothingCoeff;
+        }
+        else
+        {
+            // The six entries are always written in the order torso, left arm, right arm, left
+            // leg, right leg, head, and Set reads them back by the same index. Reordering either
+            // side silently swaps body parts between a get and a later set.
+            p.JitterRemovalOptions = new int[6] {
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Torso,
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftArm,
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightArm,
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftLeg,
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightLeg,
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Head };
+            p.TrajectoryFilter = GetProjectService().TrajectoryFilterPasses;
+        }
+
+    }
+
+    /// <summary>
+    /// True when at least one setting was supplied. An empty jitter array counts as not supplied,
+    /// while an empty array still fails ValidateLiveSettings, which tests only for null.
+    /// </summary>
+    private static bool HasValues(Props p)
+    {
+        return p.UseFastTrackingAlgorithm != null ||
+            p.EnableFootTracking != null ||
+            p.EnableGroundCollisions != null ||
+            p.EnableHeadTracking != null ||
+            p.FeetTrackingMode != null ||
+            p.HeadTrackingMode != null ||
+            p.HandsTrackingMode != null ||
+            p.ShouldersTrackingMode != null ||
+            p.SpineTrackingMode != null ||
+            p.TrackingResolution != null ||
+            (p.JitterRemovalOptions != null && p.JitterRemovalOptions.Length != 0) ||
+            p.TrajectoryFilter != null ||
+            p.LiveSmoothingFilter != null;
+    }
+
+
+    /// <summary>
+    /// Rejects offline requests that turn fast tracking on in a project that cannot use it. Asking
+    /// for false is never checked, so fast tracking can always be switched off. A live smoothing
+    /// value is refused outright because it applies only to live sessions.
+    /// </summary>
+    private void ValidateOfflineSettings(Props p)
+    {
+
+        if (p.UseFastTrackingAlgorithm == true)
+        {
+            if (GetProjectService().ProjectDescriptor.CanUseFastTracking() == false)
+            {
+                throw new ApplicationException("Offline Fast Tracking is not valid for this project. ");
+            }
+            if (GetProjectService().CharacterCount > 1)
+            {
+                throw new ApplicationException("Offline Fast Tracking is not compatible with multiple actors. ");
+            }
+            if (GetProjectService().Scene.GpusInUse.Count>1)
+            {
+                throw new ApplicationException("Offline Fast Tracking is not compatible with multiple GPU's.");
+            }
+        }
+        if (p.LiveSmoothingFilter!=null)
+        {
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.LiveSmoothingFilter) + ResourceStrings4.GetString(-194595486));
+        }
+    }
+
+    /// <summary>
+    /// Live sessions refuse any value for the offline-only fields, including false for fast
+    /// tracking or an empty jitter array, because only null counts as absent.
+    /// </summary>
+    private static void ValidateLiveSettings(Props p)
+    {
+        if (p.UseFastTrackingAlgorithm != null)
+        {
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.UseFastTrackingAlgorithm) + ResourceStrings4.GetString(-194595416));
+        }
+        if (p.JitterRemovalOptions != null)
+        {
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.JitterRemovalOptions) + ResourceStrings4.GetString(-194595416));
+        }
+        if (p.TrajectoryFilter != null)
+        {
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.TrajectoryFilter) + ResourceStrings4.GetString(-194595416));
+        }
+    }
+
+    private void Set(Props p)
+    {
+        try
+        {
+            // Each setting is written only when the request supplied it. Absent JSON keys
+            // deserialize to null and leave the project value unchanged, so a request may change
+            // one field at a time.
+            Assign(p.UseFastTrackingAlgorithm, v => GetProjectService().UseGaussianCostForTracking = v.Value);
+            Assign(p.EnableFootTracking, v => GetProjectService().FootTrackingEnabled = v.Value);
+            Assign(p.FeetTrackingMode, v => GetProjectService().FootTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            Assign(p.EnableGroundCollisions, v => GetProjectService().GroundCollisionsEnabled = v.Value);
+            Assign(p.EnableHeadTracking, v => GetProjectService().HeadTrackingEnabled = v.Value);
+            Assign(p.HeadTrackingMode, v => GetProjectService().HeadTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            Assign(p.HandsTrackingMode, v => GetProjectService().HandTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            // Any nonzero value turns shoulder tracking on, so 2 behaves like 1. Get always
+            // reports it back as 0 or 1.
+            Assign(p.ShouldersTrackingMode, v => GetProjectService().ShoulderTrackingEnabled = v.Value!=0);
+            Assign(p.SpineTrackingMode, v => GetProjectService().SpineFlexibility = v.Value);
+            Assign(p.TrackingResolution, v => GetProjectService().LevelOfDetail = v.Value);
+            Assign(p.TrajectoryFilter, v => GetProjectService().TrajectoryFilterPasses = v.Value);
+            // Only null is skipped here, so the array must hold at least six entries: [1,2,3,4,5]
+            // throws IndexOutOfRangeException at v[5], which the ArgumentException handler below
+            // does not catch. Entries past the sixth are ignored.
+            Assign(p.JitterRemovalOptions, v =>
+            {
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Torso = v[0];
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftArm = v[1];
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightArm = v[2];
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftLeg = v[3];
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightLeg = v[4];
+                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Head = v[5];
+            });
+            Assign(p.LiveSmoothingFilter, v => GetProjectService().LiveFilterSmoothingCoeff = v.Value);
+        }
+        catch (ArgumentException e)
+        {
+            ExceptionMapper.ShowErrorMessage(null, e, false);
+        }
+    }
+
+    /// <summary>
+    /// Shared null guard for the optional fields. Nullable value types and the array both compare
+    /// to null here, so the action never sees a missing value and may use v.Value.
+    /// </summary>
+    private static void Assign<T>(T v,Action<T> a)
+    {
+        if(v!=null)
+        a(v);
+    }
+
+
+    /// <summary>
+    /// JSON shape of the request and reply. Every member is nullable so that absent and supplied
+    /// can be told apart. Foot and head tracking enable flags are only read on a set and never
+    /// filled on a get.
+    /// </summary>
+    class Props
+    {
+        [Newtonsoft.Json.JsonProperty("useFastTrackingAlgorithm")]
+        public bool? UseFastTrackingAlgorithm { get; set; }
+        [Newtonsoft.Json.JsonProperty("enableFootTracking")]
+        public bool? EnableFootTracking { get; set; }
+        [Newtonsoft.Json.JsonProperty("feetTrackingMode")]
+        public int? FeetTrackingMode { get; set; }
+        [Newtonsoft.Json.JsonProperty("enableGroundCollisions")]
+        public bool? EnableGroundCollisions { get; set; }
+        [Newtonsoft.Json.JsonProperty("enableHeadTracking")]
+        public bool? EnableHeadTracking { get; set; }
+        [Newtonsoft.Json.JsonProperty("headTrackingMode")]
+        public int? HeadTrackingMode { get; set; }
+        [Newtonsoft.Json.JsonProperty("handsTrackingMode")]
+        public int? HandsTrackingMode { get; set; }
+        [Newtonsoft.Json.JsonProperty("shouldersTrackingMode")]
+        public int? ShouldersTrackingMode { get; set; }
+        [Newtonsoft.Json.JsonProperty("spineTrackingMode")]
+        public int? SpineTrackingMode { get; set; }
+        [Newtonsoft.Json.JsonProperty("trackingResolution")]
+        public int? TrackingResolution { get; set; }
+        [Newtonsoft.Json.JsonProperty("jitterRemovalOptions")]
+        public int[] JitterRemovalOptions { get; set; }
+        [Newtonsoft.Json.JsonProperty("trajectoryFilter")]
+        public int? TrajectoryFilter { get; set; }
+        [Newtonsoft.Json.JsonProperty("liveSmoothingFilter")]
+        public int? LiveSmoothingFilter { get; set; }
+       
+    }
+}
+
+
+public sealed class CharacterRigFactory : MotionRetargeter
+{
+    /// <summary>
+    /// Builds the transfer profile in a fixed order, torso and head first, then legs, arms and the
+    /// named extra bones. Every item uses the same pair of values 1, 1.
+    /// </summary>
+    private static MotionTransferProfile CreateTransferProfile(Character3D a, Skeleton skeleton)
+    {
+       
+        MotionTransferProfile bodyParts = new MotionTransferProfile();
+        
+        bodyParts.AddItem(a.Root, "Root", 1, 1);
+        
+        // LowerSpine is added only when the skeleton contains it; IndexOf returns -1 when the bone
+        // is missing. Every other bone is added unconditionally.
+        if (skeleton.IndexOf("LowerSpine") >= 0)
+            bodyParts.AddItem(a.LowerSpine, "LowerSpine", 1, 1);
+
+        bodyParts.AddItem(a.MiddleSpine, "MiddleSpine", 1, 1);
+        bodyParts.AddItem(a.Chest, "Chest", 1, 1);
+        bodyParts.AddItem(a.Neck, "Neck", 1, 1);
+        bodyParts.AddItem(a.Head, "Head", 1, 1);
+
+        //legs
+        bodyParts.AddItem(a.LThigh, "LThigh", 1, 1);
+        bodyParts.AddItem(a.LShin, "LShin", 1, 1);
+        bodyParts.AddItem(a.LFoot, "LFoot", 1, 1);
+        bodyParts.AddItem(a.LToe, "LToe", 1, 1);
+        bodyParts.AddItem(a.RThigh, "RThigh", 1, 1);
+        bodyParts.AddItem(a.RShin, "RShin", 1, 1);
+        bodyParts.AddItem(a.RFoot, "RFoot", 1, 1);
+        bodyParts.AddItem(a.RToe, "RToe", 1, 1);
+
+        //arms
+
+        bodyParts.AddItem(a.LClavicle, "LClavicle", 1, 1);
+        bodyParts.AddItem(a.LShoulder, "LShoulder", 1, 1);
+        bodyParts.AddItem(a.LForearm, "LForearm", 1, 1);
+        bodyParts.AddItem(a.LHand, "LHand", 1, 1);
+        bodyParts.AddItem(a.RClavicle, "RClavicle", 1, 1);
+        bodyParts.AddItem(a.RShoulder, "RShoulder", 1, 1);
+        bodyParts.AddItem(a.RForearm, "RForearm", 1, 1);
+        bodyParts.AddItem(a.RHand, "RHand", 1, 1);
+        
+        // These bones are looked up on the character by name through its indexer, in the same way
+        // as the named properties above.
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542155)], ResourceStrings4.GetString(-194537266), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542122)], ResourceStrings4.GetString(-194537252), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542583)], ResourceStrings4.GetString(-194532124), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542548)], ResourceStrings4.GetString(-194537425), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542515)], ResourceStrings4.GetString(-194537411), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542496)], ResourceStrings4.GetString(-194537397), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542461)], ResourceStrings4.GetString(-194537383), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542428)], ResourceStrings4.GetString(-194537387), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542393)], ResourceStrings4.GetString(-194537375), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542342)], ResourceStrings4.GetString(-194537347), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541797)], ResourceStrings4.GetString(-194537334), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541762)], ResourceStrings4.GetString(-194537337), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541743)], ResourceStrings4.GetString(-194537324), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541710)], ResourceStrings4.GetString(-194537310), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541675)], ResourceStrings4.GetString(-194537296), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542080)], ResourceStrings4.GetString(-194536498), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542046)], ResourceStrings4.GetString(-194536484), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194542010)], ResourceStrings4.GetString(-194532110), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541958)], ResourceStrings4.GetString(-194536657), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541924)], ResourceStrings4.GetString(-194536643), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541904)], ResourceStrings4.GetString(-194536629), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541868)], ResourceStrings4.GetString(-194536615), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194541834)], ResourceStrings4.GetString(-194536619), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543318)], ResourceStrings4.GetString(-194536607), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543282)], ResourceStrings4.GetString(-194536579), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543264)], ResourceStrings4.GetString(-194536566), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543228)], ResourceStrings4.GetString(-194536569), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543176)], ResourceStrings4.GetString(-194536556), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543142)], ResourceStrings4.GetString(-194536542), 1, 1);
+        bodyParts.AddItem(a[ResourceStrings4.GetString(-194543106)], ResourceStrings4.GetString(-194536528), 1, 1);
+        return bodyParts;
+    }
+}

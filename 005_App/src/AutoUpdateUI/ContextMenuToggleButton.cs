@@ -1,0 +1,81 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AutoUpdateUI
+{
+	public sealed class ContextMenuToggleButton : System.Windows.Controls.Primitives.ToggleButton
+	{
+	    public ContextMenuToggleButton()
+	    {
+	        // The button is kept out of keyboard tab order.
+	        this.IsTabStop = false;
+	    }
+
+		public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(AutoUpdateUI.Resources.cok(-1817314084), typeof(ContextMenu), typeof(ContextMenuToggleButton), new PropertyMetadata(new PropertyChangedCallback(OnMenuChanged)));
+	    public ContextMenu Menu
+	    {
+	        get
+	        {
+	            return (ContextMenu)GetValue(MenuProperty);
+	        }
+	        set
+	        {
+	            SetValue(MenuProperty, value);
+	        }
+	    }
+
+		private static void OnMenuChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+	    {
+	        ((ContextMenuToggleButton)(object)sender).OnMenuChanged(e.OldValue as ContextMenu, e.NewValue as ContextMenu);
+	    }
+
+		private void OnMenuChanged(ContextMenu oldMenu, ContextMenu newMenu)
+	    {
+	        if ((object)oldMenu != null)
+	        {
+	            // Detach from the replaced menu so its later closing no longer unchecks this
+	            // button.
+	            oldMenu.Closed -= new System.Windows.RoutedEventHandler(OnMenuClosed);
+	        }
+
+	        if ((object)newMenu != null)
+	        {
+	            newMenu.Closed += new System.Windows.RoutedEventHandler(OnMenuClosed);
+	            // A placement target set by the caller is kept; only a menu without one is
+	            // anchored to this button.
+	            if ((object)newMenu.PlacementTarget == null)
+	            {
+	                newMenu.PlacementTarget = (UIElement)this;
+	            }
+	        }
+	    }
+
+		protected override void OnChecked(RoutedEventArgs e)
+	    {
+	        base.OnChecked(e);
+	        if ((object)Menu != null)
+	        {
+	            Menu.IsOpen = true;
+	        }
+	    }
+
+		protected override void OnUnchecked(RoutedEventArgs e)
+	    {
+	        base.OnUnchecked(e);
+	        if ((object)Menu != null)
+	        {
+	            // Unchecking by hand closes an open menu; the menu's Closed handler then sets
+	            // IsChecked false again, which changes nothing.
+	            Menu.IsOpen = false;
+	        }
+	    }
+
+		private void OnMenuClosed(object sender, RoutedEventArgs e)
+	    {
+	        // Closing the menu any way (click outside, item chosen, Escape) unchecks the button,
+	        // so it pops back up and the next press opens the menu again.
+	        IsChecked = false;
+	    }
+	}
+
+}

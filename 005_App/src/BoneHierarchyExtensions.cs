@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SharpDX;
+using evveTix.CharacterAnimation;
+
+/// <summary>
+/// Extensions over the bone tree; traversal goes through SkeletonChildren, so both clavicles and
+/// both thighs come ahead of other children.
+/// </summary>
+public static class BoneHierarchyExtensions
+{
+    public static IEnumerable<Bone3D> AllBones(this Character3D @this)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        // A character without a Bone3D root yields an empty sequence rather than throwing.
+        return @this.Root is Bone3D root ? EnumerateAll(root) : Array.Empty<Bone3D>();
+    }
+
+    public static IEnumerable<Bone3D> Descendants(this Bone3D @this)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        // Excludes the bone itself; each subtree is listed parent first, depth first.
+        return SkeletonChildren(@this).SelectMany(_ => EnumerateAll(_));
+    }
+
+    public static IEnumerable<Bone3D> DirectChildren(this Bone3D @this)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        // Despite the name, this yields the bone itself plus every descendant, not just its
+        // immediate children.
+        return EnumerateAll(@this);
+    }
+
+    /// <summary>
+    /// Pre-order walk that recurses through Descendants, so nesting depth grows with tree depth.
+    /// </summary>
+    private static IEnumerable<Bone3D> EnumerateAll(Bone3D @this)
+    {
+        yield return @this;
+        foreach (Bone3D bone in Descendants(@this))
+        {
+            yield return bone;
+        }
+    }
+
+    public static IEnumerable<Bone3D> SkeletonChildren(this Bone3D @this)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+        if (@this.Character is Character3D character)
+        {
+            // Clavicles go first only when both hang directly off the chest; otherwise the plain
+            // child order is kept.
+            if (@this == character.Chest && (character.RClavicle?.Parent == @this) && (character.LClavicle?.Parent == @this))
+            {
+                return EnumerateChildren(@this, character.RClavicle, character.LClavicle);
+            }
+            if (@this == character.Root && (character.RThigh?.Parent == @this) && (character.LThigh?.Parent == @this))
+            {
+                return EnumerateChildren(@this, character.RThigh, character.LThigh);
+            }
+        }
+        return @this.Children;
+    }
+
+    private static IEnumerable<Bone3D> EnumerateChildren(Bone3D root, Bone3D first, Bone3D second)
+    {
+        yield return first;
+        yield return second;
+        // Except drops duplicates as well, so any bone repeated in Children appears once here.
+        foreach (Bone3D child in root.Children.Except(new[] { first, second }))
+        {
+            yield return child;
+        }
+    }
+
+    public static bool IsHandDescendant(this Bone3D @this)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+        return IsHandDescendant(@this, true, true);
+    }
+
+    /// <summary>
+    /// Only ancestors are tested, so the hand bone itself is never its own descendant; a hand left
+    /// unchecked becomes null, which no parent equals.
+    /// </summary>
+    private static bool IsHandDescendant(Bone3D @this, bool rHand, bool lHand)
+    {
+        if (@this.Character is null)
+        {
+            return false;
+        }
+
+        Bone3D r = rHand ? @this.Character.RHand : null;
+        Bone3D l = lHand ? @this.Character.LHand : null;
+        for (Bone3D parent = @this.Parent; parent != null; parent = parent.Parent)
+        {
+            if (parent == r || parent == l)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public static bool PosesDifferOutsideHands(Pose3D @this, Pose3D that, Character3D character)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+        if (that == null)
+        {
+            throw new ArgumentNullException(nameof(that));
+        }
+        if (character == null)
+        {
+            throw new ArgumentNullException(nameof(character));
+        }
+        // Rotations are indexed in step with character.Bones, so both poses must hold exactly one
+        // entry per bone.
+        if (@this.Rotations.Length != character.Bones.Count)
+        {
+            throw new ArgumentOutOfRangeException(nameof(@this.Rotations));
+        }
+        if (that.Rotations.Length != character.Bones.Count)
+        {
+            throw new ArgumentOutOfRangeException(nameof(that.Rotations));
+        }
+        for (int i = 0; i < character.Bones.Count; i++)
+        {
+            // A changed rotation counts only for bones outside both hands; finger-only changes
+            // return false.
+            if (@this.Rotations[i] != that.Rotations[i] && !IsHandDescendant(character.Bones[i]))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public static bool AllBonesOutsideHands(this PoseData @this, Character3D character)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        if (character == null)
+        {
+            throw new ArgumentNullException(nameof(character));
+        }
+
+        // Despite the name, true only when every keyed bone lies under a hand; unknown bone keys
+        // make it false, and an empty key set gives true.
+        return @this.BoneRotations.Keys.All(_ =>
+        {
+            Bone3D node = character[_];
+            return node is not null && IsHandDescendant(node);
+        });
+    }
+
+    public static bool AllBonesExceptLeftHand(this PoseData @this, Character3D character)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        if (character == null)
+        {
+            throw new ArgumentNullException(nameof(character));
+        }
+
+        return @this.BoneRotations.Keys.All(_ =>
+        {
+            Bone3D node = character[_];
+            // Only the right hand is checked, so every keyed bone must sit under the right hand.
+            return node is not null && IsHandDescendant(node, true, false);
+        });
+    }
+
+    public static bool AllBonesExceptRightHand(this PoseData @this, Character3D character)
+    {
+        if (@this == null)
+        {
+            throw new ArgumentNullException(nameof(@this));
+        }
+
+        if (character == null)
+        {
+            throw new ArgumentNullException(nameof(character));
+        }
+
+        return @this.BoneRotations.Keys.All(_ =>
+        {
+            Bone3D node = character[_];
+            // Only the left hand is checked, so every keyed bone must sit under the left hand.
+            return node is not null && IsHandDescendant(node, false, true);
+        });
+    }
+
+    public static Vector3 WorldPosition(this Bone3D @this)
+    {
+        // Measured in the character's T-pose, not the current pose.
+        return @this.GetAbsoluteTransform(@this.Character.TPose).TranslationVector;
+    }
+
+    public static Vector3 AverageChildDirection(this Bone3D @this)
+    {
+        // A leaf has no child offsets, so its own offset from the parent stands in.
+        if (@this.Children.Count == 0)
+        {
+            return Vector3.Normalize(@this.Offset);
+        }
+
+        Vector3 endpoint = Vector3.Zero;
+        foreach (Bone3D child in @this.Children)
+        {
+            endpoint += child.Offset;
+        }
+        // Sum of child offsets, normalized; children that cancel out leave a zero vector.
+        return Vector3.Normalize(endpoint);
+    }
+}

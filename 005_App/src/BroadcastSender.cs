@@ -1,0 +1,47 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+internal sealed class BroadcastSender
+    : IByteSink
+    , IDisposable
+{
+
+    private readonly UdpClient client;
+
+    public BroadcastSender( int port )
+    {
+
+        client = new UdpClient();
+
+        try
+        {
+
+            // Broadcast must be enabled before connecting to the broadcast address, or the socket
+            // refuses the endpoint.
+            client.EnableBroadcast = true;
+
+            var remote_ep = new IPEndPoint( IPAddress.Broadcast, port );
+
+            // Connecting fixes the default destination, so Write can send without naming an
+            // endpoint.
+            client.Connect( remote_ep );
+
+        }
+        catch
+        {
+            // If setup fails, the socket is released before the exception is rethrown, because no
+            // constructed object will exist to dispose it.
+            client.Dispose();
+            throw;
+        }
+
+    } // BroadcastSender ()
+
+
+    public void Dispose() => client.Dispose();
+
+
+    public void Write( byte[] data, int count ) => client.Send( data, count );
+
+} // class BroadcastSender

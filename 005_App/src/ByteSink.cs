@@ -1,0 +1,18 @@
+internal sealed class ByteSink : IPacketWriter
+{
+	private readonly IHasBackground target;
+	public ByteSink(IHasBackground target)
+	{
+		this.target = target;
+	}
+	/// <summary>
+	/// Partial chunks are dropped; only complete data reaches the target.
+	/// </summary>
+	public void Write(byte[] data, bool isComplete)
+	{
+		if (isComplete)
+		{
+			this.target.SetBackground(data, data.Length, data);
+		}
+	}
+}

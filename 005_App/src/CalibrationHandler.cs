@@ -1,0 +1,183 @@
+/// <summary>
+/// Handles calibration commands.
+/// </summary>
+internal sealed partial class CalibrationHandler : CommandHandlerBase
+{
+	/// <summary>
+	/// Execute a command.
+	/// </summary>
+	/// <param name="request">Command request</param>
+	public override ApiResponse Execute(CommandRequest request)
+	{
+		// Every command, including those passed to the base handler, is refused unless the project
+		// is a calibration project.
+		if (ihy().Project.acsi() != evveTix.MotionCapture.ProjectSubKind.Calibration)
+			return ApiResponse.CreateError(Messages.GetString5(), System.Array.Empty<object>());
+
+		string command = request.__nb712796893078924d836826d();
+
+		if (command == "digit2")
+		{
+			// The result of each handler is passed through oky.
+			return oky(() => xwi(request));
+		}
+
+		if (command == "digit8")
+		{
+			// "digit8" and "digit9" run the same handler, differing only in the flag passed to
+			// xwj.
+			return oky(() => xwj(request, false));
+		}
+
+		if (command == "digit9")
+		{
+			return oky(() => xwj(request, true));
+		}
+
+		// Commands not matched here fall through to the base handler.
+		return base.Execute(request);
+	}
+
+	/// <summary>
+	/// Check whether the frame index is at or past the frame count.
+	/// </summary>
+	/// <param name="frames">Frame index</param>
+	/// <returns></returns>
+	private bool IsPastLastFrame(int frames)
+	{
+		// Frame indices are zero based, so an index equal to FramesCount is already past the last
+		// frame.
+		return frames >= ihy().Project.FramesCount;
+	}
+
+	/// <summary>
+	/// Calibration process args.
+	/// </summary>
+	private class CalibrationArgs
+	{
+		/// <summary>
+		/// Use board in calibration process.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("board")]
+		public bool? Board
+		{
+			get
+			{
+				return board;
+			}
+			set
+			{ 
+				board = value;
+			}
+		}
+		private bool? board;
+
+		/// <summary>
+		/// Auto detect initial camera positions.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("autoDetectInitialCameraPositions")]
+		public bool? AutoDetectInitialCameraPositions
+		{
+			get
+			{
+				return autoDetectInitialCameraPositions;
+			}
+			set
+			{
+				autoDetectInitialCameraPositions = value;
+			}
+		}
+		private bool? autoDetectInitialCameraPositions;
+
+		/// <summary>
+		/// Adjust field of view automatically.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("autoAdjustFov")]
+		public bool? AutoAdjustFov
+		{ 
+			get
+			{
+				return autoAdjustFov;
+			}
+			set
+			{
+				autoAdjustFov = value;
+			}
+		}
+		private bool? autoAdjustFov;
+
+		/// <summary>
+		/// Marker spot size.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("markerSpotSize")]
+		public string MarkerSpotSize
+		{
+			get
+			{
+				return markerSpotSize;
+			}
+			set
+			{ 
+				markerSpotSize = value;
+			}
+		}
+		private string markerSpotSize;
+
+		/// <summary>
+		/// Marker color.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("markerColor")]
+		public string MarkerColor
+		{
+			get
+			{
+				return markerColor;
+			}
+			set
+			{
+				markerColor = value;
+			}
+		}
+		private string markerColor;
+
+		/// <summary>
+		/// Calibration mode.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("calibrationMode")]
+		public string CalibrationMode
+		{ 
+			get
+			{
+				return calibrationMode;
+			}
+			set
+			{
+				calibrationMode = value;
+			}
+		}
+		private string calibrationMode;
+	}
+
+	/// <summary>
+	/// Ground process args.
+	/// </summary>
+	private class GroundArgs
+	{
+		/// <summary>
+		/// Frames to use.
+		/// </summary>
+		[Newtonsoft.Json.JsonProperty("frames")]
+		public int[] Frames
+		{
+			get
+			{
+				return frames;
+			}
+			set
+			{
+				frames = value;
+			}
+		}
+		private int[] frames;
+	}
+}

@@ -1,0 +1,45 @@
+internal sealed class CalibrationStage2 : PlaybackStage
+{
+	private readonly ProjectSession session;
+
+	protected override string GetTitle()
+	{
+		return ResourceStrings4.GetString(-194613897);
+	}
+
+	/// <summary>
+	/// Calibration frames are created lazily, so the session has storage before the first frame
+	/// runs.
+	/// </summary>
+	protected override void OnStart()
+	{
+		ResetTimers();
+		context.KinectBoardCalibrationStatistics = CalibrationSummary.abyd;
+		if (context.Project.GetCalibrationFrames() == null)
+			context.Project.InitCalibrationFrames();
+	}
+
+	protected override void Run()
+	{
+		UpdateProgress();
+		session.Execute();
+	}
+
+	/// <summary>
+	/// The session is disposed only after the base completion has run, and Stop still calls it.
+	/// </summary>
+	protected override void OnStarted()
+	{
+		context.Scene.abov();
+		base.OnStarted();
+		cytaRia.DisposableHelper.SafeDispose(session);
+	}
+
+	public override void Stop()
+	{
+		base.Stop();
+		session.Stop();
+		context.KinectBoardCalibrationStatistics = CalibrationSummary.abyd;
+		context.Scene.abov();
+	}
+}

@@ -1,0 +1,33 @@
+using System.Windows;
+
+internal sealed class DefaultVisibilityOptions : SessionViewPolicy
+{
+    public override bool IsAutoSaveEnabled()
+    {
+        return false;
+    }
+
+    public override Visibility ShowVideoVisibility
+    {
+        get
+        {
+            return Visibility.Visible;
+        }
+    }
+
+    public override Visibility HideBackgroundVisibility
+    {
+        get
+        {
+            return Visibility.Visible;
+        }
+    }
+
+    public override Visibility ActorClothingModelVisibility
+    {
+        get
+        {
+            return Visibility.Visible;
+        }
+    }
+}

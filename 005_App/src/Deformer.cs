@@ -1,0 +1,112 @@
+using SharpDX;
+using evveTix.CharacterAnimation;
+using SharpDX.Toolkit.Graphics;
+
+public sealed partial class Deformer : DeformerBase
+{
+    private readonly Character3D character;
+    private readonly int deformGroupCount;
+    private readonly GraphicsDevice device;
+    private readonly Vector3[] anchorPoints;
+    private readonly Buffer<Vector3> anchorBuffer;
+    private readonly Buffer<float> weightBuffer;
+    private readonly int errorGroupCount;
+    public readonly PoseBufferUploader poseUploader;
+    private readonly Effect deformEffect;
+    private readonly Buffer<float> deformedBuffer;
+    private readonly Effect errorEffect;
+    public readonly Buffer<float> resultBuffer;
+    private readonly Buffer<float> stagingBuffer;
+    private readonly float[] errorValues;
+
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba() => null;
+
+    /// <summary>
+    /// Every owned GPU resource is freed here before the base class disposes.
+    /// </summary>
+    protected override void Dispose2()
+    {
+        anchorBuffer.Dispose();
+        weightBuffer.Dispose();
+        poseUploader.Dispose();
+        deformEffect.Dispose();
+        deformedBuffer.Dispose();
+        errorEffect.Dispose();
+        resultBuffer.Dispose();
+        stagingBuffer.Dispose();
+        urs.Dispose();
+        base.Dispose2();
+    }
+
+    public override void __ndfe235c50c3380c096e67ea5(int frameCount)
+    {
+        base.__ndfe235c50c3380c096e67ea5(frameCount);
+
+        // Without a current pose source nothing is uploaded and urs is not advanced for this
+        // frame.
+        if (ork().slr() == null)
+            return;
+
+        character.CopyProportionsFrom(ork().slp());
+
+
+        // Bone data is uploaded before the anchor points and the urs call that reads the rotation
+        // buffer.
+        poseUploader.UploadBoneData();
+        if (ork().slr().JointPositions != null)
+        {
+            // Передамем в структурированный буфер координаты опорных точек
+            for (int i = 0; i < anchorPoints.Length; i++)
+                anchorPoints[i] = ork().slr().JointPositions[i];
+            // Discard lets the driver hand out fresh memory, so the previous contents are not
+            // kept.
+            anchorBuffer.SetData(anchorPoints, 0, 0, 0, SetDataOptions.Discard);
+        }
+
+
+        var target = urs;
+        target.__ndfe235c50c3380c096e67ea5(frameCount);
+        target.igg(poseUploader.GetRotationBuffer(), deformedBuffer);
+    }
+
+    public override void ApplyPoses(PoseStore[] poses, double[] errors)
+    {
+        // A lone pose without a key pose gets a clone of the current one, so the upload always has
+        // a reference pose.
+        if (poses.Length == 1 && poses[0].KeyPose1 == null)
+            poses[0].KeyPose1 = ork().slq().Clone();
+
+        poseUploader.UploadPoses(poses);
+
+        // Deformation has to run before the error pass, which reads the deformed vertices.
+        deformEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(deformGroupCount, 1, 1);
+        deformEffect.CurrentTechnique.Passes[0].UnApply();
+
+        errorEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(errorGroupCount, 1, 1);
+        errorEffect.CurrentTechnique.Passes[0].UnApply();
+
+        // Reading back through the staging buffer waits for the GPU to finish both dispatches.
+        resultBuffer.GetData(stagingBuffer, errorValues);
+
+        // Errors are added to the caller's values, not overwritten; errors must not be longer than
+        // errorValues.
+        for (int i = 0; i < errors.Length; i++)
+            errors[i] += errorValues[i];
+    }
+
+    public void RunComputePasses()
+    {
+        poseUploader.ApplyEffect();
+        deformEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(deformGroupCount, 1, 1);
+        deformEffect.CurrentTechnique.Passes[0].UnApply();
+        // urs runs between the deform and error passes, so the error pass sees its output.
+        urs.igj();
+        errorEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(errorGroupCount, 1, 1);
+        errorEffect.CurrentTechnique.Passes[0].UnApply();
+        resultBuffer.GetData(stagingBuffer, errorValues);
+    }
+}

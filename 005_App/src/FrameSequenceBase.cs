@@ -1,0 +1,35 @@
+using evveTix;
+using iPiMath;
+using ixmeDex.MainWindowStuff;
+using zensaNix;
+using System.Windows;
+
+internal abstract class FrameSequenceBase : FrameProgressTracker
+{
+	/// <summary>
+	/// Playback starts at EndFrame and runs backwards, so both the playback and context frames are
+	/// set there.
+	/// </summary>
+	public sealed override void Flush()
+	{
+		base.Flush();
+		this.OnStart();
+		this.PlaybackFrame = this.EndFrame;
+		this.SetRunning(true);
+		this.context.CurrentFrame = this.EndFrame;
+	}
+
+	protected void TryStepFrame()
+	{
+		// Steps back one frame only while above BeginFrame and zero and not paused; otherwise the
+		// sequence ends.
+		if (this.context.CurrentFrame > this.BeginFrame && this.context.CurrentFrame > 0 && !this.IsPaused())
+		{
+			this.PlaybackFrame -= 1;
+			this.context.CurrentFrame = this.PlaybackFrame;
+			return;
+		}
+		this.OnStarted();
+		this.RaiseTickedIfRunning();
+	}
+}

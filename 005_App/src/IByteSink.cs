@@ -1,0 +1,4 @@
+internal interface IByteSink
+{
+    void Write(byte[] data, int count);
+}

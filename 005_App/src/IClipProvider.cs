@@ -1,0 +1,4 @@
+internal interface IClipProvider
+{
+    ISlot GetAnimationData();
+}

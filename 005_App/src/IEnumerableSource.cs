@@ -1,0 +1,4 @@
+internal interface IEnumerableSource<T> : IClipProvider
+{
+    IValueSlot<T> GetEnumerator();
+}

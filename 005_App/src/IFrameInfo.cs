@@ -1,0 +1,5 @@
+internal interface IFrameInfo
+{
+    int GetIndex();
+    BytePairKey GetFrame();
+}

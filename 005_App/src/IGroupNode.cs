@@ -1,0 +1,4 @@
+public interface IGroupNode : IPayloadSource
+{
+    System.Collections.Generic.IReadOnlyList<IPayloadSource> GetChildren();
+}

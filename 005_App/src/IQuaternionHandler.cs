@@ -1,0 +1,9 @@
+using iPiMath;
+
+/// <summary>
+/// The handler takes one quaternion per invocation.
+/// </summary>
+internal interface IQuaternionHandler : Command
+{
+    void HandleQuaternion(Quaternion drawRootHead);
+}

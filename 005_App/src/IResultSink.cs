@@ -1,0 +1,4 @@
+internal interface IResultSink
+{
+    void Consume(Scene2 scene);
+}

@@ -1,0 +1,4 @@
+public interface ISceneGroup : IPayloadSource
+{
+    System.Collections.Generic.IReadOnlyList<IGroupNode> GetGroups();
+}

@@ -1,0 +1,5 @@
+public interface ISegmentFactory
+{
+    IAudioStream CreateBuffer(int first, int second, int third);
+    IAudioStream CreateSurface(int first, int second, int third);
+}

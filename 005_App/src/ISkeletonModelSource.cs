@@ -1,0 +1,12 @@
+using iPiSkeletonModels;
+
+/// <summary>
+/// The counts come from separate calls, so they could differ from the model that GetSkeletonModel
+/// returns.
+/// </summary>
+internal interface ISkeletonModelSource
+{
+    SkeletonModel GetSkeletonModel();
+    int GetBoneCount();
+    int GetHeight();
+}

@@ -1,0 +1,17 @@
+using iPiMath;
+
+/// <summary>
+/// Position, velocity and acceleration each come with their own statistics. The integer counters
+/// count samples, missing samples, outliers and gaps.
+/// </summary>
+public interface IStatisticsProvider
+{
+    StatisticalValue GetPositionStats();
+    StatisticalValue GetVelocityStats();
+    StatisticalValue GetAccelerationStats();
+    int GetSampleCount();
+    int GetMissingCount();
+    int GetOutlierCount();
+    int GetGapCount();
+    int[] GetHistogram();
+}

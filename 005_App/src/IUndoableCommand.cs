@@ -1,0 +1,4 @@
+internal interface IUndoableCommand : Command
+{
+    void Record(IImageFrame frame);
+}

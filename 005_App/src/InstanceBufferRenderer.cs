@@ -1,0 +1,57 @@
+using cytaRia;
+using SharpDX.Toolkit.Graphics;
+
+public abstract class InstanceBufferRenderer : dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd
+{
+    private const int BatchSize = 8192;
+
+    protected Buffer<InstanceData> InstanceBuffer;
+
+    protected override void ReleaseResources()
+    {
+        DisposableHelper.SafeDispose(InstanceBuffer);
+        base.ReleaseResources();
+    }
+
+    public void Draw(Scene2 scene, InstanceData[] instances)
+    {
+        DrawCount(scene, instances, instances.Length);
+    }
+
+    public void DrawCount(Scene2 scene, InstanceData[] instances, int count)
+    {
+        DrawBatches(scene, instances, count, false);
+    }
+
+    public void DrawDiscard(Scene2 scene, InstanceData[] instances, int count)
+    {
+        DrawBatches(scene, instances, count, true);
+    }
+
+    /// <summary>
+    /// Uploads at most BatchSize instances per buffer fill; count must not exceed instances.Length.
+    /// Each fill uses Discard so the previous batch's data can still be in use by the GPU. A count
+    /// of zero or less draws nothing.
+    /// </summary>
+    private void DrawBatches(Scene2 scene, InstanceData[] instances, int count, bool discard)
+    {
+        if (count > 0)
+        {
+            // Example: 20000 instances gives two full batches of 8192 and a remainder of 3616
+            // taken from offset 16384.
+            int fullBatches = count / BatchSize;
+            for (int i = 0; i < fullBatches; i++)
+            {
+                InstanceBuffer.SetData(instances, i * BatchSize, BatchSize, 0, SetDataOptions.Discard);
+                __n035d6bb0de6399d39bcfb829(scene, InstanceBuffer, BatchSize, discard);
+            }
+
+            int remainder = count % BatchSize;
+            if (remainder > 0)
+            {
+                InstanceBuffer.SetData(instances, count - remainder, remainder, 0, SetDataOptions.Discard);
+                __n035d6bb0de6399d39bcfb829(scene, InstanceBuffer, remainder, discard);
+            }
+        }
+    }
+}

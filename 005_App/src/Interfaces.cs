@@ -1,0 +1,584 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+internal interface ICipher
+{
+    int GetBlockSize();
+    int GetKeySize();
+    /// <summary>
+    /// The caller supplies the random generator, so one instance can serve many calls.
+    /// </summary>
+    int Encrypt(byte[] input, int inputOffset, int count, byte[] output, int outputOffset, System.Security.Cryptography.RandomNumberGenerator random);
+}
+
+internal interface IByteSource
+{
+    int GetCount();
+    byte[] GetBytes();
+    long GetLength();
+}
+
+/// <summary>
+/// Clone returns another IByteStream, which is itself disposable, so every clone needs its own
+/// Dispose.
+/// </summary>
+internal interface IByteStream : IDisposable
+{
+    int GetPosition();
+    void ReadByteAt(int index, out byte value);
+    /// <summary>
+    /// value is passed by ref, so the implementation can replace it and the caller sees the new
+    /// byte after the call.
+    /// </summary>
+    void UpdateByteAt(int index, ref byte value);
+    void Flush();
+    IByteStream Clone();
+}
+
+internal interface INamedItem
+{
+    string Name { get; }
+    bool IsEnabled();
+    bool IsReadOnly();
+    string GetDescription();
+    void Bind(MotionCaptureSession session);
+}
+
+public interface IHasBackground
+{
+    BytePairKey Background { get; }
+}
+
+internal interface IBufferWriter
+{
+    int GetPosition();
+    int GetLength();
+    void Flush();
+    void Write(byte[] buffer, int offset, int count);
+    void SetSink(DataBlock<FloatQuad> sink);
+}
+
+public interface IDataMapper
+{
+    SoundPlayer Map(IFrameSequence sequence);
+}
+
+internal interface ISource
+{
+    string Name { get; }
+    int GetIndex();
+    bool HasValue();
+    AssetDescriptor GetResult();
+    AssetCategory GetInfo();
+    string GetDisplayName();
+}
+
+internal interface IValueFormatter
+{
+    string Name { get; }
+    string Format(object value);
+    bool TryParse(string text, out object value);
+    object Convert(MotionCaptureSession session);
+    void ApplyValue(MotionCaptureSession session, object value);
+    bool Accepts(INamedItem item);
+}
+
+public interface IOrientation
+{
+    /// <summary>
+    /// The out parameter writes the angles straight into the caller's variable instead of returning
+    /// a copy.
+    /// </summary>
+    void GetAngles(out evveTix.EulerAngles.Angles angles);
+    float RX { get; set; }
+    float RY { get; set; }
+    float RZ { get; set; }
+    float RXDegrees { get; set; }
+    float RYDegrees { get; set; }
+    float RZDegrees { get; set; }
+    void Alternate();
+    void CorrectToTheNearest(float rx, float ry, float rz);
+    void CorrectToTheNearest(IOrientation other);
+    SharpDX.Quaternion ToQuaternion();
+    /// <summary>
+    /// Out form of ToQuaternion: it writes into caller storage instead of returning the quaternion.
+    /// </summary>
+    void ToQuaternion(out SharpDX.Quaternion quaternion);
+}
+
+public interface AnimationLayer
+{
+    int ValueCount();
+    int SampleCount();
+    void Render();
+}
+
+public interface IShortReader : IPayloadSource, IMetadataSource
+{
+    short ReadShort();
+}
+
+public interface IPlaybackController
+{
+    void LoadFrames(PoseStore[] frames, double[] times);
+    void LoadSnapshot(SessionSnapshot snapshot);
+    void SetScene(CharacterViewport scene);
+    void SetFrame(int frame);
+}
+
+public interface IRenderTarget : IIndexSource
+{
+    int GetCount();
+    void Begin();
+    void SetVisible(bool visible);
+    void Flush();
+    SharpDX.Toolkit.Graphics.Buffer GetBuffer();
+    void Release();
+    SharpDX.Toolkit.Graphics.Texture2DBase GetTexture();
+}
+
+public interface IImageSource
+{
+    cytaRia.Imaging.BitmapFormat GetFormat();
+    void SetBuffer(IFrameBuffer buffer);
+    IImageFrame GetInfo();
+    IFrameBuffer GetFrame();
+}
+
+public interface IVideoSource : Codec
+{
+    cytaRia.Imaging.BitmapFormat GetFormat();
+    bool IsReady();
+    BytePairKey Background { get; }
+    int GetWidth();
+    int GetHeight();
+    int GetFrameCount();
+    IVideoConfig GetFrameHeader();
+    IStatisticsProvider GetDetails();
+}
+
+public interface IPoseTarget
+{
+    void ApplyPose(Bone bone);
+    void SetRotation(int index, System.Numerics.Quaternion rotation);
+    void SetPosition(System.Numerics.Vector3 position);
+    bool IsValid();
+}
+
+internal interface ISceneView
+{
+    CharacterViewport Scene { get; }
+    void End();
+    void Close();
+    void Resize(int width, int height);
+    bool IsActive();
+    void SetVisible(bool visible);
+    void Attach(CursorKind cursor);
+    bool HitTest(SharpDX.Vector2 point);
+}
+
+public interface IMotionSource
+{
+    evveTix.CharacterAnimation.Character3D GetCharacter();
+    IReadOnlyList<PoseStore> GetFrames();
+    int BeginFrame { get; }
+    int EndFrame { get; }
+    double GetFrameRate();
+    evveTix.MotionCapture.JitterRemovalOptions GetJitterOptions();
+    void Trim(SplineBase spline, int begin, int end);
+    void Splice(int position, SplineBase spline, int begin, int end);
+    bool IsRangeValid(int begin, int end);
+}
+
+public interface IMarkerSet
+{
+    ModifierBase GetFirst();
+    GenerationCounter GetSecond();
+    void Reset();
+    void Assign(ModifierBase modifier, GenerationCounter counter);
+    bool IsReady();
+    void Clear();
+    void Refresh();
+}
+
+/// <summary>
+/// The struct constraint on T matches SharpDX's Buffer&lt;T&gt;, which only accepts value types.
+/// </summary>
+public interface IBuffered<T> : IFloatBufferProvider, AnimationLayer where T : struct
+{
+    SharpDX.Toolkit.Graphics.Buffer<T> GetBuffer();
+    T[] GetData2(int index);
+}
+
+public interface IAudioStream : IDisposable
+{
+    double GetVolume();
+    void SetVolume(double volume);
+    void Write(byte[] buffer, int offset, int count);
+    void Flush();
+    int GetChannels();
+    double GetRate();
+    int GetBitDepth();
+    double GetPan();
+    double GetGain();
+    int GetSampleCount();
+    long GetPosition();
+    double GetDuration();
+    long GetLength();
+    double GetTime();
+}
+
+public interface ISkeletonRenderer : IDisposable
+{
+    void SetBoneVisible(int bone, bool visible);
+    void Render(Dictionary<int, SharpDX.Vector4[]> positions, Dictionary<int, SharpDX.Vector4[]> colors, Dictionary<int, ImageSampling.ResampleGrid> grids, int frame);
+    void SetWireframe(bool wireframe);
+}
+
+public interface IImageFrame : IFrameBuffer
+{
+    cytaRia.Imaging.BitmapInfo GetInfo();
+}
+
+public interface IArrayBuffer<T> : IDoubleArrayProvider, AnimationLayer
+{
+    T[] GetAll();
+    T[] GetRange(int index);
+}
+
+internal interface IDepthMapper : IDisposable
+{
+    /// <summary>
+    /// IsSupported takes the same approximation that MapColor takes, so support can be checked per
+    /// approximation before mapping.
+    /// </summary>
+    bool IsSupported(velveMex.IDepthToColorApproximation approximation);
+    SharpDX.Toolkit.Graphics.Texture2DBase MapColor(velveMex.IDepthToColorApproximation approximation, SharpDX.Toolkit.Graphics.Texture2DBase depth, SharpDX.Toolkit.Graphics.Texture2DBase color);
+}
+
+internal interface IStateReport
+{
+    bool IsReady();
+    bool IsBusy();
+    int GetProgress();
+    string GetStatusText();
+}
+
+internal interface ITitledSource : ISource
+{
+    bool TryGetTitle(out string title);
+}
+
+internal interface IProcessor
+{
+    ApiResponse Process(CommandRequest request);
+}
+
+internal interface IIndexedSource : IVideoConfig
+{
+    int? GetIndex();
+}
+
+/// <summary>
+/// BinaryReader sees no field markers, so Read must consume exactly what Write emits, in the same
+/// types and order. One mismatch shifts every later field.
+/// </summary>
+internal interface ISerializable2
+{
+    void Read(BinaryReader reader);
+    void Write(BinaryWriter writer);
+}
+
+public interface IMetadataSource
+{
+    string GetName();
+    string GetDescription();
+    IEnumerable<KeyValuePair<string, string>> GetEntries();
+}
+
+internal interface IPoseInterpolator
+{
+    evveTix.CharacterAnimation.Pose3D Interpolate(IReadOnlyList<evveTix.CharacterAnimation.Pose3D> poses, double position, TimeSpan time);
+}
+
+internal interface ISlot
+{
+    bool IsEmpty();
+    object PeekValue();
+    void Clear();
+}
+
+public interface IPayloadSource
+{
+    byte[] GetPayload();
+}
+
+internal interface IResettable
+{
+    void Reset();
+}
+
+internal interface IChangeNotifier
+{
+    /// <summary>
+    /// Removal goes by delegate equality. Pass Unsubscribe the same method and target that
+    /// Subscribe got, or the handler stays attached.
+    /// </summary>
+    void SubscribeChanged(EventHandler<TargetEventArgs> handler);
+    void UnsubscribeChanged(EventHandler<TargetEventArgs> handler);
+}
+
+internal interface IActorCatalog
+{
+    IReadOnlyList<iPiSkeletonModels.ActorHeightData> GetActorHeights();
+    IReadOnlyList<iPiSkeletonModels.TakeData> GetTakes();
+}
+
+internal interface ISessionHost : ISessionSource
+{
+    ItemStatistics GetSession();
+}
+
+internal interface IObservableItem
+{
+    string GetLabel2();
+    bool IsActive();
+    /// <summary>
+    /// The same pairing holds for both events. A handler that is added but never removed keeps its
+    /// target reachable for as long as the item is.
+    /// </summary>
+    void AddStateChanged(EventHandler handler);
+    void RemoveStateChanged(EventHandler handler);
+    void Start();
+    IObservableItem Duplicate();
+    bool IsRunning();
+    void AddFinished(EventHandler handler);
+    void RemoveFinished(EventHandler handler);
+    void Stop();
+}
+
+internal interface IFormattedSource : IVideoConfig
+{
+    cytaRia.Imaging.BitmapFormat GetFormat();
+}
+
+internal interface IDepthCalibrationSource : IVideoConfig
+{
+    velveMex.IDepthToColorApproximation GetDepthToColor();
+    velveMex.IDepthToCameraSpaceTable GetCameraSpaceTable();
+}
+
+public interface IResultInfo
+{
+    bool IsValid { get; }
+    int GetCount();
+    byte[] GetData();
+    /// <summary>
+    /// Errors come back as an IOException value that the caller has to inspect.
+    /// </summary>
+    IOException GetError();
+    void GetIndexRange(int begin, int end, out int first, out int last);
+    /// <summary>
+    /// Nullable, so "no delay" can be told apart from TimeSpan.Zero.
+    /// </summary>
+    TimeSpan? GetDelay(int first, int second);
+}
+
+/// <summary>
+/// ServiceEndPoint carries its own address and port, which need not match IPAddress.
+/// </summary>
+internal interface INetworkInfo
+{
+    Guid AdvertisingId { get; }
+    string HostName { get; }
+    System.Net.IPAddress IPAddress { get; }
+    System.Net.IPEndPoint ServiceEndPoint { get; }
+}
+
+public interface IPacketWriter
+{
+    void Write(byte[] data, bool flush);
+}
+
+/// <summary>
+/// new hides ISlot.PeekValue, so implementers must also supply the object-returning version. A
+/// value-type T is boxed when read through ISlot.
+/// </summary>
+internal interface IValueSlot<T> : ISlot, IResettable
+{
+    new T PeekValue();
+}
+
+internal interface IItemSource
+{
+    IRootContent GetItemInfo();
+    string GetItemName();
+    void Start();
+    IItemSource Duplicate();
+    bool IsRunning();
+    void AddFinished(EventHandler handler);
+    void RemoveFinished(EventHandler handler);
+}
+
+internal interface IBoneSource : IVideoConfig
+{
+    BayerPattern GetBones();
+}
+
+public interface IMenuProvider
+{
+    IEnumerable<System.Windows.Controls.MenuItem> GetMenuItems();
+}
+
+internal interface IColorFormatSource : IVideoConfig
+{
+    PixelFormat3 GetColorFormat();
+}
+
+public interface IDepthSensorInfo
+{
+    velveMex.SpecDepthSensorModel GetModel();
+    int GetDepthWidth();
+    int GetDepthHeight();
+    SharpDX.Vector2 GetFocalLength();
+    int GetColorWidth();
+    int GetColorHeight();
+    SharpDX.Vector2 GetPrincipalPoint();
+    velveMex.IDepthToCameraSpaceTable GetCameraSpaceTable();
+    IPointTracker GetColorCoordinates(SharpDX.Toolkit.Graphics.Texture2DBase depth);
+    IScreenProjection GetCalibrationInfo();
+}
+
+internal interface IScheduler
+{
+    void ScheduleNow(Action action);
+    IEventSubscriber ScheduleAfter(TimeSpan delay);
+}
+
+internal interface IBoneAssigner
+{
+    void Assign(ExpansionLevels levels, int index);
+}
+
+public interface ISkeletonPackage : IPayloadSource
+{
+    BackgroundLayer2 GetHeader();
+    IReadOnlyList<IShortReader> GetStreams();
+}
+
+public interface IBackgroundUpdater
+{
+    BytePairKey Background { get; }
+    void UpdateBackground(byte[] first, byte[] second);
+}
+
+/// <summary>
+/// Primary and secondary video each have their own size, textures, background textures and headers.
+/// Code handling one stream must not read the other's dimensions.
+/// </summary>
+public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotifyPropertyChanged, IDisposable
+{
+    string Path { get; }
+    evveTix.Video.VideoLayout VideoLayout { get; }
+    int PrimaryVideoWidth { get; }
+    int PrimaryVideoHeight { get; }
+    SharpDX.Toolkit.Graphics.Texture2DBase[] PrimaryVideoTextures { get; }
+    TextureBuffer[] PrimaryBackgroundTextures { get; }
+    TextureBuffer[] PrimaryCalibrationBackgroundTextures { get; }
+    IVideoConfig[] PrimaryVideoHeaders { get; }
+    int SecondaryVideoWidth { get; }
+    int SecondaryVideoHeight { get; }
+    SharpDX.Toolkit.Graphics.Texture2DBase[] SecondaryVideoTextures { get; }
+    TextureBuffer[] SecondaryBackgroundTextures { get; }
+    TextureBuffer[] SecondaryCalibrationBackgroundTextures { get; }
+    IVideoConfig[] SecondaryVideoHeaders { get; }
+    velveMex.IDepthToColorApproximation[] DepthToColorApproximations { get; }
+    bool HasDepthToColorMapping { get; }
+    velveMex.IDepthToCameraSpaceTable[] DepthToCameraSpaceTables { get; }
+    IDepthSensorInfo[] DepthCameraCalibrations { get; }
+    IFrameBuffer GetVideoFrame(int index);
+    string[] CameraModelNames { get; }
+    SharpDX.Quaternion[] GyroOrientations { get; }
+    iPiSkeletonModels.Kinect2.K2SkeletonFrame[] Skeletons { get; }
+    bool IsSoundAvailable { get; }
+    double SoundVolume { get; set; }
+    bool MuteSound { get; set; }
+    ActorHeightSelector ActorAndTakeData { get; }
+    void SelectVideo(int index);
+    void Reset();
+}
+
+public interface IFrameBuffer
+{
+    byte[] GetData();
+    void Reset();
+    void Subscribe(Action<byte[]> handler);
+}
+
+internal interface ISessionSource
+{
+    BackgroundLayer2 GetHeader();
+    VersionedRecord GetStreamInfo();
+    ByteBlob GetFooter();
+    int Decode(byte[] input, int count, byte[] output);
+    bool IsValid();
+}
+
+public interface IArrayFactory<T>
+{
+    T[] CreateArray(int rows, int columns);
+}
+
+public interface IFormatConverter
+{
+    IBitmapConverter GetConverter(cytaRia.Imaging.BitmapFormat format);
+}
+
+public interface ISceneController
+{
+    CharacterViewport Scene { get; }
+    void Begin();
+    void End();
+    AnimationMode GetSelection();
+    void SetSelection(AnimationMode mode);
+    void AddSelectionChanged(EventHandler handler);
+    void RemoveSelectionChanged(EventHandler handler);
+    Action<int, int> GetResizeCallback();
+    void SetResizeCallback(Action<int, int> callback);
+    void Refresh();
+    void SetTransform(SharpDX.Matrix transform);
+    object GetUserData();
+    void SetUserData(object data);
+    object GetTag();
+}
+
+internal interface IBlockTransform
+{
+    int Encode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
+    int Decode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
+}
+
+internal interface IDataProbe : ISource
+{
+    /// <summary>
+    /// These methods follow the Try pattern: read the out value only when the call returns true.
+    /// </summary>
+    bool TryFindEntry(ExportOptions options, out SemanticVersion version);
+    bool TryVerify(ExportOptions options, out bool result);
+    bool TryAccept(PlaybackTiming timing);
+    bool TryGetState(out bool state);
+    bool HasIndex(int? index);
+    bool IsOpen();
+    int GetCount();
+    byte[] GetPayload();
+}
+
+public interface IHostedView
+{
+    System.Windows.UIElement GetElement();
+    void SetElement(System.Windows.UIElement element);
+    void Attach(Skeleton skeleton);
+    string GetTitle();
+    bool HasTitle(string title);
+}

@@ -1,0 +1,140 @@
+using Newtonsoft.Json;
+using System;
+
+internal sealed partial class LiveSessionController : CommandHandlerBase {
+    private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(5d);
+
+    /// <summary>
+    /// Command names are matched exactly and case-sensitively; any name not listed here falls
+    /// through to the base handler.
+    /// </summary>
+    public override ApiResponse ExecuteCommand(CommandRequest command) {
+        string name = command.GetName();
+        if (name == "connect-source") {
+            return Schedule(() => ConnectStudioSource());
+        } else if (name == "disconnect-sources") {
+            return Schedule(() => DisconnectStudioSources());
+        } else if (name == "connect-sources") {
+            // Blocks the calling thread until the scheduled async work completes; if that work
+            // needs this same thread to finish, the call never returns.
+            return ScheduleAsync(() => ConnectStudioSources(command)).Result;
+        } else if (name == "start-live-session") {
+            return ScheduleAsync(() => DiscoverSources(command)).Result;
+        } else if (name == "stop-live-session") {
+            return Schedule(() => StopLiveSource());
+        } else if (name == "start-recording") {
+            return Schedule(() => StartRecording(command));
+        } else if (name == "stop-recording") {
+            return Schedule(() => StopRecording());
+        }
+        return base.ExecuteCommand(command);
+    }
+
+    private ApiResponse ConnectStudioSource() {
+        // Connecting is refused while the project is already a live session, so a second connect
+        // reports an error instead of reconnecting.
+        if (GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+            return ApiResponse.CreateError(ResourceStrings4.GetString(-194594660), Array.Empty<object>());
+        }
+        GetStudio().ConnectSources(true);
+        return ApiResponse.OkResponse;
+    }
+
+    private ApiResponse DisconnectStudioSources() {
+        // Disconnecting when not in a live session is reported as success with a message, so
+        // repeated disconnect calls are harmless.
+        if (!GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+            return ApiResponse.CreateSuccess(ResourceStrings4.GetString(-194594629));
+        }
+        GetStudio().DisconnectSources(true);
+        return ApiResponse.OkResponse;
+    }
+
+    private ApiResponse StopLiveSource() {
+        // Throws if the project is not a live session; only after that does an idle live status
+        // count as a successful no-op.
+        RequireLiveSession();
+
+        if (!GetStudio().LiveStatus.InProgress) {
+            return ApiResponse.CreateSuccess("live session is not started");
+        }
+
+        GetStudio().LiveStatus.Disconnect();
+        return ApiResponse.OkResponse;
+    }
+
+    private ApiResponse StopRecording() {
+        RequireLiveSession();
+        // Unlike stopping the session, stopping a recording that is not running throws instead of
+        // reporting success.
+        if (!GetStudio().LiveStatus.IsRecording) {
+            throw new ApplicationException("Not recording");
+        }
+        GetStudio().LiveStatus.StopRecording(true);
+        // The recording may stop without producing a result, in which case the response carries a
+        // null payload instead of a result object.
+        if (GetStudio().LiveStatus.LastRecordingResult == null) {
+            return ApiResponse.CreateSuccess(null);
+        }
+        return ApiResponse.CreateSuccess(StopRecordingResult.FromRecordingResult(GetStudio().LiveStatus.LastRecordingResult));
+    }
+
+    /// <summary>
+    /// Throws ApplicationException rather than returning an error response, so the scheduler
+    /// decides how the failure reaches the caller.
+    /// </summary>
+    private void RequireLiveSession() {
+        if (!GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+            throw new ApplicationException("Not a live session");
+        }
+    }
+
+    private class ConnectToSourcesArgs {
+        [JsonProperty("hostNames")]
+        public string[] HostNames { get; set; }
+
+        /// <summary>
+        /// Nullable so that an omitted timeout can be told apart from zero.
+        /// </summary>
+        [JsonProperty("timeout")]
+        public TimeSpan? Timeout { get; set; }
+    }
+
+    private class DiscoverSourcesArgs {
+        [JsonProperty("timeout")]
+        public TimeSpan? Timeout { get; set; }
+    }
+
+    private class StartRecordingArgs {
+        [JsonProperty("projectPath")]
+        public string ProjectPath { get; set; }
+    }
+
+    private class StartRecordingResult {
+        [JsonProperty("projectPath")]
+        public string ProjectPath { get; set; }
+    }
+
+    private class StopRecordingResult {
+        [JsonProperty("projectPath")]
+        public string ProjectPath { get; set; }
+
+        [JsonProperty("frameCount")]
+        public int FrameCount { get; set; }
+
+        [JsonProperty("duration")]
+        public TimeSpan Duration { get; set; }
+
+        /// <summary>
+        /// Copies project path, frame count and duration from the recording; result must be
+        /// non-null.
+        /// </summary>
+        static public StopRecordingResult FromRecordingResult(RecordingInfo result) {
+            StopRecordingResult o = new StopRecordingResult();
+            o.ProjectPath = result.GetProjectPath();
+            o.FrameCount = result.GetFrameCount();
+            o.Duration = result.Duration;
+            return o;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Hides the camera manipulator and shows the movement direction control.
+/// </summary>
+internal sealed class ManipulatorPanelOverride : ManipulatorPanelBase
+{
+	public override System.Windows.Visibility CameraManipulatorVisibility => System.Windows.Visibility.Collapsed;
+
+	public override System.Windows.Visibility MovementDirectionVisibility => System.Windows.Visibility.Visible;
+}

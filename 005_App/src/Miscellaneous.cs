@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using SharpDX;
+
+// Native animation object owned through a reference-counted handle.
+internal sealed class NativeHandle : IDisposable, ISelfCopyable<NativeHandle>, IEquatable<NativeHandle>
+{
+    private readonly RefCountedHandle<SafeDeviceHandle> handle;
+
+    private NativeHandle(SafeDeviceHandle nativeHandle)
+    {
+        this.handle = nativeHandle;
+    }
+
+    public NativeHandle(int frameCount)
+    {
+        // The frame count becomes an unsigned native size, so zero and negatives are refused
+        // before the cast.
+        if (frameCount <= 0)
+        {
+            throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(-194571948), ResourceStrings4.GetString(-194571921));
+        }
+        SafeDeviceHandle created;
+        ErrorChecker.Verify(FbxNative.StbtFbxAnimationCreate(new UIntPtr((uint)frameCount), out created), ResourceStrings4.GetString(-194571901));
+        this.handle = created;
+    }
+
+    internal static NativeHandle Wrap(SafeDeviceHandle nativeHandle)
+    {
+        return new NativeHandle(nativeHandle);
+    }
+
+    public void Dispose()
+    {
+        this.handle.Dispose();
+    }
+
+    public NativeHandle CloneSelf()
+    {
+        // The clone gets its own reference-counted wrapper, so disposing the copy leaves this
+        // handle usable.
+        return new NativeHandle(this.handle.Acquire().CloneSelf());
+    }
+
+    internal SafeDeviceHandle GetNativeObject()
+    {
+        return this.handle.Acquire();
+    }
+
+    public int GetLength()
+    {
+        UIntPtr length;
+        ErrorChecker.Verify(FbxNative.StbtFbxAnimationGetFrameCount(GetNativeObject(), out length), ResourceStrings4.GetString(-194571863));
+        // Narrows the native count to int; a count above int.MaxValue would come out negative.
+        return (int)length.ToUInt32();
+    }
+
+    public string Name
+    {
+        get
+        {
+            return NativeStringReader.ReadNativeString<SafeDeviceHandle>(GetNativeObject(), new NativeStringReader.NativeStringQuery<SafeDeviceHandle>(FbxNative.StbtFbxAnimationGetName), ResourceStrings4.GetString(-194571850));
+        }
+        set
+        {
+            if (value == null)
+            {
+                throw new ArgumentNullException(ResourceStrings4.GetString(-194571811));
+            }
+            ErrorChecker.Verify(FbxNative.StbtFbxAnimationSetName(GetNativeObject(), value), ResourceStrings4.GetString(-194571800));
+        }
+    }
+
+    public NativeItemList OpenView()
+    {
+        return new NativeItemList(this);
+    }
+
+    public bool Equals(NativeHandle other)
+    {
+        if ((object)other == null)
+        {
+            return false;
+        }
+        return other.handle.Equals(this.handle);
+    }
+
+    public override bool Equals(object obj)
+    {
+        NativeHandle other = obj as NativeHandle;
+        if ((object)other == null)
+        {
+            return false;
+        }
+        return Equals(other);
+    }
+
+    public override int GetHashCode()
+    {
+        return this.handle.GetHashCode();
+    }
+
+    public static bool operator ==(NativeHandle left, NativeHandle right)
+    {
+        if ((object)left == null && (object)right == null)
+        {
+            return true;
+        }
+        // Left is null and right is not, so they differ; the non-null case uses the handle
+        // comparison.
+        if ((object)left == null)
+        {
+            return false;
+        }
+        return left.Equals(right);
+    }
+
+    public static bool operator !=(NativeHandle left, NativeHandle right)
+    {
+        return !(left == right);
+    }
+
+    public override string ToString()
+    {
+        return this.handle.ToString();
+    }
+}
+
+// Copyable, serializable block of bytes.
+internal sealed class ByteBlob : ISerializable2, IPayloadSource
+{
+    private byte[] data;
+
+    public ByteBlob(IPayloadSource source)
+    {
+        // A source with a null payload leaves data null; otherwise the bytes are copied, so later
+        // edits to the source do not reach this blob.
+        if (source.GetPayload() != null)
+        {
+            SetData(new byte[source.GetPayload().Length]);
+            source.GetPayload().CopyTo(GetPayload(), 0);
+        }
+    }
+
+    public byte[] GetPayload()
+    {
+        return this.data;
+    }
+
+    public void SetData(byte[] value)
+    {
+        this.data = value;
+    }
+
+    void ISerializable2.Write(BinaryWriter writer)
+    {
+        // The read side expects these same two markers around the array and checks them, so both
+        // methods must change together.
+        writer.Write((ushort)26940);
+        BinaryExtensions.WriteByteArray(writer, GetPayload());
+        writer.Write((ushort)15977);
+    }
+
+    void ISerializable2.Read(BinaryReader reader)
+    {
+        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)26940);
+        SetData(BinaryExtensions.ReadByteArray(reader));
+        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)15977);
+    }
+
+    public override bool Equals(object obj)
+    {
+        ByteBlob other = obj as ByteBlob;
+        if (other == null)
+        {
+            return false;
+        }
+        // Equality covers content, not identity, so two blobs holding equal bytes compare equal.
+        return BinaryExtensions.ByteArrayEquals(GetPayload(), other.GetPayload());
+    }
+
+    public override int GetHashCode()
+    {
+        return BinaryExtensions.ByteArrayHash(GetPayload());
+    }
+}
+
+// Handle that disposes its value once and reports it.
+internal sealed class RefCountedHandle<T> : IDisposable, IEquatable<RefCountedHandle<T>> where T : NativeHandle2
+{
+    private volatile int disposeCount;
+    private readonly T value;
+
+    public RefCountedHandle(T value)
+    {
+        if (value == null)
+        {
+            throw new ArgumentNullException(ResourceStrings4.GetString(-194566003));
+        }
+        // Rejects handles that are already invalid or closed, so Value is always live until this
+        // wrapper is disposed.
+        if (value.IsInvalid || value.IsClosed)
+        {
+            throw new ArgumentException(ResourceStrings4.GetString(-194565992), ResourceStrings4.GetString(-194565981));
+        }
+        this.value = value;
+    }
+
+    public T Value
+    {
+        get
+        {
+            return this.value;
+        }
+    }
+
+    public event EventHandler Disposed;
+
+    public T Acquire()
+    {
+        // Fails after disposal so no caller gets a native object that has already been released.
+        ThrowIfDisposed();
+        return Value;
+    }
+
+    public void Dispose()
+    {
+        // Only the first Dispose call increments the count to 1, so the value is released and
+        // Disposed is raised once even under concurrent calls.
+        if (Interlocked.Increment(ref this.disposeCount) != 1)
+        {
+            return;
+        }
+        Value.Dispose();
+        EventHandler handler = Disposed;
+        if (handler != null)
+        {
+            handler(this, EventArgs.Empty);
+        }
+    }
+
+    public bool IsReferenced()
+    {
+        // Returns true once Dispose has run, since the count only ever grows from zero.
+        return this.disposeCount > 0;
+    }
+
+    public void ThrowIfDisposed()
+    {
+        if (this.disposeCount > 0)
+        {
+            throw new ObjectDisposedException(Value.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Lets a raw native handle be assigned straight to the field, as the NativeHandle constructors
+    /// do.
+    /// </summary>
+    public static implicit operator RefCountedHandle<T>(T value)
+    {
+        return new RefCountedHandle<T>(value);
+    }
+
+    public override string ToString()
+    {
+        return Value.ToString();
+    }
+
+    public override int GetHashCode()
+    {
+        return Value.GetHashCode();
+    }
+
+    public bool Equals(RefCountedHandle<T> other)
+    {
+        if ((object)other == null)
+        {
+            return false;
+        }
+        // Equality and hashing go by the wrapped native value, not by this wrapper instance.
+        return other.Value.Equals(Value);
+    }
+
+    public override bool Equals(object obj)
+    {
+        if (!(obj is RefCountedHandle<T>))
+        {
+            return false;
+        }
+        return Equals((RefCountedHandle<T>)obj);
+    }
+
+    public static bool operator ==(RefCountedHandle<T> left, RefCountedHandle<T> right)
+    {
+        if ((object)left == null && (object)right == null)
+        {
+            return true;
+        }
+        if ((object)left == null)
+        {
+            return false;
+        }
+        return left.Equals(right);
+    }
+
+    public static bool operator !=(RefCountedHandle<T> left, RefCountedHandle<T> right)
+    {
+        return !(left == right);
+    }
+}
+
+// Writes rendered frame data to a single file or to numbered files.
+public abstract class DataFileWriter : ISkeletonRenderer, IDisposable
+{
+    protected string directory;
+    protected string filePath;
+    protected bool isNumbered;
+    protected int blockCount;
+    protected string fileNameFormat;
+
+    protected abstract void WriteBody(BinaryWriter writer, Dictionary<int, Vector4[]> points, Dictionary<int, Vector4[]> extraPoints, Dictionary<int, ImageSampling.ResampleGrid> grids);
+
+    public DataFileWriter(string directory, string fileName, cytaRia.FileType fileType, bool isNumbered, int blockCount)
+    {
+        this.directory = directory;
+        this.filePath = Path.Combine(directory, fileName);
+        this.isNumbered = isNumbered;
+        this.blockCount = blockCount;
+        if (this.isNumbered)
+        {
+            // The file name pattern includes the digit count of blockCount, so frame numbers can
+            // be padded to the width of the largest block number.
+            this.fileNameFormat = Path.GetFileNameWithoutExtension(this.filePath) + ResourceStrings4.GetString(-194548367) + blockCount.ToString().Length.ToString() + ResourceStrings4.GetString(-194571940) + fileType.Extension;
+        }
+    }
+
+    public virtual void SetBoneVisible(int index, bool visible)
+    {
+    }
+
+    public virtual void SetWireframe(bool wireframe = false)
+    {
+    }
+
+    public void Render(Dictionary<int, Vector4[]> points, Dictionary<int, Vector4[]> extraPoints, Dictionary<int, ImageSampling.ResampleGrid> grids, int frame)
+    {
+        int count = ImageSampling.CountValidVectors(points);
+        string path;
+        if (this.isNumbered)
+        {
+            // The directory is checked on every numbered frame, so it may be removed between
+            // frames and is recreated.
+            if (!Directory.Exists(this.directory))
+            {
+                Directory.CreateDirectory(this.directory);
+            }
+            path = Path.Combine(this.directory, string.Format(this.fileNameFormat, frame));
+        }
+        else
+        {
+            path = this.filePath;
+        }
+        // FileMode.Create truncates any existing file, so in single-file mode each frame
+        // overwrites the one before.
+        using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None, 1048576))
+        using (BinaryWriter writer = new BinaryWriter(stream))
+        {
+            // The header comes before the body and is told whether extra points follow, so a
+            // reader can learn the layout before the data.
+            WriteHeader(writer, count, extraPoints != null);
+            WriteBody(writer, points, extraPoints, grids);
+        }
+    }
+
+    protected virtual void WriteHeader(BinaryWriter writer, int count, bool hasExtraPoints)
+    {
+    }
+
+    public void Dispose()
+    {
+    }
+}

@@ -1,0 +1,77 @@
+#pragma warning disable
+#region Using directives
+
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+#endregion
+
+
+namespace MotionCapture.Ui
+{
+    /// <summary>
+    /// A MenuItem that shows a color swatch together with a text.
+    /// </summary>
+    public sealed class ColorMenuItem : System.Windows.Controls.MenuItem
+    {
+        /// <summary>
+        /// Color property.
+        /// </summary>
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(StringResolver.gzi(-2063333340), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
+        /// <summary>
+        /// Color property.
+        /// </summary>
+        public System.Windows.Media.Color Color
+        {
+            get { return (System.Windows.Media.Color)GetValue(ColorProperty); }
+            // Values set through bindings, styles or XAML do not pass through this setter, so
+            // UpdateContent runs only when code assigns the property directly.
+            set { SetValue(ColorProperty, value); UpdateContent(); }
+        }
+
+        /// <summary>
+        /// Text property.
+        /// </summary>
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(StringResolver.gzi(-2063294819), typeof(string), typeof(ColorMenuItem));
+        /// <summary>
+        /// Text property.
+        /// </summary>
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); UpdateContent(); }
+        }
+ 
+        /// <summary>
+        /// Rectangle for displaying the color.
+        /// </summary>
+        private readonly System.Windows.Shapes.Rectangle colorRectangle;
+        /// <summary>
+        /// Label for displaying the text.
+        /// </summary>
+        private readonly System.Windows.Controls.AccessText textLabel;
+
+        /// <summary>
+        /// Sets the color and the text.
+        /// </summary>
+        private void UpdateContent()
+        {
+            // A new brush is created on every call rather than changing the existing fill.
+            colorRectangle.Fill = new SolidColorBrush(Color);
+            // AccessText treats an underscore in the text as an access-key marker, and a null Text
+            // leaves the label empty.
+            textLabel.Text = Text;
+        }
+
+        /// <summary>
+        /// Re-syncs the swatch and label on load, picking up values that were set without going
+        /// through the property setters.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            UpdateContent();
+        }
+    }
+}

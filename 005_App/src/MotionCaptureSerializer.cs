@@ -1,0 +1,758 @@
+using evveTix.CharacterAnimation;
+using evveTix.MotionCapture;
+using evveTix.MotionCapture.Calibration;
+using evveTix.MotionCapture.Persistence;
+using zalleLixSkeletonModels.Kinect2;
+using SharpDX;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+
+internal static partial class MotionCaptureSerializer
+{
+  private static BinaryFormatter binaryFormatter;
+
+  private static readonly object binaryFormatterLock = new object();
+
+  public static readonly Encoding Utf8NoBom = (Encoding) new UTF8Encoding(false);
+
+  private static readonly MotionCaptureSerializer.MocapTrackDescriptor[] mocapTrackMapping = new MotionCaptureSerializer.MocapTrackDescriptor[4]
+  {
+    new MotionCaptureSerializer.MocapTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.MocapTrackCode.Pose3D,
+      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose1)),
+      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose1 = MotionCaptureSerializer.readPose(p1)),
+      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose1 != (Pose3D) null)
+    },
+    new MotionCaptureSerializer.MocapTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.MocapTrackCode.CoarsePose3D,
+      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose2)),
+      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose2 = MotionCaptureSerializer.readPose(p1)),
+      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose2 != (Pose3D) null)
+    },
+    new MotionCaptureSerializer.MocapTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.MocapTrackCode.JitterRemovedPose3D,
+      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose3)),
+      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose3 = MotionCaptureSerializer.readPose(p1)),
+      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose3 != (Pose3D) null)
+    },
+    new MotionCaptureSerializer.MocapTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.MocapTrackCode.PredictedPose3D,
+      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => { }),
+      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => { }),
+      HasValueTest = (Func<PoseStore, bool>) (p => false)
+    }
+  };
+
+  private static readonly MotionCaptureSerializer.CalibrationTrackDescriptor[] calibrationTrackMapping = new MotionCaptureSerializer.CalibrationTrackDescriptor[10]
+  {
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPositions2D,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>)  ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+        {
+                BinaryIoExtensions.WriteColumnByRef<SharpDX.Vector2>(p1, p2.MarkerPositions2D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector2>(BinaryIoExtensions.WriteVector2Ref));
+                return;
+        }
+        else
+        {
+                BinaryIoExtensions.WriteArray2DByRef<SharpDX.Vector2>(p1, p2.MarkerPositions2D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector2>(BinaryIoExtensions.WriteVector2Ref));
+      }
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPositions2D,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPositions2D != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPosition3D,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                BinaryIoExtensions.WriteVector3Ref(p1, ref p2.MarkerPosition3D[0]);
+        else
+                BinaryIoExtensions.WriteArray<SharpDX.Vector3>(p1, p2.MarkerPosition3D, (Action<BinaryWriter, SharpDX.Vector3>) ((p1a, p2a) => BinaryIoExtensions.WriteVector3(p1, p2a)));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPosition3D,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPosition3D != null && ((IEnumerable<SharpDX.Vector3>) p.MarkerPosition3D).Any<SharpDX.Vector3>((Func<SharpDX.Vector3, bool>) (p1 => p1 != SharpDX.Vector3.Zero)))
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPosition3DValid,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                p1.Write(p2.MarkerPosition3DValid[0]);
+        else
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.MarkerPosition3DValid, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPosition3DValidTrack,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPosition3DValid != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.Inlier,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                p1.Write(p2.IsInlier[0]);
+        else
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsInlier, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadInlierTrack,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.IsInlier != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.IsGroundPlane,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                p1.Write(p2.IsGroundPlane[0]);
+        else
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsGroundPlane, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadGroundPlaneTrack,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.IsGroundPlane != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.Occlusion,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                BinaryIoExtensions.WriteColumn<bool>(p1, p2.Occlusion, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1a.Write(p2a)));
+                            else
+                BinaryIoExtensions.WriteArray2D<bool>(p1, p2.Occlusion, (Action<BinaryWriter, bool>) ((p1a, p2a) =>
+                {
+                  BinaryWriter binaryWriter = p1a;
+                  int num = p2a ? 1 : 0;
+                  binaryWriter.Write((byte) num);
+                }));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadOcclusion,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPositions2D != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectMarkerPositions3D,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      {
+        if (p3 == 1)
+                BinaryIoExtensions.WriteColumnByRef<SharpDX.Vector3>(p1, p2.CameraPositions3D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector3>(BinaryIoExtensions.WriteVector3Ref));
+        else
+                BinaryIoExtensions.WriteArray2DByRef<SharpDX.Vector3>(p1, p2.CameraPositions3D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector3>(BinaryIoExtensions.WriteVector3Ref));
+      }),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectMarkerPositions3D,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.CameraPositions3D != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletons,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteArray<K2SkeletonFrame>(p1, p2.KinectSkeletons, new Action<BinaryWriter, K2SkeletonFrame>(BinaryIoExtensions.WriteKinect2Frame))),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectSkeletons,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletons != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletonBodyIds,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteArray<int[]>(p1, p2.KinectSkeletonBodyIds, (Action<BinaryWriter, int[]>) ((p1a, p2a) => BinaryIoExtensions.WriteArray<int>(p1a, p2a, (Action<BinaryWriter, int>) ((p1b, p2b) => p1b.Write(p2b)))))),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectSkeletonBodyIds,
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletonBodyIds != null)
+    },
+    new MotionCaptureSerializer.CalibrationTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletonCalibrationResult,
+      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteCalibrationResult(p1, p2.KinectSkeletonCalibrationResult)),
+      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) ((p1, p2, p3) => p2.KinectSkeletonCalibrationResult = BinaryIoExtensions.ReadCalibrationResult(p1)),
+      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletonCalibrationResult != null)
+    }
+  };
+
+  private static readonly MotionCaptureSerializer.PropTrackDescriptor[] propFrameMapping = new MotionCaptureSerializer.PropTrackDescriptor[3]
+  {
+    new MotionCaptureSerializer.PropTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.PropTrackCode.Pose,
+      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.Pose = MotionCaptureSerializer.readPropPose(p1)),
+      HasValueTest = (Func<PropFrame, bool>) (p => p.Pose != null)
+    },
+    new MotionCaptureSerializer.PropTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.PropTrackCode.CoarsePose,
+      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.CoarsePose = MotionCaptureSerializer.readPropPose(p1)),
+      HasValueTest = (Func<PropFrame, bool>) (p => p.CoarsePose != null)
+    },
+    new MotionCaptureSerializer.PropTrackDescriptor()
+    {
+      TrackCode = MotionCaptureSerializer.PropTrackCode.JitterRemovedPose,
+      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.JitterRemovedPose = MotionCaptureSerializer.readPropPose(p1)),
+      HasValueTest = (Func<PropFrame, bool>) (p => p.JitterRemovedPose != null)
+    }
+  };
+
+  public static void WithFormatter(Action<BinaryFormatter> action)
+  {
+    if (action == null)
+      return;
+    lock (MotionCaptureSerializer.binaryFormatterLock)
+    {
+      if (MotionCaptureSerializer.binaryFormatter == null)
+        MotionCaptureSerializer.binaryFormatter = MotionCaptureSerializer.CreateFormatter();
+      action(MotionCaptureSerializer.binaryFormatter);
+    }
+  }
+
+  private static BinaryFormatter CreateFormatter()
+  {
+    MotionCaptureSerializer.TypeNameBinder binder = new MotionCaptureSerializer.TypeNameBinder();
+    binder.GetTypeRenames().Add(ResourceStrings4.GetString(-194615029), ResourceStrings4.GetString(-194615016));
+    binder.GetTypeRenames().Add(ResourceStrings4.GetString(-194614995), ResourceStrings4.GetString(-194614898));
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614884), typeof (Vector2).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614862), typeof (Vector3).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614808), typeof (Quaternion).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615295), typeof (Matrix).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615258), typeof (Color).FullName);
+    SurrogateSelector selector = new SurrogateSelector();
+    StreamingContext context = new StreamingContext(StreamingContextStates.All);
+    selector.AddSurrogate(typeof (Vector2), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector2Surrogate());
+    selector.AddSurrogate(typeof (Vector3), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector3Surrogate());
+    selector.AddSurrogate(typeof (Quaternion), context, (ISerializationSurrogate) new MotionCaptureSerializer.QuaternionSurrogate());
+    selector.AddSurrogate(typeof (Matrix), context, (ISerializationSurrogate) new MotionCaptureSerializer.MatrixSurrogate());
+    selector.AddSurrogate(typeof (Color), context, (ISerializationSurrogate) new MotionCaptureSerializer.ColorSurrogate());
+    selector.AddSurrogate(typeof (Int4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Int4Surrogate());
+    selector.AddSurrogate(typeof (Half), context, (ISerializationSurrogate) new MotionCaptureSerializer.HalfSurrogate());
+    selector.AddSurrogate(typeof (Half4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Half4Surrogate());
+    return new BinaryFormatter()
+    {
+      Binder = (SerializationBinder) binder,
+      SurrogateSelector = (ISurrogateSelector) selector
+    };
+  }
+
+  public static BinaryFormatter CreateFormatterWithAppearance()
+  {
+    SurrogateSelector selector = new SurrogateSelector();
+    StreamingContext context = new StreamingContext(StreamingContextStates.All);
+    selector.AddSurrogate(typeof (ActorAppearance), context, (ISerializationSurrogate) new MotionCaptureSerializer.ActorAppearanceSurrogate());
+    BinaryFormatter formatter = MotionCaptureSerializer.CreateFormatter();
+    if (formatter.SurrogateSelector != null)
+      selector.ChainSelector(formatter.SurrogateSelector);
+    formatter.SurrogateSelector = (ISurrogateSelector) selector;
+    if (formatter.Binder == null)
+      formatter.Binder = (SerializationBinder) new MotionCaptureSerializer.TypeNameBinder();
+    MotionCaptureSerializer.TypeNameBinder binder = formatter.Binder as MotionCaptureSerializer.TypeNameBinder;
+    if (binder != null)
+    {
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615213), typeof (ActorAppearance).FullName);
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615165), typeof (Gender).FullName);
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615110), typeof (ClothingModel).FullName);
+    }
+    return formatter;
+  }
+
+  internal static MotionCaptureSerializer.MocapTrackDescriptor FindMocapTrack(int code)
+  {
+    return ((IEnumerable<MotionCaptureSerializer.MocapTrackDescriptor>) MotionCaptureSerializer.mocapTrackMapping).FirstOrDefault<MotionCaptureSerializer.MocapTrackDescriptor>((Func<MotionCaptureSerializer.MocapTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+  }
+
+  internal static MotionCaptureSerializer.CalibrationTrackDescriptor FindCalibrationTrack(int code)
+  {
+    return ((IEnumerable<MotionCaptureSerializer.CalibrationTrackDescriptor>) MotionCaptureSerializer.calibrationTrackMapping).FirstOrDefault<MotionCaptureSerializer.CalibrationTrackDescriptor>((Func<MotionCaptureSerializer.CalibrationTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+  }
+
+  internal static MotionCaptureSerializer.PropTrackDescriptor FindPropTrack(int code)
+  {
+    return ((IEnumerable<MotionCaptureSerializer.PropTrackDescriptor>) MotionCaptureSerializer.propFrameMapping).FirstOrDefault<MotionCaptureSerializer.PropTrackDescriptor>((Func<MotionCaptureSerializer.PropTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+  }
+
+  public static void WriteProjectHeader(this Stream stream, ProjectHeader header, bool blockPlayback, bool isCheckpoint)
+  {
+    new ProjectHeaderWriter(stream).Serialize(header, blockPlayback, isCheckpoint);
+  }
+
+  public static MotionProject ReadProject(this Stream stream, bool runCompatibilityChecks)
+  {
+    byte[] numArray = new byte[4];
+    stream.Read(numArray, 0, numArray.Length);
+    stream.Seek((long) -numArray.Length, SeekOrigin.Current);
+    int int32 = BitConverter.ToInt32(numArray, 0);
+    if (int32 <= 845762665)
+    {
+      switch (int32)
+      {
+        case 828985449:
+          throw new InvalidDataException(ResourceStrings4.GetString(-194615064));
+        case 845762665:
+          if (!runCompatibilityChecks)
+            throw new InvalidDataException(ResourceStrings4.GetString(-194614494));
+          ProjectReaderV2 objectReader = new ProjectReaderV2(stream);
+          MotionProject projectFormatVersion = objectReader.ReadTake();
+          MotionCaptureSerializer.UpgradeMarkerValidity(projectFormatVersion);
+          MotionCaptureSerializer.CompleteCalibrationResult(projectFormatVersion);
+          return projectFormatVersion;
+      }
+    }
+    else
+    {
+      switch (int32)
+      {
+        case 862539881:
+          ProjectReader reader = new ProjectReader(stream);
+          int num2;
+          MotionProject header = reader.ReadRecord(out num2);
+          if (num2 < 9)
+            MotionCaptureSerializer.UpgradeMarkerValidity(header);
+          MotionCaptureSerializer.CompleteCalibrationResult(header);
+          return header;
+        case 879317097:
+          throw new InvalidDataException(ResourceStrings4.GetString(-194614460));
+      }
+    }
+    throw new InvalidDataException(ResourceStrings4.GetString(-194614365));
+  }
+
+  private static void UpgradeMarkerValidity(MotionProject project)
+  {
+    if (project.GetCalibrationFrames() == null)
+      return;
+    foreach (CalibrationFrame calibrationFrame in project.GetCalibrationFrames())
+    {
+      if (calibrationFrame.MarkerPositions2D != null && calibrationFrame.MarkerPosition3D != null && !calibrationFrame.MarkerPosition3D[0].IsZero)
+        calibrationFrame.MarkerPosition3DValid[0] = true;
+    }
+  }
+
+  private static void CompleteCalibrationResult(MotionProject project)
+  {
+    if (project.GetCalibrationFrames() == null || project.GetCalibrationHeader() == null || !project.GetCalibrationHeader().CalibrationResultIncomplete())
+      return;
+    project.GetCalibrationHeader().CaptureCalibrationResultCompleteMarkers(new CalibrationHeader.MarkerPositionGetter((int index, int count, out Vector3 position) =>
+    {
+      CalibrationFrame local = project.GetCalibrationFrames()[index];
+      if (local.MarkerPosition3DValid != null && local.MarkerPosition3DValid[count])
+      {
+        position = local.MarkerPosition3D[count];
+        return true;
+      }
+      position = Vector3.Zero;
+      return false;
+    }), Tuple.Create<int, int>(0, project.GetCalibrationFrames().Length), project.GetMarkersPerFrame());
+  }
+
+  private static void writePose(this BinaryWriter writer, Pose3D pose3D)
+  {
+    if (pose3D == null)
+    {
+                         writer.Write(int.MinValue);
+    }
+    else
+    {
+      Quaternion[] rotations = pose3D.Rotations;
+      writer.Write(rotations.Length);
+      BinaryIoExtensions.WriteVector3Ref(writer, ref pose3D.Translation);
+      for (int index = 0; index < rotations.Length; ++index)
+        BinaryIoExtensions.WriteQuaternionRef(writer, ref rotations[index]);
+    }
+  }
+
+  private static Pose3D readPose(this BinaryReader reader)
+  {
+    int count = reader.ReadInt32();
+    if (count <= 0)
+      return (Pose3D) null;
+    Pose3D pose3D = new Pose3D(count);
+    BinaryIoExtensions.ReadVector3Into(reader, ref pose3D.Translation);
+    Quaternion[] rotations = pose3D.Rotations;
+    for (int index = 0; index < rotations.Length; ++index)
+      BinaryIoExtensions.ReadQuaternionInto(reader, ref rotations[index]);
+    return pose3D;
+  }
+
+  private static PropPose readPropPose(this BinaryReader reader)
+  {
+    if (reader.ReadBoolean())
+      return (PropPose) null;
+    PropPose propPose = new PropPose();
+    BinaryIoExtensions.ReadVector3Into(reader, ref propPose.Translation);
+    BinaryIoExtensions.ReadQuaternionInto(reader, ref propPose.Rotation);
+    return propPose;
+  }
+
+  private sealed class Vector2Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Vector2 vector = (Vector2) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), vector.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), vector.Y);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Vector2(info.GetSingle(ResourceStrings4.GetString(-194566027)), info.GetSingle(ResourceStrings4.GetString(-194558003)));
+    }
+  }
+
+  private sealed class HalfSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Half half = (Half) obj;
+      info.AddValue(ResourceStrings4.GetString(-194574463), half.RawValue);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Half(info.GetUInt16(ResourceStrings4.GetString(-194574463)));
+    }
+  }
+
+  private sealed class Half4Surrogate : ISerializationSurrogate
+  {
+    private static readonly Type HalfType = typeof (Half);
+
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Half4 half4 = (Half4) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), (object) half4.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), (object) half4.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), (object) half4.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), (object) half4.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      Half x = (Half) info.GetValue(ResourceStrings4.GetString(-194566027), Half4Surrogate.HalfType);
+      Half y = (Half) info.GetValue(ResourceStrings4.GetString(-194558003), Half4Surrogate.HalfType);
+      Half z = (Half) info.GetValue(ResourceStrings4.GetString(-194558011), Half4Surrogate.HalfType);
+      Half w = (Half) info.GetValue(ResourceStrings4.GetString(-194613571), Half4Surrogate.HalfType);
+      return (object) new Half4(x, y, z, w);
+    }
+  }
+
+  private sealed class QuaternionSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Quaternion quaternion = (Quaternion) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), quaternion.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), quaternion.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), quaternion.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), quaternion.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      float x = info.GetSingle(ResourceStrings4.GetString(-194566027));
+      float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
+      float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
+      float w = info.GetSingle(ResourceStrings4.GetString(-194613571));
+      return (object) new Quaternion(x, y, z, w);
+    }
+  }
+
+  private sealed class Vector3Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Vector3 vector = (Vector3) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), vector.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), vector.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), vector.Z);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      float x = info.GetSingle(ResourceStrings4.GetString(-194566027));
+      float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
+      float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
+      return (object) new Vector3(x, y, z);
+    }
+  }
+
+  private sealed class ColorSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Color color = (Color) obj;
+      info.AddValue(ResourceStrings4.GetString(-194556788), color.R);
+      info.AddValue(ResourceStrings4.GetString(-194613629), color.G);
+      info.AddValue(ResourceStrings4.GetString(-194613605), color.B);
+      info.AddValue(ResourceStrings4.GetString(-194613613), color.A);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      Color color = default (Color);
+      try
+      {
+        color.R = info.GetByte(ResourceStrings4.GetString(-194556788));
+        color.G = info.GetByte(ResourceStrings4.GetString(-194613629));
+        color.B = info.GetByte(ResourceStrings4.GetString(-194613605));
+        color.A = info.GetByte(ResourceStrings4.GetString(-194613613));
+      }
+      catch (SerializationException)
+      {
+        uint packed = info.GetUInt32(ResourceStrings4.GetString(-194613589));
+        color.R = (byte) (packed >> 16);
+        color.G = (byte) (packed >> 8);
+        color.B = (byte) packed;
+        color.A = (byte) (packed >> 24);
+      }
+      return (object) color;
+    }
+  }
+
+  private sealed class ActorAppearanceSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      ActorAppearance appearance = (ActorAppearance) obj;
+      info.AddValue(ResourceStrings4.GetString(-194638409), (object) appearance.Gender);
+      info.AddValue(ResourceStrings4.GetString(-194548542), appearance.Height);
+      info.AddValue(ResourceStrings4.GetString(-194526725), appearance.Weight);
+      info.AddValue(ResourceStrings4.GetString(-194638798), appearance.BodyMassIndex);
+      info.AddValue(ResourceStrings4.GetString(-194638762), appearance.ChestSize);
+      info.AddValue(ResourceStrings4.GetString(-194638746), appearance.BustSize);
+      info.AddValue(ResourceStrings4.GetString(-194638731), appearance.WaistSize);
+      info.AddValue(ResourceStrings4.GetString(-194638715), appearance.HipsSize);
+      info.AddValue(ResourceStrings4.GetString(-194638778), appearance.BellySize);
+      info.AddValue(ResourceStrings4.GetString(-194638396), appearance.HeadSizeScale);
+      info.AddValue(ResourceStrings4.GetString(-194638360), appearance.ShouldersWidthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638350), appearance.ArmsLengthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638824), appearance.LegsLengthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638802), appearance.FeetSizeScale);
+      info.AddValue(ResourceStrings4.GetString(-194638076), (object) appearance.ShirtColor);
+      info.AddValue(ResourceStrings4.GetString(-194638059), (object) appearance.PantsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638042), (object) appearance.HandsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638025), (object) appearance.HeadColor);
+      info.AddValue(ResourceStrings4.GetString(-194638009), (object) appearance.ShoesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637976), (object) appearance.ShoeSolesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637955), (object) appearance.HairColor);
+      info.AddValue(ResourceStrings4.GetString(-194637939), (object) appearance.ArmsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638700), appearance.ShirtLength);
+      info.AddValue(ResourceStrings4.GetString(-194638635), (object) appearance.ClothingModel);
+      info.AddValue(ResourceStrings4.GetString(-194638682), appearance.LongSleeveLength);
+      info.AddValue(ResourceStrings4.GetString(-194638643), appearance.ShortSleeveLength);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      ActorAppearance appearance = new ActorAppearance();
+      appearance.Gender = (Gender) info.GetValue(ResourceStrings4.GetString(-194638409), typeof (Gender));
+      appearance.Height = info.GetSingle(ResourceStrings4.GetString(-194548542));
+      appearance.Weight = info.GetSingle(ResourceStrings4.GetString(-194526725));
+      appearance.BodyMassIndex = info.GetSingle(ResourceStrings4.GetString(-194638798));
+      appearance.ChestSize = info.GetSingle(ResourceStrings4.GetString(-194638762));
+      appearance.BustSize = info.GetSingle(ResourceStrings4.GetString(-194638746));
+      appearance.WaistSize = info.GetSingle(ResourceStrings4.GetString(-194638731));
+      appearance.HipsSize = info.GetSingle(ResourceStrings4.GetString(-194638715));
+      appearance.BellySize = info.GetSingle(ResourceStrings4.GetString(-194638778));
+      appearance.HeadSizeScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638396), 1f);
+      appearance.ShouldersWidthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638360), 1f);
+      appearance.ArmsLengthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638350), 1f);
+      appearance.LegsLengthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638824), 1f);
+      appearance.FeetSizeScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638802), 1f);
+      appearance.ShirtColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638076));
+      appearance.PantsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638059));
+      appearance.HandsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638042));
+      appearance.HeadColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638025));
+      appearance.ShoesColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638009));
+      appearance.ShoeSolesColor = ActorAppearanceSurrogate.GetColorOrDefault(info, ResourceStrings4.GetString(-194637976), appearance.ShoesColor);
+      appearance.HairColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194637955));
+      appearance.ArmsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194637939));
+      appearance.ShirtLength = info.GetSingle(ResourceStrings4.GetString(-194638700));
+      appearance.ClothingModel = (ClothingModel) info.GetValue(ResourceStrings4.GetString(-194638635), typeof (ClothingModel));
+      appearance.LongSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638682));
+      appearance.ShortSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638643));
+      return (object) appearance;
+    }
+
+    private static float GetSingleOrDefault(SerializationInfo info, string name, float defaultValue)
+    {
+      try
+      {
+        return info.GetSingle(name);
+      }
+      catch (SerializationException)
+      {
+        return defaultValue;
+      }
+    }
+
+    private static Color GetColor(SerializationInfo info, string name)
+    {
+      return (Color) info.GetValue(name, typeof (Color));
+    }
+
+    private static Color GetColorOrDefault(SerializationInfo info, string name, Color defaultValue)
+    {
+      try
+      {
+        return ActorAppearanceSurrogate.GetColor(info, name);
+      }
+      catch (SerializationException)
+      {
+        return defaultValue;
+      }
+    }
+  }
+
+  private sealed class Int4Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Int4 value = (Int4) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), value.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), value.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), value.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), value.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      int x = info.GetInt32(ResourceStrings4.GetString(-194566027));
+      int y = info.GetInt32(ResourceStrings4.GetString(-194558003));
+      int z = info.GetInt32(ResourceStrings4.GetString(-194558011));
+      int w = info.GetInt32(ResourceStrings4.GetString(-194613571));
+      return (object) new Int4(x, y, z, w);
+    }
+  }
+
+  private sealed class MatrixSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Matrix matrix = (Matrix) obj;
+      info.AddValue(ResourceStrings4.GetString(-194557995), matrix.M11);
+      info.AddValue(ResourceStrings4.GetString(-194557969), matrix.M12);
+      info.AddValue(ResourceStrings4.GetString(-194557959), matrix.M13);
+      info.AddValue(ResourceStrings4.GetString(-194613579), matrix.M14);
+      info.AddValue(ResourceStrings4.GetString(-194557965), matrix.M21);
+      info.AddValue(ResourceStrings4.GetString(-194558451), matrix.M22);
+      info.AddValue(ResourceStrings4.GetString(-194558457), matrix.M23);
+      info.AddValue(ResourceStrings4.GetString(-194613553), matrix.M24);
+      info.AddValue(ResourceStrings4.GetString(-194558447), matrix.M31);
+      info.AddValue(ResourceStrings4.GetString(-194558421), matrix.M32);
+      info.AddValue(ResourceStrings4.GetString(-194558427), matrix.M33);
+      info.AddValue(ResourceStrings4.GetString(-194613543), matrix.M34);
+      info.AddValue(ResourceStrings4.GetString(-194613549), matrix.M41);
+      info.AddValue(ResourceStrings4.GetString(-194613523), matrix.M42);
+      info.AddValue(ResourceStrings4.GetString(-194613529), matrix.M43);
+      info.AddValue(ResourceStrings4.GetString(-194613519), matrix.M44);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Matrix(
+        info.GetSingle(ResourceStrings4.GetString(-194557995)),
+        info.GetSingle(ResourceStrings4.GetString(-194557969)),
+        info.GetSingle(ResourceStrings4.GetString(-194557959)),
+        info.GetSingle(ResourceStrings4.GetString(-194613579)),
+        info.GetSingle(ResourceStrings4.GetString(-194557965)),
+        info.GetSingle(ResourceStrings4.GetString(-194558451)),
+        info.GetSingle(ResourceStrings4.GetString(-194558457)),
+        info.GetSingle(ResourceStrings4.GetString(-194613553)),
+        info.GetSingle(ResourceStrings4.GetString(-194558447)),
+        info.GetSingle(ResourceStrings4.GetString(-194558421)),
+        info.GetSingle(ResourceStrings4.GetString(-194558427)),
+        info.GetSingle(ResourceStrings4.GetString(-194613543)),
+        info.GetSingle(ResourceStrings4.GetString(-194613549)),
+        info.GetSingle(ResourceStrings4.GetString(-194613523)),
+        info.GetSingle(ResourceStrings4.GetString(-194613529)),
+        info.GetSingle(ResourceStrings4.GetString(-194613519)));
+    }
+  }
+
+  public sealed class TypeNameBinder : SerializationBinder
+  {
+    private readonly Dictionary<string, string> _typeSubstitutions = new Dictionary<string, string>();
+    private readonly Dictionary<string, string> _assemblySubstitutions = new Dictionary<string, string>();
+
+    public IDictionary<string, string> GetTypeRenames()
+    {
+      return (IDictionary<string, string>) this._typeSubstitutions;
+    }
+
+    public IDictionary<string, string> GetAssemblyRenames()
+    {
+      return (IDictionary<string, string>) this._assemblySubstitutions;
+    }
+
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+      foreach (KeyValuePair<string, string> current in this.GetTypeRenames())
+      {
+        string oldvalue = !current.Key.Contains<char>(',') ? current.Key + ResourceStrings4.GetString(-194558468) : current.Key;
+        string newvalue = !current.Key.Contains<char>(',') ? current.Value + ResourceStrings4.GetString(-194558468) : current.Value;
+        assemblyName = assemblyName.Replace(oldvalue, newvalue);
+        typeName = typeName.Replace(oldvalue, newvalue);
+      }
+      foreach (KeyValuePair<string, string> keyValuePair in this.GetAssemblyRenames())
+        typeName = typeName.Replace(keyValuePair.Key, keyValuePair.Value);
+      return Type.GetType(string.Format(ResourceStrings4.GetString(-194613644), (object) typeName, (object) assemblyName));
+    }
+  }
+
+  internal sealed class MocapTrackDescriptor
+  {
+    public MotionCaptureSerializer.MocapTrackCode TrackCode;
+    public Action<BinaryWriter, PoseStore> WriteCallback;
+    public Action<BinaryReader, PoseStore> ReadCallback;
+    public Func<PoseStore, bool> HasValueTest;
+  }
+
+  internal sealed class PropTrackDescriptor
+  {
+    public MotionCaptureSerializer.PropTrackCode TrackCode;
+    public Action<BinaryReader, PropFrame> ReadCallback;
+    public Func<PropFrame, bool> HasValueTest;
+  }
+
+  internal sealed class CalibrationTrackDescriptor
+  {
+    public MotionCaptureSerializer.CalibrationTrackCode TrackCode;
+    public Action<BinaryReader, CalibrationFrame, int> ReadCallback;
+    public Action<BinaryWriter, CalibrationFrame, int> WriteCallback;
+    public Func<CalibrationFrame, bool> HasValueTest;
+  }
+
+  internal enum CalibrationTrackCode
+  {
+    MarkerPositions2D = 11,
+    MarkerPosition3D = 12,
+    IsGroundPlane = 13,
+    MarkerPosition3DValid = 14,
+    Inlier = 20,
+    Occlusion = 21,
+    KinectMarkerPositions3D = 31,
+    KinectSkeletons = 32,
+    KinectSkeletonBodyIds = 33,
+    KinectSkeletonCalibrationResult = 34,
+  }
+
+  internal enum MocapTrackCode
+  {
+    Pose3D = 1,
+    CoarsePose3D = 2,
+    JitterRemovedPose3D = 3,
+    PredictedPose3D = 4,
+  }
+
+  internal enum PropTrackCode
+  {
+    Pose = 31,
+    CoarsePose = 32,
+    JitterRemovedPose = 33,
+  }
+}

@@ -1,0 +1,53 @@
+using evveTix.CharacterAnimation;
+
+public sealed class NeckHeadConstraint : PoseSolverBase
+{
+    protected float HeadWeight = 1f;
+    protected double Tolerance = 0.01;
+    protected float SpineWeight = 1f;
+    protected float ArmWeight = 0.3f;
+
+    public NeckHeadConstraint()
+    {
+    }
+
+    /// <summary>
+    /// Each added constraint adds two features on top of the base count.
+    /// </summary>
+    public override int GetFeatureCount() => base.GetFeatureCount() + (Constraints == null ? 0 : Constraints.Count * 2);
+
+    public override int GetOutputCount() => 128;
+
+    public override int GetMaxIterations() => 30;
+
+    protected override void ApplyOptions(CharacterViewport opt)
+    {
+        base.ApplyOptions(opt);
+        opt.CostFunctionOptions.PoseFit = CostFunctionKind.WMA_Damp_Pose_Damp;
+        opt.CostFunctionOptions.UseOnlyRGBCameras = true;
+        opt.CostFunctionOptions.WithHipMidColorCamera = true;
+        opt.CostFunctionOptions.UseLegacy56Camera = false;
+
+        // The solver is rebuilt on each ApplyOptions call, with zero translation ranges, so it
+        // solves rotations only.
+        Character3D defaultSkelet = CharacterFactory.DefaultSkelet();
+        Pose3D def = CharacterFactory.CreateDefaultPose();
+        Solver = new CharacterPoseApplier(defaultSkelet, def, 0d, 0d, 0d);
+        // Depth video constrains both neck and head through AddConstraint; otherwise only the neck
+        // does, and the head gets a joint limit on the solver.
+        if (opt.IsDepthVideo)
+        {
+            AddConstraint(CharacterFactory.DefaultSkelet().Neck, HeadWeight);
+            AddConstraint(CharacterFactory.DefaultSkelet().Head, HeadWeight);
+        }
+        else
+        {
+            AddConstraint(CharacterFactory.DefaultSkelet().Neck, HeadWeight);
+            Solver.AddJointConstraint(defaultSkelet.Head, 1f, 3f, 1f, opt.JointLimitsType);
+        }
+    }
+
+    public override void OnPoseApplied(Pose3D p)
+    {
+    }
+}

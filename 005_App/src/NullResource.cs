@@ -1,0 +1,39 @@
+/// <summary>
+/// Placeholder source that reports having a value but no asset.
+/// </summary>
+internal sealed class NullResource : ISource
+{
+    public string Name
+    {
+        get
+        {
+            return ResourceStrings4.GetString(-194563034);
+        }
+    }
+
+    public int GetIndex()
+    {
+        // int.MinValue marks the absence of a real index.
+        return int.MinValue;
+    }
+
+    public string __n12b0f5556ae4330bbee72eaf()
+    {
+        return null;
+    }
+
+    public bool HasValue()
+    {
+        return true;
+    }
+
+    public AssetDescriptor GetResult()
+    {
+        return AssetDescriptor.Unavailable;
+    }
+
+    public AssetCategory GetInfo()
+    {
+        return AssetCategory.None;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+sealed class PayloadEventArgs : EventArgs
+{
+    public readonly IDataProbe Payload;
+
+    public PayloadEventArgs(IDataProbe payload)
+    {
+        this.Payload = payload;
+    }
+}

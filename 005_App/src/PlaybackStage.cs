@@ -1,0 +1,24 @@
+internal abstract class PlaybackStage : FrameProgressTracker
+{
+	public override void Flush()
+	{
+		base.Flush();
+		OnStart();
+		aggm = BeginFrame;
+		SetRunning(true);
+		context.CurrentFrame = BeginFrame;
+	}
+
+	protected void AdvanceFrame()
+	{
+		// Stops at the stage end, the last project frame or a pause, and then completes the stage.
+		if (context.CurrentFrame < EndFrame && context.CurrentFrame < context.FramesCount - 1 && !IsPaused())
+		{
+			aggm++;
+			context.CurrentFrame = aggm;
+			return;
+		}
+		OnStarted();
+		RaiseTickedIfRunning();
+	}
+}

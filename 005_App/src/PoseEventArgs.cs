@@ -1,0 +1,5 @@
+public sealed class PoseEventArgs : System.EventArgs
+{
+    public SharpDX.Quaternion Rotation;
+    public SharpDX.Vector3 Translation;
+}

@@ -1,0 +1,40 @@
+internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
+	public PoseSequenceValidator(MotionCaptureSession dataset)
+		: base(dataset) {
+		dataset.TrajectoryFilterPasses = 1;
+		// A single non-depth camera gets 5 nearby-frame passes; other setups get 2.
+		filterPasses = ((dataset.Scene.Cameras.Count == 1 && !dataset.Scene.IsDepthVideo) ? 5 : 2);
+		// Every frame in the region of interest needs a pose for every item in acsz before
+		// refinement starts; the range includes EndFrame.
+		for (int i = dataset.Project.RegionOfInterest.BeginFrame; i <= dataset.Project.RegionOfInterest.EndFrame; i++) {
+			for (int j = 0; j < dataset.Project.acsz().Length; j++) {
+				if (dataset.Project.acsz()[j].Frames[i].ajkq == null) {
+					throw new System.Exception(ResourceStrings4.GetString(-194620868));
+				}
+			}
+		}
+	}
+
+	protected override string __nd0be78b0477802e402fdec7e() {
+		return ResourceStrings4.GetString(-194561525);
+	}
+
+	protected override void OnStart() {
+		base.OnStart();
+	}
+
+	protected override void Run() {
+		base.Run();
+	}
+
+	protected override System.Collections.Generic.IEnumerable<PoseOptimizerBase> CreateFrameSequence() {
+		return PoseSmoother.EnumerateDepthSources(context);
+	}
+
+	protected override void ApplyTrajectoryFilter() {
+	}
+
+	protected override void EvaluateRange(int sortKey) {
+		LoadNearbyFrames(filterPasses);
+	}
+}

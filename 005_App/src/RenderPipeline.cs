@@ -1,0 +1,144 @@
+using SharpDX.Toolkit;
+using SharpDX.Toolkit.Content;
+using SharpDX.Toolkit.Graphics;
+
+/// <summary>
+/// Routes pose rendering either to the depth-video stage or to the standard pose renderer.
+/// </summary>
+internal sealed class RenderPipeline : DeformerBase
+{
+    //========================================================================
+    // Fields
+
+    private readonly PoseRenderer renderer;
+
+    private readonly SwitchableStage stage;
+
+    private readonly SharpDX.Toolkit.Graphics.GraphicsDevice graphicsDevice;
+
+    private readonly bool fullSize;
+
+    //========================================================================
+    // Constructors
+    public RenderPipeline(SessionSnapshot session, ContentManager content, int size, string[] names, int poseCount) : base(session)
+    {
+        this.graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        // Only a size of exactly 256 counts as full size.
+        this.fullSize = (size == 256);
+        this.stage = new SwitchableStage(content, session, poseCount, true, null);
+        // The stage is configured for the current session before the renderer is built.
+        this.stage.UpdateActiveStage(session);
+        this.stage.ConfigurePipeline();
+        this.renderer = new PoseRenderer(this.ork(), content, size, false, poseCount, names);
+        this.SetEnabled(true);
+    }
+
+    //========================================================================
+    // Methods
+    public bool CheckReady()
+    {
+        return this.renderer.GetPrecomputed();
+    }
+
+    public void SetEnabled(bool enabled)
+    {
+        this.renderer.SetPrecomputed(enabled);
+    }
+
+    public int GetFrameCount()
+    {
+        return this.renderer.Width2();
+    }
+
+    public int GetDroppedCount()
+    {
+        return this.renderer.Height();
+    }
+
+    protected override void ReleaseResources()
+    {
+        this.renderer.Dispose();
+        this.stage.Dispose();
+        base.ReleaseResources();
+    }
+
+    private bool IsDepthVideoTracking(SessionSnapshot session)
+    {
+        // A null session means the current one is used.
+        SessionSnapshot snapshot = (session == null) ? this.ork() : session;
+        return snapshot.GetIsDepthVideo() && snapshot.GetTrackingOptions().wxg;
+    }
+
+    public void SubmitFrames(PoseStore[] poses)
+    {
+        // Without a foreground nothing is rendered, but the device is still flushed.
+        if (this.ork().Foreground != null)
+        {
+            if (this.IsDepthVideoTracking(null))
+            {
+                // Depth-video tracking sends poses to the stage instead of the renderer.
+                this.stage.FinishStage(poses);
+            }
+            else
+            {
+                this.renderer.RenderPoseSet(poses);
+            }
+        }
+        this.graphicsDevice.Flush();
+    }
+
+    public void SubmitTimestamps(double[] values)
+    {
+        if (this.ork().Foreground != null)
+        {
+            if (this.IsDepthVideoTracking(null))
+            {
+                this.stage.CopyOutputTo(values);
+            }
+            else
+            {
+                this.renderer.ApplyErrorSamples(values);
+            }
+            return;
+        }
+    }
+
+    /// <summary>
+    /// Frames are submitted before timestamps, so the values follow the poses they belong to.
+    /// </summary>
+    public override void UpdateFrame(PoseStore[] poses, double[] values)
+    {
+        this.SubmitFrames(poses);
+        this.SubmitTimestamps(values);
+    }
+
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    {
+        return this.renderer.__nd1cdee437f6d6205d121e7ba();
+    }
+
+    public void ProcessFrame(SessionSnapshot session, ExpansionLevels levels, int index)
+    {
+        if (this.IsDepthVideoTracking(session))
+        {
+            this.stage.__n9255992add7d365195f9a8e6(session);
+            // The stage is told whether the renderer's precomputed flag is clear.
+            this.stage.DispatchToStage(this.fullSize, levels, index, !this.CheckReady());
+        }
+    }
+
+    public override void __ndfe235c50c3380c096e67ea5(int value)
+    {
+        // The renderer takes the current session before the base and renderer updates use the
+        // value.
+        this.renderer.__n9255992add7d365195f9a8e6(this.ork());
+        base.__ndfe235c50c3380c096e67ea5(value);
+        this.renderer.__ndfe235c50c3380c096e67ea5(value);
+        // The stage is reconfigured only while depth-video tracking is active.
+        if (this.IsDepthVideoTracking(null))
+        {
+            this.stage.ConfigurePipeline();
+            this.stage.__ndfe235c50c3380c096e67ea5(this.ork(), value);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+/// <summary>
+/// Skins joint positions on the GPU, then runs a normalize pass; results land in output and can be
+/// copied back as doubles.
+/// </summary>
+public sealed class SkinDeformPass : ActionTarget {
+    private readonly evveTix.CharacterAnimation.Character3D character;
+    private readonly int skinGroupCount;
+    private readonly SharpDX.Toolkit.Graphics.GraphicsDevice device;
+    private readonly SharpDX.Vector3[] positions;
+    private readonly SharpDX.Toolkit.Graphics.Buffer<SharpDX.Vector3> positionsBuffer;
+    private readonly SharpDX.Toolkit.Graphics.Buffer<float> weightsBuffer;
+    private readonly int normalizeGroupCount;
+    public readonly PoseBufferUploader deformer;
+    private readonly SharpDX.Toolkit.Graphics.Effect skinEffect;
+    private readonly SharpDX.Toolkit.Graphics.Buffer<float> skinResultBuffer;
+    private readonly SharpDX.Toolkit.Graphics.Effect normalizeEffect;
+    public readonly SharpDX.Toolkit.Graphics.Buffer<float> output;
+    private readonly SharpDX.Toolkit.Graphics.Buffer<float> stagingBuffer;
+    private readonly float[] readback;
+    public override SharpDX.Toolkit.Graphics.Texture2DBase OutputTexture() => null;
+    [System.Runtime.CompilerServices.SpecialName]
+    public override SharpDX.Toolkit.Graphics.Buffer<float> OutputBuffer() => output;
+    protected override void DisposeResources() {
+        positionsBuffer.Dispose(); weightsBuffer.Dispose(); deformer.Dispose();
+        skinEffect.Dispose(); skinResultBuffer.Dispose(); normalizeEffect.Dispose();
+        output.Dispose(); stagingBuffer.Dispose(); base.DisposeResources();
+    }
+    public override void Attach(SessionSnapshot a) => SetSnapshot(a);
+    public override void ApplyBoneTransform(IFloatBufferProvider a) => deformer.BindPoseBuffer(((IBuffered<SharpDX.Quaternion>)a).GetBuffer());
+    public override void Setup(SessionSnapshot a, int c) {
+        SetSnapshot(a); deformer.SetTechnique(c);
+        if (GetSnapshot().GetSelectedCharacterFrame() != null) {
+            character.CopyProportionsFrom(GetSnapshot().GetSelectedCharacter());
+            deformer.UploadBoneData();
+            if (GetSnapshot().GetSelectedCharacterFrame().JointPositions != null) {
+                // Copies as many joint positions as the positions array holds; the frame's array
+                // must have at least that many entries.
+                for (var i = 0; i < positions.Length; i++) { positions[i] = GetSnapshot().GetSelectedCharacterFrame().JointPositions[i]; }
+                positionsBuffer.SetData(positions, 0, 0, 0, SharpDX.Toolkit.Graphics.SetDataOptions.Discard);
+            }
+        }
+    }
+    public override void Process(PoseStore[] a, double[] c) {
+        Process(a); ReadBack(c);
+    }
+    /// <summary>
+    /// When a single pose store arrives with no KeyPose1, it is filled with a clone of the selected
+    /// pose so the upload has data to skin.
+    /// </summary>
+    public override void Process(PoseStore[] a) {
+        if (a.Length == 1 && a[0].KeyPose1 == null)
+            a[0].KeyPose1 = GetSnapshot().GetSelectedPose().Clone();
+        deformer.UploadPoses(a);
+        // Skinning must be dispatched before normalizing, because the normalize pass works on what
+        // skinning produced.
+        skinEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(skinGroupCount, 1, 1);
+        skinEffect.CurrentTechnique.Passes[0].UnApply();
+        
+        normalizeEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(normalizeGroupCount, 1, 1);
+        normalizeEffect.CurrentTechnique.Passes[0].UnApply();
+    }
+    /// <summary>
+    /// Same two passes as above, but the deformer applies its current state instead of uploading
+    /// new poses.
+    /// </summary>
+    public override void Process() {
+        deformer.ApplyEffect();
+        skinEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(skinGroupCount, 1, 1);
+        skinEffect.CurrentTechnique.Passes[0].UnApply();
+        
+        normalizeEffect.CurrentTechnique.Passes[0].Apply();
+        device.Dispatch(normalizeGroupCount, 1, 1);
+        normalizeEffect.CurrentTechnique.Passes[0].UnApply();
+    }
+    /// <summary>
+    /// Copies the first a.Length values of readback, so a must be no longer than readback.
+    /// </summary>
+    public override void ReadBack(double[] a) {
+        output.GetData(stagingBuffer, readback);
+        for (int i = 0; i < a.Length; i++) {
+            a[i] = readback[i];
+        }
+    }
+}

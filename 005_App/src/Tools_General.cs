@@ -1,0 +1,554 @@
+using evveTix.CharacterAnimation;
+
+
+using System.Windows;
+using System.Xml;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Collections.Generic;
+using SharpDX;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+/// <summary>
+/// Shared timeouts and binding for the TCP service; connect fails quickly while receive allows long
+/// replies.
+/// </summary>
+internal static class NetworkDefaults
+{
+	public static readonly System.TimeSpan ConnectTimeout = System.TimeSpan.FromSeconds(2.0);
+	public static readonly System.TimeSpan ReceiveTimeout = System.TimeSpan.FromSeconds(15.0);
+	public static readonly System.TimeSpan SendTimeout = System.TimeSpan.FromSeconds(4.0);
+	public static readonly int RetryCount = 2;
+
+	public static string FormatEndpoint(System.Net.IPEndPoint endpoint)
+	{
+		return string.Format(ResourceStrings4.GetString(-194578599), endpoint);
+	}
+
+	/// <summary>
+	/// Deflate-compressed binary messages over buffered TCP, so both ends must use this same
+	/// binding to talk.
+	/// </summary>
+	public static System.ServiceModel.Channels.Binding CreateBinding()
+	{
+		return new System.ServiceModel.Channels.CustomBinding{Elements = {
+			new System.ServiceModel.Channels.BinaryMessageEncodingBindingElement{CompressionFormat = System.ServiceModel.Channels.CompressionFormat.Deflate},
+			new System.ServiceModel.Channels.TcpTransportBindingElement{TransferMode = System.ServiceModel.TransferMode.Buffered, PortSharingEnabled = false}}};
+	}
+}
+
+/// <summary>
+/// Channels belonging to one bone, with the bone fixed at construction.
+/// </summary>
+public sealed class BoneChannelList : System.Collections.Generic.List<BoneChannel>
+{
+	private evveTix.CharacterAnimation.Bone3D bone;
+
+	public BoneChannelList(evveTix.CharacterAnimation.Bone3D bone)
+	{
+		SetBone(bone);
+	}
+
+	public evveTix.CharacterAnimation.Bone3D GetBone()
+	{
+		return bone;
+	}
+
+	private void SetBone(evveTix.CharacterAnimation.Bone3D value)
+	{
+		bone = value;
+	}
+
+	public int CountItems()
+	{
+		return Count;
+	}
+
+	/// <summary>
+	/// Counts the channels whose pvl().ajkj() is true, so it is always at most Count.
+	/// </summary>
+	public int CountActive()
+	{
+		int count = 0;
+		System.Collections.Generic.List<BoneChannel>.Enumerator enumerator = base.GetEnumerator();
+		while (enumerator.MoveNext())
+		{
+			BoneChannel channel = enumerator.Current;
+			if (channel.pvl().ajkj())
+			{
+				count = count + 1;
+			}
+		}
+		return count;
+	}
+}
+
+/// <summary>
+/// Runs queued jobs one generation step at a time; each job is paired with a batch queued at the
+/// same moment, so the two queues must stay in step.
+/// </summary>
+public abstract class BatchScheduler : IMarkerSet
+{
+	private ModifierBase currentJob;
+
+	protected GenerationCounter ActiveBatch;
+
+	protected System.Collections.Generic.Queue<ModifierBase> PendingJobs;
+
+	protected System.Collections.Generic.Queue<GenerationCounter> PendingBatches;
+
+	protected int StartGeneration;
+
+	protected int EndGeneration;
+
+	protected int GenerationSize;
+
+	protected int RemainingGenerations;
+
+	protected int GenerationsDone;
+
+	protected RandomSource4 Clock = new RandomSource4();
+
+	public abstract GenerationCounter CreateBatch(int p0, int p1);
+
+	protected abstract void StepGeneration();
+
+	public abstract void FinishGeneration();
+
+	public BatchScheduler(int startGeneration, int endGeneration)
+	{
+		StartGeneration = startGeneration;
+		EndGeneration = endGeneration;
+		// GenerationSize and RemainingGenerations begin as the constructor bounds and are replaced
+		// once a job loads.
+		GenerationSize = startGeneration;
+		RemainingGenerations = endGeneration;
+		PendingJobs = new System.Collections.Generic.Queue<ModifierBase>();
+		PendingBatches = new System.Collections.Generic.Queue<GenerationCounter>();
+	}
+
+	[System.Runtime.CompilerServices.SpecialName]
+	public ModifierBase GetFirst()
+	{
+		return currentJob;
+	}
+
+	protected void SetCurrentJob(ModifierBase job)
+	{
+		currentJob = job;
+	}
+
+	[System.Runtime.CompilerServices.SpecialName]
+	public GenerationCounter GetSecond()
+	{
+		return ActiveBatch;
+	}
+
+	/// <summary>
+	/// Ready means no job is running and none is waiting.
+	/// </summary>
+	[System.Runtime.CompilerServices.SpecialName]
+	public bool IsReady()
+	{
+		if (GetFirst() != null)
+		{
+			return false;
+		}
+		return PendingJobs.Count == 0;
+	}
+
+	/// <summary>
+	/// Percentage of the current job's GetIndex() already done; with no current job this reports
+	/// 100.
+	/// </summary>
+	public double GetProgress()
+	{
+		if (GetFirst() != null)
+		{
+			// A job whose GetIndex() is 0 yields a division by zero here, giving infinity or NaN
+			// rather than an exception.
+			return 100.0 * (double)GenerationsDone / (double)GetFirst().GetIndex();
+		}
+		return 100.0;
+	}
+
+	public bool IsExhausted()
+	{
+		return RemainingGenerations <= 0;
+	}
+
+	/// <summary>
+	/// Drops all queued and current work without calling FinishGeneration.
+	/// </summary>
+	public void Reset()
+	{
+		PendingJobs.Clear();
+		PendingBatches.Clear();
+		SetCurrentJob(null);
+		ActiveBatch = null;
+	}
+
+	/// <summary>
+	/// The batch starts at the given batch's current generation and size, or at the job's own index
+	/// and size when no batch is given.
+	/// </summary>
+	public void Assign(ModifierBase job, GenerationCounter batch = null)
+	{
+		PendingJobs.Enqueue(job);
+		int first = batch != null ? batch.GetCurrentGeneration() : job.GetIndex();
+		PendingBatches.Enqueue(this.CreateBatch(first, batch != null ? batch.GenerationSize : job.GenerationSize));
+	}
+
+	/// <summary>
+	/// Advances by one step; repeated calls drive the whole queue.
+	/// </summary>
+	public void Clear()
+	{
+		if (!IsReady())
+		{
+			if (GetFirst() == null)
+			{
+				LoadNextJob();
+			}
+			// Once the loaded job reports no generations, it is marked fully done and dropped
+			// without FinishGeneration.
+			if (RemainingGenerations > 0)
+			{
+				StepGeneration();
+				// FinishGeneration runs only after GenerationsDone, which StepGeneration is
+				// expected to raise, reaches the job's GetIndex().
+				if (GenerationsDone >= GetFirst().GetIndex())
+				{
+					FinishGeneration();
+					SetCurrentJob(null);
+				}
+			}
+			else
+			{
+				GenerationsDone = GetFirst().GetIndex();
+				SetCurrentJob(null);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Dequeues a job and its batch together and fires the job's completion callback at load time,
+	/// before any step is run.
+	/// </summary>
+	protected virtual void LoadNextJob()
+	{
+		SetCurrentJob(PendingJobs.Dequeue());
+		ActiveBatch = PendingBatches.Dequeue();
+		if (GetFirst().GetCompleted() != null)
+		{
+			GetFirst().GetCompleted()();
+		}
+		GenerationSize = GetFirst().GenerationSize;
+		RemainingGenerations = GetFirst().GetRoot().__n958307c232d1fe49cab8d04f();
+		GenerationsDone = 0;
+	}
+
+	/// <summary>
+	/// Blocks until every queued job has finished; if StepGeneration never advances
+	/// GenerationsDone, this never returns.
+	/// </summary>
+	public void Refresh()
+	{
+		while (!IsReady())
+		{
+			Clear();
+		}
+	}
+}
+
+/// <summary>
+/// Converts between DmxType values, their lowercase names and .NET types.
+/// </summary>
+public sealed class DmxTypeMapper
+{
+	/// <summary>
+	/// DmxTypeCount must be initialised before typesByName, because BuildTypeLookup sizes and loops
+	/// by it, so the field order matters.
+	/// </summary>
+	public static readonly int DmxTypeCount = System.Enum.GetValues(typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType)).Length;
+	private static readonly System.Collections.Generic.Dictionary<string, evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType> typesByName = BuildTypeLookup();
+	private static string[] typeNames = BuildTypeNames();
+
+	public static evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType ParseType(string name)
+	{
+		// Names not found, including those in a different case, give AT_UNKNOWN; a null name
+		// throws from the dictionary.
+		if (typesByName.ContainsKey(name))
+		{
+			return typesByName[name];
+		}
+		return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_UNKNOWN;
+	}
+
+	public static string GetTypeName(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType type)
+	{
+		// This indexes by the enum's numeric value, which assumes the values run 0..n-1 in
+		// declaration order.
+		return typeNames[(int)type];
+	}
+
+	public static bool IsArrayType(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType type)
+	{
+		// Treats every value from 15 upward as an array type, so it relies on the enum's ordering.
+		return (int)type >= 15;
+	}
+
+	private static System.Collections.Generic.Dictionary<string, evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType> BuildTypeLookup()
+	{
+		System.Collections.Generic.Dictionary<string, evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType> lookup = new System.Collections.Generic.Dictionary<string, evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType>(DmxTypeCount);
+		System.Array values = System.Enum.GetValues(typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType));
+		string[] names = System.Enum.GetNames(typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType));
+		for (int i = 0; i < DmxTypeCount; i++)
+		{
+			// Strips a three-character prefix and lowercases, so AT_INT becomes "int"; a duplicate
+			// result would make Add throw.
+			string name = names[i].ToLowerInvariant().Substring(3);
+			lookup.Add(name, ((evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType)(values.GetValue(i))));
+		}
+		return lookup;
+	}
+
+	private static string[] BuildTypeNames()
+	{
+		string[] names = System.Enum.GetNames(typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType));
+		string[] result = new string[names.Length];
+		for (int i = 0; i < names.Length; i++)
+		{
+			result[i] = names[i].ToLowerInvariant().Substring(3);
+		}
+		return result;
+	}
+
+	public static evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType GetDmxType(System.Type type)
+	{
+		// Checked before the scalar types, so DmxElementRef and every DmxElement subtype map to
+		// AT_ELEMENT.
+		if (type == typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxElementRef) || typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxElement).IsAssignableFrom(type))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_ELEMENT;
+		}
+		if (type == typeof(int))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_INT;
+		}
+		if (type == typeof(float))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_FLOAT;
+		}
+		if (type == typeof(bool))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_BOOL;
+		}
+		if (type == typeof(string))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_STRING;
+		}
+		if (type == typeof(byte[]))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_BINARY;
+		}
+		if (type == typeof(System.TimeSpan))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_TIME;
+		}
+		if (type == typeof(SharpDX.Color))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_COLOR;
+		}
+		if (type == typeof(SharpDX.Vector2))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR2;
+		}
+		if (type == typeof(SharpDX.Vector3))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR3;
+		}
+		if (type == typeof(SharpDX.Vector4))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR4;
+		}
+		if (type == typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxQAngle))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_QANGLE;
+		}
+		if (type == typeof(SharpDX.Quaternion))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_QUATERNION;
+		}
+		if (type == typeof(SharpDX.Matrix))
+		{
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VMATRIX;
+		}
+		// Arrays are matched by element type; an array of DmxElementRef is not matched and gives
+		// AT_UNKNOWN.
+		if (type.IsArray)
+		{
+			if (typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxElement).IsAssignableFrom(type.GetElementType()))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_ELEMENT_ARRAY;
+			}
+			if (type.GetElementType() == typeof(int))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_INT_ARRAY;
+			}
+			if (type.GetElementType() == typeof(float))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_FLOAT_ARRAY;
+			}
+			if (type.GetElementType() == typeof(bool))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_BOOL_ARRAY;
+			}
+			if (type.GetElementType() == typeof(string))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_STRING_ARRAY;
+			}
+			if (type.GetElementType() == typeof(byte[]))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_BINARY_ARRAY;
+			}
+			if (type.GetElementType() == typeof(System.TimeSpan))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_TIME_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Color))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_COLOR_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Vector2))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR2_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Vector3))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR3_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Vector4))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR4_ARRAY;
+			}
+			if (type.GetElementType() == typeof(evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxQAngle))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_QANGLE_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Quaternion))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_QUATERNION_ARRAY;
+			}
+			if (type.GetElementType() == typeof(SharpDX.Matrix))
+			{
+				return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VMATRIX_ARRAY;
+			}
+			return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_UNKNOWN;
+		}
+		return evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_UNKNOWN;
+	}
+}
+
+/// <summary>
+/// Immutable key/value pair stored as one XML element with two attributes; equality and the hash
+/// use both strings.
+/// </summary>
+internal sealed class KeyValueEntry : XmlSerializable
+{
+	private readonly string key;
+
+	private readonly string value;
+
+	/// <summary>
+	/// The parameter order is value then key; both must be non-empty.
+	/// </summary>
+	public KeyValueEntry(string value, string key)
+	{
+		if (string.IsNullOrEmpty(key))
+		{
+			throw new System.ArgumentNullException(
+				ResourceStrings4.GetString(-194550776));
+		}
+		if (string.IsNullOrEmpty(value))
+		{
+			throw new System.ArgumentNullException(
+				ResourceStrings4.GetString(-194550781));
+		}
+		this.key = key;
+		this.value = value;
+	}
+
+	/// <summary>
+	/// Reads both attributes, then skips the element so the reader sits after it.
+	/// </summary>
+	public KeyValueEntry(System.Xml.XmlReader reader)
+	{
+		if (reader == null)
+		{
+			throw new System.ArgumentNullException(
+				ResourceStrings4.GetString(-194550754));
+		}
+		XmlSerializable.ExpectElement(reader, ResourceStrings4.GetString(-194549036));
+		// Unlike the other constructor, this path does not check for empty values, so it depends
+		// on what ReadOptionalAttribute returns.
+		key = XmlSerializable.ReadOptionalAttribute(reader, ResourceStrings4.GetString(-194550743), true);
+		value = XmlSerializable.ReadOptionalAttribute(reader, ResourceStrings4.GetString(-194548740), true);
+		reader.Skip();
+	}
+
+	public override void WriteXml(System.Xml.XmlWriter writer)
+	{
+		if (writer == null)
+		{
+			throw new System.ArgumentNullException(
+				ResourceStrings4.GetString(-194550746));
+		}
+		writer.WriteStartElement(ResourceStrings4.GetString(-194549036));
+		XmlSerializable.WriteAttribute(writer, ResourceStrings4.GetString(-194550743), Key());
+		XmlSerializable.WriteAttribute(writer, ResourceStrings4.GetString(-194548740), Value());
+		writer.WriteEndElement();
+	}
+
+	public string Key()
+	{
+		return key;
+	}
+
+	public string Value()
+	{
+		return value;
+	}
+
+	public override bool Equals(object obj)
+	{
+		KeyValueEntry other = obj as KeyValueEntry;
+		if ((object)other == null)
+		{
+			return false;
+		}
+		return other.Value() == Value() && other.Key() == Key();
+	}
+
+	public override int GetHashCode()
+	{
+		// A null key or value from XML makes this throw.
+		return Value().GetHashCode() ^ Key().GetHashCode();
+	}
+
+	public static bool operator ==(KeyValueEntry left, KeyValueEntry right)
+	{
+		// Two null references are equal, and a null is never equal to an instance.
+		if ((object)left != null)
+		{
+			return left.Equals((object)right);
+		}
+		return (object)right == null;
+	}
+
+	public static bool operator !=(KeyValueEntry left, KeyValueEntry right)
+	{
+		return !(left == right);
+	}
+}

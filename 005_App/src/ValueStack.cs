@@ -1,0 +1,34 @@
+public abstract class ValueStack : ColumnVector
+{
+    /// <summary>
+    /// Pushes a new value.
+    /// </summary>
+    /// <param name="n">n.</param>
+    public void Push(double n)
+    {
+        qum(n);
+    }
+
+    /// <summary>
+    /// Passes the top element on unless it equals 0 or 1.
+    /// </summary>
+    public void ReduceTop()
+    {
+        double x = this[qtw() - 1];
+
+        if (!IsNearlyEqual(x, 1))
+        {
+            if (!IsNearlyEqual(x, 0))
+            {
+                qun(this[qtw() - 1]);
+            }
+        }
+    }
+
+    private static bool IsNearlyEqual(double a, double b)
+    {
+        // double.Epsilon is the smallest positive double, so this is in effect an exact
+        // comparison; 0.9999999 does not count as 1.
+        return (a > b) ? (a - b) <= double.Epsilon : (b - a) <= double.Epsilon;
+    }
+}

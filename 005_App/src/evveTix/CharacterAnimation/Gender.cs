@@ -1,0 +1,7 @@
+namespace evveTix.CharacterAnimation;
+
+public enum Gender
+{
+    Male = 0,
+    Female = 1,
+}

@@ -1,0 +1,5 @@
+using System.Xml.Serialization;
+using iPiMath;
+
+namespace evveTix.MotionCapture.NewProjectWizard {
+}

@@ -1,0 +1,7 @@
+namespace evveTix.MotionCapture;
+
+public enum PredictionType
+{
+    QUATERNION_DIFFS = 0,
+    LIMBS_IK = 1,
+}

@@ -1,0 +1,7 @@
+namespace evveTix.MotionCapture;
+
+public partial class PropPose
+{
+    public SharpDX.Vector3 Translation;
+    public SharpDX.Quaternion Rotation;
+}

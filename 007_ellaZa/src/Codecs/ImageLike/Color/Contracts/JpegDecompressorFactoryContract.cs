@@ -1,0 +1,18 @@
+using System;
+
+namespace ellaZa.Codecs.ImageLike.Color.Contracts
+{
+    using System.Diagnostics.Contracts;
+
+    [ContractClassFor(typeof(IJpegDecompressorFactory))]
+    abstract class JpegDecompressorFactoryContract : IJpegDecompressorFactory
+    {
+        /// <summary>
+        /// Placeholder body; only the attached contracts matter.
+        /// </summary>
+        public IJpegDecompressor Create(BitmapFormat bitmapFormat)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Diagnostics.Contracts;
+using ellaZa.Codecs.ImageLike.Color.Contracts;
+
+namespace ellaZa.Codecs.ImageLike.Color
+{
+    /// <summary>
+    /// The output format is fixed at creation, so one decompressor serves one pixel format.
+    /// </summary>
+    [ContractClass(typeof(JpegDecompressorFactoryContract))]
+    interface IJpegDecompressorFactory
+    {
+        /// <summary>
+        /// Creates decompressor.
+        /// </summary>
+        /// <param name="bitmapFormat">Output bitmap format.</param>
+        IJpegDecompressor Create(BitmapFormat bitmapFormat);
+    }
+}
