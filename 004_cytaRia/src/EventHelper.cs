@@ -5,7 +5,7 @@ namespace cytaRia
     /// <summary>
     /// Metoda pomocnicza do uruchamiania zdarzeń.
     /// </summary>
-    public static class EventHelper
+    public static partial class DelegateHelper
     {
         public static void RaiseEvent(this object sender, EventHandler handler)
         {

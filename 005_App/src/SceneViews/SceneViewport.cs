@@ -239,7 +239,7 @@ namespace SceneViews
 
 		public void RaiseInvalidated()
 		{
-			EventHelper.RaiseEvent(this, sceneInvalidated);
+			DelegateHelper.RaiseEvent(this, sceneInvalidated);
 			Invalidate();
 		}
 
@@ -257,7 +257,7 @@ namespace SceneViews
 
 		private void RaiseMouseDown()
 		{
-			EventHelper.RaiseEvent(this, mouseDownHandlers);
+			DelegateHelper.RaiseEvent(this, mouseDownHandlers);
 		}
 
 		internal static bool IsBeyondDragThreshold(System.Windows.Point offset)

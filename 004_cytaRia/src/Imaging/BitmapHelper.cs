@@ -1,4 +1,4 @@
-namespace ellaZa
+namespace cytaRia.Imaging
 {
     /// <summary> The class contains extension methods to work with bitmaps. </summary>
     public static class BitmapFormatExtensions

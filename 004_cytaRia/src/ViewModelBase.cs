@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace cytaRia
+{
+    public abstract class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged when it differs from the field; returns
+        /// whether it changed.
+        /// </summary>
+        protected bool SetPropertyValue<T>(T value, ref T field, string propertyName)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            this.RaiseEvent(PropertyChanged, propertyName);
+        }
+    }
+}
