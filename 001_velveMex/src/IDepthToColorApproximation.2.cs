@@ -2,7 +2,9 @@ namespace velveMex
 {
     /// <summary>
     /// Interface for calibration information by which objects are approximated
-    /// to map from depth positions to color positions.
+    /// to map from depth positions to color positions:
+    /// colorX = HorizontalOffset + HX·x + HY·y + DepthCoefficient/depth,
+    /// and colorY = VerticalOffset + VX·x + VY·y. Only X carries parallax.
     /// </summary>
     public interface IDepthToColorApproximation
     {
@@ -13,51 +15,61 @@ namespace velveMex
         double DepthCoefficient
         {
             get;
+            set;
         }
 
         double HorizontalOffset
         {
             get;
+            set;
         }
 
         double VerticalOffset
         {
             get;
+            set;
         }
 
         double HorizontalXCoefficient
         {
             get;
+            set;
         }
 
         double HorizontalYCoefficient
         {
             get;
+            set;
         }
 
         double VerticalXCoefficient
         {
             get;
+            set;
         }
 
         double VerticalYCoefficient
         {
             get;
+            set;
         }
 
         SpecCalibrationDataKind SpecCalibrationDataKind
         {
             get;
+            set;
         }
 
         byte[] SpecCalibrationData
         {
             get;
+            set;
         }
 
         ICoordinatesRotator CoordinatesRotator
         {
             get;
+            set;
         }
 
         /// <summary>

@@ -2,25 +2,6 @@ using System;
 
 namespace velveMex
 {
-    /// <summary>
-    /// Depth-to-color mapping: colorX = HorizontalOffset + HX·x + HY·y + DepthCoefficient/depth,
-    /// and colorY = VerticalOffset + VX·x + VY·y. Only X carries parallax.
-    /// </summary>
-    public interface IDepthToColorApproximation
-    {
-        double DepthCoefficient { get; set; }
-        double HorizontalOffset { get; set; }
-        double VerticalOffset { get; set; }
-        double HorizontalXCoefficient { get; set; }
-        double HorizontalYCoefficient { get; set; }
-        double VerticalXCoefficient { get; set; }
-        double VerticalYCoefficient { get; set; }
-        SpecCalibrationDataKind SpecCalibrationDataKind { get; set; }
-        byte[] SpecCalibrationData { get; set; }
-        ICoordinatesRotator CoordinatesRotator { get; set; }
-        IDepthToColorApproximation Clone();
-    }
-
     public sealed class DepthToColorApproximation : IDepthToColorApproximation
     {
         /// <summary>

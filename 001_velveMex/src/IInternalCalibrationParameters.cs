@@ -13,21 +13,25 @@ namespace velveMex
         double DepthCameraHorizontalFieldOfViewInDegrees
         {
             get;
+            set;
         }
 
         double DepthCameraVerticalFieldOfViewInDegrees
         {
             get;
+            set;
         }
 
         double ColorCameraHorizontalFieldOfViewInDegrees
         {
             get;
+            set;
         }
 
         double ColorCameraVerticalFieldOfViewInDegrees
         {
             get;
+            set;
         }
 
         /// <summary>
@@ -37,16 +41,19 @@ namespace velveMex
         double ColorCameraHorizontalShiftOfOpticalCenter
         {
             get;
+            set;
         }
 
         double ColorCameraVerticalShiftOfOpticalCenter
         {
             get;
+            set;
         }
 
         double ColorCameraRotationAroundZInDegrees
         {
             get;
+            set;
         }
 
         /// <summary>
@@ -56,6 +63,7 @@ namespace velveMex
         double DistanceBetweenCamerasInMeters
         {
             get;
+            set;
         }
     }
 }

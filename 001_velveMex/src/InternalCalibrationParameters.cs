@@ -3,18 +3,6 @@ using System.Globalization;
 
 namespace velveMex
 {
-    public interface IInternalCalibrationParameters
-    {
-        double DepthCameraHorizontalFieldOfViewInDegrees { get; set; }
-        double DepthCameraVerticalFieldOfViewInDegrees { get; set; }
-        double ColorCameraHorizontalFieldOfViewInDegrees { get; set; }
-        double ColorCameraVerticalFieldOfViewInDegrees { get; set; }
-        double ColorCameraHorizontalShiftOfOpticalCenter { get; set; }
-        double ColorCameraVerticalShiftOfOpticalCenter { get; set; }
-        double ColorCameraRotationAroundZInDegrees { get; set; }
-        double DistanceBetweenCamerasInMeters { get; set; }
-    }
-
     public static class InternalCalibrationParametersExtensions
     {
         public static string FormatAsString(this IInternalCalibrationParameters calibParams, IFormatProvider formatProvider = null)

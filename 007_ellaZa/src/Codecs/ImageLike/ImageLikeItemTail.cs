@@ -1,4 +1,4 @@
-using zalleLixMath;
+using cytaRia;
 
 namespace ellaZa.Codecs.ImageLike
 {

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using ellaZa.IO;
 using ellaZa;
-using zalleLixMath;
+using cytaRia;
 
 namespace ellaZa.Codecs.ImageLike
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
-using zalleLixMath;
+using cytaRia;
 
 namespace ellaZa.Codecs.ImageLike.Contracts
 {
