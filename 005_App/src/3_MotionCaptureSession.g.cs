@@ -125,7 +125,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             if (shifts != null) {
                 int x = (int)Math.Round((double)projected.X);
                 int y = (int)Math.Round((double)projected.Y);
-                iPiMath.Vector2d? shift = null;
+                zalleLixMath.Vector2d? shift = null;
                 if (x >= 0 && y >= 0 && x < shifts.Width && y < shifts.Height) {
                     shift = shifts.Get(x, y);
                 }

@@ -106,7 +106,7 @@ internal static class BinaryExtensions
 	/// <summary>
 	/// Field order is Average, Deviation, Max, Min, and ReadStatisticalValue must keep it.
 	/// </summary>
-	public static void WriteStatisticalValue(this System.IO.BinaryWriter writer, iPiMath.StatisticalValue value)
+	public static void WriteStatisticalValue(this System.IO.BinaryWriter writer, cytaRia.StatisticalValue value)
 	{
 		writer.Write(value.Average);
 		writer.Write(value.Deviation);
@@ -114,7 +114,7 @@ internal static class BinaryExtensions
 		writer.Write(value.Min);
 	}
 
-	public static iPiMath.StatisticalValue ReadStatisticalValue(this System.IO.BinaryReader reader)
+	public static cytaRia.StatisticalValue ReadStatisticalValue(this System.IO.BinaryReader reader)
 	{
 		double average = reader.ReadDouble();
 		double deviation = reader.ReadDouble();
@@ -122,7 +122,7 @@ internal static class BinaryExtensions
 
 		// The fourth double read is Min; it goes in as the third constructor argument, with max
 		// after it.
-		iPiMath.StatisticalValue result = new iPiMath.StatisticalValue(average, deviation, reader.ReadDouble(), max);
+		cytaRia.StatisticalValue result = new cytaRia.StatisticalValue(average, deviation, reader.ReadDouble(), max);
 		return result;
 	}
 

@@ -1,7 +1,8 @@
 using cytaRia;
 using evveTix.MotionCapture.Calibration;
 using evveTix.MotionCapture.Persistence;
-using iPiMath;
+using zalleLixMath;
+using Quaternion = SharpDX.Quaternion;
 using iPiSkeletonModels;
 using iPiSkeletonModels.Kinect2;
 using SharpDX;

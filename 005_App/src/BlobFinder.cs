@@ -1,7 +1,7 @@
 using evveTix;
 using System;
 using System.Collections.Generic;
-using iPiMath;
+using zalleLixMath;
 using System.Linq;
 
 /// <summary>

@@ -300,12 +300,12 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
 
     private BlobFinder.BlobEllipse ConvertDot(Camera oldCam, Camera newCam, BlobFinder.BlobEllipse dot)
     {
-        iPiMath.Vector3d[] srcPositions = new iPiMath.Vector3d[4];
+        zalleLixMath.Vector3d[] srcPositions = new zalleLixMath.Vector3d[4];
         srcPositions[0] = dot.Position - dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
         srcPositions[1] = dot.Position + dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
         srcPositions[2] = dot.Position - dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
         srcPositions[3] = dot.Position + dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
-        iPiMath.Vector3d biasedCenter;
+        zalleLixMath.Vector3d biasedCenter;
         // scale the corners by the ratio of the fields of view of the new and the old camera
         {
             // Ratio of half-angle tangents; going from 60 to 90 degrees horizontally gives tan 45
@@ -323,8 +323,8 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
             biasedCenter = (srcPositions[0] + srcPositions[1] + srcPositions[2] + srcPositions[3]) / 4.0;
         }
         //calculate new parameters of biased dot
-        iPiMath.Vector3d biasedX = ((srcPositions[1] + srcPositions[3]) / 2.0 - biasedCenter);
-        iPiMath.Vector3d biasedY = ((srcPositions[2] + srcPositions[3]) / 2.0 - biasedCenter);
+        zalleLixMath.Vector3d biasedX = ((srcPositions[1] + srcPositions[3]) / 2.0 - biasedCenter);
+        zalleLixMath.Vector3d biasedY = ((srcPositions[2] + srcPositions[3]) / 2.0 - biasedCenter);
         BlobFinder.BlobEllipse biasDot = new BlobFinder.BlobEllipse();
         biasDot.Position = biasedCenter;
         biasDot.Diameter = dot.Diameter;

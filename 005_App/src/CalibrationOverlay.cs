@@ -1,6 +1,6 @@
 using evveTix.MotionCapture.Calibration;
 using evveTix.Optics;
-using iPiMath;
+using zalleLixMath;
 
 public sealed class CalibrationOverlay : ModelNode
 {

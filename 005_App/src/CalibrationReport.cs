@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 
 using evveTix.Optics;
-using iPiMath;
+using zalleLixMath;
 
 using SharpDX;
 

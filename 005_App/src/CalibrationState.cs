@@ -14,7 +14,7 @@ public sealed class CalibrationState
 
 	private string label;
 
-	private iPiMath.Plane groundPlane;
+	private zalleLixMath.Plane groundPlane;
 
 	private iPiSkeletonModels.SkeletonModel? skeletonModel;
 
@@ -80,12 +80,12 @@ public sealed class CalibrationState
 		label = a;
 	}
 
-	public iPiMath.Plane GetGroundPlane()
+	public zalleLixMath.Plane GetGroundPlane()
 	{
 		return groundPlane;
 	}
 
-	public void SetGroundPlane(iPiMath.Plane a)
+	public void SetGroundPlane(zalleLixMath.Plane a)
 	{
 		groundPlane = a;
 	}

@@ -14,7 +14,7 @@ internal abstract class CalibrationTask : ObservableBase
 
 	protected double floorOffset;
 
-	protected iPiMath.Plane? floorPlane;
+	protected zalleLixMath.Plane? floorPlane;
 
 	protected abstract void RunPlaneStep();
 
@@ -46,12 +46,12 @@ internal abstract class CalibrationTask : ObservableBase
 		base.ApplyPlaneAlignment();
 	}
 
-	public static void AlignSingleCamera(iPiMath.Plane? a, MotionCaptureSession c, double e)
+	public static void AlignSingleCamera(zalleLixMath.Plane? a, MotionCaptureSession c, double e)
 	{
 		AlignCamerasToPlane(a, c, new int[1], e);
 	}
 
-	public static void AlignCamerasToPlane(iPiMath.Plane? a, MotionCaptureSession c, int[] e, double h)
+	public static void AlignCamerasToPlane(zalleLixMath.Plane? a, MotionCaptureSession c, int[] e, double h)
 	{
 		if (a.HasValue && Math.Abs(a.Value.B) > 1E-06)
 		{
@@ -123,7 +123,7 @@ internal abstract class CalibrationTask : ObservableBase
 		return array;
 	}
 
-	protected void DetectFloorPlane(HoughTransformForPlaneDetection a, iPiMath.Vector3d[] c, double? e)
+	protected void DetectFloorPlane(HoughTransformForPlaneDetection a, zalleLixMath.Vector3d[] c, double? e)
 	{
 		if (c.Length > 1000)
 		{

@@ -1,6 +1,7 @@
 using System;
 using cytaRia;
-using iPiMath;
+using zalleLixMath;
+using Quaternion = SharpDX.Quaternion;
 using SharpDX;
 
 internal sealed class CameraController : SceneBoundBehavior

@@ -1,6 +1,6 @@
 using System;
 using evveTix.CharacterAnimation;
-using iPiMath;
+using zalleLixMath;
 using SharpDX;
 
 public sealed partial class CameraMatrix : Transform3

@@ -1,5 +1,5 @@
 using cytaRia;
-using iPiMath;
+using zalleLixMath;
 using zensaNix;
 using System;
 using System.Collections.Generic;

@@ -333,7 +333,7 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 		using (var stream = new MemoryStream(decompressedBytes))
 		using (var reader = new BinaryReader(stream, MemoryStreamBag.DefaultEncoding, true))
 		{
-			var result = new iPiMath.Vector2d[width * height];
+			var result = new zalleLixMath.Vector2d[width * height];
 
 			for (int i = 0; i < result.Length; i++)
 			{

@@ -32,7 +32,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private float maxAcceptedScore = -0.01f;
     private float minAcceptedScore = -0.2f;
     private bool trackingLost;
-    private readonly iPiMath.SmoothVelocityCalculator fpsCalculator = new iPiMath.SmoothVelocityCalculator(0.05, 100, 10);
+    private readonly cytaRia.SmoothVelocityCalculator fpsCalculator = new cytaRia.SmoothVelocityCalculator(0.05, 100, 10);
     public DepthTrackingSession(MotionCaptureSession session) : base(session, true) {
     }
     public void LoadRecording(string path) {

@@ -98,7 +98,7 @@ public sealed class CameraSpaceEffect : RenderPass
                 // writes run past the end of data.
                 for (int i = 0; i < array.Length; i++)
                 {
-                    iPiMath.Vector2d v = array[i];
+                    zalleLixMath.Vector2d v = array[i];
                     data[j++] = (float)v.X;
                     data[j++] = (float)v.Y;
                     // Skips the unused Z and W channels, e.g. entry 1 lands at floats 4 and 5.

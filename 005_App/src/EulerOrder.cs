@@ -222,7 +222,7 @@ public sealed class EulerOrder
     private double[,] GetRotationMatrix(Quaternion q)
     {
         // Normalised first so a non-unit input still gives a rotation matrix.
-        iPiMath.Quaternion qn = new iPiMath.Quaternion(q.W, q.X, q.Y, q.Z).Normalize();
+        zalleLixMath.Quaternion qn = new zalleLixMath.Quaternion(q.W, q.X, q.Y, q.Z).Normalize();
 
         double xx = qn.X * qn.X,
               yy = qn.Y * qn.Y,

@@ -89,7 +89,7 @@ internal class ExtrinsicsRefiner : CalibrationOptimizerBase
 
 		referenceAnalyzer.TriangulateFrames();
 		PrincipalAxes.AxisFit referenceFit = ReprojectionAnalyzer.FitAxisExcludingPairs(calibration, outliers.ToArray());
-		iPiMath.Vector3d referenceAxis = ReprojectionAnalyzer.PickDominantAxis(referenceFit);
+		zalleLixMath.Vector3d referenceAxis = ReprojectionAnalyzer.PickDominantAxis(referenceFit);
 		Vector3 referenceDirection = ToVector3(referenceAxis);
 		Vector3 referenceSecondary = ToVector3(referenceAxis == referenceFit.Axis1 ? referenceFit.Axis2 : referenceFit.Axis1);
 
@@ -99,7 +99,7 @@ internal class ExtrinsicsRefiner : CalibrationOptimizerBase
 		groupAnalyzer.FlagInlierMarkers(inlierThreshold);
 		groupAnalyzer.TriangulateFrames();
 		PrincipalAxes.AxisFit groupFit = ReprojectionAnalyzer.FitAxisExcludingPairs(calibration, outliers.ToArray());
-		iPiMath.Vector3d groupAxis = ReprojectionAnalyzer.PickDominantAxis(groupFit);
+		zalleLixMath.Vector3d groupAxis = ReprojectionAnalyzer.PickDominantAxis(groupFit);
 		Vector3 groupDirection = ToVector3(groupAxis);
 		Vector3 groupSecondary = ToVector3(groupAxis == groupFit.Axis1 ? groupFit.Axis2 : groupFit.Axis1);
 		// Principal axes have no fixed sign; flipping keeps the secondary axes in the same
@@ -118,7 +118,7 @@ internal class ExtrinsicsRefiner : CalibrationOptimizerBase
 		CameraLayout.TransformCameras(calibration, CameraGroups[groupIndex], secondaryRotation * primaryRotation, offset, scale);
 	}
 
-	private static Vector3 ToVector3(iPiMath.Vector3d vector)
+	private static Vector3 ToVector3(zalleLixMath.Vector3d vector)
 	{
 		return new Vector3((float)vector.X, (float)vector.Y, (float)vector.Z);
 	}

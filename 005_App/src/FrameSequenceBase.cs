@@ -1,5 +1,5 @@
 using evveTix;
-using iPiMath;
+using zalleLixMath;
 using ixmeDex.MainWindowStuff;
 using zensaNix;
 using System.Windows;

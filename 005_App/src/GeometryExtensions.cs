@@ -166,13 +166,13 @@ public static class GeometryExtensions
     }
 
     /// <summary>
-    /// Converts a vector to a <see cref="iPiMath.Vector3d"/>
+    /// Converts a vector to a <see cref="zalleLixMath.Vector3d"/>
     /// </summary>
     /// <param name="v">The vector to convert</param>
-    /// <returns>A <see cref="iPiMath.Vector3d"/> with the same components as the vector</returns>
-    public static iPiMath.Vector3d ToVector3d(this System.Numerics.Vector3 v)
+    /// <returns>A <see cref="zalleLixMath.Vector3d"/> with the same components as the vector</returns>
+    public static zalleLixMath.Vector3d ToVector3d(this System.Numerics.Vector3 v)
     {
-        return new iPiMath.Vector3d(v.X, v.Y, v.Z);
+        return new zalleLixMath.Vector3d(v.X, v.Y, v.Z);
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-using iPiMath;
+using zalleLixMath;
 
 /// <summary>
 /// The handler takes one quaternion per invocation.

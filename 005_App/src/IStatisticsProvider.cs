@@ -1,4 +1,4 @@
-using iPiMath;
+using cytaRia;
 
 /// <summary>
 /// Position, velocity and acceleration each come with their own statistics. The integer counters

@@ -1,5 +1,5 @@
 using evveTix.CharacterAnimation;
-using iPiMath;
+using zalleLixMath;
 using System.Numerics;
 using Vector3 = System.Numerics.Vector3;
 using Vector4 = System.Numerics.Vector4;

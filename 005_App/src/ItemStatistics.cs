@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using cytaRia;
-using iPiMath;
+using zalleLixMath;
 
 /// <summary>
 /// Per-item statistics stored as a fixed binary header followed by a keyed section. Equality and

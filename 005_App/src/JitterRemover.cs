@@ -4,7 +4,7 @@ using velveMex;
 using System.Linq;
 using evveTix.MotionCapture;
 using System.Threading.Tasks;
-using iPiMath;
+using zalleLixMath;
 using App.Views;
 
 public sealed class JitterRemover {

@@ -57,7 +57,7 @@ public sealed class JointDebugOverlay : RenderableBase {
         aduj.SetWorldMatrix(SharpDX.Matrix.Identity);
         aduk.SetWorldMatrix(SharpDX.Matrix.Identity);
     }
-    private SharpDX.Vector3 ToVector3(iPiMath.Vector3d a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
+    private SharpDX.Vector3 ToVector3(zalleLixMath.Vector3d a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
     private SharpDX.Vector3 ToVector3(SharpDX.Vector4 a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
     public override void Render(Scene2 a) {
     }

@@ -1,4 +1,4 @@
-using iPi.Math;
+using zalleLixMath;
 using dorvoVio.Pulgin;
 using evveTix;
 using evveTix.CharacterAnimation;

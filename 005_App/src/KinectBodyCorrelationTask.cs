@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using cytaRia;
-using iPiMath;
+using zalleLixMath;
 using iPiSkeletonModels;
 using iPiSkeletonModels.Kinect2;
 

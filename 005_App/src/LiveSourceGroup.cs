@@ -4,7 +4,7 @@ using evveTix.CharacterAnimation;
 using evveTix.Motions;
 using evveTix.MotionCapture;
 using evveTix.Video;
-using iPiMath;
+using zalleLixMath;
 using cymeRo.Communication.Realtime;
 using cymeRo.Communication.Realtime.MainOperations;
 using zensaNix;

@@ -1,6 +1,6 @@
 using System.Numerics;
 
-using iPiMath;
+using zalleLixMath;
 
 public sealed class MetropolisSweeper:SolverBase
 {

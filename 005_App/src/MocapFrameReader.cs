@@ -15,7 +15,7 @@ internal sealed class MocapFrameReader
     private readonly byte[] _MocapDataStreamBuffer;
     private int BufferSize;
 
-    private iPiMath.Quaternion _BodyOrientation;
+    private zalleLixMath.Quaternion _BodyOrientation;
     private TimeSpan _Time;
 
     public MocapFrameReader(BufferReader source)
@@ -61,7 +61,7 @@ internal sealed class MocapFrameReader
             TimeSpan.FromTicks(ReadInt64(ref dataCursor)) : TimeSpan.Zero;
     }
 
-    public iPiMath.Quaternion GetRotation()
+    public zalleLixMath.Quaternion GetRotation()
     {
         return _BodyOrientation;
     }

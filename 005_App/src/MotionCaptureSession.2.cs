@@ -6,7 +6,7 @@ using App.Views;
 using brideRo;
 using cytaRia;
 using evveTix.CharacterAnimation;
-using iPiMath;
+using zalleLixMath;
 using Vector2 = System.Numerics.Vector2;
 using Vector3 = System.Numerics.Vector3;
 

@@ -1,6 +1,6 @@
 using velveMex;
 using brideRo;
-using iPiMath;
+using zalleLixMath;
 using SharpDX.Toolkit.Graphics;
 using System;
 using System.Collections.Generic;

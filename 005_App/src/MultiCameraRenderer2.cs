@@ -4,7 +4,7 @@ using SharpDX;
 using SharpDX.Toolkit.Content;
 using SharpDX.Toolkit.Graphics;
 using velveMex;
-using iPiMath;
+using zalleLixMath;
 using evveTix.Optics;
 using cytaRia;
 

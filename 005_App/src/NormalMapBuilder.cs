@@ -1,6 +1,6 @@
 using System;
 
-using iPiMath;
+using zalleLixMath;
 
 internal sealed class NormalMapBuilder
 {

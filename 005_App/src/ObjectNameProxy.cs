@@ -1,7 +1,7 @@
 #region using
 
 using System.Windows;
-using IPiMath;
+using zalleLixMath;
 using evveTix;
 using evveTix.CharacterAnimation;
 using evveTix.Graphics2D;

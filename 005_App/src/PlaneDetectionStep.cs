@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using velveMex;
 
-using iPiMath;
+using zalleLixMath;
 
 internal sealed class PlaneDetectionStep : CalibrationTask
 {

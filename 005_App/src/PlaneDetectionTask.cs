@@ -16,7 +16,7 @@ internal sealed partial class PlaneDetectionTask : CalibrationTask
 
     protected override void Execute()
     {
-        iPiMath.Vector3d[] points = CollectPoints(cameraIndex);
+        zalleLixMath.Vector3d[] points = CollectPoints(cameraIndex);
         velveMex.HoughTransformForPlaneDetection detector = CreatePlaneDetector();
         if (refine)
         {
@@ -31,10 +31,10 @@ internal sealed partial class PlaneDetectionTask : CalibrationTask
         InvokeOnUiThread(new System.Action(OnPlaneDetected));
     }
 
-    private iPiMath.Vector3d[] CollectPoints(int camera)
+    private zalleLixMath.Vector3d[] CollectPoints(int camera)
     {
         SharpDX.Vector4[] source = GetCameraPoints(camera);
-        System.Collections.Generic.List<iPiMath.Vector3d> result = new System.Collections.Generic.List<iPiMath.Vector3d>(source.Length / 3);
+        System.Collections.Generic.List<zalleLixMath.Vector3d> result = new System.Collections.Generic.List<zalleLixMath.Vector3d>(source.Length / 3);
         // Without refine, only the last third of the points is scanned, e.g. from index 200 of
         // 300; with refine, all points are scanned.
         for (int i = refine ? 0 : 2 * source.Length / 3; i < source.Length; i++)
@@ -47,7 +47,7 @@ internal sealed partial class PlaneDetectionTask : CalibrationTask
                 // already found.
                 if (!refine || System.Math.Abs(point.Y) < 0.2)
                 {
-                    result.Add(new iPiMath.Vector3d((double)point.X, (double)point.Y, (double)point.Z));
+                    result.Add(new zalleLixMath.Vector3d((double)point.X, (double)point.Y, (double)point.Z));
                 }
             }
         }

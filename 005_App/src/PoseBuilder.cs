@@ -43,7 +43,7 @@ public static class PoseBuilder
         int rootIndex = character.BoneIndex(character.Root);
         // The root uses the global sensor rotation turned into camera space, then multiplied by a
         // 180° turn about Y.
-        iPiMath.Quaternion rootRotation = skeleton.JointGlobalRotations[0];
+        zalleLixMath.Quaternion rootRotation = skeleton.JointGlobalRotations[0];
         pose.Rotations[rootIndex] = camera.Rotation * MathConversionExtensions.ToSharpDxQuaternion(rootRotation) * new SharpDX.Quaternion(0f, 1f, 0f, 0f);
         pose.Translation = SharpDX.Vector3.TransformCoordinate(MathConversionExtensions.ToSharpDxVector3(skeleton.JointGlobalPositions[0]), camera.Transform);
 
@@ -79,8 +79,8 @@ public static class PoseBuilder
     /// </summary>
     private static void SetRelativeRotation(Pose3D pose, K2SkeletonBody skeleton, int boneIndex, int jointIndex, int parentJointIndex)
     {
-        iPiMath.Quaternion rootInverse = skeleton.JointGlobalRotations[0].Conjugate();
-        iPiMath.Quaternion parentRotation;
+        zalleLixMath.Quaternion rootInverse = skeleton.JointGlobalRotations[0].Conjugate();
+        zalleLixMath.Quaternion parentRotation;
         // The root joint has no parent, so its rotation stays relative to the root only.
         if (parentJointIndex != -1)
         {
@@ -88,10 +88,10 @@ public static class PoseBuilder
         }
         else
         {
-            parentRotation = iPiMath.Quaternion.Identity;
+            parentRotation = zalleLixMath.Quaternion.Identity;
         }
 
-        iPiMath.Quaternion localRotation = skeleton.JointGlobalRotations[jointIndex] * rootInverse * parentRotation.Conjugate();
+        zalleLixMath.Quaternion localRotation = skeleton.JointGlobalRotations[jointIndex] * rootInverse * parentRotation.Conjugate();
         pose.Rotations[boneIndex] = MathConversionExtensions.ToSharpDxQuaternion(localRotation);
     }
 }

@@ -2,7 +2,7 @@ using cytaRia;
 
 using evveTix.Drawing;
 
-using iPiMath;
+using zalleLixMath;
 
 using System;
 using System.Collections.Generic;

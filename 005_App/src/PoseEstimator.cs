@@ -23,15 +23,15 @@ internal sealed class PoseEstimator {
     // end index of each camera's points in the buffer
     readonly int[] pointRanges;
 
-    readonly iPiMath.Vector3d[] bodyPoints;
+    readonly zalleLixMath.Vector3d[] bodyPoints;
     readonly double[] bodyWeights;
     int bodyCount;
 
-    readonly iPiMath.Vector3d[] upperPoints;
+    readonly zalleLixMath.Vector3d[] upperPoints;
     readonly double[] upperWeights;
     int upperCount;
 
-    readonly iPiMath.Vector3d[] secondHalfPoints;
+    readonly zalleLixMath.Vector3d[] secondHalfPoints;
     readonly double[] secondHalfWeights;
     int secondHalfCount;
 
@@ -70,12 +70,12 @@ internal sealed class PoseEstimator {
 
         pointRanges = new int[cameras.Count + 1];
 
-        bodyPoints = new iPiMath.Vector3d[capacity / 2];
+        bodyPoints = new zalleLixMath.Vector3d[capacity / 2];
         bodyWeights = new double[capacity / 2];
-        upperPoints = new iPiMath.Vector3d[capacity / 2];
+        upperPoints = new zalleLixMath.Vector3d[capacity / 2];
         upperWeights = new double[capacity / 2];
 
-        secondHalfPoints = new iPiMath.Vector3d[capacity / 2];
+        secondHalfPoints = new zalleLixMath.Vector3d[capacity / 2];
         secondHalfWeights = new double[capacity / 2];
 
         // The worker spins without waiting; it only does work when Submit has left a frame, and
@@ -228,12 +228,12 @@ internal sealed class PoseEstimator {
                 if (IsInTrackedArea(ref point, cameras[camera], height, 0.1f)) {
                     if (IsNearAxis(horizontalDistance, height)) {
                         bodyWeights[bodyIndex] = point.W;
-                        bodyPoints[bodyIndex++] = new iPiMath.Vector3d(point.X, point.Y, point.Z);
+                        bodyPoints[bodyIndex++] = new zalleLixMath.Vector3d(point.X, point.Y, point.Z);
                     }
 
                     if (IsInUpperRing(ref point, center, height, horizontalDistance)) {
                         upperWeights[upperIndex] = point.W;
-                        upperPoints[upperIndex++] = new iPiMath.Vector3d(point.X, point.Y, point.Z);
+                        upperPoints[upperIndex++] = new zalleLixMath.Vector3d(point.X, point.Y, point.Z);
                     }
                 }
             }
@@ -360,7 +360,7 @@ internal sealed class PoseEstimator {
         // elongated sets, body axis vertical and upper axis across it
         accepted = body.Length1 > body.Length2 * 2 && upper.Length1 > upper.Length2 * 4
             && Math.Abs(body.Axis1 | upper.Axis1) < 0.2
-            && Math.Abs(body.Axis1 | iPiMath.Vector3d.UnitY) > 0.9;
+            && Math.Abs(body.Axis1 | zalleLixMath.Vector3d.UnitY) > 0.9;
 
         // both halves of the upper set must also be elongated and across the body axis
         if (accepted) {

@@ -1,4 +1,5 @@
-using iPiMath;
+using zalleLixMath;
+using Quaternion = SharpDX.Quaternion;
 using evveTix.CharacterAnimation;
 using SharpDX;
 using System.Collections.Generic;

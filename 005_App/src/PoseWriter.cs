@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using iPiMath;
+using zalleLixMath;
 
 internal sealed class PoseWriter
 {

@@ -1,5 +1,5 @@
 using System;
-using iPiMath;
+using zalleLixMath;
 
 public static class PrincipalAxes
 {

@@ -8,7 +8,7 @@ using evveTix.MotionCapture;
 using evveTix.MotionCapture.Calibration;
 using evveTix.MotionCapture.Realtime;
 using evveTix.Optics;
-using iPiMath;
+using zalleLixMath;
 using SharpDX.Toolkit.Graphics;
 using Vector2 = SharpDX.Vector2;
 using Vector3 = SharpDX.Vector3;

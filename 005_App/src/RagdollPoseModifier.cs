@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SharpDX;
-using iPi.Math;
+using zalleLixMath;
 using evveTix.CharacterAnimation;
 using App.Views;
 

@@ -20,15 +20,15 @@ internal struct RayHit
 
 	public static RayHit Intersect(ref Ray ray, ref JointState2 a, ref JointState2 b, ref JointState2 c)
 	{
-		iPiMath.Vector3d pa = VectorConversions.ToIPiMathVector3d(a.Position);
-		iPiMath.Vector3d pb = VectorConversions.ToIPiMathVector3d(b.Position);
-		iPiMath.Vector3d pc = VectorConversions.ToIPiMathVector3d(c.Position);
-		iPiMath.Vector3d origin = VectorConversions.ToIPiMathVector3d(ray.Position);
-		iPiMath.Vector3d direction = VectorConversions.ToIPiMathVector3d(ray.Direction);
+		zalleLixMath.Vector3d pa = VectorConversions.ToIPiMathVector3d(a.Position);
+		zalleLixMath.Vector3d pb = VectorConversions.ToIPiMathVector3d(b.Position);
+		zalleLixMath.Vector3d pc = VectorConversions.ToIPiMathVector3d(c.Position);
+		zalleLixMath.Vector3d origin = VectorConversions.ToIPiMathVector3d(ray.Position);
+		zalleLixMath.Vector3d direction = VectorConversions.ToIPiMathVector3d(ray.Direction);
 
 		// Here * is the cross product and | the dot product; normal is not normalized, and its
 		// squared length scales the barycentric weights below.
-		iPiMath.Vector3d normal = (pb - pa) * (pc - pa);
+		zalleLixMath.Vector3d normal = (pb - pa) * (pc - pa);
 		double denominator = direction | normal;
 		// A ray parallel to the triangle's plane never hits it.
 		if (MathUtil.IsZero((float)denominator))
@@ -43,10 +43,10 @@ internal struct RayHit
 			return Empty;
 		}
 
-		iPiMath.Vector3d point = origin + distance * direction;
+		zalleLixMath.Vector3d point = origin + distance * direction;
 		double normalLengthSquared = normal | normal;
 
-		iPiMath.Vector3d edgeCross = (pb - pa) * (point - pa);
+		zalleLixMath.Vector3d edgeCross = (pb - pa) * (point - pa);
 		// The ratio of sub-triangle area to whole area gives the weight of the opposite vertex.
 		float weightC = (float)((normal | edgeCross) / normalLengthSquared);
 		// The small negative tolerance keeps hits on shared edges from slipping between two

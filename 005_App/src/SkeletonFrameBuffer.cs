@@ -2,7 +2,7 @@ using evveTix;
 using System;
 using iPiSkeletonModels.Kinect2;
 using iPiSkeletonModels;
-using MathLib = iPiMath;
+using MathLib = zalleLixMath;
 
 /// <summary>
 /// Fixed-capacity store of recorded frames: per frame a timestamp, a block of joint quads and a

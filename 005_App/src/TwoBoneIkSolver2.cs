@@ -117,8 +117,8 @@ internal sealed class TwoBoneIkSolver2
             Quaternion headTilt = VectorExtensions2.FromToRotation(Vector3.UnitY, localHeadTarget);
             Quaternion headWorld = baseWorld * headTilt;
             Vector3 headUp = Vector3.Transform(Vector3.UnitY, headWorld);
-            iPiMath.Plane headPlane = new iPiMath.Plane(VectorExtensions2.ToVector3d(headUp), iPiMath.Vector3d.Zero);
-            iPiMath.Vector3d projectedFacing = headPlane.Project(VectorExtensions2.ToVector3d(facing));
+            zalleLixMath.Plane headPlane = new zalleLixMath.Plane(VectorExtensions2.ToVector3d(headUp), zalleLixMath.Vector3d.Zero);
+            zalleLixMath.Vector3d projectedFacing = headPlane.Project(VectorExtensions2.ToVector3d(facing));
             projectedFacing = projectedFacing.Normalize();
             // The twist about the head's up axis turns the head's local X onto the facing,
             // projected into the plane normal to up.

@@ -1,6 +1,6 @@
 using System;
 using System.Numerics;
-using Vector3d = iPiMath.Vector3d;
+using Vector3d = zalleLixMath.Vector3d;
 
 internal static class VectorExtensions2
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using velveMex;
 using evveTix.CharacterAnimation;
 using evveTix.Video;
-using iPiMath;
+using zalleLixMath;
 using iPiSkeletonModels;
 using K4AdotNet;
 using SharpAvi;

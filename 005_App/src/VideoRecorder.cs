@@ -131,7 +131,7 @@ public sealed class VideoRecorder
 	{
 		GyroQuaternionCodec codec = new GyroQuaternionCodec(new PersistentState(), null);
 		PoseWriter writer = new PoseWriter(0, 0);
-		writer.WriteHeaderPose(iPiMath.Quaternion.Identity, TimeSpan.Zero);
+		writer.WriteHeaderPose(zalleLixMath.Quaternion.Identity, TimeSpan.Zero);
 		Frame obj = new Frame();
 		obj.Encoder = codec;
 		obj.Data = new byte[writer.GetBufferLength()];

@@ -284,7 +284,7 @@ public sealed class CharacterRenderer2 : IDisposable
 }
 internal static class Vector3dExtensions
 {
-    public static Vector3 ToVector3(this iPiMath.Vector3d vector3)
+    public static Vector3 ToVector3(this zalleLixMath.Vector3d vector3)
     {
         return new Vector3((float)vector3.X, (float)vector3.Y, (float)vector3.Z);
     }

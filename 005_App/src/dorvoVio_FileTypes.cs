@@ -4,7 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using iPiMath;
+using zalleLixMath;
 using System.Xml;
 using evveTix.MotionCapture;
 using evveTix.SolverUtils;

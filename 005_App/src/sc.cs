@@ -784,9 +784,9 @@ sealed class SkeletonCalibration : DepthMappedRenderer
 }
 sealed class CalibrationResult2
 {
-    private iPiMath.StatisticalValue markerStatistics;
-    private iPiMath.StatisticalValue skeletonStatistics;
-    private iPiMath.StatisticalValue heightStatistics;
+    private cytaRia.StatisticalValue markerStatistics;
+    private cytaRia.StatisticalValue skeletonStatistics;
+    private cytaRia.StatisticalValue heightStatistics;
     private int firstFrame;
     private int sampleCount;
     private static readonly KeyedSerializer<CalibrationResult2> serializer;
@@ -794,27 +794,27 @@ sealed class CalibrationResult2
     {
         serializer = new KeyedSerializer<CalibrationResult2>();
     }
-    public iPiMath.StatisticalValue GetMarkerStatistics()
+    public cytaRia.StatisticalValue GetMarkerStatistics()
     {
         return markerStatistics;
     }
-    public void SetMarkerStatistics(iPiMath.StatisticalValue a)
+    public void SetMarkerStatistics(cytaRia.StatisticalValue a)
     {
         markerStatistics = a;
     }
-    public iPiMath.StatisticalValue GetSkeletonStatistics()
+    public cytaRia.StatisticalValue GetSkeletonStatistics()
     {
         return skeletonStatistics;
     }
-    public void SetSkeletonStatistics(iPiMath.StatisticalValue a)
+    public void SetSkeletonStatistics(cytaRia.StatisticalValue a)
     {
         skeletonStatistics = a;
     }
-    public iPiMath.StatisticalValue GetHeightStatistics()
+    public cytaRia.StatisticalValue GetHeightStatistics()
     {
         return heightStatistics;
     }
-    public void SetHeightStatistics(iPiMath.StatisticalValue a)
+    public void SetHeightStatistics(cytaRia.StatisticalValue a)
     {
         heightStatistics = a;
     }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using velveMex;
 using evveTix.ModelData;
-using iPiMath;
+using zalleLixMath;
 using iPiSkeletonModels;
 
 #pragma warning disable CS1591

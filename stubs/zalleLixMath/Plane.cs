@@ -4,17 +4,21 @@ using System;
 namespace zalleLixMath
 {
     /// <summary>
-    /// A plane of the points p with Normal·p + D = 0.
+    /// A plane of the points (x, y, z) with A·x + B·y + C·z + D = 0, that is Normal·p + D = 0.
     /// </summary>
     [Serializable]
     public struct Plane
     {
-        public Vector3d Normal;
+        public double A;
+        public double B;
+        public double C;
         public double D;
 
         public Plane(double a, double b, double c, double d)
         {
-            Normal = new Vector3d(a, b, c);
+            A = a;
+            B = b;
+            C = c;
             D = d;
         }
 
@@ -22,10 +26,14 @@ namespace zalleLixMath
         /// The plane through point with the given normal.
         /// </summary>
         public Plane(Vector3d normal, Vector3d point)
+            : this(normal.X, normal.Y, normal.Z, -(normal | point))
         {
-            Normal = normal;
-            D = -(normal | point);
         }
+
+        /// <summary>
+        /// (A, B, C), not normalized.
+        /// </summary>
+        public Vector3d Normal => new Vector3d(A, B, C);
 
         /// <summary>
         /// Normal·p + D: the signed distance of p times the length of Normal.

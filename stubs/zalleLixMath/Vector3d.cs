@@ -39,6 +39,15 @@ namespace zalleLixMath
             return length > 0 ? this / length : this;
         }
 
+        /// <summary>
+        /// The angle between this vector and other, in degrees (0 to 180).
+        /// </summary>
+        public double AngleInDegrees(Vector3d other)
+        {
+            double cos = (this | other) / (Length * other.Length);
+            return Math.Acos(Math.Max(-1, Math.Min(1, cos))) * 180 / Math.PI;
+        }
+
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);

@@ -6,7 +6,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Globalization;
 using evveTix.MotionCapture;
-using iPiMath;
+using zalleLixMath;
 
 namespace Modes
 {

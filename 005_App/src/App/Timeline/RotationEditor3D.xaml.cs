@@ -1,5 +1,5 @@
 using evveTix.CharacterAnimation;
-using iPiMath.Mathematics;
+using zalleLixMath;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

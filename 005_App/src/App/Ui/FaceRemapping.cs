@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using iPiMath;
+using zalleLixMath;
 
 namespace App.Ui {
     /// <summary>

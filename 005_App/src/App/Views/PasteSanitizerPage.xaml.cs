@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using zensaNix;
-using iPiMath;
+using zalleLixMath;
 
 namespace App.Views
 {

@@ -8,7 +8,8 @@ namespace evveTix.MotionCapture
     using evveTix.ModelData;
     using evveTix.Optics;
     using evveTix.SceneGraph;
-    using iPiMath;
+    using zalleLixMath;
+    using Quaternion = SharpDX.Quaternion;
     using iPiSkeletonModels;
     using zensaNix;
     using zensaNix.ProcessingProgressBar;

@@ -1,5 +1,6 @@
 using evveTix.Optics;
 using zalleLixMath;
+using Quaternion = SharpDX.Quaternion;
 using zalleLixSkeletonModels;
 using zalleLixSkeletonModels.Kinect2;
 using SharpDX;

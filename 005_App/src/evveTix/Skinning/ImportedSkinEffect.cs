@@ -1,4 +1,4 @@
-using iPiMath;
+using zalleLixMath;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

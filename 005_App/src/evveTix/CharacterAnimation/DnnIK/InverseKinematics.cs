@@ -1,13 +1,13 @@
 using App.Views;
 using brideRo;
-using iPiMath;
+using zalleLixMath;
 using SharpDX;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Quaternion = SharpDX.Quaternion;
 using Vector3 = SharpDX.Vector3;
-using Vector3d = global::iPiMath.Vector3d;
+using Vector3d = global::zalleLixMath.Vector3d;
 
 namespace evveTix.CharacterAnimation.DnnIK
 {
@@ -341,7 +341,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			// that in-plane perpendicular.
 			var nrPn1 = System.Numerics.Vector3.Cross(System.Numerics.Vector3.Cross(pMid - pL, v - pMid), pMid - pL);
 			nrPn1 = GeometryExtensions.Normalized(nrPn1);
-			var plane = new global::iPiMath.Plane(GeometryExtensions.ToVector3d(nrPn1), GeometryExtensions.ToVector3d(pMid));
+			var plane = new global::zalleLixMath.Plane(GeometryExtensions.ToVector3d(nrPn1), GeometryExtensions.ToVector3d(pMid));
 			var v3 = plane.Project(GeometryExtensions.ToVector3d(v2)) - GeometryExtensions.ToVector3d(pMid);
 			v3 = v3.Normalize();
 			var svvDA = GeometryExtensions.Normalized(pMid - pL);
@@ -357,7 +357,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 		private SharpDX.Quaternion Algin2DFlipAndRotationOfHead(SharpDX.Quaternion qand, SharpDX.Vector3 v2, SharpDX.Vector3 pL)
 		{
 			var vbA = SharpDX.Vector3.Transform(Vector3.UnitZ, qand);
-			var plane = new global::iPiMath.Plane(VectorConversions.ToIPiMathVector3d(vbA), Vector3d.Zero); // the plane on wich the skeleton face direction lies
+			var plane = new global::zalleLixMath.Plane(VectorConversions.ToIPiMathVector3d(vbA), Vector3d.Zero); // the plane on wich the skeleton face direction lies
 			var vvs1 = plane.Project(VectorConversions.ToIPiMathVector3d(v2));
 			var vvs2 = plane.Project(VectorConversions.ToIPiMathVector3d(pL));
 			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(vvs1), VectorConversions.ToSharpDXVector3(vvs2), vbA);
@@ -444,7 +444,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			// with the same sign convention.
 			var xx = (isLeft ? -1f : 1f) * System.Numerics.Vector3.Cross(kfp, df);
 			var xx1 = (isLeft ? -1f : 1f) * System.Numerics.Vector3.Cross(xx, kfp);
-			var pl1 = new global::iPiMath.Plane(GeometryExtensions.ToVector3d(xx1), GeometryExtensions.ToVector3d(AnkleBone));
+			var pl1 = new global::zalleLixMath.Plane(GeometryExtensions.ToVector3d(xx1), GeometryExtensions.ToVector3d(AnkleBone));
 			// The result is a signed angle in radians between the projected toe-to-toe line and
 			// the side axis, not a distance. It is null when any keypoint is missing.
 			return VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(pl1.Project(GeometryExtensions.ToVector3d(dfs))), VectorConversions.ToSharpDXVector3(xx), VectorConversions.ToSharpDXVector3(xx1));

@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using iPiMath;
+using zalleLixMath;
 
 namespace evveTix.MotionCapture.NewProjectWizard {
 }
