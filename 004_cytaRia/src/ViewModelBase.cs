@@ -24,5 +24,11 @@ namespace cytaRia
         {
             this.RaiseEvent(PropertyChanged, propertyName);
         }
+
+        protected void OnPropertiesChanged(params string[] propertyNames)
+        {
+            foreach (var propertyName in propertyNames)
+                OnPropertyChanged(propertyName);
+        }
     }
 }
