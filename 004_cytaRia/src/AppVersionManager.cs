@@ -38,9 +38,9 @@ namespace cytaRia
         }
 
         /// <summary>
-        /// Name of the application setting that holds the update server address.
+        /// Name of the application setting (appSettings) that holds the update server address.
         /// </summary>
-        public const string UpdateServerUriSettingName = "UpdateServerUri";
+        private const string UpdateServerUriSettingName = "UpdateServerUri";
 
         /// <summary>
         /// Used when the setting is absent: the update server on this machine.
@@ -69,7 +69,7 @@ namespace cytaRia
         /// names its server itself). Read from the <see cref="UpdateServerUriSettingName"/>
         /// application setting; this machine when the setting is absent.
         /// </summary>
-        public Uri UpdateServerUri { get; private set; }
+        private readonly Uri updateServerUri;
 
         /// <summary>
         /// Identifies this installation to the update server; filled into the templates as {2}.
@@ -116,7 +116,7 @@ namespace cytaRia
             InstallerUri = installerUri;
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             ExecutingVersion = assembly.GetName().Version;
-            UpdateServerUri = new Uri(ConfigurationManager.AppSettings[UpdateServerUriSettingName] ?? DefaultUpdateServerUri, UriKind.Absolute);
+            updateServerUri = new Uri(ConfigurationManager.AppSettings[UpdateServerUriSettingName] ?? DefaultUpdateServerUri, UriKind.Absolute);
             previousRunVersion = new Lazy<Version>(ReadAndRecordPreviousRunVersion);
         }
 
@@ -216,7 +216,7 @@ namespace cytaRia
         {
             var address = string.Format(CultureInfo.InvariantCulture, template.Template,
                 Uri.EscapeDataString(ApplicationName ?? string.Empty), version, Uri.EscapeDataString(InstanceId ?? string.Empty));
-            return new Uri(UpdateServerUri, address);
+            return new Uri(updateServerUri, address);
         }
 
         private Version ReadAndRecordPreviousRunVersion()
