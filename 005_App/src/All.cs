@@ -25,7 +25,7 @@ public sealed class DepthScaleModifier : DeformerBase
         {
             var device = DepthSensorsSpecifity.GetSpecModel(sourceState.GetCameras()[0].ModelName);
 
-            result = device == SpecDepthSensorModel.Kinect_v2 || device == SpecDepthSensorModel.DK2 ? 1.0f : 5.0f;
+            result = device == SpecDepthSensorModel.Kinect2 || device == SpecDepthSensorModel.AzureKinect ? 1.0f : 5.0f;
         }
 
         return result;

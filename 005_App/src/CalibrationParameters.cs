@@ -44,7 +44,7 @@ public sealed class CalibrationParameters
     {
         CalibrationParameters transformedCamera= new CalibrationParameters();
 
-        transformedCamera.SetRotation(VideoRotation.RotateClockwise0);
+        transformedCamera.SetRotation(VideoRotation.None);
 
         (int rotatedWidth, int rotatedHeight)= this.GetRotation().SwapHorizontalAndVerticalIfNeeded(this.GetWidth(), this.GetHeight());
         transformedCamera.SetWidth(rotatedWidth);
@@ -62,7 +62,7 @@ public sealed class CalibrationParameters
         {
             // Rotating twice is refused. It throws when both the approximation's rotator and this
             // camera already have a rotation other than 0.
-            if (this.GetApproximation().CoordinatesRotator!=null && this.GetApproximation().CoordinatesRotator.Rotation!=VideoRotation.RotateClockwise0 && this.GetRotation()!=VideoRotation.RotateClockwise0)
+            if (this.GetApproximation().CoordinatesRotator!=null && this.GetApproximation().CoordinatesRotator.Rotation!=VideoRotation.None && this.GetRotation()!=VideoRotation.None)
             {
                 throw new InvalidOperationException();
             }

@@ -97,26 +97,26 @@ internal abstract class CameraConfigBase : IVideoConfig
 
     /// <summary>
     /// Offsets are written as magnitudes and rotation is carried in their signs, e.g. offsets 5 and
-    /// 3 at Rotate180 are stored as -5, -3. ReadFrom reverses this, so it only holds while offsets
-    /// are non-negative; a zero offset loses its sign, so 0 and 3 at Rotate90 read back as Rotate0.
+    /// 3 at UpsideDown are stored as -5, -3. ReadFrom reverses this, so it only holds while offsets
+    /// are non-negative; a zero offset loses its sign, so 0 and 3 at Clockwise read back as None.
     /// </summary>
     protected void WriteTo(BinaryWriter writer)
     {
         switch (GetRotation())
         {
-            case VideoRotation.Rotate0:
+            case VideoRotation.None:
                 writer.Write(GetWidth());
                 writer.Write(GetHeight());
                 break;
-            case VideoRotation.Rotate90:
+            case VideoRotation.Clockwise:
                 writer.Write(-GetWidth());
                 writer.Write(GetHeight());
                 break;
-            case VideoRotation.Rotate180:
+            case VideoRotation.UpsideDown:
                 writer.Write(-GetWidth());
                 writer.Write(-GetHeight());
                 break;
-            case VideoRotation.Rotate270:
+            case VideoRotation.CounterClockwise:
                 writer.Write(GetWidth());
                 writer.Write(-GetHeight());
                 break;
@@ -136,27 +136,27 @@ internal abstract class CameraConfigBase : IVideoConfig
     {
         SetOffsetX(reader.ReadInt32());
         SetOffsetY(reader.ReadInt32());
-        // Both negative means Rotate180, only X negative Rotate90, only Y negative Rotate270,
+        // Both negative means UpsideDown, only X negative Clockwise, only Y negative CounterClockwise,
         // matching the sign pattern WriteTo emits.
         if (GetWidth() < 0 && GetHeight() < 0)
         {
-            SetRotation(VideoRotation.Rotate180);
+            SetRotation(VideoRotation.UpsideDown);
             SetOffsetX(-GetWidth());
             SetOffsetY(-GetHeight());
         }
         else if (GetWidth() < 0)
         {
-            SetRotation(VideoRotation.Rotate90);
+            SetRotation(VideoRotation.Clockwise);
             SetOffsetX(-GetWidth());
         }
         else if (GetHeight() < 0)
         {
-            SetRotation(VideoRotation.Rotate270);
+            SetRotation(VideoRotation.CounterClockwise);
             SetOffsetY(-GetHeight());
         }
         else
         {
-            SetRotation(VideoRotation.Rotate0);
+            SetRotation(VideoRotation.None);
         }
 
         SetMinDepth(reader.ReadDouble());

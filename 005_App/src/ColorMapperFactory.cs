@@ -10,7 +10,7 @@ internal static class ColorMapperFactory
 	/// </summary>
 	private static bool CanUseSpecCalibration(IDepthToColorApproximation approximation)
 	{
-		return approximation != null && approximation.SpecCalibrationDataKind == SpecCalibrationDataKind.Kinetic && CalibrationBase.IsValidCalibrationData(approximation.SpecCalibrationData) && System.Environment.Is64BitProcess && System.Environment.OSVersion.IsWindows8_1OrHigher();
+		return approximation != null && approximation.SpecCalibrationDataKind == SpecCalibrationDataKind.AzureKinect && CalibrationBase.IsValidCalibrationData(approximation.SpecCalibrationData) && System.Environment.Is64BitProcess && System.Environment.OSVersion.IsWindows8_1OrHigher();
 	}
 
 	public static IColorToDepthMapper CreateColorToDepthMapper(SensorCameraInfo sourceCamera, SensorCameraInfo targetCamera, IDepthToColorApproximation approximation)

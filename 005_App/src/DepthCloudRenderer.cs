@@ -71,7 +71,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
     protected override float GetBlendFactor()
     {
         // Azure sensors use a factor of 1; every other model uses 0.5.
-        var num = ((rsj().GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.Azure) ? 1 : 0.5f);
+        var num = ((rsj().GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) ? 1 : 0.5f);
         if (CameraOverlayRenderer2.IsSupported) return num / (4 * GetSource().__ncfe2af872b9a8f683ac5aac7() * TextureShiftWriter.DefaultScale);
         // For example, 1024 entries with factor 0.5 gives 0.25.
         return num * GetSource().GetCount() / 2048f;

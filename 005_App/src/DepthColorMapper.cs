@@ -36,7 +36,7 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
             throw new ArgumentNullException(nameof(gd));
         if (approx == null)
             throw new ArgumentNullException(nameof(approx));
-        if (approx.SpecCalibrationDataKind != SpecCalibrationDataKind.K4A)
+        if (approx.SpecCalibrationDataKind != SpecCalibrationDataKind.AzureKinect)
             throw new NotSupportedException();
 
         try
@@ -127,7 +127,7 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
     /// This can create and cache a session as a side effect.
     /// </summary>
     public bool IsSupported(IDepthToColorApproximation app)
-        => app != null && app.SpecCalibrationDataKind == SpecCalibrationDataKind.K4A && FindAdapterForApproximation(app) != null;
+        => app != null && app.SpecCalibrationDataKind == SpecCalibrationDataKind.AzureKinect && FindAdapterForApproximation(app) != null;
 
     /// <summary>
     /// The returned texture is owned by this mapper and is overwritten by the next call.
@@ -283,38 +283,38 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
             this.approx = new WeakReference<IDepthToColorApproximation>(app);
             CalibrationBase.Convert(app.SpecCalibrationData, out this.calibration);
             var rot = app?.CoordinatesRotator?.Rotation;
-            switch (rot ?? VideoRotation.__none)
+            switch (rot ?? VideoRotation.None)
             {
                 // A quarter or three-quarter turn is folded into the calibration only when the
                 // depth image is square, so the depth buffer dimensions stay valid. Otherwise the
                 // rotation is kept and the pixels are rotated instead.
-                case VideoRotation._90_CW:
+                case VideoRotation.Clockwise:
                     if (calibration.DepthCameraCalibration.ResolutionWidth == calibration.DepthCameraCalibration.ResolutionHeight)
                     {
                         this.calibration = MirrorColorResolution(this.calibration);
-                        rot = VideoRotation.__none;
+                        rot = VideoRotation.None;
                     }
                     break;
                 // A half turn never changes width or height, so it is always folded into the
                 // calibration.
-                case VideoRotation._180_CW:
+                case VideoRotation.UpsideDown:
                     this.calibration = MirrorColorResolution(this.calibration);
                     this.calibration = MirrorColorResolution(this.calibration);
-                    rot = VideoRotation.__none;
+                    rot = VideoRotation.None;
                     break;
-                case VideoRotation._270_CW:
+                case VideoRotation.CounterClockwise:
                     if (calibration.DepthCameraCalibration.ResolutionWidth == calibration.DepthCameraCalibration.ResolutionHeight)
                     {
                         this.calibration = MirrorColorResolution(this.calibration);
                         this.calibration = MirrorColorResolution(this.calibration);
                         this.calibration = MirrorColorResolution(this.calibration);
-                        rot = VideoRotation.__none;
+                        rot = VideoRotation.None;
                     }
                     break;
             }
-            // The value left here is the rotation the pixels still need. It is __none whenever the
+            // The value left here is the rotation the pixels still need. It is None whenever the
             // calibration absorbed it.
-            this.rotation = rot ?? VideoRotation.__none;
+            this.rotation = rot ?? VideoRotation.None;
         }
 
         /// <summary>

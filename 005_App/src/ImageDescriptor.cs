@@ -89,13 +89,13 @@ internal sealed class ImageDescriptor
     /// </summary>
     public override IVideoConfig Clone()
     {
-        if (GetRotation() == VideoRotation.Rotate0)
+        if (GetRotation() == VideoRotation.None)
         {
             return this;
         }
         var copy = new ImageDescriptor();
         copy.CopyFrom(this);
-        copy.SetRotation(VideoRotation.Rotate0);
+        copy.SetRotation(VideoRotation.None);
         // For rotations that turn the image sideways, horizontal and vertical values are exchanged
         // to describe the unrotated frame.
         var (width, height) = GetRotation().SwapHorizontalAndVerticalIfNeeded(copy.GetWidth(), copy.GetHeight());

@@ -135,14 +135,14 @@ internal sealed class VideoOrientation : CameraConfigBase, IColorFilterSource, I
     public override IVideoConfig Clone()
     {
         // An unrotated config returns this same instance, not a copy.
-        if(GetRotation() == VideoRotation.CLOCKWISE_0)
+        if(GetRotation() == VideoRotation.None)
         {
             return this;
         }
 
         var newClone = new VideoOrientation();
         newClone.CopyFrom(this);
-        newClone.SetRotation(VideoRotation.CLOCKWISE_0);
+        newClone.SetRotation(VideoRotation.None);
 
         // Width and height go into the X and Y offsets, swapped when the rotation calls for it,
         // and the result is set to zero rotation.

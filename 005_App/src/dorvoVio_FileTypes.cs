@@ -388,8 +388,8 @@ public sealed class CameraTextureEffect : RenderPass
         cameraUp.SetValue<SharpDX.Vector3>(vector2);
         cameraRight.SetValue<SharpDX.Vector3>(vector3);
         device.SetBlendState(device.BlendStates.Opaque);
-        isSpecModelOneOrThree.SetValue<bool>((camera.SpecDepthSensorModel == velveMex.SpecDepthSensorModel.Orbbec_Gemini || camera.SpecDepthSensorModel == velveMex.SpecDepthSensorModel.Perception_Neuron_Depth) ? true : false);
-        isSpecModelTwo.SetValue<bool>(camera.SpecDepthSensorModel == (velveMex.SpecDepthSensorModel.Azure_Kinect_DK) ? true : false);
+        isSpecModelOneOrThree.SetValue<bool>((camera.SpecDepthSensorModel == velveMex.SpecDepthSensorModel.Kinect2 || camera.SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) ? true : false);
+        isSpecModelTwo.SetValue<bool>(camera.SpecDepthSensorModel == (velveMex.SpecDepthSensorModel.RealSenseD400) ? true : false);
         return Apply6();
     }
 }
