@@ -6,6 +6,7 @@ using NvARdotNet;
 using cytaRia.Imaging;
 using SharpDX;
 using SharpDX.Toolkit.Graphics;
+using Feature = NvARdotNet.Feature;
 using Image = NvARdotNet.Image;
 
 namespace brideRo
@@ -165,9 +166,9 @@ namespace brideRo
         {
             switch (pixelFormat)
             {
-                case BitmapFormat.R8G8B8: return ImagePixelFormat.RGB8;
-                case BitmapFormat.B8G8R8: return ImagePixelFormat.BGR8;
-                case BitmapFormat.B8G8R8A8: return ImagePixelFormat.BGRA8;
+                case BitmapFormat.Rgb24: return ImagePixelFormat.RGB8;
+                case BitmapFormat.Bgr24: return ImagePixelFormat.BGR8;
+                case BitmapFormat.Bgr32: return ImagePixelFormat.BGRA8;
                 default: throw new NotSupportedException();
             }
         }

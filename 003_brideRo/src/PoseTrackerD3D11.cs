@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using NvARdotNet;
 using SharpDX;
 using SharpDX.Toolkit.Graphics;
+using Feature = NvARdotNet.Feature;
 using Image = NvARdotNet.Image;
 
 namespace brideRo
