@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 
@@ -21,7 +22,7 @@ internal sealed class BroadcastSender
             // refuses the endpoint.
             client.EnableBroadcast = true;
 
-            var remote_ep = new IPEndPoint( IPAddress.Broadcast, port );
+            var remote_ep = new IPEndPoint( GetDestination(), port );
 
             // Connecting fixes the default destination, so Write can send without naming an
             // endpoint.
@@ -37,6 +38,17 @@ internal sealed class BroadcastSender
         }
 
     } // BroadcastSender ()
+
+
+    /// <summary>
+    /// The address the stream goes to is the setting "AnimationStreamingAddress"; without it the
+    /// stream stays on this machine.
+    /// </summary>
+    private static IPAddress GetDestination()
+    {
+        string address = ConfigurationManager.AppSettings[ "AnimationStreamingAddress" ];
+        return string.IsNullOrEmpty( address ) ? IPAddress.Loopback : IPAddress.Parse( address );
+    }
 
 
     public void Dispose() => client.Dispose();

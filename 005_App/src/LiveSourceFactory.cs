@@ -3,15 +3,16 @@ using System.Net;
 using cytaRia;
 using cymeRo.Communication;
 using cymeRo.Communication.Realtime;
+using cymeRo.Communication.AdvertisingAndDiscovery;
 
 internal static class LiveSourceFactory
 {
-	public static wv<LiveSourceInfo> CreateLiveSource(Guid sourceId, NetworkAdapterInfo adapter, int port, int sensorKind, int width, int height, bool isMaster, int frameRate, Guid? sessionId, int? deviceIndex)
+	public static HelloRequest<LiveSourceInfo> CreateLiveSource(Guid sourceId, NetworkAdapterInfo adapter, int port, int sensorKind, int width, int height, bool isMaster, int frameRate, Guid? sessionId, int? deviceIndex)
 	{
 		// The endpoint is bound to the given adapter's own address, so a machine with several
 		// adapters announces each one separately.
 		LiveSourceInfo value = new LiveSourceInfo(sourceId, NetworkPortFinder.GetMachineName(), new IPEndPoint(adapter.IPAddress, port), sensorKind, width, height, isMaster, frameRate, sessionId, deviceIndex, LiveSourceFactory.ProtocolVersion);
-		return new wv<LiveSourceInfo>(adapter, LiveSourceFactory.ServiceType, value);
+		return new HelloRequest<LiveSourceInfo>(adapter, LiveSourceFactory.ServiceType, value);
 	}
 
 	public static LiveSourceMonitor<LiveSourceInfo> CreateSourceList(NetworkAdapterInfo[] adapters, IChronometer chronometer)

@@ -24,7 +24,7 @@ internal sealed class NullMotionSink : IDataSink
     /// <param name="boneNames"></param>
     /// <param name="parentIds"></param>
     /// <param name="offsets"></param>
-    public void Initialize(string[] boneNames, int[] parentIds, Vector3[] offsets, int optimizationFlags)
+    public void SendSkeleton(string[] boneNames, int[] parentIds, Vector3[] offsets, int optimizationFlags)
     {
         // Throws if boneNames is null. Calling Initialize again overwrites the count, so the last
         // call wins.

@@ -42,7 +42,7 @@ sealed class PoseStreamWriter : IDataSink
 
     public int GetBufferCount() => this.boneNames.Length;
 
-    public void SetBoneInfo(string[] boneNames, int[] jointTypes, SharpDX.Vector3[] jointPositions, int timestampReference)
+    public void SendSkeleton(string[] boneNames, int[] jointTypes, SharpDX.Vector3[] jointPositions, int timestampReference)
     {
         // The arrays are cloned so later changes by the caller cannot alter what the periodic bone
         // messages send.
@@ -272,7 +272,7 @@ sealed class PoseStreamWriter : IDataSink
         {
             // GetBuffer returns the whole backing array, so the length limits the send to the
             // bytes of the current message.
-            this.socketClient.Send(this.memoryStream.GetBuffer(), (int) this.memoryStream.Length);
+            this.socketClient.Write(this.memoryStream.GetBuffer(), (int) this.memoryStream.Length);
         }
         catch (Exception e)
         {

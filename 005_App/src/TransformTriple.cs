@@ -1,6 +1,6 @@
 internal struct TransformTriple
 {
-    public zalleLixMath.Vector3d First;
-    public zalleLixMath.Vector3d Second;
-    public zalleLixMath.Vector3d Third;
+    public zalleLixMath.Vector3d Position;
+    public zalleLixMath.Vector3d Direction;
+    public zalleLixMath.Vector3d Up;
 }

@@ -14,7 +14,7 @@ namespace cymeRo.Communication.AdvertisingAndDiscovery
 	/// <typeparam name="THostInfo">the information about the remote host that would need to be understood
 	/// to be able to communicate with it.</typeparam>
 	sealed class RemoteHostDiscoverer<THostInfo> : IDisposable
-		where THostInfo : IHostInfo, IEquatable<THostInfo>
+		where THostInfo : INetworkInfo, IEquatable<THostInfo>
 	{
 		/// <summary>
 		/// Logs under one shared category for every closed generic type, so discoverers for
