@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using zalleLixMath;
 using cytaRia;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.Contracts;
 using ellaZa.Codecs.ImageLike.Color.Bayer;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa.Background
 {

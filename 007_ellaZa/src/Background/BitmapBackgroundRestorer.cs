@@ -1,3 +1,6 @@
+using cytaRia.Imaging;
+using ellaZa.Codecs.ImageLike;
+
 namespace ellaZa.Background
 {
     /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using cytaRia.Imaging;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa.Background
 {

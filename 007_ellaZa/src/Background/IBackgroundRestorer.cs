@@ -1,3 +1,5 @@
+using ellaZa.Codecs.ImageLike;
+
 namespace ellaZa.Background
 {
     /// <summary>

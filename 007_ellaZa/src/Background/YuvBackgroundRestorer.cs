@@ -1,5 +1,6 @@
 using System;
 using ellaZa.Codecs.ImageLike.Color.Yuv;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa.Background
 {

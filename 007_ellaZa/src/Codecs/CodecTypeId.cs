@@ -31,5 +31,7 @@ namespace ellaZa.Codecs
         GyroQuaternion = 502,
         
         SoundUncompressed = 301,
+
+        Skeleton = 401,
     }
 }

@@ -4,6 +4,7 @@ using ellaZa.Codecs.ImageLike.Color;
 using ellaZa.Codecs.ImageLike.Color.Jpeg;
 using ellaZa.Format;
 using ellaZa.Player;
+using cytaRia.Imaging;
 
 namespace ellaZa.Compression
 {

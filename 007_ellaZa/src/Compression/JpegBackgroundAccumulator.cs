@@ -1,6 +1,8 @@
 using System.Linq;
 using ellaZa.Codecs.ImageLike.Color;
 using ellaZa.Background;
+using cytaRia.Imaging;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa.Compression
 {

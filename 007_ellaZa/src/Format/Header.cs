@@ -16,8 +16,8 @@ namespace ellaZa.Format
         public Header()
         {
             // A new header records the current Windows user's SID as its author. AuthorSid stays
-            // null if there is no identity or SID.
-            var windowsId = WindowsIdentity.GetCurrent();
+            // null if there is no identity or SID, as on platforms other than Windows.
+            var windowsId = System.Environment.OSVersion.Platform == System.PlatformID.Win32NT ? WindowsIdentity.GetCurrent() : null;
 
             if (windowsId != null)
             {

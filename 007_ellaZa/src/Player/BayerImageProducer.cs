@@ -3,6 +3,7 @@ using cytaRia;
 using ellaZa;
 using ellaZa.Codecs.ImageLike.Color.Bayer;
 using ellaZa.Player;
+using cytaRia.Imaging;
 
 namespace ellaZa.Player
 {

@@ -1,6 +1,7 @@
 using System;
 using cytaRia;
 using ellaZa.Codecs.ImageLike;
+using cytaRia.Imaging;
 
 namespace ellaZa.Player
 {

@@ -1,6 +1,7 @@
 using System;
 using cytaRia;
 using ellaZa.Codecs.Gyro;
+using ellaZa.Codecs;
 
 namespace ellaZa.Player
 {

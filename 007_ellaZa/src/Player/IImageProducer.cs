@@ -1,3 +1,5 @@
+using cytaRia.Imaging;
+
 namespace ellaZa.Player {
 	public interface IImageProducer {
 		BitmapFormat BitmapFormat { get; }

@@ -1,4 +1,5 @@
 using System;
+using ellaZa.Codecs.ImageLike;
 
 namespace ellaZa.Background.Contracts
 {

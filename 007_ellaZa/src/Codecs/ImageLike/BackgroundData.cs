@@ -20,5 +20,11 @@ namespace ellaZa.Codecs.ImageLike
             this.Mean = mean;
             this.Max = max;
         }
+
+        /// <summary> Creates a background with zero-filled Mean and Max frames of the given size. </summary>
+        public BackgroundData(int sizeInBytes)
+            : this(new byte[sizeInBytes], new byte[sizeInBytes])
+        {
+        }
     }
 }

@@ -1,4 +1,5 @@
 using ellaZa.Background;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike
 {

@@ -4,7 +4,6 @@ namespace ellaZa.Codecs.ImageLike
 {
 	using System.IO;
 	using ellaZa.Format;
-	using DataSource;
 
 	/// <summary> Represents implementation of the item tail for the image-like formats. </summary>
 	public sealed class ImageLikeItemTail : IImageLikeItemTailReadonly

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using ellaZa.IO;
 using ellaZa;
 using cytaRia;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using ellaZa.IO;
 using System.IO;
 using ellaZa;
 

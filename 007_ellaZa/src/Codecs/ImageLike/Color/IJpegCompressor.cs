@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.Contracts;
 using zalleLixMath;
 using ellaZa.Codecs.ImageLike.Color.Contracts;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color
 {
@@ -9,7 +10,7 @@ namespace ellaZa.Codecs.ImageLike.Color
     /// Code Contracts attaches the preconditions of the contract class to every implementation.
     /// </summary>
     [ContractClass(typeof(JpegCompressorContract))]
-    interface IJpegCompressor
+    public interface IJpegCompressor
     {
 		/// <summary> Compresses image to JPEG format. </summary>
 		/// <param name="image">The image data.</param>

@@ -7,7 +7,7 @@ namespace ellaZa.Codecs.ImageLike.Color
     /// Factory so each caller can get its own compressor instance.
     /// </summary>
     [ContractClass(typeof(JpegCompressorFactoryContract))]
-    interface IJpegCompressorFactory
+    public interface IJpegCompressorFactory
     {
         IJpegCompressor Create();
     }

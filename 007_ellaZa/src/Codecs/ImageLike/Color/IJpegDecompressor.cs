@@ -1,5 +1,6 @@
 using System.Diagnostics.Contracts;
 using ellaZa.Codecs.ImageLike.Color.Contracts;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color
 {
@@ -7,7 +8,7 @@ namespace ellaZa.Codecs.ImageLike.Color
     /// Contracts for all implementations live in the linked contract class.
     /// </summary>
     [ContractClass(typeof(Contracts.JpegDecompressorContract))]
-    interface IJpegDecompressor
+    public interface IJpegDecompressor
     {
         /// <summary> Returns format data decompressed to. </summary>
         BitmapFormat OutputFormat { get; }

@@ -1,5 +1,6 @@
 using System.Diagnostics.Contracts;
 using ellaZa.Codecs.ImageLike.Color.Contracts;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color
 {
@@ -7,7 +8,7 @@ namespace ellaZa.Codecs.ImageLike.Color
     /// The output format is fixed at creation, so one decompressor serves one pixel format.
     /// </summary>
     [ContractClass(typeof(JpegDecompressorFactoryContract))]
-    interface IJpegDecompressorFactory
+    public interface IJpegDecompressorFactory
     {
         /// <summary>
         /// Creates decompressor.

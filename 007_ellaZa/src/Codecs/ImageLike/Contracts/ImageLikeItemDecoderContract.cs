@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.Contracts;
 using ellaZa.Codecs.ImageLike.Color;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Contracts
 {

@@ -6,7 +6,6 @@ namespace ellaZa.Codecs.ImageLike.Depth
 	using System;
 	using System.IO;
 	using ellaZa.Format;
-	using DataSource;
 
 	/// <summary> Defines the header for item with Depth media-frame (map). Inherited from ImageLikeItemHeader. </summary>
 	public class DepthItemHeader : ImageLikeItemHeader, IDepthItemHeaderReadonly

@@ -1,6 +1,7 @@
 using ellaZa.Codecs.ImageLike;
 using ellaZa.Format;
 using ellaZa.Tools;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.Bayer
 {

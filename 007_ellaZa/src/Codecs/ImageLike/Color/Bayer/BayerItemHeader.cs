@@ -3,7 +3,6 @@ namespace ellaZa.Codecs.ImageLike.Color.Bayer
 	using System;
 	using System.IO;
 	using ellaZa.Format;
-	using DataSource;
 
 	/// <summary> Defines the header for item with Bayer image. Inherited from ImageLikeItemHeader. </summary>
 	public class BayerItemHeader : ImageLikeItemHeader, IBayerItemHeaderReadonly

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using cytaRia;
 using ellaZa.Format;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.BayerJpeg
 {

@@ -1,6 +1,6 @@
-using ellaZa.DataSource;
 using ellaZa.Format;
 using ellaZa.Tools;
+using cytaRia.Imaging;
 
 
 namespace ellaZa.Codecs.ImageLike.Color.Bitmap

@@ -1,9 +1,10 @@
+using cytaRia.Imaging;
+
 namespace ellaZa.Codecs.ImageLike.Color.Bitmap
 {
 	using System;
 	using System.IO;
 	using ellaZa.Format;
-	using DataSource;
 
 	/// <summary> Defines the header for item with color bitmap. Inherited from ImageLikeItemHeader. </summary>
 	public class BitmapItemHeader : ImageLikeItemHeader, IBitmapItemHeaderReadonly

@@ -1,3 +1,5 @@
+using cytaRia.Imaging;
+
 namespace ellaZa.Codecs.ImageLike.Color.Bitmap
 {
     public interface IBitmapItemHeaderReadonly : IImageLikeItemHeaderReadonly

@@ -1,4 +1,5 @@
 using System;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.Contracts
 {

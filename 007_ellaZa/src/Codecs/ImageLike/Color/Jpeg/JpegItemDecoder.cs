@@ -1,6 +1,7 @@
 using System.Linq;
 using ellaZa;
 using ellaZa.Format;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.Jpeg
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ellaZa.Format;
 using ellaZa;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.Jpeg
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using ellaZa.IO;
 using ellaZa;
 
 namespace ellaZa.Codecs.ImageLike.Color.Jpeg

@@ -1,6 +1,7 @@
 using ellaZa.Format;
 using ellaZa.Tools;
 using ellaZa;
+using cytaRia.Imaging;
 
 namespace ellaZa.Codecs.ImageLike.Color.Yuv
 {
