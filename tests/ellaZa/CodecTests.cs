@@ -201,6 +201,20 @@ namespace Tests.ellaZa
         }
 
         [Fact]
+        public void JpegAfterImageProducer_StoresTheProducedImageAsJpeg()
+        {
+            // A uniform RGGB mosaic (red 200, green 100, blue 50) is demosaiced, then stored as JPEG.
+            var mosaic = Enumerable.Range(0, 16 * 16).Select(i => (byte)((i / 16) % 2 == 0 ? (i % 2 == 0 ? 200 : 100) : (i % 2 == 0 ? 100 : 50))).ToArray();
+            var header = new BayerItemHeader { Width = 16, Height = 16, BayerPattern = BayerPattern.Rggb, Background = new BackgroundData(mosaic, mosaic) };
+            var encoder = new global::ellaZa.Compression.JpegAfterImageProducerItemEncoder(header, 95, new BayerImageProducer(header), new JpegCompressor());
+            var decoder = new JpegItemDecoder(encoder.EncodedHeader, encoder.EncodedTail, new JpegDecompressor(BitmapFormat.Bgr24));
+
+            var expected = Enumerable.Repeat(new byte[] { 50, 100, 200 }, 16 * 16).SelectMany(p => p).ToArray();
+            AssertClose(expected, decoder.Background.Mean, 4);
+            AssertClose(expected, Decode(decoder, Encode(encoder, mosaic), expected.Length), 4);
+        }
+
+        [Fact]
         public void Gyro_ItemCarriesRotationTimeStampAndRawPackets()
         {
             var writer = new GyroBinaryWriter(3, 10);
