@@ -11,11 +11,6 @@ namespace App.Views
 {
 	public sealed partial class TimelineClipControl : UserControl
 	{
-		public TimelineClipControl()
-		{
-			this.InitializeComponent();
-		}
-
 		#region [  Dependency properties  ]
 
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
@@ -87,7 +82,7 @@ namespace App.Views
 			var menuSource = this.GetMenuSource();
 			// ToArray materialises the provider's sequence once, so the items inserted and the
 			// items later removed are the same instances.
-			if( menuSource != null && (menuItems = menuSource.GetClipContextMenuItems()?.ToArray()) != null && menuItems.Length > 0 )
+			if( menuSource != null && (menuItems = menuSource.GetMenuItems()?.ToArray()) != null && menuItems.Length > 0 )
 			{
 				ContextMenu ctx = (ContextMenu)sender;
 				Separator separator = GetAddAnimNewMenuItemsSeparator( ctx );
