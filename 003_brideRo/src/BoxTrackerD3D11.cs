@@ -3,6 +3,7 @@ using NvARdotNet.Feature;
 using SharpDX.Toolkit.Graphics;
 using System;
 using System.Threading.Tasks;
+using Image = NvARdotNet.Image;
 
 namespace brideRo
 {

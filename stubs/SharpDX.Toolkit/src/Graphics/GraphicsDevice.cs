@@ -1,7 +1,327 @@
 // Stand-in for the SharpDX Toolkit renderer: a device that creates no Direct3D device and draws nothing.
+using System;
+using SharpDX.Direct3D;
+using SharpDX.Direct3D11;
+using SharpDX.Mathematics.Interop;
+
 namespace SharpDX.Toolkit.Graphics
 {
+    public enum GraphicsDeviceStatus
+    {
+        Normal,
+        Removed,
+        Reset,
+        Hung,
+        InternalError,
+        InvalidCall,
+    }
+
+    [Flags]
+    public enum ClearOptions
+    {
+        Target = 1,
+        DepthBuffer = 2,
+        Stencil = 4,
+    }
+
+    public enum PrimitiveType
+    {
+        PointList = 1,
+        LineList = 2,
+        LineStrip = 3,
+        TriangleList = 4,
+        TriangleStrip = 5,
+    }
+
+    public enum SharedDataType
+    {
+        PerDevice,
+        PerContext,
+    }
+
+    public delegate T CreateSharedData<out T>(GraphicsDevice device) where T : IDisposable;
+
     public class GraphicsDevice : Component
     {
+        protected GraphicsDevice(GraphicsAdapter adapter)
+        {
+            Adapter = adapter;
+            BlendStates = new BlendStateCollection(this);
+            DepthStencilStates = new DepthStencilStateCollection(this);
+            RasterizerStates = new RasterizerStateCollection(this);
+            SamplerStates = new SamplerStateCollection(this);
+        }
+
+        public static GraphicsDevice New(DeviceCreationFlags flags = DeviceCreationFlags.None, params FeatureLevel[] featureLevels)
+        {
+            return New(GraphicsAdapter.Default, flags, featureLevels);
+        }
+
+        public static GraphicsDevice New(GraphicsAdapter adapter, DeviceCreationFlags flags = DeviceCreationFlags.None, params FeatureLevel[] featureLevels)
+        {
+            return new GraphicsDevice(adapter);
+        }
+
+        public GraphicsAdapter Adapter { get; }
+
+        public GraphicsDeviceStatus GraphicsDeviceStatus => GraphicsDeviceStatus.Normal;
+
+        public bool IsDebugMode => false;
+
+        public GraphicsPresenter Presenter { get; set; }
+
+        public RenderTarget2D BackBuffer => Presenter?.BackBuffer;
+
+        public DepthStencilBuffer DepthStencilBuffer => Presenter?.DepthStencilBuffer;
+
+        public BlendStateCollection BlendStates { get; }
+
+        public DepthStencilStateCollection DepthStencilStates { get; }
+
+        public RasterizerStateCollection RasterizerStates { get; }
+
+        public SamplerStateCollection SamplerStates { get; }
+
+        public ViewportF Viewport { get; set; }
+
+        /// <summary>
+        /// The Direct3D device; null, since the stand-in creates none.
+        /// </summary>
+        public static implicit operator Device(GraphicsDevice from) => null;
+
+        public static implicit operator DeviceContext(GraphicsDevice from) => null;
+
+        public void SetViewport(ViewportF viewport)
+        {
+            Viewport = viewport;
+        }
+
+        public void SetViewport(float x, float y, float width, float height, float minZ = 0f, float maxZ = 1f)
+        {
+            Viewport = new ViewportF(x, y, width, height, minZ, maxZ);
+        }
+
+        public void Clear(Color4 color)
+        {
+        }
+
+        public void Clear(ClearOptions options, Color4 color, float depth, int stencil)
+        {
+        }
+
+        public void Clear(ClearOptions options, Vector4 color, float depth, int stencil)
+        {
+        }
+
+        public void Clear(RenderTargetView renderTargetView, Color4 color)
+        {
+        }
+
+        public void Clear(DepthStencilView depthStencilView, DepthStencilClearFlags options, float depth, byte stencil)
+        {
+        }
+
+        public void Clear(UnorderedAccessView view, Int4 value)
+        {
+        }
+
+        public void Clear(UnorderedAccessView view, Vector4 value)
+        {
+        }
+
+        public void SetBlendState(BlendState blendState)
+        {
+        }
+
+        public void SetBlendState(BlendState blendState, Color4 blendFactor, int multiSampleMask = -1)
+        {
+        }
+
+        public void SetDepthStencilState(DepthStencilState depthStencilState, int stencilReference = 0)
+        {
+        }
+
+        public void SetRasterizerState(RasterizerState rasterizerState)
+        {
+        }
+
+        public void SetRenderTargets(params RenderTargetView[] renderTargetViews)
+        {
+        }
+
+        public void SetRenderTargets(DepthStencilView depthStencilView, params RenderTargetView[] renderTargetViews)
+        {
+        }
+
+        public void SetRenderTargets(RenderTargetView renderTargetView)
+        {
+        }
+
+        public void SetRenderTargets(DepthStencilView depthStencilView, RenderTargetView renderTargetView)
+        {
+        }
+
+        public void ResetTargets()
+        {
+        }
+
+        /// <summary>
+        /// The bound render targets; the stand-in binds none.
+        /// </summary>
+        public RenderTargetView[] GetRenderTargets(out DepthStencilView depthStencilView)
+        {
+            depthStencilView = null;
+            return new RenderTargetView[0];
+        }
+
+        public void SetVertexInputLayout(VertexInputLayout inputLayout)
+        {
+        }
+
+        public void SetVertexBuffer<T>(Buffer<T> vertexBuffer, int vertexIndex = 0) where T : struct
+        {
+        }
+
+        public void SetVertexBuffer<T>(int slot, Buffer<T> vertexBuffer, int vertexIndex = 0) where T : struct
+        {
+        }
+
+        public void SetVertexBuffer(int slot, Buffer vertexBuffer, int vertexStride, int offsetInBytes = 0)
+        {
+        }
+
+        public void ResetVertexBuffers()
+        {
+        }
+
+        public void ResetStreamOutputTargets()
+        {
+        }
+
+        public void ResetShaderStages()
+        {
+        }
+
+        public void Flush()
+        {
+        }
+
+        public void SetIndexBuffer(Buffer indexBuffer, bool is32Bit, int offset = 0)
+        {
+        }
+
+        public void Draw(PrimitiveType primitiveType, int vertexCount, int startVertexLocation = 0)
+        {
+        }
+
+        public void DrawIndexed(PrimitiveType primitiveType, int indexCount, int startIndexLocation = 0, int baseVertexLocation = 0)
+        {
+        }
+
+        public void DrawInstanced(PrimitiveType primitiveType, int vertexCountPerInstance, int instanceCount, int startVertexLocation = 0, int startInstanceLocation = 0)
+        {
+        }
+
+        public void DrawIndexedInstanced(PrimitiveType primitiveType, int indexCountPerInstance, int instanceCount, int startIndexLocation = 0, int baseVertexLocation = 0, int startInstanceLocation = 0)
+        {
+        }
+
+        public void Dispatch(int threadGroupCountX, int threadGroupCountY, int threadGroupCountZ)
+        {
+        }
+
+        public void Present()
+        {
+            Presenter?.Present();
+        }
+
+        public void Copy(Resource fromResource, Resource toResource)
+        {
+        }
+
+        public void Copy(Resource fromResource, int fromSubresource, Resource toResource, int toSubresource, SharpDX.DXGI.Format format)
+        {
+        }
+
+        /// <summary>
+        /// Data kept with the device under a key, made by <paramref name="sharedDataCreator"/> on first request.
+        /// </summary>
+        public T GetOrCreateSharedData<T>(SharedDataType type, object key, CreateSharedData<T> sharedDataCreator) where T : IDisposable
+        {
+            lock (sharedData)
+            {
+                if (!sharedData.TryGetValue((type, key), out var data))
+                {
+                    data = ToDispose(sharedDataCreator(this));
+                    sharedData.Add((type, key), data);
+                }
+
+                return (T)data;
+            }
+        }
+
+        private readonly System.Collections.Generic.Dictionary<(SharedDataType, object), IDisposable> sharedData = new System.Collections.Generic.Dictionary<(SharedDataType, object), IDisposable>();
+    }
+
+    /// <summary>
+    /// The graphics adapters; the stand-in knows of none but the default.
+    /// </summary>
+    public sealed class GraphicsAdapter : Component
+    {
+        private static readonly GraphicsAdapter defaultAdapter = new GraphicsAdapter();
+
+        public static GraphicsAdapter Default => defaultAdapter;
+
+        public static GraphicsAdapter[] Adapters => new[] { defaultAdapter };
+
+        public bool IsDefaultAdapter => this == defaultAdapter;
+
+        /// <summary>
+        /// The DXGI description; empty, since the stand-in reads no hardware.
+        /// </summary>
+        public SharpDX.DXGI.AdapterDescription1 Description => default(SharpDX.DXGI.AdapterDescription1);
+
+        public int OutputsCount => 0;
+
+        public GraphicsOutput GetOutputAt(int index)
+        {
+            throw new ArgumentOutOfRangeException(nameof(index));
+        }
+
+        /// <summary>
+        /// The DXGI adapter; null, since the stand-in holds none.
+        /// </summary>
+        public static implicit operator SharpDX.DXGI.Adapter(GraphicsAdapter from) => null;
+    }
+
+    public sealed class GraphicsOutput : Component
+    {
+        public DisplayMode CurrentDisplayMode { get; internal set; }
+    }
+
+    public sealed class DisplayMode
+    {
+        public PixelFormat Format { get; internal set; }
+        public int Width { get; internal set; }
+        public int Height { get; internal set; }
+        public SharpDX.DXGI.Rational RefreshRate { get; internal set; }
+    }
+
+    /// <summary>
+    /// Gives access to the graphics device.
+    /// </summary>
+    public interface IGraphicsDeviceService
+    {
+        GraphicsDevice GraphicsDevice { get; }
+
+        event EventHandler<EventArgs> DeviceCreated;
+
+        event EventHandler<EventArgs> DeviceDisposing;
+
+        event EventHandler<EventArgs> DeviceChangeBegin;
+
+        event EventHandler<EventArgs> DeviceChangeEnd;
+
+        event EventHandler<EventArgs> DeviceLost;
     }
 }
