@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using brideRo;
-using brideRo.PoseModel;
+using static brideRo.PoseModel;
 
 sealed class PoseRetargeter2 : IPoseMatcher
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using brideRo;
-using brideRo.PoseModel;
+using static brideRo.PoseModel;
 using evveTix.CharacterAnimation;
 using SharpDX;
 using Vector3 = SharpDX.Vector3;

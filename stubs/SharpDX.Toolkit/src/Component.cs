@@ -28,8 +28,6 @@ namespace SharpDX
 
         public event EventHandler<EventArgs> Disposing;
 
-        public event EventHandler<EventArgs> Disposed;
-
         protected internal T ToDispose<T>(T toDisposeArg)
         {
             if (!ReferenceEquals(toDisposeArg, null) && (toDisposeArg is IDisposable || toDisposeArg is IntPtr))
@@ -50,11 +48,6 @@ namespace SharpDX
             }
         }
 
-        protected internal void RemoveToDispose<T>(T toDisposeArg)
-        {
-            disposables.Remove(toDisposeArg);
-        }
-
         public void Dispose()
         {
             if (!IsDisposed)
@@ -62,7 +55,6 @@ namespace SharpDX
                 Disposing?.Invoke(this, EventArgs.Empty);
                 Dispose(true);
                 IsDisposed = true;
-                Disposed?.Invoke(this, EventArgs.Empty);
             }
         }
 

@@ -30,10 +30,6 @@ namespace SharpDX.Toolkit.Graphics
     /// </summary>
     public sealed class EffectPool : Component
     {
-        public static EffectPool New(GraphicsDevice device)
-        {
-            return new EffectPool();
-        }
     }
 
     public class Effect : GraphicsResource
@@ -190,13 +186,6 @@ namespace SharpDX.Toolkit.Graphics
             return value is T v ? v : default(T);
         }
 
-        public T[] GetValueArray<T>(int count) where T : struct
-        {
-            var result = new T[count];
-            (value as T[])?.CopyTo(result, 0);
-            return result;
-        }
-
         public void SetResource<T>(T resourceValue) where T : class
         {
             value = resourceValue;
@@ -269,7 +258,7 @@ namespace SharpDX.Toolkit.Graphics
         {
             Effect = effect;
             Name = name;
-            Passes = new EffectPassCollection(this);
+            Passes = new EffectPassCollection();
         }
 
         public Effect Effect { get; }
@@ -283,9 +272,9 @@ namespace SharpDX.Toolkit.Graphics
     {
         private readonly List<EffectPass> passes = new List<EffectPass>();
 
-        internal EffectPassCollection(EffectTechnique technique)
+        internal EffectPassCollection()
         {
-            passes.Add(new EffectPass(technique, "0"));
+            passes.Add(new EffectPass("0"));
         }
 
         public EffectPass this[int index] => passes[index];
@@ -301,13 +290,10 @@ namespace SharpDX.Toolkit.Graphics
 
     public sealed class EffectPass
     {
-        internal EffectPass(EffectTechnique technique, string name)
+        internal EffectPass(string name)
         {
-            Technique = technique;
             Name = name;
         }
-
-        public EffectTechnique Technique { get; }
 
         public string Name { get; }
 

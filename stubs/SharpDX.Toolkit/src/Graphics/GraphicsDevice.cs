@@ -2,7 +2,6 @@
 using System;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using SharpDX.Mathematics.Interop;
 
 namespace SharpDX.Toolkit.Graphics
 {
@@ -52,11 +51,6 @@ namespace SharpDX.Toolkit.Graphics
             SamplerStates = new SamplerStateCollection(this);
         }
 
-        public static GraphicsDevice New(DeviceCreationFlags flags = DeviceCreationFlags.None, params FeatureLevel[] featureLevels)
-        {
-            return New(GraphicsAdapter.Default, flags, featureLevels);
-        }
-
         public static GraphicsDevice New(GraphicsAdapter adapter, DeviceCreationFlags flags = DeviceCreationFlags.None, params FeatureLevel[] featureLevels)
         {
             return new GraphicsDevice(adapter);
@@ -65,8 +59,6 @@ namespace SharpDX.Toolkit.Graphics
         public GraphicsAdapter Adapter { get; }
 
         public GraphicsDeviceStatus GraphicsDeviceStatus => GraphicsDeviceStatus.Normal;
-
-        public bool IsDebugMode => false;
 
         public GraphicsPresenter Presenter { get; set; }
 
@@ -96,11 +88,6 @@ namespace SharpDX.Toolkit.Graphics
             Viewport = viewport;
         }
 
-        public void SetViewport(float x, float y, float width, float height, float minZ = 0f, float maxZ = 1f)
-        {
-            Viewport = new ViewportF(x, y, width, height, minZ, maxZ);
-        }
-
         public void Clear(Color4 color)
         {
         }
@@ -121,19 +108,15 @@ namespace SharpDX.Toolkit.Graphics
         {
         }
 
-        public void Clear(UnorderedAccessView view, Int4 value)
-        {
-        }
-
         public void Clear(UnorderedAccessView view, Vector4 value)
         {
         }
 
-        public void SetBlendState(BlendState blendState)
+        public void Clear(UnorderedAccessView view, Int4 value)
         {
         }
 
-        public void SetBlendState(BlendState blendState, Color4 blendFactor, int multiSampleMask = -1)
+        public void SetBlendState(BlendState blendState)
         {
         }
 
@@ -269,8 +252,6 @@ namespace SharpDX.Toolkit.Graphics
     public sealed class GraphicsAdapter : Component
     {
         private static readonly GraphicsAdapter defaultAdapter = new GraphicsAdapter();
-
-        public static GraphicsAdapter Default => defaultAdapter;
 
         public static GraphicsAdapter[] Adapters => new[] { defaultAdapter };
 

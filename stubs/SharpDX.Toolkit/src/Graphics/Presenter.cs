@@ -1,6 +1,5 @@
 // Stand-in for the SharpDX Toolkit renderer: presentation of the back buffer; the stand-in shows nothing.
 using SharpDX.DXGI;
-using SharpDX.Mathematics.Interop;
 
 namespace SharpDX.Toolkit.Graphics
 {

@@ -3,19 +3,26 @@ using SharpDX.Direct3D11;
 
 namespace SharpDX.Toolkit.Graphics
 {
-    public sealed class BlendState : GraphicsResource
+    /// <summary>
+    /// A pipeline state: its description only.
+    /// </summary>
+    public abstract class PipelineState<TDescription> : GraphicsResource where TDescription : struct
     {
-        private BlendState(GraphicsDevice device, BlendStateDescription description) : base(device)
+        protected PipelineState(GraphicsDevice device, TDescription description) : base(device)
         {
             Description = description;
         }
 
-        public BlendStateDescription Description { get; }
+        public TDescription Description { get; }
+    }
 
-        public static BlendState New(GraphicsDevice device, BlendStateDescription description)
+    public sealed class BlendState : PipelineState<BlendStateDescription>
+    {
+        private BlendState(GraphicsDevice device, BlendStateDescription description) : base(device, description)
         {
-            return new BlendState(device, description);
         }
+
+        public static BlendState New(GraphicsDevice device, BlendStateDescription description) => new BlendState(device, description);
 
         public static BlendState New(GraphicsDevice device, BlendOption sourceBlend, BlendOption destinationBlend, BlendOperation blendOperation,
             BlendOption sourceAlphaBlend, BlendOption destinationAlphaBlend, BlendOperation alphaBlendOperation,
@@ -34,49 +41,31 @@ namespace SharpDX.Toolkit.Graphics
         }
     }
 
-    public sealed class DepthStencilState : GraphicsResource
+    public sealed class DepthStencilState : PipelineState<DepthStencilStateDescription>
     {
-        private DepthStencilState(GraphicsDevice device, DepthStencilStateDescription description) : base(device)
+        private DepthStencilState(GraphicsDevice device, DepthStencilStateDescription description) : base(device, description)
         {
-            Description = description;
         }
 
-        public DepthStencilStateDescription Description { get; }
-
-        public static DepthStencilState New(GraphicsDevice device, DepthStencilStateDescription description)
-        {
-            return new DepthStencilState(device, description);
-        }
+        public static DepthStencilState New(GraphicsDevice device, DepthStencilStateDescription description) => new DepthStencilState(device, description);
     }
 
-    public sealed class RasterizerState : GraphicsResource
+    public sealed class RasterizerState : PipelineState<RasterizerStateDescription>
     {
-        private RasterizerState(GraphicsDevice device, RasterizerStateDescription description) : base(device)
+        private RasterizerState(GraphicsDevice device, RasterizerStateDescription description) : base(device, description)
         {
-            Description = description;
         }
 
-        public RasterizerStateDescription Description { get; }
-
-        public static RasterizerState New(GraphicsDevice device, RasterizerStateDescription description)
-        {
-            return new RasterizerState(device, description);
-        }
+        public static RasterizerState New(GraphicsDevice device, RasterizerStateDescription description) => new RasterizerState(device, description);
     }
 
-    public sealed class SamplerState : GraphicsResource
+    public sealed class SamplerState : PipelineState<SamplerStateDescription>
     {
-        private SamplerState(GraphicsDevice device, SamplerStateDescription description) : base(device)
+        private SamplerState(GraphicsDevice device, SamplerStateDescription description) : base(device, description)
         {
-            Description = description;
         }
 
-        public SamplerStateDescription Description { get; }
-
-        public static SamplerState New(GraphicsDevice device, SamplerStateDescription description)
-        {
-            return new SamplerState(device, description);
-        }
+        public static SamplerState New(GraphicsDevice device, SamplerStateDescription description) => new SamplerState(device, description);
     }
 
     public sealed class BlendStateCollection
@@ -104,14 +93,12 @@ namespace SharpDX.Toolkit.Graphics
         {
             var description = DepthStencilStateDescription.Default();
             Default = DepthStencilState.New(device, description);
-            description.DepthWriteMask = DepthWriteMask.Zero;
-            DepthRead = DepthStencilState.New(device, description);
             description.IsDepthEnabled = false;
+            description.DepthWriteMask = DepthWriteMask.Zero;
             None = DepthStencilState.New(device, description);
         }
 
         public DepthStencilState Default { get; }
-        public DepthStencilState DepthRead { get; }
         public DepthStencilState None { get; }
     }
 
@@ -126,15 +113,12 @@ namespace SharpDX.Toolkit.Graphics
             CullFront = RasterizerState.New(device, description);
             description.CullMode = CullMode.None;
             CullNone = RasterizerState.New(device, description);
-            description.FillMode = FillMode.Wireframe;
-            WireFrame = RasterizerState.New(device, description);
         }
 
         public RasterizerState Default { get; }
         public RasterizerState CullBack { get; }
         public RasterizerState CullFront { get; }
         public RasterizerState CullNone { get; }
-        public RasterizerState WireFrame { get; }
     }
 
     public sealed class SamplerStateCollection

@@ -21,7 +21,6 @@ namespace SharpDX.Toolkit.Graphics
         {
             Description = description;
             RenderTargetView = new ViewSelector<RenderTargetView>();
-            ShaderResourceView = new ViewSelector<ShaderResourceView>();
         }
 
         public TextureDescription Description { get; }
@@ -48,8 +47,6 @@ namespace SharpDX.Toolkit.Graphics
         /// Views of parts of the texture; the stand-in has no views.
         /// </summary>
         public ViewSelector<RenderTargetView> RenderTargetView { get; }
-
-        public ViewSelector<ShaderResourceView> ShaderResourceView { get; }
 
         public static implicit operator ShaderResourceView(Texture from) => null;
 
