@@ -1,7 +1,11 @@
-// Stand-in for the SharpDX Toolkit renderer: an image in managed memory; it neither decodes nor encodes image files.
+// Stand-in for the SharpDX Toolkit renderer: an image in managed memory; 32-bit images are read and written through
+// System.Drawing.
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
+using SharpDX.DXGI;
 
 namespace SharpDX.Toolkit.Graphics
 {
@@ -42,12 +46,73 @@ namespace SharpDX.Toolkit.Graphics
 
         public static Image Load(string fileName)
         {
-            throw new NotSupportedException("The stand-in decodes no image file: " + fileName);
+            using (var bitmap = new Bitmap(fileName))
+            {
+                var image = New2D(bitmap.Width, bitmap.Height, 1, PixelFormat.B8G8R8A8.UNorm);
+                var data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                try
+                {
+                    CopyRows(data.Scan0, data.Stride, image.handle.AddrOfPinnedObject(), bitmap.Width * 4, bitmap.Height);
+                }
+                finally
+                {
+                    bitmap.UnlockBits(data);
+                }
+
+                return image;
+            }
         }
 
+        /// <summary>
+        /// Writes a 32-bit BGRA or BGRX image as a bitmap, PNG, JPEG, GIF or TIFF file.
+        /// </summary>
         public void Save(Stream imageStream, ImageFileType fileType)
         {
-            throw new NotSupportedException("The stand-in encodes no " + fileType + " image.");
+            var format = (Format)Description.Format;
+            if (format != Format.B8G8R8A8_UNorm && format != Format.B8G8R8X8_UNorm)
+            {
+                throw new NotSupportedException("Saving " + format + " images");
+            }
+
+            var width = Description.Width;
+            var height = Description.Height;
+            using (var bitmap = new Bitmap(width, height, format == Format.B8G8R8A8_UNorm ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb))
+            {
+                var data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+                try
+                {
+                    CopyRows(handle.AddrOfPinnedObject(), width * 4, data.Scan0, data.Stride, height);
+                }
+                finally
+                {
+                    bitmap.UnlockBits(data);
+                }
+
+                bitmap.Save(imageStream, ToImageFormat(fileType));
+            }
+        }
+
+        private static void CopyRows(IntPtr source, int sourceStride, IntPtr destination, int destinationStride, int rows)
+        {
+            var row = new byte[Math.Min(sourceStride, destinationStride)];
+            for (var y = 0; y < rows; y++)
+            {
+                Marshal.Copy(source + y * sourceStride, row, 0, row.Length);
+                Marshal.Copy(row, 0, destination + y * destinationStride, row.Length);
+            }
+        }
+
+        private static ImageFormat ToImageFormat(ImageFileType fileType)
+        {
+            switch (fileType)
+            {
+                case ImageFileType.Bmp: return ImageFormat.Bmp;
+                case ImageFileType.Png: return ImageFormat.Png;
+                case ImageFileType.Jpg: return ImageFormat.Jpeg;
+                case ImageFileType.Gif: return ImageFormat.Gif;
+                case ImageFileType.Tiff: return ImageFormat.Tiff;
+                default: throw new NotSupportedException("Saving " + fileType + " files");
+            }
         }
 
         public PixelBuffer GetPixelBuffer(int arrayOrZSliceIndex, int mipmap)
