@@ -189,11 +189,15 @@ namespace brideRo
                 public const int RFoot = 22;
                 public const int RToe = 23;
                 public const int EffectorRToe = 24;
-                public const int LFingers = 25;
-                public const int RFingers = 30;
             }
 
             public const int JointCount = 35;
+
+            /// <summary>
+            /// First of the five finger joints of each hand.
+            /// </summary>
+            private const int LFingers = 25;
+            private const int RFingers = 30;
 
             /// <summary>
             /// Counterparts in the 34-keypoint model; the head effector stands for the ear, as in the
@@ -268,8 +272,8 @@ namespace brideRo
 
                 for (var f = 0; f < 5; f++)
                 {
-                    bones.Add((JointIndicies.LHand, JointIndicies.LFingers + f));
-                    bones.Add((JointIndicies.RHand, JointIndicies.RFingers + f));
+                    bones.Add((JointIndicies.LHand, LFingers + f));
+                    bones.Add((JointIndicies.RHand, RFingers + f));
                 }
 
                 return new PoseModel(PoseModelIds.MocapCharacter, JointCount, ToBones(bones.ToArray()));

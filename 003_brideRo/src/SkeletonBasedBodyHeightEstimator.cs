@@ -98,7 +98,7 @@ namespace brideRo
 
         private void RegisterPoseBodyNvar34(PoseData3 pose3)
         {
-            var heightEstimation = GetHeightEstimation(pose3);
+            var heightEstimation = GetHeightEstimation(pose3, this.scale);
 
             // With checking on, only estimates strictly between 0.5 m and 3.0 m are kept; with it
             // off, even NaN is registered.

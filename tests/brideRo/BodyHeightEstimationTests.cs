@@ -70,6 +70,16 @@ namespace Tests.brideRo
         }
 
         [Fact]
+        public void RegisterPose_ScalesPositionsIntoMetres()
+        {
+            // Positions in millimetres, as the skeleton calibration gives them.
+            var estimator = new SkeletonBasedBodyHeightEstimator(scale: 0.001);
+            estimator.RegisterPose(MakePose(1000f));
+
+            Assert.Equal(1.7, estimator.HeightEstimation.Value, 3);
+        }
+
+        [Fact]
         public void RegisterPose_WithoutRangeCheckKeepsEveryHeight()
         {
             var estimator = new SkeletonBasedBodyHeightEstimator(checkMaxMinHeight: false);
