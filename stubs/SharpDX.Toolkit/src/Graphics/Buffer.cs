@@ -12,15 +12,10 @@ namespace SharpDX.Toolkit.Graphics
         ConstantBuffer = 1,
         IndexBuffer = 2,
         VertexBuffer = 4,
-        RenderTarget = 8,
         ShaderResource = 16,
         UnorderedAccess = 32,
         StructuredBuffer = 64,
         StructuredAppendBuffer = UnorderedAccess | StructuredBuffer | 128,
-        StructuredCounterBuffer = UnorderedAccess | StructuredBuffer | 256,
-        RawBuffer = 512,
-        ArgumentBuffer = 1024,
-        StreamOutput = 2048,
     }
 
     public enum SetDataOptions

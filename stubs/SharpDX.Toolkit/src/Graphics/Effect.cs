@@ -111,9 +111,7 @@ namespace SharpDX.Toolkit.Graphics
     public enum EffectResourceType
     {
         None,
-        ConstantBuffer,
         ShaderResourceView,
-        UnorderedAccessView,
         SamplerState,
     }
 

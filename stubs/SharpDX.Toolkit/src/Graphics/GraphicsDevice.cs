@@ -8,11 +8,6 @@ namespace SharpDX.Toolkit.Graphics
     public enum GraphicsDeviceStatus
     {
         Normal,
-        Removed,
-        Reset,
-        Hung,
-        InternalError,
-        InvalidCall,
     }
 
     [Flags]
@@ -20,7 +15,6 @@ namespace SharpDX.Toolkit.Graphics
     {
         Target = 1,
         DepthBuffer = 2,
-        Stencil = 4,
     }
 
     public enum PrimitiveType
@@ -29,7 +23,6 @@ namespace SharpDX.Toolkit.Graphics
         LineList = 2,
         LineStrip = 3,
         TriangleList = 4,
-        TriangleStrip = 5,
     }
 
     public enum SharedDataType

@@ -11,14 +11,9 @@ namespace SharpDX.Toolkit.Graphics
 {
     public enum ImageFileType
     {
-        Dds,
         Png,
-        Gif,
         Jpg,
         Bmp,
-        Tiff,
-        Wmp,
-        Tga,
     }
 
     public sealed class Image : IDisposable
@@ -64,7 +59,7 @@ namespace SharpDX.Toolkit.Graphics
         }
 
         /// <summary>
-        /// Writes a 32-bit BGRA or BGRX image as a bitmap, PNG, JPEG, GIF or TIFF file.
+        /// Writes a 32-bit BGRA or BGRX image as a bitmap, PNG or JPEG file.
         /// </summary>
         public void Save(Stream imageStream, ImageFileType fileType)
         {
@@ -109,8 +104,6 @@ namespace SharpDX.Toolkit.Graphics
                 case ImageFileType.Bmp: return ImageFormat.Bmp;
                 case ImageFileType.Png: return ImageFormat.Png;
                 case ImageFileType.Jpg: return ImageFormat.Jpeg;
-                case ImageFileType.Gif: return ImageFormat.Gif;
-                case ImageFileType.Tiff: return ImageFormat.Tiff;
                 default: throw new NotSupportedException("Saving " + fileType + " files");
             }
         }

@@ -6,8 +6,6 @@ namespace SharpDX.Toolkit.Graphics
     public enum PresentInterval
     {
         Default,
-        One,
-        Two,
         Immediate,
     }
 

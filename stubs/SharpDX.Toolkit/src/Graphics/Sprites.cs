@@ -5,9 +5,6 @@ namespace SharpDX.Toolkit.Graphics
     {
         Deferred,
         Immediate,
-        Texture,
-        BackToFront,
-        FrontToBack,
     }
 
     public sealed class SpriteFont : GraphicsResource

@@ -9,8 +9,6 @@ namespace SharpDX.Toolkit.Graphics
     {
         Full,
         Single,
-        ArrayBand,
-        MipBand,
     }
 
     public abstract class Texture : GraphicsResource
@@ -257,9 +255,7 @@ namespace SharpDX.Toolkit.Graphics
     public enum MSAALevel
     {
         None = 1,
-        X2 = 2,
         X4 = 4,
-        X8 = 8,
     }
 
     /// <summary>
