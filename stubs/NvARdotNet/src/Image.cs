@@ -6,8 +6,6 @@ namespace NvARdotNet
 {
     public enum ImagePixelFormat
     {
-        Y,
-        A,
         RGB8,
         BGR8,
         RGBA8,
@@ -17,19 +15,16 @@ namespace NvARdotNet
     public enum ImageComponentType
     {
         UINT8,
-        FLOAT32,
     }
 
     public enum ImageLayout
     {
         Interleaved,
-        Planar,
     }
 
     public enum ImageMemorySpace
     {
         CPU,
-        CPUPinned,
         GPU,
     }
 
@@ -68,7 +63,7 @@ namespace NvARdotNet
             Layout = layout;
             MemorySpace = memorySpace;
 
-            pixels = new byte[width * height * ChannelCount(pixelFormat) * (componentType == ImageComponentType.FLOAT32 ? 4 : 1)];
+            pixels = new byte[width * height * ChannelCount(pixelFormat)];
             handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
         }
 
@@ -141,11 +136,8 @@ namespace NvARdotNet
                 case ImagePixelFormat.RGB8:
                 case ImagePixelFormat.BGR8:
                     return 3;
-                case ImagePixelFormat.RGBA8:
-                case ImagePixelFormat.BGRA8:
-                    return 4;
                 default:
-                    return 1;
+                    return 4;
             }
         }
 
@@ -159,8 +151,6 @@ namespace NvARdotNet
             private const int DXGI_FORMAT_R8G8B8A8_UNORM_SRGB = 29;
             private const int DXGI_FORMAT_B8G8R8A8_UNORM = 87;
             private const int DXGI_FORMAT_B8G8R8A8_UNORM_SRGB = 91;
-            private const int DXGI_FORMAT_R8_UNORM = 61;
-            private const int DXGI_FORMAT_R32_FLOAT = 41;
 
             public static void FromDxgiFormat(int dxgiFormat, out ImagePixelFormat pixelFormat, out ImageComponentType componentType, out ImageLayout layout)
             {
@@ -176,13 +166,6 @@ namespace NvARdotNet
                     case DXGI_FORMAT_B8G8R8A8_UNORM:
                     case DXGI_FORMAT_B8G8R8A8_UNORM_SRGB:
                         pixelFormat = ImagePixelFormat.BGRA8;
-                        break;
-                    case DXGI_FORMAT_R8_UNORM:
-                        pixelFormat = ImagePixelFormat.Y;
-                        break;
-                    case DXGI_FORMAT_R32_FLOAT:
-                        pixelFormat = ImagePixelFormat.Y;
-                        componentType = ImageComponentType.FLOAT32;
                         break;
                     default:
                         throw new NotSupportedException("DXGI format " + dxgiFormat);
