@@ -22,6 +22,12 @@ namespace cytaRia
                 Task.Run(() => handler(sender, args));
         }
 
+        public static void RaiseEventAsync(this object sender, EventHandler handler)
+        {
+            if (handler != null)
+                Task.Run(() => handler(sender, EventArgs.Empty));
+        }
+
         /// <summary>
         /// Runs the action on a pool thread and returns at once.
         /// </summary>

@@ -43,7 +43,7 @@ using Newtonsoft.Json;
             return result;
         }
 
-        public static ApiResponse CreateError(string format, object[] args)
+        public static ApiResponse CreateError(string format, params object[] args)
         {
             string escaped = EscapeQuotedBraces(format);
             return new ApiResponse

@@ -94,7 +94,7 @@ internal abstract class DispatcherRunner : IProcessor
         }
         catch (ApplicationException ex)
         {
-            result = ExceptionMapper.FromException(ex);
+            result = ExceptionMapper.MapException(ex);
         }
         return result;
     }
@@ -126,7 +126,7 @@ internal abstract class DispatcherRunner : IProcessor
         }
         catch (ApplicationException ex)
         {
-            result = ExceptionMapper.FromException(ex);
+            result = ExceptionMapper.MapException(ex);
         }
         return result;
     }

@@ -270,11 +270,6 @@ internal interface ITitledSource : ISource
     bool TryGetTitle(out string title);
 }
 
-internal interface IProcessor
-{
-    ApiResponse Process(CommandRequest request);
-}
-
 internal interface IIndexedSource : IVideoConfig
 {
     int? GetIndex();
@@ -317,16 +312,6 @@ public interface IPayloadSource
 internal interface IResettable
 {
     void Reset();
-}
-
-internal interface IChangeNotifier
-{
-    /// <summary>
-    /// Removal goes by delegate equality. Pass Unsubscribe the same method and target that
-    /// Subscribe got, or the handler stays attached.
-    /// </summary>
-    void SubscribeChanged(EventHandler<TargetEventArgs> handler);
-    void UnsubscribeChanged(EventHandler<TargetEventArgs> handler);
 }
 
 internal interface IActorCatalog

@@ -307,15 +307,6 @@ internal sealed class CameraOverlay : ModelNode
 	}
 }
 
-internal sealed class CommandMessage : CommandRequest
-{
-	[JsonProperty(PropertyName = "command")]
-	public string Command { get; set; }
-
-	[JsonProperty(PropertyName = "arguments")]
-	public JObject Arguments { get; set; }
-}
-
 internal sealed class NamedElement : XmlSerializable
 {
 	private string _typeName;

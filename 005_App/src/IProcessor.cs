@@ -1,0 +1,4 @@
+internal interface IProcessor
+{
+    ApiResponse Process(CommandRequest request);
+}
