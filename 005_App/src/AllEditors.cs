@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using cytaRia.Imaging;
 using evveTix.CharacterAnimation;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using SharpDX;
 using SharpDX.Toolkit.Graphics;
 using DeviceContext = SharpDX.Direct3D11.DeviceContext;

@@ -1,6 +1,6 @@
 using SharpDX;
 using evveTix.CharacterAnimation;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using System;
 
 /// <summary>

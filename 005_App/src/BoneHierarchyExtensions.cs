@@ -240,4 +240,60 @@ public static class BoneHierarchyExtensions
         // Sum of child offsets, normalized; children that cancel out leave a zero vector.
         return Vector3.Normalize(endpoint);
     }
+    /// <summary>
+    /// The bone of the same character on the other side (left for right and back), found by its
+    /// mirrored name; null for a bone on the centre line.
+    /// </summary>
+    public static Bone3D GetMirrorBone(Bone3D bone)
+    {
+        string name = MirrorName(bone.Name);
+        return name == null ? null : bone.Character.Bones.FirstOrDefault(b => b.Name == name);
+    }
+
+    /// <summary>
+    /// The joint of the same skeleton on the other side, found by its mirrored name; null for a
+    /// joint on the centre line or a missing joint.
+    /// </summary>
+    public static SkeletonJoint GetSymmetricCounterpart(this SkeletonJoint joint)
+    {
+        string name = joint == null ? null : MirrorName(joint.Name);
+        return name == null ? null : joint.Character.Bones.FirstOrDefault(b => b.Name == name);
+    }
+
+    /// <summary>
+    /// Swaps the side marker of a bone name: Left/Right, a leading L/R before a capital, space,
+    /// underscore or dot, and a trailing L/R after one of those. Null when the name has none.
+    /// </summary>
+    public static string MirrorName(string name)
+    {
+        if (string.IsNullOrEmpty(name))
+            return null;
+        foreach (var pair in new[] { Tuple.Create("Left", "Right"), Tuple.Create("left", "right"), Tuple.Create("LEFT", "RIGHT") })
+        {
+            if (name.Contains(pair.Item1))
+                return name.Replace(pair.Item1, pair.Item2);
+            if (name.Contains(pair.Item2))
+                return name.Replace(pair.Item2, pair.Item1);
+        }
+        for (int i = 0; i < name.Length; i++)
+        {
+            char c = name[i];
+            if (c != 'L' && c != 'R' && c != 'l' && c != 'r')
+                continue;
+            bool startsPart = i == 0 || IsSeparator(name[i - 1]);
+            bool endsPart = i == name.Length - 1 || IsSeparator(name[i + 1]);
+            bool beforeCapital = i == 0 && name.Length > 1 && char.IsUpper(name[1]) && char.IsUpper(c);
+            if (startsPart && (endsPart || beforeCapital))
+            {
+                char mirrored = c == 'L' ? 'R' : c == 'R' ? 'L' : c == 'l' ? 'r' : 'l';
+                return name.Substring(0, i) + mirrored + name.Substring(i + 1);
+            }
+        }
+        return null;
+    }
+
+    private static bool IsSeparator(char c)
+    {
+        return c == ' ' || c == '_' || c == '.' || c == '-' || c == ':';
+    }
 }

@@ -32,7 +32,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
 
     private readonly SharpDX.Vector3[,] cameraPositions3D;
 
-    private readonly iPiSkeletonModels.Kinect2.K2SkeletonFrame[] kinectSkeletons;
+    private readonly zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] kinectSkeletons;
 
     private readonly int[][] kinectSkeletonBodyIds;
 
@@ -131,7 +131,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         }
     }
 
-    private static void ApplyIfChanged(iPiSkeletonModels.Kinect2.K2SkeletonFrame[] source, ref iPiSkeletonModels.Kinect2.K2SkeletonFrame[] target, ref bool changed)
+    private static void ApplyIfChanged(zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] source, ref zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] target, ref bool changed)
     {
         if (!AreEqual(source, target))
         {
@@ -246,7 +246,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         return true;
     }
 
-    private static bool AreEqual(iPiSkeletonModels.Kinect2.K2SkeletonFrame[] first, iPiSkeletonModels.Kinect2.K2SkeletonFrame[] second)
+    private static bool AreEqual(zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] first, zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] second)
     {
         if (first == second)
         {
@@ -270,7 +270,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         return true;
     }
 
-    private static bool AreEqual(iPiSkeletonModels.Kinect2.K2SkeletonFrame first, iPiSkeletonModels.Kinect2.K2SkeletonFrame second)
+    private static bool AreEqual(zalleLixSkeletonModels.Kinect2.K2SkeletonFrame first, zalleLixSkeletonModels.Kinect2.K2SkeletonFrame second)
     {
         if (first == second)
         {
@@ -300,7 +300,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         return true;
     }
 
-    private static bool AreEqual(iPiSkeletonModels.Kinect2.K2SkeletonBody first, iPiSkeletonModels.Kinect2.K2SkeletonBody second)
+    private static bool AreEqual(zalleLixSkeletonModels.Kinect2.K2SkeletonBody first, zalleLixSkeletonModels.Kinect2.K2SkeletonBody second)
     {
         if (first == second)
         {
@@ -310,7 +310,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return false;
         }
-        if (!AreEqual<iPiSkeletonModels.TrackingStatus>(first.JointTrackingStatuses, second.JointTrackingStatuses))
+        if (!AreEqual<zalleLixSkeletonModels.TrackingStatus>(first.JointTrackingStatuses, second.JointTrackingStatuses))
         {
             return false;
         }

@@ -1,4 +1,4 @@
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels.Kinect2;
 
 /// <summary>
 /// The handler receives frames one at a time, as skeleton frames from the Kinect2 skeleton models.

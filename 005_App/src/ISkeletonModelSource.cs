@@ -1,4 +1,4 @@
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 
 /// <summary>
 /// The counts come from separate calls, so they could differ from the model that GetSkeletonModel

@@ -84,29 +84,6 @@ internal interface IValueFormatter
     bool Accepts(INamedItem item);
 }
 
-public interface IOrientation
-{
-    /// <summary>
-    /// The out parameter writes the angles straight into the caller's variable instead of returning
-    /// a copy.
-    /// </summary>
-    void GetAngles(out evveTix.EulerAngles.Angles angles);
-    float RX { get; set; }
-    float RY { get; set; }
-    float RZ { get; set; }
-    float RXDegrees { get; set; }
-    float RYDegrees { get; set; }
-    float RZDegrees { get; set; }
-    void Alternate();
-    void CorrectToTheNearest(float rx, float ry, float rz);
-    void CorrectToTheNearest(IOrientation other);
-    SharpDX.Quaternion ToQuaternion();
-    /// <summary>
-    /// Out form of ToQuaternion: it writes into caller storage instead of returning the quaternion.
-    /// </summary>
-    void ToQuaternion(out SharpDX.Quaternion quaternion);
-}
-
 public interface AnimationLayer
 {
     int ValueCount();
@@ -331,8 +308,8 @@ internal interface IChangeNotifier
 
 internal interface IActorCatalog
 {
-    IReadOnlyList<iPiSkeletonModels.ActorHeightData> GetActorHeights();
-    IReadOnlyList<iPiSkeletonModels.TakeData> GetTakes();
+    IReadOnlyList<zalleLixSkeletonModels.ActorHeightData> GetActorHeights();
+    IReadOnlyList<zalleLixSkeletonModels.TakeData> GetTakes();
 }
 
 internal interface ISessionHost : ISessionSource
@@ -500,7 +477,7 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     IFrameBuffer GetVideoFrame(int index);
     string[] CameraModelNames { get; }
     SharpDX.Quaternion[] GyroOrientations { get; }
-    iPiSkeletonModels.Kinect2.K2SkeletonFrame[] Skeletons { get; }
+    zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] Skeletons { get; }
     bool IsSoundAvailable { get; }
     double SoundVolume { get; set; }
     bool MuteSound { get; set; }

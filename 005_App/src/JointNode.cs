@@ -22,7 +22,7 @@ public abstract class JointNode
 
     public abstract double GetJointLimitsCost(JointLimits.JointLimitsType type);
 
-    public JointLimits Joint = new SwingTwistJointLimits();
+    public App.Views.JointLimits Joint = new SwingTwistJointLimits();
 
     protected abstract JointNode GetParent();
 

@@ -1,7 +1,7 @@
 using velveMex;
 using evveTix.CharacterAnimation;
 using evveTix.Optics;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using zensaNix;
 using Newtonsoft.Json;
 using System.Collections.Generic;

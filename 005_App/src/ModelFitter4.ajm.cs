@@ -1,6 +1,6 @@
 using evveTix.CharacterAnimation;
 using evveTix.Optics;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using System;
 using System.Collections.Generic;
 using static App.Views.JointLimits;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using App.Views;
 using evveTix.CharacterAnimation;
 using evveTix.Optics;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels.Kinect2;
 
 /// <summary>
 /// Builds a character pose from a depth-sensor skeleton.

@@ -48,7 +48,7 @@ public sealed class PoseStore
     public System.Collections.Generic.Dictionary<int, SharpDX.Vector3?[]> GetJointCache() => jointCache;
     private void SetJointCache(System.Collections.Generic.Dictionary<int, SharpDX.Vector3?[]> value) => jointCache = value;
     public void ClearJointCache() => SetJointCache(null);
-    public void UpdateJointCache(iPiSkeletonModels.Kinect2.K2SkeletonBody body, int cameraIndex, evveTix.Optics.Camera camera)
+    public void UpdateJointCache(zalleLixSkeletonModels.Kinect2.K2SkeletonBody body, int cameraIndex, evveTix.Optics.Camera camera)
     {
         if (GetJointCache() == null) SetJointCache(new System.Collections.Generic.Dictionary<int, SharpDX.Vector3?[]>());
         if (!GetJointCache().ContainsKey(cameraIndex))
@@ -63,7 +63,7 @@ public sealed class PoseStore
             var status = body.JointTrackingStatuses[i];
             // Untracked joints become null rather than a stale or zero position. Tracked ones are
             // narrowed from double to float and mapped through the camera's transform.
-            joints[i] = status == iPiSkeletonModels.TrackingStatus.NotTracked ? (SharpDX.Vector3?)null
+            joints[i] = status == zalleLixSkeletonModels.TrackingStatus.NotTracked ? (SharpDX.Vector3?)null
                 : SharpDX.Vector3.TransformCoordinate(new SharpDX.Vector3((float)position.X, (float)position.Y, (float)position.Z), camera.Transform);
         }
     }

@@ -1,7 +1,7 @@
 using evveTix;
 using System;
-using iPiSkeletonModels.Kinect2;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels.Kinect2;
+using zalleLixSkeletonModels;
 using MathLib = zalleLixMath;
 
 /// <summary>

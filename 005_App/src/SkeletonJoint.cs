@@ -73,7 +73,7 @@ public sealed class SkeletonJoint : JointNode
     /// </summary>
     public IReadOnlyList<SkeletonJoint> Children => children;
 
-    public override Quaternion dje_zQS55YTYSE7XDR484L2ZFS_ejd => this.Joint.aicm();
+    public override Quaternion ReferenceRotation => this.Joint.aicm();
 
     public override SwingTwist GetSwingTwist(JointLimits.JointLimitsType limitsType)
     {

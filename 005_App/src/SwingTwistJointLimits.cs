@@ -3,7 +3,7 @@ using SharpDX;
 using evveTix.CharacterAnimation;
 using App.Views;
 
-public sealed class SwingTwistJointLimits : JointLimits
+public sealed class SwingTwistJointLimits : App.Views.JointLimits
 {
     private Vector2 V1;
     private Vector2 V2;

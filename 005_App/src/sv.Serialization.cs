@@ -5,7 +5,7 @@ using System.Net;
 using velveMex;
 using evveTix.ModelData;
 using zalleLixMath;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 
 #pragma warning disable CS1591
 

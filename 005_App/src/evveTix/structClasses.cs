@@ -1,13 +1,9 @@
 using System;
-using Microsoft.Xna.Framework;
 
 using WinForms = System.Windows.Forms;
 using WPFRect = System.Windows.Rect;
 using DrawRect = System.Drawing.Rectangle;
 
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Graphics;
-using zalleLixCalibration;
 
 namespace evveTix
 {

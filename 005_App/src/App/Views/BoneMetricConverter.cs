@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 
 namespace App.Views
 {

@@ -353,7 +353,7 @@ namespace evveTix.CharacterAnimation
 			}
 		}
 
-		public override Quaternion dje_zQS55YTYSE7XDR484L2ZFS_ejd => Joint.aicm();
+		public override Quaternion ReferenceRotation => Joint.aicm();
 
 		public override SwingTwist GetSwingTwist(JointLimits.JointLimitsType limitsType)
 		{

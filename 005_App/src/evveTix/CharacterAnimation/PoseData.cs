@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 
 using SharpDX;
 
-using evveTix.Math;
 using evveTix.EulerAngles;
 
 namespace evveTix.CharacterAnimation

@@ -1,7 +1,6 @@
 using System;
 using SharpDX;
 
-using evveTix.Math;
 
 namespace evveTix.CharacterAnimation
 {

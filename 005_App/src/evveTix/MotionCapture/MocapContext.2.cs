@@ -10,7 +10,7 @@ namespace evveTix.MotionCapture
     using evveTix.SceneGraph;
     using zalleLixMath;
     using Quaternion = SharpDX.Quaternion;
-    using iPiSkeletonModels;
+    using zalleLixSkeletonModels;
     using zensaNix;
     using zensaNix.ProcessingProgressBar;
     using SharpDX;

@@ -7,7 +7,7 @@ using cytaRia;
 using evveTix.CharacterAnimation;
 using evveTix.EulerAngles;
 using evveTix.MotionCapture.Persistence;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using Camera = evveTix.Optics.Camera;
 
 namespace evveTix.MotionCapture

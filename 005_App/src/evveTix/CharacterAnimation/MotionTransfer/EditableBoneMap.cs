@@ -77,7 +77,7 @@ namespace evveTix.CharacterAnimation.MotionTransfer
             return new string(' ', bone.GetAncestorCount()) + bone.Name;
         }
 
-        private static string GetIndentedName(Bone bone)
+        private static string GetIndentedName(SkeletonJoint bone)
         {
             if (bone == null) return null;
             return new string(' ', bone.GetAncestorCount()) + bone.Name;
