@@ -206,13 +206,6 @@ public interface IAudioStream : IDisposable
     double GetTime();
 }
 
-public interface ISkeletonRenderer : IDisposable
-{
-    void SetBoneVisible(int bone, bool visible);
-    void Render(Dictionary<int, SharpDX.Vector4[]> positions, Dictionary<int, SharpDX.Vector4[]> colors, Dictionary<int, ImageSampling.ResampleGrid> grids, int frame);
-    void SetWireframe(bool wireframe);
-}
-
 public interface IImageFrame : IFrameBuffer
 {
     cytaRia.Imaging.BitmapInfo GetInfo();

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 
 internal sealed class PlyWriter : DataFileWriter
 {
+    public PlyWriter(string directory, string fileName, cytaRia.FileType fileType, bool isNumbered, int blockCount)
+        : base(directory, fileName, fileType, isNumbered, blockCount)
+    {
+    }
+
     /// <summary>
     /// Header text is written as raw chars before any binary body; str_buffer_length goes into it
     /// twice and must match the number of points WriteBody emits.

@@ -6,6 +6,11 @@ using SharpDX;
 
 internal sealed class VectorSerializer : DataFileWriter
 {
+    public VectorSerializer(string directory, string fileName, cytaRia.FileType fileType, bool isNumbered, int blockCount)
+        : base(directory, fileName, fileType, isNumbered, blockCount)
+    {
+    }
+
     protected override void WriteBody(BinaryWriter writer, Dictionary<int, Vector4[]> points, Dictionary<int, Vector4[]> otherPoints, Dictionary<int, ImageSampling.ResampleGrid> grids)
     {
         foreach (KeyValuePair<int, Vector4[]> entry in points)

@@ -10,6 +10,11 @@ using SharpDX;
 /// </summary>
 internal sealed class VectorTextWriter : DataFileWriter
 {
+    public VectorTextWriter(string directory, string fileName, cytaRia.FileType fileType, bool isNumbered, int blockCount)
+        : base(directory, fileName, fileType, isNumbered, blockCount)
+    {
+    }
+
     //========================================================================
     // Methods
 
