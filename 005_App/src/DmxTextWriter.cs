@@ -12,13 +12,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SharpDX;
 using SharpDX.Toolkit.Graphics;
-using SharpDX.Direct3D9;
 using SharpDX.Direct3D11;
 using evveTix;
 using evveTix.CharacterAnimation;
 using evveTix.CharacterAnimation.ImportExport;
 using evveTix.CharacterAnimation.ImportExport.ValveDMX;
-using evveTix.DepthCamera;
 using evveTix.Optics;
 
 public sealed partial class DmxTextWriter : ExportVisitorBase {
