@@ -1,3 +1,4 @@
+using cytaRia;
 using zensaNix;
 
 internal sealed class NetworkSettingsViewModel : ViewModelBase
