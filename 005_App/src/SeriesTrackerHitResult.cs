@@ -11,12 +11,16 @@ internal sealed class SeriesTrackerHitResult : TrackerHitResult
 {
     private Collection<Series> _AxisCollection;
 
-    public SeriesTrackerHitResult(Series series, IDataPoint dataPoint, ScreenPoint position, object item, double index, string text)
-        : base(series, dataPoint, position, item, index, text)
+    private const string DefaultFormatString = "Frame:{0}\n{1}:{2}\n{3}:{4}\n{5}:{6}";
+
+    public SeriesTrackerHitResult(Series series, DataPoint dataPoint, ScreenPoint position, object item, double index, string text)
     {
-        // Sets the static default format, so it changes the tooltip format for every
-        // TrackerHitResult, not only this one.
-        TrackerHitResult.DefaultFormatString = "Frame:{0}\n{1}:{2}\n{3}:{4}\n{5}:{6}";
+        Series = series;
+        DataPoint = dataPoint;
+        Position = position;
+        Item = item;
+        Index = index;
+        Text = text;
     }
 
     public SeriesTrackerHitResult(TrackerHitResult trackerHit, Collection<Series> axColl):
@@ -37,7 +41,7 @@ internal sealed class SeriesTrackerHitResult : TrackerHitResult
     public override string ToString()
     {
         int xValue = Convert.ToInt32(this.DataPoint.X);
-        return String.Format(TrackerHitResult.DefaultFormatString, xValue, 
+        return String.Format(DefaultFormatString, xValue, 
             _AxisCollection[0].Title,
             GetLineYByXValue(_AxisCollection[0], xValue),
             _AxisCollection[1].Title,
@@ -54,7 +58,7 @@ internal sealed class SeriesTrackerHitResult : TrackerHitResult
     {
         LineSeries line = s as LineSeries;
         double value = 0;
-        foreach (IDataPoint point in line.Points)
+        foreach (DataPoint point in line.Points)
         {
             if (Convert.ToInt32(point.X) != xValue)
                 continue;

@@ -97,8 +97,8 @@ namespace ixmeDex.Biomech.Plot
                         AddSeriesToPlotModel(model, metricValues, 1, GetOxyColorFromColor(ColorPalettes.GreenAccent));
                         AddSeriesToPlotModel(model, metricValues, 2, GetOxyColorFromColor(ColorPalettes.BlueAccent));
 
-                        var frameTrackerAxis = new LinearAxis(AxisPosition.Left, null) { IsZoomEnabled = false, IsPanEnabled = false };
-                        var xaxis = new LinearAxis(AxisPosition.Bottom, null) { IsShiftEnabledDuringWheelZoom = false };
+                        var frameTrackerAxis = new LinearAxis { Position = AxisPosition.Left, IsZoomEnabled = false, IsPanEnabled = false };
+                        var xaxis = new LinearAxis { Position = AxisPosition.Bottom };
                         model.Axes.Add(xaxis);
                         model.Axes.Add(frameTrackerAxis);
 
@@ -183,7 +183,7 @@ namespace ixmeDex.Biomech.Plot
         private void AddSeriesToPlotModel(PlotModel PlotModel, string name, int startFrame, int endFrame,
             Func<int, double> getValueByFrameFunc, OxyColor seriesColor)
         {
-            var line = new LineSeries(name);
+            var line = new LineSeries { Title = name };
             line.Color = seriesColor;
             // Both ends are inclusive, giving endFrame - startFrame + 1 points; the series is
             // empty when endFrame < startFrame.
@@ -237,7 +237,7 @@ namespace ixmeDex.Biomech.Plot
                 var plotModel = GetFirstPlotModel();
                 if (plotModel != null)
                 {
-                    InteractivePlot plot = plotModel.PlotControl as InteractivePlot;
+                    InteractivePlot plot = plotModel.PlotView as InteractivePlot;
                     if (plot != null)
                     {
                         plot.Focus();
@@ -265,7 +265,7 @@ namespace ixmeDex.Biomech.Plot
             if (model == null)
                 return;
 
-            var plot = model.PlotControl as InteractivePlot;
+            var plot = model.PlotView as InteractivePlot;
 
             if (plot == null)
                 return;
