@@ -132,8 +132,8 @@ namespace dorvoVio.MruList
 			RoutedEventHandler onMenuClick = delegate(object sender, RoutedEventArgs args) { OnMenuItemClick((MenuItem)sender, chooseHandler); };
 			RoutedEventHandler onRemoveClick = delegate(object sender, RoutedEventArgs args) { OnRemoveEntryClick((MenuItem)sender); };
 
-			// The menu is ordered by FileName, not by recency.
-			foreach (TEntry entry in Enumerable.OrderBy(entries, i => i.FileName))
+			// The menu is ordered by Title, not by recency.
+			foreach (TEntry entry in Enumerable.OrderBy(entries, i => i.Title))
 			{
 				MenuItem item = new MenuItem { DataContext = entry, Style = itemStyle };
 
@@ -148,7 +148,7 @@ namespace dorvoVio.MruList
 
 		private TEntry GetMenuItemEntry(MenuItem item)
 		{
-			return item.Tag as TEntry;
+			return item.DataContext as TEntry;
 		}
 
 		private void OnMenuItemClick(MenuItem item, Action<TEntry> chooseHandler)
