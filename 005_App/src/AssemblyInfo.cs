@@ -10,3 +10,4 @@ using System.Runtime.CompilerServices;
 //
 [assembly: AssemblyVersion("4.3.1.240")]
 [assembly: AssemblyFileVersion("4.3.1.240")]
+[assembly: InternalsVisibleTo("Tests")]
