@@ -1,5 +1,4 @@
 using K4AdotNet;
-using K4AdotNet.BodyTracking;
 using SharpDX;
 
 internal static class VectorConversions2
