@@ -366,6 +366,20 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         return false;
     }
 
+    /// <summary>
+    /// The motion transfer panel's load: a motion file or profile text into the selected
+    /// character's transfer mapping.
+    /// </summary>
+    public void akdv(string path)
+    {
+        ImportTransferProfile(path);
+    }
+
+    public void akdv(TextReader reader)
+    {
+        ImportTransferProfile(reader);
+    }
+
     public void ImportTransferProfile(string path)
     {
         if (HasMotionTransferProfile)

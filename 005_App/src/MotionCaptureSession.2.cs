@@ -214,6 +214,19 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
     }
 
+    /// <summary>
+    /// What DetectPoses refreshes: Default keeps the stored raw poses, All detects again where a
+    /// raw pose is missing, RawCropped always detects again, AllPose2AndPose3 rebuilds the 2D and
+    /// 3D poses.
+    /// </summary>
+    public enum PoseRefreshMode
+    {
+        Default,
+        All,
+        RawCropped,
+        AllPose2AndPose3,
+    }
+
     public void DetectPoses(int frameIndex, PoseRefreshMode mode)
     {
         // Detection runs again only for RawCropped, or for All when this frame is missing a raw

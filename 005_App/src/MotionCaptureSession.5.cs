@@ -282,6 +282,18 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         ApplyDnnTrackingToFrame(CurrentFrame);
     }
 
+    /// <summary>
+    /// The tracking pass that TrackFrame runs: the tracker over the frames (the primary pass) or the
+    /// offline segmentation pass (the secondary one). The values are the automation's mode numbers.
+    /// </summary>
+    public enum TrackingRequestKind
+    {
+        Tracker = 1,
+        Primary = Tracker,
+        SegmentationOffline = 2,
+        Secondary = SegmentationOffline,
+    }
+
     public void TrackFrame(TrackingRequestKind requestKind, bool trackCurrentFrame)
     {
         if (!CanTrack())

@@ -563,6 +563,14 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		RaisePropertyChanged(ResourceStrings4.GetString(-194622369));
 	}
 
+	/// <summary>
+	/// The main window's AI commands: estimates the actor's height with the body-pose network.
+	/// </summary>
+	public void ajsf(bool useRawPose)
+	{
+		EstimateBodyHeight(useRawPose);
+	}
+
 	public void EstimateBodyHeight(bool useRawPose)
 	{
 		BodyHeightEstimation estimation = new BodyHeightEstimation
@@ -578,7 +586,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		}
 		StopTracking();
 		TrackingOptions trackingOptions = Scene.TrackingOptions;
-		if (!trackingOptions.Calibration.lwq())
+		if (!trackingOptions.Calibration.IsValid())
 		{
 			ShowTrackingError();
 			return;
@@ -628,11 +636,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		// Each flag needs both the calibration option and an effective tracking mode other than
 		// DoNotTrack. Feet control IsVisible and IsTracked, the head controls IsLocked, and hands
 		// control IsEnabled and IsSelected.
-		result.IsVisible = Scene.TrackingOptions.Calibration.lwm && FootTrackingMode != TrackingMode.DoNotTrack;
-		result.IsTracked = Scene.TrackingOptions.Calibration.lwn && FootTrackingMode != TrackingMode.DoNotTrack;
-		result.IsLocked = Scene.TrackingOptions.Calibration.lwj && HeadTrackingMode != TrackingMode.DoNotTrack;
-		result.IsEnabled = Scene.TrackingOptions.Calibration.lwk && HandTrackingMode != TrackingMode.DoNotTrack;
-		result.IsSelected = Scene.TrackingOptions.Calibration.lwl && HandTrackingMode != TrackingMode.DoNotTrack;
+		result.IsVisible = Scene.TrackingOptions.Calibration.LeftLeg && FootTrackingMode != TrackingMode.DoNotTrack;
+		result.IsTracked = Scene.TrackingOptions.Calibration.RightLeg && FootTrackingMode != TrackingMode.DoNotTrack;
+		result.IsLocked = Scene.TrackingOptions.Calibration.Head && HeadTrackingMode != TrackingMode.DoNotTrack;
+		result.IsEnabled = Scene.TrackingOptions.Calibration.LeftArm && HandTrackingMode != TrackingMode.DoNotTrack;
+		result.IsSelected = Scene.TrackingOptions.Calibration.RightArm && HandTrackingMode != TrackingMode.DoNotTrack;
 		return result;
 	}
 

@@ -122,8 +122,8 @@ internal sealed class PoseSmoother
 		// With frameStep 1 this is frame - step. Frames must exist from frame - step through frame
 		// + step, or the frame lookups below fail.
 		int previousFrame = frame - frameStep * step;
-		flags = session.Scene.TrackingOptions.Flags;
-		if (flags.TrackRightArm)
+		flags = session.Scene.TrackingOptions.Calibration;
+		if (flags.RightArm)
 		{
 			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
@@ -131,7 +131,7 @@ internal sealed class PoseSmoother
 				rHandKeyFrameHandler.PrepareFrame(targetFrame);
 			}
 		}
-		if (flags.TrackLeftArm)
+		if (flags.LeftArm)
 		{
 			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
@@ -154,7 +154,7 @@ internal sealed class PoseSmoother
 				{
 					delta = Pose3D.Diff(previousPose, basePose);
 					blended = basePose.Clone();
-					if (flags.TrackBody)
+					if (flags.Torso)
 					{
 						BlendRotation(basePose, delta, blended, character.Root.GetDepth());
 						// This moves half of the last frame-to-frame motion forward. For example,
@@ -162,22 +162,22 @@ internal sealed class PoseSmoother
 						// prediction adds 1 unit.
 						blended.Translation = basePose.Translation + translationBlend * delta.Translation / (float)frameStep;
 					}
-					if (flags.TrackLeftLeg)
+					if (flags.LeftLeg)
 					{
 						BlendRotation(basePose, delta, blended, character.LThigh.GetDepth());
 						BlendRotation(basePose, delta, blended, character.LShin.GetDepth());
 					}
-					if (flags.TrackRightLeg)
+					if (flags.RightLeg)
 					{
 						BlendRotation(basePose, delta, blended, character.RThigh.GetDepth());
 						BlendRotation(basePose, delta, blended, character.RShin.GetDepth());
 					}
-					if (flags.TrackLeftArm)
+					if (flags.LeftArm)
 					{
 						BlendRotation(basePose, delta, blended, character.LShoulder.GetDepth());
 						BlendRotation(basePose, delta, blended, character.LForearm.GetDepth());
 					}
-					if (flags.TrackRightArm)
+					if (flags.RightArm)
 					{
 						BlendRotation(basePose, delta, blended, character.RShoulder.GetDepth());
 						BlendRotation(basePose, delta, blended, character.RForearm.GetDepth());
@@ -198,11 +198,11 @@ internal sealed class PoseSmoother
 		if (stored != null)
 		{
 			stored = stored.Clone();
-			if (flags.TrackLeftArm)
+			if (flags.LeftArm)
 			{
 				CopyLeftHandRotations(stored, pose);
 			}
-			if (flags.TrackRightArm)
+			if (flags.RightArm)
 			{
 				CopyRightHandRotations(stored, pose);
 			}
@@ -245,28 +245,28 @@ internal sealed class PoseSmoother
 		{
 			nextPose = nextPose.Clone();
 		}
-		if (!flags.TrackBody)
+		if (!flags.Torso)
 		{
 			pose.Translation = nextPose.Translation;
 			CopyRotations(nextPose, pose, spineBoneIds);
 		}
-		if (!flags.TrackHead)
+		if (!flags.Head)
 		{
 			CopyRotations(nextPose, pose, headBoneIds);
 		}
-		if (!flags.TrackLeftArm)
+		if (!flags.LeftArm)
 		{
 			CopyRotations(nextPose, pose, leftArmBoneIds);
 		}
-		if (!flags.TrackRightArm)
+		if (!flags.RightArm)
 		{
 			CopyRotations(nextPose, pose, rightArmBoneIds);
 		}
-		if (!flags.TrackLeftLeg)
+		if (!flags.LeftLeg)
 		{
 			CopyRotations(nextPose, pose, leftLegBoneIds);
 		}
-		if (!flags.TrackRightLeg)
+		if (!flags.RightLeg)
 		{
 			CopyRotations(nextPose, pose, rightLegBoneIds);
 		}
@@ -290,8 +290,8 @@ internal sealed class PoseSmoother
 		// IK prediction also reads frame - 2*step, so it needs two steps of history before the
 		// start frame.
 		int olderFrame = frame - 2 * step;
-		flags = session.Scene.TrackingOptions.Flags;
-		if (flags.TrackRightArm)
+		flags = session.Scene.TrackingOptions.Calibration;
+		if (flags.RightArm)
 		{
 			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
@@ -299,7 +299,7 @@ internal sealed class PoseSmoother
 				rHandKeyFrameHandler.PrepareFrame(targetFrame);
 			}
 		}
-		if (flags.TrackLeftArm)
+		if (flags.LeftArm)
 		{
 			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
@@ -321,7 +321,7 @@ internal sealed class PoseSmoother
 				Quaternion blended;
 				Quaternion summed = Quaternion.Zero;
 				blended = Quaternion.Zero;
-				if (flags.TrackBody)
+				if (flags.Torso)
 				{
 					rootId = character.Root.GetDepth();
 					Pose3D.Add(ref basePose.Rotations[rootId], ref delta.Rotations[rootId], 1f / (float)frameStep, ref summed);
@@ -337,19 +337,19 @@ internal sealed class PoseSmoother
 				currentAbsolute = character.ToAbsolutePose(basePose);
 				olderAbsolute = character.ToAbsolutePose(olderPose);
 				predictedAbsolute = character.ToAbsolutePose(predicted);
-				if (flags.TrackLeftArm)
+				if (flags.LeftArm)
 				{
 					SolveLimb(character.LeftArm, predicted, predictedAbsolute, currentAbsolute, olderAbsolute, ikBlend, session);
 				}
-				if (flags.TrackRightArm)
+				if (flags.RightArm)
 				{
 					SolveLimb(character.RightArm, predicted, predictedAbsolute, currentAbsolute, olderAbsolute, ikBlend, session);
 				}
-				if (flags.TrackLeftLeg)
+				if (flags.LeftLeg)
 				{
 					SolveLimb(character.LeftLeg, predicted, predictedAbsolute, currentAbsolute, olderAbsolute, ikBlend, session);
 				}
-				if (flags.TrackRightLeg)
+				if (flags.RightLeg)
 				{
 					SolveLimb(character.RightLeg, predicted, predictedAbsolute, currentAbsolute, olderAbsolute, ikBlend, session);
 				}

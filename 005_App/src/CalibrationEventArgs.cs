@@ -1,0 +1,42 @@
+using System;
+
+/// <summary>
+/// Raised when a calibration or tracking pass of the session ends: how long it ran, whether the
+/// pass is enabled, and the calibration summary (null when the run was cancelled).
+/// </summary>
+public sealed class CalibrationEventArgs : EventArgs
+{
+    private TimeSpan elapsed;
+    private bool enabled;
+    private CalibrationSummary result;
+
+    public TimeSpan GetElapsed()
+    {
+        return elapsed;
+    }
+
+    public void SetElapsed(TimeSpan value)
+    {
+        elapsed = value;
+    }
+
+    public bool IsEnabled()
+    {
+        return enabled;
+    }
+
+    public void SetEnabled(bool value)
+    {
+        enabled = value;
+    }
+
+    public CalibrationSummary GetResult()
+    {
+        return result;
+    }
+
+    public void SetResult(CalibrationSummary value)
+    {
+        result = value;
+    }
+}
