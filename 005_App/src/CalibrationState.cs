@@ -16,7 +16,7 @@ public sealed class CalibrationState
 
 	private zalleLixMath.Plane groundPlane;
 
-	private iPiSkeletonModels.SkeletonModel? skeletonModel;
+	private zalleLixSkeletonModels.SkeletonModel? skeletonModel;
 
 	private IDepthToCameraSpaceTable depthTable;
 
@@ -90,12 +90,12 @@ public sealed class CalibrationState
 		groundPlane = a;
 	}
 
-	public iPiSkeletonModels.SkeletonModel? GetSkeletonModel()
+	public zalleLixSkeletonModels.SkeletonModel? GetSkeletonModel()
 	{
 		return skeletonModel;
 	}
 
-	public void SetSkeletonModel(iPiSkeletonModels.SkeletonModel? a)
+	public void SetSkeletonModel(zalleLixSkeletonModels.SkeletonModel? a)
 	{
 		skeletonModel = a;
 	}

@@ -163,7 +163,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                 context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, (uint)sampleBuffer.GetSampleTotal(), sampleBuffer.GetIndices());
                 var skeletonFrame = frame.ReadFrame(0, frameSource.GetData().GetSegments()[0].GetSkeletonModel());
                 if (skeletonFrame != null && skeletonFrame.Bodies.Length > 0 && skeletonFrame.Bodies[0] != null) {
-                    var tPoseData = iPiSkeletonModels.Kinect2.K2TrackingCalc.GetActorTPoseData(skeletonFrame.Bodies[0]);
+                    var tPoseData = zalleLixSkeletonModels.Kinect2.K2TrackingCalc.GetActorTPoseData(skeletonFrame.Bodies[0]);
                     // A T-pose candidate must hold for more than 0.5 s of continuous detection
                     // before the skeleton pose is applied. Any break stops the timer, and the next
                     // candidate restarts the timing.

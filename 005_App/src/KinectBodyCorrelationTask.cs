@@ -5,8 +5,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using cytaRia;
 using zalleLixMath;
-using iPiSkeletonModels;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels;
+using zalleLixSkeletonModels.Kinect2;
 
 internal sealed class KinectBodyCorrelationTask : ObservableBase
 {

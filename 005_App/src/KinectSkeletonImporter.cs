@@ -1,5 +1,5 @@
-using iPiSkeletonModels;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels;
+using zalleLixSkeletonModels.Kinect2;
 using System;
 using System.IO;
 using System.Linq;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using cytaRia;
-using iPiSkeletonModels;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels;
+using zalleLixSkeletonModels.Kinect2;
 using static ResourceStrings4;
 
 /// <summary>

@@ -7,7 +7,7 @@ using evveTix.MotionCapture;
 using evveTix.Video;
 using evveTix.Optics;
 using evveTix.SharpDXIntegration;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels.Kinect2;
 using cytaRia;
 using SharpDX;
 

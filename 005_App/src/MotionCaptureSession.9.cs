@@ -272,7 +272,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             return;
         }
 
-        System.Collections.Generic.IReadOnlyList<iPiSkeletonModels.TakeData> readOnlyList = GetVideoPlayer().ActorAndTakeData.tyk(0);
+        System.Collections.Generic.IReadOnlyList<zalleLixSkeletonModels.TakeData> readOnlyList = GetVideoPlayer().ActorAndTakeData.tyk(0);
         if (readOnlyList == null || readOnlyList.Count == 0)
         {
             FixedCurrentFrame = 0;
@@ -280,7 +280,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         }
 
         int takeIndex = 0;
-        foreach (iPiSkeletonModels.TakeData item in readOnlyList)
+        foreach (zalleLixSkeletonModels.TakeData item in readOnlyList)
         {
             AddTakeClips(item, ref takeIndex);
         }
@@ -292,7 +292,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         FixedCurrentFrame = Project.RegionOfInterest.BeginFrame;
     }
 
-    private void AddTakeClips(iPiSkeletonModels.TakeData take, ref int takeIndex)
+    private void AddTakeClips(zalleLixSkeletonModels.TakeData take, ref int takeIndex)
     {
         // Clamps the take to the project's frames before its length is checked.
         take.Clip(0, Project.FramesCount);
@@ -326,7 +326,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         // restored, so the caller's position does not change.
         int fixedCurrentFrame = FixedCurrentFrame;
         FixedCurrentFrame = frame;
-        iPiSkeletonModels.Kinect2.K2SkeletonFrame[] skeletons = GetVideoPlayer()?.Skeletons;
+        zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] skeletons = GetVideoPlayer()?.Skeletons;
         if (skeletons != null && skeletons.Length != 0 && skeletons[0] != null && skeletons[0].Bodies != null)
         {
             // Handles only as many characters as the first skeleton frame has bodies. Any other

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Runtime.CompilerServices;
 using cytaRia;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 
 internal sealed class SkeletonModelRecord : ISkeletonModelSource
 {

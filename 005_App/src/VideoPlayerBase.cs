@@ -5,7 +5,7 @@ using velveMex;
 using evveTix.CharacterAnimation;
 using evveTix.Video;
 using zalleLixMath;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 using K4AdotNet;
 using SharpAvi;
 

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using evveTix.ModelData;
 using K4AdotNet.Sensor;
-using iPiSkeletonModels;
+using zalleLixSkeletonModels;
 
 internal sealed class WindowSession : IDocumentSource
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SharpDX;
-using iPiSkeletonModels.Kinect2;
+using zalleLixSkeletonModels.Kinect2;
 
 namespace evveTix.MotionCapture.Calibration
 {
