@@ -4,30 +4,6 @@ using System.Linq;
 using System.Windows;
 using cytaRia.Imaging;
 
-internal sealed class ResultFactory
-{
-    public crd Create(BackgroundLayer2 a)
-    {
-        switch (a)
-        {
-            // Any value other than Buffered or Remapped falls through to NoOpPoseSink.
-            case BackgroundLayer2.Buffered: return new amc();
-            case BackgroundLayer2.Remapped: return new IndexRemapper();
-            default: return new NoOpPoseSink();
-        }
-    }
-}
-
-internal sealed class BitmapSourceFactory : IFormatConverter
-{
-    public IBitmapConverter GetConverter(BitmapFormat a)
-    {
-        // A new decoder is created on every call. The format is passed through to it and not
-        // checked here.
-        return new JpegPixelDecoder(a);
-    }
-}
-
 /// <summary>
 /// TaskDialogを使ったメッセージ表示を提供します。
 /// </summary>
@@ -369,6 +345,18 @@ public static partial class MessageDialog
     #endregion
 
     #region メッセージウィンドウの情報を管理するクラス
+
+    /// <summary>
+    /// The icon shown in the dialog's main or footer area.
+    /// </summary>
+    public enum MessageIcon
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        Shield
+    }
 
     /// <summary>
     /// メッセージ表示イベントのデータ。
