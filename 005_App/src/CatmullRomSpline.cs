@@ -20,7 +20,7 @@ public sealed class CatmullRomSpline : SplineBase
     /// <param name="velo"> The velocity.   </param>
     /// <param name="points">   List of points for this object.  </param>
     /// <returns>   The calculated velocity.    </returns>
-    protected override System.Numerics.Quaternion InterpolateRotation(int i, System.Numerics.Quaternion velo, System.Numerics.Vector3[] points)
+    protected override System.Numerics.Quaternion ComputeSquadPoint(int i, System.Numerics.Quaternion velo, System.Numerics.Vector3[] points)
     {
         // Velocities are expressed per frame at 24 frames per unit; e.g. a sampling rate of 48
         // doubles them.
@@ -34,7 +34,7 @@ public sealed class CatmullRomSpline : SplineBase
     /// <param name="i">        The index.  </param>
     /// <param name="points">   List of points for this object.  </param>
     /// <returns>   The calculated velocity.    </returns>
-    protected override System.Numerics.Vector3 InterpolatePosition(int i, System.Numerics.Vector3[] points)
+    protected override System.Numerics.Vector3 ComputeTangent(int i, System.Numerics.Vector3[] points)
     {
         var tan_r = -1f;
         // The weights -1, 4, 18, 4, -1 add up to 24, so with SamplingRate 24 a constant point
@@ -46,7 +46,7 @@ public sealed class CatmullRomSpline : SplineBase
     /// <param name="i">        The index.  </param>
     /// <param name="points">   List of points for this object.  </param>
     /// <returns>   The calculated velocity.    </returns>
-    protected override System.Numerics.Vector2 InterpolateVector2(int i, System.Numerics.Vector2[] points)
+    protected override System.Numerics.Vector2 ComputeTangent(int i, System.Numerics.Vector2[] points)
     {
         var tan_r = -1f;
         return (tan_r * points[i - 2] + 4f * points[i - 1] + 18f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
@@ -56,7 +56,7 @@ public sealed class CatmullRomSpline : SplineBase
     /// <param name="i">        The index.  </param>
     /// <param name="points">   List of points for this object.  </param>
     /// <returns>   The calculated velocity.    </returns>
-    protected override System.Numerics.Vector4 InterpolateVector4(int i, System.Numerics.Vector4[] points)
+    protected override System.Numerics.Vector4 ComputeTangent(int i, System.Numerics.Vector4[] points)
     {
         var tan_r = -1f;
         return (tan_r * points[i - 2] + 4f * points[i - 1] + 18f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);

@@ -295,7 +295,7 @@ public abstract partial class SplineBase
     /// <param name="nFrames">Number of frames to enlarge on left and right</param>
     /// <returns>Enlarged animation</returns>
     public static Vector3[] MirrorPad(Vector3[] rotationKeys, int nFrames)
-    { return MirrorPad(rotationKeys, nFrames, 0, rotationKeys.Length - 1); }
+    { return MirrorPad(rotationKeys, nFrames, 0, rotationKeys.Length - 1, (a, b) => a - b); }
 
     /// <summary>
     /// Rotation between two quaternions with angle-axis
