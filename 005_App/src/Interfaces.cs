@@ -135,14 +135,6 @@ public interface IVideoSource : Codec
     IStatisticsProvider GetDetails();
 }
 
-public interface IPoseTarget
-{
-    void ApplyPose(Bone bone);
-    void SetRotation(int index, System.Numerics.Quaternion rotation);
-    void SetPosition(System.Numerics.Vector3 position);
-    bool IsValid();
-}
-
 internal interface ISceneView
 {
     CharacterViewport Scene { get; }

@@ -42,8 +42,8 @@ internal sealed class TwoBoneIkSolver2
     }
 
     public void SetTarget(IPoseTarget pose, Vector3 offset, float targetScale) {
-        GetBaseBone().GetRotationTransform()?.ApplyFilter(pose, null);
-        Head.GetRotationTransform()?.ApplyFilter(pose, null);
+        GetBaseBone().GetTransform()?.ApplyFilter(pose, null);
+        Head.GetTransform()?.ApplyFilter(pose, null);
         headOffset = offset;
         scale = targetScale;
     }
@@ -54,15 +54,15 @@ internal sealed class TwoBoneIkSolver2
         pose.ApplyPose(Head);
         Quaternion baseRotation, headRotation;
         ComputeRotations(group, headOffset, scale, out baseRotation, out headRotation);
-        GetBaseBone().SetWorldRotation(GetRootBone().GetWorldRotation() * baseRotation);
-        pose.SetRotation(GetBaseBone().GetIndex(), GetBaseBone().GetWorldRotation());
-        Head.SetWorldRotation(GetBaseBone().GetWorldRotation() * headRotation);
-        pose.SetRotation(Head.GetIndex(), Head.GetWorldRotation());
+        GetBaseBone().SetRotation(GetRootBone().GetRotation() * baseRotation);
+        pose.SetRotation(GetBaseBone().GetBoneIndex(), GetBaseBone().GetRotation());
+        Head.SetRotation(GetBaseBone().GetRotation() * headRotation);
+        pose.SetRotation(Head.GetBoneIndex(), Head.GetRotation());
     }
 
     public void ComputeRotations(IkTargetGroup group, Vector3 offset, float targetScale, out Quaternion baseRotation, out Quaternion headRotation) {
         Vector3 basePosition = GetBaseBone().Position;
-        Quaternion parentRotation = GetBaseBone().Parent.GetWorldRotation();
+        Quaternion parentRotation = GetBaseBone().Parent.GetRotation();
         ComputeRotationsCore(basePosition, parentRotation, group, offset, targetScale, ConstrainRotation, out baseRotation, out headRotation);
     }
 
@@ -194,7 +194,7 @@ internal sealed class TwoBoneIkSolver2
 
     private Quaternion ConstrainRotation(IkJoint joint, Quaternion rotation) {
         bool clamped;
-        return jointBones[joint].GetRotationTransform().TryApplyRotation(rotation, false, out clamped);
+        return jointBones[joint].GetTransform().TryApplyRotation(rotation, false, out clamped);
     }
 
     public enum IkJoint
