@@ -26,7 +26,7 @@ sealed class TwistSettings
 
     public void ApplyTransform(IPoseTarget target)
     {
-        RotationTransform transform = GetWrist().GetRotationTransform();
+        RotationTransform transform = GetWrist().GetTransform();
         if (transform == null)
             return;
         // Without a rotation transform on the wrist, the target is left as is.
@@ -43,7 +43,7 @@ sealed class TwistSettings
         // unit quaternion.
         GetWrist().SetRotation(Quaternion.Normalize(GetParent().GetRotation() * ComputeAlignment(GetParent().GetRotation(), m_isLeft, arms, FilterRotation)));
 
-        t.SetRotation(GetWrist().GetIndex(), GetWrist().GetRotation());
+        t.SetRotation(GetWrist().GetBoneIndex(), GetWrist().GetRotation());
     }
 
     #region Static methods
@@ -85,7 +85,7 @@ sealed class TwistSettings
 
     private Quaternion FilterRotation(Quaternion q)
     {
-        RotationTransform transform = GetWrist().GetRotationTransform();
+        RotationTransform transform = GetWrist().GetTransform();
         bool changed;
         return transform.TryApplyRotation(q, false, out changed);
     }
