@@ -20,7 +20,7 @@ namespace cytaRia
             return true;
         }
 
-        protected void OnPropertyChanged(string propertyName)
+        protected virtual void OnPropertyChanged(string propertyName)
         {
             this.RaiseEvent(PropertyChanged, propertyName);
         }
