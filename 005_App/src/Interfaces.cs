@@ -84,29 +84,6 @@ internal interface IValueFormatter
     bool Accepts(INamedItem item);
 }
 
-public interface IOrientation
-{
-    /// <summary>
-    /// The out parameter writes the angles straight into the caller's variable instead of returning
-    /// a copy.
-    /// </summary>
-    void GetAngles(out evveTix.EulerAngles.Angles angles);
-    float RX { get; set; }
-    float RY { get; set; }
-    float RZ { get; set; }
-    float RXDegrees { get; set; }
-    float RYDegrees { get; set; }
-    float RZDegrees { get; set; }
-    void Alternate();
-    void CorrectToTheNearest(float rx, float ry, float rz);
-    void CorrectToTheNearest(IOrientation other);
-    SharpDX.Quaternion ToQuaternion();
-    /// <summary>
-    /// Out form of ToQuaternion: it writes into caller storage instead of returning the quaternion.
-    /// </summary>
-    void ToQuaternion(out SharpDX.Quaternion quaternion);
-}
-
 public interface AnimationLayer
 {
     int ValueCount();
@@ -229,13 +206,6 @@ public interface IAudioStream : IDisposable
     double GetTime();
 }
 
-public interface ISkeletonRenderer : IDisposable
-{
-    void SetBoneVisible(int bone, bool visible);
-    void Render(Dictionary<int, SharpDX.Vector4[]> positions, Dictionary<int, SharpDX.Vector4[]> colors, Dictionary<int, ImageSampling.ResampleGrid> grids, int frame);
-    void SetWireframe(bool wireframe);
-}
-
 public interface IImageFrame : IFrameBuffer
 {
     cytaRia.Imaging.BitmapInfo GetInfo();
@@ -268,11 +238,6 @@ internal interface IStateReport
 internal interface ITitledSource : ISource
 {
     bool TryGetTitle(out string title);
-}
-
-internal interface IProcessor
-{
-    ApiResponse Process(CommandRequest request);
 }
 
 internal interface IIndexedSource : IVideoConfig
@@ -319,20 +284,10 @@ internal interface IResettable
     void Reset();
 }
 
-internal interface IChangeNotifier
-{
-    /// <summary>
-    /// Removal goes by delegate equality. Pass Unsubscribe the same method and target that
-    /// Subscribe got, or the handler stays attached.
-    /// </summary>
-    void SubscribeChanged(EventHandler<TargetEventArgs> handler);
-    void UnsubscribeChanged(EventHandler<TargetEventArgs> handler);
-}
-
 internal interface IActorCatalog
 {
-    IReadOnlyList<iPiSkeletonModels.ActorHeightData> GetActorHeights();
-    IReadOnlyList<iPiSkeletonModels.TakeData> GetTakes();
+    IReadOnlyList<zalleLixSkeletonModels.ActorHeightData> GetActorHeights();
+    IReadOnlyList<zalleLixSkeletonModels.TakeData> GetTakes();
 }
 
 internal interface ISessionHost : ISessionSource
@@ -500,7 +455,7 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     IFrameBuffer GetVideoFrame(int index);
     string[] CameraModelNames { get; }
     SharpDX.Quaternion[] GyroOrientations { get; }
-    iPiSkeletonModels.Kinect2.K2SkeletonFrame[] Skeletons { get; }
+    zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] Skeletons { get; }
     bool IsSoundAvailable { get; }
     double SoundVolume { get; set; }
     bool MuteSound { get; set; }
