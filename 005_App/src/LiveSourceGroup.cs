@@ -1,7 +1,6 @@
 using velveMex;
 using cytaRia;
 using evveTix.CharacterAnimation;
-using evveTix.Motions;
 using evveTix.MotionCapture;
 using evveTix.Video;
 using zalleLixMath;
@@ -229,7 +228,7 @@ internal sealed class LiveSourceGroup : IDisposable
 		return this.sources.All((LiveSourceController source) => source.Status == status);
 	}
 
-	public bool ApplyCalibration(cgx[] transforms, float tolerance)
+	public bool ApplyCalibration(TransformTriple[] transforms, float tolerance)
 	{
 		// The flat transforms array is split in source order by each source's CameraCount; e.g.
 		// counts 2 and 3 take indices 0–1 and 2–4. It must hold at least the total camera count.

@@ -1,3 +1,4 @@
+using cytaRia;
 using System;
 using System.Windows.Input;
 using zensaNix;
