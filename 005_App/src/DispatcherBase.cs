@@ -106,5 +106,21 @@ internal abstract partial class DispatcherBase
 		{
 			public Action action;
 			public DispatcherBase owner;
+
+			/// <summary>
+			/// Runs the posted step. A failing step goes on to the dispatcher unless recovery is
+			/// enabled or the exception filter accepts the exception; then it is logged and dropped.
+			/// </summary>
+			internal void Run()
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception e) when (owner.continueOnError || (owner.exceptionFilter != null && owner.exceptionFilter(e)))
+				{
+					TempLogger.Log("{0}", e);
+				}
+			}
 		}
 }
