@@ -18,7 +18,7 @@ namespace App.Views {
 
         private Brush savedBackground;
 
-        private Point dragStart;
+        private System.Windows.Point dragStart;
 
         private Vector3 dragTarget;
 
