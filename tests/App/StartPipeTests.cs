@@ -39,11 +39,16 @@ namespace Tests.App
             }
         }
 
-        private static JObject Exchange(PipeMessageServer server, string pipeName, string request)
+        /// <summary>
+        /// Starts a server on a fresh pipe, sends one request as a client and returns the reply.
+        /// </summary>
+        private static JObject Exchange(IProcessor processor, bool elementsProtected, string request)
         {
-            server.StartListening();
+            string pipeName = "StartPipeTests." + Guid.NewGuid().ToString("N");
+            using (var server = new PipeMessageServer(pipeName, processor, elementsProtected, null))
             using (var client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut))
             {
+                server.StartListening();
                 client.Connect(5000);
                 client.ReadMode = PipeTransmissionMode.Message;
                 var encoding = new UnicodeEncoding(false, false);
@@ -66,58 +71,42 @@ namespace Tests.App
         [WindowsFact]
         public void Request_OverThePipe_ReachesTheProcessor_AndItsResultComesBack()
         {
-            string pipeName = "StartPipeTests." + Guid.NewGuid().ToString("N");
             var processor = new RecordingProcessor();
-            using (var server = new PipeMessageServer(pipeName, processor, false, null))
-            {
-                JObject reply = Exchange(server, pipeName, "{\"command\":\"getAppInfo\",\"arguments\":{}}");
+            JObject reply = Exchange(processor, false, "{\"command\":\"getAppInfo\",\"arguments\":{}}");
 
-                Assert.Equal("getAppInfo", processor.LastCommand);
-                Assert.True((bool)reply["success"]);
-                Assert.Equal("getAppInfo", (string)reply["result"]);
-            }
+            Assert.Equal("getAppInfo", processor.LastCommand);
+            Assert.True((bool)reply["success"]);
+            Assert.Equal("getAppInfo", (string)reply["result"]);
         }
 
         [WindowsFact]
         public void ProtectedServer_RefusesEveryCommand_BeforeTheProcessor()
         {
-            string pipeName = "StartPipeTests." + Guid.NewGuid().ToString("N");
             var processor = new RecordingProcessor();
-            using (var server = new PipeMessageServer(pipeName, processor, true, null))
-            {
-                JObject reply = Exchange(server, pipeName, "{\"command\":\"getAppInfo\"}");
+            JObject reply = Exchange(processor, true, "{\"command\":\"getAppInfo\"}");
 
-                Assert.Null(processor.LastCommand);
-                Assert.False((bool)reply["success"]);
-            }
+            Assert.Null(processor.LastCommand);
+            Assert.False((bool)reply["success"]);
         }
 
         [WindowsFact]
         public void MalformedRequest_GetsAnError_AndNeverReachesTheProcessor()
         {
-            string pipeName = "StartPipeTests." + Guid.NewGuid().ToString("N");
             var processor = new RecordingProcessor();
-            using (var server = new PipeMessageServer(pipeName, processor, false, null))
-            {
-                JObject reply = Exchange(server, pipeName, "{\"command\":");
+            JObject reply = Exchange(processor, false, "{\"command\":");
 
-                Assert.Null(processor.LastCommand);
-                Assert.False((bool)reply["success"]);
-            }
+            Assert.Null(processor.LastCommand);
+            Assert.False((bool)reply["success"]);
         }
 
         [WindowsFact]
         public void ApplicationException_FromTheProcessor_ReachesTheClientAsItsMessage()
         {
-            string pipeName = "StartPipeTests." + Guid.NewGuid().ToString("N");
             var processor = new RecordingProcessor { Handle = request => throw new ApplicationException("no project open") };
-            using (var server = new PipeMessageServer(pipeName, processor, false, null))
-            {
-                JObject reply = Exchange(server, pipeName, "{\"command\":\"saveProject\"}");
+            JObject reply = Exchange(processor, false, "{\"command\":\"saveProject\"}");
 
-                Assert.False((bool)reply["success"]);
-                Assert.Equal("no project open", (string)reply["error"]);
-            }
+            Assert.False((bool)reply["success"]);
+            Assert.Equal("no project open", (string)reply["error"]);
         }
 
         private sealed class SequenceHandler : DispatcherRunner
