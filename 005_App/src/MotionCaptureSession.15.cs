@@ -161,6 +161,22 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public Vector3 Velocity;
     }
 
+    /// <summary>
+    /// What a callback decides for a project being opened: go on, go on without the missing video,
+    /// or stop. The callbacks of the main window, the video load and the automation name the same
+    /// three outcomes differently.
+    /// </summary>
+    public enum ImportResult
+    {
+        Success,
+        Continue = Success,
+        Skipped,
+        Skip = Skipped,
+        Cancelled,
+        Abort = Cancelled,
+        Failed = Cancelled,
+    }
+
     public interface ISessionCallbacks
     {
         ImportResult Evaluate(MotionProject project);
