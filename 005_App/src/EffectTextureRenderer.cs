@@ -44,7 +44,7 @@ public sealed class EffectTextureRenderer : RenderPass
 		valueParameter?.SetValue(value);
 		device.SetBlendState(ryp());
 		effect.CurrentTechnique.Passes[0].Apply();
-		depthBuffer.ajjz(tileColumns * tileRows);
+		depthBuffer.Draw(tileColumns * tileRows);
 		effect.CurrentTechnique.Passes[0].UnApply();
 		return target;
 	}
@@ -85,7 +85,7 @@ public sealed class EffectTextureRenderer : RenderPass
 					}
 					destination.Width = source.Width;
 					destination.Height = source.Height;
-					buffer.ajjy(Width, Height, destination, source, index);
+					buffer.SetSprite(Width, Height, destination, source, index);
 					index++;
 				}
 			}

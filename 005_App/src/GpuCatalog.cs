@@ -303,9 +303,9 @@ public static class GpuCatalog
                 {
                     var format = @" [1R®ó×𬰊 O loqîp@";
                     var description = d.Description;
-                    var width = description.DesktopBounds.Width;
+                    var width = description.DesktopBounds.Right - description.DesktopBounds.Left;
                     description = d.Description;
-                    var height = description.DesktopBounds.Height;
+                    var height = description.DesktopBounds.Bottom - description.DesktopBounds.Top;
                     // Outputs not attached to the desktop get no size suffix.
                     desktopMode = string.Format(format, width, height);
                 }

@@ -40,6 +40,13 @@ public sealed partial class RenderContext
     private static readonly VertexInputLayout vertexInputLayout;
     private static readonly int[] quadIndices;
 
+    static RenderContext()
+    {
+        vertexInputLayout = VertexInputLayout.New(0, VertexPositionTextureIndex.VertexElements);
+        // Two triangles over the clockwise corners that FillQuad writes.
+        quadIndices = new[] { 0, 1, 2, 0, 2, 3 };
+    }
+
     /// <summary>
     /// Writes four vertices at offset..offset+3 in clockwise order from the top left: top-left,
     /// top-right, bottom-right, bottom-left. The array must hold offset + 4 entries.
@@ -82,6 +89,14 @@ public sealed partial class RenderContext
         private readonly SharpDX.Toolkit.Graphics.Buffer<RenderContext.VertexPositionTextureIndex> vertexBuffer;
 
         private readonly Buffer<int> indexBuffer;
+
+        private FullScreenQuad(SharpDX.Toolkit.Graphics.GraphicsDevice device)
+        {
+            this.graphicsDevice = device;
+            this.vertices = new RenderContext.VertexPositionTextureIndex[4];
+            this.vertexBuffer = SharpDX.Toolkit.Graphics.Buffer.Vertex.New(device, this.vertices, SharpDX.Direct3D11.ResourceUsage.Dynamic);
+            this.indexBuffer = SharpDX.Toolkit.Graphics.Buffer.Index.New(device, RenderContext.quadIndices, SharpDX.Direct3D11.ResourceUsage.Immutable);
+        }
 
         public static RenderContext.FullScreenQuad Create(SharpDX.Toolkit.Graphics.GraphicsDevice device)
         {
@@ -206,6 +221,16 @@ public sealed partial class RenderContext
             {
                 this.indexBuffer.Dispose();
             }
+        }
+
+        /// <summary>
+        /// Uploads the sprites to immutable buffers; SetSprite throws from here on.
+        /// </summary>
+        private void End()
+        {
+            this.vertexBuffer = SharpDX.Toolkit.Graphics.Buffer.Vertex.New(this.graphicsDevice, this.vertices, SharpDX.Direct3D11.ResourceUsage.Immutable);
+            this.indexBuffer = SharpDX.Toolkit.Graphics.Buffer.Index.New(this.graphicsDevice, this.indices, SharpDX.Direct3D11.ResourceUsage.Immutable);
+            this.ended = true;
         }
 
         public int Count

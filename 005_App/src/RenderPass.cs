@@ -39,8 +39,8 @@ public abstract class RenderPass : IDisposable
 
         bounds = new Rectangle(0, 0, width, height);
 
-        this.depthBuffer = RenderContext.DepthStencilBuffer2.ajjv(this.device, width, height, 1, null);
-        this.quad = RenderContext.FullScreenQuad.ajjk(this.device);
+        this.depthBuffer = RenderContext.DepthStencilBuffer2.Create(this.device, width, height, 1, null);
+        this.quad = RenderContext.FullScreenQuad.Create(this.device);
 
         // Flagged both as render target and shader resource so one pass's output can feed the next
         // pass as input.
@@ -110,7 +110,7 @@ public abstract class RenderPass : IDisposable
     {
         this.BindTargets();
 
-        this.depthBuffer.ajjz(this.effect);
+        this.depthBuffer.Draw(this.effect);
 
         this.OnAfterRender();
 
@@ -124,7 +124,7 @@ public abstract class RenderPass : IDisposable
 
         this.BindTargets();
 
-        this.quad.ajjl(this.effect, a.Width, a.Height, b, c);
+        this.quad.Draw(this.effect, a.Width, a.Height, b, c);
 
         this.OnAfterRender();
 
@@ -143,7 +143,7 @@ public abstract class RenderPass : IDisposable
 
         this.BindTargets();
 
-        this.quad.ajjl(this.effect, n, m, a, c);
+        this.quad.Draw(this.effect, n, m, a, c);
 
         this.OnAfterRender();
 
@@ -164,7 +164,7 @@ public abstract class RenderPass : IDisposable
             b
         });
 
-        this.quad.ajjl(this.effect, a.Width, a.Height, c, d);
+        this.quad.Draw(this.effect, a.Width, a.Height, c, d);
 
         this.OnAfterRender();
 

@@ -35,7 +35,7 @@ public sealed class TextureDownsampler : RenderPass {
 		// new buffer holds one slot per tile (columns × rows) and renders through
 		// TileRenderer.RenderTile.
 		base.depthBuffer.Dispose();
-		base.depthBuffer = RenderContext.DepthStencilBuffer2.ajjv(base.device,
+		base.depthBuffer = RenderContext.DepthStencilBuffer2.Create(base.device,
 																 base.target.Width,
 																 base.target.Height,
 																 (this.tileColumns * this.tileRows),
@@ -73,7 +73,7 @@ public sealed class TextureDownsampler : RenderPass {
 			this.ThirdInputParameter.SetResource<Texture2DBase>(thirdInput);
 		}
 		base.device.SetBlendState(base.ryp());
-		base.depthBuffer.ajjz(base.effect);
+		base.depthBuffer.Draw(base.effect);
 		return base.target;
 	}
 
@@ -178,7 +178,7 @@ public sealed class TextureDownsampler : RenderPass {
 					// Tiles are numbered column-major: index = tileRows × column + row, which must
 					// match the tile count passed when the buffer was built.
 					Int32 tileIndex = this.Owner.tileRows * column + row;
-					this.Owner.depthBuffer.ajjy(this.TargetWidth,
+					this.Owner.depthBuffer.SetSprite(this.TargetWidth,
 									  this.TargetHeight,
 										  destination,
 										  source,

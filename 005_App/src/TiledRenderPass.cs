@@ -47,7 +47,7 @@ public class TiledRenderPass : RenderPass {
 		effect.CurrentTechnique.Passes[0].Apply();
 		// Issues one instance per cell in every tile; for example 2 tiles with 4 by 3 cells gives
 		// 24 instances.
-		depthBuffer.ajjz(iCount*cellColumns*cellRows);
+		depthBuffer.Draw(iCount*cellColumns*cellRows);
 
 		effect.CurrentTechnique.Passes[0].UnApply(false);
 
@@ -101,7 +101,7 @@ public class TiledRenderPass : RenderPass {
 							result.Width = format.Width;
 							result.Height = format.Height;
 
-							owner.depthBuffer.ajjy((tileWidth * columnCount), (tileHeight * rowCount), result, format, index, tileIndex);
+							owner.depthBuffer.SetSprite((tileWidth * columnCount), (tileHeight * rowCount), result, format, index, tileIndex);
 
 
 							index++;

@@ -184,6 +184,11 @@ namespace SharpDX.Toolkit.Graphics
             return value is T v ? v : default(T);
         }
 
+        public Matrix GetMatrix()
+        {
+            return GetValue<Matrix>();
+        }
+
         public void SetResource<T>(T resourceValue) where T : class
         {
             value = resourceValue;
