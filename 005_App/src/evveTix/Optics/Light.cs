@@ -65,12 +65,12 @@ namespace evveTix.Optics
          // Both nodes are appended as siblings directly under node, with no wrapper element.
          // Deserialize looks for them as children of the root.
          node.AppendChild(ambientLight);
-         XmlHelpers.Append(doc, ambientLight, Light.ValueAttributeName, this.AmbientLightIntensity);
+         XmlHelpers.AddAttribute(doc, ambientLight, Light.ValueAttributeName, this.AmbientLightIntensity);
 
          // point light
          XmlElement pointLight = doc.CreateElement(Light.PointLightNodeName);
          node.AppendChild(pointLight);
-         XmlHelpers.Append(doc, pointLight, this.Position);
+         XmlHelpers.WriteVector3(doc, pointLight, this.Position);
       }
 
       /// <summary>
@@ -111,7 +111,7 @@ namespace evveTix.Optics
             if (light == null) light = new Light();
             // Uses the same vector helper as Camera, so the position layout matches what Serialize
             // wrote.
-            light.Position = XmlHelpers.GetVector3(iterPoint.Current, formattedClassType);
+            light.Position = XmlHelpers.ReadVector3(iterPoint.Current, formattedClassType);
          }
 
          return light;
