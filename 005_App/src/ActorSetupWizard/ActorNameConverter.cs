@@ -8,7 +8,7 @@ namespace ActorSetupWizard {
             var actor = (ActorInfo) value;
 
             if (actor != null) {
-                return actor.IsAvailable() ? actor.Name : (ResourceStrings.Get(-1721273389) + actor.Name + ResourceStrings.Get(-1721321744));
+                return actor.IsAvailable() ? actor.Name : (ResourceStrings4.GetString(-1721273389) + actor.Name + ResourceStrings4.GetString(-1721321744));
             }
 
             return null;

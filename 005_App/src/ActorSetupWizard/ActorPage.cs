@@ -37,9 +37,9 @@ namespace ActorSetupWizard {
         }
 
         string IWizardPage.GetTitle() {
-            var title = ResourceStrings.Get(-1721323882);
+            var title = ResourceStrings4.GetString(-1721323882);
             if (GetActorModel().ActorCount != ActorCountLevel.One) {
-                title += ResourceStrings.Get(-1721323859) + (_actorIndex + 1) + ResourceStrings.Get(-1721273381);
+                title += ResourceStrings4.GetString(-1721323859) + (_actorIndex + 1) + ResourceStrings4.GetString(-1721273381);
             }
 
             return title;
@@ -62,7 +62,7 @@ namespace ActorSetupWizard {
 
                 string[] array;
                 try {
-                    array = Enumerable.ToArray(Enumerable.Concat(Directory.GetFiles(directoryName, ResourceStrings.Get(-1721270740) + FileDialogs.ActorApp.Extension), Directory.GetFiles(directoryName, ResourceStrings.Get(-1721270740) + FileDialogs.ActorAppGroup.Extension)));
+                    array = Enumerable.ToArray(Enumerable.Concat(Directory.GetFiles(directoryName, ResourceStrings4.GetString(-1721270740) + FileDialogs.ActorApp.Extension), Directory.GetFiles(directoryName, ResourceStrings4.GetString(-1721270740) + FileDialogs.ActorAppGroup.Extension)));
                 } catch {
                     return;
                 }
@@ -104,7 +104,7 @@ namespace ActorSetupWizard {
             bool? result;
             string fileName;
 
-            using (var dialog = FileImportDialog.Create<FileType>(FileDialogs.ActorAppFiles, ResourceStrings.Get(-1721323843))) {
+            using (var dialog = FileImportDialog.Create<FileType>(FileDialogs.ActorAppFiles, ResourceStrings4.GetString(-1721323843))) {
                 result = dialog.ShowDialog(Window.GetWindow(this));
                 fileName = dialog.GetFileName();
             }
@@ -125,7 +125,7 @@ namespace ActorSetupWizard {
             } catch (Exception) {
                 if (showWarning) {
                     Dialogs.ShowWarning(
-                        Window.GetWindow(this), ResourceStrings.Get(-1721323928), ResourceStrings.Get(-1721323911)
+                        Window.GetWindow(this), ResourceStrings4.GetString(-1721323928), ResourceStrings4.GetString(-1721323911)
                     );
                 }
 
@@ -147,7 +147,7 @@ namespace ActorSetupWizard {
             }
             _contentLoaded = true;
 
-            Uri resourceLocater = new Uri(ResourceStrings.Get(-1721324006), UriKind.Relative);
+            Uri resourceLocater = new Uri(ResourceStrings4.GetString(-1721324006), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

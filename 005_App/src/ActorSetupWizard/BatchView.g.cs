@@ -66,7 +66,7 @@ namespace ActorSetupWizard {
             }
             bool? result;
             string path;
-            using (FileImportDialog dialog = FileImportDialog.Create(DialogKeys.Batch, ResourceStrings.Get(-1721318930)))
+            using (FileImportDialog dialog = FileImportDialog.Create(DialogKeys.Batch, ResourceStrings4.GetString(-1721318930)))
             {
                 result = dialog.ShowDialog(GetMainWindow());
                 path = dialog.GetFileName();
@@ -95,7 +95,7 @@ namespace ActorSetupWizard {
             }
             catch (Exception ex)
             {
-                Dialogs.ShowError(ResourceStrings.Get(-1721293295), ResourceStrings.Get(-1721319018) + path + ResourceStrings.Get(-1721274412) + ex.Message);
+                Dialogs.ShowError(ResourceStrings4.GetString(-1721293295), ResourceStrings4.GetString(-1721319018) + path + ResourceStrings4.GetString(-1721274412) + ex.Message);
             }
         }
         
@@ -109,7 +109,7 @@ namespace ActorSetupWizard {
             }
             bool? result;
             string path;
-            using (FileExportDialog dialog = FileExportDialog.Create(DialogKeys.Batch, ResourceStrings.Get(-1721319008)))
+            using (FileExportDialog dialog = FileExportDialog.Create(DialogKeys.Batch, ResourceStrings4.GetString(-1721319008)))
             {
                 dialog.SetFileName(viewModel.BatchPathname);
                 result = dialog.ShowDialog(GetMainWindow());
@@ -129,7 +129,7 @@ namespace ActorSetupWizard {
             }
             catch (Exception ex)
             {
-                Dialogs.ShowError(ResourceStrings.Get(-1721293295), ResourceStrings.Get(-1721319096) + path + ResourceStrings.Get(-1721274412) + ex.Message);
+                Dialogs.ShowError(ResourceStrings4.GetString(-1721293295), ResourceStrings4.GetString(-1721319096) + path + ResourceStrings4.GetString(-1721274412) + ex.Message);
             }
         }
         
@@ -166,16 +166,16 @@ namespace ActorSetupWizard {
                     bool canSave = current.Session.Project != null && current.Session.Project.CanSave();
                     DialogOptions options = new DialogOptions();
                     options.SetOwner(GetMainWindow());
-                    options.SetCaption(ResourceStrings.Get(-1721319067));
-                    options.SetInstruction(string.Format(ResourceStrings.Get(-1721319053), fileName));
-                    options.SetContent(ResourceStrings.Get(-1721319165));
-                    options.GetButtons().Add(DialogButton.CreateDefault(ResourceStrings.Get(-1721318688), ResourceStrings.Get(-1721318669)));
-                    options.GetButtons().Add(new DialogButton(ResourceStrings.Get(-1721318843), ResourceStrings.Get(-1721318837)));
-                    options.GetButtons().Add(new DialogButton(ResourceStrings.Get(-1721261605), ResourceStrings.Get(-1721261592)));
+                    options.SetCaption(ResourceStrings4.GetString(-1721319067));
+                    options.SetInstruction(string.Format(ResourceStrings4.GetString(-1721319053), fileName));
+                    options.SetContent(ResourceStrings4.GetString(-1721319165));
+                    options.GetButtons().Add(DialogButton.CreateDefault(ResourceStrings4.GetString(-1721318688), ResourceStrings4.GetString(-1721318669)));
+                    options.GetButtons().Add(new DialogButton(ResourceStrings4.GetString(-1721318843), ResourceStrings4.GetString(-1721318837)));
+                    options.GetButtons().Add(new DialogButton(ResourceStrings4.GetString(-1721261605), ResourceStrings4.GetString(-1721261592)));
                     if (!canSave)
                     {
                         options.GetButtons()[0].IsEnabled = false;
-                        options.SetFooter(ResourceStrings.Get(-1721318895));
+                        options.SetFooter(ResourceStrings4.GetString(-1721318895));
                         options.SetFooterIcon(DialogIcon.Warning);
                     }
                     bool? answer;
@@ -201,7 +201,7 @@ namespace ActorSetupWizard {
                             {
                                 using (new BusyCursor())
                                 {
-                                    ActionRunner.Run(model.Session.SaveProject, ResourceStrings.Get(-1721318486), true, false);
+                                    ActionRunner.Run(model.Session.SaveProject, ResourceStrings4.GetString(-1721318486), true, false);
                                 }
                             }
                             ResumeRefresh();
@@ -369,7 +369,7 @@ namespace ActorSetupWizard {
             }
             bool? result;
             string path;
-            using (FileExportDialog dialog = FileExportDialog.Create((cytaRia.FileType)FileTypes2.Projects.MatchExtension(item.OutputProjectPathname), ResourceStrings.Get(-1721318585)))
+            using (FileExportDialog dialog = FileExportDialog.Create((cytaRia.FileType)FileTypes2.Projects.MatchExtension(item.OutputProjectPathname), ResourceStrings4.GetString(-1721318585)))
             {
                 dialog.SetOverwritePrompt(false);
                 dialog.SetFileName(item.OutputProjectPathname);
@@ -454,8 +454,8 @@ namespace ActorSetupWizard {
             AppSettings settings = viewModel.GetSettings();
             try
             {
-                cytaRia.RegistryHelper.StoreValueForCurrentUser(ResourceStrings.Get(-1721318530), settings.BatchPathname ?? string.Empty);
-                cytaRia.RegistryHelper.StoreValueForCurrentUser(ResourceStrings.Get(-1721318634), settings.GetLastDirectory() ?? string.Empty);
+                cytaRia.RegistryHelper.StoreValueForCurrentUser(ResourceStrings4.GetString(-1721318530), settings.BatchPathname ?? string.Empty);
+                cytaRia.RegistryHelper.StoreValueForCurrentUser(ResourceStrings4.GetString(-1721318634), settings.GetLastDirectory() ?? string.Empty);
             }
             catch (Exception)
             {
@@ -470,8 +470,8 @@ namespace ActorSetupWizard {
                 try
                 {
                     AppSettings settings = new AppSettings();
-                    settings.BatchPathname = cytaRia.RegistryHelper.RestoreStringValue(ResourceStrings.Get(-1721318530), string.Empty);
-                    settings.SetLastDirectory(cytaRia.RegistryHelper.RestoreStringValue(ResourceStrings.Get(-1721318634), string.Empty));
+                    settings.BatchPathname = cytaRia.RegistryHelper.RestoreStringValue(ResourceStrings4.GetString(-1721318530), string.Empty);
+                    settings.SetLastDirectory(cytaRia.RegistryHelper.RestoreStringValue(ResourceStrings4.GetString(-1721318634), string.Empty));
                     viewModel.ApplySettings(settings);
                     return true;
                 }

@@ -138,7 +138,7 @@ namespace ActorSetupWizard {
         public void InitializeComponent() {
             if (contentLoaded) return;
             contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri(ResourceStrings.GetString(-1721315565), System.UriKind.Relative);
+            System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(-1721315565), System.UriKind.Relative);
             
             #line 1 "..\..\..\..\..\VisualStudio\Windows\Windows\Output\CalibrationEdit.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocator);

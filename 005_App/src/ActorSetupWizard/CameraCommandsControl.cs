@@ -34,7 +34,7 @@ public sealed partial class CameraCommandsControl : UserControl
 				// On a failed match a warning is shown and the scene is left unredrawn.
 				if (!sensor.MatchDirection(camera.Direction))
 				{
-					Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings.GetString(-1721326823), ResourceStrings.GetString(-1721326799));
+					Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings4.GetString(-1721326823), ResourceStrings4.GetString(-1721326799));
 
 					return;
 				}
@@ -88,7 +88,7 @@ public sealed partial class CameraCommandsControl : UserControl
 			// translation; position matching happens only after this check.
 			if (Pose3D.IsSamePoseExcludingTranslation(GetModel().CurrentMocapFrame.Pose, GetModel().Character3D.TPose))
 			{
-				Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings.GetString(-1721326823), ResourceStrings.GetString(-1721324387));
+				Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings4.GetString(-1721326823), ResourceStrings4.GetString(-1721324387));
 
 				return;
 			}
@@ -97,7 +97,7 @@ public sealed partial class CameraCommandsControl : UserControl
 
 			if (!sensor.MatchPosition(camera.Position))
 			{
-				Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings.GetString(-1721326823), ResourceStrings.GetString(-1721324448));
+				Dialogs.ShowWarning(Window.GetWindow(this), ResourceStrings4.GetString(-1721326823), ResourceStrings4.GetString(-1721324448));
 
 				return;
 			}

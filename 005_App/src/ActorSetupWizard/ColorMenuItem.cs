@@ -21,10 +21,10 @@ namespace ActorSetupWizard {
         static ColorMenuItem()
         {
             ColorProperty = DependencyProperty.Register(
-                ResourceStrings.Get(-1721297787), typeof (Color),
+                ResourceStrings4.GetString(-1721297787), typeof (Color),
                 typeof (ColorMenuItem));
             TextProperty = DependencyProperty.Register(
-                ResourceStrings.Get(-1721317154), typeof (string),
+                ResourceStrings4.GetString(-1721317154), typeof (string),
                 typeof (ColorMenuItem));
         }
 

@@ -18,9 +18,9 @@ namespace ActorSetupWizard
         /// colour-changed event. The binding is two-way by default, so a picked colour flows back
         /// to the bound source.
         /// </summary>
-        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721252450), typeof(SharpDX.Color), typeof(ColorPickerButton), new FrameworkPropertyMetadata(SharpDX.Color.Gray, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnSelectedColorChanged)));
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721252438), typeof(object), typeof(ColorPickerButton), new FrameworkPropertyMetadata(ResourceStrings.GetString(-1721297787), FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty ShowEyeDropperProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721252418), typeof(bool), typeof(ColorPickerButton));
+        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721252450), typeof(SharpDX.Color), typeof(ColorPickerButton), new FrameworkPropertyMetadata(SharpDX.Color.Gray, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnSelectedColorChanged)));
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721252438), typeof(object), typeof(ColorPickerButton), new FrameworkPropertyMetadata(ResourceStrings4.GetString(-1721297787), FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty ShowEyeDropperProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721252418), typeof(bool), typeof(ColorPickerButton));
 
         private EventHandler colorChanged;
         private EventHandler<ColorPickedEventArgs> colorPicked;
@@ -122,7 +122,7 @@ namespace ActorSetupWizard
             if (!this._contentLoaded)
             {
                 this._contentLoaded = true;
-                Uri resourceLocator = new Uri(ResourceStrings.GetString(-1721252533), UriKind.Relative);
+                Uri resourceLocator = new Uri(ResourceStrings4.GetString(-1721252533), UriKind.Relative);
                 System.Windows.Application.LoadComponent(this, resourceLocator);
             }
         }
@@ -246,15 +246,15 @@ namespace ActorSetupWizard
             {
                 if (owner == null)
                 {
-                    throw new ArgumentNullException(ResourceStrings.GetString(-1721252384));
+                    throw new ArgumentNullException(ResourceStrings4.GetString(-1721252384));
                 }
                 if (source == null)
                 {
-                    throw new ArgumentNullException(ResourceStrings.GetString(-1721252373));
+                    throw new ArgumentNullException(ResourceStrings4.GetString(-1721252373));
                 }
                 if (viewport == null)
                 {
-                    throw new ArgumentNullException(ResourceStrings.GetString(-1721252354));
+                    throw new ArgumentNullException(ResourceStrings4.GetString(-1721252354));
                 }
                 // The cursor is loaded once and shared by all sessions.
                 LoadCursor();
@@ -265,7 +265,7 @@ namespace ActorSetupWizard
             {
                 if (eyeDropperCursor == null)
                 {
-                    using (Stream stream = ResourceLoader2.OpenStream(ResourceStrings.GetString(-1721252479)))
+                    using (Stream stream = ResourceLoader2.OpenStream(ResourceStrings4.GetString(-1721252479)))
                     {
                         eyeDropperCursor = new Cursor(stream);
                         stream.Close();

@@ -11,7 +11,7 @@ namespace ActorSetupWizard
 
     public sealed class ColorSwatch : UserControl, System.Windows.Markup.IComponentConnector
     {
-        public static readonly DependencyProperty FillProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721252266), typeof(Brush), typeof(ColorSwatch), new PropertyMetadata(System.Windows.Media.Brushes.Silver));
+        public static readonly DependencyProperty FillProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721252266), typeof(Brush), typeof(ColorSwatch), new PropertyMetadata(System.Windows.Media.Brushes.Silver));
 
         private bool _contentLoaded;
 
@@ -51,7 +51,7 @@ namespace ActorSetupWizard
             if (!this._contentLoaded)
             {
                 this._contentLoaded = true;
-                Uri resourceLocator = new Uri(ResourceStrings.GetString(-1721252263), UriKind.Relative);
+                Uri resourceLocator = new Uri(ResourceStrings4.GetString(-1721252263), UriKind.Relative);
                 System.Windows.Application.LoadComponent(this, resourceLocator);
             }
         }

@@ -36,7 +36,7 @@ namespace ActorSetupWizard {
 
             _contentLoaded = true;
 
-            Uri resourceLocater = new Uri(ResourceStrings.Get(-1721253429), UriKind.Relative);
+            Uri resourceLocater = new Uri(ResourceStrings4.GetString(-1721253429), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

@@ -36,7 +36,7 @@ namespace ActorSetupWizard {
         }
 
         string IStatusSource.GetCaption() {
-            return ResourceStrings.Get(-1721267672);
+            return ResourceStrings4.GetString(-1721267672);
         }
 
         void IStatusSource.Activate() {
@@ -77,19 +77,19 @@ namespace ActorSetupWizard {
                 if (string.IsNullOrEmpty(Name) || Name.Length < 2) {
                     _owner.nameTextBox.SelectAll();
                     _owner.nameTextBox.Focus();
-                    return ResourceStrings.Get(-1721267476);
+                    return ResourceStrings4.GetString(-1721267476);
                 }
 
                 if (string.IsNullOrEmpty(Email) || !EMailValidator.IsValid(Email)) {
                     _owner.emailTextBox.SelectAll();
                     _owner.emailTextBox.Focus();
-                    return ResourceStrings.Get(-1721267547);
+                    return ResourceStrings4.GetString(-1721267547);
                 }
 
                 if (AllowRoleAddress && EMailValidator.IsRoleBased(Email)) {
                     _owner.emailTextBox.SelectAll();
                     _owner.emailTextBox.Focus();
-                    return ResourceStrings.Get(-1721267624);
+                    return ResourceStrings4.GetString(-1721267624);
                 }
 
                 return null;
@@ -105,7 +105,7 @@ namespace ActorSetupWizard {
 
             _contentLoaded = true;
 
-            Uri resourceLocater = new Uri(ResourceStrings.Get(-1721267244), UriKind.Relative);
+            Uri resourceLocater = new Uri(ResourceStrings4.GetString(-1721267244), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

@@ -28,7 +28,7 @@ namespace ActorSetupWizard
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri((string) ResourceStrings.ggi(-1721319941), UriKind.Relative);
+            Uri resourceLocator = new Uri((string) ResourceStrings4.GetString(-1721319941), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 
@@ -116,7 +116,7 @@ namespace ActorSetupWizard
             catch (Exception ex)
             {
                 Window window = System.Windows.Window.GetWindow(this);
-                string title = (string) ResourceStrings.ggi(-1721293295);
+                string title = (string) ResourceStrings4.GetString(-1721293295);
                 // Only one layer of wrapping is removed before the message is shown, so the dialog
                 // reports the inner exception's text rather than a wrapper's.
                 string message = ex.UnwrapOne().Message;
@@ -138,7 +138,7 @@ namespace ActorSetupWizard
             catch (Exception ex)
             {
                 Window window = System.Windows.Window.GetWindow(this);
-                string title = (string) ResourceStrings.ggi(-1721293295);
+                string title = (string) ResourceStrings4.GetString(-1721293295);
                 string message = ex.UnwrapOne().Message;
                 Dialogs.fzd(window, title, message);
                 return;
@@ -192,7 +192,7 @@ namespace ActorSetupWizard
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri((string) ResourceStrings.ggi(-1721328364), UriKind.Relative);
+            Uri resourceLocator = new Uri((string) ResourceStrings4.GetString(-1721328364), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 
@@ -286,17 +286,17 @@ namespace ActorSetupWizard
         /// <summary>
         /// Registered without metadata, so the default is false.
         /// </summary>
-        public static readonly DependencyProperty RecenterCoordinatesProperty = DependencyProperty.Register((string) ResourceStrings.ggi(-1721321852), typeof(bool), typeof(ExportOptionsWindow));
+        public static readonly DependencyProperty RecenterCoordinatesProperty = DependencyProperty.Register((string) ResourceStrings4.GetString(-1721321852), typeof(bool), typeof(ExportOptionsWindow));
 
-        public static readonly DependencyProperty TPoseInFirstFrameProperty = DependencyProperty.Register((string) ResourceStrings.ggi(-1721321826), typeof(bool), typeof(ExportOptionsWindow));
+        public static readonly DependencyProperty TPoseInFirstFrameProperty = DependencyProperty.Register((string) ResourceStrings4.GetString(-1721321826), typeof(bool), typeof(ExportOptionsWindow));
 
-        public static readonly DependencyProperty ExportCamerasProperty = DependencyProperty.Register((string) ResourceStrings.ggi(-1721321802), typeof(bool), typeof(ExportOptionsWindow));
+        public static readonly DependencyProperty ExportCamerasProperty = DependencyProperty.Register((string) ResourceStrings4.GetString(-1721321802), typeof(bool), typeof(ExportOptionsWindow));
 
         /// <summary>
         /// Defaults to 1 and rejects any value that is not strictly positive, so 0 or a negative
         /// rate throws on assignment instead of being stored.
         /// </summary>
-        public static readonly DependencyProperty ExportFramesPerSecondProperty = DependencyProperty.Register((string) ResourceStrings.ggi(-1721321918), typeof(float), typeof(ExportOptionsWindow), new PropertyMetadata(1f), new ValidateValueCallback(ValidateFrameRate));
+        public static readonly DependencyProperty ExportFramesPerSecondProperty = DependencyProperty.Register((string) ResourceStrings4.GetString(-1721321918), typeof(float), typeof(ExportOptionsWindow), new PropertyMetadata(1f), new ValidateValueCallback(ValidateFrameRate));
 
         private float pendingFrameRate;
 
@@ -421,7 +421,7 @@ namespace ActorSetupWizard
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri((string) ResourceStrings.ggi(-1721321882), UriKind.Relative);
+            Uri resourceLocator = new Uri((string) ResourceStrings4.GetString(-1721321882), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 
@@ -468,7 +468,7 @@ namespace ActorSetupWizard
             {
                 return null;
             }
-            return category.zht() + (string) ResourceStrings.ggi(-1721273389) + category.ToString() + (string) ResourceStrings.ggi(-1721273381);
+            return category.zht() + (string) ResourceStrings4.GetString(-1721273389) + category.ToString() + (string) ResourceStrings4.GetString(-1721273381);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -30,7 +30,7 @@ namespace ActorSetupWizard {
         }
 
         string IWizardPage.GetTitle() {
-            return ResourceStrings.Get(-1721323558);
+            return ResourceStrings4.GetString(-1721323558);
         }
 
         bool IWizardPage.CanFinish() {
@@ -69,7 +69,7 @@ namespace ActorSetupWizard {
 
             _contentLoaded = true;
 
-            Uri resourceLocater = new Uri(ResourceStrings.Get(-1721323530), UriKind.Relative);
+            Uri resourceLocater = new Uri(ResourceStrings4.GetString(-1721323530), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

@@ -69,7 +69,7 @@ namespace ActorSetupWizard {
             } while (current != handler2);
         }
         private void BuildGrid() {
-            this.centerCell = new HexCell(this.FindResource(ResourceStrings.GetString(-1721252841)) as Style);
+            this.centerCell = new HexCell(this.FindResource(ResourceStrings4.GetString(-1721252841)) as Style);
             Canvas.SetLeft(this.centerCell, this.gridCanvas.Width / 2);
             Canvas.SetTop(this.centerCell, this.gridCanvas.Height / 2);
             this.gridCanvas.Children.Add(this.centerCell);
@@ -82,7 +82,7 @@ namespace ActorSetupWizard {
             if (depth > 6) return;
             for (var j = 0; j < 6;j++) {
                 if (cell.GetNeighbors()[j] == null) {
-                    var p = new HexCell(this.FindResource(ResourceStrings.GetString(-1721252841)) as Style);
+                    var p = new HexCell(this.FindResource(ResourceStrings4.GetString(-1721252841)) as Style);
                     var x = Canvas.GetLeft(cell) + HexCell.Spacing * Math.Cos(j * Math.PI / 3);
                     var y = Canvas.GetTop(cell) + HexCell.Spacing * Math.Sin(j * Math.PI / 3);
                     Canvas.SetLeft(p, x);
@@ -222,7 +222,7 @@ namespace ActorSetupWizard {
                 return;
             }
             this.contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri(ResourceStrings.GetString(-1721252824), System.UriKind.Relative);
+            System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(-1721252824), System.UriKind.Relative);
             
             #line 1 "..\..\..\..\..\VisualStudio\Windows\Windows\Output\HueColorPicker.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocator);

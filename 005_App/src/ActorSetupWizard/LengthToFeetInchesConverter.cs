@@ -10,7 +10,7 @@ namespace ActorSetupWizard
         /// Four entries give quarter-inch resolution. Index 0 is a whole inch, so no fraction is
         /// shown.
         /// </summary>
-        private static readonly string[] fractions = new string[] { "", ResourceStrings.GetString(-1721327880), ResourceStrings.GetString(-1721328000), ResourceStrings.GetString(-1721327992) };
+        private static readonly string[] fractions = new string[] { "", ResourceStrings4.GetString(-1721327880), ResourceStrings4.GetString(-1721328000), ResourceStrings4.GetString(-1721327992) };
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -29,7 +29,7 @@ namespace ActorSetupWizard
 
         private static string FormatLength(float meters)
         {
-            string str = string.Format(ResourceStrings.GetString(-1721327984), meters);
+            string str = string.Format(ResourceStrings4.GetString(-1721327984), meters);
             int num = fractions.Length;
             // One step is 0.0254/4 = 0.00635 m. For example, 1 m rounds to 157 quarter-inches:
             // 157/48 gives 3 ft, remainder 13; 13/4 gives 3 in, remainder 1, so fraction index 1.
@@ -42,8 +42,8 @@ namespace ActorSetupWizard
             int num5 = num3 / num;
             num3 -= num5 * num;
             string str2 = fractions[num3];
-            string str3 = string.Format(ResourceStrings.GetString(-1721327961), num4, num5, str2);
-            return string.Format(ResourceStrings.GetString(-1721327938), str, str3);
+            string str3 = string.Format(ResourceStrings4.GetString(-1721327961), num4, num5, str2);
+            return string.Format(ResourceStrings4.GetString(-1721327938), str, str3);
         }
     }
 }

@@ -147,7 +147,7 @@ namespace ActorSetupWizard {
             // The width from the layout is the fallback when nothing has been stored, truncated to
             // int.
             int defaultWidth = (int)grid.ColumnDefinitions[column].Width.Value;
-            grid.ColumnDefinitions[column].Width = new GridLength(RegistryHelper.RestoreInt32Value(ResourceStrings.ggi(-1721327032), defaultWidth));
+            grid.ColumnDefinitions[column].Width = new GridLength(RegistryHelper.RestoreInt32Value(ResourceStrings4.GetString(-1721327032), defaultWidth));
         }
 
         private void SaveColumnWidth(object sender, EventArgs e) {
@@ -159,7 +159,7 @@ namespace ActorSetupWizard {
                 if (grid != null && grid.ColumnDefinitions != null && grid.ColumnDefinitions.Count > column) {
                     // ActualWidth is truncated, so 312.7 is stored as 312.
                     int width = (int)grid.ColumnDefinitions[column].ActualWidth;
-                    RegistryHelper.StoreValueForCurrentUser(ResourceStrings.ggi(-1721327032), width);
+                    RegistryHelper.StoreValueForCurrentUser(ResourceStrings4.GetString(-1721327032), width);
                 }
             }
         }
@@ -244,45 +244,45 @@ namespace ActorSetupWizard {
             MenuItem menu = (MenuItem)sender;
             // Every section below appends to this one menu, so it is cleared only here.
             menu.Items.Clear();
-            menu.Items.Add(new TextBlock { Text = ResourceStrings.ggi(-1721327015), FontWeight = FontWeight.FromOpenTypeWeight(600), IsEnabled = false });
+            menu.Items.Add(new TextBlock { Text = ResourceStrings4.GetString(-1721327015), FontWeight = FontWeight.FromOpenTypeWeight(600), IsEnabled = false });
             menu.Items.Add(new Separator());
             List<(SceneViewport.SkeletonNetwork, string)> networks = new List<(SceneViewport.SkeletonNetwork, string)> {
-                (SceneViewport.SkeletonNetwork.None, ResourceStrings.ggi(-1721326987)),
-                (SceneViewport.SkeletonNetwork.Standard, ResourceStrings.ggi(-1721326984)),
-                (SceneViewport.SkeletonNetwork.Precise, ResourceStrings.ggi(-1721327091)),
-                (SceneViewport.SkeletonNetwork.Experimental, ResourceStrings.ggi(-1721327075))
+                (SceneViewport.SkeletonNetwork.None, ResourceStrings4.GetString(-1721326987)),
+                (SceneViewport.SkeletonNetwork.Standard, ResourceStrings4.GetString(-1721326984)),
+                (SceneViewport.SkeletonNetwork.Precise, ResourceStrings4.GetString(-1721327091)),
+                (SceneViewport.SkeletonNetwork.Experimental, ResourceStrings4.GetString(-1721327075))
             };
             // Each insert goes to position 2, so the three entries end up in reverse order of
             // insertion. The result is None, Standard, DepthColor, Depth, DepthPrecise, Precise,
             // Experimental.
             if (document.Scene.IsDepthVideo) {
-                networks.Insert(2, (SceneViewport.SkeletonNetwork.DepthPrecise, ResourceStrings.ggi(-1721327071)));
-                networks.Insert(2, (SceneViewport.SkeletonNetwork.Depth, ResourceStrings.ggi(-1721327054)));
-                networks.Insert(2, (SceneViewport.SkeletonNetwork.DepthColor, ResourceStrings.ggi(-1721326643)));
+                networks.Insert(2, (SceneViewport.SkeletonNetwork.DepthPrecise, ResourceStrings4.GetString(-1721327071)));
+                networks.Insert(2, (SceneViewport.SkeletonNetwork.Depth, ResourceStrings4.GetString(-1721327054)));
+                networks.Insert(2, (SceneViewport.SkeletonNetwork.DepthColor, ResourceStrings4.GetString(-1721326643)));
             }
             PopulateCheckableMenu(menu, networks, document.DnnSkeleton, network => document.DnnSkeleton = network, true);
             menu.Items.Add(new Separator());
-            menu.Items.Add(new TextBlock { Text = ResourceStrings.ggi(-1721326622), FontWeight = FontWeight.FromOpenTypeWeight(600), IsEnabled = false });
+            menu.Items.Add(new TextBlock { Text = ResourceStrings4.GetString(-1721326622), FontWeight = FontWeight.FromOpenTypeWeight(600), IsEnabled = false });
             menu.Items.Add(new Separator());
             (Display.SkeletonDisplayMode, string)[] displayModes = new[] {
-                (Display.SkeletonDisplayMode.None, ResourceStrings.ggi(-1721326987)),
-                (Display.SkeletonDisplayMode.Skeleton, ResourceStrings.ggi(-1721326598)),
-                (Display.SkeletonDisplayMode.Keypoints, ResourceStrings.ggi(-1721326699))
+                (Display.SkeletonDisplayMode.None, ResourceStrings4.GetString(-1721326987)),
+                (Display.SkeletonDisplayMode.Skeleton, ResourceStrings4.GetString(-1721326598)),
+                (Display.SkeletonDisplayMode.Keypoints, ResourceStrings4.GetString(-1721326699))
             };
             PopulateCheckableMenu(menu, displayModes, document.ShowSkeletonData, new Action<Display.SkeletonDisplayMode>(SetSkeletonDisplay), true);
             menu.Items.Add(new Separator());
             (SceneViewport.SkeletonColorMode, string)[] colorModes = new[] {
-                (SceneViewport.SkeletonColorMode.Default, ResourceStrings.ggi(-1721326682)),
-                (SceneViewport.SkeletonColorMode.ByConfidence, ResourceStrings.ggi(-1721326658))
+                (SceneViewport.SkeletonColorMode.Default, ResourceStrings4.GetString(-1721326682)),
+                (SceneViewport.SkeletonColorMode.ByConfidence, ResourceStrings4.GetString(-1721326658))
             };
             PopulateCheckableMenu(menu, colorModes, document.SkeletonColor, color => document.SkeletonColor = color, true);
         }
 
         private void BuildResidualsMenu(object sender, RoutedEventArgs e) {
             (SceneViewport.ResidualsMode, string)[] modes = new[] {
-                (SceneViewport.ResidualsMode.None, ResourceStrings.ggi(-1721326987)),
-                (SceneViewport.ResidualsMode.Markers, ResourceStrings.ggi(-1721326764)),
-                (SceneViewport.ResidualsMode.All, ResourceStrings.ggi(-1721339839))
+                (SceneViewport.ResidualsMode.None, ResourceStrings4.GetString(-1721326987)),
+                (SceneViewport.ResidualsMode.Markers, ResourceStrings4.GetString(-1721326764)),
+                (SceneViewport.ResidualsMode.All, ResourceStrings4.GetString(-1721339839))
             };
             // append is false, so any items already in the menu are cleared before the modes are
             // added.

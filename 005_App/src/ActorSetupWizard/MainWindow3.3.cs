@@ -30,13 +30,13 @@ namespace ActorSetupWizard
                 {
                     var options = new Dialogs.DialogOptions();
                     options.SetOwner(owner);
-                    options.SetTitle(ResourceStrings.Get(-1721319712));
-                    options.SetInstruction(ResourceStrings.Get(-1721319682));
-                    options.SetContent(string.Format(ResourceStrings.Get(-1721319783), videoPath));
+                    options.SetTitle(ResourceStrings4.GetString(-1721319712));
+                    options.SetInstruction(ResourceStrings4.GetString(-1721319682));
+                    options.SetContent(string.Format(ResourceStrings4.GetString(-1721319783), videoPath));
                     options.SetIcon(Dialogs.DialogIcon.Warning);
-                    options.GetButtons().Add(Dialogs.DialogButton.CreateDefault(ResourceStrings.Get(-1721319817), ResourceStrings.Get(-1721319921)));
-                    options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings.Get(-1721319484), ResourceStrings.Get(-1721319459)));
-                    options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings.Get(-1721261605), ResourceStrings.Get(-1721264365)));
+                    options.GetButtons().Add(Dialogs.DialogButton.CreateDefault(ResourceStrings4.GetString(-1721319817), ResourceStrings4.GetString(-1721319921)));
+                    options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings4.GetString(-1721319484), ResourceStrings4.GetString(-1721319459)));
+                    options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings4.GetString(-1721261605), ResourceStrings4.GetString(-1721264365)));
 
                     // The candidate is the project's directory plus the video's file name, e.g.
                     // project "C:\p\a.proj" and video "take.avi" give "C:\p\take.avi".
@@ -46,7 +46,7 @@ namespace ActorSetupWizard
                     {
                         // Inserting at index 0 shifts the browse, skip and cancel buttons down by
                         // one, which is why browseIndex depends on candidateExists.
-                        options.GetButtons().Insert(0, new Dialogs.DialogButton(ResourceStrings.Get(-1721319496), ResourceStrings.Get(-1721319577) + candidatePath));
+                        options.GetButtons().Insert(0, new Dialogs.DialogButton(ResourceStrings4.GetString(-1721319496), ResourceStrings4.GetString(-1721319577) + candidatePath));
                     }
 
                     // Button order is browse, skip, cancel, with the candidate button first when
@@ -66,7 +66,7 @@ namespace ActorSetupWizard
                     // warning again instead of returning.
                     if (choice == browseIndex)
                     {
-                        using (var dialog = FileImportDialog.Create(ExecutablePaths.DataDirectory, ResourceStrings.Get(-1721319568)))
+                        using (var dialog = FileImportDialog.Create(ExecutablePaths.DataDirectory, ResourceStrings4.GetString(-1721319568)))
                         {
                             dialog.SetFileName(checker.VideoFileName);
                             if (dialog.ShowDialog(owner) == true)
@@ -90,12 +90,12 @@ namespace ActorSetupWizard
             {
                 var options = new Dialogs.DialogOptions();
                 options.SetOwner(owner);
-                options.SetTitle(ResourceStrings.Get(-1721319642));
-                options.SetInstruction(ResourceStrings.Get(-1721319617));
-                options.SetContent(string.Format(ResourceStrings.Get(-1721321243), path));
+                options.SetTitle(ResourceStrings4.GetString(-1721319642));
+                options.SetInstruction(ResourceStrings4.GetString(-1721319617));
+                options.SetContent(string.Format(ResourceStrings4.GetString(-1721321243), path));
                 options.SetIcon(Dialogs.DialogIcon.Question);
-                options.GetButtons().Add(Dialogs.DialogButton.CreateDefault(ResourceStrings.Get(-1721321360), ResourceStrings.Get(-1721321466)));
-                options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings.Get(-1721261605), ResourceStrings.Get(-1721264365)));
+                options.GetButtons().Add(Dialogs.DialogButton.CreateDefault(ResourceStrings4.GetString(-1721321360), ResourceStrings4.GetString(-1721321466)));
+                options.GetButtons().Add(new Dialogs.DialogButton(ResourceStrings4.GetString(-1721261605), ResourceStrings4.GetString(-1721264365)));
 
                 int? choice = Dialogs.Show(options);
                 // Only the first, default button counts as confirmation; the second button or
@@ -105,7 +105,7 @@ namespace ActorSetupWizard
 
             public bool ReportStatus(string status)
             {
-                Dialogs.ShowMessage(ResourceStrings.Get(-1721320140), ErrorMessages.GetMessage());
+                Dialogs.ShowMessage(ResourceStrings4.GetString(-1721320140), ErrorMessages.GetMessage());
                 return true;
             }
 
@@ -122,7 +122,7 @@ namespace ActorSetupWizard
                 // called from a thread other than the UI thread.
                 owner.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    Dialogs.ShowError(owner, ResourceStrings.Get(-1721320140), ResourceStrings.Get(-1721319737) + filePath + ResourceStrings.Get(-1721300225) + Environment.NewLine + error.UnwrapOne().Message);
+                    Dialogs.ShowError(owner, ResourceStrings4.GetString(-1721320140), ResourceStrings4.GetString(-1721319737) + filePath + ResourceStrings4.GetString(-1721300225) + Environment.NewLine + error.UnwrapOne().Message);
                 }));
             }
         }
@@ -302,7 +302,7 @@ namespace ActorSetupWizard
 
             public KeyHandlers(MainWindow3 owner)
             {
-                if (null == owner) throw new ArgumentNullException(ResourceStrings.Get(-1721320159));
+                if (null == owner) throw new ArgumentNullException(ResourceStrings4.GetString(-1721320159));
                 this.window = owner;
 
                 this.shortcutMap = BuildShortcutMap();

@@ -381,7 +381,7 @@ namespace ActorSetupWizard
             {
                 openButton = new Dialogs.DialogButton();
                 openButton.gbq("Open AVI file");
-                openButton.gbo(string.Format(ResourceStrings.ggi(-1721322896), extx));
+                openButton.gbo(string.Format(ResourceStrings4.GetString(-1721322896), extx));
                 openButton.IsEnabled = false;
             }
             else
@@ -391,7 +391,7 @@ namespace ActorSetupWizard
             buttons.Add(openButton);
             taskDlg.gbd().Add(new Dialogs.DialogButton("Open containing folder", "Open containing folder"));
             taskDlg.gbd().Add(new Dialogs.DialogButton("Copy file path", "Copy file path"));
-            taskDlg.gbd().Add(Dialogs.DialogButton.gbt(ResourceStrings.ggi(-1721322627), ResourceStrings.ggi(-1721322749)));
+            taskDlg.gbd().Add(Dialogs.DialogButton.gbt(ResourceStrings4.GetString(-1721322627), ResourceStrings4.GetString(-1721322749)));
 
             // The returned index follows the order the buttons were added: 0 opens the file, 1 its
             // folder, 2 copies the path. The fourth button and any other result do nothing.
@@ -727,12 +727,12 @@ namespace ActorSetupWizard
 
         private void OnOpenHelpClicked(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(ResourceStrings.ggi(-1721325851)));
+            Process.Start(new ProcessStartInfo(ResourceStrings4.GetString(-1721325851)));
         }
 
         private void OnOpenSupportClicked(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(ResourceStrings.ggi(-1721325829)));
+            Process.Start(new ProcessStartInfo(ResourceStrings4.GetString(-1721325829)));
         }
 
         private void OnOpenSettingsClicked(object sender, RoutedEventArgs e)

@@ -231,7 +231,7 @@ namespace ActorSetupWizard
 			{
 				return;
 			}
-			using (FileImportDialog dialog = FileImportDialog.ols(ExecutablePaths.spt, ResourceStrings.ggi(-1721321101)))
+			using (FileImportDialog dialog = FileImportDialog.ols(ExecutablePaths.spt, ResourceStrings4.GetString(-1721321101)))
 			{
 				flag = dialog.olz(this);
 				text = dialog.olt();
@@ -265,8 +265,8 @@ namespace ActorSetupWizard
 			bool expected = true;
 			OpenFileDialog openFileDialog = new OpenFileDialog
 			{
-				DefaultExt = ResourceStrings.ggi(-1721321197),
-				Filter = ResourceStrings.ggi(-1721321171),
+				DefaultExt = ResourceStrings4.GetString(-1721321197),
+				Filter = ResourceStrings4.GetString(-1721321171),
 				FilterIndex = 0
 			};
 			bool value = openFileDialog.ShowDialog(this).GetValueOrDefault();
@@ -309,7 +309,7 @@ namespace ActorSetupWizard
 			}
 			MenuItem menuItem = new MenuItem
 			{
-				Header = ResourceStrings.ggi(-1721320735),
+				Header = ResourceStrings4.GetString(-1721320735),
 				Command = dje_zCAUBUTXK_ejd
 			};
 			items.Add(menuItem);
@@ -323,7 +323,7 @@ namespace ActorSetupWizard
 				this.OpenFile(entry.FilePath);
 				return;
 			}
-			Dialogs.fzd(this, ResourceStrings.ggi(-1721320140), ResourceStrings.ggi(-1721320706) + entry.FilePath);
+			Dialogs.fzd(this, ResourceStrings4.GetString(-1721320140), ResourceStrings4.GetString(-1721320706) + entry.FilePath);
 			this.recentFiles.qyl(entry.FilePath);
 		}
 
@@ -335,7 +335,7 @@ namespace ActorSetupWizard
 			{
 				return;
 			}
-			using (FileImportDialog dialog = FileImportDialog.ols<MotionFileType>(FileTypes2.abva, ResourceStrings.ggi(-1721320814)))
+			using (FileImportDialog dialog = FileImportDialog.ols<MotionFileType>(FileTypes2.abva, ResourceStrings4.GetString(-1721320814)))
 			{
 				flag = dialog.olz(this);
 				text = dialog.olt();
@@ -373,7 +373,7 @@ namespace ActorSetupWizard
 			this.document.dzm();
 			// The load runs through the action runner with a progress caption instead of being
 			// called directly.
-			ActionRunner.ahzp(() => this.document.__nfe0644481ea6195f4a7db99b(path), ResourceStrings.ggi(-1721320896), true, true);
+			ActionRunner.ahzp(() => this.document.__nfe0644481ea6195f4a7db99b(path), ResourceStrings4.GetString(-1721320896), true, true);
 		}
 
 		private void OnProjectLoaded(object sender, EventArgs e)
@@ -541,12 +541,12 @@ namespace ActorSetupWizard
 				{
 					Dialogs.DialogOptions options = new Dialogs.DialogOptions();
 					options.gao(this);
-					options.gaq(ResourceStrings.ggi(-1721320871));
-					options.gau(ResourceStrings.ggi(-1721320841));
-					options.gas(ResourceStrings.ggi(-1721320931));
-					options.gbd().Add(Dialogs.DialogButton.gbt(ResourceStrings.ggi(-1721320506), ResourceStrings.ggi(-1721320503)));
-					options.gbd().Add(new Dialogs.DialogButton(ResourceStrings.ggi(-1721320452), ResourceStrings.ggi(-1721320563)));
-					options.gbd().Add(new Dialogs.DialogButton(ResourceStrings.ggi(-1721261605), ResourceStrings.ggi(-1721320532)));
+					options.gaq(ResourceStrings4.GetString(-1721320871));
+					options.gau(ResourceStrings4.GetString(-1721320841));
+					options.gas(ResourceStrings4.GetString(-1721320931));
+					options.gbd().Add(Dialogs.DialogButton.gbt(ResourceStrings4.GetString(-1721320506), ResourceStrings4.GetString(-1721320503)));
+					options.gbd().Add(new Dialogs.DialogButton(ResourceStrings4.GetString(-1721320452), ResourceStrings4.GetString(-1721320563)));
+					options.gbd().Add(new Dialogs.DialogButton(ResourceStrings4.GetString(-1721261605), ResourceStrings4.GetString(-1721320532)));
 					switch (Dialogs.fzj(options))
 					{
 					case 0:
@@ -574,13 +574,13 @@ namespace ActorSetupWizard
 			}
 			catch (FileNotFoundException ex)
 			{
-				string message = string.Format(ResourceStrings.ggi(-1721307333), ex.FileName, ex.Message);
-				Dialogs.fzd(this, ResourceStrings.ggi(-1721308955), message);
+				string message = string.Format(ResourceStrings4.GetString(-1721307333), ex.FileName, ex.Message);
+				Dialogs.fzd(this, ResourceStrings4.GetString(-1721308955), message);
 			}
 			catch (Exception exception)
 			{
-				string message = string.Format(ResourceStrings.ggi(-1721307333), path, exception.UnwrapOne().Message);
-				Dialogs.fzd(this, ResourceStrings.ggi(-1721308955), message);
+				string message = string.Format(ResourceStrings4.GetString(-1721307333), path, exception.UnwrapOne().Message);
+				Dialogs.fzd(this, ResourceStrings4.GetString(-1721308955), message);
 			}
 		}
 
@@ -594,8 +594,8 @@ namespace ActorSetupWizard
 			}
 			catch (Exception exception)
 			{
-				string message = string.Format(ResourceStrings.ggi(-1721307333), fileName, exception.UnwrapOne().Message);
-				Dialogs.fzd(this, ResourceStrings.ggi(-1721308955), message);
+				string message = string.Format(ResourceStrings4.GetString(-1721307333), fileName, exception.UnwrapOne().Message);
+				Dialogs.fzd(this, ResourceStrings4.GetString(-1721308955), message);
 			}
 		}
 	}

@@ -39,7 +39,7 @@ internal sealed partial class PasteSanitizingInput : ViewBase, IStatusSource
 			});
 		}
 
-		public static readonly string PlaceholderText = ResourceStrings.GetString(-1721259319);
+		public static readonly string PlaceholderText = ResourceStrings4.GetString(-1721259319);
 
 		/// <summary>
 		/// Satisfaction is judged on the text with four resource-defined substrings removed, so
@@ -47,7 +47,7 @@ internal sealed partial class PasteSanitizingInput : ViewBase, IStatusSource
 		/// </summary>
 		private string GetSanitizedText()
 		{
-			return inputTextBox.Text.Replace(ResourceStrings.GetString(-1721293842), string.Empty).Replace(ResourceStrings.GetString(-1721285299), string.Empty).Replace(ResourceStrings.GetString(-1721285234), string.Empty).Replace(ResourceStrings.GetString(-1721285256), string.Empty);
+			return inputTextBox.Text.Replace(ResourceStrings4.GetString(-1721293842), string.Empty).Replace(ResourceStrings4.GetString(-1721285299), string.Empty).Replace(ResourceStrings4.GetString(-1721285234), string.Empty).Replace(ResourceStrings4.GetString(-1721285256), string.Empty);
 		}
 
 		private void OnInfoLinkRequestNavigate(object sender, RequestNavigateEventArgs e)

@@ -10,7 +10,7 @@ namespace ActorSetupWizard {
 
         public static readonly DependencyProperty PopupProperty =
             DependencyProperty.Register(
-                ResourceStrings.Get(-1721330156), typeof(Popup),
+                ResourceStrings4.GetString(-1721330156), typeof(Popup),
                 typeof(PopupToggleButton),
                 new PropertyMetadata(OnPopupChanged));
 

@@ -37,7 +37,7 @@ namespace ActorSetupWizard
 
         string IWizardPage.GetTitle()
         {
-            return ResourceStrings.GetString(-1721323723);
+            return ResourceStrings4.GetString(-1721323723);
         }
 
         bool IWizardPage.CanGoNext()
@@ -91,7 +91,7 @@ namespace ActorSetupWizard
             if (!this._contentLoaded)
             {
                 this._contentLoaded = true;
-                Uri resourceLocator = new Uri(ResourceStrings.GetString(-1721325360), UriKind.Relative);
+                Uri resourceLocator = new Uri(ResourceStrings4.GetString(-1721325360), UriKind.Relative);
                 System.Windows.Application.LoadComponent(this, resourceLocator);
             }
         }

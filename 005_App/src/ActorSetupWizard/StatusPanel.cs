@@ -32,7 +32,7 @@ namespace ActorSetupWizard
 
         string IStatusSource.GetTitle()
         {
-            return ResourceStrings.GetString(-1721266915);
+            return ResourceStrings4.GetString(-1721266915);
         }
 
         void IStatusSource.Opened()

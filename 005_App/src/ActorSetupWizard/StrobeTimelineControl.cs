@@ -15,11 +15,11 @@ public sealed partial class StrobeTimelineControl : System.Windows.Controls.User
 
 		private TimeSpan _dragStartDuration;
 
-		public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721253486), typeof(bool), typeof(StrobeTimelineControl));
+		public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721253486), typeof(bool), typeof(StrobeTimelineControl));
 
-		public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721253469), typeof(bool), typeof(StrobeTimelineControl));
+		public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721253469), typeof(bool), typeof(StrobeTimelineControl));
 
-		public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(ResourceStrings.GetString(-1721253447), typeof(int), typeof(StrobeTimelineControl));
+		public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1721253447), typeof(int), typeof(StrobeTimelineControl));
 
 		public bool ShowStrobe
 		{

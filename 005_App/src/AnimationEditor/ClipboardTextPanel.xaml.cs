@@ -41,7 +41,7 @@ namespace AnimationEditor
 		{
 			// The four table strings are removed before the emptiness check, so input made only of
 			// them counts as empty.
-			get => this.InputBox.Text.Replace(StringTable.GetString(1718413919), string.Empty).Replace(StringTable.GetString(1718405571), string.Empty).Replace(StringTable.GetString(1718405579), string.Empty).Replace(StringTable.GetString(1718404229), string.Empty);
+			get => this.InputBox.Text.Replace(ResourceStrings4.GetString(1718413919), string.Empty).Replace(ResourceStrings4.GetString(1718405571), string.Empty).Replace(ResourceStrings4.GetString(1718405579), string.Empty).Replace(ResourceStrings4.GetString(1718404229), string.Empty);
 		}
 
 		static string getFromClipbard()

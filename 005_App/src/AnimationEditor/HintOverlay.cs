@@ -12,9 +12,9 @@ public sealed class HintOverlay : UserControl, IComponentConnector
 {
 	private bool contentLoaded;
 	private HintPopup popup;
-	public static readonly DependencyProperty HintProperty = DependencyProperty.Register(StringTable.ikn(1718377162), typeof(UIElement), typeof(HintOverlay));
-	public static readonly DependencyProperty HintPositionProperty = DependencyProperty.Register(StringTable.ikn(1718377173), typeof(HintPosition), typeof(HintOverlay));
-	public static readonly DependencyProperty HintWidthProperty = DependencyProperty.Register(StringTable.ikn(1718377256), typeof(int), typeof(HintOverlay));
+	public static readonly DependencyProperty HintProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718377162), typeof(UIElement), typeof(HintOverlay));
+	public static readonly DependencyProperty HintPositionProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718377173), typeof(HintPosition), typeof(HintOverlay));
+	public static readonly DependencyProperty HintWidthProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718377256), typeof(int), typeof(HintOverlay));
 
 	public UIElement Hint
 	{
@@ -81,7 +81,7 @@ public sealed class HintOverlay : UserControl, IComponentConnector
 			return;
 		}
 		contentLoaded = true;
-		Application.LoadComponent(this, new Uri(StringTable.ikn(1718377272), UriKind.Relative));
+		Application.LoadComponent(this, new Uri(ResourceStrings4.GetString(1718377272), UriKind.Relative));
 	}
 
 	[DebuggerNonUserCode]

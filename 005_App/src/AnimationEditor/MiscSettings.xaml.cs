@@ -34,7 +34,7 @@ namespace AnimationEditor
 
 		string IWizardNavigation.GetTitle()
 		{
-			return StringTable.GetString(1718360886);
+			return ResourceStrings4.GetString(1718360886);
 		}
 
 		/// <summary>

@@ -71,7 +71,7 @@ internal sealed partial class ProgressWindow : Window, IComponentConnector
 			return;
 		}
 		contentLoaded = true;
-		Application.LoadComponent(this, new Uri(StringTable.ikn(1718368258), UriKind.Relative));
+		Application.LoadComponent(this, new Uri(ResourceStrings4.GetString(1718368258), UriKind.Relative));
 	}
 
 	[DebuggerNonUserCode]

@@ -15,9 +15,9 @@ namespace AnimationEditor {
     
     public sealed partial class TimelineEditor : UserControl, INotifyPropertyChanged {
         
-        private static readonly Cursor handCursor = LoadCursor(StringTable.ikn(1718376468));
+        private static readonly Cursor handCursor = LoadCursor(ResourceStrings4.GetString(1718376468));
         
-        private static readonly Cursor grabCursor = LoadCursor(StringTable.ikn(1718376547));
+        private static readonly Cursor grabCursor = LoadCursor(ResourceStrings4.GetString(1718376547));
         
         private TimelineSession session;
         
@@ -79,7 +79,7 @@ namespace AnimationEditor {
         }
         
         private void timelineControl_Loaded(object sender, RoutedEventArgs e) {
-            Track track = (Track)progressSlider.Template.FindName(StringTable.ikn(1718376566), progressSlider);
+            Track track = (Track)progressSlider.Template.FindName(ResourceStrings4.GetString(1718376566), progressSlider);
             double thumbWidth = track.Thumb.ActualWidth;
             // Insets the tracks by half the thumb width on each side, so frame positions line up
             // with the thumb centre over the slider track.
@@ -125,8 +125,8 @@ namespace AnimationEditor {
             stackPanel.Width = stackPanel.MinWidth;
             UpdateMaxWidth();
             UpdateTicks();
-            OnPropertyChanged(StringTable.ikn(1718376519));
-            OnPropertyChanged(StringTable.ikn(1718376541));
+            OnPropertyChanged(ResourceStrings4.GetString(1718376519));
+            OnPropertyChanged(ResourceStrings4.GetString(1718376541));
             if (hasFrames) {
                 // Installed only while there are frames. hasFrames is checked again inside because
                 // the delegate can outlive a later Refresh that leaves the session empty. Snapping
@@ -157,22 +157,22 @@ namespace AnimationEditor {
         private void UpdateTrackMenu() {
             if (session != null) {
                 if (session.CharacterCount > 1) {
-                    IValueConverter converter = (IValueConverter)FindResource(StringTable.ikn(1718376627));
+                    IValueConverter converter = (IValueConverter)FindResource(ResourceStrings4.GetString(1718376627));
                     Binding rightBinding = new Binding();
-                    rightBinding.Path = new PropertyPath(StringTable.ikn(1718376639), new object[0]);
+                    rightBinding.Path = new PropertyPath(ResourceStrings4.GetString(1718376639), new object[0]);
                     rightBinding.Source = this;
-                    rightBinding.StringFormat = StringTable.ikn(1718376680);
+                    rightBinding.StringFormat = ResourceStrings4.GetString(1718376680);
                     rightBinding.Converter = converter;
                     rightHandKeyTrack.SetBinding(PoseSourceView.mrb, rightBinding);
                     Binding leftBinding = new Binding();
-                    leftBinding.Path = new PropertyPath(StringTable.ikn(1718376639), new object[0]);
+                    leftBinding.Path = new PropertyPath(ResourceStrings4.GetString(1718376639), new object[0]);
                     leftBinding.Source = this;
-                    leftBinding.StringFormat = StringTable.ikn(1718376645);
+                    leftBinding.StringFormat = ResourceStrings4.GetString(1718376645);
                     leftBinding.Converter = converter;
                     leftHandKeyTrack.SetBinding(PoseSourceView.mrb, leftBinding);
                 } else {
-                    rightHandKeyTrack.Title = StringTable.ikn(1718376737);
-                    leftHandKeyTrack.Title = StringTable.ikn(1718376754);
+                    rightHandKeyTrack.Title = ResourceStrings4.GetString(1718376737);
+                    leftHandKeyTrack.Title = ResourceStrings4.GetString(1718376754);
                 }
                 showStrobeTrack.Visibility = session.ProjectDescriptor.EnableStrobeTrack ? Visibility.Visible : Visibility.Collapsed;
                 showStrobeTrack.IsChecked = session.ProjectDescriptor.__n9848a966e450136031d7eb8d();
@@ -191,12 +191,12 @@ namespace AnimationEditor {
         
         private void session_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             string propertyName = e.PropertyName;
-            if (propertyName == StringTable.ikn(1718378167)) {
+            if (propertyName == ResourceStrings4.GetString(1718378167)) {
                 // Only ever checks the strobe item. Hiding the strobe does not uncheck it.
                 if (hasFrames && session.ShowStrobe) {
                     showStrobeTrack.IsChecked = true;
                 }
-            } else if (propertyName == StringTable.ikn(1718378120)) {
+            } else if (propertyName == ResourceStrings4.GetString(1718378120)) {
                 if (hasFrames && session.ShowExtraStrobe) {
                     showStrobeTrack.IsChecked = true;
                 }
@@ -238,7 +238,7 @@ namespace AnimationEditor {
                     // A new take starts at zero and spans one fifth of the takes track's duration.
                     // Its number is one past the current count.
                     take.Duration = TimeSpan.FromSeconds(takes.Duration.TotalSeconds / 5);
-                    take.Description = StringTable.ikn(1718376706) + number;
+                    take.Description = ResourceStrings4.GetString(1718376706) + number;
                     takes.Add(take);
                     EnsureFrameVisible(take.BeginFrame);
                     showTakesTrack.IsChecked = true;
@@ -287,7 +287,7 @@ namespace AnimationEditor {
             if (object.ReferenceEquals(track, session.LHandKeyFrames)) {
                 return session.ccr();
             }
-            throw new ArgumentOutOfRangeException(StringTable.ikn(1718376718));
+            throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(1718376718));
         }
         
         private TimeSpan SnapToTrack(bool isBegin, TimelineClip movingClip, TimeSpan time, TimeSpan snapped, TimelineTrack track) {
@@ -481,8 +481,8 @@ namespace AnimationEditor {
         private void scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e) {
             // The same two notifications as in Refresh, because scrolling changes the visible
             // frame range.
-            OnPropertyChanged(StringTable.ikn(1718376519));
-            OnPropertyChanged(StringTable.ikn(1718376541));
+            OnPropertyChanged(ResourceStrings4.GetString(1718376519));
+            OnPropertyChanged(ResourceStrings4.GetString(1718376541));
         }
         
         private void stackPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
@@ -586,7 +586,7 @@ namespace AnimationEditor {
         }
         
         private static Cursor LoadCursor(string name) {
-            using (Stream stream = ResourceStreams.bof(name + StringTable.ikn(1718376729))) {
+            using (Stream stream = ResourceStreams.bof(name + ResourceStrings4.GetString(1718376729))) {
                 return new Cursor(stream);
             }
         }

@@ -22,12 +22,12 @@ public sealed class TimelineScrubber : UserControl, IComponentConnector
 	internal Rectangle RangeBar;
 	internal Polygon Thumb;
 	private bool contentLoaded;
-	public static readonly DependencyProperty BeginTimeProperty = DependencyProperty.Register(StringTable.ikn(1718394985), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnBeginTimeChanged));
-	public static readonly DependencyProperty DurationProperty = DependencyProperty.Register(StringTable.ikn(1718395047), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnDurationChanged));
-	public static readonly DependencyProperty MaxDurationProperty = DependencyProperty.Register(StringTable.ikn(1718378149), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.FromSeconds(1.0), FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange, OnMaxDurationChanged));
-	public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(StringTable.ikn(1718378167), typeof(bool), typeof(TimelineScrubber));
-	public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(StringTable.ikn(1718378120), typeof(bool), typeof(TimelineScrubber));
-	public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(StringTable.ikn(1718378142), typeof(int), typeof(TimelineScrubber));
+	public static readonly DependencyProperty BeginTimeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718394985), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnBeginTimeChanged));
+	public static readonly DependencyProperty DurationProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718395047), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.Zero, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsParentMeasure, OnDurationChanged));
+	public static readonly DependencyProperty MaxDurationProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718378149), typeof(TimeSpan), typeof(TimelineScrubber), new FrameworkPropertyMetadata(TimeSpan.FromSeconds(1.0), FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange, OnMaxDurationChanged));
+	public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718378167), typeof(bool), typeof(TimelineScrubber));
+	public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718378120), typeof(bool), typeof(TimelineScrubber));
+	public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(ResourceStrings4.GetString(1718378142), typeof(int), typeof(TimelineScrubber));
 
 	public TimeSpan BeginTime
 	{
@@ -203,15 +203,15 @@ public sealed class TimelineScrubber : UserControl, IComponentConnector
 	{
 		// The bindings are rebuilt against each new DataContext. Their property callbacks then
 		// reposition the bar.
-		SetBinding(BeginTimeProperty, new Binding(StringTable.ikn(1718394985))
+		SetBinding(BeginTimeProperty, new Binding(ResourceStrings4.GetString(1718394985))
 		{
 			Source = e.NewValue
 		});
-		SetBinding(DurationProperty, new Binding(StringTable.ikn(1718395047))
+		SetBinding(DurationProperty, new Binding(ResourceStrings4.GetString(1718395047))
 		{
 			Source = e.NewValue
 		});
-		SetBinding(MaxDurationProperty, new Binding(StringTable.ikn(1718395152))
+		SetBinding(MaxDurationProperty, new Binding(ResourceStrings4.GetString(1718395152))
 		{
 			Source = e.NewValue
 		});
@@ -236,7 +236,7 @@ public sealed class TimelineScrubber : UserControl, IComponentConnector
 		if (!contentLoaded)
 		{
 			contentLoaded = true;
-			Application.LoadComponent(this, new Uri(StringTable.ikn(1718378223), UriKind.Relative));
+			Application.LoadComponent(this, new Uri(ResourceStrings4.GetString(1718378223), UriKind.Relative));
 		}
 	}
 

@@ -64,9 +64,9 @@ namespace AnimationEditor {
             string fileName;
             FilePicker dlg = new FilePicker();
             try {
-                dlg.Title = StringTable.ikn(1718367270);
-                dlg.eua(dlg.etz() + StringTable.ikn(1718369177));
-                dlg.euc(StringTable.ikn(1718367240));
+                dlg.Title = ResourceStrings4.GetString(1718367270);
+                dlg.eua(dlg.etz() + ResourceStrings4.GetString(1718369177));
+                dlg.euc(ResourceStrings4.GetString(1718367240));
                 result = dlg.eud(_window);
                 // The name is read before the finally block disposes the dialog.
                 fileName = dlg.etx();
@@ -268,10 +268,10 @@ namespace AnimationEditor {
             SaveSettings();
             XmlSaveDialog saveDlg = new XmlSaveDialog();
             try {
-                saveDlg.Title = StringTable.ikn(1718369207);
-                saveDlg.ble(StringTable.ikn(1718369177));
-                saveDlg.bli(StringTable.ikn(1718369236));
-                saveDlg.blc(fileNameSuggestion + StringTable.ikn(1718411872) + saveDlg.blh());
+                saveDlg.Title = ResourceStrings4.GetString(1718369207);
+                saveDlg.ble(ResourceStrings4.GetString(1718369177));
+                saveDlg.bli(ResourceStrings4.GetString(1718369236));
+                saveDlg.blc(fileNameSuggestion + ResourceStrings4.GetString(1718411872) + saveDlg.blh());
                 result = saveDlg.bln(_window);
                 // Read before disposal, as in ImportBones_Click.
                 filename = saveDlg.blb();
@@ -310,8 +310,8 @@ namespace AnimationEditor {
         private readonly System.Windows.Controls.AccessText _accessText;
 
         static ColorMenuItem() {
-            ColorProperty = System.Windows.DependencyProperty.Register(StringTable.ikn(1718395527), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
-            TextProperty = System.Windows.DependencyProperty.Register(StringTable.ikn(1718368215), typeof(string), typeof(ColorMenuItem));
+            ColorProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718395527), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
+            TextProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718368215), typeof(string), typeof(ColorMenuItem));
         }
 
         public System.Windows.Media.Color Color {
@@ -360,7 +360,7 @@ namespace AnimationEditor {
         }
 
         string IPanelHost.__n6e334a393156c3414ac7c97c() {
-            return StringTable.ikn(1718384132);
+            return ResourceStrings4.GetString(1718384132);
         }
 
         void IPanelHost.__nf98e85e3d037c88c2b421ae4() {

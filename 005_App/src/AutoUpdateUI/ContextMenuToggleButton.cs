@@ -11,7 +11,7 @@ namespace AutoUpdateUI
 	        this.IsTabStop = false;
 	    }
 
-		public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(AutoUpdateUI.Resources.cok(-1817314084), typeof(ContextMenu), typeof(ContextMenuToggleButton), new PropertyMetadata(new PropertyChangedCallback(OnMenuChanged)));
+		public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1817314084), typeof(ContextMenu), typeof(ContextMenuToggleButton), new PropertyMetadata(new PropertyChangedCallback(OnMenuChanged)));
 	    public ContextMenu Menu
 	    {
 	        get

@@ -16,7 +16,7 @@ namespace AutoUpdateUI
 
 		#region Dependency Properties
 
-	    public static readonly System.Windows.DependencyProperty TimelineClipBrushProperty = System.Windows.DependencyProperty.Register(AutoUpdateUI.Resources.cok(-1817393176), typeof(Brush), typeof(Timeline), new PropertyMetadata(Brushes.Silver));
+	    public static readonly System.Windows.DependencyProperty TimelineClipBrushProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(-1817393176), typeof(Brush), typeof(Timeline), new PropertyMetadata(Brushes.Silver));
 
 		public Brush TimelineClipBrush
 		{
@@ -35,7 +35,7 @@ namespace AutoUpdateUI
 				return;
 
 			contentLoaded = true;
-			System.Uri resourceLocater = new System.Uri(AutoUpdateUI.Resources.cok(-1817380036), System.UriKind.Relative);
+			System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(-1817380036), System.UriKind.Relative);
 			System.Windows.Application.LoadComponent(this, resourceLocater);
 		}
 

@@ -28,7 +28,7 @@ namespace Dashboard
 
         string IViewHost.__na2324ddef4a71005dfbda4a5()
         {
-            return global::Resources.grv(1838853995);
+            return ResourceStrings4.GetString(1838853995);
         }
 
         void IViewHost.__n0bd2b80066e50edcadc0cd81()

@@ -11,7 +11,7 @@ namespace Dashboard
 
     public sealed class MenuToggleButton : ToggleButton
     {
-        public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(global::Resources.grv(1838836405), typeof(ContextMenu), typeof(MenuToggleButton), new PropertyMetadata(new PropertyChangedCallback(OnMenuChanged)));
+        public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(ResourceStrings4.GetString(1838836405), typeof(ContextMenu), typeof(MenuToggleButton), new PropertyMetadata(new PropertyChangedCallback(OnMenuChanged)));
 
         /// <summary>
         /// Moves the Closed subscription from the old menu to the new one, so a replaced menu no

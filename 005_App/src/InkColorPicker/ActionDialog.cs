@@ -24,7 +24,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
     /// </summary>
     internal static bool ConfirmCameraSetup(Window owner)
 	{
-		if (!FeatureGate.IsEnabled(ResourceStrings.Get(-1668443466)))
+		if (!FeatureGate.IsEnabled(ResourceStrings4.GetString(-1668443466)))
 		    return false;
 
         var dialog = new ActionDialog();
@@ -50,7 +50,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
 
     internal static bool ConfirmImport(Window owner)
 	{
-		if (!FeatureGate.IsEnabled(ResourceStrings.Get(-1668443503)))
+		if (!FeatureGate.IsEnabled(ResourceStrings4.GetString(-1668443503)))
 		    return false;
 
         var dialog = new ActionDialog();
@@ -67,7 +67,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
     /// </summary>
     internal static ActionDialog.DialogChoice ShowCalibration(Window owner)
 	{
-		if (!FeatureGate.IsEnabled(ResourceStrings.Get(-1668443401)))
+		if (!FeatureGate.IsEnabled(ResourceStrings4.GetString(-1668443401)))
 		    return ActionDialog.DialogChoice.None;
 
         var dialog = new ActionDialog();
@@ -119,7 +119,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
     		    error=inner;
     		}
     		Mouse.OverrideCursor = null;
-			MessageBox.Show(error.Message, ResourceStrings.Get(-1668443348), MessageBoxButton.OK, MessageBoxImage.Hand);
+			MessageBox.Show(error.Message, ResourceStrings4.GetString(-1668443348), MessageBoxButton.OK, MessageBoxImage.Hand);
 		}
 	}
 
@@ -155,7 +155,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
 			case StepResult.Next:
 			{
 				primaryButton.Visibility = Visibility.Visible;
-				primaryButton.Content = ResourceStrings.Get(-1668443336);
+				primaryButton.Content = ResourceStrings4.GetString(-1668443336);
 				secondaryButton.Visibility = Visibility.Visible;
 				break;
 			}
@@ -165,7 +165,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
 				// Closing the window from here still reports Finished.
 				SetResult(ActionDialog.DialogChoice.Finished);
 				primaryButton.Visibility = Visibility.Visible;
-				primaryButton.Content = ResourceStrings.Get(-1668443339);
+				primaryButton.Content = ResourceStrings4.GetString(-1668443339);
 				secondaryButton.Visibility = Visibility.Collapsed;
 				break;
 			}
@@ -173,7 +173,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
 			{
 				SetResult(ActionDialog.DialogChoice.Skipped);
 				primaryButton.Visibility = Visibility.Visible;
-				primaryButton.Content = ResourceStrings.Get(-1668443392);
+				primaryButton.Content = ResourceStrings4.GetString(-1668443392);
 				secondaryButton.Visibility = Visibility.Collapsed;
 				break;
 			}
@@ -209,7 +209,7 @@ ActionDialog : Window, System.Windows.Markup.IComponentConnector
     	    return;
 
         contentLoaded = true;
-        System.Uri resourceLocator = new System.Uri(ResourceStrings.Get(-1668443364), System.UriKind.Relative);
+        System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(-1668443364), System.UriKind.Relative);
         System.Windows.Application.LoadComponent(this, resourceLocator);
     }
 

@@ -19,10 +19,10 @@ ErrorDialog : Window, System.Windows.Markup.IComponentConnector
     public static void ShowErrorDialog(Window owner, Exception error, string context)
 	{
 		var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-		var source = context ?? ResourceStrings.Get(-1668436831);
+		var source = context ?? ResourceStrings4.GetString(-1668436831);
 		var runtime = System.Environment.Version;
 		var os = Environment.OSVersion;
-		var report = String.Format(ResourceStrings.Get(-1668455144), version, source, runtime, os, error);
+		var report = String.Format(ResourceStrings4.GetString(-1668455144), version, source, runtime, os, error);
 
 		bool copied;
 		// Clipboard.SetText can throw when another process holds the clipboard. A failure here
@@ -44,7 +44,7 @@ ErrorDialog : Window, System.Windows.Markup.IComponentConnector
 		// The copy note is appended to the existing message text only when copying succeeded.
 		if (copied)
 		    shown.messageText.Text +=
-		    ResourceStrings.Get(-1668455076);
+		    ResourceStrings4.GetString(-1668455076);
 		shown.ShowDialog();
 	}
 
@@ -59,7 +59,7 @@ ErrorDialog : Window, System.Windows.Markup.IComponentConnector
     	if (contentLoaded)
     	    return;
     	contentLoaded = true;
-        var resourceLocator = new System.Uri(ResourceStrings.Get(-1668454916), System.UriKind.Relative);
+        var resourceLocator = new System.Uri(ResourceStrings4.GetString(-1668454916), System.UriKind.Relative);
         System.Windows.Application.LoadComponent(this, resourceLocator);
     }
 

@@ -18,7 +18,7 @@ ScenePage : PageBase, IScenePresenter, System.Windows.Markup.IComponentConnector
 		{
 		    // Only a change to this one property is forwarded to scene-changed subscribers. All
 		    // other property changes are ignored here.
-		    if (args.PropertyName == ResourceStrings.Get(-1668444699))
+		    if (args.PropertyName == ResourceStrings4.GetString(-1668444699))
 		    {
 		        // The delegate is copied to a local first, so an unsubscribe between the null
 		        // check and the call cannot leave it null.
@@ -81,12 +81,12 @@ ScenePage : PageBase, IScenePresenter, System.Windows.Markup.IComponentConnector
 			System.Xml.XPath.XPathDocument document = new System.Xml.XPath.XPathDocument(path);
 			System.Collections.Generic.List<evveTix.Optics.Camera> cameras = evveTix.Optics.Camera.Deserialize(document);
 			if (cameras.Count != GetViewModel().Scene.CamerasCount)
-				throw new Exception(ResourceStrings.Get(-1668445641));
+				throw new Exception(ResourceStrings4.GetString(-1668445641));
 			GetViewModel().ScenePath = path;
 		}
 		catch(Exception ex)
 		{
-			MessageBox.Show(Window.GetWindow(this), ex.Message, ResourceStrings.Get(-1668444536));
+			MessageBox.Show(Window.GetWindow(this), ex.Message, ResourceStrings4.GetString(-1668444536));
 		}
 	}
 
@@ -97,7 +97,7 @@ ScenePage : PageBase, IScenePresenter, System.Windows.Markup.IComponentConnector
     	    return;
         
         contentLoaded = true;
-        var resourceLocator = new System.Uri(ResourceStrings.Get(-1668445613), System.UriKind.Relative);
+        var resourceLocator = new System.Uri(ResourceStrings4.GetString(-1668445613), System.UriKind.Relative);
         System.Windows.Application.LoadComponent(this, resourceLocator);
     }
 
@@ -110,10 +110,10 @@ ScenePage : PageBase, IScenePresenter, System.Windows.Markup.IComponentConnector
             ((System.Windows.Controls.Button)target).Click += delegate(object sender, System.Windows.RoutedEventArgs args)
             {
                 var dialog = new Microsoft.Win32.OpenFileDialog();
-                dialog.Title = ResourceStrings.Get(-1668444683);
+                dialog.Title = ResourceStrings4.GetString(-1668444683);
                 dialog.RestoreDirectory = true;
-                dialog.Filter = ResourceStrings.Get(-1668444710);
-                dialog.DefaultExt = ResourceStrings.Get(-1668445640);
+                dialog.Filter = ResourceStrings4.GetString(-1668444710);
+                dialog.DefaultExt = ResourceStrings4.GetString(-1668445640);
                 dialog.CheckFileExists = true;
                 var openDialog = dialog;
                 var result = openDialog.ShowDialog(Window.GetWindow(this));

@@ -32,7 +32,7 @@ namespace Shell {
             SetContext(new EditorContext(projectFile, layout, videoSource, seqframe, act, 
                         rendererType, transformHistory));
             
-            this.Title += string.Format(ResourceStrings.Get(-317582670), 
+            this.Title += string.Format(ResourceStrings4.GetString(-317582670), 
                                         System.IO.Path.GetFileName(projectFile));
             WriteReport(layout);
         }
@@ -72,7 +72,7 @@ namespace Shell {
             }catch (System.Exception ex)
             {
                 System.Windows.Input.Mouse.OverrideCursor = null;
-                MessageDialog.ShowError(this, ResourceStrings.Get(-317459742),
+                MessageDialog.ShowError(this, ResourceStrings4.GetString(-317459742),
                 ExceptionExtensions.UnwrapOne(ex).Message);
             }
             
@@ -126,7 +126,7 @@ namespace Shell {
         /// refreshed here because no LastStepChanged event is raised for a freshly shown page.
         /// </summary>
         private void UpdatePage() {
-            this.backButton.Content = ((this.pageHistory.Count == 0) ? ResourceStrings.Get(-317467658) : ResourceStrings.Get(-317582705));
+            this.backButton.Content = ((this.pageHistory.Count == 0) ? ResourceStrings4.GetString(-317467658) : ResourceStrings4.GetString(-317582705));
             this.pageHost.Content = this.currentPage;
             this.nextButton.IsEnabled = this.currentPage.CanProceed();
             this.OnLastStepChanged(null, EventArgs.Empty);
@@ -138,8 +138,8 @@ namespace Shell {
         }
         private void OnLastStepChanged(object sender, System.EventArgs e) {
             this.nextButton.Content = this.currentPage.IsLastStep() ? 
-                                        (ResourceStrings.Get(-317582692)) :
-                                        ResourceStrings.Get(-317476575);
+                                        (ResourceStrings4.GetString(-317582692)) :
+                                        ResourceStrings4.GetString(-317476575);
         }
     }
 }

@@ -160,13 +160,13 @@ namespace Shell {
             }
             // Character replaced: subscribe to the new one; the old subscription is dropped lazily
             // by the handler when it next fires.
-            if (propertyName == ResourceStrings.Get(-317490629)) {
+            if (propertyName == ResourceStrings4.GetString(-317490629)) {
                 WatchCharacter(changedScene.Character3D);
-            } else if (propertyName == ResourceStrings.Get(-317490675)) {
+            } else if (propertyName == ResourceStrings4.GetString(-317490675)) {
                 WatchTargetCharacter(changedScene.TargetCharacter3D);
-            } else if (propertyName == ResourceStrings.Get(-317490667) ||
-                       propertyName == ResourceStrings.Get(-317490568) ||
-                       propertyName == ResourceStrings.Get(-317490621)) {
+            } else if (propertyName == ResourceStrings4.GetString(-317490667) ||
+                       propertyName == ResourceStrings4.GetString(-317490568) ||
+                       propertyName == ResourceStrings4.GetString(-317490621)) {
                 RequestRedraw();
             }
         }

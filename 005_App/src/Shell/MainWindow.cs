@@ -494,7 +494,7 @@ namespace Shell
 
         private void ShowError(Exception exception)
         {
-            MessageDialog.dam(this, ResourceStrings.mwy(-317459742), exception.UnwrapOne().Message);
+            MessageDialog.dam(this, ResourceStrings4.GetString(-317459742), exception.UnwrapOne().Message);
         }
 
         private void AddHandPose(TimelineClip timelineClip, HandPoseMruListEntry handPose)
@@ -573,7 +573,7 @@ namespace Shell
             {
                 if (owner == null)
                 {
-                    throw new ArgumentNullException(ResourceStrings.mwy(-317573008));
+                    throw new ArgumentNullException(ResourceStrings4.GetString(-317573008));
                 }
 
                 this.owner = owner;

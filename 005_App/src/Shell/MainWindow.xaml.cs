@@ -67,13 +67,13 @@ namespace Shell
         internal TabItem BoneTab;
         internal FooterPanel boneSelectionView;
 
-        private readonly MruCollection<MruListEntry> recentScenes = new MruCollection<MruListEntry>(ResourceStrings.GetString(-317571737), 30);
+        private readonly MruCollection<MruListEntry> recentScenes = new MruCollection<MruListEntry>(ResourceStrings4.GetString(-317571737), 30);
 
-        private readonly MruCollection<MruListEntry> recentFiles = new MruCollection<MruListEntry>(ResourceStrings.GetString(-317571762), 20);
+        private readonly MruCollection<MruListEntry> recentFiles = new MruCollection<MruListEntry>(ResourceStrings4.GetString(-317571762), 20);
 
-        private readonly MruCollection<HandPoseMruListEntry> recentHandPoses = new MruCollection<HandPoseMruListEntry>(ResourceStrings.GetString(-317571758), 10);
+        private readonly MruCollection<HandPoseMruListEntry> recentHandPoses = new MruCollection<HandPoseMruListEntry>(ResourceStrings4.GetString(-317571758), 10);
 
-        private readonly MruCollection<HandPoseMruListEntry> recentHandPoseFiles = new MruCollection<HandPoseMruListEntry>(ResourceStrings.GetString(-317571919), 10);
+        private readonly MruCollection<HandPoseMruListEntry> recentHandPoseFiles = new MruCollection<HandPoseMruListEntry>(ResourceStrings4.GetString(-317571919), 10);
 
         public MainWindow()
         {
@@ -84,7 +84,7 @@ namespace Shell
             BindBackgroundToggle();
             NameScope.SetNameScope(contextMenu, NameScope.GetNameScope(this));
             InitializeCommands();
-            WindowSettingsManager.Attach(this, ResourceStrings.GetString(-317571937));
+            WindowSettingsManager.Attach(this, ResourceStrings4.GetString(-317571937));
             InitializeMenus();
             PlaybackTab.AttachFormsHost(formsHost);
             HandPoseTab.AttachFormsHost(formsHost);
@@ -92,7 +92,7 @@ namespace Shell
         }
 
         public static readonly object ChangedEventKey = new object();
-        private static readonly System.Windows.DependencyPropertyKey IsBusyPropertyKey = System.Windows.DependencyProperty.RegisterReadOnly(ResourceStrings.GetString(-317488992), typeof(bool), typeof(MainWindow), new System.Windows.PropertyMetadata(false));
+        private static readonly System.Windows.DependencyPropertyKey IsBusyPropertyKey = System.Windows.DependencyProperty.RegisterReadOnly(ResourceStrings4.GetString(-317488992), typeof(bool), typeof(MainWindow), new System.Windows.PropertyMetadata(false));
         public static readonly System.Windows.DependencyProperty IsBusyProperty = IsBusyPropertyKey.DependencyProperty;
         public static readonly RoutedCommand NewCommand = CreateCommand(Key.N, ModifierKeys.Control);
         public static readonly RoutedCommand OpenCommand = CreateCommand(Key.O, ModifierKeys.Control);
@@ -215,7 +215,7 @@ namespace Shell
 
             AnimationEditor.Scene.PropertyChanged += delegate (object s, PropertyChangedEventArgs args)
             {
-                if (args.PropertyName == ResourceStrings.GetString(-317490667))
+                if (args.PropertyName == ResourceStrings4.GetString(-317490667))
                 {
                     boneSelectionView.SelectBone(AnimationEditor.Scene.SelectedBone);
                 }
@@ -311,7 +311,7 @@ namespace Shell
 
         private void OnSceneChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == ResourceStrings.GetString(-317462139))
+            if (e.PropertyName == ResourceStrings4.GetString(-317462139))
             {
                 AnimationEditor.Redraw();
             }

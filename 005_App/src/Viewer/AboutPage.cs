@@ -23,7 +23,7 @@ namespace Viewer
         }
         string IJob.__n4abeb8d18672bcbe22a54caa()
         {
-            return ResourceStrings.gaa(1188193597);
+            return ResourceStrings4.GetString(1188193597);
         }
         void IJob.__n5456fd8d5c5f92edaef560f4()
         {
@@ -57,7 +57,7 @@ namespace Viewer
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri(ResourceStrings.gaa(1188207216), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(1188207216), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]

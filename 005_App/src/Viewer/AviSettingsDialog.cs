@@ -12,7 +12,7 @@ namespace Viewer
 {
     public sealed partial class AviSettingsDialog : Window
     {
-        public static readonly DependencyProperty VideoEncodingQualityVisibilityProperty = DependencyProperty.Register(ResourceStrings.gaa(1188221185), typeof(Visibility), typeof(AviSettingsDialog));
+        public static readonly DependencyProperty VideoEncodingQualityVisibilityProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188221185), typeof(Visibility), typeof(AviSettingsDialog));
 
         readonly AviEncodingSettings settings;
         readonly List<KeyValuePair<FourCC, string>> codecs;
@@ -20,8 +20,8 @@ namespace Viewer
         protected AviSettingsDialog(AviEncodingSettings a)
         {
             this.codecs = new List<KeyValuePair<FourCC, string>>();
-            this.codecs.Add(new KeyValuePair<FourCC, string>(KnownFourCCs.Codecs.Uncompressed, ResourceStrings.gaa(1188221660)));
-            this.codecs.Add(new KeyValuePair<FourCC, string>(KnownFourCCs.Codecs.MotionJpeg, ResourceStrings.gaa(1188221679)));
+            this.codecs.Add(new KeyValuePair<FourCC, string>(KnownFourCCs.Codecs.Uncompressed, ResourceStrings4.GetString(1188221660)));
+            this.codecs.Add(new KeyValuePair<FourCC, string>(KnownFourCCs.Codecs.MotionJpeg, ResourceStrings4.GetString(1188221679)));
             this.codecs.AddRange(Mpeg4VideoEncoder.GetAvailableCodecs().Select(ToCodecChoice));
             // A stored codec that is not among the choices falls back to index 2, the first
             // installed MPEG-4 codec, or to the last entry when fewer exist. With two entries that
@@ -39,14 +39,14 @@ namespace Viewer
 
         public static AviEncodingSettings EditSettings(Window a)
         {
-            AviEncodingSettings b = RegistryHelper.RestoreXmlSerializableValue<AviEncodingSettings>(ResourceStrings.gaa(1188215712), new AviEncodingSettings());
+            AviEncodingSettings b = RegistryHelper.RestoreXmlSerializableValue<AviEncodingSettings>(ResourceStrings4.GetString(1188215712), new AviEncodingSettings());
             AviSettingsDialog c = new AviSettingsDialog(b);
             bool? e = c.ShowDialog();
             // Settings are saved only on OK. Since they are restored fresh on each call, a cancel
             // discards the edits.
             if (e == true)
             {
-                RegistryHelper.StoreXmlSerializableValueForCurrentUser(ResourceStrings.gaa(1188215712), b);
+                RegistryHelper.StoreXmlSerializableValueForCurrentUser(ResourceStrings4.GetString(1188215712), b);
                 return b;
             }
             return null;

@@ -25,7 +25,7 @@ namespace Viewer
         }
         string IPanelHost.__n911f84297c4fece43f0867b7()
         {
-            return ResourceStrings.gaa(1188200606);
+            return ResourceStrings4.GetString(1188200606);
         }
         /// <summary>
         /// Both flags answer true unconditionally, and the next member reports no child host.
@@ -75,7 +75,7 @@ namespace Viewer
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri(ResourceStrings.gaa(1188200635), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(1188200635), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]

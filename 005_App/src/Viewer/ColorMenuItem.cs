@@ -13,11 +13,11 @@ namespace Viewer
         /// until set.
         /// </summary>
         public static readonly DependencyProperty ColorProperty
-            = DependencyProperty.Register(ResourceStrings.gaa(1188187441),
+            = DependencyProperty.Register(ResourceStrings4.GetString(1188187441),
             typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
 
         public static readonly DependencyProperty TextProperty
-            = DependencyProperty.Register(ResourceStrings.gaa(1188209656),
+            = DependencyProperty.Register(ResourceStrings4.GetString(1188209656),
             typeof(string), typeof(ColorMenuItem));
 
         #endregion Dependency property registration

@@ -6,7 +6,7 @@ namespace Viewer
 	/// </summary>
 	public sealed class DropDownButton : System.Windows.Controls.Primitives.ToggleButton
 	{
-		public static readonly System.Windows.DependencyProperty MenuProperty = System.Windows.DependencyProperty.Register(ResourceStrings.gaa(1188224479), typeof(System.Windows.Controls.ContextMenu), typeof(DropDownButton), new System.Windows.PropertyMetadata(new System.Windows.PropertyChangedCallback(OnMenuChanged)));
+		public static readonly System.Windows.DependencyProperty MenuProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1188224479), typeof(System.Windows.Controls.ContextMenu), typeof(DropDownButton), new System.Windows.PropertyMetadata(new System.Windows.PropertyChangedCallback(OnMenuChanged)));
 
 		public System.Windows.Controls.ContextMenu Menu
 		{

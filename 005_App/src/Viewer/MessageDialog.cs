@@ -50,7 +50,7 @@ namespace Viewer
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri(ResourceStrings.gaa(1188208227), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(1188208227), UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]

@@ -83,7 +83,7 @@ namespace Viewer
                 return;
             }
             this.contentLoaded = true;
-            Uri resourceLocator = new Uri(ResourceStrings.gaa(1188211976), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(1188211976), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
         [System.Diagnostics.DebuggerNonUserCode]

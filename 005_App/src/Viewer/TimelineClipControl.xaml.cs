@@ -16,7 +16,7 @@ namespace Viewer
 	{
 		// Using a DependencyProperty as the backing store for BeginTime.
 		// This enables animation, styling, binding, etc...
-		public static readonly DependencyProperty BeginTimeProperty = DependencyProperty.Register(ResourceStrings.gaa(1188186348), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.Zero, System.Windows.FrameworkPropertyMetadataOptions.AffectsArrange | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure, new PropertyChangedCallback(OnBeginTimeChanged)));
+		public static readonly DependencyProperty BeginTimeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188186348), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.Zero, System.Windows.FrameworkPropertyMetadataOptions.AffectsArrange | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure, new PropertyChangedCallback(OnBeginTimeChanged)));
 
 		public System.TimeSpan BeginTime
 		{
@@ -31,7 +31,7 @@ namespace Viewer
 			}
 		}
 
-		public static readonly DependencyProperty DurationProperty = DependencyProperty.Register(ResourceStrings.gaa(1188187946), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.Zero, System.Windows.FrameworkPropertyMetadataOptions.AffectsArrange | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure, new PropertyChangedCallback(OnDurationChanged)));
+		public static readonly DependencyProperty DurationProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188187946), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.Zero, System.Windows.FrameworkPropertyMetadataOptions.AffectsArrange | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure, new PropertyChangedCallback(OnDurationChanged)));
 
 		public System.TimeSpan Duration
 		{
@@ -46,7 +46,7 @@ namespace Viewer
 			}
 		}
 
-		public static readonly DependencyProperty MaxDurationProperty = DependencyProperty.Register(ResourceStrings.gaa(1188184520), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.FromSeconds(1.0), System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentArrange, new PropertyChangedCallback(OnMaxDurationChanged)));
+		public static readonly DependencyProperty MaxDurationProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188184520), typeof (System.TimeSpan), typeof (TimelineClipControl), new System.Windows.FrameworkPropertyMetadata(System.TimeSpan.FromSeconds(1.0), System.Windows.FrameworkPropertyMetadataOptions.AffectsParentMeasure | System.Windows.FrameworkPropertyMetadataOptions.AffectsParentArrange, new PropertyChangedCallback(OnMaxDurationChanged)));
 
 		public System.TimeSpan MaxDuration
 		{
@@ -61,7 +61,7 @@ namespace Viewer
 			}
 		}
 
-		public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(ResourceStrings.gaa(1188184538), typeof (bool), typeof (TimelineClipControl));
+		public static readonly DependencyProperty ShowStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188184538), typeof (bool), typeof (TimelineClipControl));
 
 		public bool ShowStrobe
 		{
@@ -76,7 +76,7 @@ namespace Viewer
 			}
 		}
 
-		public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(ResourceStrings.gaa(1188184555), typeof (bool), typeof (TimelineClipControl));
+		public static readonly DependencyProperty ShowExtraStrobeProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188184555), typeof (bool), typeof (TimelineClipControl));
 
 		public bool ShowExtraStrobe
 		{
@@ -91,7 +91,7 @@ namespace Viewer
 			}
 		}
 
-		public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(ResourceStrings.gaa(1188184065), typeof (int), typeof (TimelineClipControl));
+		public static readonly DependencyProperty StrobeStepProperty = DependencyProperty.Register(ResourceStrings4.GetString(1188184065), typeof (int), typeof (TimelineClipControl));
 
 		public int StrobeStep
 		{
@@ -207,13 +207,13 @@ namespace Viewer
 			// The bindings are rebuilt with an explicit Source each time the DataContext changes.
 			// MaxDuration binds to a different resource string than the one it was registered
 			// under.
-			Binding beginTimeBinding = new Binding(ResourceStrings.gaa(1188186348));
+			Binding beginTimeBinding = new Binding(ResourceStrings4.GetString(1188186348));
 			beginTimeBinding.Source = e.NewValue;
 			SetBinding(BeginTimeProperty, beginTimeBinding);
-			Binding durationBinding = new Binding(ResourceStrings.gaa(1188187946));
+			Binding durationBinding = new Binding(ResourceStrings4.GetString(1188187946));
 			durationBinding.Source = e.NewValue;
 			this.SetBinding(TimelineClipControl.DurationProperty, durationBinding);
-			Binding maxDurationBinding = new Binding(ResourceStrings.gaa(1188188115));
+			Binding maxDurationBinding = new Binding(ResourceStrings4.GetString(1188188115));
 			maxDurationBinding.Source = e.NewValue;
 			this.SetBinding(TimelineClipControl.MaxDurationProperty, maxDurationBinding);
 		}

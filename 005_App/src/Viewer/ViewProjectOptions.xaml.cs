@@ -18,7 +18,7 @@ namespace Viewer
 
 		string IPanelHost.__n911f84297c4fece43f0867b7()
 		{
-			return ResourceStrings.gaa(1188202839);
+			return ResourceStrings4.GetString(1188202839);
 		}
 
 		bool IPanelHost.__n69598e7c46d30a278f600001()
@@ -45,7 +45,7 @@ namespace Viewer
 			// quietly.
 			try
 			{
-				files = System.IO.Directory.GetFiles(directory, ResourceStrings.gaa(1188202281));
+				files = System.IO.Directory.GetFiles(directory, ResourceStrings4.GetString(1188202281));
 			}
 			catch
 			{
@@ -102,7 +102,7 @@ namespace Viewer
 			Document().PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler((object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
 			{
 				// State-change listeners are notified only for this one property name.
-				if (args.PropertyName == ResourceStrings.gaa(1188202265))
+				if (args.PropertyName == ResourceStrings4.GetString(1188202265))
 				{
 				System.EventHandler handler = this._stateChanged;
 				if (handler != null)
@@ -126,9 +126,9 @@ namespace Viewer
 		private void OnBrowseSceneClick(object sender, RoutedEventArgs e)
 		{
 			SceneFileDialog dialog = new SceneFileDialog();
-			dialog.Title = ResourceStrings.gaa(1188202299);
-			dialog.eeu(string.Format(ResourceStrings.gaa(1188202316), ResourceStrings.gaa(1188202346)));
-			dialog.eew(ResourceStrings.gaa(1188202346));
+			dialog.Title = ResourceStrings4.GetString(1188202299);
+			dialog.eeu(string.Format(ResourceStrings4.GetString(1188202316), ResourceStrings4.GetString(1188202346)));
+			dialog.eew(ResourceStrings4.GetString(1188202346));
 			SceneFileDialog openedDialog = dialog;
 			bool? result;
 			using (openedDialog)
@@ -158,7 +158,7 @@ namespace Viewer
 				// A camera count that differs from the project's is treated like a parse failure.
 				if (cameras.Count != Document().ftw.CamerasCount)
 				{
-					throw new Exception(ResourceStrings.gaa(1188202363));
+					throw new Exception(ResourceStrings4.GetString(1188202363));
 				}
 			}
 			catch (Exception ex)
@@ -167,7 +167,7 @@ namespace Viewer
 				// silently.
 				if (showErrors)
 				{
-					MessageBox.Show(Window.GetWindow(this), string.Format(ResourceStrings.gaa(1188202455), ex.Message), ResourceStrings.gaa(1188202299));
+					MessageBox.Show(Window.GetWindow(this), string.Format(ResourceStrings4.GetString(1188202455), ex.Message), ResourceStrings4.GetString(1188202299));
 				}
 
 				return;

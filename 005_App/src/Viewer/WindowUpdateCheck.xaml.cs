@@ -13,7 +13,7 @@ namespace Viewer
 	{
 		public static void OpenHomepage()
 		{
-			Process.Start(ResourceStrings.gaa(1188211941));
+			Process.Start(ResourceStrings4.GetString(1188211941));
 		}
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
@@ -46,17 +46,17 @@ namespace Viewer
 
 			if (args.Error != null)
 			{
-				StatusText.Text = string.Format(ResourceStrings.gaa(1188209438), args.Error.Message);
+				StatusText.Text = string.Format(ResourceStrings4.GetString(1188209438), args.Error.Message);
 				return;
 			}
 
 			if (args.UpdateAvailable)
 			{
-				StatusText.Text = string.Format(ResourceStrings.gaa(1188209472), args.AvailableVersion);
+				StatusText.Text = string.Format(ResourceStrings4.GetString(1188209472), args.AvailableVersion);
 				return;
 			}
 
-			StatusText.Text = ResourceStrings.gaa(1188209557);
+			StatusText.Text = ResourceStrings4.GetString(1188209557);
 		}
 
 		private void OnHomepageMouseDown(object sender, MouseButtonEventArgs e)

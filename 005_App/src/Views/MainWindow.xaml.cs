@@ -26,7 +26,7 @@ namespace Views
 
         string IStateSource.GetCaption()
         {
-            return Strings.Get(1448557031);
+            return ResourceStrings4.GetString(1448557031);
         }
 
         void IStateSource.Activate()

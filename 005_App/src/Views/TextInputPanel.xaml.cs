@@ -7,7 +7,7 @@ namespace Views
 
     internal sealed partial class TextInputPanel : ViewBase, IStateSource
     {
-        public static readonly string KeyName = Strings.Get(1448593535);
+        public static readonly string KeyName = ResourceStrings4.GetString(1448593535);
 
         private bool inputTextIsValid;
 
@@ -39,7 +39,7 @@ namespace Views
         /// </summary>
         private string GetInputText()
         {
-            return this.inputBox.Text.Replace(Strings.Get(1448583155), string.Empty).Replace(Strings.Get(1448584523), string.Empty).Replace(Strings.Get(1448584627), string.Empty).Replace(Strings.Get(1448585225), string.Empty);
+            return this.inputBox.Text.Replace(ResourceStrings4.GetString(1448583155), string.Empty).Replace(ResourceStrings4.GetString(1448584523), string.Empty).Replace(ResourceStrings4.GetString(1448584627), string.Empty).Replace(ResourceStrings4.GetString(1448585225), string.Empty);
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)

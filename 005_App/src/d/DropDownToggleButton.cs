@@ -9,7 +9,7 @@ namespace d
 /// </summary>
 public sealed class DropDownToggleButton : ToggleButton
 {
-    public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(aaa.ilz(-1238153471), typeof(ContextMenu), typeof(DropDownToggleButton), new PropertyMetadata(new PropertyChangedCallback(MenuPropertyChanged)));
+    public static readonly DependencyProperty MenuProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1238153471), typeof(ContextMenu), typeof(DropDownToggleButton), new PropertyMetadata(new PropertyChangedCallback(MenuPropertyChanged)));
     public ContextMenu Menu
     {
         get

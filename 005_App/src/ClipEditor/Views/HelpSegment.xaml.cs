@@ -12,7 +12,7 @@ namespace ClipEditor.Views
 
         string qh.__n1b5bc8f44198c2aeb8b0feb3()
         {
-            return ResourceStrings.eux(885938786);
+            return ResourceStrings4.GetString(885938786);
         }
 
         void qh.__n68e14a696dcc2658bfd4a16b()
@@ -50,7 +50,7 @@ namespace ClipEditor.Views
 
         string qh.__n1b5bc8f44198c2aeb8b0feb3()
         {
-            return ResourceStrings.eux(885937695);
+            return ResourceStrings4.GetString(885937695);
         }
 
         void qh.__n68e14a696dcc2658bfd4a16b()

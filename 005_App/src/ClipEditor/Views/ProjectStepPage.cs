@@ -43,7 +43,7 @@ void IClipView.RemoveStateChangedHandler(System.EventHandler handler) {
 if (contentLoaded) {
 return ; }
 contentLoaded=true;
-System.Uri resourceLocator=new System.Uri(ResourceStrings.GetString(885964293), System.UriKind.Relative);
+System.Uri resourceLocator=new System.Uri(ResourceStrings4.GetString(885964293), System.UriKind.Relative);
 System.Windows.Application.LoadComponent(this,resourceLocator);}
 [System.Diagnostics.DebuggerNonUserCodeAttribute()]
 [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]

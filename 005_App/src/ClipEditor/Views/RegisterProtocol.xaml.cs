@@ -89,11 +89,11 @@ namespace ClipEditor.Views
 						{
 							return;
 						}
-						if (propertyName == ResourceStrings.eux(885926052))
+						if (propertyName == ResourceStrings4.GetString(885926052))
 						{
 							SubscribeCharacter(scene.Character3D);
 						}
-						else if (propertyName == ResourceStrings.eux(885926070))
+						else if (propertyName == ResourceStrings4.GetString(885926070))
 						{
 							SubscribeCharacter(scene.TargetCharacter3D);
 						}

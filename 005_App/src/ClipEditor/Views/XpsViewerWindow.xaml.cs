@@ -31,7 +31,7 @@ namespace ClipEditor.Views
                 // then the topic followed by a suffix from another resource string.
                 string localPath = new System.Uri(typeof(XpsViewerWindow).Assembly.CodeBase).LocalPath;
                 localPath = System.IO.Path.GetDirectoryName(localPath);
-                localPath = System.IO.Path.Combine(System.IO.Path.Combine(localPath, ResourceStrings.GetString(885958050)), (topic + ResourceStrings.GetString(885958079)));
+                localPath = System.IO.Path.Combine(System.IO.Path.Combine(localPath, ResourceStrings4.GetString(885958050)), (topic + ResourceStrings4.GetString(885958079)));
                 using (System.Windows.Xps.Packaging.XpsDocument doc = new System.Windows.Xps.Packaging.XpsDocument(localPath, System.IO.FileAccess.Read))
                 {
                     window.DocumentViewer.Document = doc.GetFixedDocumentSequence();

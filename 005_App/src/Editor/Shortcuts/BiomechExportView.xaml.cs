@@ -111,8 +111,8 @@ namespace Editor.Shortcuts {
             string fileName = null;
             bool? result = new bool?(false);
             this.StoreSettings();
-            using (FileSaveDialog dialog = FileSaveDialog.wlp<cytaRia.FileType>(FileTypeRegistry.vys, StringTable.jcy(1082815661))) {
-                dialog.wlr(FileTypeRegistry.vyq.SetExtension(suggestedName + StringTable.jcy(1082879326)));
+            using (FileSaveDialog dialog = FileSaveDialog.wlp<cytaRia.FileType>(FileTypeRegistry.vys, ResourceStrings4.GetString(1082815661))) {
+                dialog.wlr(FileTypeRegistry.vyq.SetExtension(suggestedName + ResourceStrings4.GetString(1082879326)));
                 result = dialog.wmc(this.mainWindow);
                 fileName = dialog.wlq();
             }
@@ -126,7 +126,7 @@ namespace Editor.Shortcuts {
                 evveTix.Biomech.Editor.BiomechEditor editor = this.GetEditor();
                 editor.LoadProfile(fileName);
             } catch (System.Exception ex) {
-                System.Windows.MessageBox.Show(this.mainWindow, string.Format(StringTable.jcy(1082815523), fileName, ex.Message), StringTable.jcy(1082805239), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                System.Windows.MessageBox.Show(this.mainWindow, string.Format(ResourceStrings4.GetString(1082815523), fileName, ex.Message), ResourceStrings4.GetString(1082805239), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
             }
         }
         
@@ -252,7 +252,7 @@ namespace Editor.Shortcuts {
                         this.CurrentPlotWindow.WindowState = System.Windows.WindowState.Normal;
                     }
                     if ((this.CurrentPlotWindow.yvs(values) == false)) {
-                        MessageDialogs.jza(System.Windows.Application.Current.MainWindow, StringTable.jcy(1082805077), StringTable.jcy(1082805069));
+                        MessageDialogs.jza(System.Windows.Application.Current.MainWindow, ResourceStrings4.GetString(1082805077), ResourceStrings4.GetString(1082805069));
                     }
                 }
                 else {
@@ -264,7 +264,7 @@ namespace Editor.Shortcuts {
                         this.CurrentPlotWindow.Show();
                     }
                     else {
-                        MessageDialogs.jza(System.Windows.Application.Current.MainWindow, StringTable.jcy(1082805077), StringTable.jcy(1082805069));
+                        MessageDialogs.jza(System.Windows.Application.Current.MainWindow, ResourceStrings4.GetString(1082805077), ResourceStrings4.GetString(1082805069));
                         return;
                     }
                 }
@@ -334,7 +334,7 @@ namespace Editor.Shortcuts {
                 return;
             }
             this.contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(StringTable.jcy(1082805030), System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(1082805030), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
         
@@ -377,7 +377,7 @@ namespace Editor.Shortcuts {
                 loadButton.Click += new System.Windows.RoutedEventHandler(delegate (object sender, System.Windows.RoutedEventArgs e) {
                         bool? result = default(bool?);
                         string fileName = default(string);
-                        using (FileOpenDialog dialog = FileOpenDialog.ljd<cytaRia.FileType>(FileTypeRegistry.vys, StringTable.jcy(1082815588))) {
+                        using (FileOpenDialog dialog = FileOpenDialog.ljd<cytaRia.FileType>(FileTypeRegistry.vys, ResourceStrings4.GetString(1082815588))) {
                             result = dialog.ljk(this.mainWindow);
                             fileName = dialog.lje();
                         }

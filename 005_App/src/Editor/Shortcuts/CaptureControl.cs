@@ -26,14 +26,14 @@ namespace Editor.Shortcuts
             {
                 if (Pose3D.IsSamePoseExcludingTranslation(GetSession().CurrentMocapFrame.Pose3D, GetSession().Character3D.TPose))
                 {
-                    MessageDialogs.Show(Window.GetWindow(this), StringTable.Get(1082809389), StringTable.Get(1082807209));
+                    MessageDialogs.Show(Window.GetWindow(this), ResourceStrings4.GetString(1082809389), ResourceStrings4.GetString(1082807209));
                     return;
                 }
                 GyroSensor gyroSensor = (GyroSensor)e.Parameter;
                 var camera = GetSession().Scene.Cameras[GetSession().Scene.CurrentCameraIndex];
                 var result = gyroSensor.AlignToPosition(camera.Position);
                 if (result) GetSession().Scene.Invalidate();
-                else MessageDialogs.Show(Window.GetWindow(this), StringTable.Get(1082809389), StringTable.Get(1082807126));
+                else MessageDialogs.Show(Window.GetWindow(this), ResourceStrings4.GetString(1082809389), ResourceStrings4.GetString(1082807126));
             });
             AddCommand(out _detachSensorCommand, (sender, e) =>
             {
@@ -77,7 +77,7 @@ namespace Editor.Shortcuts
             var camera = this.GetSession().Scene.Cameras[this.GetSession().Scene.CurrentCameraIndex];
             var result = gyroSensor.AlignToDirection(camera.Direction);
             if (result == true) this.GetSession().Scene.Invalidate();
-            else MessageDialogs.Show(Window.GetWindow(this), StringTable.Get(1082809389), StringTable.Get(1082809349));
+            else MessageDialogs.Show(Window.GetWindow(this), ResourceStrings4.GetString(1082809389), ResourceStrings4.GetString(1082809349));
         }
         
         private void OnCheckBoxClick(object sender, System.Windows.RoutedEventArgs e)
@@ -104,7 +104,7 @@ namespace Editor.Shortcuts
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(StringTable.Get(1082807004), System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(1082807004), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
         

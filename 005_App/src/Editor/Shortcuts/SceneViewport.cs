@@ -384,13 +384,13 @@ namespace Editor.Shortcuts
                 // Changes without a property name are ignored.
                 if (propertyName == null) return;
 
-                if (propertyName == StringTable.Get(1082864224))
+                if (propertyName == ResourceStrings4.GetString(1082864224))
                     AttachCharacter(scene.Character3D);
-                else if (propertyName == StringTable.Get(1082864214))
+                else if (propertyName == ResourceStrings4.GetString(1082864214))
                     AttachTargetCharacter(scene.TargetCharacter3D);
-                else if (propertyName == StringTable.Get(1082864206)
-                         || propertyName == StringTable.Get(1082864163)
-                         || propertyName == StringTable.Get(1082864152))
+                else if (propertyName == ResourceStrings4.GetString(1082864206)
+                         || propertyName == ResourceStrings4.GetString(1082864163)
+                         || propertyName == ResourceStrings4.GetString(1082864152))
                     this.RequestRedraw();
             };
             // The scene is loaded and sized before it is assigned to _scene, so queued redraws

@@ -19,7 +19,7 @@ namespace MotionCapture.Ui
         /// <summary>
         /// Color property.
         /// </summary>
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(StringResolver.gzi(-2063333340), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063333340), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
         /// <summary>
         /// Color property.
         /// </summary>
@@ -34,7 +34,7 @@ namespace MotionCapture.Ui
         /// <summary>
         /// Text property.
         /// </summary>
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(StringResolver.gzi(-2063294819), typeof(string), typeof(ColorMenuItem));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063294819), typeof(string), typeof(ColorMenuItem));
         /// <summary>
         /// Text property.
         /// </summary>

@@ -44,7 +44,7 @@ namespace MotionCapture.Ui
         private string GetDeviceSN()
         {
             string S = SNTextBox.Text.Trim();
-            if (S.Equals(StringResolver.Resolve(-2063278703), StringComparison.InvariantCultureIgnoreCase))
+            if (S.Equals(ResourceStrings4.GetString(-2063278703), StringComparison.InvariantCultureIgnoreCase))
             {
                 return String.Empty;
             }
@@ -61,7 +61,7 @@ namespace MotionCapture.Ui
         private void DispatcherTimer_Tick(Object Sender, EventArgs e)
         {
             string S = SNTextBox.Text.Trim();
-            if (S.Equals(StringResolver.Resolve(-2063278703), StringComparison.InvariantCultureIgnoreCase))
+            if (S.Equals(ResourceStrings4.GetString(-2063278703), StringComparison.InvariantCultureIgnoreCase))
             {
                 S = String.Empty;
             }
@@ -148,7 +148,7 @@ namespace MotionCapture.Ui
 
         String IRunnableItem.Text()
         {
-            return StringResolver.Resolve(-2063278594);
+            return ResourceStrings4.GetString(-2063278594);
         }
 
         void IRunnableItem.NotifyStateChanged()
@@ -210,7 +210,7 @@ namespace MotionCapture.Ui
 
             mIsInitialized = true;
             Uri resourceLocator = new Uri(
-                StringResolver.Resolve(-2063278638),
+                ResourceStrings4.GetString(-2063278638),
                 UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
@@ -234,7 +234,7 @@ namespace MotionCapture.Ui
                     // blank restores it in dark gray.
                     SNTextBox.GotFocus += (Object sender, RoutedEventArgs e) =>
                     {
-                        if (SNTextBox.Text == StringResolver.Resolve(-2063278703))
+                        if (SNTextBox.Text == ResourceStrings4.GetString(-2063278703))
                         {
                             SNTextBox.Foreground = Brushes.Black;
                             SNTextBox.Text = String.Empty;
@@ -246,7 +246,7 @@ namespace MotionCapture.Ui
                         if (SNTextBox.Text.Trim().Length == 0)
                         {
                             SNTextBox.Foreground = Brushes.DarkGray;
-                            SNTextBox.Text = StringResolver.Resolve(-2063278703);
+                            SNTextBox.Text = ResourceStrings4.GetString(-2063278703);
                         }
                     };
 
@@ -304,7 +304,7 @@ namespace MotionCapture.Ui
 
                     ((Hyperlink) target).Click += (Object sender, RoutedEventArgs e) =>
                     {
-                        ExternalLauncher.Open(StringResolver.Resolve(-2063320792));
+                        ExternalLauncher.Open(ResourceStrings4.GetString(-2063320792));
                     };
 
                     return;
@@ -346,7 +346,7 @@ namespace MotionCapture.Ui
                 string path2 = System.IO.Path.GetDirectoryName(path1);
                 // The report is looked up in a fixed folder next to this assembly, with Title as
                 // the file name. Title must therefore match a bundled report.
-                string reportPath = System.IO.Path.Combine(System.IO.Path.Combine(path2, StringResolver.Resolve(-2063294534)), Title + StringResolver.Resolve(-2063294539));
+                string reportPath = System.IO.Path.Combine(System.IO.Path.Combine(path2, ResourceStrings4.GetString(-2063294534)), Title + ResourceStrings4.GetString(-2063294539));
                 XpsDocument xpsDocument = new XpsDocument(reportPath, System.IO.FileAccess.Read);
 
                 try
@@ -376,7 +376,7 @@ namespace MotionCapture.Ui
                     return;
                 }
 
-                viewerWindow1.mViewer.Style = (Style) viewerWindow1.FindResource(StringResolver.Resolve(-2063294592));
+                viewerWindow1.mViewer.Style = (Style) viewerWindow1.FindResource(ResourceStrings4.GetString(-2063294592));
 
                 // With FitToSize, the page width is refit on every resize of the viewer.
                 viewerWindow1.mViewer.SizeChanged +=
@@ -426,7 +426,7 @@ namespace MotionCapture.Ui
             }
 
             mIsInitialized = true;
-            Uri resourceLocator = new Uri(StringResolver.Resolve(-2063294571),
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(-2063294571),
                 UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }

@@ -102,7 +102,7 @@ namespace MotionCapture.Ui
                 }
 
                 Mouse.OverrideCursor = null;
-                DialogService.ShowError(StringResolver.Resolve(-2063278107), Ex.Message);
+                DialogService.ShowError(ResourceStrings4.GetString(-2063278107), Ex.Message);
             }
         }
 
@@ -145,7 +145,7 @@ namespace MotionCapture.Ui
                 case ItemState.Updating:
 
                     UpdaterButton.Visibility = Visibility.Visible;
-                    UpdaterButton.Content = StringResolver.Resolve(-2063278095);
+                    UpdaterButton.Content = ResourceStrings4.GetString(-2063278095);
                     mCloseButton.Visibility = Visibility.Visible;
 
                     break;
@@ -154,7 +154,7 @@ namespace MotionCapture.Ui
 
                     this.SetUpdaterState(UpdaterState.Stuck);
                     UpdaterButton.Visibility = Visibility.Visible;
-                    UpdaterButton.Content = StringResolver.Resolve(-2063278130);
+                    UpdaterButton.Content = ResourceStrings4.GetString(-2063278130);
                     mCloseButton.Visibility = Visibility.Collapsed;
 
                     break;
@@ -163,7 +163,7 @@ namespace MotionCapture.Ui
 
                     this.SetUpdaterState(UpdaterState.Fail);
                     UpdaterButton.Visibility = Visibility.Visible;
-                    UpdaterButton.Content = StringResolver.Resolve(-2063278119);
+                    UpdaterButton.Content = ResourceStrings4.GetString(-2063278119);
                     mCloseButton.Visibility = Visibility.Collapsed;
 
                     break;
@@ -212,7 +212,7 @@ namespace MotionCapture.Ui
             }
 
             mIsInitialized = true;
-            Uri resourceLocator = new Uri(StringResolver.Resolve(-2063278123), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(-2063278123), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 

@@ -83,7 +83,7 @@ namespace MotionCapture.Ui
 			}
 			else
 			{
-				DialogService.gmw(Window.GetWindow(this), StringResolver.gzi(-2063302244), StringResolver.gzi(-2063302172));
+				DialogService.gmw(Window.GetWindow(this), ResourceStrings4.GetString(-2063302244), ResourceStrings4.GetString(-2063302172));
 			}
 		}
 		private void OnAlignPosition(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
@@ -92,7 +92,7 @@ namespace MotionCapture.Ui
 			// translation. The user sees a dialog and the sensor is left unchanged.
 			if (Pose3D.IsSamePoseExcludingTranslation(this.GetViewModel().CurrentMocapFrame.ekt, this.GetViewModel().Character3D.TPose))
 			{
-				DialogService.gmw(Window.GetWindow(this), StringResolver.gzi(-2063302244), StringResolver.gzi(-2063302376));
+				DialogService.gmw(Window.GetWindow(this), ResourceStrings4.GetString(-2063302244), ResourceStrings4.GetString(-2063302376));
 			}
 			else
 			{
@@ -105,7 +105,7 @@ namespace MotionCapture.Ui
 				}
 				else
 				{
-					DialogService.gmw(Window.GetWindow(this), StringResolver.gzi(-2063302244), StringResolver.gzi(-2063302317));
+					DialogService.gmw(Window.GetWindow(this), ResourceStrings4.GetString(-2063302244), ResourceStrings4.GetString(-2063302317));
 				}
 			}
 		}
@@ -136,7 +136,7 @@ namespace MotionCapture.Ui
 				return;
 			}
 			this.contentLoaded = true;
-			Uri resourceLocator = new Uri(StringResolver.gzi(-2063299027), UriKind.Relative);
+			Uri resourceLocator = new Uri(ResourceStrings4.GetString(-2063299027), UriKind.Relative);
 			Application.LoadComponent(this, resourceLocator);
 		}
 		[DebuggerNonUserCode()]

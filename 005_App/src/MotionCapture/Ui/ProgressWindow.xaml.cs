@@ -52,7 +52,7 @@ namespace MotionCapture.Ui
 				return;
 			}
 			this.contentLoaded = true;
-			Uri resourceLocator = new Uri(StringResolver.gzi(-2063333102), UriKind.Relative);
+			Uri resourceLocator = new Uri(ResourceStrings4.GetString(-2063333102), UriKind.Relative);
 			Application.LoadComponent(this, resourceLocator);
 		}
 
