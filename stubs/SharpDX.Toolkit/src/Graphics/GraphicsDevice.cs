@@ -240,20 +240,46 @@ namespace SharpDX.Toolkit.Graphics
     }
 
     /// <summary>
-    /// The graphics adapters; the stand-in knows of none but the default.
+    /// The graphics adapters that DXGI lists, the first being the default; the stand-in makes no
+    /// device on them.
     /// </summary>
     public sealed class GraphicsAdapter : Component
     {
-        private static readonly GraphicsAdapter defaultAdapter = new GraphicsAdapter();
+        private static GraphicsAdapter[] adapters;
+        private readonly SharpDX.DXGI.Adapter1 adapter;
+        private readonly bool isDefault;
 
-        public static GraphicsAdapter[] Adapters => new[] { defaultAdapter };
+        private GraphicsAdapter(SharpDX.DXGI.Adapter1 adapter, bool isDefault)
+        {
+            this.adapter = ToDispose(adapter);
+            this.isDefault = isDefault;
+        }
 
-        public bool IsDefaultAdapter => this == defaultAdapter;
+        public static GraphicsAdapter[] Adapters
+        {
+            get
+            {
+                if (adapters == null)
+                {
+                    using (var factory = new SharpDX.DXGI.Factory1())
+                    {
+                        var list = new GraphicsAdapter[factory.GetAdapterCount1()];
+                        for (int i = 0; i < list.Length; i++)
+                        {
+                            list[i] = new GraphicsAdapter(factory.GetAdapter1(i), i == 0);
+                        }
 
-        /// <summary>
-        /// The DXGI description; empty, since the stand-in reads no hardware.
-        /// </summary>
-        public SharpDX.DXGI.AdapterDescription1 Description => default(SharpDX.DXGI.AdapterDescription1);
+                        adapters = list;
+                    }
+                }
+
+                return adapters;
+            }
+        }
+
+        public bool IsDefaultAdapter => isDefault;
+
+        public SharpDX.DXGI.AdapterDescription1 Description => adapter.Description1;
 
         public int OutputsCount => 0;
 
@@ -262,10 +288,7 @@ namespace SharpDX.Toolkit.Graphics
             throw new ArgumentOutOfRangeException(nameof(index));
         }
 
-        /// <summary>
-        /// The DXGI adapter; null, since the stand-in holds none.
-        /// </summary>
-        public static implicit operator SharpDX.DXGI.Adapter(GraphicsAdapter from) => null;
+        public static implicit operator SharpDX.DXGI.Adapter(GraphicsAdapter from) => from.adapter;
     }
 
     public sealed class GraphicsOutput : Component
