@@ -1,4 +1,5 @@
 using System;
+using cytaRia;
 using zensaNix;
 using evveTix.Optics;
 
