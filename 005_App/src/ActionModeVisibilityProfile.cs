@@ -2,6 +2,11 @@ using System.Windows;
 
 internal sealed class ActionModeVisibilityProfile : VisibilityOverrides
 {
+    public ActionModeVisibilityProfile(bool isPrimaryTrack)
+        : base(isPrimaryTrack)
+    {
+    }
+
     /// <summary>
     /// Action projects hide calibration and camera editing but keep the movement direction control
     /// visible.

@@ -6,13 +6,17 @@ using System.Windows;
 /// visible.
 /// </summary>
 internal sealed class CalibrationPanelOverrides : CalibrationVisibility {
+	public CalibrationPanelOverrides(bool sensorIsKinect, bool sensorIsKinectWrapper, int numOfSensors)
+		: base(sensorIsKinect, sensorIsKinectWrapper, false, numOfSensors, false) {
+	}
+
 	public override Visibility LightSettingsVisibility {
 		get {
 			return Visibility.Collapsed;
 		}
 	}
 
-	public override string GetAnimatorName() {
+	public override string GetSessionTitle() {
 		return ResourceStrings4.GetString(-194561166);
 	}
 
@@ -47,7 +51,7 @@ internal sealed class CalibrationPanelOverrides : CalibrationVisibility {
 		}
 	}
 
-	public override bool ShowLightOverlay() {
+	public override bool IsAutoRefreshEnabled() {
 		return false;
 	}
 

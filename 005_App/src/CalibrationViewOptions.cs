@@ -19,5 +19,5 @@ sealed class CalibrationViewOptions : VisibilityOverrides
 
 	public override Visibility BiomechTabVisibility => Visibility.Collapsed;
 
-	public override string DefaultSessionDirectory => ResourceStrings4.GetString(-194561206);
+	public override string GetSessionTitle() => ResourceStrings4.GetString(-194561206);
 }

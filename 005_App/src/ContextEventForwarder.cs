@@ -284,9 +284,9 @@ internal sealed class ContextEventForwarder : IChangeNotifier, IDisposable
                 calibrationFinishedArg.DepthBoardCalibrationStat = new ContextEventForwarder.DepthBoardCalibrationStatProps()
                 {
                     Quality = EnumTextConverter.FormatCalibrationQuality(args.GetResult().CalibrationQuality),
-                    GoodFramesCount = args.GetResult().GoodFramesCount,
-                    AverageAngleError = args.GetResult().AverageAngleError,
-                    AveragePositionError = args.GetResult().AveragePositionError
+                    GoodFramesCount = args.GetResult().FrameCount,
+                    AverageAngleError = args.GetResult().MeanAngleDegrees,
+                    AveragePositionError = args.GetResult().MeanDistance
                 };
             }
             else if (args.GetCalibration() != null || args.GetOptions() != null)

@@ -2,6 +2,11 @@ using System.Windows;
 
 internal sealed class DefaultVisibilityOptions : SessionViewPolicy
 {
+    public DefaultVisibilityOptions(bool isPrimaryTrack)
+        : base(isPrimaryTrack)
+    {
+    }
+
     public override bool IsAutoSaveEnabled()
     {
         return false;

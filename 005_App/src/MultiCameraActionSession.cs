@@ -2,6 +2,11 @@ using System.Windows;
 
 sealed class MultiCameraActionSession : CalibrationVisibility
 {
+    public MultiCameraActionSession(bool sensorIsKinect, bool sensorIsKinectWrapper, bool sensorIsOrbbec, int numOfSensors, bool allSensorsSupported)
+        : base(sensorIsKinect, sensorIsKinectWrapper, sensorIsOrbbec, numOfSensors, allSensorsSupported)
+    {
+    }
+
     /// <summary>
     /// Calibration and camera editors are hidden because a multi-camera session manages the cameras
     /// itself; movement direction stays visible.
@@ -14,7 +19,7 @@ sealed class MultiCameraActionSession : CalibrationVisibility
     /// <summary>
     /// The override request is ignored, so this session never allows it.
     /// </summary>
-    public override bool IsOverrideAllowed(bool value)
+    public override bool AllowsPlaybackRate(bool value)
     {
         return false;
     }

@@ -23,6 +23,17 @@ public abstract class SessionViewPolicy
     public static readonly SessionViewPolicy Default = new DefaultSession();
 
     /// <summary>
+    /// The plain policy itself, with no overrides.
+    /// </summary>
+    private sealed class DefaultSession : SessionViewPolicy
+    {
+        public DefaultSession()
+            : base(false)
+        {
+        }
+    }
+
+    /// <summary>
     /// Picks the view policy from the video layout: no layout falls back to the default (or a live
     /// manipulator override when live), depth layouts split by camera count and project sub-kind,
     /// and colour-only layouts follow the same split with their own policy types.

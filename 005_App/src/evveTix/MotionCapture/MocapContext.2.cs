@@ -30,14 +30,14 @@ namespace evveTix.MotionCapture
 
             // Defaults are assigned first so that each statistic has a value before it is replaced
             // by the one read from the project.
-            KinectBoardCalibrationStatistics = BoardCalibrationStats.Default;
+            KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
             KinectMarkerCalibrationStatistics = KinectMarkerStatistics.Default;
             KinectSkeletonCalibrationStatistics = KinectSkeletonStatistics.Default;
             RGBCameraCalibrationStatistics = CalibrationFactory.Get(this.Project);
 
             KinectMarkerCalibrationStatistics = KinectMarkerStatistics.FromProject(this.Project);
             KinectSkeletonCalibrationStatistics = KinectSkeletonStatistics.FromProject(this.Project);
-            KinectBoardCalibrationStatistics = BoardCalibrationStats.FromProject(this.Project);
+            KinectBoardCalibrationStatistics = CalibrationSummary.Compute(this.Project);
 
             ProcessingProgress.HasTimePerFrame = this.Project.Kind == ProjectSubKind.Action;
 

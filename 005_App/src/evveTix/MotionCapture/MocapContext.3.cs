@@ -60,7 +60,7 @@ namespace evveTix.MotionCapture
 
             // Old statistics are cleared before any pass starts, so a cancelled run does not show
             // stale results.
-            KinectBoardCalibrationStatistics = BoardCalibrationStats.Empty;
+            KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
             KinectMarkerCalibrationStatistics = KinectMarkerStatistics.Empty;
             KinectSkeletonCalibrationStatistics = KinectSkeletonStatistics.Empty;
 
@@ -359,7 +359,7 @@ namespace evveTix.MotionCapture
             if (ShouldAbortTracking(entry))
                 return true;
 
-            KinectBoardCalibrationStatistics = BoardCalibrationStats.Empty;
+            KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
             KinectMarkerCalibrationStatistics = KinectMarkerStatistics.Empty;
             KinectSkeletonCalibrationStatistics = KinectSkeletonStatistics.Empty;
 
@@ -438,7 +438,7 @@ namespace evveTix.MotionCapture
         /// <summary>
         /// Kinect specific
         /// </summary>
-        public BoardCalibrationStats KinectBoardCalibrationStatistics
+        public CalibrationSummary KinectBoardCalibrationStatistics
         {
             get { return boardStatistics; }
             set

@@ -104,7 +104,7 @@ namespace evveTix.MotionCapture
                 // Board statistics are left null when the task was cancelled, so a cancelled run
                 // reports no board result. Unlike the other raisers, the skeleton is not
                 // invalidated here.
-                e2.SetBoardStatistics(GetCalibrationTask().IsCancelled() ? null : BoardCalibrationStats.Create(Project));
+                e2.SetResult(GetCalibrationTask().IsCancelled() ? null : CalibrationSummary.Compute(Project));
                 handler(sender2, e2);
             }
         }

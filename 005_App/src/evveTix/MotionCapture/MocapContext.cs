@@ -39,7 +39,7 @@ namespace evveTix.MotionCapture
         private bool isSceneDirty;
         public EventHandler<CalibrationEventArgs> DeviceCalibratorStateChangedEvent;
         private CalibrationTask calibrationTask;
-        private BoardCalibrationStats boardStatistics = BoardCalibrationStats.Empty;
+        private CalibrationSummary boardStatistics = CalibrationSummary.Empty;
         private KinectMarkerStatistics markerStatistics = KinectMarkerStatistics.Empty;
         private KinectSkeletonStatistics kinectSkeletonStatistics = KinectSkeletonStatistics.Empty;
         private MultiCameraSystemCalibrationStatistics cameraStatistics = new MultiCameraSystemCalibrationStatistics();
@@ -285,7 +285,7 @@ namespace evveTix.MotionCapture
             this.scene.ViewportBackgroundColor = this.Project.GetActorProperties().ViewportBackgroundColor;
             // Board calibration statistics are reset on every apply, so figures from an earlier
             // project or option set are not shown against this one.
-            this.KinectBoardCalibrationStatistics = BoardCalibrationStats.Empty;
+            this.KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
             this.RefreshLicenseState();
         }
         public bool SupressAutoSave
