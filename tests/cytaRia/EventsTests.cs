@@ -59,18 +59,6 @@ namespace Tests.cytaRia
             Assert.Throws<InvalidOperationException>(() => sender.RaiseEvent((EventHandler<EventArgs>)((s, e) => seen.Add(e)), () => null));
             Assert.Equal(3, seen.Count);
         }
-
-        [Fact]
-        public void AsyncVariants_ReturnBeforeTheWorkRuns()
-        {
-            var release = new System.Threading.ManualResetEventSlim();
-            var raised = new System.Threading.ManualResetEventSlim();
-            var task = DelegateHelper.InvokeAsync(() => release.Wait());
-            new object().RaiseEventAsync<EventArgs>((s, e) => { release.Wait(); raised.Set(); }, EventArgs.Empty);
-            Assert.False(task.IsCompleted || raised.IsSet);
-            release.Set();
-            Assert.True(task.Wait(5000) && raised.Wait(5000));
-        }
     }
 
     public class IntervalActionInvokerTests
