@@ -21,7 +21,7 @@ sealed class FrameStreamReader : IFrameReader, IDisposable
         buffer = new byte[InitialBufferSize];
 
         CancellationTokenSource timeout = new CancellationTokenSource( TimeSpan.FromSeconds( timeoutSeconds ) );
-        ReadPayloadAsync<SessionInfo>( CalibrationSerialization.Deserialize, GetData(), timeout.Token ).Wait();
+        ReadPayloadAsync<SessionInfo>( CalibrationSerialization.Read, GetData(), timeout.Token ).Wait();
 
         currentFrame = new SkeletonFrameBuffer( GetData() );
     }
@@ -107,7 +107,7 @@ sealed class FrameStreamReader : IFrameReader, IDisposable
 
         try
         {
-            await ReadPayloadAsync<SkeletonFrameBuffer>( CalibrationSerialization.Deserialize, CurrentFrame, token ).ConfigureAwait( false );
+            await ReadPayloadAsync<SkeletonFrameBuffer>( CalibrationSerialization.Read, CurrentFrame, token ).ConfigureAwait( false );
 
             return CurrentFrame.IsValid;
         }

@@ -22,6 +22,17 @@ internal sealed class SkeletonFrameBuffer
         binaryFrames = new DataBlock<byte>(framesCount, statesCount);
     }
     
+    /// <summary>
+    /// One frame per recorded camera: room for a full depth image of joint quads and for the
+    /// largest skeleton record of the camera's model.
+    /// </summary>
+    public SkeletonFrameBuffer(SessionInfo info)
+        : this(info.GetFirstIndex(),
+               System.Linq.Enumerable.Sum(info.GetSegments(), s => s.GetWidth() * s.GetHeight()),
+               System.Linq.Enumerable.Sum(info.GetSegments(), s => s.GetSkeletonModel() == null ? 0 : SkeletonBinaryWriter.GetMaxDataSizeInBytes(s.GetSkeletonModel().Value)))
+    {
+    }
+    
     public bool IsValid {get {return _valid;} set{_valid=value;}}
     
     /// <summary>
@@ -34,8 +45,8 @@ internal sealed class SkeletonFrameBuffer
     {
         _valid = false;
         Array.Clear(timestamps, 0, timestamps.Length);
-        kinectFrames.ifh();
-        binaryFrames.ifh();
+        kinectFrames.Reset();
+        binaryFrames.Reset();
     }
     
     /// <summary>
@@ -46,14 +57,14 @@ internal sealed class SkeletonFrameBuffer
     {
         target.IsValid = this.IsValid;
         Array.Copy(this.timestamps, target.timestamps, this.GetCapacity());
-        this.kinectFrames.ifg(target.kinectFrames);
-        this.binaryFrames.ifg(target.binaryFrames);
+        this.kinectFrames.CopyTo(target.kinectFrames);
+        this.binaryFrames.CopyTo(target.binaryFrames);
     }
     
     public SkeletonFrameBuffer Clone()
     {
         // The clone reuses this buffer's capacity and block widths, so CopyTo always fits.
-        var result = new SkeletonFrameBuffer(GetCapacity(), this.kinectFrames.ifd.Length, this.binaryFrames.ifd.Length);
+        var result = new SkeletonFrameBuffer(GetCapacity(), this.kinectFrames.Items.Length, this.binaryFrames.Items.Length);
         CopyTo(result);
         
         return result;
@@ -76,9 +87,9 @@ internal sealed class SkeletonFrameBuffer
         
         DataBlock<byte>.Bucket states = this.binaryFrames[index];
         
-        if (states.ifm() == 0)
+        if (states.Length() == 0)
             return null;
 
-        return skeletonReader.ReadK2SkeletonFrame(states.ifj, states.ifk, states.ifm());
+        return skeletonReader.ReadK2SkeletonFrame(states.Data, states.Start, states.Length());
     }
 }

@@ -220,20 +220,20 @@ internal static class CalibrationSerialization
 
     private static void Write<T>(this BinaryWriter writer, DataBlock<T> block, Action<BinaryWriter, T[], int> writeItems) where T : struct
     {
-        writer.Write(block.GetCount());
-        Write(writer, block.Offsets);
+        writer.Write(block.SegmentCount());
+        Write(writer, block.SegmentEnds);
         // Only items up to the last offset are written. Items beyond it in the array are not
         // stored.
-        writeItems(writer, block.Items, block.Offsets.Last());
+        writeItems(writer, block.Items, block.SegmentEnds.Last());
     }
 
     private static void Read<T>(this BinaryReader reader, DataBlock<T> block, Action<BinaryReader, T[]> readItems) where T : struct
     {
-        if (reader.ReadInt32() != block.GetCount())
+        if (reader.ReadInt32() != block.SegmentCount())
         {
             throw new CalibrationFormatException();
         }
-        Read(reader, block.Offsets);
+        Read(reader, block.SegmentEnds);
         readItems(reader, block.Items);
     }
 
@@ -241,7 +241,7 @@ internal static class CalibrationSerialization
     {
         // Four ints of header plus one per counted entry, then the raw items. For example, count 5
         // with 100 items of 16 bytes gives (3+5)*4 + 1600 = 1632 bytes.
-        return (3 + block.GetCount()) * 4 + block.Items.Length * DataBlock<T>.ItemSize;
+        return (3 + block.SegmentCount()) * 4 + block.Items.Length * DataBlock<T>.ElementSize;
     }
 
     private static void Write(this BinaryWriter writer, DataBlock<byte> block)

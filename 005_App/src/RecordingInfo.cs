@@ -1,0 +1,42 @@
+using System;
+
+/// <summary>
+/// Result of a finished recording: the project it was saved to, the frames saved and the length.
+/// </summary>
+public sealed class RecordingInfo
+{
+    private string projectPath;
+    private int frameCount;
+
+    public TimeSpan Duration { get; set; }
+
+    public string GetProjectPath()
+    {
+        return projectPath;
+    }
+
+    public string GetProjectFilePath()
+    {
+        return projectPath;
+    }
+
+    public void abdu(string value)
+    {
+        projectPath = value;
+    }
+
+    public int GetFrameCount()
+    {
+        return frameCount;
+    }
+
+    public int GetFramesSaved()
+    {
+        return frameCount;
+    }
+
+    public void abdw(int value)
+    {
+        frameCount = value;
+    }
+}
