@@ -237,16 +237,6 @@ internal interface IIndexedSource : IVideoConfig
     int? GetIndex();
 }
 
-/// <summary>
-/// BinaryReader sees no field markers, so Read must consume exactly what Write emits, in the same
-/// types and order. One mismatch shifts every later field.
-/// </summary>
-internal interface ISerializable2
-{
-    void Read(BinaryReader reader);
-    void Write(BinaryWriter writer);
-}
-
 public interface IMetadataSource
 {
     string GetName();
@@ -264,11 +254,6 @@ internal interface ISlot
     bool IsEmpty();
     object PeekValue();
     void Clear();
-}
-
-public interface IPayloadSource
-{
-    byte[] GetPayload();
 }
 
 internal interface IResettable

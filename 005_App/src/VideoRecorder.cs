@@ -182,7 +182,7 @@ public sealed class VideoRecorder
 		RecordBlock index = new RecordBlock();
 		foreach (Stream2 videoStream in streams)
 		{
-			index.Entries.Add(videoStream.ToIndexEntry());
+			index.agiv.Add(videoStream.ToIndexEntry());
 		}
 		return index;
 	}
@@ -227,7 +227,7 @@ public sealed class VideoRecorder
 			IndexEntry entry = new IndexEntry();
 			foreach (Frame frame in Frames)
 			{
-				entry.Items.Add(frame.CreateIndexEntry());
+				entry.rws.Add(frame.CreateIndexEntry());
 			}
 			return entry;
 		}

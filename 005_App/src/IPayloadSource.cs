@@ -1,0 +1,4 @@
+public interface IPayloadSource
+{
+    byte[] GetPayload();
+}
