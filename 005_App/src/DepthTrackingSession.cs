@@ -263,10 +263,10 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             var chunk = frame.kinectFrames[i];
             var transform = cameras[i].Transform;
             // The result of this expression is discarded, so it has no effect on the data.
-            chunk.ifj.Skip(chunk.ifk).Take(chunk.ifm()).Select(sample => System.Math.Abs(sample.Z)).Min();
+            chunk.Data.Skip(chunk.Start).Take(chunk.Length()).Select(sample => System.Math.Abs(sample.Z)).Min();
             // Points are transformed in place over [ifk, ifl). Each index is independent, so
             // parallel execution is order-free.
-            System.Threading.Tasks.Parallel.For(chunk.ifk, chunk.ifl, index => TransformPoint(ref chunk.ifj[index], ref transform));
+            System.Threading.Tasks.Parallel.For(chunk.Start, chunk.End, index => TransformPoint(ref chunk.Data[index], ref transform));
         }
     }
     /// <summary>
@@ -660,9 +660,9 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             // more entry than there are cameras. indices[0] is never written and stays 0.
             for (var camera = 0; camera < this.GetIndices().Length - 1; camera++) {
                 var chunk = frame.kinectFrames[camera];
-                for (var i = chunk.ifk; i < chunk.ifl; i++) {
-                    if (filter(chunk.ifj[i])) {
-                        this.storage.Samples[count++] = chunk.ifj[i];
+                for (var i = chunk.Start; i < chunk.End; i++) {
+                    if (filter(chunk.Data[i])) {
+                        this.storage.Samples[count++] = chunk.Data[i];
                     }
                 }
                 this.GetIndices()[camera + 1] = (uint)count;

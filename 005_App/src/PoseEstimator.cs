@@ -183,10 +183,10 @@ internal sealed class PoseEstimator {
             ComputeSearchRange(cameras[camera], height, out minDistance, out maxDistance);
 
             DataBlock<FloatQuad>.Bucket bucket = frame.kinectFrames[camera];
-            for (int i = bucket.ifk; i < bucket.ifl; i++) {
+            for (int i = bucket.Start; i < bucket.End; i++) {
                 // Each point is copied first and kept only by advancing count, so rejected points
                 // get overwritten.
-                buffer.candidates[count] = bucket.ifj[i];
+                buffer.candidates[count] = bucket.Data[i];
 
                 if (IsWithinRange(ref buffer.candidates[count], cameras[camera].Position, minDistance, maxDistance))
                     count++;
