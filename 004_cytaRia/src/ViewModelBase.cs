@@ -11,7 +11,7 @@ namespace cytaRia
         /// Stores the value and raises PropertyChanged when it differs from the field; returns
         /// whether it changed.
         /// </summary>
-        protected bool SetPropertyValue<T>(T value, ref T field, string propertyName)
+        protected bool SetPropertyValue<T>(T value, ref T field, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return false;
