@@ -108,7 +108,7 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		SetParameters(new double[GetFeatureCount()]);
 		// Caches where the target rotation puts the joint point, so each cost evaluation only has
 		// to take a distance.
-		targetPosition = Vector3.Transform(joint.aicp(), targetRotation);
+		targetPosition = Vector3.Transform(joint.GetDir(), targetRotation);
 		this.limitsType = limitsType;
 	}
 
@@ -122,7 +122,7 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		}
 		iterations = context.uqf();
 		Quaternion quaternion = ToRotation(context.uqi());
-		solvedPosition = Vector3.Transform(joint.aicp(), quaternion);
+		solvedPosition = Vector3.Transform(joint.GetDir(), quaternion);
 		return array;
 	}
 
@@ -132,7 +132,7 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		Quaternion rotation = ToRotation(parameters);
 		double num2 = joint.ComputeAxisCost(rotation, limitsType);
 		double num3 = QuaternionMath.irz(rotation, targetRotation);
-		vector = Vector3.Transform(joint.aicp(), rotation) - targetPosition;
+		vector = Vector3.Transform(joint.GetDir(), rotation) - targetPosition;
 		double num4 = vector.Length();
 		// The limit cost is weighted ten times, so staying inside the joint limits outweighs
 		// matching the target rotation and position.

@@ -396,16 +396,3 @@ internal sealed class ResourceProxy3 : IDataProbe, ISource
         return (AssetCategory)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "`3ct^Yd(JU", new object[] { this });
     }
 }
-
-public sealed class ImportedMeshData
-{
-    public evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex[] Vertices;
-    public SharpDX.Toolkit.Graphics.Texture2D Texture;
-    public string Title;
-    public SharpDX.Direct3D11.CullMode Culling = SharpDX.Direct3D11.CullMode.None;
-
-    public override string ToString()
-    {
-        return base.ToString() + " Tag=" + Title + ResourceStrings4.GetString(-194571940);
-    }
-}

@@ -28,6 +28,14 @@ public sealed class BoneLimitSolver
     private float extLength;
     private float extLengthSquared;
 
+    /// <summary>
+    /// The limb of a root bone: its first child is the hinge and the hinge's first child the end.
+    /// </summary>
+    public BoneLimitSolver(Bone3D bone_upperArm)
+        : this(bone_upperArm, bone_upperArm.Children[0], bone_upperArm.Children[0].Children[0])
+    {
+    }
+
     public BoneLimitSolver(Bone3D bone_upperArm, Bone3D bone_foreArm, Bone3D bone_hand)
     {
         this.character = bone_upperArm.Character;
@@ -40,10 +48,10 @@ public sealed class BoneLimitSolver
 
         // Rest directions come from the T-pose, so the solved rotations are applied on top of
         // T-pose rotations.
-        axis = Vector3.Transform(GetRootBone().Joint.GetDirection(), character.TPose.Rotations[GetRootBone().GetDepth()]);
+        axis = Vector3.Transform(GetRootBone().Joint.GetDir(), character.TPose.Rotations[GetRootBone().GetDepth()]);
         axis.Normalize();
 
-        var biAxis = Vector3.Transform(GetHingeBone().Joint.GetDirection(), character.TPose.Rotations[GetHingeBone().GetDepth()]);
+        var biAxis = Vector3.Transform(GetHingeBone().Joint.GetDir(), character.TPose.Rotations[GetHingeBone().GetDepth()]);
         var cross = Vector3.Cross(biAxis, GetHingeBone().Joint.GetSideAxis());
         this.biAxis = cross;
         this.biAxis.Normalize();
@@ -167,7 +175,7 @@ public sealed class BoneLimitSolver
 
         var length = local.Length();
 
-        var transform = Vector3.Transform(GetRootBone().Joint.GetDirection(), pose.Rotations[GetRootBone().GetDepth()]);
+        var transform = Vector3.Transform(GetRootBone().Joint.GetDir(), pose.Rotations[GetRootBone().GetDepth()]);
         var cross = Vector3.Cross(vector3, transform);
 
         var num = 0.0f;

@@ -35,7 +35,7 @@ public sealed class BoneTransform : BoneAxisFrame
     public BoneTransform(evveTix.CharacterAnimation.Bone3D bone3d, float height)
         : base(bone3d, height)
     {
-        SetRestOffsetFromParent(bone3d.Joint.aicl());
+        SetRestOffsetFromParent(bone3d.Joint.GetAxis());
 
         _restOffsetFromParent.Normalize();
 

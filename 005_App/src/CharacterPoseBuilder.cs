@@ -396,15 +396,15 @@ public sealed class CharacterPoseBuilder
             this.bone = bone;
             // Only the 3×3 joint basis is copied. The Matrix4x4 translation and the fourth row
             // stay zero, so Transform applies only the rotation.
-            this.basis = this.ToMatrix(bone.Joint.aidn());
+            this.basis = this.ToMatrix(bone.Joint.GetCNCGG());
             // Because the basis is a rotation, its transpose is its inverse. The transpose maps
             // joint-limit space back to bone space.
             this.basisTranspose = System.Numerics.Matrix4x4.Transpose(this.basis);
 
-            this.limits = bone.Joint.aicw();
+            this.limits = bone.Joint.GetTwistLimits();
             // The starting twist is read from the character's CurrentPose at construction time.
             // Later calls to ApplyFilter replace it.
-            this.twist = bone.Joint.aids(
+            this.twist = bone.Joint.GetTwistAngle(
                 bone.Character.CurrentPose.Rotations[bone.GetDepth()],
                 App.Views.JointLimits.JointLimitsType.SWING_TWIST);
         }
@@ -437,7 +437,7 @@ public sealed class CharacterPoseBuilder
             float twistAngle;
             if (twist == null)
             {
-                twistAngle = this.bone.Joint.aids(
+                twistAngle = this.bone.Joint.GetTwistAngle(
                     pose.Rotations[this.bone.GetDepth()],
                     App.Views.JointLimits.JointLimitsType.SWING_TWIST);
             }

@@ -22,11 +22,11 @@ public sealed class ConeLimitGizmo : ShapePrimitive
         : base(ResourceUsage.Immutable)
     {
         this.color = color;
-        thetaH = bone.aidk();
-        thetaV = bone.aidd();
-        psiH = bone.aidl();
-        psiV = bone.aide();
-        matrix = bone.aidm();
+        thetaH = bone.GetLowerLimit1Rad();
+        thetaV = bone.GetUpperLimit1Rad();
+        psiH = bone.GetLowerLimit2Rad();
+        psiV = bone.GetUpperLimit2Rad();
+        matrix = bone.GetCNCG();
     }
 
     /// <summary>

@@ -8,13 +8,12 @@ public sealed class JointLimits : App.Views.JointLimits
 {
 	public JointLimits(App.Views.JointLimits source)
 	{
-		this.SetAxis(source.GetAxis());
-		this.SetOrigin(source.GetOrigin());
-		this.SetRestRotation(source.GetRestRotation());
+		this.SetAxisRotation(source.GetAxisRotation());
+		this.SetDir(source.GetDir());
+		this.SetOrientation(source.GetOrientation());
 		// Zero radius and a zero angle range match the fixed rest pose.
-		this.EllipseParameters.Radius = 0f;
-		this.LimitParameters.MinAngle = 0f;
-		this.LimitParameters.MaxAngle = 0f;
+		this.SetLimits(0f, 0f, 0f);
+		this.TwistLimits(0f, 0f, 0f, 0f, 0f, 0f, source.GetTwistLimits().Weight);
 	}
 	public override double ComputeAxisCost(Quaternion rotation, App.Views.JointLimits.JointLimitsType limitsType)
 	{
@@ -22,7 +21,7 @@ public sealed class JointLimits : App.Views.JointLimits
 	}
 	public override Quaternion ConstrainRotation(Quaternion rotation, App.Views.JointLimits.JointLimitsType limitsType)
 	{
-		return this.GetRestRotation();
+		return this.GetOrientation();
 	}
 	public override Vector3 GetEllipsePoint(float angle)
 	{

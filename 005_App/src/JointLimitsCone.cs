@@ -68,11 +68,11 @@ public sealed class JointLimitsCone : ShapePrimitive
         // Undoes the bone's local transform so the cone sits in the parent's space rather than the
         // bone's own.
         Matrix invParentTransform = Matrix.Invert(bone.GetLocalTransform()) * worldMatrix;
-        Vector3 limitAxis = Vector3.Transform(bone.Joint.aicp(), bone.PoseRotation);
+        Vector3 limitAxis = Vector3.Transform(bone.Joint.GetDir(), bone.PoseRotation);
 
-        Matrix rotation2 = VectorAngles.RotationMatrixBetween(bone.Joint.aicl(), limitAxis);
+        Matrix rotation2 = VectorAngles.RotationMatrixBetween(bone.Joint.GetAxis(), limitAxis);
 
-        SetWorldMatrix(Matrix.RotationQuaternion(bone.Joint.aicm()) * rotation2 * Matrix.Translation(bone.Offset) * invParentTransform);
+        SetWorldMatrix(Matrix.RotationQuaternion(bone.Joint.GetAxisRotation()) * rotation2 * Matrix.Translation(bone.Offset) * invParentTransform);
         Tint = Color.Turquoise;
         Visible = false;
         base.Prepare(scene);
@@ -89,7 +89,7 @@ public sealed class JointLimitsCone : ShapePrimitive
         Quaternion rq = Quaternion.RotationAxis(axis, twist);
         rq.Normalize();
 
-        diamond.SetWorldMatrix(Matrix.RotationQuaternion(bone.Joint.aicm()) * rotation2 * Matrix.RotationQuaternion(rq) * Matrix.Translation(bone.Offset) * invParentTransform);
+        diamond.SetWorldMatrix(Matrix.RotationQuaternion(bone.Joint.GetAxisRotation()) * rotation2 * Matrix.RotationQuaternion(rq) * Matrix.Translation(bone.Offset) * invParentTransform);
         diamond.Prepare(scene);
         // Restores the world matrix taken at entry, so the temporary cone transform does not
         // persist past this call.
@@ -108,7 +108,7 @@ public sealed class JointLimitsCone : ShapePrimitive
         array5 = new VertexPositionNormalColorTexture[3 * m * 2];
         // Step size in degrees; with a limit of 45 each step is 0.45, so the fan spans -45 to +45
         // degrees.
-        float num2_ = bone.Joint.aicx(limitsType) / m;
+        float num2_ = bone.Joint.GetUpperLimit3(limitsType) / m;
         for (int n = 0; n < 2 * m; n++)
         {
             int num3 = n - m;

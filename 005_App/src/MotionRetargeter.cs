@@ -291,16 +291,16 @@ public class MotionRetargeter : IBoneProcessor
                     SkeletonJoint child = target.Children.Count > 0 ? ChooseChainBone(target, bone) : bone.Children[0];
                     if (child != null && child.LocalTranslation.Length() > 0f)
                     {
-                        bone.Joint.aicq(child.LocalTranslation);
+                        bone.Joint.SetDir(child.LocalTranslation);
                     }
                     else
                     {
                         // Falls back to the X axis when no child, or only a zero-length child
                         // offset, gives a direction.
-                        bone.Joint.aicq(Vector3.UnitX);
+                        bone.Joint.SetDir(Vector3.UnitX);
                     }
-                    bone.Joint.aicp().Normalize();
-                    bone.Joint.aicv(WorkingPose.Rotations[bone.GetDepth()]);
+                    bone.Joint.GetDir().Normalize();
+                    bone.Joint.SetOrientation(WorkingPose.Rotations[bone.GetDepth()]);
                 }
             }
         }
@@ -390,9 +390,9 @@ public class MotionRetargeter : IBoneProcessor
                     // Stores each joint's calibration rotation from its parent's working rotation
                     // to the source parent's bind absolute rotation, combined with the source
                     // joint's rotation.
-                    var parentAbsRot = AbsoluteRotations[target.Parent.GetDepth()] * target.Joint.aicm();
+                    var parentAbsRot = AbsoluteRotations[target.Parent.GetDepth()] * target.Joint.GetAxisRotation();
                     var currentRot = Quaternion.Invert(WorkingRotations[bone.Parent.GetDepth()]) * parentAbsRot;
-                    bone.Joint.aicn(currentRot);
+                    bone.Joint.SetAxisRotation(currentRot);
                 }
             }
         }
@@ -702,9 +702,9 @@ public class MotionRetargeter : IBoneProcessor
             twistWeight = 1f;
         }
 
-        SwingTwist swingTwist = bone.Joint.aidp(localRotation, App.Views.Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist swingTwist = bone.Joint.GetSwingAndTwist(localRotation, App.Views.Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         var weighted = new SwingTwist(swingTwist.Swing1 * swingWeight, swingTwist.Swing2 * swingWeight, swingTwist.Twist * twistWeight);
-        Quaternion rotation = bone.Joint.aidq(weighted);
+        Quaternion rotation = bone.Joint.GetExportedLimitedSwingTwistOrientation(weighted);
         // Moves the weighted local rotation back into a world-space change relative to the bind
         // pose. It uses the parent's current absolute rotation and the inverse of this bone's bind
         // absolute rotation.
@@ -734,7 +734,7 @@ public class MotionRetargeter : IBoneProcessor
 
             var refDirection = Vector3.Down;
             Quaternion targetArmToWorld = targetArm.GetWorldRotation(ReferencePose);
-            Vector3 refArmDirection = Vector3.Transform(targetArm.Joint.aicp(), targetArmToWorld);
+            Vector3 refArmDirection = Vector3.Transform(targetArm.Joint.GetDir(), targetArmToWorld);
             float angleSpine = VectorAngles.AngleBetween(refDirection, refArmDirection);
 
             // Only arms hanging less than 90 degrees from straight down get a clavicle correction.

@@ -72,7 +72,7 @@ public sealed class PoseCostTerm : DeformerBase
 				{
 					var bone = character.Bones[i];
 					var rotation = pose.Rotations[bone.GetDepth()];
-					var difference = Math.Abs(bone.Joint.aids(rotation, limitsType) - targetAngles[i].Value);
+					var difference = Math.Abs(bone.Joint.GetTwistAngle(rotation, limitsType) - targetAngles[i].Value);
 					// Limit deviations are weighted at one tenth of the root weight below.
 					error += 0.0028799998712539686 * difference;
 				}

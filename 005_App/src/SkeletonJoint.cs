@@ -73,11 +73,11 @@ public sealed class SkeletonJoint : JointNode
     /// </summary>
     public IReadOnlyList<SkeletonJoint> Children => children;
 
-    public override Quaternion ReferenceRotation => this.Joint.aicm();
+    public override Quaternion ReferenceRotation => this.Joint.GetAxisRotation();
 
     public override SwingTwist GetSwingTwist(JointLimits.JointLimitsType limitsType)
     {
-        return this.Joint.aidp(this.PoseRotation, limitsType);
+        return this.Joint.GetSwingAndTwist(this.PoseRotation, limitsType);
     }
 
     public override double GetJointLimitsCost(JointLimits.JointLimitsType limitsType)
@@ -285,9 +285,9 @@ public sealed class SkeletonJoint : JointNode
         b.SetDepth(this.GetDepth());
         b.IsVisible = this.IsVisible;
         b.LocalTranslation = this.LocalTranslation;
-        b.Joint.aicn(this.Joint.aicm());
-        b.Joint.aicq(this.Joint.aicp());
-        b.Joint.aicv(this.Joint.aicu());
+        b.Joint.SetAxisRotation(this.Joint.GetAxisRotation());
+        b.Joint.SetDir(this.Joint.GetDir());
+        b.Joint.SetOrientation(this.Joint.GetOrientation());
         return b;
     }
 

@@ -27,12 +27,12 @@ public sealed class SkeletonJointLimit
         // Each axis keeps the smallest of its two joint limits (taken as magnitudes) and the
         // caller's range, so the same angle fits both directions; for example, limits of -30 and
         // 45 with a range of 40 give 30 degrees.
-        this.rangeX = Math.Min(Math.Min(Math.Abs(bone.Joint.aicx(jointLimits)),
-            Math.Abs(bone.Joint.aida(jointLimits))), rangeX);
-        this.rangeY = Math.Min(Math.Min(Math.Abs(bone.Joint.aicy(jointLimits)),
-            Math.Abs(bone.Joint.aidb(jointLimits))), rangeY);
-        this.rangeZ = Math.Min(Math.Min(Math.Abs(bone.Joint.aicz(jointLimits)),
-            Math.Abs(bone.Joint.aidc(jointLimits))), rangeZ);
+        this.rangeX = Math.Min(Math.Min(Math.Abs(bone.Joint.GetUpperLimit3(jointLimits)),
+            Math.Abs(bone.Joint.GetLowerLimit3(jointLimits))), rangeX);
+        this.rangeY = Math.Min(Math.Min(Math.Abs(bone.Joint.GetUpperLimit1(jointLimits)),
+            Math.Abs(bone.Joint.GetLowerLimit1(jointLimits))), rangeY);
+        this.rangeZ = Math.Min(Math.Min(Math.Abs(bone.Joint.GetUpperLimit2(jointLimits)),
+            Math.Abs(bone.Joint.GetLowerLimit2(jointLimits))), rangeZ);
         this.rangeX = MathUtil.DegreesToRadians(this.rangeX);
         this.rangeY = MathUtil.DegreesToRadians(this.rangeY);
         this.rangeZ = MathUtil.DegreesToRadians(this.rangeZ);
@@ -43,7 +43,7 @@ public sealed class SkeletonJointLimit
         hasRangeZ = this.rangeZ > 0.0f;
         // The axes are the unit axes turned by the bone's initial orientation, so limits apply in
         // the bone's own frame.
-        ComputeAxes(bone.Joint.aicm(), ref vectorX, ref vectorY, ref vectorZ);
+        ComputeAxes(bone.Joint.GetAxisRotation(), ref vectorX, ref vectorY, ref vectorZ);
     }
 
     public static void ComputeAxes(Quaternion boneInitialOrientation, ref Vector3 vectorX,

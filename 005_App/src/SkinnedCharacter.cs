@@ -406,7 +406,7 @@ public sealed class SkinnedCharacter : IDisposable
         string name = actorJointData.Name;
         // When the root joint is the first bone added, it is given a different name.
         if (this.baker.Bones.Count == 0 && name == ResourceStrings4.GetString(-194603932))
-          name = BoneNames.whx;
+          name = BoneNames.LookupKey01;
         Bone3D bone3D = new Bone3D(this.baker, name);
         this.baker.AddBone(bone3D);
         if (index > this.modelRootId)
@@ -422,7 +422,7 @@ public sealed class SkinnedCharacter : IDisposable
       Bone3D bone = this.baker.Bones[index1];
       this.baker.TPose.Rotations[index1] = SharpDX.Quaternion.Identity;
       bone.RotationInBindPose = this.baker.TPose.Rotations[index1];
-      bone.Joint.aicn(this.baker.TPose.Rotations[index1]);
+      bone.Joint.SetAxisRotation(this.baker.TPose.Rotations[index1]);
       if (index1 > 0)
       {
         ActorJointData jointData = tupleList[index1].Item1;

@@ -17,6 +17,11 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     /// <summary>
     /// this is in radians
     /// </summary>
+    /// <summary>
+    /// Shift of the scaled ellipse radius before Asin in ConstrainDirection; none is applied.
+    /// </summary>
+    private const float SwingOffset = 0f;
+
     private static readonly float numericalLimitEpsilon = MathUtil.DegreesToRadians(1f);
     
     /// <summary>
@@ -26,19 +31,19 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     public void FillConstantLimits(ref LimitConstants constants)
     {
         constants.LimitA1 = LimitParameters.Weight;
-        constants.LimitA2 = LimitParameters.YawLeftSoftStartDelta;
-        constants.LimitA3 = LimitParameters.YawRightSoftStartDelta;
-        constants.LimitA4 = LimitParameters.YawLeftLimit;
-        constants.LimitA5 = LimitParameters.YawRightLimit;
-        constants.LimitA6 = LimitParameters.PitchUpperSoftStartDelta;
-        constants.LimitA7 = LimitParameters.PitchLowerSoftStartDelta;
-        constants.LimitA8 = LimitParameters.PitchUpperLimit;
-        constants.LimitA9 = LimitParameters.PitchLowerLimit;
-        constants.LimitA10 = LimitParameters.TwistUpperSoftStartDelta;
-        constants.LimitA11 = LimitParameters.TwistLowerSoftStartDelta;
-        constants.LimitA12 = LimitParameters.TwistUpperLimit;
-        constants.LimitA13 = LimitParameters.TwistLowerLimit;
-        constants.frame = Frame;
+        constants.LimitA2 = (LimitParameters.Max1Rad - LimitParameters.Min1Rad) / 20;
+        constants.LimitA3 = (LimitParameters.Max1Rad - LimitParameters.Min1Rad) / 20;
+        constants.LimitA4 = LimitParameters.Max1Rad;
+        constants.LimitA5 = LimitParameters.Min1Rad;
+        constants.LimitA6 = (LimitParameters.Max2Rad - LimitParameters.Min2Rad) / 20;
+        constants.LimitA7 = (LimitParameters.Max2Rad - LimitParameters.Min2Rad) / 20;
+        constants.LimitA8 = LimitParameters.Max2Rad;
+        constants.LimitA9 = LimitParameters.Min2Rad;
+        constants.LimitA10 = (LimitParameters.Max3Rad - LimitParameters.Min3Rad) / 20;
+        constants.LimitA11 = (LimitParameters.Max3Rad - LimitParameters.Min3Rad) / 20;
+        constants.LimitA12 = LimitParameters.Max3Rad;
+        constants.LimitA13 = LimitParameters.Min3Rad;
+        constants.frame = mapping;
     }
 
     public void FillEllipseState(ref EllipseState state)
@@ -48,11 +53,11 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
         // majorRadius here receives the full major axis, 2 * majorRadius, not the semi-axis.
         state.majorRadius = majorAxis;
         state.oneDegreeInRadians = numericalLimitEpsilon;
-        state.limitZ = EllipseParameters.LimitZ;
-        state.limitA = EllipseParameters.LimitA;
-        state.limitB = EllipseParameters.LimitB;
-        state.limitC = EllipseParameters.TwistLimit;
-        state.rotation = InputToPlatonic;
+        state.limitZ = EllipseParameters.Angle3;
+        state.limitA = EllipseParameters.Angle1Rad;
+        state.limitB = EllipseParameters.Angle2Rad;
+        state.limitC = EllipseParameters.Angle3Rad;
+        state.rotation = inverseAxisRotation;
     }
 
     public override void SetLimits(float maxTwistLimit = 180f, float maxTwistDelta = 180f, float maxYawDelta = 180f)
@@ -65,10 +70,10 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
         // The foci lie on the longer radius axis. For example, RadiusY 0.5 and RadiusZ 0.3 give
         // focalDistance 0.4, foci (±0.4, 0) and majorAxis 1.0. The square root is never negative
         // because the larger radius is chosen as major.
-        if (EllipseParameters.RadiusY >= EllipseParameters.RadiusZ)
+        if (EllipseParameters.Angle1Sin >= EllipseParameters.Angle2Sin)
         {
-            majorRadius = EllipseParameters.RadiusY;
-            minorRadius = EllipseParameters.RadiusZ;
+            majorRadius = EllipseParameters.Angle1Sin;
+            minorRadius = EllipseParameters.Angle2Sin;
             focalDistance = (float)Math.Sqrt(majorRadius * majorRadius - minorRadius * minorRadius);
 
             V1.X = focalDistance;
@@ -77,8 +82,8 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
         }
         else
         {
-            majorRadius = EllipseParameters.RadiusZ;
-            minorRadius = EllipseParameters.RadiusY;
+            majorRadius = EllipseParameters.Angle2Sin;
+            minorRadius = EllipseParameters.Angle1Sin;
             focalDistance = (float)Math.Sqrt(majorRadius * majorRadius - minorRadius * minorRadius);
 
             V1.Y = focalDistance;
@@ -95,8 +100,8 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         Vector3 F = new Vector3();
         F.X = 0f;
-        F.Y = EllipseParameters.RadiusY * (float)Math.Cos(theta);
-        F.Z = EllipseParameters.RadiusZ * (float)Math.Sin(theta);
+        F.Y = EllipseParameters.Angle1Sin * (float)Math.Cos(theta);
+        F.Z = EllipseParameters.Angle2Sin * (float)Math.Sin(theta);
         var phi = (float)Math.Asin(F.Length());
         F.X = (float)Math.Cos(phi);
         F.Normalize();
@@ -107,10 +112,10 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         // Each angle is clamped independently, so the swing is bounded by a box, not by an
         // ellipse.
-        var twist = GetValueInBounds(input.Twist, LimitParameters.TwistLowerLimit, LimitParameters.TwistUpperLimit);
+        var twist = ClampAngle(input.Twist, LimitParameters.Min3Rad, LimitParameters.Max3Rad);
         
-        var yawOutLimit = GetValueInBounds(input.Swing1, LimitParameters.YawRightLimit, LimitParameters.YawLeftLimit);
-        var pitchOutLimit = GetValueInBounds(input.Swing2, LimitParameters.PitchLowerLimit, LimitParameters.PitchUpperLimit);
+        var yawOutLimit = ClampAngle(input.Swing1, LimitParameters.Min1Rad, LimitParameters.Max1Rad);
+        var pitchOutLimit = ClampAngle(input.Swing2, LimitParameters.Min2Rad, LimitParameters.Max2Rad);
 
         return new SwingTwist(yawOutLimit, pitchOutLimit, twist);
     }
@@ -119,7 +124,7 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         if (constraintsType == JointLimitsType.SWING_TWIST)
         {
-            var swingTwistDouble = GetSwingTwist(input, constraintsType);
+            var swingTwistDouble = GetSwingAndTwist(input, constraintsType);
             swingTwistDouble.NormalizeTwist();
         
             var swingTwistConstrained = Platonic2Platonic(swingTwistDouble);
@@ -150,7 +155,7 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
 
             var quaternionConstrained = result;
             // Only the vector part is rotated into SwingTwistFrame; W is kept.
-            var resultAxes = Vector3.Transform(new Vector3(result.X, result.Y, result.Z), SwingTwistFrame);
+            var resultAxes = Vector3.Transform(new Vector3(result.X, result.Y, result.Z), inverseMapping);
             quaternionConstrained.X = resultAxes.X;
             quaternionConstrained.Y = resultAxes.Y;
             quaternionConstrained.Z = resultAxes.Z;
@@ -162,15 +167,15 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
         // unchanged.
         if (ComputeAxisCost(input, constraintsType) > 0)
         {
-            var swingTwist = GetSwingTwist(input, constraintsType);
+            var swingTwist = GetSwingAndTwist(input, constraintsType);
             var swingConstrained = CalculateSwingConstrained(input);
-            var twistTo = GetValueInBounds(swingTwist.Twist, EllipseParameters.TwistLimit);
-            var axisTo = Vector3.Transform(TwistAxis, swingConstrained);
+            var twistTo = ClampAngle(swingTwist.Twist, EllipseParameters.Angle3Rad);
+            var axisTo = Vector3.Transform(direction, swingConstrained);
             axisTo.Normalize();
-            var rotationtwistTo = Quaternion.RotationAxis(axisTo, twistTo + GetTwistOffset(constraintsType));
+            var rotationtwistTo = Quaternion.RotationAxis(axisTo, twistTo + GetDefaultLimitAngle(constraintsType));
             rotationtwistTo.Normalize();
-            var swingTo = VectorAngles.RotationBetweenVectors(BaseAxis, axisTo);
-            input = rotationtwistTo * (swingTo * PlatonicToInput * Quaternion.Invert(CenterToPlatonic));
+            var swingTo = VectorAngles.RotationBetweenVectors(axis, axisTo);
+            input = rotationtwistTo * (swingTo * axisRotation * Quaternion.Invert(directionRotation));
         }
 
         return input;
@@ -178,17 +183,17 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
 
     private Quaternion CalculateSwingConstrained(Quaternion quaternion)
     {
-        Quaternion rotation2Platonic = quaternion * InputToPlatonic;
-        Vector3 rotatedAxis = Vector3.Transform(TwistAxis, rotation2Platonic);
+        Quaternion rotation2Platonic = quaternion * inverseAxisRotation;
+        Vector3 rotatedAxis = Vector3.Transform(direction, rotation2Platonic);
         rotatedAxis.Normalize();
 
-        Vector3 limitVector = Vector3.Transform(ConstrainDirection(rotatedAxis), PlatonicToInput);
-        return VectorAngles.RotationBetweenVectors(TwistAxis, limitVector);
+        Vector3 limitVector = Vector3.Transform(ConstrainDirection(rotatedAxis), axisRotation);
+        return VectorAngles.RotationBetweenVectors(direction, limitVector);
     }
 
     private Vector3 ConstrainDirection(Vector3 direction)
     {
-        if (!IsSwingEnabled(JointLimitsType.OLD_IMPLEMENTATION))
+        if (!IsSwingLimited(JointLimitsType.OLD_IMPLEMENTATION))
             return direction;
 
         Vector2 position = new Vector2(direction.Y, direction.Z);
@@ -206,7 +211,7 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
         Vector2 scaled = Vector2.Zero;
         // A strict comparison here, while SetLimits uses >=; for equal radii the two choices
         // differ.
-        if (EllipseParameters.RadiusY > EllipseParameters.RadiusZ)
+        if (EllipseParameters.Angle1Sin > EllipseParameters.Angle2Sin)
         {
             scaled.X = position.X / majorScale;
             scaled.Y = position.Y / minorScale;
@@ -232,17 +237,17 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         int yCoordSign = Math.Sign(yCoordinate);
         int zCoordSign = Math.Sign(zCoordinate);
-        float amin = yCoordSign < 0 ? LimitParameters.YawRightLimit : LimitParameters.YawLeftLimit;
+        float amin = yCoordSign < 0 ? LimitParameters.Min1Rad : LimitParameters.Max1Rad;
         float yRadius = Math.Abs(amin);
-        float zRadius = Math.Abs(zCoordSign >= 0 ? LimitParameters.PitchUpperLimit : LimitParameters.PitchLowerLimit);
+        float zRadius = Math.Abs(zCoordSign >= 0 ? LimitParameters.Max2Rad : LimitParameters.Min2Rad);
         float distancefromOrigin = 0.0F;
         // The near-zero test uses the same 8e-05 threshold as the series switch in
         // ConstrainRotation.
         if (yRadius == 0f || zRadius == 0f || Math.Abs(yCoordinate) < 0.00008F || Math.Abs(zCoordinate) < 0.00008F)
         {
             // degenerate ellipses or on an axis
-            float yLimit = GetValueInBounds(yCoordinate, LimitParameters.YawRightLimit, LimitParameters.YawLeftLimit);
-            float zLimit = GetValueInBounds(zCoordinate, LimitParameters.PitchLowerLimit, LimitParameters.PitchUpperLimit);
+            float yLimit = ClampAngle(yCoordinate, LimitParameters.Min1Rad, LimitParameters.Max1Rad);
+            float zLimit = ClampAngle(zCoordinate, LimitParameters.Min2Rad, LimitParameters.Max2Rad);
             // Squared distance to the clamped box point, which is 0 inside the limits.
             distancefromOrigin = (float)(Math.Pow(yCoordinate - yLimit, 2) + Math.Pow(zCoordinate - zLimit, 2));
         }
@@ -264,27 +269,27 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         if (constraintsType == JointLimitsType.SWING_TWIST)
         {
-            if (IsEnabled(constraintsType))
+            if (IsLimited(constraintsType))
             {
-                var swingTwistPolarCalculated = GetSwingTwist(input, constraintsType);
+                var swingTwistPolarCalculated = GetSwingAndTwist(input, constraintsType);
 
-                double twistSecondaryInternal = IsTwistEnabled(constraintsType) ? 
+                double twistSecondaryInternal = IsLimited3(constraintsType) ? 
                     ComputeAxisCost(
                         swingTwistPolarCalculated.Twist,
-                        LimitParameters.TwistLowerLimit,
-                        LimitParameters.TwistUpperLimit) : 0.0;
+                        LimitParameters.Min3Rad,
+                        LimitParameters.Max3Rad) : 0.0;
 
-                double yawSecondaryInternal = IsYawEnabled(constraintsType) ? 
+                double yawSecondaryInternal = IsLimited1(constraintsType) ? 
                     ComputeAxisCost(
                         swingTwistPolarCalculated.Swing1,
-                        LimitParameters.YawRightLimit,
-                        LimitParameters.YawLeftLimit) : 0.0;
+                        LimitParameters.Min1Rad,
+                        LimitParameters.Max1Rad) : 0.0;
                 
-                double pitchSecondaryInternal = IsPitchEnabled(constraintsType) ? 
+                double pitchSecondaryInternal = IsLimited2(constraintsType) ? 
                     ComputeAxisCost(
                         swingTwistPolarCalculated.Swing2,
-                        LimitParameters.PitchLowerLimit,
-                        LimitParameters.PitchUpperLimit) : 0.0;
+                        LimitParameters.Min2Rad,
+                        LimitParameters.Max2Rad) : 0.0;
 
                 // Weight scales the sum of all three axis costs; disabled axes add 0.
                 return LimitParameters.Weight * (yawSecondaryInternal + pitchSecondaryInternal + twistSecondaryInternal);
@@ -293,22 +298,22 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
             return 0;
         }
 
-        if (IsEnabled(constraintsType))
+        if (IsLimited(constraintsType))
         {
-            Quaternion quaternion = input * InputToPlatonic;
-            Vector3 vector3 = Vector3.Transform(TwistAxis, quaternion);
+            Quaternion quaternion = input * inverseAxisRotation;
+            Vector3 vector3 = Vector3.Transform(direction, quaternion);
             double ellipticalCondition = 0.0;
 
-            if (IsSwingEnabled(constraintsType))
+            if (IsSwingLimited(constraintsType))
             {
                 ellipticalCondition = CalculateEllipticalDecisionBounds(vector3);
             }
 
             var swingTwistPrimaryInternal = 0.0;
-            if (IsTwistEnabled(constraintsType))
+            if (IsLimited3(constraintsType))
             {
-                var twist = GetTwist(input, constraintsType);
-                swingTwistPrimaryInternal += ComputeAxisCost(twist, EllipseParameters.TwistLimit);
+                var twist = GetTwistAngle(input, constraintsType);
+                swingTwistPrimaryInternal += ComputeAxisCost(twist, EllipseParameters.Angle3Rad);
             }
 
             return ellipticalCondition + swingTwistPrimaryInternal;
@@ -336,11 +341,11 @@ public sealed class SwingTwistJointLimits : App.Views.JointLimits
     {
         Quaternion twistAxisRotation = Quaternion.Invert(twistAxisAtTpose) * quaternion;
         Vector3 back2PlatonicTwist =
-            Vector3.Transform(UpAxis, twistAxisRotation);
+            Vector3.Transform(secondaryAxis, twistAxisRotation);
         float twistRollAngle = VectorAngles.SignedAngleAroundAxis(
             Vector3.UnitY,
             back2PlatonicTwist,
-            TwistAxis) - GetTwistOffset(JointLimitsType.OLD_IMPLEMENTATION);
+            direction) - GetDefaultLimitAngle(JointLimitsType.OLD_IMPLEMENTATION);
         return twistRollAngle;
     }
 

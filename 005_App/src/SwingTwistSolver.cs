@@ -77,7 +77,7 @@ public sealed class SwingTwistSolver
 
         var swingX = 0.0f;
         var swingZ = 0.0f;
-        var shldrTwist = shoulder.rxv.aids(currentPose.Rotations[shoulder.rxw()], Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+        var shldrTwist = shoulder.rxv.GetTwistAngle(currentPose.Rotations[shoulder.rxw()], Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         // Below the threshold no swing is added, but the existing twist is still removed. With 20
         // degrees, a 15-degree bend gives swingX = swingZ = 0.
         if (armBendAngle >= stiffThresholdAngle)
@@ -86,7 +86,7 @@ public sealed class SwingTwistSolver
             swingAxis.Normalize();
 
             var armStretchDirL = Vector3.Transform(upperArmAxis, chest2Shldr);
-            var shldr2Bind = VectorAngles.RotationFromVectors(shoulder.rxv.aicl(), armStretchDirL);
+            var shldr2Bind = VectorAngles.RotationFromVectors(shoulder.rxv.GetAxis(), armStretchDirL);
 
             var armUpDirL = Vector3.Transform(upAxis, shldr2Bind);
             var swingAxisL = Vector3.Transform(swingAxis, chest2Shldr);
@@ -100,15 +100,15 @@ public sealed class SwingTwistSolver
         }
 
         var shldrTwistSw = new SwingTwist(0f, 0f, swingX - shldrTwist);
-        var shldr2 = shoulder.rxv.aidq(shldrTwistSw);
+        var shldr2 = shoulder.rxv.GetExportedLimitedSwingTwistOrientation(shldrTwistSw);
         currentPose.Rotations[shoulder.rxw()] *= shldr2;
 
         // The shoulder correction is taken out of the upper-arm rotation before that rotation's
         // twist is measured.
         var elbowTwist = Quaternion.Invert(shldr2) * currentPose.Rotations[upperArm.rxw()];
-        var elbowTwistSw = upperArm.rxv.aids(elbowTwist, Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+        var elbowTwistSw = upperArm.rxv.GetTwistAngle(elbowTwist, Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         var elbowSw = new SwingTwist(0f, 0f, swingZ - elbowTwistSw);
-        var chest3 = shoulder.rxv.aidq(elbowSw);
+        var chest3 = shoulder.rxv.GetExportedLimitedSwingTwistOrientation(elbowSw);
         currentPose.Rotations[upperArm.rxw()] = elbowTwist * chest3;
 
         if (ui)

@@ -20,14 +20,6 @@ internal class RagdollConfigurator : SkeletonSolverBase
 		ComputeBoneTargets(viewport.JointLimitsType);
 	}
 }
-public static class ModelFileTypes
-{
-	public static readonly cytaRia.FileType MeshFileType = new cytaRia.FileType(ResourceStrings4.GetString(-194529648), ResourceStrings4.GetString(-194529625));
-
-	public static readonly cytaRia.FileType AnimationFileType = new cytaRia.FileType(ResourceStrings4.GetString(-194529609), ResourceStrings4.GetString(-194529583));
-
-	public static readonly cytaRia.FileTypesGroup SupportedFileTypes = new cytaRia.FileTypesGroup(ResourceStrings4.GetString(-194529554), new cytaRia.FileType[2] { MeshFileType, AnimationFileType });
-}
 public abstract class CharacterModel : MotionRetargeter
 {
 	public CharacterModel(evveTix.CharacterAnimation.Character3D general, bool fast)

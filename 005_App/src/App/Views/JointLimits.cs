@@ -135,6 +135,11 @@ namespace App.Views
 		}
 
 		public SharpDX.Quaternion GetDirRot() => directionRotation;
+
+		/// <summary>
+		/// The joint frame's Y axis carried onto the direction; the side axis of a hinge.
+		/// </summary>
+		public SharpDX.Vector3 GetSideAxis() => directionSecondary;
 		public SharpDX.Vector3 GetDir() => direction;
 
 		/// <summary>

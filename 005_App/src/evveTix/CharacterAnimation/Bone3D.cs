@@ -353,11 +353,11 @@ namespace evveTix.CharacterAnimation
 			}
 		}
 
-		public override Quaternion ReferenceRotation => Joint.aicm();
+		public override Quaternion ReferenceRotation => Joint.GetAxisRotation();
 
 		public override SwingTwist GetSwingTwist(JointLimits.JointLimitsType limitsType)
 		{
-			return Joint.aidp(PoseRotation, limitsType);
+			return Joint.GetSwingAndTwist(PoseRotation, limitsType);
 		}
 
 		public override double GetJointLimitsCost(JointLimits.JointLimitsType limitsType)
@@ -414,7 +414,7 @@ namespace evveTix.CharacterAnimation
 			bone3D.SetDepth(GetDepth());
 			bone3D.IsVisible = IsVisible;
 			bone3D.DefaultOffset = DefaultOffset;
-			bone3D.Joint.aicn(Joint.aicm());
+			bone3D.Joint.SetAxisRotation(Joint.GetAxisRotation());
 			bone3D.LocalScale = LocalScale;
 			bone3D.ExtraOffset = ExtraOffset;
 			for (int i = 0; i < DefaultCollisionObjects.Count; i++)

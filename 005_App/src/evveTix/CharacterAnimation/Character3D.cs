@@ -1172,16 +1172,16 @@ namespace evveTix.CharacterAnimation
 
             foreach (var b in this.Bones)
             {
-                b.Joint.SetBindRotation(this.TPose.Rotations[b.GetDepth()]);
-                b.Joint.SetDefaultBindRotation(this.TPose.Rotations[b.GetDepth()]);
+                b.Joint.SetAxisRotation(this.TPose.Rotations[b.GetDepth()]);
+                b.Joint.SetOrientation(this.TPose.Rotations[b.GetDepth()]);
                 if (b.Children.Count > 0)
                 {
-                    b.Joint.SetDefaultOffset(b.Children[0].Offset);
+                    b.Joint.SetDir(b.Children[0].Offset);
 
                     // The bind rotation also turns the +X axis onto the bone's default offset, so
                     // the joint's frame has X along the bone.
-                    var bindQ = b.Joint.GetDefaultBindRotation() * VectorAngles.RotationBetweenVectors(Vector3.UnitX, b.Joint.GetDefaultOffset());
-                    b.Joint.SetBindRotation(bindQ);
+                    var bindQ = b.Joint.GetOrientation() * VectorAngles.RotationBetweenVectors(Vector3.UnitX, b.Joint.GetDir());
+                    b.Joint.SetAxisRotation(bindQ);
                 }
                 else
                 {
@@ -1193,7 +1193,7 @@ namespace evveTix.CharacterAnimation
                     b.IsVisible = true;
             }
 
-            this.Root.Joint.SetBindRotation(Quaternion.Identity);
+            this.Root.Joint.SetAxisRotation(Quaternion.Identity);
             var rootcap = this.Root.CollisionObjects[0];
             // The root capsule is rebuilt from half its height: the radius becomes 1.5 times that,
             // and it is moved up and back. Two more copies follow, shifted by +1.1·rad and then by
@@ -1212,9 +1212,9 @@ namespace evveTix.CharacterAnimation
             rootcap.Origin += new Vector3(-2 * (rad * 1.1f), 0, 0);
             this.Root.CollisionObjects.Add(rootcap);
 
-            this.Chest = this.Bones[this.BoneIndex(BoneNames.Spine3)];
+            this.Chest = this.Bones[this.BoneIndex(BoneNames.LookupKey04)];
             // SetLimits takes three upper angles, three lower angles and a final weight.
-            this.Chest.Joint.SetLimits(45f, 45f, 45f, -90, -45f, -45f, 1f);
+            this.Chest.Joint.TwistLimits(45f, 45f, 45f, -90, -45f, -45f, 1f);
 
             var r0 = this.Chest.CollisionObjects[0].Radius * 2f;
             var origCollO = this.Chest.CollisionObjects[0];
@@ -1231,8 +1231,8 @@ namespace evveTix.CharacterAnimation
             leftClavicleO.Origin += new Vector3(-1.3f * r0, 0, 0);
             this.Chest.CollisionObjects.Add(leftClavicleO);
 
-            this.MiddleSpine = this.Bones[this.BoneIndex(BoneNames.Spine2)];
-            this.MiddleSpine.Joint.SetLimits(45f, 45f, 40f, -45, -45f, -45f, 1f);
+            this.MiddleSpine = this.Bones[this.BoneIndex(BoneNames.LookupKey03)];
+            this.MiddleSpine.Joint.TwistLimits(45f, 45f, 40f, -45, -45f, -45f, 1f);
             this.MiddleSpine.CollisionObjects.Clear();
             // The spine capsules are derived from the chest capsules, taken after their changes
             // above, so the chest must be set up first.
@@ -1244,8 +1244,8 @@ namespace evveTix.CharacterAnimation
                 this.MiddleSpine.CollisionObjects.Add(colc);
             }
 
-            this.LowerSpine = this.Bones[this.BoneIndex(BoneNames.Spine1)];
-            this.LowerSpine.Joint.SetLimits(85f, 45f, 45f, -50, -45f, -45f, 1f);
+            this.LowerSpine = this.Bones[this.BoneIndex(BoneNames.LookupKey02)];
+            this.LowerSpine.Joint.TwistLimits(85f, 45f, 45f, -50, -45f, -45f, 1f);
             this.LowerSpine.CollisionObjects.Clear();
             for (int c = 0; c < this.MiddleSpine.CollisionObjects.Count; c++)
             {
@@ -1254,21 +1254,21 @@ namespace evveTix.CharacterAnimation
                 this.LowerSpine.CollisionObjects.Add(colc);
             }
 
-            this.Neck = this.Bones[this.BoneIndex(BoneNames.Neck1)];
+            this.Neck = this.Bones[this.BoneIndex(BoneNames.LookupKey05)];
             var nc = this.Neck;
 
-            nc.Joint.SetLimits(45f, 25f, 40f, -30, -25f, -40f, 1f);
+            nc.Joint.TwistLimits(45f, 25f, 40f, -30, -25f, -40f, 1f);
             nc.Joint.SetLimits(40, 25, 180);
-            nc.Joint.SetBindRotation(new EulerAngles123 { RZDegrees = 90f }.ToQuaternion());
+            nc.Joint.SetAxisRotation(new EulerAngles123 { RZDegrees = 90f }.ToQuaternion());
 
             var cc0 = nc.CollisionObjects[0];
             cc0.Radius *= 2.5f;
             cc0.Origin += new Vector3(0, 0, cc0.Radius * 0.8f);
             nc.CollisionObjects[0] = cc0;
 
-            this.Head = this.Bones[this.BoneIndex(BoneNames.Head)];
+            this.Head = this.Bones[this.BoneIndex(BoneNames.LookupKey06)];
             var hc = this.Head;
-            hc.Joint.SetLimits(45f, 45f, 40f, -45f, -45f, -40f, 1f);
+            hc.Joint.TwistLimits(45f, 45f, 40f, -45f, -45f, -40f, 1f);
             hc.Joint.SetLimits(45, 45, 95);
             var cc = hc.CollisionObjects[0];
             var tmpx = cc.Radius * 4f;
@@ -1278,18 +1278,18 @@ namespace evveTix.CharacterAnimation
             hc.CollisionObjects[0] = cc;
             var hc1 = hc.Children[0];
             hc1.CollisionObjects.Clear();
-            hc.Joint.SetBindRotation(new EulerAngles123 { RZDegrees = 90f }.ToQuaternion());
-            this.LClavicle = this[BoneNames.LClavicle];
+            hc.Joint.SetAxisRotation(new EulerAngles123 { RZDegrees = 90f }.ToQuaternion());
+            this.LClavicle = this[BoneNames.LookupKey07];
             var lc = this.LClavicle;
-            lc.Joint.SetLimits(40f, 40f, 180f, -40f, -40f, -180f, 1f);
+            lc.Joint.TwistLimits(40f, 40f, 180f, -40f, -40f, -180f, 1f);
             lc.Joint.SetLimits(40, 40, 180);
             var lclavicle = lc.CollisionObjects[0];
             lclavicle.Radius *= 2f;
             lc.CollisionObjects[0] = lclavicle;
 
-            this.RClavicle = this[BoneNames.RClavicle];
+            this.RClavicle = this[BoneNames.LookupKey11];
             var rc = this.RClavicle;
-            rc.Joint.SetLimits(40f, 40f, 180f, -40f, -40f, -180f, 1f);
+            rc.Joint.TwistLimits(40f, 40f, 180f, -40f, -40f, -180f, 1f);
             rc.Joint.SetLimits(40, 40, 180);
             var rclavicle = rc.CollisionObjects[0];
             // The right clavicle's radius is copied from the left, so the left must be set up
@@ -1297,38 +1297,38 @@ namespace evveTix.CharacterAnimation
             rclavicle.Radius = this.LClavicle.CollisionObjects[0].Radius;
             rc.CollisionObjects[0] = rclavicle;
 
-            this.LShoulder = this.Bones[this.BoneIndex(BoneNames.LUpperArm)];
+            this.LShoulder = this.Bones[this.BoneIndex(BoneNames.LookupKey08)];
             var left = this.LShoulder;
-            left.Joint.SetLimits(100f, 60f, 100f, -145, -145f, -100f, 0.33f);
-            left.Joint.SetBindRotation(new EulerAngles123 { RYDegrees = -45 }.ToQuaternion());
+            left.Joint.TwistLimits(100f, 60f, 100f, -145, -145f, -100f, 0.33f);
+            left.Joint.SetAxisRotation(new EulerAngles123 { RYDegrees = -45 }.ToQuaternion());
             left.CreateDefaultCollisionObject();
             var ss = left.CollisionObjects[0];
             ss.Height *= 0.5f;
             ss.Origin += ss.Direction;
             left.CollisionObjects[0] = ss;
 
-            this.RShoulder = this.Bones[this.BoneIndex(BoneNames.RUpperArm)];
+            this.RShoulder = this.Bones[this.BoneIndex(BoneNames.LookupKey12)];
             var right = this.RShoulder;
-            right.Joint.SetLimits(100f, 145f, 100f, -145, -60f, -100f, 0.33f);
-            right.Joint.SetBindRotation(new EulerAngles123 { RYDegrees = -135 }.ToQuaternion());
+            right.Joint.TwistLimits(100f, 145f, 100f, -145, -60f, -100f, 0.33f);
+            right.Joint.SetAxisRotation(new EulerAngles123 { RYDegrees = -135 }.ToQuaternion());
             right.CreateDefaultCollisionObject();
             var rs = right.CollisionObjects[0];
             rs.Height *= 0.5f;
             rs.Origin += rs.Direction;
             right.CollisionObjects[0] = rs;
 
-            this.LForearm = this.Bones[this.BoneIndex(BoneNames.LForearm)];
+            this.LForearm = this.Bones[this.BoneIndex(BoneNames.LookupKey09)];
             var lfore = this.LForearm;
-            lfore.Joint.SetLimits(145f, 40f, 100f, -145f, -175, -179f, 0.33f);
-            lfore.Joint.SetBindRotation(new EulerAngles123 { RYDegrees = -83 }.ToQuaternion());
+            lfore.Joint.TwistLimits(145f, 40f, 100f, -145f, -175, -179f, 0.33f);
+            lfore.Joint.SetAxisRotation(new EulerAngles123 { RYDegrees = -83 }.ToQuaternion());
             lfore.CreateDefaultCollisionObject();
-            this.RForearm = this.Bones[this.BoneIndex(BoneNames.RForearm)];
+            this.RForearm = this.Bones[this.BoneIndex(BoneNames.LookupKey13)];
             var rfore = this.RForearm;
-            rfore.Joint.SetLimits(145f, 175, 179f, -145f, -40f, -100f, 0.33f);
-            rfore.Joint.SetBindRotation(new EulerAngles123 { RYDegrees = -97 }.ToQuaternion());
+            rfore.Joint.TwistLimits(145f, 175, 179f, -145f, -40f, -100f, 0.33f);
+            rfore.Joint.SetAxisRotation(new EulerAngles123 { RYDegrees = -97 }.ToQuaternion());
             rfore.CreateDefaultCollisionObject();
 
-            this.LHand = this.Bones[this.BoneIndex(BoneNames.LHand)];
+            this.LHand = this.Bones[this.BoneIndex(BoneNames.LookupKey10)];
             var lhand = this.LHand;
             // HandSetup clears the collision shapes of the hand and of all its descendants; a
             // single capsule is then created for the hand alone.
@@ -1340,8 +1340,8 @@ namespace evveTix.CharacterAnimation
             // following the mirrored hand frames.
             lhc.P1 = lhc.P0 + new Vector3(lhc.Height, 0, 0);
             lhand.CollisionObjects[0] = lhc;
-            lhand.Joint.SetBindRotation(Quaternion.Identity);
-            this.RHand = this.Bones[this.BoneIndex(BoneNames.RHand)];
+            lhand.Joint.SetAxisRotation(Quaternion.Identity);
+            this.RHand = this.Bones[this.BoneIndex(BoneNames.LookupKey14)];
             var rhand = this.RHand;
             this.HandSetup(rhand);
             rhand.CreateDefaultCollisionObject();
@@ -1349,49 +1349,49 @@ namespace evveTix.CharacterAnimation
             rhc.Radius = this.RForearm.CollisionObjects[0].Radius;
             rhc.P1 = rhc.P0 + new Vector3(-rhc.Height, 0, 0);
             rhand.CollisionObjects[0] = rhc;
-            rhand.Joint.SetBindRotation(Quaternion.Identity);
+            rhand.Joint.SetAxisRotation(Quaternion.Identity);
 
-            this.LThigh = this.Bones[this.BoneIndex(BoneNames.LThigh)];
+            this.LThigh = this.Bones[this.BoneIndex(BoneNames.LookupKey15)];
             var lthigh = this.LThigh;
-            lthigh.Joint.SetLimits(160, 90f, 60f, -60f, -90, -60f, 0.33f);
-            lthigh.Joint.SetBindRotation(lthigh.Joint.GetLimitsRelToTPose() * new EulerAngles.EulerAngles123 { RXDegrees = -90 }.ToQuaternion());
+            lthigh.Joint.TwistLimits(160, 90f, 60f, -60f, -90, -60f, 0.33f);
+            lthigh.Joint.SetAxisRotation(lthigh.Joint.GetAxisRotation() * new EulerAngles.EulerAngles123 { RXDegrees = -90 }.ToQuaternion());
             lthigh.CreateDefaultCollisionObject();
             var ltc = lthigh.CollisionObjects[0];
             ltc.Radius *= 1.3f;
             lthigh.CollisionObjects[0] = ltc;
 
-            this.RThigh = this.Bones[this.BoneIndex(BoneNames.RThigh)];
+            this.RThigh = this.Bones[this.BoneIndex(BoneNames.LookupKey19)];
             var rthigh = this.RThigh;
-            rthigh.Joint.SetLimits(160, 90f, 60f, -60f, -90, -60f, 0.33f);
-            rthigh.Joint.SetBindRotation(rthigh.Joint.GetLimitsRelToTPose() * new EulerAngles.EulerAngles123 { RXDegrees = -90 }.ToQuaternion());
+            rthigh.Joint.TwistLimits(160, 90f, 60f, -60f, -90, -60f, 0.33f);
+            rthigh.Joint.SetAxisRotation(rthigh.Joint.GetAxisRotation() * new EulerAngles.EulerAngles123 { RXDegrees = -90 }.ToQuaternion());
             rthigh.CreateDefaultCollisionObject();
             var rtc = rthigh.CollisionObjects[0];
             rtc.Radius *= 1.3f;
             rthigh.CollisionObjects[0] = rtc;
 
-            this.LShin = this.Bones[this.BoneIndex(BoneNames.LCalf)];
+            this.LShin = this.Bones[this.BoneIndex(BoneNames.LookupKey16)];
             var lshin = this.LShin;
-            lshin.Joint.SetLimits(40f, 100f, 75f, -160, -100f, -75f, 0.33f);
-            lshin.Joint.SetBindRotation(new EulerAngles.EulerAngles123 { RXDegrees = 83 }.ToQuaternion() * lshin.Joint.GetLimitsRelToTPose());
+            lshin.Joint.TwistLimits(40f, 100f, 75f, -160, -100f, -75f, 0.33f);
+            lshin.Joint.SetAxisRotation(new EulerAngles.EulerAngles123 { RXDegrees = 83 }.ToQuaternion() * lshin.Joint.GetAxisRotation());
             lshin.CreateDefaultCollisionObject();
             var lshinc = lshin.CollisionObjects[0];
             var ltvartoe = lshin.Children[0].GetAbsoluteTransform();
             // The shin radius is set from the ankle's height in the current absolute transform.
             lshinc.Radius = ltvartoe.TranslationVector.Y;
 
-            this.RShin = this.Bones[this.BoneIndex(BoneNames.RCalf)];
+            this.RShin = this.Bones[this.BoneIndex(BoneNames.LookupKey20)];
             var rshin = this.RShin;
-            rshin.Joint.SetLimits(40f, 100f, 75f, -160, -100f, -75f, 0.33f);
-            rshin.Joint.SetBindRotation(new EulerAngles.EulerAngles123 { RXDegrees = 83 }.ToQuaternion() * rshin.Joint.GetLimitsRelToTPose());
+            rshin.Joint.TwistLimits(40f, 100f, 75f, -160, -100f, -75f, 0.33f);
+            rshin.Joint.SetAxisRotation(new EulerAngles.EulerAngles123 { RXDegrees = 83 }.ToQuaternion() * rshin.Joint.GetAxisRotation());
             rshin.CreateDefaultCollisionObject();
             var rshinc = rshin.CollisionObjects[0];
             var rtvartoe = rshin.Children[0].GetAbsoluteTransform();
             rshinc.Radius = rtvartoe.TranslationVector.Y;
 
-            this.RFoot = this.Bones[this.BoneIndex(BoneNames.RFoot)];
+            this.RFoot = this.Bones[this.BoneIndex(BoneNames.LookupKey21)];
             var rfoot = this.RFoot;
-            rfoot.Joint.SetLimits(45f, 90f, 50f, -110f, -90f, -50f, 0.33f);
-            rfoot.Joint.SetBindRotation(Quaternion.Identity);
+            rfoot.Joint.TwistLimits(45f, 90f, 50f, -110f, -90f, -50f, 0.33f);
+            rfoot.Joint.SetAxisRotation(Quaternion.Identity);
             rfoot.CreateDefaultCollisionObject();
             var rfootc0 = rfoot.CollisionObjects[0];
             var rfootc0var = rfoot.Children[0].GetAbsoluteTransform();
@@ -1408,10 +1408,10 @@ namespace evveTix.CharacterAnimation
             rfootc0cpy.P1.X = -rfootc0.P1.X;
             rfoot.CollisionObjects.Add(rfootc0cpy);
 
-            this.LFoot = this.Bones[this.BoneIndex(BoneNames.LFoot)];
+            this.LFoot = this.Bones[this.BoneIndex(BoneNames.LookupKey17)];
             var lfoot = this.LFoot;
-            lfoot.Joint.SetLimits(45f, 90f, 50f, -110f, -90f, -50f, 0.33f);
-            lfoot.Joint.SetBindRotation(Quaternion.Identity);
+            lfoot.Joint.TwistLimits(45f, 90f, 50f, -110f, -90f, -50f, 0.33f);
+            lfoot.Joint.SetAxisRotation(Quaternion.Identity);
             lfoot.CreateDefaultCollisionObject();
             var lfootc0 = lfoot.CollisionObjects[0];
             var lfootc0var = lfoot.Children[0].GetAbsoluteTransform();
@@ -1426,9 +1426,9 @@ namespace evveTix.CharacterAnimation
             lfootc0cpy.P1.X = -lfootc0.P1.X;
             lfoot.CollisionObjects.Add(lfootc0cpy);
 
-            this.RToe = this.Bones[this.BoneIndex(BoneNames.RToe)];
+            this.RToe = this.Bones[this.BoneIndex(BoneNames.LookupKey22)];
             var drt = this.RToe;
-            drt.Joint.SetLimits(45f, 45f, 180f, -45f, -45f, -180f, 0.33f);
+            drt.Joint.TwistLimits(45f, 45f, 180f, -45f, -45f, -180f, 0.33f);
             drt.CreateDefaultCollisionObject();
             var drtc = drt.CollisionObjects[0];
             float rtwidthFactor = 0.5f;
@@ -1440,9 +1440,9 @@ namespace evveTix.CharacterAnimation
             drtc.P1.Y = -drtc.Radius;
             drt.CollisionObjects[0] = drtc;
 
-            this.LToe = this.Bones[this.BoneIndex(BoneNames.LToe)];
+            this.LToe = this.Bones[this.BoneIndex(BoneNames.LookupKey18)];
             var dlt = this.LToe;
-            dlt.Joint.SetLimits(45f, 45f, 180f, -45f, -45f, -180f, 0.33f);
+            dlt.Joint.TwistLimits(45f, 45f, 180f, -45f, -45f, -180f, 0.33f);
             dlt.CreateDefaultCollisionObject();
             var dltc = dlt.CollisionObjects[0];
             float ltwidthFactor = 0.5f;

@@ -114,7 +114,7 @@ namespace evveTix.CharacterAnimation
 		/// </summary>
 		public static bool IsSameRotation(Quaternion rotation1, Quaternion rotation2)
 		{
-			return rotation1.Distance(rotation2) <= 1e-6F;
+			return (rotation1 - rotation2).Length() <= 1e-6F;
 		}
 
 		public static Pose3D Diff(Pose3D from, Pose3D to)

@@ -62,7 +62,7 @@ namespace evveTix.CharacterAnimation
 				throw new ArgumentNullException(nameof(bone));
 			if(includeItself)
 			{
-				BoneRotations[bone.Name] = pose.Rotations[bone.BoneIndex];
+				BoneRotations[bone.Name] = pose.Rotations[bone.GetDepth()];
 			}
 			if(includeChildren)
 			{
@@ -102,7 +102,7 @@ namespace evveTix.CharacterAnimation
 				{
 					if(!(ignoreFingers && bone.IsHandDescendant()))
 					{
-						pose.Rotations[bone.BoneIndex] = entry.Value;
+						pose.Rotations[bone.GetDepth()] = entry.Value;
 						didChange = true;
 					}
 				}
@@ -141,14 +141,14 @@ namespace evveTix.CharacterAnimation
 			{
 				XmlElement translationElement = xd.CreateElement(RootTranslationElement);
 				root.AppendChild(translationElement);
-				xd.AddVector3(translationElement, RootTranslation.Value);
+				XmlHelpers.WriteVector3(xd, translationElement, RootTranslation.Value);
 			}
 			foreach (KeyValuePair<string, Quaternion> bone in BoneRotations)
 			{
 				XmlElement node = xd.CreateElement(BoneElement);
-				xd.AddAttribute(node, NameAttribute, bone.Key);
+				XmlHelpers.AddAttribute(xd, node, NameAttribute, bone.Key);
 				root.AppendChild(node);
-				xd.AddQuaternion(node, bone.Value);
+				XmlHelpers.WriteRotation(xd, node, bone.Value);
 			}
 
 			XmlWriter xw = XmlWriter.Create(writer, new XmlWriterSettings { Encoding = encoding, Indent = true });
@@ -197,7 +197,7 @@ namespace evveTix.CharacterAnimation
 			XPathNodeIterator xpni = nav.SelectChildren(RootTranslationElement, xmlnamespace);
 			if (xpni.MoveNext())
 			{
-				RootTranslation = xpni.Current.ToVector3(xmlnamespace);
+				RootTranslation = XmlHelpers.ReadVector3(xpni.Current, xmlnamespace);
 			}
 
 			BoneRotations.Clear();
@@ -211,7 +211,7 @@ namespace evveTix.CharacterAnimation
 				// the last one wins.
 				if (!String.IsNullOrEmpty(boneName))
 				{
-					BoneRotations[boneName] = boneNode.ToQuaternion(xmlnamespace);
+					BoneRotations[boneName] = XmlHelpers.ReadQuaternion(boneNode, xmlnamespace);
 				}
 			}
 		}
