@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using raltaTra.Interface;
 using SharpDX;
 
 /// <summary>

@@ -34,7 +34,7 @@ internal sealed class BvhExporter
         previousAngles = new Angles[state.GetSession().Bones.Count];
         // Divides the current scale factor, so each export shrinks it again if the same instance
         // is reused.
-        SetScaleFactor(GetScaleFactor()/EndorphinCharacterBuilder.qxf);
+        SetScaleFactor(GetScaleFactor()/EndorphinCharacterBuilder.node_scale);
         // Prefers the last parentless bone that has children over the skeleton's declared root.
         var root = FindRoot(state.GetSession());
         using (var writer = new StreamWriter(path))

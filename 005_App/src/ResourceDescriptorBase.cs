@@ -40,7 +40,7 @@ internal abstract class ResourceDescriptorBase
 		resourceName = value;
 	}
 
-	public virtual IHostedView __n5964bce2f069c9fcedc91ff6()
+	public virtual IHostedView GetHostedView()
 	{
 		return null;
 	}

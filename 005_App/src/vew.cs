@@ -4,7 +4,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 {
     private SharpDX.Toolkit.Graphics.Texture2D defaultTexture;
 
-    private float unitScale = EndorphinCharacterBuilder.qxf;
+    private float unitScale = EndorphinCharacterBuilder.node_scale;
 
     private readonly System.Collections.Generic.List<SceneNode> bones = new System.Collections.Generic.List<SceneNode>();
 

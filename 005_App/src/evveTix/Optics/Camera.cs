@@ -671,14 +671,14 @@ namespace evveTix.Optics
          node.AppendChild(camera);
 
          // attributes
-         XmlHelpers.Append(doc, camera, Camera.AttributeFOV, this.FieldOfViewInDegrees);
+         XmlHelpers.AddAttribute(doc, camera, Camera.AttributeFOV, this.FieldOfViewInDegrees);
          // These attribute names must match the ones compared in Deserialize.
-         XmlHelpers.Append(doc, camera, Camera.AttributePixelAspectRatio, this.PixelAspectRatio);
-         XmlHelpers.Append(doc, camera, Camera.AttributeResolutionX, this.ResolutionWidth);
-         XmlHelpers.Append(doc, camera, Camera.AttributeResolutionY, this.ResolutionHeight);
+         XmlHelpers.AddAttribute(doc, camera, Camera.AttributePixelAspectRatio, this.PixelAspectRatio);
+         XmlHelpers.AddAttribute(doc, camera, Camera.AttributeResolutionX, this.ResolutionWidth);
+         XmlHelpers.AddAttribute(doc, camera, Camera.AttributeResolutionY, this.ResolutionHeight);
 
-         XmlHelpers.Append(doc, camera, this.Position);
-         XmlHelpers.Append(doc, camera, this.Rotation);
+         XmlHelpers.WriteVector3(doc, camera, this.Position);
+         XmlHelpers.WriteRotation(doc, camera, this.Rotation);
       }
 
       /// <summary>
@@ -734,8 +734,8 @@ namespace evveTix.Optics
             }
 
             // Written straight to the fields; the angles are re-derived in OnDeserialization.
-            camera.rotation = XmlHelpers.GetQuaternion(navChild, formattedClassType);
-            camera.position = XmlHelpers.GetVector3(navChild, formattedClassType);
+            camera.rotation = XmlHelpers.ReadQuaternion(navChild, formattedClassType);
+            camera.position = XmlHelpers.ReadVector3(navChild, formattedClassType);
 
             camera.OnDeserialization();
 
