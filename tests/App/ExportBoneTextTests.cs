@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using evveTix.CharacterAnimation;
+using SharpDX;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// A clip of a two-bone skeleton written through the exporters the format factory hands out.
+    /// </summary>
+    public class ExportBoneTextTests : IDisposable
+    {
+        private readonly string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+
+        public void Dispose()
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+        }
+
+        private static PlaybackState Clip()
+        {
+            var skeleton = new Skeleton();
+            var hip = new SkeletonJoint(skeleton, "Hip");
+            var knee = new SkeletonJoint(skeleton, "Knee") { LocalTranslation = new Vector3(0, -0.5f, 0) };
+            skeleton.AddBone(hip);
+            skeleton.AddBone(knee);
+            hip.AddChild(knee);
+            skeleton.RootBone = hip;
+            skeleton.EndEffector = hip;
+            skeleton.RefPose = new Pose3D(Vector3.Zero, new[] { Quaternion.Identity, Quaternion.Identity });
+            var poses = Enumerable.Range(0, 3).Select(i => new Pose3D(new Vector3(i, 1, 0),
+                new[] { Quaternion.Identity, Quaternion.RotationAxis(Vector3.UnitX, MathUtil.DegreesToRadians(30 * i)) })).ToArray();
+            return new PlaybackState(skeleton, poses, null, TimeSpan.FromSeconds(1 / 30.0), null);
+        }
+
+        [Fact]
+        public void BoneTextHoldsHierarchyAndOnePoseBlockPerFrame()
+        {
+            new BoneExporter().Initialize(path, Clip());
+
+            string[] lines = File.ReadAllLines(path);
+            Assert.Equal("ISPB 6", lines[0]);
+            Assert.Equal(new[] { "0 Hip -1", "1 Knee 0" }, lines.Skip(2).Take(2));
+            Assert.Equal(3, lines.Count(l => l.StartsWith("POSE FOR FRAME")));
+            // The end effector takes the pose translation; the knee keeps its offset and turns 30
+            // degrees (in radians) per frame about X.
+            int frame2 = Array.IndexOf(lines, "POSE FOR FRAME 2");
+            Assert.Equal("BONEX2.000 Y1.000 Z0.000X0.000 Y0.000 Z0.000", lines[frame2 + 1]);
+            Assert.Equal("BONEX0.000 Y-0.500 Z0.000X1.047 Y0.000 Z0.000", lines[frame2 + 2]);
+        }
+
+        [Fact]
+        public void DmxClipHasADagPerBoneAndARotationChannelEach()
+        {
+            new FrameExporter().Initialize(path, Clip());
+
+            // Names and framing go through the hidden strings; the element types do not.
+            string text = File.ReadAllText(path);
+            Assert.Equal(2, CountOf(text, "DmeDag"));
+            // One rotation channel per bone and one position channel for the end effector.
+            Assert.Equal(3, CountOf(text, "DmeChannel") - CountOf(text, "DmeChannelsClip"));
+        }
+
+        private static int CountOf(string text, string word)
+        {
+            return (text.Length - text.Replace(word, string.Empty).Length) / word.Length;
+        }
+    }
+}
