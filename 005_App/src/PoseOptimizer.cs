@@ -22,7 +22,7 @@ internal sealed class PoseOptimizer : ObjectiveFunction
     public PoseOptimizer(Bone3D root, Pose3D currentEstimation, float defaultLimitDegree, JointLimits.JointLimitsType jointLimitsType)
     {
         // Four parameters, read by TwoBoneIkSolver.SolveFromBuffer from index 0.
-        this.SetVariables(new double[GetParameterCount()]);
+        this.SetParameters(new double[GetParameterCount()]);
         mBone = new TwoBoneIkSolver(root, 1f);
         mCharacter = root.Character;
         DegreeWeight = defaultLimitDegree;
@@ -44,12 +44,12 @@ internal sealed class PoseOptimizer : ObjectiveFunction
     /// <summary>
     ///   Always returns <c>false</c>.
     /// </summary>
-    public override bool SupportsGradient()
+    public override bool IsValid()
     {
         return false;
     }
 
-    public override double Evaluate(double[] x)
+    public override double ComputeError(double[] x)
     {
         ApplyParameters(x, mCurrentPose);
         return Evaluate(mCurrentPose);
@@ -63,7 +63,7 @@ internal sealed class PoseOptimizer : ObjectiveFunction
 
     public void ApplyResult(Pose3D pose)
     {
-        ApplyParameters(this.GetVariables(), pose);
+        ApplyParameters(this.GetParameters(), pose);
     }
 
     private double Evaluate(Pose3D pose)
