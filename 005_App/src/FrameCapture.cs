@@ -28,6 +28,11 @@ internal sealed class FrameCapture : IDisposable
 
 	private Image image;
 
+	public FrameCapture(GraphicsDevice device)
+		: this(device, GetViewportBounds(device))
+	{
+	}
+
 	public FrameCapture(GraphicsDevice device, Rectangle rect)
 	{
 		this.device = device;

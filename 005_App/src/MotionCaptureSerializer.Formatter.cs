@@ -1,0 +1,273 @@
+using SharpDX;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+internal static partial class MotionCaptureSerializer
+{
+  private static BinaryFormatter binaryFormatter;
+
+  private static readonly object binaryFormatterLock = new object();
+
+  public static void WithFormatter(Action<BinaryFormatter> action)
+  {
+    if (action == null)
+      return;
+    lock (MotionCaptureSerializer.binaryFormatterLock)
+    {
+      if (MotionCaptureSerializer.binaryFormatter == null)
+        MotionCaptureSerializer.binaryFormatter = MotionCaptureSerializer.CreateFormatter();
+      action(MotionCaptureSerializer.binaryFormatter);
+    }
+  }
+
+  private static BinaryFormatter CreateFormatter()
+  {
+    MotionCaptureSerializer.TypeNameBinder binder = new MotionCaptureSerializer.TypeNameBinder();
+    binder.GetTypeRenames().Add(ResourceStrings4.GetString(-194615029), ResourceStrings4.GetString(-194615016));
+    binder.GetTypeRenames().Add(ResourceStrings4.GetString(-194614995), ResourceStrings4.GetString(-194614898));
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614884), typeof (Vector2).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614862), typeof (Vector3).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194614808), typeof (Quaternion).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615295), typeof (Matrix).FullName);
+    binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615258), typeof (Color).FullName);
+    SurrogateSelector selector = new SurrogateSelector();
+    StreamingContext context = new StreamingContext(StreamingContextStates.All);
+    selector.AddSurrogate(typeof (Vector2), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector2Surrogate());
+    selector.AddSurrogate(typeof (Vector3), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector3Surrogate());
+    selector.AddSurrogate(typeof (Quaternion), context, (ISerializationSurrogate) new MotionCaptureSerializer.QuaternionSurrogate());
+    selector.AddSurrogate(typeof (Matrix), context, (ISerializationSurrogate) new MotionCaptureSerializer.MatrixSurrogate());
+    selector.AddSurrogate(typeof (Color), context, (ISerializationSurrogate) new MotionCaptureSerializer.ColorSurrogate());
+    selector.AddSurrogate(typeof (Int4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Int4Surrogate());
+    selector.AddSurrogate(typeof (Half), context, (ISerializationSurrogate) new MotionCaptureSerializer.HalfSurrogate());
+    selector.AddSurrogate(typeof (Half4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Half4Surrogate());
+    return new BinaryFormatter()
+    {
+      Binder = (SerializationBinder) binder,
+      SurrogateSelector = (ISurrogateSelector) selector
+    };
+  }
+
+  private sealed class Vector2Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Vector2 vector = (Vector2) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), vector.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), vector.Y);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Vector2(info.GetSingle(ResourceStrings4.GetString(-194566027)), info.GetSingle(ResourceStrings4.GetString(-194558003)));
+    }
+  }
+
+  private sealed class HalfSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Half half = (Half) obj;
+      info.AddValue(ResourceStrings4.GetString(-194574463), half.RawValue);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Half(info.GetUInt16(ResourceStrings4.GetString(-194574463)));
+    }
+  }
+
+  private sealed class Half4Surrogate : ISerializationSurrogate
+  {
+    private static readonly Type HalfType = typeof (Half);
+
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Half4 half4 = (Half4) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), (object) half4.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), (object) half4.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), (object) half4.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), (object) half4.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      Half x = (Half) info.GetValue(ResourceStrings4.GetString(-194566027), Half4Surrogate.HalfType);
+      Half y = (Half) info.GetValue(ResourceStrings4.GetString(-194558003), Half4Surrogate.HalfType);
+      Half z = (Half) info.GetValue(ResourceStrings4.GetString(-194558011), Half4Surrogate.HalfType);
+      Half w = (Half) info.GetValue(ResourceStrings4.GetString(-194613571), Half4Surrogate.HalfType);
+      return (object) new Half4(x, y, z, w);
+    }
+  }
+
+  private sealed class QuaternionSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Quaternion quaternion = (Quaternion) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), quaternion.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), quaternion.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), quaternion.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), quaternion.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      float x = info.GetSingle(ResourceStrings4.GetString(-194566027));
+      float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
+      float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
+      float w = info.GetSingle(ResourceStrings4.GetString(-194613571));
+      return (object) new Quaternion(x, y, z, w);
+    }
+  }
+
+  private sealed class Vector3Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Vector3 vector = (Vector3) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), vector.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), vector.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), vector.Z);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      float x = info.GetSingle(ResourceStrings4.GetString(-194566027));
+      float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
+      float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
+      return (object) new Vector3(x, y, z);
+    }
+  }
+
+  private sealed class ColorSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Color color = (Color) obj;
+      info.AddValue(ResourceStrings4.GetString(-194556788), color.R);
+      info.AddValue(ResourceStrings4.GetString(-194613629), color.G);
+      info.AddValue(ResourceStrings4.GetString(-194613605), color.B);
+      info.AddValue(ResourceStrings4.GetString(-194613613), color.A);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      Color color = default (Color);
+      try
+      {
+        color.R = info.GetByte(ResourceStrings4.GetString(-194556788));
+        color.G = info.GetByte(ResourceStrings4.GetString(-194613629));
+        color.B = info.GetByte(ResourceStrings4.GetString(-194613605));
+        color.A = info.GetByte(ResourceStrings4.GetString(-194613613));
+      }
+      catch (SerializationException)
+      {
+        uint packed = info.GetUInt32(ResourceStrings4.GetString(-194613589));
+        color.R = (byte) (packed >> 16);
+        color.G = (byte) (packed >> 8);
+        color.B = (byte) packed;
+        color.A = (byte) (packed >> 24);
+      }
+      return (object) color;
+    }
+  }
+
+  private sealed class Int4Surrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Int4 value = (Int4) obj;
+      info.AddValue(ResourceStrings4.GetString(-194566027), value.X);
+      info.AddValue(ResourceStrings4.GetString(-194558003), value.Y);
+      info.AddValue(ResourceStrings4.GetString(-194558011), value.Z);
+      info.AddValue(ResourceStrings4.GetString(-194613571), value.W);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      int x = info.GetInt32(ResourceStrings4.GetString(-194566027));
+      int y = info.GetInt32(ResourceStrings4.GetString(-194558003));
+      int z = info.GetInt32(ResourceStrings4.GetString(-194558011));
+      int w = info.GetInt32(ResourceStrings4.GetString(-194613571));
+      return (object) new Int4(x, y, z, w);
+    }
+  }
+
+  private sealed class MatrixSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      Matrix matrix = (Matrix) obj;
+      info.AddValue(ResourceStrings4.GetString(-194557995), matrix.M11);
+      info.AddValue(ResourceStrings4.GetString(-194557969), matrix.M12);
+      info.AddValue(ResourceStrings4.GetString(-194557959), matrix.M13);
+      info.AddValue(ResourceStrings4.GetString(-194613579), matrix.M14);
+      info.AddValue(ResourceStrings4.GetString(-194557965), matrix.M21);
+      info.AddValue(ResourceStrings4.GetString(-194558451), matrix.M22);
+      info.AddValue(ResourceStrings4.GetString(-194558457), matrix.M23);
+      info.AddValue(ResourceStrings4.GetString(-194613553), matrix.M24);
+      info.AddValue(ResourceStrings4.GetString(-194558447), matrix.M31);
+      info.AddValue(ResourceStrings4.GetString(-194558421), matrix.M32);
+      info.AddValue(ResourceStrings4.GetString(-194558427), matrix.M33);
+      info.AddValue(ResourceStrings4.GetString(-194613543), matrix.M34);
+      info.AddValue(ResourceStrings4.GetString(-194613549), matrix.M41);
+      info.AddValue(ResourceStrings4.GetString(-194613523), matrix.M42);
+      info.AddValue(ResourceStrings4.GetString(-194613529), matrix.M43);
+      info.AddValue(ResourceStrings4.GetString(-194613519), matrix.M44);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      return (object) new Matrix(
+        info.GetSingle(ResourceStrings4.GetString(-194557995)),
+        info.GetSingle(ResourceStrings4.GetString(-194557969)),
+        info.GetSingle(ResourceStrings4.GetString(-194557959)),
+        info.GetSingle(ResourceStrings4.GetString(-194613579)),
+        info.GetSingle(ResourceStrings4.GetString(-194557965)),
+        info.GetSingle(ResourceStrings4.GetString(-194558451)),
+        info.GetSingle(ResourceStrings4.GetString(-194558457)),
+        info.GetSingle(ResourceStrings4.GetString(-194613553)),
+        info.GetSingle(ResourceStrings4.GetString(-194558447)),
+        info.GetSingle(ResourceStrings4.GetString(-194558421)),
+        info.GetSingle(ResourceStrings4.GetString(-194558427)),
+        info.GetSingle(ResourceStrings4.GetString(-194613543)),
+        info.GetSingle(ResourceStrings4.GetString(-194613549)),
+        info.GetSingle(ResourceStrings4.GetString(-194613523)),
+        info.GetSingle(ResourceStrings4.GetString(-194613529)),
+        info.GetSingle(ResourceStrings4.GetString(-194613519)));
+    }
+  }
+
+  public sealed class TypeNameBinder : SerializationBinder
+  {
+    private readonly Dictionary<string, string> _typeSubstitutions = new Dictionary<string, string>();
+    private readonly Dictionary<string, string> _assemblySubstitutions = new Dictionary<string, string>();
+
+    public IDictionary<string, string> GetTypeRenames()
+    {
+      return (IDictionary<string, string>) this._typeSubstitutions;
+    }
+
+    public IDictionary<string, string> GetAssemblyRenames()
+    {
+      return (IDictionary<string, string>) this._assemblySubstitutions;
+    }
+
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+      foreach (KeyValuePair<string, string> current in this.GetTypeRenames())
+      {
+        string oldvalue = !current.Key.Contains<char>(',') ? current.Key + ResourceStrings4.GetString(-194558468) : current.Key;
+        string newvalue = !current.Key.Contains<char>(',') ? current.Value + ResourceStrings4.GetString(-194558468) : current.Value;
+        assemblyName = assemblyName.Replace(oldvalue, newvalue);
+        typeName = typeName.Replace(oldvalue, newvalue);
+      }
+      foreach (KeyValuePair<string, string> keyValuePair in this.GetAssemblyRenames())
+        typeName = typeName.Replace(keyValuePair.Key, keyValuePair.Value);
+      return Type.GetType(string.Format(ResourceStrings4.GetString(-194613644), (object) typeName, (object) assemblyName));
+    }
+  }
+}
