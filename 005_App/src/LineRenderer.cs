@@ -44,6 +44,15 @@ public sealed partial class LineRenderer : RenderableBase
 		vertexBuffer = null;
 	}
 
+	/// <summary>
+	/// The strip runs from the first endpoint to the second.
+	/// </summary>
+	private void BuildVertexBuffer(Scene2 context)
+	{
+		vertices = new Vector3[] { center, normal };
+		vertexBuffer = Buffer.Vertex.New(context.GraphicsDevice, vertices);
+	}
+
 	public override void Render(Scene2 context)
 	{
 	}

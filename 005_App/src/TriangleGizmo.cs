@@ -64,6 +64,23 @@ public sealed partial class TriangleGizmo : RenderableBase
     }
 
     /// <summary>
+    /// The triangle buffer and the effect are made once; the second strip runs from the normal
+    /// point to the position and is rebuilt after each Configure.
+    /// </summary>
+    private void InitResources(Scene2 context)
+    {
+        if (TriangleVertexBuffer == null)
+        {
+            TriangleVertexBuffer = Buffer.Vertex.New(context.GraphicsDevice, TrianglePoints);
+            TriangleInputLayout = GraphicsExtensions.CreateVertexInputLayout(0, new VertexElement[] { VertexElement.PositionTransformed<Vector3>(0, 0) });
+            fBasicEffect = new BasicEffect(context.GraphicsDevice);
+        }
+        fVertices = new Vector3[] { fNormal, fPosition };
+        fVertexBuffer2 = Buffer.Vertex.New(context.GraphicsDevice, fVertices);
+        fInputLayout2 = TriangleInputLayout;
+    }
+
+    /// <summary>
     /// Drawing happens in Prepare; this override intentionally does nothing.
     /// </summary>
     public override void Render(Scene2 context)
