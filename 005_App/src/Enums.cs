@@ -32,6 +32,20 @@ internal enum Pivot : int
     Zyx = 5,
 }
 
+/// <summary>
+/// Level of the native FBX library's log messages; the values are the library's own.
+/// </summary>
+internal enum LogLevel : int
+{
+}
+
+/// <summary>
+/// Native FBX transform field stored in PartRecord; the values are the library's own.
+/// </summary>
+internal enum BoneRef : int
+{
+}
+
 internal enum OutlineStyle : int
 {
     Ellipses = 0,

@@ -1,5 +1,5 @@
 [ByteCode(1)]
-[Payload(0)]
+[EmbeddedData(0)]
 internal sealed class NativeHandleWrapper : NativeHandle2, ISelfCopyable<NativeHandleWrapper>
 {
     public static readonly NativeHandleWrapper Instance = new NativeHandleWrapper();

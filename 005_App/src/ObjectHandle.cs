@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 [ByteCode(1)]
-[Payload(0)]
+[EmbeddedData(0)]
 internal sealed partial class ObjectHandle : IDisposable, ISelfCopyable<ObjectHandle>, IEquatable<ObjectHandle>
 {
     /// <summary>

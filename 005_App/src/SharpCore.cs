@@ -625,61 +625,6 @@ public sealed partial class StatisticsModel
         return GetDelta();
         }
     }
-internal sealed partial class NativeArrayReader<T> where T : unmanaged
-    {
-    private readonly MarkerHandle handle;
-    private readonly NativeArrayReader<T>.CountDelegate countFunction;
-    private readonly string countFunctionName;
-    private readonly NativeArrayReader<T>.FillDelegate fillFunction;
-    private readonly string fillFunctionName;
-    internal NativeArrayReader(MarkerHandle handle, NativeArrayReader<T>.CountDelegate countFunction, string countFunctionName, NativeArrayReader<T>.FillDelegate fillFunction, string fillFunctionName)
-        {
-        this.handle = handle;
-        this.countFunction = countFunction;
-        this.countFunctionName = countFunctionName;
-        this.fillFunction = fillFunction;
-        this.fillFunctionName = fillFunctionName;
-        }
-    public bool IsEmpty()
-        {
-        return GetCount() == 0;
-        }
-    /// <summary>
-    /// Passes a null buffer to ask only for the element count. The native side reports
-    /// BufferTooSmall for this query, so that result is accepted and other failures go to
-    /// ErrorChecker.
-    /// </summary>
-    public unsafe int GetCount()
-        {
-        System.UIntPtr count = System.UIntPtr.Zero;
-        NativeResult result = countFunction(handle.GetNative(), null, ref count);
-        if (result != 0)
-            {
-            if (result != NativeResult.BufferTooSmall)
-                {
-                ErrorChecker.Verify(result, countFunctionName);
-                }
-            }
-        // The count is narrowed to int. A native count above int.MaxValue would not fit.
-        return (int) count.ToUInt32();
-        }
-    public T[] ReadArray()
-        {
-        // An empty result returns a zero-length array without calling the fill function.
-        T[] items = new T[GetCount()];
-        if (items.Length == 0)
-            {
-            return items;
-            }
-        int written;
-        FillBuffer(items, out written);
-        return items;
-        }
-    internal unsafe delegate NativeResult FillDelegate(SafeNativeHandle2 handle, T* buffer, nuint capacity);
-    internal unsafe delegate NativeResult CountDelegate(
-        SafeNativeHandle2 handle, 
-        T* buffer, ref nuint count);
-    }
 /// <summary>
 /// A 3x4 camera matrix, kept together with its left 3x3 block (rotation) and last column
 /// (translation). Every constructor except the one that takes the parts directly rebuilds these

@@ -2,6 +2,7 @@ using System;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.Toolkit.Graphics;
+using Texture2D = SharpDX.Toolkit.Graphics.Texture2D;
 
 public sealed class ThumbnailStrip : RenderableBase
 {

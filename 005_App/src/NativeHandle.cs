@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using SharpDX;
+
+// Native animation object owned through a reference-counted handle.
+internal sealed class NativeHandle : IDisposable, ISelfCopyable<NativeHandle>, IEquatable<NativeHandle>
+{
+    private readonly RefCountedHandle<SafeDeviceHandle> handle;
+
+    private NativeHandle(SafeDeviceHandle nativeHandle)
+    {
+        this.handle = nativeHandle;
+    }
+
+    public NativeHandle(int frameCount)
+    {
+        // The frame count becomes an unsigned native size, so zero and negatives are refused
+        // before the cast.
+        if (frameCount <= 0)
+        {
+            throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(-194571948), ResourceStrings4.GetString(-194571921));
+        }
+        SafeDeviceHandle created;
+        ErrorChecker.Verify(FbxNative.StbtFbxAnimationCreate(new UIntPtr((uint)frameCount), out created), ResourceStrings4.GetString(-194571901));
+        this.handle = created;
+    }
+
+    internal static NativeHandle Wrap(SafeDeviceHandle nativeHandle)
+    {
+        return new NativeHandle(nativeHandle);
+    }
+
+    public void Dispose()
+    {
+        this.handle.Dispose();
+    }
+
+    public NativeHandle CloneSelf()
+    {
+        // The clone gets its own reference-counted wrapper, so disposing the copy leaves this
+        // handle usable.
+        return new NativeHandle(this.handle.Acquire().CloneSelf());
+    }
+
+    internal SafeDeviceHandle GetNativeObject()
+    {
+        return this.handle.Acquire();
+    }
+
+    public int GetLength()
+    {
+        UIntPtr length;
+        ErrorChecker.Verify(FbxNative.StbtFbxAnimationGetFrameCount(GetNativeObject(), out length), ResourceStrings4.GetString(-194571863));
+        // Narrows the native count to int; a count above int.MaxValue would come out negative.
+        return (int)length.ToUInt32();
+    }
+
+    public string Name
+    {
+        get
+        {
+            return NativeStringReader.ReadNativeString<SafeDeviceHandle>(GetNativeObject(), new NativeStringReader.NativeStringQuery<SafeDeviceHandle>(FbxNative.StbtFbxAnimationGetName), ResourceStrings4.GetString(-194571850));
+        }
+        set
+        {
+            if (value == null)
+            {
+                throw new ArgumentNullException(ResourceStrings4.GetString(-194571811));
+            }
+            ErrorChecker.Verify(FbxNative.StbtFbxAnimationSetName(GetNativeObject(), value), ResourceStrings4.GetString(-194571800));
+        }
+    }
+
+    public NativeItemList OpenView()
+    {
+        return new NativeItemList(this);
+    }
+
+    public bool Equals(NativeHandle other)
+    {
+        if ((object)other == null)
+        {
+            return false;
+        }
+        return other.handle.Equals(this.handle);
+    }
+
+    public override bool Equals(object obj)
+    {
+        NativeHandle other = obj as NativeHandle;
+        if ((object)other == null)
+        {
+            return false;
+        }
+        return Equals(other);
+    }
+
+    public override int GetHashCode()
+    {
+        return this.handle.GetHashCode();
+    }
+
+    public static bool operator ==(NativeHandle left, NativeHandle right)
+    {
+        if ((object)left == null && (object)right == null)
+        {
+            return true;
+        }
+        // Left is null and right is not, so they differ; the non-null case uses the handle
+        // comparison.
+        if ((object)left == null)
+        {
+            return false;
+        }
+        return left.Equals(right);
+    }
+
+    public static bool operator !=(NativeHandle left, NativeHandle right)
+    {
+        return !(left == right);
+    }
+
+    public override string ToString()
+    {
+        return this.handle.ToString();
+    }
+}
