@@ -50,6 +50,18 @@ internal sealed partial class NativeArrayReader<T> where T : unmanaged
         FillBuffer(items, out written);
         return items;
         }
+    /// <summary>
+    /// Fills the whole array through the native fill function; the count written is the array's
+    /// length.
+    /// </summary>
+    private unsafe void FillBuffer(T[] items, out int written)
+        {
+        fixed (T* buffer = items)
+            {
+            ErrorChecker.Verify(fillFunction(handle.GetNative(), buffer, (nuint)items.Length), fillFunctionName);
+            }
+        written = items.Length;
+        }
     internal unsafe delegate NativeResult FillDelegate(SafeNativeHandle2 handle, T* buffer, nuint capacity);
     internal unsafe delegate NativeResult CountDelegate(
         SafeNativeHandle2 handle, 

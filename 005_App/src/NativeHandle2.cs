@@ -4,6 +4,11 @@ using System.Text;
 
 internal abstract class NativeHandle2 : SafeHandle, IEquatable<NativeHandle2>
 {
+    protected NativeHandle2()
+        : this(IntPtr.Zero, true)
+    {
+    }
+
     protected NativeHandle2(IntPtr invalidHandleValue, bool ownsHandle)
         : base(invalidHandleValue, ownsHandle)
     {

@@ -43,6 +43,24 @@ internal sealed partial class NativeHandle4 : IDisposable, ISelfCopyable<NativeH
 		return count;
 	}
 
+	/// <summary>
+	/// Copies the polygon's vertices into the array and gives their count. An empty array only
+	/// asks for the count, which the native side answers with BufferTooSmall.
+	/// </summary>
+	private unsafe void kaa(Pose[] poses, out int count)
+	{
+		nuint length = (nuint)poses.Length;
+		fixed (Pose* buffer = poses)
+		{
+			NativeResult result = FbxNative.StbtFbxMeshPolygonGetVertices(handle.Acquire(), buffer, ref length);
+			if (result != NativeResult.BufferTooSmall || poses.Length != 0)
+			{
+				ErrorChecker.Verify(result, nameof(FbxNative.StbtFbxMeshPolygonGetVertices));
+			}
+		}
+		count = (int)length;
+	}
+
 	public Pose[] ToArray()
 	{
 		int count;

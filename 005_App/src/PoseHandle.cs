@@ -89,6 +89,37 @@ internal sealed partial class PoseHandle
     #region Methods
 
     /// <summary>
+    /// Copies the control point's blend node indices and gives their count. An empty buffer only
+    /// asks for the count, which the native side answers with BufferTooSmall.
+    /// </summary>
+    private unsafe void ReadUInts( uint[] values, out int count )
+    {
+        nuint length = (nuint)values.Length;
+        fixed( uint* buffer = values )
+        {
+            NativeResult result = FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices( GetCurrent(), buffer, ref length );
+            if( result != NativeResult.BufferTooSmall || values.Length != 0 )
+                ErrorChecker.Verify( result, nameof( FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices ) );
+        }
+        count = (int)length;
+    }
+
+    /// <summary>
+    /// Copies the control point's blend weights and gives their count, as ReadUInts does.
+    /// </summary>
+    private unsafe void ReadDoubles( double[] values, out int count )
+    {
+        nuint length = (nuint)values.Length;
+        fixed( double* buffer = values )
+        {
+            NativeResult result = FbxNative.StbtFbxMeshControlPointGetBlendWeights( GetCurrent(), buffer, ref length );
+            if( result != NativeResult.BufferTooSmall || values.Length != 0 )
+                ErrorChecker.Verify( result, nameof( FbxNative.StbtFbxMeshControlPointGetBlendWeights ) );
+        }
+        count = (int)length;
+    }
+
+    /// <summary>
     /// Copies the native array of unsigned integers.
     /// </summary>
     /// <returns>Array of <see cref="uint"/> containing the copied values.</returns>
