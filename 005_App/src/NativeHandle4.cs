@@ -44,21 +44,11 @@ internal sealed partial class NativeHandle4 : IDisposable, ISelfCopyable<NativeH
 	}
 
 	/// <summary>
-	/// Copies the polygon's vertices into the array and gives their count. An empty array only
-	/// asks for the count, which the native side answers with BufferTooSmall.
+	/// Copies the polygon's vertices into the array and gives their count.
 	/// </summary>
 	private unsafe void kaa(Pose[] poses, out int count)
 	{
-		nuint length = (nuint)poses.Length;
-		fixed (Pose* buffer = poses)
-		{
-			NativeResult result = FbxNative.StbtFbxMeshPolygonGetVertices(handle.Acquire(), buffer, ref length);
-			if (result != NativeResult.BufferTooSmall || poses.Length != 0)
-			{
-				ErrorChecker.Verify(result, nameof(FbxNative.StbtFbxMeshPolygonGetVertices));
-			}
-		}
-		count = (int)length;
+		count = ErrorChecker.ReadArray(handle.Acquire(), poses, FbxNative.StbtFbxMeshPolygonGetVertices, nameof(FbxNative.StbtFbxMeshPolygonGetVertices));
 	}
 
 	public Pose[] ToArray()

@@ -38,20 +38,10 @@ internal sealed partial class ObjectHandle : IDisposable, ISelfCopyable<ObjectHa
     public IReadOnlyList<PoseHandle> GetInputs() => new NativeItemList2(this);
     public IReadOnlyList<NativeHandle4> GetOutputs() => new ResultList(this);
     /// <summary>
-    /// Copies the mesh's transforms into the array and gives their count. An empty array only
-    /// asks for the count, which the native side answers with BufferTooSmall.
+    /// Copies the mesh's transforms into the array and gives their count.
     /// </summary>
     private unsafe void lip(TransformPair[] items, out int count)
-    {
-        nuint length = (nuint)items.Length;
-        fixed (TransformPair* buffer = items)
-        {
-            NativeResult result = FbxNative.StbtFbxMeshGetTransforms(GetInstance(), buffer, ref length);
-            if (result != NativeResult.BufferTooSmall || items.Length != 0)
-                ErrorChecker.Verify(result, nameof(FbxNative.StbtFbxMeshGetTransforms));
-        }
-        count = (int)length;
-    }
+        => count = ErrorChecker.ReadArray(GetInstance(), items, FbxNative.StbtFbxMeshGetTransforms, nameof(FbxNative.StbtFbxMeshGetTransforms));
 
     public TransformPair[] GetItemArray()
     {

@@ -89,35 +89,16 @@ internal sealed partial class PoseHandle
     #region Methods
 
     /// <summary>
-    /// Copies the control point's blend node indices and gives their count. An empty buffer only
-    /// asks for the count, which the native side answers with BufferTooSmall.
+    /// Copies the control point's blend node indices and gives their count.
     /// </summary>
     private unsafe void ReadUInts( uint[] values, out int count )
-    {
-        nuint length = (nuint)values.Length;
-        fixed( uint* buffer = values )
-        {
-            NativeResult result = FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices( GetCurrent(), buffer, ref length );
-            if( result != NativeResult.BufferTooSmall || values.Length != 0 )
-                ErrorChecker.Verify( result, nameof( FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices ) );
-        }
-        count = (int)length;
-    }
+        => count = ErrorChecker.ReadArray( GetCurrent(), values, FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices, nameof( FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices ) );
 
     /// <summary>
-    /// Copies the control point's blend weights and gives their count, as ReadUInts does.
+    /// Copies the control point's blend weights and gives their count.
     /// </summary>
     private unsafe void ReadDoubles( double[] values, out int count )
-    {
-        nuint length = (nuint)values.Length;
-        fixed( double* buffer = values )
-        {
-            NativeResult result = FbxNative.StbtFbxMeshControlPointGetBlendWeights( GetCurrent(), buffer, ref length );
-            if( result != NativeResult.BufferTooSmall || values.Length != 0 )
-                ErrorChecker.Verify( result, nameof( FbxNative.StbtFbxMeshControlPointGetBlendWeights ) );
-        }
-        count = (int)length;
-    }
+        => count = ErrorChecker.ReadArray( GetCurrent(), values, FbxNative.StbtFbxMeshControlPointGetBlendWeights, nameof( FbxNative.StbtFbxMeshControlPointGetBlendWeights ) );
 
     /// <summary>
     /// Copies the native array of unsigned integers.
