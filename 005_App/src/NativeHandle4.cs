@@ -43,6 +43,14 @@ internal sealed partial class NativeHandle4 : IDisposable, ISelfCopyable<NativeH
 		return count;
 	}
 
+	/// <summary>
+	/// Copies the polygon's vertices into the array and gives their count.
+	/// </summary>
+	private unsafe void kaa(Pose[] poses, out int count)
+	{
+		count = ErrorChecker.ReadArray(handle.Acquire(), poses, FbxNative.StbtFbxMeshPolygonGetVertices, nameof(FbxNative.StbtFbxMeshPolygonGetVertices));
+	}
+
 	public Pose[] ToArray()
 	{
 		int count;

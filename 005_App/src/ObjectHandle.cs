@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 [ByteCode(1)]
-[Payload(0)]
+[EmbeddedData(0)]
 internal sealed partial class ObjectHandle : IDisposable, ISelfCopyable<ObjectHandle>, IEquatable<ObjectHandle>
 {
     /// <summary>
@@ -37,6 +37,12 @@ internal sealed partial class ObjectHandle : IDisposable, ISelfCopyable<ObjectHa
 
     public IReadOnlyList<PoseHandle> GetInputs() => new NativeItemList2(this);
     public IReadOnlyList<NativeHandle4> GetOutputs() => new ResultList(this);
+    /// <summary>
+    /// Copies the mesh's transforms into the array and gives their count.
+    /// </summary>
+    private unsafe void lip(TransformPair[] items, out int count)
+        => count = ErrorChecker.ReadArray(GetInstance(), items, FbxNative.StbtFbxMeshGetTransforms, nameof(FbxNative.StbtFbxMeshGetTransforms));
+
     public TransformPair[] GetItemArray()
     {
         // The first call with an empty array only queries the count; the second fills the array

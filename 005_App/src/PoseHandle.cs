@@ -89,6 +89,18 @@ internal sealed partial class PoseHandle
     #region Methods
 
     /// <summary>
+    /// Copies the control point's blend node indices and gives their count.
+    /// </summary>
+    private unsafe void ReadUInts( uint[] values, out int count )
+        => count = ErrorChecker.ReadArray( GetCurrent(), values, FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices, nameof( FbxNative.StbtFbxMeshControlPointGetNodeBlendIndices ) );
+
+    /// <summary>
+    /// Copies the control point's blend weights and gives their count.
+    /// </summary>
+    private unsafe void ReadDoubles( double[] values, out int count )
+        => count = ErrorChecker.ReadArray( GetCurrent(), values, FbxNative.StbtFbxMeshControlPointGetBlendWeights, nameof( FbxNative.StbtFbxMeshControlPointGetBlendWeights ) );
+
+    /// <summary>
     /// Copies the native array of unsigned integers.
     /// </summary>
     /// <returns>Array of <see cref="uint"/> containing the copied values.</returns>
