@@ -264,7 +264,7 @@ public sealed class ActorHeightSelector
         {
             // The counter a advances for every keyframe, including those that are not skeletons,
             // so that it stays aligned with the scene group index.
-            if (item.GetHeader() == BackgroundLayer2.Skeleton)
+            if (item.GetHeader() == ellaZa.Format.TrackKind.Skeleton)
             {
                 var actor = new ArchiveEntry(item.GetStreams().ElementAt(0), char3d.GetGroups().ElementAt(a).GetChildren().ElementAt(0));
                 actHeight.Add(actor.GetStore().__n2adcd6c4a42c87f926a3f855().Where(x =>
@@ -281,7 +281,7 @@ public sealed class ActorHeightSelector
         int a = 0;
         foreach (ISkeletonPackage item in bvhb.GetKeyframes())
         {
-            if (item.GetHeader() == BackgroundLayer2.Skeleton)
+            if (item.GetHeader() == ellaZa.Format.TrackKind.Skeleton)
             {
                 var actor = new ArchiveEntry(item.GetStreams().ElementAt(0), char3d.GetGroups().ElementAt(a).GetChildren().ElementAt(0));
                 _takes.Add(actor.GetStore().__n83fa972b9c05a06fa5480680());

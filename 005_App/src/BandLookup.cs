@@ -25,22 +25,22 @@ internal static class BandLookup
     /// The order in the map does not match band order; lookups do not depend on it, since the bands
     /// never overlap.
     /// </summary>
-    private static readonly IDictionary<BackgroundLayer2, BandRange> BandMap =
-        new Dictionary<BackgroundLayer2, BandRange>
+    private static readonly IDictionary<ellaZa.Format.TrackKind, BandRange> BandMap =
+        new Dictionary<ellaZa.Format.TrackKind, BandRange>
         {
-            { BackgroundLayer2.Proportions, new BandRange(Band0Start, Band0End) },
-            { BackgroundLayer2.ReferencePose, new BandRange(Band1Start, Band1End) },
-            { BackgroundLayer2.TimeSeries, new BandRange(Band4Start, Band4End) },
-            { BackgroundLayer2.Balance, new BandRange(Band3Start, Band3End) },
-            { BackgroundLayer2.Limit, new BandRange(Band2Start, Band2End) }
+            { ellaZa.Format.TrackKind.Color, new BandRange(Band0Start, Band0End) },
+            { ellaZa.Format.TrackKind.Depth, new BandRange(Band1Start, Band1End) },
+            { ellaZa.Format.TrackKind.Gyro, new BandRange(Band4Start, Band4End) },
+            { ellaZa.Format.TrackKind.Skeleton, new BandRange(Band3Start, Band3End) },
+            { ellaZa.Format.TrackKind.Sound, new BandRange(Band2Start, Band2End) }
         };
 
     /// <summary>
     /// Finds the layer whose band contains the provided value.
     /// </summary>
     /// <param name="value">The value to look up.</param>
-    /// <returns>The corresponding <see cref="BackgroundLayer2"/>.</returns>
-    public static BackgroundLayer2 FindBandKey(short value)
+    /// <returns>The corresponding <see cref="ellaZa.Format.TrackKind"/>.</returns>
+    public static ellaZa.Format.TrackKind FindBandKey(short value)
     {
         // The first band containing the value wins; with disjoint bands at most one can match.
         foreach (var pair in BandMap)
@@ -59,7 +59,7 @@ internal static class BandLookup
     /// <param name="value">The value to test.</param>
     /// <param name="condition">The layer whose band is used.</param>
     /// <returns><c>true</c> if the value is inside the band.</returns>
-    public static bool IsInBand(short value, BackgroundLayer2 condition)
+    public static bool IsInBand(short value, ellaZa.Format.TrackKind condition)
     {
         BandRange range;
         // A layer without a band throws rather than answering false.

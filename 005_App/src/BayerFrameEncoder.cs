@@ -76,9 +76,9 @@ internal sealed class BayerFrameEncoder : ISessionHost, ISessionSource
 	/// <summary>
 	/// Получает тип кадра.
 	/// </summary>
-	public BackgroundLayer2 GetHeader()
+	public ellaZa.Format.TrackKind GetHeader()
 	{
-		return BackgroundLayer2.Color;
+		return ellaZa.Format.TrackKind.Color;
 	}
 
 	/// <summary>

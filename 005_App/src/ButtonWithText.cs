@@ -97,9 +97,9 @@ internal sealed class BayerFrameCodec : ISessionHost, ISessionSource
 		return this.codecType == ellaZa.Codecs.CodecTypeId.BayerUncompressed;
 	}
 
-	public BackgroundLayer2 GetHeader()
+	public ellaZa.Format.TrackKind GetHeader()
 	{
-		return BackgroundLayer2.Bayer;
+		return ellaZa.Format.TrackKind.Color;
 	}
 
 	public IBoneSource GetSource()

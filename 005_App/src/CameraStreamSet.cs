@@ -13,7 +13,7 @@ internal sealed class CameraStreamSet
     public CameraStreamSet(IFrameSequence sequence, IFormatConverter converter)
     {
         frameSequence = sequence;
-        viewIndex = TimingExtensions.FindTrackIndex(sequence.GetTrack(), BackgroundLayer2.Video);
+        viewIndex = TimingExtensions.FindTrackIndex(sequence.GetTrack(), ellaZa.Format.TrackKind.Color);
         if (ViewIndex() >= 0)
         {
             ISkeletonPackage package = sequence.GetTrack().__nb49901fe49ed3be0a039d132()[ViewIndex()];

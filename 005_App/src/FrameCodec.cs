@@ -25,9 +25,9 @@ internal sealed class FrameCodec : ISessionHost, ISessionSource
     return _codecType == CodecTypeId.BitmapUncompressed;
   }
 
-  public BackgroundLayer2 GetHeader()
+  public ellaZa.Format.TrackKind GetHeader()
   {
-    return BackgroundLayer2.Bitmap;
+    return ellaZa.Format.TrackKind.Color;
   }
 
   public IFormattedSource GetSource()

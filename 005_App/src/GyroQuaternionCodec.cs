@@ -22,7 +22,7 @@ internal sealed class GyroQuaternionCodec : ISessionSource
         return state;
     }
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.GyroQuaternion;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Gyro;
 
     public VersionedRecord GetStreamInfo()
     {

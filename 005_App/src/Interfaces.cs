@@ -381,7 +381,7 @@ internal interface IBoneAssigner
 
 public interface ISkeletonPackage : IPayloadSource
 {
-    BackgroundLayer2 GetHeader();
+    ellaZa.Format.TrackKind GetHeader();
     IReadOnlyList<IShortReader> GetStreams();
 }
 
@@ -436,7 +436,7 @@ public interface IFrameBuffer
 
 internal interface ISessionSource
 {
-    BackgroundLayer2 GetHeader();
+    ellaZa.Format.TrackKind GetHeader();
     VersionedRecord GetStreamInfo();
     ByteBlob GetFooter();
     int Decode(byte[] input, int count, byte[] output);

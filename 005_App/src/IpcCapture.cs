@@ -29,7 +29,7 @@ sealed class DepthFrameCompressor : ISessionHost, ISessionSource
     /// <returns>Ложь</returns>
     public bool IsMetricsFramesConvertersWithDepthAndSingleValue() => false;
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.KinectV2;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Depth;
 
     /// <summary>
     /// Вернуть источник захваченных данных

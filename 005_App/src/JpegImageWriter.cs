@@ -58,9 +58,9 @@ internal sealed class JpegImageWriter : ISessionHost, ISessionSource
         passThrough = value;
     }
 
-    public BackgroundLayer2 GetHeader()
+    public ellaZa.Format.TrackKind GetHeader()
     {
-        return BackgroundLayer2.Jpeg;
+        return ellaZa.Format.TrackKind.Color;
     }
 
     public IIndexedSource GetSource()

@@ -27,7 +27,7 @@ sealed class ProcessingChannel : ISessionHost, ISessionSource
         return _writer.GetSession();
     }
 
-    public BackgroundLayer2 GetHeader()
+    public ellaZa.Format.TrackKind GetHeader()
     {
         return _writer.GetHeader();
     }

@@ -4,12 +4,12 @@ using System.IO;
 
 internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSource
 {
-    private BackgroundLayer2 kind;
+    private ellaZa.Format.TrackKind kind;
     private byte[] payload;
     public readonly List<VersionedRecord> entries = new List<VersionedRecord>();
 
     [System.Runtime.CompilerServices.SpecialName]
-    public BackgroundLayer2 GetHeader() => kind;
+    public ellaZa.Format.TrackKind GetHeader() => kind;
     
     public RecordSet() { }
     
@@ -30,7 +30,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
         }
     }
     
-    public void SetKind(BackgroundLayer2 value) => kind = value;
+    public void SetKind(ellaZa.Format.TrackKind value) => kind = value;
     
     [System.Runtime.CompilerServices.SpecialName]
     public byte[] GetPayload() => payload;
@@ -65,7 +65,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
     void ISerializable2.__nadb01cb45ba5374609038d33(BinaryReader reader)
     {
         BinaryExtensions.ReadExpectedUInt16(reader, (ushort)0x543C);
-        SetKind((BackgroundLayer2)reader.ReadInt16());
+        SetKind((ellaZa.Format.TrackKind)reader.ReadInt16());
         SetPayload(BinaryExtensions.ReadByteArray(reader));
         // Entries are appended to the existing list, so reading into a non-empty set keeps its old
         // entries.

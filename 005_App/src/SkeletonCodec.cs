@@ -24,7 +24,7 @@ sealed class SkeletonCodec : ISessionSource
         frame = value;
     }
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.Skeleton;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Skeleton;
 
     public VersionedRecord GetStreamInfo()
     {

@@ -1115,7 +1115,7 @@ public sealed class SoundPlayer : IDisposable
             // the first child of its group node.
             Pair10<ISkeletonPackage, int> match = packages
                 .Select((package, index) => new Pair10<ISkeletonPackage, int>(package, index))
-                .FirstOrDefault(pair => pair.GetFirst().GetHeader() == BackgroundLayer2.Audio);
+                .FirstOrDefault(pair => pair.GetFirst().GetHeader() == ellaZa.Format.TrackKind.Sound);
             if (match != null)
             {
                 IShortReader reader = match.GetFirst().GetStreams().FirstOrDefault();

@@ -12,12 +12,12 @@ internal static class TimingExtensions
     /// </summary>
     public static int FindFirstTrackIndex(this ITimelineTrack track)
     {
-        int index = FindTrackIndex(track, BackgroundLayer2.Depth);
+        int index = FindTrackIndex(track, ellaZa.Format.TrackKind.Depth);
         if (index >= 0)
         {
             return index;
         }
-        int fallbackIndex = FindTrackIndex(track, BackgroundLayer2.Color);
+        int fallbackIndex = FindTrackIndex(track, ellaZa.Format.TrackKind.Color);
         if (fallbackIndex >= 0)
         {
             return fallbackIndex;
@@ -25,7 +25,7 @@ internal static class TimingExtensions
         return -1;
     }
 
-    public static int FindTrackIndex(this ITimelineTrack track, BackgroundLayer2 layer)
+    public static int FindTrackIndex(this ITimelineTrack track, ellaZa.Format.TrackKind layer)
     {
         for (int i = 0; i < track.GetKeyframes().Count; i++)
         {

@@ -19,7 +19,7 @@ internal sealed class TransformingStream : ISessionHost, ISessionSource
     /// Always false, whatever the wrapped host reports.
     /// </summary>
     public bool IsBackgroundReady() => false;
-    public BackgroundLayer2 GetHeader()
+    public ellaZa.Format.TrackKind GetHeader()
     {
         return _original.GetHeader();
     }

@@ -23,9 +23,9 @@ internal sealed class UncompressedAudioCodec : ISessionSource
 		return originalFormat;
 	}
 
-	public BackgroundLayer2 GetHeader()
+	public ellaZa.Format.TrackKind GetHeader()
 	{
-		return BackgroundLayer2.Audio;
+		return ellaZa.Format.TrackKind.Sound;
 	}
 
 	public VersionedRecord GetStreamInfo()

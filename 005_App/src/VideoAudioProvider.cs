@@ -42,7 +42,7 @@ internal sealed class VideoAudioProvider : IWaveProvider
 	public VideoAudioProvider(IFrameSequence sequence)
 	{
 		frameSequence = sequence;
-		audioTrackIndex = TimingExtensions.FindTrackIndex(sequence.GetTrack(), BackgroundLayer2.Audio);
+		audioTrackIndex = TimingExtensions.FindTrackIndex(sequence.GetTrack(), ellaZa.Format.TrackKind.Sound);
 		// A negative index means the sequence has no audio track, so the provider cannot be built.
 		if (audioTrackIndex < 0)
 		{

@@ -35,7 +35,7 @@ internal sealed class VideoEncoder : ISessionHost, ISessionSource
     public bool __nce87237b580eeab7f3cccbd2() =>
         _codecType == ellaZa.Codecs.CodecTypeId.YuvUncompressed;
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.NonIntegerPrecisionOffset;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Color;
 
     public IColorFormatSource GetFrameSource() => _frame;
 

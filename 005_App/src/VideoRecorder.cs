@@ -56,17 +56,17 @@ public sealed class VideoRecorder
 		// every block, in the header and in the index, so all three lists stay aligned.
 		if (videoLayout.HasDepth)
 		{
-			Stream2 item = new Stream2(BackgroundLayer2.Depth, cameras.Count, CreateDepthFrame);
+			Stream2 item = new Stream2(ellaZa.Format.TrackKind.Depth, cameras.Count, CreateDepthFrame);
 			streams.Add(item);
 		}
 		if (videoLayout.HasColor)
 		{
-			Stream2 item2 = new Stream2(BackgroundLayer2.Color, cameras.Count, CreateColorFrame);
+			Stream2 item2 = new Stream2(ellaZa.Format.TrackKind.Color, cameras.Count, CreateColorFrame);
 			streams.Add(item2);
 		}
 		if (videoLayout.HasGyros)
 		{
-			Stream2 item3 = new Stream2(BackgroundLayer2.Gyro, videoLayout.GyroCount, CreateGyroFrame);
+			Stream2 item3 = new Stream2(ellaZa.Format.TrackKind.Gyro, videoLayout.GyroCount, CreateGyroFrame);
 			streams.Add(item3);
 		}
 	}
@@ -189,11 +189,11 @@ public sealed class VideoRecorder
 
 	private sealed class Stream2
 	{
-		public readonly BackgroundLayer2 Kind;
+		public readonly ellaZa.Format.TrackKind Kind;
 
 		public readonly Frame[] Frames;
 
-		public Stream2(BackgroundLayer2 kind, int count, Func<int, Frame> factory)
+		public Stream2(ellaZa.Format.TrackKind kind, int count, Func<int, Frame> factory)
 		{
 			Kind = kind;
 			// Frames are created eagerly, once per source, and the same instances are reused for
