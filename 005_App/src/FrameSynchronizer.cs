@@ -403,7 +403,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             // row in the column is one source.
             if (this.Sources.All(s => s.GetColumnIndices()[channel] >= 0))
             {
-                BackgroundLayer2 kind = StreamKinds.KindFromIndex(channel);
+                ellaZa.Format.TrackKind kind = StreamKinds.KindFromIndex(channel);
                 RecordSet set = new RecordSet();
                 set.SetKind(kind);
                 IndexEntry index = new IndexEntry();
@@ -444,7 +444,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             return;
         }
         RecordSet set = new RecordSet();
-        set.SetKind(BackgroundLayer2.Motion);
+        set.SetKind(ellaZa.Format.TrackKind.Skeleton);
         IndexEntry index = new IndexEntry();
         this.FillPrimaryColumn(set, index);
         this.PrimaryColumn = this.Track.adap.Count;
@@ -630,14 +630,14 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
 
     private static class StreamKinds
     {
-        public static BackgroundLayer2 KindFromIndex(int index)
+        public static ellaZa.Format.TrackKind KindFromIndex(int index)
         {
             switch (index)
             {
                 case 0:
-                    return BackgroundLayer2.Color;
+                    return ellaZa.Format.TrackKind.Color;
                 case 1:
-                    return BackgroundLayer2.Depth;
+                    return ellaZa.Format.TrackKind.Depth;
                 case 2:
                     return BackgroundLayer2.Infrared;
                 default:
@@ -645,25 +645,25 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             }
         }
 
-        public static int IndexOfKind(BackgroundLayer2 kind)
+        public static int IndexOfKind(ellaZa.Format.TrackKind kind)
         {
             switch (kind)
             {
-                case BackgroundLayer2.Color:
+                case ellaZa.Format.TrackKind.Color:
                     return 0;
-                case BackgroundLayer2.Depth:
+                case ellaZa.Format.TrackKind.Depth:
                     return 1;
                 case BackgroundLayer2.Infrared:
                     return 2;
-                case BackgroundLayer2.Audio:
+                case ellaZa.Format.TrackKind.Sound:
                 default:
                     throw new NotSupportedException();
             }
         }
 
-        public static bool IsStreamedKind(BackgroundLayer2 kind)
+        public static bool IsStreamedKind(ellaZa.Format.TrackKind kind)
         {
-            return kind == BackgroundLayer2.Depth || kind == BackgroundLayer2.Color || kind == BackgroundLayer2.Infrared;
+            return kind == ellaZa.Format.TrackKind.Depth || kind == ellaZa.Format.TrackKind.Color || kind == BackgroundLayer2.Infrared;
         }
     }
 
@@ -695,7 +695,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             this.InterpolateOffsets();
             for (int i = 0; i < 3; i++)
             {
-                BackgroundLayer2 kind = StreamKinds.KindFromIndex(i);
+                ellaZa.Format.TrackKind kind = StreamKinds.KindFromIndex(i);
                 (int, RecordSet, IndexEntry) found = this.FindColumn(kind);
                 this.GetColumnIndices()[i] = found.Item1;
                 this.GetValues()[i] = found.Item2?.entries?[channel];
@@ -704,11 +704,11 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             // Motion and audio columns are taken only from a source's channel 0.
             if (channel == 0)
             {
-                (int, RecordSet, IndexEntry) found = this.FindColumn(BackgroundLayer2.Motion);
+                (int, RecordSet, IndexEntry) found = this.FindColumn(ellaZa.Format.TrackKind.Skeleton);
                 this.primaryColumn = found.Item1;
                 this.primaryTrack = found.Item2;
                 this.primaryLayer = found.Item3;
-                found = this.FindColumn(BackgroundLayer2.Audio);
+                found = this.FindColumn(ellaZa.Format.TrackKind.Sound);
                 this.secondaryColumn = found.Item1;
                 this.secondaryTrack = found.Item2;
                 this.secondaryLayer = found.Item3;
@@ -798,7 +798,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
         /// The same index is used into both the keyframe list and the group list, so the two are
         /// assumed to list streams in the same order.
         /// </summary>
-        private (int, RecordSet, IndexEntry) FindColumn(BackgroundLayer2 kind)
+        private (int, RecordSet, IndexEntry) FindColumn(ellaZa.Format.TrackKind kind)
         {
             List<ISkeletonPackage> packages = this.GetSource().GetTrack().GetKeyframes().ToList();
             List<IGroupNode> groups = this.GetSource().GetGroup().GetGroups().ToList();
@@ -1062,7 +1062,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             for (int column = 0; column < columnCount; column++)
             {
                 BufferSlice[] columnSlices = this.slices[column];
-                BackgroundLayer2 kind = sets[column].GetHeader();
+                ellaZa.Format.TrackKind kind = sets[column].GetHeader();
                 if (StreamKinds.IsStreamedKind(kind))
                 {
                     int channel = StreamKinds.IndexOfKind(kind);
@@ -1077,7 +1077,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
                         offset += length;
                     }
                 }
-                else if (kind == BackgroundLayer2.Motion)
+                else if (kind == ellaZa.Format.TrackKind.Skeleton)
                 {
                     // Motion rows are the concatenation of every source's motion rows, in source
                     // order and skipping sources without them; this must match the order
@@ -1097,7 +1097,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
                         }
                     }
                 }
-                else if (kind == BackgroundLayer2.Audio)
+                else if (kind == ellaZa.Format.TrackKind.Sound)
                 {
                     // Audio is copied only from the reference source, matching
                     // BuildSecondaryColumn, which takes that column from the reference alone.

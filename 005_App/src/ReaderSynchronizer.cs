@@ -66,7 +66,7 @@ sealed class ReaderSynchronizer : IDisposable {
         var packages = sequence.GetTrack().GetKeyframes();
         for(int i = 0, count = packages.Count(); i < count; i++) {
             var item = packages.ElementAt(i);
-            if(item.GetHeader() == BackgroundLayer2.Secondary || item.GetHeader() == BackgroundLayer2.Primary && anchorIndex < 0) {
+            if(item.GetHeader() == ellaZa.Format.TrackKind.Depth || item.GetHeader() == ellaZa.Format.TrackKind.Color && anchorIndex < 0) {
                 anchorIndex = i;
             }
         }
@@ -322,7 +322,7 @@ sealed class ReaderSynchronizer : IDisposable {
     private void AddLeaderEntries() {
         for(int i = 0; i < this.profile.adap.Count; i++) {
             var record = this.profile.adap[i];
-            if(record.GetHeader() == BackgroundLayer2.Primary) {
+            if(record.GetHeader() == ellaZa.Format.TrackKind.Color) {
                 // The leader's Primary stream count is added first, so AppendSamples can pad
                 // earlier slots with nulls.
                 this.primaryCount += record.entries.Count;
@@ -356,7 +356,7 @@ sealed class ReaderSynchronizer : IDisposable {
             var node    = group.GetGroups().ElementAt(itemIndex);
             var record  = this.profile.adap.FirstOrDefault(a => a.GetHeader() == package.GetHeader());
             if(record == null) {
-                if(package.GetHeader() == BackgroundLayer2.Primary || package.GetHeader() == BackgroundLayer2.Secondary) {
+                if(package.GetHeader() == ellaZa.Format.TrackKind.Color || package.GetHeader() == ellaZa.Format.TrackKind.Depth) {
                     throw new InvalidDataException("Missing one of the mandatory bodies");
                 }
                 record = new RecordSet();
@@ -371,7 +371,7 @@ sealed class ReaderSynchronizer : IDisposable {
             // together.
             int recordIndex = this.profile.adap.IndexOf(record);
             var indexEntry  = this.block.agiv[recordIndex];
-            if(record.GetHeader() == BackgroundLayer2.Primary) {
+            if(record.GetHeader() == ellaZa.Format.TrackKind.Color) {
                 int streamCount = package.GetStreams().Count();
                 this.AppendSamples(track.GetSamples(), streamCount);
                 this.primaryCount += streamCount;
