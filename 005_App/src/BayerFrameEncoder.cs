@@ -67,7 +67,7 @@ internal sealed class BayerFrameEncoder : ISessionHost, ISessionSource
 	/// <summary>
 	/// Признак сжатия без потерь.
 	/// </summary>
-	public bool IsLossless()
+	public bool IsValid()
 	{
 		// The Bayer JPEG codec is lossy.
 		return false;

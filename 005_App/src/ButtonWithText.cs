@@ -92,7 +92,7 @@ internal sealed class BayerFrameCodec : ISessionHost, ISessionSource
 		this.transform = transform;
 	}
 
-	public bool IsUncompressed()
+	public bool IsValid()
 	{
 		return this.codecType == ellaZa.Codecs.CodecTypeId.BayerUncompressed;
 	}

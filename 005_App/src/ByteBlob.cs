@@ -5,6 +5,10 @@ internal sealed class ByteBlob : ISerializable2, IPayloadSource
 {
     private byte[] data;
 
+    public ByteBlob()
+    {
+    }
+
     public ByteBlob(IPayloadSource source)
     {
         // A source with a null payload leaves data null; otherwise the bytes are copied, so later

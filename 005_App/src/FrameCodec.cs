@@ -20,7 +20,7 @@ internal sealed class FrameCodec : ISessionHost, ISessionSource
       _transform = new PlainBlockCodec();
   }
 
-  public bool IsUncompressed()
+  public bool IsValid()
   {
     return _codecType == CodecTypeId.BitmapUncompressed;
   }

@@ -35,7 +35,7 @@ internal sealed class GyroQuaternionCodec : ISessionSource
 
     public ByteBlob GetFooter() => new ByteBlob();
 
-    public bool __nce87237b580eeab7f3cccbd2() => true;
+    public bool IsValid() => true;
 
     /// <summary>
     /// Decoding is a plain copy: destination must hold at least length bytes, and length is

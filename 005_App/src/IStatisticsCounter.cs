@@ -7,5 +7,5 @@ internal interface IStatisticsCounter
     int GetTotalFrames();
     int GetDroppedFrames();
     int GetErrorCount();
-    int GetSkippedFrames();
+    int GetByteSize();
 }

@@ -9,9 +9,9 @@ public interface IStatisticsProvider
     StatisticalValue GetPositionStats();
     StatisticalValue GetVelocityStats();
     StatisticalValue GetAccelerationStats();
-    int GetSampleCount();
+    int GetFrameWidth();
     int GetMissingCount();
     int GetOutlierCount();
-    int GetGapCount();
+    int GetBitDepth();
     int[] GetHistogram();
 }

@@ -91,11 +91,6 @@ public interface AnimationLayer
     void Render();
 }
 
-public interface IShortReader : IPayloadSource, IMetadataSource
-{
-    short ReadShort();
-}
-
 public interface IPlaybackController
 {
     void LoadFrames(PoseStore[] frames, double[] times);
@@ -219,14 +214,6 @@ internal interface IDepthMapper : IDisposable
     SharpDX.Toolkit.Graphics.Texture2DBase MapColor(velveMex.IDepthToColorApproximation approximation, SharpDX.Toolkit.Graphics.Texture2DBase depth, SharpDX.Toolkit.Graphics.Texture2DBase color);
 }
 
-internal interface IStateReport
-{
-    bool IsReady();
-    bool IsBusy();
-    int GetProgress();
-    string GetStatusText();
-}
-
 internal interface ITitledSource : ISource
 {
     bool TryGetTitle(out string title);
@@ -235,13 +222,6 @@ internal interface ITitledSource : ISource
 internal interface IIndexedSource : IVideoConfig
 {
     int? GetIndex();
-}
-
-public interface IMetadataSource
-{
-    string GetName();
-    string GetDescription();
-    IEnumerable<KeyValuePair<string, string>> GetEntries();
 }
 
 internal interface IPoseInterpolator
@@ -265,11 +245,6 @@ internal interface IActorCatalog
 {
     IReadOnlyList<zalleLixSkeletonModels.ActorHeightData> GetActorHeights();
     IReadOnlyList<zalleLixSkeletonModels.TakeData> GetTakes();
-}
-
-internal interface ISessionHost : ISessionSource
-{
-    ItemStatistics GetSession();
 }
 
 internal interface IObservableItem
@@ -379,12 +354,6 @@ internal interface IBoneAssigner
     void Assign(ExpansionLevels levels, int index);
 }
 
-public interface ISkeletonPackage : IPayloadSource
-{
-    ellaZa.Format.TrackKind GetHeader();
-    IReadOnlyList<IShortReader> GetStreams();
-}
-
 public interface IBackgroundUpdater
 {
     BytePairKey Background { get; }
@@ -432,15 +401,6 @@ public interface IFrameBuffer
     byte[] GetData();
     void Reset();
     void Subscribe(Action<byte[]> handler);
-}
-
-internal interface ISessionSource
-{
-    ellaZa.Format.TrackKind GetHeader();
-    VersionedRecord GetStreamInfo();
-    ByteBlob GetFooter();
-    int Decode(byte[] input, int count, byte[] output);
-    bool IsValid();
 }
 
 public interface IArrayFactory<T>

@@ -27,7 +27,7 @@ sealed class DepthFrameCompressor : ISessionHost, ISessionSource
     }
 
     /// <returns>Ложь</returns>
-    public bool IsMetricsFramesConvertersWithDepthAndSingleValue() => false;
+    public bool IsValid() => false;
 
     public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Depth;
 

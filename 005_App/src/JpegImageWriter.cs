@@ -48,7 +48,7 @@ internal sealed class JpegImageWriter : ISessionHost, ISessionSource
         };
     }
 
-    public bool IsPassThrough()
+    public bool IsValid()
     {
         return passThrough;
     }

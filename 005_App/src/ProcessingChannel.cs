@@ -62,9 +62,9 @@ sealed class ProcessingChannel : ISessionHost, ISessionSource
         }
     }
 
-    public bool IsReady
+    public bool IsValid()
     {
-        get { return false; }
+        return false;
     }
 
     private byte[] CopyBuffer(byte[] data)

@@ -49,7 +49,7 @@ sealed class SkeletonCodec : ISessionSource
         return footer;
     }
 
-    public bool AllowMuxSameFrame => true;
+    public bool IsValid() => true;
 
     /// <summary>
     /// Decoding is a plain copy of the first SrcCurLength bytes; Dest must be at least that long or

@@ -18,7 +18,7 @@ internal sealed class TransformingStream : ISessionHost, ISessionSource
     /// <summary>
     /// Always false, whatever the wrapped host reports.
     /// </summary>
-    public bool IsBackgroundReady() => false;
+    public bool IsValid() => false;
     public ellaZa.Format.TrackKind GetHeader()
     {
         return _original.GetHeader();

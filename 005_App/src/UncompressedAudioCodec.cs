@@ -43,7 +43,7 @@ internal sealed class UncompressedAudioCodec : ISessionSource
 		return new ByteBlob();
 	}
 
-	public bool IsLossless()
+	public bool IsValid()
 	{
 		return true;
 	}

@@ -142,7 +142,7 @@ sealed class VersionedRecord : ISerializable2, IShortReader, IPayloadSource, IMe
 		
 		SetCategory(reader.ReadString());
 		
-		BinaryExtensions.ReadNullableDoubles(Pairs, reader);
+		BinaryExtensions.ReadStringPairs(Pairs, reader);
 		
 		SetData(BinaryExtensions.ReadByteArray(reader));
 		
@@ -161,7 +161,7 @@ sealed class VersionedRecord : ISerializable2, IShortReader, IPayloadSource, IMe
 		       
 		       && (GetDescription()??string.Empty) == (other.GetDescription()??string.Empty)
 		       
-		       && BinaryExtensions.NullableDoubleListEquals(Pairs, other.Pairs)
+		       && BinaryExtensions.StringPairListEquals(Pairs, other.Pairs)
 		       && GetVersion()==other.GetVersion();
 	}
 
@@ -177,7 +177,7 @@ sealed class VersionedRecord : ISerializable2, IShortReader, IPayloadSource, IMe
 		       ^ (this.GetName()??string.Empty).GetHashCode()
 		       
 		       ^ (this.GetDescription()??string.Empty).GetHashCode() 
-		       ^ BinaryExtensions.NullableDoubleListHash(this.Pairs)
+		       ^ BinaryExtensions.StringPairListHash(this.Pairs)
 		       ^ GetVersion();
 	}
 }

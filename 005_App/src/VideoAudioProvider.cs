@@ -56,7 +56,7 @@ internal sealed class VideoAudioProvider : IWaveProvider
 		// that WaveFormat expects.
 		waveFormat = new WaveFormat(format.GetDroppedFrames(), format.GetErrorCount() * 8, format.GetTotalFrames());
 		// Each decoded frame must fit in this buffer, because Read decodes straight into it.
-		decodeBuffer = new byte[format.GetBufferSize()];
+		decodeBuffer = new byte[format.GetByteSize()];
 		duration = TimeSpanHelper.FromSecondsPrecise(sequence.GetFrameCount() / sequence.GetTrack().GetFrameRate());
 		// There is one slot per frame. Read fills these slots in order as decoding reaches each
 		// frame.

@@ -32,7 +32,7 @@ internal sealed class VideoEncoder : ISessionHost, ISessionSource
     /// <summary>
     /// True only for the uncompressed codec type.
     /// </summary>
-    public bool __nce87237b580eeab7f3cccbd2() =>
+    public bool IsValid() =>
         _codecType == ellaZa.Codecs.CodecTypeId.YuvUncompressed;
 
     public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Color;

@@ -1,0 +1,4 @@
+internal interface ISessionHost : ISessionSource
+{
+    ItemStatistics GetSession();
+}

@@ -1,0 +1,4 @@
+public interface IShortReader : IPayloadSource, IMetadataSource
+{
+    short GetVersion();
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public interface ISkeletonPackage : IPayloadSource
+{
+    ellaZa.Format.TrackKind GetHeader();
+    IReadOnlyList<IShortReader> GetStreams();
+}

@@ -1,0 +1,7 @@
+internal interface IStateReport
+{
+    bool IsReady();
+    bool IsBusy();
+    int GetPriority();
+    string GetLabel();
+}
