@@ -45,11 +45,6 @@ internal interface INamedItem
     void Bind(MotionCaptureSession session);
 }
 
-public interface IHasBackground
-{
-    BytePairKey Background { get; }
-}
-
 internal interface IBufferWriter
 {
     int GetPosition();
@@ -108,14 +103,6 @@ public interface IRenderTarget : IIndexSource
     SharpDX.Toolkit.Graphics.Buffer GetBuffer();
     void Release();
     SharpDX.Toolkit.Graphics.Texture2DBase GetTexture();
-}
-
-public interface IImageSource
-{
-    cytaRia.Imaging.BitmapFormat GetFormat();
-    void SetBuffer(IFrameBuffer buffer);
-    IImageFrame GetInfo();
-    IFrameBuffer GetFrame();
 }
 
 public interface IVideoSource : Codec
@@ -193,11 +180,6 @@ public interface IAudioStream : IDisposable
     double GetTime();
 }
 
-public interface IImageFrame : IFrameBuffer
-{
-    cytaRia.Imaging.BitmapInfo GetInfo();
-}
-
 public interface IArrayBuffer<T> : IDoubleArrayProvider, AnimationLayer
 {
     T[] GetAll();
@@ -217,11 +199,6 @@ internal interface IDepthMapper : IDisposable
 internal interface ITitledSource : ISource
 {
     bool TryGetTitle(out string title);
-}
-
-internal interface IIndexedSource : IVideoConfig
-{
-    int? GetIndex();
 }
 
 internal interface IPoseInterpolator
@@ -263,17 +240,6 @@ internal interface IObservableItem
     void AddFinished(EventHandler handler);
     void RemoveFinished(EventHandler handler);
     void Stop();
-}
-
-internal interface IFormattedSource : IVideoConfig
-{
-    cytaRia.Imaging.BitmapFormat GetFormat();
-}
-
-internal interface IDepthCalibrationSource : IVideoConfig
-{
-    velveMex.IDepthToColorApproximation GetDepthToColor();
-    velveMex.IDepthToCameraSpaceTable GetCameraSpaceTable();
 }
 
 public interface IResultInfo
@@ -338,11 +304,6 @@ public interface IMenuProvider
     IEnumerable<System.Windows.Controls.MenuItem> GetMenuItems();
 }
 
-internal interface IColorFormatSource : IVideoConfig
-{
-    PixelFormat3 GetColorFormat();
-}
-
 internal interface IScheduler
 {
     void ScheduleNow(Action action);
@@ -396,13 +357,6 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     void Reset();
 }
 
-public interface IFrameBuffer
-{
-    byte[] GetData();
-    void Reset();
-    void Subscribe(Action<byte[]> handler);
-}
-
 public interface IArrayFactory<T>
 {
     T[] CreateArray(int rows, int columns);
@@ -429,12 +383,6 @@ public interface ISceneController
     object GetUserData();
     void SetUserData(object data);
     object GetTag();
-}
-
-internal interface IBlockTransform
-{
-    int Encode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
-    int Decode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
 }
 
 internal interface IDataProbe : ISource

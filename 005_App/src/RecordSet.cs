@@ -44,7 +44,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
     private bool AreEntriesInBand()
     {
         if (entries.Count == 0) return false;
-        foreach (var entry in entries) if (entry == null || !BandLookup.IsInBand(entry.__nc9dec3ca4fb2b444bffaeca0(), GetHeader())) return false;
+        foreach (var entry in entries) if (entry == null || !BandLookup.IsInBand(entry.GetVersion(), GetHeader())) return false;
         return true;
     }
 
@@ -62,7 +62,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
         writer.Write((ushort)0x3E54);
     }
 
-    void ISerializable2.__nadb01cb45ba5374609038d33(BinaryReader reader)
+    void ISerializable2.Read(BinaryReader reader)
     {
         BinaryExtensions.ReadExpectedUInt16(reader, (ushort)0x543C);
         SetKind((ellaZa.Format.TrackKind)reader.ReadInt16());

@@ -1,0 +1,4 @@
+internal interface IColorFormatSource : IVideoConfig
+{
+    PixelFormat3 GetColorFormat();
+}

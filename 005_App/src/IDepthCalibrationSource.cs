@@ -1,0 +1,5 @@
+internal interface IDepthCalibrationSource : IVideoConfig
+{
+    velveMex.IDepthToColorApproximation GetDepthToColor();
+    velveMex.IDepthToCameraSpaceTable GetCameraSpaceTable();
+}

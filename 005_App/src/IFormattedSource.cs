@@ -1,0 +1,4 @@
+internal interface IFormattedSource : IVideoConfig
+{
+    cytaRia.Imaging.BitmapFormat GetFormat();
+}

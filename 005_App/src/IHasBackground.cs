@@ -1,0 +1,4 @@
+public interface IHasBackground
+{
+    BytePairKey Background { get; }
+}

@@ -1,0 +1,4 @@
+public interface IImageFrame : IFrameBuffer
+{
+    cytaRia.Imaging.BitmapInfo GetInfo();
+}

@@ -1,0 +1,7 @@
+public interface IImageSource
+{
+    cytaRia.Imaging.BitmapFormat GetFormat();
+    void SetBuffer(IFrameBuffer buffer);
+    IImageFrame GetInfo();
+    IFrameBuffer GetFrame();
+}

@@ -1,0 +1,4 @@
+internal interface IIndexedSource : IVideoConfig
+{
+    int? GetIndex();
+}
