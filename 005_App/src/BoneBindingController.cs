@@ -250,7 +250,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         }
     }
 
-    public override bool OnMouseWheel(OverlayRules args)
+    public override bool HandleMouseWheel(OverlayRules args)
     {
         return false;
     }

@@ -412,7 +412,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         }
     }
 
-    public override bool HandleContextAction(OverlayRules input) {
+    public override bool HandleMouseWheel(OverlayRules input) {
         return false;
     }
 

@@ -22,7 +22,7 @@ internal abstract class SceneBoundBehavior
     public abstract void AddItem(OverlayRules item);
     public abstract void RemoveItem(OverlayRules item);
     public abstract bool CanRemoveItem(OverlayRules item);
-    public abstract bool PickItemDrag(OverlayRules item);
+    public abstract bool HandleMouseWheel(OverlayRules item);
 
     protected ISceneView GetDocument()
     {

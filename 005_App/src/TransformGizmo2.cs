@@ -163,7 +163,7 @@ public sealed class TransformGizmo2 : RenderableBase, DepthLayerMarker
     /// Draw on a viewport.
     /// </summary>
     /// <param name="dev">Scene to draw on.</param>
-    public override void DrawHandles(Scene2 dev)
+    public override void Render(Scene2 dev)
     {
         // When no refresh is required, nothing is drawn.
         if (refreshRequired)

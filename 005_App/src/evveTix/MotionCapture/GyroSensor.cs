@@ -496,7 +496,7 @@ namespace evveTix.MotionCapture
         {
             // Joint limits are enforced here, so the pose may not reach exactly the sensor's
             // orientation.
-            Quaternion constrained = bone.Joint.ConstrainRotation(rotation, Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+            Quaternion constrained = bone.Joint.ConstrainRotation(rotation, App.Views.JointLimits.JointLimitsType.SWING_TWIST);
             pose.Rotations[bone.GetDepth()] = constrained;
         }
 
