@@ -1660,4 +1660,52 @@ public sealed partial class CharacterViewport : Scene2
 				target.SetSelected(IsSelected());
 		}
 	}
+
+	/// <summary>   Which skeletons the viewport draws. </summary>
+	public enum SkeletonDisplayMode
+	{
+		None,
+		CurrentFrame,
+		Skeleton,
+		SkeletonAndJoints,
+		FusedBody,
+		PointsFromZones
+	}
+
+	/// <summary>   How drawn skeletons are coloured. </summary>
+	public enum SkeletonColorScheme
+	{
+		Default,
+		BySide,
+		JointCamera,
+		JointClasses
+	}
+
+	/// <summary>   Which network body estimate the viewport draws. </summary>
+	public enum DnnSkeletonMode
+	{
+		None,
+		BodyNet,
+		BodyNetNvar34,
+		BodyNvar34,
+		BodyFusion,
+		Combined,
+		Depth2D,
+		Depth3D,
+		DepthFused,
+		Pose2D,
+		Pose3D,
+		PoseFusion,
+		MocapCharacter,
+		ftp,
+		ftq
+	}
+
+	/// <summary>   How fitting residuals are drawn. </summary>
+	public enum ResidualsDisplayMode
+	{
+		None,
+		Shown,
+		Colored
+	}
 }
