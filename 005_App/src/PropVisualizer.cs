@@ -36,8 +36,18 @@ internal sealed class PropVisualizer : ShapePrimitive
         ResetSelection();
     }
 
+    /// <summary>
+    /// A pick token per sensor; the visualizer draws the prop itself, so the node draws nothing.
+    /// </summary>
     private sealed class PropNode : RenderableBase
     {
+        public override void Render(Scene2 scene)
+        {
+        }
+
+        public override void Prepare(Scene2 scene)
+        {
+        }
     }
 
     public evveTix.MotionCapture.GyroSensor[] GetSensors()
