@@ -67,7 +67,7 @@ internal sealed class BayerFrameEncoder : ISessionHost, ISessionSource
 	/// <summary>
 	/// Признак сжатия без потерь.
 	/// </summary>
-	public bool IsLossless()
+	public bool IsValid()
 	{
 		// The Bayer JPEG codec is lossy.
 		return false;
@@ -76,9 +76,9 @@ internal sealed class BayerFrameEncoder : ISessionHost, ISessionSource
 	/// <summary>
 	/// Получает тип кадра.
 	/// </summary>
-	public BackgroundLayer2 GetHeader()
+	public ellaZa.Format.TrackKind GetHeader()
 	{
-		return BackgroundLayer2.Color;
+		return ellaZa.Format.TrackKind.Color;
 	}
 
 	/// <summary>

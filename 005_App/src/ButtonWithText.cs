@@ -92,14 +92,14 @@ internal sealed class BayerFrameCodec : ISessionHost, ISessionSource
 		this.transform = transform;
 	}
 
-	public bool IsUncompressed()
+	public bool IsValid()
 	{
 		return this.codecType == ellaZa.Codecs.CodecTypeId.BayerUncompressed;
 	}
 
-	public BackgroundLayer2 GetHeader()
+	public ellaZa.Format.TrackKind GetHeader()
 	{
-		return BackgroundLayer2.Bayer;
+		return ellaZa.Format.TrackKind.Color;
 	}
 
 	public IBoneSource GetSource()

@@ -20,14 +20,14 @@ internal sealed class FrameCodec : ISessionHost, ISessionSource
       _transform = new PlainBlockCodec();
   }
 
-  public bool IsUncompressed()
+  public bool IsValid()
   {
     return _codecType == CodecTypeId.BitmapUncompressed;
   }
 
-  public BackgroundLayer2 GetHeader()
+  public ellaZa.Format.TrackKind GetHeader()
   {
-    return BackgroundLayer2.Bitmap;
+    return ellaZa.Format.TrackKind.Color;
   }
 
   public IFormattedSource GetSource()

@@ -45,11 +45,6 @@ internal interface INamedItem
     void Bind(MotionCaptureSession session);
 }
 
-public interface IHasBackground
-{
-    BytePairKey Background { get; }
-}
-
 internal interface IBufferWriter
 {
     int GetPosition();
@@ -91,11 +86,6 @@ public interface AnimationLayer
     void Render();
 }
 
-public interface IShortReader : IPayloadSource, IMetadataSource
-{
-    short ReadShort();
-}
-
 public interface IPlaybackController
 {
     void LoadFrames(PoseStore[] frames, double[] times);
@@ -113,14 +103,6 @@ public interface IRenderTarget : IIndexSource
     SharpDX.Toolkit.Graphics.Buffer GetBuffer();
     void Release();
     SharpDX.Toolkit.Graphics.Texture2DBase GetTexture();
-}
-
-public interface IImageSource
-{
-    cytaRia.Imaging.BitmapFormat GetFormat();
-    void SetBuffer(IFrameBuffer buffer);
-    IImageFrame GetInfo();
-    IFrameBuffer GetFrame();
 }
 
 public interface IVideoSource : Codec
@@ -198,11 +180,6 @@ public interface IAudioStream : IDisposable
     double GetTime();
 }
 
-public interface IImageFrame : IFrameBuffer
-{
-    cytaRia.Imaging.BitmapInfo GetInfo();
-}
-
 public interface IArrayBuffer<T> : IDoubleArrayProvider, AnimationLayer
 {
     T[] GetAll();
@@ -219,29 +196,9 @@ internal interface IDepthMapper : IDisposable
     SharpDX.Toolkit.Graphics.Texture2DBase MapColor(velveMex.IDepthToColorApproximation approximation, SharpDX.Toolkit.Graphics.Texture2DBase depth, SharpDX.Toolkit.Graphics.Texture2DBase color);
 }
 
-internal interface IStateReport
-{
-    bool IsReady();
-    bool IsBusy();
-    int GetProgress();
-    string GetStatusText();
-}
-
 internal interface ITitledSource : ISource
 {
     bool TryGetTitle(out string title);
-}
-
-internal interface IIndexedSource : IVideoConfig
-{
-    int? GetIndex();
-}
-
-public interface IMetadataSource
-{
-    string GetName();
-    string GetDescription();
-    IEnumerable<KeyValuePair<string, string>> GetEntries();
 }
 
 internal interface IPoseInterpolator
@@ -267,11 +224,6 @@ internal interface IActorCatalog
     IReadOnlyList<zalleLixSkeletonModels.TakeData> GetTakes();
 }
 
-internal interface ISessionHost : ISessionSource
-{
-    ItemStatistics GetSession();
-}
-
 internal interface IObservableItem
 {
     string GetLabel2();
@@ -288,17 +240,6 @@ internal interface IObservableItem
     void AddFinished(EventHandler handler);
     void RemoveFinished(EventHandler handler);
     void Stop();
-}
-
-internal interface IFormattedSource : IVideoConfig
-{
-    cytaRia.Imaging.BitmapFormat GetFormat();
-}
-
-internal interface IDepthCalibrationSource : IVideoConfig
-{
-    velveMex.IDepthToColorApproximation GetDepthToColor();
-    velveMex.IDepthToCameraSpaceTable GetCameraSpaceTable();
 }
 
 public interface IResultInfo
@@ -363,11 +304,6 @@ public interface IMenuProvider
     IEnumerable<System.Windows.Controls.MenuItem> GetMenuItems();
 }
 
-internal interface IColorFormatSource : IVideoConfig
-{
-    PixelFormat3 GetColorFormat();
-}
-
 internal interface IScheduler
 {
     void ScheduleNow(Action action);
@@ -377,12 +313,6 @@ internal interface IScheduler
 internal interface IBoneAssigner
 {
     void Assign(ExpansionLevels levels, int index);
-}
-
-public interface ISkeletonPackage : IPayloadSource
-{
-    BackgroundLayer2 GetHeader();
-    IReadOnlyList<IShortReader> GetStreams();
 }
 
 public interface IBackgroundUpdater
@@ -427,22 +357,6 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     void Reset();
 }
 
-public interface IFrameBuffer
-{
-    byte[] GetData();
-    void Reset();
-    void Subscribe(Action<byte[]> handler);
-}
-
-internal interface ISessionSource
-{
-    BackgroundLayer2 GetHeader();
-    VersionedRecord GetStreamInfo();
-    ByteBlob GetFooter();
-    int Decode(byte[] input, int count, byte[] output);
-    bool IsValid();
-}
-
 public interface IArrayFactory<T>
 {
     T[] CreateArray(int rows, int columns);
@@ -469,12 +383,6 @@ public interface ISceneController
     object GetUserData();
     void SetUserData(object data);
     object GetTag();
-}
-
-internal interface IBlockTransform
-{
-    int Encode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
-    int Decode(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
 }
 
 internal interface IDataProbe : ISource

@@ -27,7 +27,7 @@ sealed class ProcessingChannel : ISessionHost, ISessionSource
         return _writer.GetSession();
     }
 
-    public BackgroundLayer2 GetHeader()
+    public ellaZa.Format.TrackKind GetHeader()
     {
         return _writer.GetHeader();
     }
@@ -62,9 +62,9 @@ sealed class ProcessingChannel : ISessionHost, ISessionSource
         }
     }
 
-    public bool IsReady
+    public bool IsValid()
     {
-        get { return false; }
+        return false;
     }
 
     private byte[] CopyBuffer(byte[] data)

@@ -4,12 +4,12 @@ using System.IO;
 
 internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSource
 {
-    private BackgroundLayer2 kind;
+    private ellaZa.Format.TrackKind kind;
     private byte[] payload;
     public readonly List<VersionedRecord> entries = new List<VersionedRecord>();
 
     [System.Runtime.CompilerServices.SpecialName]
-    public BackgroundLayer2 GetHeader() => kind;
+    public ellaZa.Format.TrackKind GetHeader() => kind;
     
     public RecordSet() { }
     
@@ -30,7 +30,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
         }
     }
     
-    public void SetKind(BackgroundLayer2 value) => kind = value;
+    public void SetKind(ellaZa.Format.TrackKind value) => kind = value;
     
     [System.Runtime.CompilerServices.SpecialName]
     public byte[] GetPayload() => payload;
@@ -44,7 +44,7 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
     private bool AreEntriesInBand()
     {
         if (entries.Count == 0) return false;
-        foreach (var entry in entries) if (entry == null || !BandLookup.IsInBand(entry.__nc9dec3ca4fb2b444bffaeca0(), GetHeader())) return false;
+        foreach (var entry in entries) if (entry == null || !BandLookup.IsInBand(entry.GetVersion(), GetHeader())) return false;
         return true;
     }
 
@@ -62,10 +62,10 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
         writer.Write((ushort)0x3E54);
     }
 
-    void ISerializable2.__nadb01cb45ba5374609038d33(BinaryReader reader)
+    void ISerializable2.Read(BinaryReader reader)
     {
         BinaryExtensions.ReadExpectedUInt16(reader, (ushort)0x543C);
-        SetKind((BackgroundLayer2)reader.ReadInt16());
+        SetKind((ellaZa.Format.TrackKind)reader.ReadInt16());
         SetPayload(BinaryExtensions.ReadByteArray(reader));
         // Entries are appended to the existing list, so reading into a non-empty set keeps its old
         // entries.

@@ -24,7 +24,7 @@ sealed class SkeletonCodec : ISessionSource
         frame = value;
     }
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.Skeleton;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Skeleton;
 
     public VersionedRecord GetStreamInfo()
     {
@@ -49,7 +49,7 @@ sealed class SkeletonCodec : ISessionSource
         return footer;
     }
 
-    public bool AllowMuxSameFrame => true;
+    public bool IsValid() => true;
 
     /// <summary>
     /// Decoding is a plain copy of the first SrcCurLength bytes; Dest must be at least that long or

@@ -18,8 +18,8 @@ internal sealed class TransformingStream : ISessionHost, ISessionSource
     /// <summary>
     /// Always false, whatever the wrapped host reports.
     /// </summary>
-    public bool IsBackgroundReady() => false;
-    public BackgroundLayer2 GetHeader()
+    public bool IsValid() => false;
+    public ellaZa.Format.TrackKind GetHeader()
     {
         return _original.GetHeader();
     }

@@ -32,10 +32,10 @@ internal sealed class VideoEncoder : ISessionHost, ISessionSource
     /// <summary>
     /// True only for the uncompressed codec type.
     /// </summary>
-    public bool __nce87237b580eeab7f3cccbd2() =>
+    public bool IsValid() =>
         _codecType == ellaZa.Codecs.CodecTypeId.YuvUncompressed;
 
-    public BackgroundLayer2 GetHeader() => BackgroundLayer2.NonIntegerPrecisionOffset;
+    public ellaZa.Format.TrackKind GetHeader() => ellaZa.Format.TrackKind.Color;
 
     public IColorFormatSource GetFrameSource() => _frame;
 
