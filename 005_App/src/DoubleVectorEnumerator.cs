@@ -15,7 +15,7 @@ internal sealed class DoubleVectorEnumerator : IEnumerator
         this.refVar = v;
         // The position starts before the first element, so reading before MoveNext throws.
         this.count = -1;
-        this.maxsize = refVar.alss();
+        this.maxsize = refVar.Length();
     }
 
     public double GetCurrent()
@@ -37,7 +37,7 @@ internal sealed class DoubleVectorEnumerator : IEnumerator
     {
         // The length is taken at construction; if the vector length changes, the next MoveNext
         // throws.
-        if (this.maxsize != refVar.alss())
+        if (this.maxsize != refVar.Length())
         {
             throw new InvalidOperationException();
         }
