@@ -292,6 +292,36 @@ public static class BoneHierarchyExtensions
         return null;
     }
 
+    /// <summary>
+    /// True for a joint whose name carries the left side marker that MirrorName swaps.
+    /// </summary>
+    public static bool IsLeftBone(SkeletonJoint joint)
+    {
+        return SideMarker(joint.Name) == 'l';
+    }
+
+    /// <summary>
+    /// True for a joint whose name carries the right side marker that MirrorName swaps.
+    /// </summary>
+    public static bool IsRightBone(SkeletonJoint joint)
+    {
+        return SideMarker(joint.Name) == 'r';
+    }
+
+    // The first letter that MirrorName changes, in lower case; '\0' for a name without a side.
+    private static char SideMarker(string name)
+    {
+        string mirrored = MirrorName(name);
+        if (mirrored == null)
+            return '\0';
+        for (int i = 0; i < name.Length; i++)
+        {
+            if (name[i] != mirrored[i])
+                return char.ToLowerInvariant(name[i]);
+        }
+        return '\0';
+    }
+
     private static bool IsSeparator(char c)
     {
         return c == ' ' || c == '_' || c == '.' || c == '-' || c == ':';

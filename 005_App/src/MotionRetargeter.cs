@@ -83,16 +83,16 @@ public class MotionRetargeter : IBoneProcessor
         doc.AppendChild(xmldecl);
 
         var root = doc.CreateElement(PROFILE_ROOT);
-        XmlHelpers.jmm(doc, root, VERSION_ATTRIBUTE, PROFILE_FORMAT_VERSION);
+        XmlHelpers.AddAttribute(doc, root, VERSION_ATTRIBUTE, PROFILE_FORMAT_VERSION);
         doc.AppendChild(root);
 
         var eulerElement = doc.CreateElement(EULER_ANGLES);
         root.AppendChild(eulerElement);
-        XmlHelpers.jmp(doc, eulerElement, GetRootRotation());
+        XmlHelpers.WriteRotation(doc, eulerElement, GetRootRotation());
 
         var settingsElement = doc.CreateElement(PROFILE_SETTINGS);
-        XmlHelpers.jmm(doc, settingsElement, SETTING_LEG_CORRECTION, LegScale);
-        XmlHelpers.jmm(doc, settingsElement, SETTING_ARM_CORRECTION, ArmScale);
+        XmlHelpers.AddAttribute(doc, settingsElement, SETTING_LEG_CORRECTION, LegScale);
+        XmlHelpers.AddAttribute(doc, settingsElement, SETTING_ARM_CORRECTION, ArmScale);
         root.AppendChild(settingsElement);
 
         // Only mappings whose source and target bones both still exist are written, so saving can
@@ -105,10 +105,10 @@ public class MotionRetargeter : IBoneProcessor
             var boneTargetFound = GetBoneMapping().FindBone(boneMapping.TargetBone) != null;
             if (boneExists & boneTargetFound)
             {
-                XmlHelpers.jmm(doc, boneMappingElement, BONE_MAPPING_SOURCE, boneMapping.SourceBone);
-                XmlHelpers.jmm(doc, boneMappingElement, BONE_MAPPING_TARGET, boneMapping.TargetBone);
-                XmlHelpers.jmm(doc, boneMappingElement, BONE_MAPPING_SWING_WEIGHT, boneMapping.SwingWeight);
-                XmlHelpers.jmm(doc, boneMappingElement, BONE_MAPPING_TWIST_WEIGHT, boneMapping.TwistWeight);
+                XmlHelpers.AddAttribute(doc, boneMappingElement, BONE_MAPPING_SOURCE, boneMapping.SourceBone);
+                XmlHelpers.AddAttribute(doc, boneMappingElement, BONE_MAPPING_TARGET, boneMapping.TargetBone);
+                XmlHelpers.AddAttribute(doc, boneMappingElement, BONE_MAPPING_SWING_WEIGHT, boneMapping.SwingWeight);
+                XmlHelpers.AddAttribute(doc, boneMappingElement, BONE_MAPPING_TWIST_WEIGHT, boneMapping.TwistWeight);
 
                 root.AppendChild(boneMappingElement);
             }
@@ -702,7 +702,7 @@ public class MotionRetargeter : IBoneProcessor
             twistWeight = 1f;
         }
 
-        SwingTwist swingTwist = bone.Joint.GetSwingAndTwist(localRotation, App.Views.Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist swingTwist = bone.Joint.GetSwingAndTwist(localRotation, App.Views.JointLimits.JointLimitsType.SWING_TWIST);
         var weighted = new SwingTwist(swingTwist.Swing1 * swingWeight, swingTwist.Swing2 * swingWeight, swingTwist.Twist * twistWeight);
         Quaternion rotation = bone.Joint.GetExportedLimitedSwingTwistOrientation(weighted);
         // Moves the weighted local rotation back into a world-space change relative to the bind
@@ -1155,7 +1155,7 @@ public class MotionRetargeter : IBoneProcessor
             System.Xml.XPath.XPathNodeIterator euler = _doc.SelectChildren(EULER_ANGLES, _ns);
             if (euler.MoveNext())
             {
-                return XmlHelpers.jmr(euler.Current, _ns);
+                return XmlHelpers.ReadEulerAngles(euler.Current, _ns);
             }
             return null;
         }
@@ -1174,11 +1174,11 @@ public class MotionRetargeter : IBoneProcessor
                     string name = nodeIterator.Current.Name;
                     if (name == SETTING_LEG_CORRECTION)
                     {
-                        legScale = XmlHelpers.jmt(nodeIterator.Current.Value);
+                        legScale = XmlHelpers.ParseFloat(nodeIterator.Current.Value);
                     }
                     else if (name == SETTING_ARM_CORRECTION)
                     {
-                        armScale = XmlHelpers.jmt(nodeIterator.Current.Value);
+                        armScale = XmlHelpers.ParseFloat(nodeIterator.Current.Value);
                     }
                 }
             }
@@ -1223,14 +1223,14 @@ public class MotionRetargeter : IBoneProcessor
                     {
                         if (!string.IsNullOrEmpty(nodeIterator.Current.Value))
                         {
-                            swingWeight = XmlHelpers.jmt(nodeIterator.Current.Value);
+                            swingWeight = XmlHelpers.ParseFloat(nodeIterator.Current.Value);
                         }
                     }
                     else if (name == BONE_MAPPING_TWIST_WEIGHT)
                     {
                         if (!string.IsNullOrEmpty(nodeIterator.Current.Value))
                         {
-                            twistWeight = XmlHelpers.jmt(nodeIterator.Current.Value);
+                            twistWeight = XmlHelpers.ParseFloat(nodeIterator.Current.Value);
                         }
                     }
                 }

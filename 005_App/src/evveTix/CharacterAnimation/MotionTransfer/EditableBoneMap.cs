@@ -44,9 +44,9 @@ namespace evveTix.CharacterAnimation.MotionTransfer
         {
             var item = new BoneMapEntry(
                 GetIndentedName(bone),
-                GetIndentedName(bone.GetParentBone()),
-                isPrimaryBone: !bone.Name.StartsWith("LCS_"),
-                includeWithoutTargets: bone.Name != Character3D.ROOT_BONE_NAME
+                GetIndentedName(bone.Parent),
+                !bone.Name.StartsWith("LCS_"),
+                bone != bone.Character.Root
             );
 
             // Profile targets missing from the target skeleton are skipped silently.
