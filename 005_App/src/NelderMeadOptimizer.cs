@@ -36,7 +36,7 @@ public static class NelderMeadOptimizer
         }
     }
 
-    private static TVector Minimize<TVector>(Func<TVector, float> functorFunc, TVector[] initialVertices, Func<TVector[], bool> iterationCompletedCallback, int n, Func<TVector, TVector, TVector> plusFunc, Func<TVector, float, TVector> scaleFunc, NelderMeadOptions options)
+    internal static TVector Minimize<TVector>(Func<TVector, float> functorFunc, TVector[] initialVertices, Func<TVector[], bool> iterationCompletedCallback, int n, Func<TVector, TVector, TVector> plusFunc, Func<TVector, float, TVector> scaleFunc, NelderMeadOptions options)
     {
         // Requires n of at least 2 and exactly n + 1 starting vertices.
         if (n < 2)

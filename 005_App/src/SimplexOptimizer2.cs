@@ -1,9 +1,10 @@
 using System;
+using System.Linq;
 using evveTix.Optimization;
 
 /// <summary>
-/// Downhill-simplex (Nelder-Mead) minimizer over an ObjectiveFunction. The best point found is
-/// written into the function's parameters and its error into BestError.
+/// Downhill-simplex (Nelder-Mead) minimizer over an ObjectiveFunction, run by NelderMeadOptimizer.
+/// The best point found is written into the function's parameters and its error into BestError.
 /// </summary>
 public sealed class SimplexOptimizer2
 {
@@ -30,7 +31,6 @@ public sealed class SimplexOptimizer2
     {
         int n = start.Length();
         double[][] vertices = new double[n + 1][];
-        double[] values = new double[n + 1];
         for (int i = 0; i <= n; i++)
         {
             vertices[i] = start.CopyToArray();
@@ -38,89 +38,25 @@ public sealed class SimplexOptimizer2
             {
                 vertices[i][i - 1] += 10.0 * this.minimumStep;
             }
-            values[i] = this.function.ComputeError(vertices[i]);
         }
 
-        for (int iteration = 0; iteration < this.maximumIterations; iteration++)
-        {
-            Array.Sort(values, vertices);
-            if (Spread(vertices) < this.minimumStep)
-            {
-                break;
-            }
+        NelderMeadOptimizer.NelderMeadOptions options = NelderMeadOptimizer.NelderMeadOptions.Default;
+        options.maxIterations = this.maximumIterations;
+        double[] best = NelderMeadOptimizer.Minimize(
+            values => (float)this.function.ComputeError(values), vertices, simplex => Spread(simplex) < this.minimumStep, n,
+            (left, right) => left.Select((value, i) => value + right[i]).ToArray(),
+            (values, factor) => values.Select(value => factor * value).ToArray(),
+            options);
 
-            double[] centroid = new double[n];
-            for (int i = 0; i < n; i++)
-            {
-                for (int j = 0; j < n; j++)
-                {
-                    centroid[j] += vertices[i][j] / n;
-                }
-            }
-
-            double[] reflected = Along(centroid, vertices[n], -1.0);
-            double reflectedValue = this.function.ComputeError(reflected);
-            if (reflectedValue < values[0])
-            {
-                double[] expanded = Along(centroid, vertices[n], -2.0);
-                double expandedValue = this.function.ComputeError(expanded);
-                if (expandedValue < reflectedValue)
-                {
-                    vertices[n] = expanded;
-                    values[n] = expandedValue;
-                }
-                else
-                {
-                    vertices[n] = reflected;
-                    values[n] = reflectedValue;
-                }
-            }
-            else if (reflectedValue < values[n - 1])
-            {
-                vertices[n] = reflected;
-                values[n] = reflectedValue;
-            }
-            else
-            {
-                double[] contracted = reflectedValue < values[n] ? Along(centroid, vertices[n], -0.5) : Along(centroid, vertices[n], 0.5);
-                double contractedValue = this.function.ComputeError(contracted);
-                if (contractedValue < Math.Min(reflectedValue, values[n]))
-                {
-                    vertices[n] = contracted;
-                    values[n] = contractedValue;
-                }
-                else
-                {
-                    // Shrink every vertex halfway towards the best one.
-                    for (int i = 1; i <= n; i++)
-                    {
-                        vertices[i] = Along(vertices[0], vertices[i], 0.5);
-                        values[i] = this.function.ComputeError(vertices[i]);
-                    }
-                }
-            }
-        }
-
-        Array.Sort(values, vertices);
         double[] parameters = this.function.GetParameters();
         if (parameters != null && parameters.Length == n)
         {
-            Array.Copy(vertices[0], parameters, n);
+            Array.Copy(best, parameters, n);
         }
-        this.function.BestError = values[0];
+        this.function.BestError = this.function.ComputeError(best);
     }
 
-    // The point origin + t * (target - origin).
-    private static double[] Along(double[] origin, double[] target, double t)
-    {
-        double[] result = new double[origin.Length];
-        for (int i = 0; i < result.Length; i++)
-        {
-            result[i] = origin[i] + t * (target[i] - origin[i]);
-        }
-        return result;
-    }
-
+    // The largest distance along any axis from the best vertex to another.
     private static double Spread(double[][] vertices)
     {
         double spread = 0.0;

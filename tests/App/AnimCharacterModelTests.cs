@@ -12,7 +12,7 @@ namespace Tests.App
     /// </summary>
     public class AnimCharacterModelTests
     {
-        private static Character3D Body()
+        internal static Character3D Body(params string[] handLeaves)
         {
             var c = new Character3D();
             var bones = new Dictionary<string, Bone3D>();
@@ -49,6 +49,8 @@ namespace Tests.App
                 Add(Key(toe), Key(foot), new Vector3(0, -0.05f, 0.12f));
                 Add(Key(toe) + "End", Key(toe), new Vector3(0, 0, 0.05f));
             }
+            foreach (var name in handLeaves)
+                Add(name, Key(10), new Vector3(0.02f, 0, 0));
             c.Root = bones[BoneNames.LookupKey01];
             c.TPose = new Pose3D(new Vector3(0, 1, 0), Enumerable.Repeat(Quaternion.Identity, c.Bones.Count).ToArray());
             c.CurrentPose = c.TPose.Clone();

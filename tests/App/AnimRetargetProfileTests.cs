@@ -1,0 +1,92 @@
+using System.Linq;
+using System.Reflection;
+using evveTix.CharacterAnimation;
+using SharpDX;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// A retarget profile is imported into a retargeter, edited and cleared.
+    /// </summary>
+    public class AnimRetargetProfileTests
+    {
+        // A target skeleton with the same bones, names and offsets as the source body.
+        private static Skeleton TargetOf(Character3D body)
+        {
+            var skeleton = new Skeleton();
+            foreach (var bone in body.Bones)
+            {
+                var joint = new SkeletonJoint(skeleton, bone.Name) { LocalTranslation = bone.Offset };
+                skeleton.AddBone(joint);
+                if (bone.Parent == null)
+                    skeleton.RootBone = joint;
+                else
+                    skeleton.Bones[bone.Parent.GetDepth()].AddChild(joint);
+            }
+            skeleton.RefPose = new Pose3D(new Vector3(0, 1, 0), Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray());
+            skeleton.CurrentPose = skeleton.RefPose.Clone();
+            return skeleton;
+        }
+
+        // Saving and loading a profile file rest on hidden strings (the XML declaration's version
+        // and the element names), which the stand-in gives as numbers, so they don't run here; this
+        // is the import of a profile's items into a retargeter, which its load ends in.
+        [Fact]
+        public void ImportedProfileFillsTheBoneMapAndClears()
+        {
+            // The retargeter swings the finger chains by name, so the body carries those bones.
+            var fingerIds = (int[])typeof(MotionRetargeter).GetField("ExtraChainBoneNameIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var body = AnimCharacterModelTests.Body(fingerIds.Select(ResourceStrings4.GetString).ToArray());
+            var profile = new MotionTransferProfile();
+            foreach (var bone in body.Bones)
+                profile.AddItem(bone, bone.Name, 1, 0.5f);
+
+            var retargeter = new MotionRetargeter(body, TargetOf(body), profile);
+
+            Assert.False(retargeter.IsEmpty());
+            foreach (var entry in retargeter.EditableBoneMap)
+            {
+                var target = Assert.Single(entry.Targets);
+                Assert.Equal(entry.SourceBone.Trim(), target.BoneName.Trim());
+                Assert.Equal(0.5f, target.TwistWeight);
+            }
+            // A rebuild from the edited map keeps the mapping.
+            retargeter.Rebuild();
+            Assert.False(retargeter.IsEmpty());
+
+            retargeter.ClearProfile();
+            Assert.True(retargeter.IsEmpty());
+        }
+
+        // The leg fit of the retargeter's pose solver, over the simplex optimizer: from the rest
+        // pose it bends the target's left leg towards the joint positions of a bent leg.
+        [Fact]
+        public void LegSolverBringsTheKneeAndFootTowardsTrackedPositions()
+        {
+            var fingerIds = (int[])typeof(MotionRetargeter).GetField("ExtraChainBoneNameIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var body = AnimCharacterModelTests.Body(fingerIds.Select(ResourceStrings4.GetString).ToArray());
+            var profile = new MotionTransferProfile();
+            foreach (var bone in body.Bones)
+                profile.AddItem(bone, bone.Name, 1, 0);
+            var target = TargetOf(body);
+            var retargeter = new MotionRetargeter(body, target, profile);
+            var thigh = target.Bones[body.LeftLeg.GetRootBone().GetDepth()];
+            var knee = target.Bones[body.LeftLeg.GetHingeBone().GetDepth()];
+            var foot = target.Bones[body.LeftLeg.GetEndBone().GetDepth()];
+
+            var bent = target.RefPose.Clone();
+            bent.Rotations[thigh.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitX, MathUtil.DegreesToRadians(-40));
+            bent.Rotations[knee.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitX, MathUtil.DegreesToRadians(50));
+            var tracked = target.Bones.Select(j => j.GetWorldMatrix(bent).TranslationVector).ToArray();
+            float Miss(Pose3D pose) => (knee.GetWorldMatrix(pose).TranslationVector - tracked[knee.GetDepth()]).Length()
+                + (foot.GetWorldMatrix(pose).TranslationVector - tracked[foot.GetDepth()]).Length();
+
+            var pose = target.RefPose.Clone();
+            float before = Miss(pose);
+            new AsyncPoseSolver(body.LeftLeg, retargeter).Solve(tracked, pose);
+
+            Assert.True(Miss(pose) < 0.5f * before, $"{Miss(pose)} vs {before}");
+        }
+    }
+}
