@@ -29,20 +29,26 @@ namespace Tests.App
             return skeleton;
         }
 
+        // A retargeter mapping each bone of the body to the same bone of its copy.
+        private static MotionRetargeter Retargeter(float twistWeight, out Character3D body, out Skeleton target)
+        {
+            // The retargeter swings the finger chains by name, so the body carries those bones.
+            var fingerIds = (int[])typeof(MotionRetargeter).GetField("ExtraChainBoneNameIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            body = AnimCharacterModelTests.Body(fingerIds.Select(ResourceStrings4.GetString).ToArray());
+            var profile = new MotionTransferProfile();
+            foreach (var bone in body.Bones)
+                profile.AddItem(bone, bone.Name, 1, twistWeight);
+            target = TargetOf(body);
+            return new MotionRetargeter(body, target, profile);
+        }
+
         // Saving and loading a profile file rest on hidden strings (the XML declaration's version
         // and the element names), which the stand-in gives as numbers, so they don't run here; this
         // is the import of a profile's items into a retargeter, which its load ends in.
         [Fact]
         public void ImportedProfileFillsTheBoneMapAndClears()
         {
-            // The retargeter swings the finger chains by name, so the body carries those bones.
-            var fingerIds = (int[])typeof(MotionRetargeter).GetField("ExtraChainBoneNameIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var body = AnimCharacterModelTests.Body(fingerIds.Select(ResourceStrings4.GetString).ToArray());
-            var profile = new MotionTransferProfile();
-            foreach (var bone in body.Bones)
-                profile.AddItem(bone, bone.Name, 1, 0.5f);
-
-            var retargeter = new MotionRetargeter(body, TargetOf(body), profile);
+            var retargeter = Retargeter(0.5f, out _, out _);
 
             Assert.False(retargeter.IsEmpty());
             foreach (var entry in retargeter.EditableBoneMap)
@@ -64,13 +70,7 @@ namespace Tests.App
         [Fact]
         public void LegSolverBringsTheKneeAndFootTowardsTrackedPositions()
         {
-            var fingerIds = (int[])typeof(MotionRetargeter).GetField("ExtraChainBoneNameIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var body = AnimCharacterModelTests.Body(fingerIds.Select(ResourceStrings4.GetString).ToArray());
-            var profile = new MotionTransferProfile();
-            foreach (var bone in body.Bones)
-                profile.AddItem(bone, bone.Name, 1, 0);
-            var target = TargetOf(body);
-            var retargeter = new MotionRetargeter(body, target, profile);
+            var retargeter = Retargeter(0, out var body, out var target);
             var thigh = target.Bones[body.LeftLeg.GetRootBone().GetDepth()];
             var knee = target.Bones[body.LeftLeg.GetHingeBone().GetDepth()];
             var foot = target.Bones[body.LeftLeg.GetEndBone().GetDepth()];
