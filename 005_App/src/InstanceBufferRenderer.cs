@@ -1,7 +1,7 @@
 using cytaRia;
 using SharpDX.Toolkit.Graphics;
 
-public abstract class InstanceBufferRenderer : dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd
+public abstract class InstanceBufferRenderer : InstancedShapePrimitive
 {
     private const int BatchSize = 8192;
 
@@ -43,14 +43,14 @@ public abstract class InstanceBufferRenderer : dje_z8RESHRPX9RFF43NYU278LUND6J47
             for (int i = 0; i < fullBatches; i++)
             {
                 InstanceBuffer.SetData(instances, i * BatchSize, BatchSize, 0, SetDataOptions.Discard);
-                __n035d6bb0de6399d39bcfb829(scene, InstanceBuffer, BatchSize, discard);
+                DrawInstances(scene, InstanceBuffer, BatchSize, discard);
             }
 
             int remainder = count % BatchSize;
             if (remainder > 0)
             {
                 InstanceBuffer.SetData(instances, count - remainder, remainder, 0, SetDataOptions.Discard);
-                __n035d6bb0de6399d39bcfb829(scene, InstanceBuffer, remainder, discard);
+                DrawInstances(scene, InstanceBuffer, remainder, discard);
             }
         }
     }

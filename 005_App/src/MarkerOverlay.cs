@@ -10,7 +10,7 @@ public sealed class MarkerOverlay:RenderableBase
 	private Tuple<int,int> _highlightedMarker;
 	private MarkerOverlay.MarkerLineRenderer _lineRenderer;
 	private OutlineSprite _outline;
-	private dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd.InstanceData[] _instances;
+	private InstancedShapePrimitive.InstanceData[] _instances;
 	private Tuple<int,int>[] _instanceKeys;
 	private int _instanceCount;
 	private Tuple<int,int> _selectedMarker;
@@ -204,7 +204,7 @@ public sealed class MarkerOverlay:RenderableBase
 		int 総数=this.Project.GetCalibrationFrames().Length*this.Project.GetMarkersPerFrame();
 		if(this._instances==null||this._instances.Length!=総数)
 		{
-			this._instances=new dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd.InstanceData[総数];
+			this._instances=new InstancedShapePrimitive.InstanceData[総数];
 			this._instanceKeys=new Tuple<int,int>[総数];
 			this._instanceCount=0;
 		}
@@ -320,7 +320,7 @@ public sealed class MarkerOverlay:RenderableBase
 		int 総数=this.Project.GetCalibrationFrames().Length*(末尾カメラ-先頭カメラ)*this.Project.GetMarkersPerFrame();
 		if(this._instances==null||this._instances.Length!=総数)
 		{
-			this._instances=new dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd.InstanceData[総数];
+			this._instances=new InstancedShapePrimitive.InstanceData[総数];
 			this._instanceKeys=new Tuple<int,int>[総数];
 			this._instanceCount=0;
 		}

@@ -6,7 +6,7 @@ using evveTix.MotionCapture.Calibration;
 using evveTix.Optics;
 using zalleLixSkeletonModels;
 using zalleLixSkeletonModels.Kinect2;
-using InstanceData = dje_z8RESHRPX9RFF43NYU278LUND6J47PX678LN3WVEF9DR2E2A_ejd.InstanceData;
+using InstanceData = InstancedShapePrimitive.InstanceData;
 using SkeletonBodyCalibration = evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration;
 using JointCalibration = evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration;
 using JointTrackingState = evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState;

@@ -21,7 +21,7 @@ public sealed class SkeletonOverlayRenderer2 : RenderableBase
 
     private BoneLineMesh m_boneLineDrawer;
     private Matrix[] m_bonePositions;
-    private DebugLineShader.InstanceData[] m_instanceDatas;
+    private InstancedShapePrimitive.InstanceData[] m_instanceDatas;
 
     public SkeletonOverlayRenderer2(Character3D model)
     {
@@ -110,7 +110,7 @@ public sealed class SkeletonOverlayRenderer2 : RenderableBase
 
         // The buffer is reused between calls and reallocated only when the size changes.
         if (m_instanceDatas == null || m_instanceDatas.Length != instanceCount)
-            m_instanceDatas = new DebugLineShader.InstanceData[instanceCount];
+            m_instanceDatas = new InstancedShapePrimitive.InstanceData[instanceCount];
 
         int index = 0;
         for (int frame = beginFrame; frame <= frameCount; frame += frameStep)
