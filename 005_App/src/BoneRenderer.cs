@@ -369,7 +369,7 @@ public sealed class BoneRenderer : RenderableBase, IResultSink
 
         public RootMarker() : base(LookupKeys.ShaderKeys.LookupKey3)
         {
-            this.Tint = ColorPalettes.TriplePalettes[0].xmz();
+            this.Tint = ColorPalettes.TriplePalettes[0].GetTertiary();
         }
 
         public float markerSize = 0.02f;

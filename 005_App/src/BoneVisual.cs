@@ -366,7 +366,7 @@ public sealed class BoneVisual : RenderableBase, IResultSink
 
         public JointVisual() : base(LookupKeys.ShaderKeys.LookupKey3)
         {
-            Tint = ColorPalettes.TriplePalettes[0].ToColor();
+            Tint = ColorPalettes.TriplePalettes[0].GetTertiary();
         }
 
         public override void Render(Scene2 context, SharpDX.Vector4 depthView)

@@ -9,7 +9,7 @@ using SharpDX;
 using SharpDX.Toolkit.Content;
 using SharpDX.Toolkit.Graphics;
 
-public sealed partial class CameraFusionRenderer : Scene3DObjectRenderer
+public sealed partial class CameraFusionRenderer : InstancedShapePrimitive
 {
     /// <summary>
     /// The mode decides both the compute technique and the mesh built per instance: spheres for
@@ -301,7 +301,7 @@ public sealed partial class CameraFusionRenderer : Scene3DObjectRenderer
     {
         if (this._numInstances > 0)
         {
-            DrawInstanced(scene, this.InstanceBuffer, (Int32)this._numInstances, false);
+            DrawInstances(scene, this.InstanceBuffer, (Int32)this._numInstances, false);
         }
     }
 

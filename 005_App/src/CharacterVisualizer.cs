@@ -14,9 +14,9 @@ public sealed class CharacterVisualizer : RenderableBase, IResultSink {
 		this.StrobeRange = new TimelineClip(ResourceStrings4.GetString(-194607438));
 		this.characterSkinArray = new CharacterPreview();
 
-		this.BoneBaseColor = ColorPalettes.TriplePalettes[0].GetBaseBoneColor();
-		this.BoneTopColor = ColorPalettes.TriplePalettes[0].GetTopBoneColor();
-		this.JointColor = ColorPalettes.TriplePalettes[0].GetJointColor();
+		this.BoneBaseColor = ColorPalettes.TriplePalettes[0].GetPrimary();
+		this.BoneTopColor = ColorPalettes.TriplePalettes[0].GetSecondary();
+		this.JointColor = ColorPalettes.TriplePalettes[0].GetTertiary();
 	}
 
 	public bool ShowPredictedPose {
@@ -299,7 +299,7 @@ public sealed class CharacterVisualizer : RenderableBase, IResultSink {
 			}
 		}
 
-		if (this.Trajectory.isHighlighted) {
+		if (this.Trajectory.Show) {
 			this.Trajectory.ActiveClip = this.StrobeRange;
 			this.Trajectory.HighlightClip = this.SecondaryStrobeRange;
 			this.Trajectory.Prepare(context);
@@ -445,16 +445,16 @@ public sealed class CharacterVisualizer : RenderableBase, IResultSink {
 	private void CreateNewGaussianModelIfNeeded() {
 		if (GaussianModelFactory != null && this.gaussianModelVisualizer != null) {
 			if (this.gaussianModelNeedsUpdate ||
-				this.selectedGaussianModelCategory != GaussianModelFactory.GetSelectedMode()) {
+				this.selectedGaussianModelCategory != GaussianModelFactory.GetPreset()) {
 				this.CreateNewGaussianModel();
 				this.gaussianModelNeedsUpdate = false;
-				this.selectedGaussianModelCategory = GaussianModelFactory.GetSelectedMode();
+				this.selectedGaussianModelCategory = GaussianModelFactory.GetPreset();
 			}
 		}
 	}
 
 	private void CreateNewGaussianModel() {
-		this.gaussianModelVisualizer.SetModel(GaussianModelFactory.CreateGaussianModelFromCharacter(Character3D, characterSkinArray.GetActiveAppearance()));
+		this.gaussianModelVisualizer.SetModel(GaussianModelFactory.BuildCharacter(Character3D, characterSkinArray.GetActiveAppearance()));
 		this.gaussianModelVisualizer.SetInitialBonePositions(Character3D.Bones.Select(GetInitialBonePosition).ToArray());
 	}
 
@@ -497,7 +497,7 @@ public sealed class CharacterVisualizer : RenderableBase, IResultSink {
 	private readonly List<BoneVisual> boneVisualizersPredicted = new List<BoneVisual>();
 	private bool boneMatricesNeedUpdate = true;
 	private bool gaussianModelNeedsUpdate = true;
-	private Animation2.ReconstructionMode selectedGaussianModelCategory = (Animation2.ReconstructionMode)(-1);
+	private App.Views.ReconstructionMode selectedGaussianModelCategory = (App.Views.ReconstructionMode)(-1);
 } //end of class 
 
 public sealed class BodyShapeModel : PoseSolverBase {
