@@ -42,7 +42,7 @@ public sealed class EffectTextureRenderer : RenderPass
 		}
 		secondaryTextureParameter?.SetResource(secondary);
 		valueParameter?.SetValue(value);
-		device.SetBlendState(ryp());
+		device.SetBlendState(GetBlendState());
 		effect.CurrentTechnique.Passes[0].Apply();
 		depthBuffer.Draw(tileColumns * tileRows);
 		effect.CurrentTechnique.Passes[0].UnApply();

@@ -32,7 +32,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
     private IFloatBufferProvider floatBufferProvider;
     private ActionTarget actionTarget;
     private IDoubleArrayProvider doubleArrayProvider;
-    private RenderSettings renderSettings;
+    private DisposableBase renderSettings;
     /// <summary>
     /// Parameters array to feed from <see cref="parameterBuffer"/>.
     /// </summary>
@@ -87,7 +87,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         this.floatBufferProvider = this.GetFirst().zow() as IFloatBufferProvider;
         this.actionTarget = this.GetFirst().zoy() as ActionTarget;
         this.doubleArrayProvider = this.GetFirst().zow() as IDoubleArrayProvider;
-        this.renderSettings = this.GetFirst().zoy() as RenderSettings;
+        this.renderSettings = this.GetFirst().zoy() as DisposableBase;
         // The joint and parameter buffers fall back to the default buffers when the job's
         // providers are not of the expected types.
         this.jointBuffer = ((this.actionTarget != null) ? this.actionTarget.__n1e2f44fd7c73cc242e9e63bd() : this.defaultJointBuffer);
@@ -185,7 +185,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         // buffer keeps its current contents.
         if (this.renderSettings != null)
         {
-            this.renderSettings.__nc96f3ece49e564a51822f265(this.modelState);
+            this.renderSettings.ApplyValues(this.modelState);
             for (int i = 0; i < this.modelState.Length; i++)
             {
                 this.modelStateData[i] = (float)this.modelState[i];

@@ -6,7 +6,7 @@ public abstract class RenderJobBase : ModifierBase
     /// Stores the provider, settings and completion callback in the base class before any work
     /// runs.
     /// </summary>
-    public RenderJobBase(IDoubleArrayProvider provider, RenderSettings settings, Action completed)
+    public RenderJobBase(IDoubleArrayProvider provider, DisposableBase settings, Action completed)
     {
         SetRoot(provider);
         SetTimeline(settings);

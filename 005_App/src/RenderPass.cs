@@ -264,6 +264,14 @@ public abstract class RenderPass : IDisposable
         }
     }
 
+    /// <summary>
+    /// The pass's own additive blend state, made once per device.
+    /// </summary>
+    protected BlendState GetBlendState()
+    {
+        return device.GetSharedData(typeof(BlendStateFactory), BlendStateFactory.createBlendState ?? (BlendStateFactory.createBlendState = BlendStateFactory.Instance.CreateBlendState));
+    }
+
     public virtual void Dispose()
     {
         cytaRia.DisposableHelper.SafeDispose(this.target, this.effect, this.depthBuffer, this.quad);
