@@ -17,9 +17,9 @@ internal static class BitmapFormatMap
     private static readonly Dictionary<BitmapFormat, System.Windows.Media.PixelFormat> _toWPF = new()
     {
         { BitmapFormat.Gray8, System.Windows.Media.PixelFormats.Gray8 },
-        { BitmapFormat.BGR24, System.Windows.Media.PixelFormats.Bgr24 },
-        { BitmapFormat.BGR32, System.Windows.Media.PixelFormats.Bgr32 },
-        { BitmapFormat.RGB24, System.Windows.Media.PixelFormats.Rgb24 },
+        { BitmapFormat.Bgr24, System.Windows.Media.PixelFormats.Bgr24 },
+        { BitmapFormat.Bgr32, System.Windows.Media.PixelFormats.Bgr32 },
+        { BitmapFormat.Rgb24, System.Windows.Media.PixelFormats.Rgb24 },
     };
     /// <summary>
     /// Built from _toWPF in the static constructor, so each direction stays the exact inverse of

@@ -145,7 +145,7 @@ public sealed class SkinnedCharacter : IDisposable
     ushort vertexOffset = 0;
     for (int index = 0; index < meshes.Length; ++index)
     {
-      int[] meshIndices = meshes[index].Indices;
+      ushort[] meshIndices = meshes[index].Indices;
       for (int index1 = 0; index1 < meshIndices.Length; ++index1)
         finalIndices[indexOffset + index1] = (ushort) (vertexOffset + meshIndices[index1]);
       indexOffset += meshIndices.Length;
