@@ -14,9 +14,9 @@ public sealed class BonePoseCompute : ActionTarget {
     private int[] boneIds;
     private App.Views.JointLimits.BoneRecord[] adjustRecords;
     private float[] weights;
-    public override SharpDX.Toolkit.Graphics.Texture2DBase OutputTexture() => null;
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetResult() => null;
     [System.Runtime.CompilerServices.SpecialName]
-    public override SharpDX.Toolkit.Graphics.Buffer<float> OutputBuffer() => outputBuffer;
+    public override SharpDX.Toolkit.Graphics.Buffer<float> GetOutputBuffer() => outputBuffer;
     /// <summary>
     /// Rounds a up to whole blocks of c*e, e.g. a=1, c=32, e=4 gives 1; c or e of zero throws.
     /// </summary>
@@ -33,17 +33,17 @@ public sealed class BonePoseCompute : ActionTarget {
     /// </summary>
     private void UploadAdjustments() {
         adjustEffect.Parameters[ResourceStrings4.GetString(-194533789)].SetValue(32);
-        adjustEffect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(GetSnapshot().GetSelectedCharacter().Bones.Count);
+        adjustEffect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(GetSession().GetSelectedCharacter().Bones.Count);
         adjustCount = 0;
         // With no weights, adjustCount stays zero and DispatchAdjust does nothing.
-        if (GetSnapshot().GetSelectedCharacterFrame().JointWeights == null)
+        if (GetSession().GetSelectedCharacterFrame().JointWeights == null)
             return;
-        for (int i = 0; i < GetSnapshot().GetSelectedCharacter().Bones.Count; i++) {
-            if (GetSnapshot().GetSelectedCharacterFrame().JointWeights[i].HasValue) {
-                var bone = GetSnapshot().GetSelectedCharacter().Bones[i];
+        for (int i = 0; i < GetSession().GetSelectedCharacter().Bones.Count; i++) {
+            if (GetSession().GetSelectedCharacterFrame().JointWeights[i].HasValue) {
+                var bone = GetSession().GetSelectedCharacter().Bones[i];
                 boneIds[adjustCount] = bone.GetDepth();
                 bone.Joint.CopyTo(ref adjustRecords[adjustCount]);
-                weights[adjustCount] = GetSnapshot().GetSelectedCharacterFrame().JointWeights[i].Value;
+                weights[adjustCount] = GetSession().GetSelectedCharacterFrame().JointWeights[i].Value;
                 adjustCount++;
             }
         }
@@ -61,25 +61,25 @@ public sealed class BonePoseCompute : ActionTarget {
     /// The root pass runs only when the frame has a rotation for the root's depth index.
     /// </summary>
     private void SetupRootRotation() {
-        if (GetSnapshot().GetSelectedCharacterFrame().JointRotations == null) {
+        if (GetSession().GetSelectedCharacterFrame().JointRotations == null) {
             hasRootRotation = false;
             return;
         }
-        if (!GetSnapshot().GetSelectedCharacterFrame().JointRotations[GetSnapshot().GetSelectedCharacter().Root.GetDepth()].HasValue) {
+        if (!GetSession().GetSelectedCharacterFrame().JointRotations[GetSession().GetSelectedCharacter().Root.GetDepth()].HasValue) {
             hasRootRotation = false;
             return;
         }
         hasRootRotation = true;
         rootEffect.Parameters[ResourceStrings4.GetString(-194533789)].SetValue(32);
-        rootEffect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(GetSnapshot().GetSelectedCharacter().Bones.Count);
-        rootEffect.Parameters[ResourceStrings4.GetString(-194611248)].SetValue(GetSnapshot().GetSelectedCharacter().Root.GetDepth());
-        rootEffect.Parameters[ResourceStrings4.GetString(-194628586)].SetValue(GetSnapshot().GetSelectedCharacterFrame().JointRotations[GetSnapshot().GetSelectedCharacter().Root.GetDepth()].Value);
+        rootEffect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(GetSession().GetSelectedCharacter().Bones.Count);
+        rootEffect.Parameters[ResourceStrings4.GetString(-194611248)].SetValue(GetSession().GetSelectedCharacter().Root.GetDepth());
+        rootEffect.Parameters[ResourceStrings4.GetString(-194628586)].SetValue(GetSession().GetSelectedCharacterFrame().JointRotations[GetSession().GetSelectedCharacter().Root.GetDepth()].Value);
     }
-    public override void Attach(SessionSnapshot a) => SetSnapshot(a);
-    public override void ApplyBoneTransform(IFloatBufferProvider a) {
+    public override void Attach(SessionSnapshot a) => SetSession(a);
+    public override void SetSource(IFloatBufferProvider a) {
     }
-    public override void Setup(SessionSnapshot a, int c) {
-        SetSnapshot(a);
+    public override void Prepare(SessionSnapshot a, int c) {
+        SetSession(a);
         UploadAdjustments();
         SetupRootRotation();
     }
@@ -94,9 +94,9 @@ public sealed class BonePoseCompute : ActionTarget {
         rootEffect.Parameters[ResourceStrings4.GetString(-194632011)].SetResource(c);
         outputBuffer = c;
     }
-    protected override void DisposeResources() {
+    protected override void DisposeManaged() {
         cytaRia.DisposableHelper.SafeDispose(adjustEffect, rootEffect, boneIdsBuffer, adjustBuffer, weightsBuffer);
-        base.DisposeResources();
+        base.DisposeManaged();
     }
     /// <summary>
     /// One row of groups per packed adjustment; the x count is the number of blocks needed to cover
@@ -126,7 +126,7 @@ public sealed class BonePoseCompute : ActionTarget {
     /// Adjustments are dispatched before the root rotation, so the root pass sees the adjusted
     /// values.
     /// </summary>
-    public override void Process() {
+    public override void Update() {
         DispatchAdjust();
         DispatchRoot();
     }

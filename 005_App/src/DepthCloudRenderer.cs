@@ -42,7 +42,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         // The array length is read from the effect, so offsets beyond what the shader declares are
         // dropped when uploaded.
         cameraOffsets = new uint[ActiveEffect.Parameters[ResourceStrings4.GetString(-194605476)].GetValue<uint>()];
-        SetSource(target ?? new MultiCameraRenderer(rsj(), content));
+        SetSource(target ?? new MultiCameraRenderer(GetSession(), content));
     }
 
     public IRenderTarget GetSource()
@@ -63,26 +63,26 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
     protected override void RebuildBoneTable()
     {
         GetSource().Begin();
-        RenderTarget = new TexturePostProcessor(rsg, ResourceStrings4.GetString(-194605445), rsj().GetCameras()[0].ResolutionWidth, rsj().GetCameras()[0].ResolutionHeight);
+        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194605445), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524943)].SetValue<float>(TextureShiftWriter.DefaultScale);
-        RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource<SamplerState>(rsh.SamplerStates.PointClamp);
+        RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource<SamplerState>(Device.SamplerStates.PointClamp);
     }
 
     protected override float GetBlendFactor()
     {
         // Azure sensors use a factor of 1; every other model uses 0.5.
-        var num = ((rsj().GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) ? 1 : 0.5f);
+        var num = ((GetSession().GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) ? 1 : 0.5f);
         if (CameraOverlayRenderer2.IsSupported) return num / (4 * GetSource().__ncfe2af872b9a8f683ac5aac7() * TextureShiftWriter.DefaultScale);
         // For example, 1024 entries with factor 0.5 gives 0.25.
         return num * GetSource().GetCount() / 2048f;
     }
 
-    public override void ApplyRotation(IFloatBufferProvider a)
+    public override void SetSource(IFloatBufferProvider a)
     {
         Skinner.SetRotationBuffer(((IBuffered<Quaternion>)a).GetBuffer());
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(SessionSnapshot a, int c)
+    public override void Prepare(SessionSnapshot a, int c)
     {
         __n9255992add7d365195f9a8e6(a);
         VertexCount = c;
@@ -99,13 +99,13 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
 
     private void UploadCapsules()
     {
-        capsuleRenderer.Prepare(rsj(), Skinner.GetMatrixBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, capsuleData);
+        capsuleRenderer.Prepare(GetSession(), Skinner.GetMatrixBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, capsuleData);
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194605422)].SetValue(capsuleData);
     }
 
-    public override void ResetProportions()
+    public override void ConfigurePipeline()
     {
-        base.ResetProportions();
+        base.ConfigurePipeline();
         UploadCapsules();
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194525864)].SetValue(capsuleRenderer.GetCapsuleCount());
         if (capsuleRenderer.HasCompactBoneBuffer())
@@ -141,11 +141,11 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194606814)].SetValue(cameraOffsets);
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeManaged()
     {
         // The capsule renderer is disposed before the base class releases its own resources.
         capsuleRenderer.Dispose();
-        base.ReleaseResources();
+        base.DisposeManaged();
     }
 
     protected override void DisposeBuffers()
@@ -154,18 +154,18 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         if (GetSource() != null) GetSource().Release();
     }
 
-    public override void __n97a15d36eaa8a24037494097()
+    public override void Update()
     {
         Skinner.ApplyPass();
         capsuleRenderer.Draw();
         // The output buffer is zeroed once per frame before the camera dispatches add to it.
-        rsh.Clear((SharpDX.Direct3D11.UnorderedAccessView)(Buffer)FloatBuffer, Vector4.Zero);
-        for (int num = 0; num < rsj().GetCameras().Count; num++)
+        Device.Clear((SharpDX.Direct3D11.UnorderedAccessView)(Buffer)FloatBuffer, Vector4.Zero);
+        for (int num = 0; num < GetSession().GetCameras().Count; num++)
         {
             ActiveEffect.Parameters[ResourceStrings4.GetString(-194525033)].SetValue(num);
             // A camera's item count is the next camera's offset minus its own; the last camera
             // runs up to the total count.
-            int num2 = ((num >= rsj().GetCameras().Count - 1) ? GetSource().__nae484a24eeff80c654979589() : (int)GetSource().GetIndices()[num + 1]) - (int)GetSource().GetIndices()[num];
+            int num2 = ((num >= GetSession().GetCameras().Count - 1) ? GetSource().__nae484a24eeff80c654979589() : (int)GetSource().GetIndices()[num + 1]) - (int)GetSource().GetIndices()[num];
             if (num2 > 0)
             {
                 // This rounds up, so a partial group still runs; for 1000 items in groups of 256,

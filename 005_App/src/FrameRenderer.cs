@@ -43,7 +43,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // background renderer and the render target.
         _backgroundWidth = GetSession().GetCameras()[0].ResolutionWidth;
         _backgroundHeight = GetSession().GetCameras()[0].ResolutionHeight;
-        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Graphics, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.WorldSpacePosition, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
+        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.WorldSpacePosition, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
 
         // This parameter holds the camera count here; ResetProportions later sets it to 1 when a
         // single character view is run.
@@ -54,7 +54,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // whole multiple of it.
         _quadRenderer.Initialize(Background.GetCount() / Reserved, shadowRenderer.GetVertexBuffer());
 
-        RenderTarget = new TexturePostProcessor(Graphics, ResourceStrings4.GetString(-194606660), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
+        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
 
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource(Device.SamplerStates.PointClamp);
     }
@@ -174,9 +174,9 @@ public sealed class FrameRenderer : SkinnedMeshBase
         ((ActorShadowRenderer)Background).ApplyAppearance(_boneRenderer.GetBoneCount(), GetSession().GetSelectedAppearance(), GetSession().GetLight());
     }
 
-    public override void ResetProportions()
+    public override void ConfigurePipeline()
     {
-        base.ResetProportions();
+        base.ConfigurePipeline();
         UploadFrontcolors();
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194525864)].SetValue(_boneRenderer.GetBoneCount());
         if (_boneRenderer.UsesWideElements())
@@ -193,10 +193,10 @@ public sealed class FrameRenderer : SkinnedMeshBase
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194551851)].SetValue((uint)(_runThroughCharacter ? 1 : GetSession().GetCameras().Count));
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeManaged()
     {
         DisposableHelper.SafeDispose(new object[] { _frontColorsBuffer, _boneRenderer, _effectRenderer, _quadRenderer, _outputBuffer });
-        base.ReleaseResources();
+        base.DisposeManaged();
     }
 
     protected override void DisposeBuffers()
@@ -205,9 +205,9 @@ public sealed class FrameRenderer : SkinnedMeshBase
         DisposableHelper.SafeDispose(Background);
     }
 
-    public override void UpdatePoses(PoseStore[] poses)
+    public override void SetPoses(PoseStore[] poses)
     {
-        base.UpdatePoses(poses);
+        base.SetPoses(poses);
         // Only the first pose's appearance decides whether anything updates; later entries are
         // assumed to have one too.
         if (poses[0].Appearance != null)
@@ -261,7 +261,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194606814)].SetValue(Background.GetIndices());
     }
 
-    public override void OnClear()
+    public override void Update()
     {
         Skinner.Skin();
         _boneRenderer.Draw();

@@ -61,7 +61,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
         base.Initialize2();
         mDisabledStage.Attach(SceneController);
         mEnabledStage.Attach(SceneController);
-        mSwitchableStage.UpdateActiveStage(SceneController);
+        mSwitchableStage.Attach(SceneController);
     }
 
     /// <summary>
@@ -429,7 +429,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
     {
         SceneController.LoadFromScene(context, mCharacterIndex);
         mActiveModel.LoadScene(context.Scene);
-        mActiveStage.Evaluate(SceneController, mActiveModel.GetOutputCount());
+        mActiveStage.Prepare(SceneController, mActiveModel.GetOutputCount());
     }
 
     private void ContinueProcessing()

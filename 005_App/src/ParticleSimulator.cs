@@ -90,7 +90,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         this.renderSettings = this.GetFirst().zoy() as DisposableBase;
         // The joint and parameter buffers fall back to the default buffers when the job's
         // providers are not of the expected types.
-        this.jointBuffer = ((this.actionTarget != null) ? this.actionTarget.__n1e2f44fd7c73cc242e9e63bd() : this.defaultJointBuffer);
+        this.jointBuffer = ((this.actionTarget != null) ? this.actionTarget.GetOutputBuffer() : this.defaultJointBuffer);
 
         String techniqueName = this.GetTechniqueName();
 

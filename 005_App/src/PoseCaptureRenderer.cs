@@ -105,7 +105,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         return batchRenderer.GetResultBuffer();
     }
 
-    public override void OnInitialize(
+    public override void Attach(
         SessionSnapshot session) {
 
         // initialize
@@ -247,7 +247,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
             TargetHeight );
     }
 
-    public override void UpdateLighting() {
+    public override void ConfigurePipeline() {
         SceneBinder.SetLightPosition( GetSession().GetLight().Position );
         SceneBinder.SetAmbientLight( GetSession().GetLight().AmbientLightIntensity );
 
@@ -293,7 +293,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         depthCorrectors = null;
     }
 
-    protected override void OnDispose() {
+    protected override void DisposeManaged() {
         Effect.Dispose();
         ForegroundFilter.Dispose();
         BackgroundFilter.Dispose();
@@ -308,7 +308,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
 
         DisposeResources();
 
-        base.OnDispose();
+        base.DisposeManaged();
     }
 
     private TexturePostProcessor CreatePostProcessor(
@@ -378,27 +378,27 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         throw new NotImplementedException();
     }
 
-    public override void RenderPosesWeighted(
+    public override void Evaluate(
         PoseStore[] poses,
         double[] weights ) {
 
         RenderPoses( poses );
-        ApplyWeights( weights );
+        ApplyValues( weights );
     }
 
-    public override void UploadPoses(
+    public override void SetPoses(
         PoseStore[] poses ) {
 
         this.GetAbsolutePoseBatch().UploadPoses( poses );
     }
 
-    public override void ApplyWeights(
+    public override void ApplyValues(
         double[] weights ) {
 
         this.batchRenderer.ReadBackResults( weights );
     }
 
-    public override void RenderFrame() {
+    public override void Update() {
         // Skinning must come before the upload so that the uploaded matrices belong to this
         // frame's poses.
         SceneBinder.TransformSkinning();
@@ -693,13 +693,13 @@ public sealed class PoseCaptureRenderer : ActionTarget {
     public void NoOp() {
     }
 
-    public override void SetTransform(
+    public override void SetSource(
         IFloatBufferProvider provider ) {
 
         this.GetAbsolutePoseBatch().BindPoseBuffer( provider.GetBuffer() );
     }
 
-    public override void PrepareFrame(
+    public override void Prepare(
         SessionSnapshot session,
         int frame ) {
 
@@ -825,7 +825,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         }
     }
 
-    public override SharpDX.Toolkit.Graphics.Texture2DBase RenderPreview() {
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetResult() {
         this.ApplyCorrections();
 
         var cameraIndex = GetSession().GetCurrentCameraIndex();
@@ -941,7 +941,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         // Weights are read back only to run the full pipeline; the returned texture is the
         // accumulation target.
         var weights = new double[ poses.Length ];
-        this.RenderPosesWeighted( poses, weights );
+        this.Evaluate( poses, weights );
 
         Device.ResetTargets();
 

@@ -116,8 +116,8 @@ internal class PoseEditSession : AnimationPlayerBase2
         activeSetup = simplified ? solverDefaults : characterSetup;
         activeSetup.SetGeneration(useStage, outputCount);
         activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-        activeTarget.rsk(SceneController, activeSetup, outputCount);
-        activeTarget.__n6d0a71a90c6cc70b3e606990();
+        activeTarget.Prepare(SceneController, activeSetup, outputCount);
+        activeTarget.ConfigurePipeline();
         if (IsHeadTrackingActive())
         {
             selectionState.SetGeneration(useStage, outputCount);
@@ -351,7 +351,7 @@ internal class PoseEditSession : AnimationPlayerBase2
     {
         SceneController.LoadFromScene(context, characterIndex);
         activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-        activeTarget.rsk(SceneController, activeSetup, activeSetup.GenerationSize);
+        activeTarget.Prepare(SceneController, activeSetup, activeSetup.GenerationSize);
     }
 
     private void OnHeadStep()
@@ -359,7 +359,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         Pose3D pose = activeSetup.GetPose();
         selectionState.setup.GetCharacterFrames()[SceneController.SelectedCharacterIndex].KeyPose1 = pose;
         selectionState.Enter(context.Scene);
-        activeTarget.rsk(SceneController, selectionState, selectionState.GenerationSize);
+        activeTarget.Prepare(SceneController, selectionState, selectionState.GenerationSize);
     }
 
     internal sealed class AutoRecoverEditSession : PoseEditSession

@@ -27,7 +27,7 @@ internal sealed class RenderPipeline : DeformerBase
         this.fullSize = (size == 256);
         this.stage = new SwitchableStage(content, session, poseCount, true, null);
         // The stage is configured for the current session before the renderer is built.
-        this.stage.UpdateActiveStage(session);
+        this.stage.Attach(session);
         this.stage.ConfigurePipeline();
         this.renderer = new PoseRenderer(this.ork(), content, size, false, poseCount, names);
         this.SetEnabled(true);
@@ -93,7 +93,7 @@ internal sealed class RenderPipeline : DeformerBase
         {
             if (this.IsDepthVideoTracking(null))
             {
-                this.stage.CopyOutputTo(values);
+                this.stage.ApplyValues(values);
             }
             else
             {

@@ -17,39 +17,39 @@ public sealed class SkinDeformPass : ActionTarget {
     public readonly SharpDX.Toolkit.Graphics.Buffer<float> output;
     private readonly SharpDX.Toolkit.Graphics.Buffer<float> stagingBuffer;
     private readonly float[] readback;
-    public override SharpDX.Toolkit.Graphics.Texture2DBase OutputTexture() => null;
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetResult() => null;
     [System.Runtime.CompilerServices.SpecialName]
-    public override SharpDX.Toolkit.Graphics.Buffer<float> OutputBuffer() => output;
-    protected override void DisposeResources() {
+    public override SharpDX.Toolkit.Graphics.Buffer<float> GetOutputBuffer() => output;
+    protected override void DisposeManaged() {
         positionsBuffer.Dispose(); weightsBuffer.Dispose(); deformer.Dispose();
         skinEffect.Dispose(); skinResultBuffer.Dispose(); normalizeEffect.Dispose();
-        output.Dispose(); stagingBuffer.Dispose(); base.DisposeResources();
+        output.Dispose(); stagingBuffer.Dispose(); base.DisposeManaged();
     }
-    public override void Attach(SessionSnapshot a) => SetSnapshot(a);
-    public override void ApplyBoneTransform(IFloatBufferProvider a) => deformer.BindPoseBuffer(((IBuffered<SharpDX.Quaternion>)a).GetBuffer());
-    public override void Setup(SessionSnapshot a, int c) {
-        SetSnapshot(a); deformer.SetTechnique(c);
-        if (GetSnapshot().GetSelectedCharacterFrame() != null) {
-            character.CopyProportionsFrom(GetSnapshot().GetSelectedCharacter());
+    public override void Attach(SessionSnapshot a) => SetSession(a);
+    public override void SetSource(IFloatBufferProvider a) => deformer.BindPoseBuffer(((IBuffered<SharpDX.Quaternion>)a).GetBuffer());
+    public override void Prepare(SessionSnapshot a, int c) {
+        SetSession(a); deformer.SetTechnique(c);
+        if (GetSession().GetSelectedCharacterFrame() != null) {
+            character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
             deformer.UploadBoneData();
-            if (GetSnapshot().GetSelectedCharacterFrame().JointPositions != null) {
+            if (GetSession().GetSelectedCharacterFrame().JointPositions != null) {
                 // Copies as many joint positions as the positions array holds; the frame's array
                 // must have at least that many entries.
-                for (var i = 0; i < positions.Length; i++) { positions[i] = GetSnapshot().GetSelectedCharacterFrame().JointPositions[i]; }
+                for (var i = 0; i < positions.Length; i++) { positions[i] = GetSession().GetSelectedCharacterFrame().JointPositions[i]; }
                 positionsBuffer.SetData(positions, 0, 0, 0, SharpDX.Toolkit.Graphics.SetDataOptions.Discard);
             }
         }
     }
-    public override void Process(PoseStore[] a, double[] c) {
-        Process(a); ReadBack(c);
+    public override void Evaluate(PoseStore[] a, double[] c) {
+        SetPoses(a); ApplyValues(c);
     }
     /// <summary>
     /// When a single pose store arrives with no KeyPose1, it is filled with a clone of the selected
     /// pose so the upload has data to skin.
     /// </summary>
-    public override void Process(PoseStore[] a) {
+    public override void SetPoses(PoseStore[] a) {
         if (a.Length == 1 && a[0].KeyPose1 == null)
-            a[0].KeyPose1 = GetSnapshot().GetSelectedPose().Clone();
+            a[0].KeyPose1 = GetSession().GetSelectedPose().Clone();
         deformer.UploadPoses(a);
         // Skinning must be dispatched before normalizing, because the normalize pass works on what
         // skinning produced.
@@ -65,7 +65,7 @@ public sealed class SkinDeformPass : ActionTarget {
     /// Same two passes as above, but the deformer applies its current state instead of uploading
     /// new poses.
     /// </summary>
-    public override void Process() {
+    public override void Update() {
         deformer.ApplyEffect();
         skinEffect.CurrentTechnique.Passes[0].Apply();
         device.Dispatch(skinGroupCount, 1, 1);
@@ -78,7 +78,7 @@ public sealed class SkinDeformPass : ActionTarget {
     /// <summary>
     /// Copies the first a.Length values of readback, so a must be no longer than readback.
     /// </summary>
-    public override void ReadBack(double[] a) {
+    public override void ApplyValues(double[] a) {
         output.GetData(stagingBuffer, readback);
         for (int i = 0; i < a.Length; i++) {
             a[i] = readback[i];

@@ -92,7 +92,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         boneLimit = value;
     }
 
-    public override Buffer<float> GetVertexBuffer()
+    public override Buffer<float> GetOutputBuffer()
     {
         return Deformer.GetOutputBuffer();
     }
@@ -179,13 +179,13 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         }
     }
 
-    public override void ApplyRotation(IFloatBufferProvider provider)
+    public override void SetSource(IFloatBufferProvider provider)
     {
         // The provider must also implement IBuffered<Quaternion>, or this cast throws.
         Skinner.SetRotationBuffer(((IBuffered<Quaternion>)provider).GetBuffer());
     }
 
-    public override void Attach(SessionSnapshot session, int vertexCount)
+    public override void Prepare(SessionSnapshot session, int vertexCount)
     {
         SetSession(session);
         VertexCount = vertexCount;
@@ -224,14 +224,14 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         Configure(IsMirrored, levels, vertexCount, false);
     }
 
-    public override void ResetProportions()
+    public override void ConfigurePipeline()
     {
         Character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
         Skinner.SetTechnique(VertexCount);
         Skinner.UploadBoneOffsets();
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeManaged()
     {
         PrimaryEffect.Dispose();
         SecondaryEffect.Dispose();
@@ -240,7 +240,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         Deformer.Dispose();
         DisposeBuffers();
 
-        base.ReleaseResources();
+        base.DisposeManaged();
     }
 
     /// <summary>
@@ -259,7 +259,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         VertexCount = poses.Length;
     }
 
-    public override void SetWeights(double[] weights)
+    public override void ApplyValues(double[] weights)
     {
         Deformer.AccumulateOutput(weights);
     }
@@ -268,7 +268,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
     /// Fills every slot with the same cloned current pose, uploads them, then renders into
     /// RenderTarget, which must already exist.
     /// </summary>
-    public override Texture2DBase RenderRestPose()
+    public override Texture2DBase GetResult()
     {
         Pose3D pose = GetSession().GetSelectedCharacter().CurrentPose.Clone();
         PoseStore[] poses = new PoseStore[VertexCount];

@@ -50,7 +50,7 @@ public sealed class SwitchableStage : ActionTarget
     /// Selects the active stage and updates the pipeline.
     /// </summary>
     /// <param name="context">The session.</param>
-    public override void UpdateActiveStage(SessionSnapshot context)
+    public override void Attach(SessionSnapshot context)
     {
         IBufferProvider buffers = null;
         if (context.GetIsDepthVideo())
@@ -66,21 +66,21 @@ public sealed class SwitchableStage : ActionTarget
         }
 
         // The stage is updated before its result buffer is handed to the pipeline.
-        this.activeStage.UpdateActiveStage(context);
+        this.activeStage.Attach(context);
         // The pipeline is built on the first depth session and afterwards only pointed at the
         // stage's current result buffer.
         if (this.pipeline == null)
         {
             this.pipeline = new SpinePipeline(
                 context,
-                this.rsg,
+                this.Content,
                 this.depthRenderer.GetBoneLimit(),
                 buffers,
-                this.activeStage.CurrentResultBuffer());
+                this.activeStage.GetOutputBuffer());
         }
         else
         {
-            this.pipeline.gnr(this.activeStage.CurrentResultBuffer());
+            this.pipeline.gnr(this.activeStage.GetOutputBuffer());
         }
     }
 
@@ -104,7 +104,7 @@ public sealed class SwitchableStage : ActionTarget
 
         if (changed)
         {
-            this.UpdateActiveStage(context);
+            this.Attach(context);
         }
     }
 
@@ -152,40 +152,40 @@ public sealed class SwitchableStage : ActionTarget
     /// Passes the render command to the active stage.
     /// </summary>
     /// <param name="provider">The buffer provider.</param>
-    public override void ApplyRenderCommand(IFloatBufferProvider provider)
+    public override void SetSource(IFloatBufferProvider provider)
     {
-        this.activeStage.ApplyRenderCommand(provider);
+        this.activeStage.SetSource(provider);
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(SessionSnapshot context, int frame)
+    public override void Prepare(SessionSnapshot context, int frame)
     {
         // The stage is refreshed before the per-frame calls so they reach the renderer that
         // matches the session.
         this.RefreshActiveStage(context);
-        this.activeStage.__ndfe235c50c3380c096e67ea5(context, frame);
+        this.activeStage.Prepare(context, frame);
         this.pipeline.__ndfe235c50c3380c096e67ea5(frame);
     }
 
-    public override void __n9255992add7d365195f9a8e6(SessionSnapshot context)
+    public override void SetSession(SessionSnapshot context)
     {
         // The base runs first, then the stage is refreshed before it is called.
-        base.__n9255992add7d365195f9a8e6(context);
+        base.SetSession(context);
         this.RefreshActiveStage(context);
-        this.activeStage.__n9255992add7d365195f9a8e6(context);
+        this.activeStage.SetSession(context);
     }
 
-    public override void __n0add923d486fb56bc2e2a7c6(PoseStore[] poses)
+    public override void SetPoses(PoseStore[] poses)
     {
-        this.activeStage.__n0add923d486fb56bc2e2a7c6(poses);
+        this.activeStage.SetPoses(poses);
     }
 
     /// <summary>
     /// Finishes the active stage and runs the pipeline.
     /// </summary>
-    public override void FinishStage()
+    public override void Update()
     {
         // The active stage finishes before the pipeline runs on its results.
-        this.activeStage.FinishStage();
+        this.activeStage.Update();
         this.pipeline.StopPipeline();
     }
 
@@ -193,7 +193,7 @@ public sealed class SwitchableStage : ActionTarget
     /// Copies the pipeline output.
     /// </summary>
     /// <param name="target">The target.</param>
-    public override void CopyOutputTo(double[] target)
+    public override void ApplyValues(double[] target)
     {
         this.pipeline.ReadOutput(this.output);
         // Target must be no longer than output, which holds count values; longer targets throw.
@@ -203,28 +203,28 @@ public sealed class SwitchableStage : ActionTarget
         }
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetResult()
     {
-        if (this.rsj().GetIsDepthVideo())
+        if (this.GetSession().GetIsDepthVideo())
         {
-            return this.depthRenderer.__nd1cdee437f6d6205d121e7ba();
+            return this.depthRenderer.GetResult();
         }
 
-        return this.frameRenderer.__nd1cdee437f6d6205d121e7ba();
+        return this.frameRenderer.GetResult();
     }
 
     /// <summary>
     /// Gets the current result buffer.
     /// </summary>
     /// <returns>The buffer.</returns>
-    public override SharpDX.Toolkit.Graphics.Buffer<float> CurrentResultBuffer() => this.pipeline.GetPrimaryBuffer();
+    public override SharpDX.Toolkit.Graphics.Buffer<float> GetOutputBuffer() => this.pipeline.GetPrimaryBuffer();
 
     /// <summary>
     /// Disposes the stages and the pipeline.
     /// </summary>
-    protected override void DisposeResources()
+    protected override void DisposeManaged()
     {
-        base.DisposeResources();
+        base.DisposeManaged();
         // FrameRenderer and pipeline may be null here, so all three go through SafeDispose.
         DisposableHelper.SafeDispose(new object[] { this.depthRenderer, this.frameRenderer, this.pipeline });
     }

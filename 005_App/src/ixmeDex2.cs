@@ -29,15 +29,15 @@ public sealed class SkeletonBuffer : ActionTarget
     }
 
     /// <inheritdoc />
-    public override void Advance()
+    public override void ConfigurePipeline()
     {
-        intervalTreeRenderer.UpdateLighting();
+        intervalTreeRenderer.ConfigurePipeline();
         collisionRenderer.ApplyStage(numberOfInstances);
     }
     /// <inheritdoc />
     public override void Attach(SessionSnapshot scene)
     {
-        intervalTreeRenderer.OnInitialize(scene);
+        intervalTreeRenderer.Attach(scene);
         // The pipeline is created on the first Attach. Later attaches only rebind it to the pose
         // renderer's current output buffer. Advance, Prepare and Commit rely on Attach having run
         // first.
@@ -53,7 +53,7 @@ public sealed class SkeletonBuffer : ActionTarget
     /// <inheritdoc />
     public override void SetSource(IFloatBufferProvider source)
     {
-        intervalTreeRenderer.SetTransform(source);
+        intervalTreeRenderer.SetSource(source);
     }
 
     /// <inheritdoc />
@@ -70,14 +70,14 @@ public sealed class SkeletonBuffer : ActionTarget
     }
 
     /// <inheritdoc />
-    public override void Commit()
+    public override void Update()
     {
-        intervalTreeRenderer.RenderFrame();
+        intervalTreeRenderer.Update();
         collisionRenderer.StopPipeline();
     }
 
     /// <inheritdoc />
-    public override void CopyResults(double[] result)
+    public override void ApplyValues(double[] result)
     {
         collisionRenderer.ReadOutput(textureData);
         // Copies only result.Length values. A result longer than numberOfInstances would index
@@ -94,14 +94,14 @@ public sealed class SkeletonBuffer : ActionTarget
         return intervalTreeRenderer.GetResult();
     }
     /// <inheritdoc />
-    public override Buffer<float> GetBuffer()
+    public override Buffer<float> GetOutputBuffer()
     {
         return collisionRenderer.GetPrimaryBuffer();
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeManaged()
     {
-        base.ReleaseResources();
+        base.DisposeManaged();
         if (intervalTreeRenderer != null)
         {
             intervalTreeRenderer.Dispose();
