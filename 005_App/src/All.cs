@@ -13,7 +13,7 @@ public sealed class DepthScaleModifier : DeformerBase
         depthScale = ComputeDepthScale(sourceState);
     }
 
-    public override Texture2DBase GetPreview()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -31,7 +31,7 @@ public sealed class DepthScaleModifier : DeformerBase
         return result;
     }
 
-    public override void ApplyCorrection(PoseStore[] roughPoses, double[] scores)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] roughPoses, double[] scores)
     {
         for (int i = 0; i < roughPoses.Length; i++)
         {
@@ -44,8 +44,8 @@ public sealed class DepthScaleModifier : DeformerBase
 
     private double FootPenalty(Pose3D rootPose)
     {
-        Bone3D RFoot = CurrentState().GetSelectedCharacter().RFoot;
-        double pel1 = (IterRFoot(RFoot, rootPose) + IterRFoot(CurrentState().GetSelectedCharacter().LFoot, rootPose)) * stepFlagUnit * depthScale;
+        Bone3D RFoot = ork().GetSelectedCharacter().RFoot;
+        double pel1 = (IterRFoot(RFoot, rootPose) + IterRFoot(ork().GetSelectedCharacter().LFoot, rootPose)) * Weight * depthScale;
         return pel1;
     }
 
@@ -74,14 +74,14 @@ public sealed class ActorModifierStack : DeformerBase
 
     public ActorModifierStack(SessionSnapshot sourceState) : base(sourceState)
     {
-        sampler = new BonePoseSampler(CurrentState());
-        limbModifier = new LimbModifier(CurrentState());
-        armLegModifier = new ArmLegPoseModifier(CurrentState());
-        depthScaleModifier = new DepthScaleModifier(CurrentState());
-        costEvaluator = new PoseCostEvaluator(CurrentState());
-        handModifier = new HandModifier(CurrentState());
-        deviationScorer = new PoseDeviationScorer(CurrentState());
-        clavicleController = new ClavicleController(CurrentState());
+        sampler = new BonePoseSampler(ork());
+        limbModifier = new LimbModifier(ork());
+        armLegModifier = new ArmLegPoseModifier(ork());
+        depthScaleModifier = new DepthScaleModifier(ork());
+        costEvaluator = new PoseCostEvaluator(ork());
+        handModifier = new HandModifier(ork());
+        deviationScorer = new PoseDeviationScorer(ork());
+        clavicleController = new ClavicleController(ork());
         SetActive(true);
     }
 
@@ -105,12 +105,12 @@ public sealed class ActorModifierStack : DeformerBase
         armLegModifier.SetShoulderCorrection(setting);
     }
 
-    public override Texture2DBase GetPreview()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
 
-    protected override void DisposeModifiers()
+    protected override void DisposeResources()
     {
         sampler.Dispose();
         limbModifier.Dispose();
@@ -120,67 +120,67 @@ public sealed class ActorModifierStack : DeformerBase
         handModifier.Dispose();
         deviationScorer.Dispose();
         clavicleController.Dispose();
-        base.DisposeModifiers();
+        base.DisposeResources();
     }
 
-    public override void ApplyModifiers(PoseStore[] bodyFrames, double[] scores)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] bodyFrames, double[] scores)
     {
         if (IsPaused)
         {
             return;
         }
-        sampler.Accumulate(bodyFrames, scores);
+        sampler.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         if (IsActive())
         {
-            limbModifier.Apply(bodyFrames, scores);
+            limbModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (CurrentState().GetIsDepthVideo())
+        if (ork().GetIsDepthVideo())
         {
-            armLegModifier.Accumulate(bodyFrames, scores);
+            armLegModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        handModifier.Apply(bodyFrames, scores);
-        if (CurrentState().GetTrackingOptions().UseDeviationScoring)
+        handModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+        if (ork().GetTrackingOptions().UseDeviationScoring)
         {
-            deviationScorer.AccumulateScores(bodyFrames, scores);
+            deviationScorer.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (CurrentState().GetTrackingOptions().UseClavicleCorrection)
+        if (ork().GetTrackingOptions().UseClavicleCorrection)
         {
-            clavicleController.AccumulateCosts(bodyFrames, scores);
+            clavicleController.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (CurrentState().GetTrackingOptions().UseFingerTipAndWristRotations)
+        if (ork().GetTrackingOptions().UseFingerTipAndWristRotations)
         {
-            depthScaleModifier.ApplyCorrection(bodyFrames, scores);
-            if (CurrentState().GetTrackingOptions().UseFingerElbowFix)
+            depthScaleModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            if (ork().GetTrackingOptions().UseFingerElbowFix)
             {
-                costEvaluator.ComputeWeights(bodyFrames, scores);
+                costEvaluator.__n97a15d36eaa8a24037494097(bodyFrames, scores);
             }
         }
     }
 
-    public override void OnFrameChanged(int frame)
+    public override void __ndfe235c50c3380c096e67ea5(int frame)
     {
-        base.OnFrameChanged(frame);
-        sampler.OnFrameChanged(frame);
+        base.__ndfe235c50c3380c096e67ea5(frame);
+        sampler.__ndfe235c50c3380c096e67ea5(frame);
         if (IsActive())
         {
-            limbModifier.OnFrameChanged(frame);
+            limbModifier.__ndfe235c50c3380c096e67ea5(frame);
         }
-        armLegModifier.OnFrameChanged(frame);
-        handModifier.OnFrameChanged(frame);
-        if (CurrentState().GetTrackingOptions().UseDeviationScoring)
+        armLegModifier.__ndfe235c50c3380c096e67ea5(frame);
+        handModifier.__ndfe235c50c3380c096e67ea5(frame);
+        if (ork().GetTrackingOptions().UseDeviationScoring)
         {
-            deviationScorer.OnFrameChanged(frame);
+            deviationScorer.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (CurrentState().GetTrackingOptions().UseClavicleCorrection)
+        if (ork().GetTrackingOptions().UseClavicleCorrection)
         {
-            clavicleController.OnFrameChanged(frame);
+            clavicleController.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (CurrentState().GetTrackingOptions().UseFingerTipAndWristRotations)
+        if (ork().GetTrackingOptions().UseFingerTipAndWristRotations)
         {
-            depthScaleModifier.OnFrameChanged(frame);
-            if (CurrentState().GetTrackingOptions().UseFingerElbowFix)
+            depthScaleModifier.__ndfe235c50c3380c096e67ea5(frame);
+            if (ork().GetTrackingOptions().UseFingerElbowFix)
             {
-                costEvaluator.OnFrameChanged(frame);
+                costEvaluator.__ndfe235c50c3380c096e67ea5(frame);
             }
         }
     }

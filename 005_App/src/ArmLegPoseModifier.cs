@@ -17,11 +17,11 @@ public sealed class ArmLegPoseModifier : DeformerBase
         : base(jointShiftedCostSettings)
     {
         // One factor slot per bone, indexed by bone depth.
-        jointFactor = new float[GetSession().GetSelectedCharacter().Bones.Count];
+        jointFactor = new float[ork().GetSelectedCharacter().Bones.Count];
         SetShoulderCorrection(true);
     }
 
-    public override Texture2DBase GetOverlayTexture()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -36,9 +36,9 @@ public sealed class ArmLegPoseModifier : DeformerBase
         this.useShoulders = useShoulders;
     }
 
-    public override void FrameSwitched(int frame)
+    public override void __ndfe235c50c3380c096e67ea5(int frame)
     {
-        base.FrameSwitched(frame);
+        base.__ndfe235c50c3380c096e67ea5(frame);
         // Factors depend on the selected pose, so they are recomputed on every frame switch before
         // costs are accumulated.
         ComputeJointFactor();
@@ -48,12 +48,12 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         // Cleared first, so with no selected pose every factor is 0 and the cost is 0.
         Array.Clear(jointFactor, 0, jointFactor.Length);
-        if (GetSession().GetSelectedPose() != null)
+        if (ork().GetSelectedPose() != null)
         {
-            ComputeFactorPair(GetSession().GetSelectedCharacter().LShoulder);
-            ComputeFactorPair(GetSession().GetSelectedCharacter().RShoulder);
-            ComputeFactorPair(GetSession().GetSelectedCharacter().LThigh);
-            ComputeFactorPair(GetSession().GetSelectedCharacter().RThigh);
+            ComputeFactorPair(ork().GetSelectedCharacter().LShoulder);
+            ComputeFactorPair(ork().GetSelectedCharacter().RShoulder);
+            ComputeFactorPair(ork().GetSelectedCharacter().LThigh);
+            ComputeFactorPair(ork().GetSelectedCharacter().RThigh);
         }
     }
 
@@ -66,7 +66,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         Vector3 vector;
         Vector3 vector2 = bone.Joint.GetLocalOffset();
-        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetLocalOffset(), GetSession().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
+        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetLocalOffset(), ork().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
         vector = v;
         float num = Math.Abs(VectorAngles.AngleBetweenDegrees(vector2, vector));
         float num2 = 10f;
@@ -85,7 +85,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         }
     }
 
-    public override void Accumulate(PoseStore[] costs, double[] jointShiftedTotalCost)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] costs, double[] jointShiftedTotalCost)
     {
         for (int i = 0; i < costs.Length; i++)
         {
@@ -102,11 +102,11 @@ public sealed class ArmLegPoseModifier : DeformerBase
         double num = 0.0;
         if (IsShoulderCorrectionEnabled())
         {
-            num += 0.3 * GetSideCost(pose, GetSession().GetSelectedCharacter().LShoulder);
-            num += 0.3 * GetSideCost(pose, GetSession().GetSelectedCharacter().RShoulder);
+            num += 0.3 * GetSideCost(pose, ork().GetSelectedCharacter().LShoulder);
+            num += 0.3 * GetSideCost(pose, ork().GetSelectedCharacter().RShoulder);
         }
-        num += 2.0 * GetSideCost(pose, GetSession().GetSelectedCharacter().LThigh);
-        num += 2.0 * GetSideCost(pose, GetSession().GetSelectedCharacter().RThigh);
+        num += 2.0 * GetSideCost(pose, ork().GetSelectedCharacter().LThigh);
+        num += 2.0 * GetSideCost(pose, ork().GetSelectedCharacter().RThigh);
         return num * Weight;
     }
 
@@ -115,7 +115,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         double result = 0.0;
         if (jointFactor[thighBone.GetDepth()] > 0f)
         {
-            float num = thighBone.Joint.GetFlexion(pose.Rotations[thighBone.GetDepth()], GetSession().GetTrackingOptions().FlexionReference);
+            float num = thighBone.Joint.GetFlexion(pose.Rotations[thighBone.GetDepth()], ork().GetTrackingOptions().FlexionReference);
             float num2 = 1f;
             if (IsDoubleCostBone(thighBone, num))
             {
@@ -133,7 +133,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         // Right thigh with negative flexion or left thigh with positive flexion costs ten times
         // more.
-        if ((GetSession().GetSelectedCharacter().RThigh == bone && flexion < 0f) || (GetSession().GetSelectedCharacter().LThigh == bone && flexion > 0f))
+        if ((ork().GetSelectedCharacter().RThigh == bone && flexion < 0f) || (ork().GetSelectedCharacter().LThigh == bone && flexion > 0f))
         {
             return true;
         }

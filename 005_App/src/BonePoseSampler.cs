@@ -1,6 +1,10 @@
 public sealed class BonePoseSampler : DeformerBase
 {
-	public override void Accumulate(PoseStore[] poseAry, double[] angAry)
+	public BonePoseSampler(SessionSnapshot snapshot) : base(snapshot)
+	{
+	}
+
+	public override void __n97a15d36eaa8a24037494097(PoseStore[] poseAry, double[] angAry)
 	{
 		for (int i = 0; i < poseAry.Length; ++i)
 		{
@@ -12,16 +16,16 @@ public sealed class BonePoseSampler : DeformerBase
 	private double post_PoseDiff(evveTix.CharacterAnimation.Pose3D pose)
 	{
 		double sum = 0;
-		double an = Strength;
+		double an = Weight;
 		for (int i = 1; i < pose.Rotations.Length; ++i)
 		{
-			double diff = GetApp().GetSkeleton().Bones[i].RestRotation.Angle(pose.Rotations[i], GetApp().GetSettings().AngleMetric) * 4.0 * an;
+			double diff = ork().GetSelectedCharacter().Bones[i].RestRotation.Angle(pose.Rotations[i], ork().GetTrackingOptions().AngleMetric) * 4.0 * an;
 			sum += diff;
 		}
 		return sum;
 
 	}
-	public override SharpDX.Toolkit.Graphics.Texture2DBase GetFloorShadowTex()
+	public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
 	{
 		return null;
 	}

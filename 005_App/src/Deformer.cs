@@ -24,7 +24,7 @@ public sealed partial class Deformer : DeformerBase
     /// <summary>
     /// Every owned GPU resource is freed here before the base class disposes.
     /// </summary>
-    protected override void Dispose2()
+    protected override void DisposeResources()
     {
         anchorBuffer.Dispose();
         weightBuffer.Dispose();
@@ -35,7 +35,7 @@ public sealed partial class Deformer : DeformerBase
         resultBuffer.Dispose();
         stagingBuffer.Dispose();
         urs.Dispose();
-        base.Dispose2();
+        base.DisposeResources();
     }
 
     public override void __ndfe235c50c3380c096e67ea5(int frameCount)
@@ -69,7 +69,7 @@ public sealed partial class Deformer : DeformerBase
         target.igg(poseUploader.GetRotationBuffer(), deformedBuffer);
     }
 
-    public override void ApplyPoses(PoseStore[] poses, double[] errors)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] errors)
     {
         // A lone pose without a key pose gets a clone of the current one, so the upload always has
         // a reference pose.

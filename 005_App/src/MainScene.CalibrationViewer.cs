@@ -17,7 +17,11 @@ public sealed class ClavicleController : DeformerBase
 
     private float rClavicleMul;
 
-    public override Texture2DBase CreateMainBackBuffer()
+    public ClavicleController(SessionSnapshot snapshot) : base(snapshot)
+    {
+    }
+
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -26,12 +30,12 @@ public sealed class ClavicleController : DeformerBase
     /// Must run before AccumulateCosts, since the cached offsets and multipliers stay zero until
     /// this sets them.
     /// </summary>
-    public override void TransformByCalibration(int subjectIndex)
+    public override void __ndfe235c50c3380c096e67ea5(int subjectIndex)
     {
-        base.TransformByCalibration(subjectIndex);
+        base.__ndfe235c50c3380c096e67ea5(subjectIndex);
 
-        rClavicleOffset = GetTransformedClavicleChildOffset(GetCharacter().GetSysParameters().RClavicle, GetCharacter().GetCalibrationPose(), out rClavicleMul);
-        lClavicleOffset = GetTransformedClavicleChildOffset(GetCharacter().GetSysParameters().LClavicle, GetCharacter().GetCalibrationPose(), out lClavicleMul);
+        rClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().RClavicle, GetCharacter().GetCalibrationPose(), out rClavicleMul);
+        lClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().LClavicle, GetCharacter().GetCalibrationPose(), out lClavicleMul);
         
     }
 
@@ -40,8 +44,8 @@ public sealed class ClavicleController : DeformerBase
     {
         // The angle is always taken from LClavicle, so both sides share one angle and one
         // multiplier; only the offset transformed differs.
-        var angleDegrees = GetCharacter().GetSysParameters().GetPreferedClavicleAngleInDegrees(
-            GetCharacter().GetSysParameters().LClavicle,
+        var angleDegrees = ork().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(
+            ork().GetSelectedCharacter().LClavicle,
             pose3D);
         // Scales the preferred angle against 38 degrees, so 19 degrees gives 0.5 and 38 degrees
         // gives 1.
@@ -54,7 +58,7 @@ public sealed class ClavicleController : DeformerBase
         return Vector3.Transform(clavicle.Children[0].Offset, q);
     }
 
-    public override void AccumulateCosts(PoseStore[] poses, double[] costs)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] costs)
     {
         for (int i = 0; i < poses.Length; i++)
         {
@@ -70,8 +74,8 @@ public sealed class ClavicleController : DeformerBase
     private double GetClavicleDeviation(evveTix.CharacterAnimation.Pose3D pose)
     {
         var off = 
-            ClavDev(GetCharacter().GetSysParameters().RClavicle, pose) +
-            ClavDev(GetCharacter().GetSysParameters().LClavicle, pose);
+            ClavDev(ork().GetSelectedCharacter().RClavicle, pose) +
+            ClavDev(ork().GetSelectedCharacter().LClavicle, pose);
 
         return off * CLAVICLE_FACTOR;
     }
@@ -84,12 +88,12 @@ public sealed class ClavicleController : DeformerBase
 
         Vector3 baseOffset;
         float mul = 0;
-        if (clavicle == GetCharacter().GetSysParameters().LClavicle)
+        if (clavicle == ork().GetSelectedCharacter().LClavicle)
         {
             baseOffset = lClavicleOffset;
             mul = lClavicleMul;
         }
-        else if (clavicle == GetCharacter().GetSysParameters().RClavicle)
+        else if (clavicle == ork().GetSelectedCharacter().RClavicle)
         {
             baseOffset = rClavicleOffset;
             mul = rClavicleMul;

@@ -1,11 +1,13 @@
 public sealed class HandModifier : DeformerBase {
-    public override SharpDX.Toolkit.Graphics.Texture2DBase GetPreviewTexture() {
+    public HandModifier(SessionSnapshot snapshot) : base(snapshot) {
+    }
+    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba() {
         return null;
     }
     /// <summary>
     /// Adds to fitness rather than replacing it. fitness needs at least as many entries as poses.
     /// </summary>
-    public override void AccumulateFitness(PoseStore[] poses, double[] fitness) {
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] fitness) {
         for (int i = 0; i < poses.Length; i++) {
             fitness[i] += ComputePenalty(poses[i].KeyPose1);
         }
@@ -16,24 +18,24 @@ public sealed class HandModifier : DeformerBase {
     /// </summary>
     private double ComputePenalty(evveTix.CharacterAnimation.Pose3D pose) {
         double penalty = 0d;
-        penalty += Weight * ComputeBoneDeviation(GetRig().GetSkeleton().Chest, pose);
-        if (GetRig().GetSettings().SpineTracking == evveTix.MotionCapture.SpineTrackingOptions.FLEXIBLE_SPINE) {
+        penalty += Weight * ComputeBoneDeviation(ork().GetSelectedCharacter().Chest, pose);
+        if (ork().GetTrackingOptions().SpineTracking == evveTix.MotionCapture.SpineTrackingOptions.FLEXIBLE_SPINE) {
             penalty += 3d * Weight * ComputeSpineFlip(pose);
         }
         return penalty;
     }
     private double ComputeBoneDeviation(evveTix.CharacterAnimation.Bone3D bone, evveTix.CharacterAnimation.Pose3D pose) {
         SharpDX.Quaternion rotation = pose.Rotations[bone.GetIndex()];
-        return QuaternionMath.ShortestAngleTo(rotation, GetRig().GetSkeleton().TPose.Rotations[bone.GetIndex()]);
+        return QuaternionMath.ShortestAngleTo(rotation, ork().GetSelectedCharacter().TPose.Rotations[bone.GetIndex()]);
     }
     private double ComputeSpineFlip(evveTix.CharacterAnimation.Pose3D pose) {
         SharpDX.Vector3 legDirection, spineDirection;
         double penalty;
-        SharpDX.Vector3 leftShin = SharpDX.Vector3.Transform(GetRig().GetSkeleton().LShin.Offset, pose.Rotations[GetRig().GetSkeleton().LThigh.GetIndex()]);
-        SharpDX.Vector3 rightShin = SharpDX.Vector3.Transform(GetRig().GetSkeleton().RShin.Offset, pose.Rotations[GetRig().GetSkeleton().RThigh.GetIndex()]);
+        SharpDX.Vector3 leftShin = SharpDX.Vector3.Transform(ork().GetSelectedCharacter().LShin.Offset, pose.Rotations[ork().GetSelectedCharacter().LThigh.GetIndex()]);
+        SharpDX.Vector3 rightShin = SharpDX.Vector3.Transform(ork().GetSelectedCharacter().RShin.Offset, pose.Rotations[ork().GetSelectedCharacter().RThigh.GetIndex()]);
         legDirection = 0.5f * (leftShin + rightShin);
         legDirection.Normalize();
-        spineDirection = SharpDX.Vector3.Transform(SharpDX.Vector3.UnitY, pose.Rotations[GetRig().GetSkeleton().MiddleSpine.GetIndex()]);
+        spineDirection = SharpDX.Vector3.Transform(SharpDX.Vector3.UnitY, pose.Rotations[ork().GetSelectedCharacter().MiddleSpine.GetIndex()]);
         penalty = 0d;
         // Penalized only when spine and legs point opposite ways along Z. For example, spine Z 0.3
         // against leg Z -0.2 gives 0.5.

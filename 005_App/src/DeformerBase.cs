@@ -1,0 +1,54 @@
+using System;
+using SharpDX.Toolkit.Graphics;
+
+/// <summary>
+/// A stage of the pose-fitting pipeline: it works on the session snapshot it was made with,
+/// is told the number of poses per batch before a run, adds its cost for each pose of a batch
+/// to the caller's values, and may show its last result as a texture.
+/// </summary>
+public abstract class DeformerBase : IDisposable
+{
+	private readonly SessionSnapshot snapshot;
+
+	/// <summary>
+	/// Scales the cost a stage adds.
+	/// </summary>
+	public double Weight = 1.0;
+
+	protected DeformerBase(SessionSnapshot snapshot)
+	{
+		this.snapshot = snapshot;
+	}
+
+	public SessionSnapshot ork()
+	{
+		return snapshot;
+	}
+
+	/// <summary>
+	/// The stage's last result as a texture, or null when it draws none.
+	/// </summary>
+	public abstract Texture2DBase __nd1cdee437f6d6205d121e7ba();
+
+	/// <summary>
+	/// Adds the stage's cost of each pose to values[i].
+	/// </summary>
+	public abstract void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values);
+
+	/// <summary>
+	/// Called before a run of evaluations with the caller's frame or pose count; stages refresh
+	/// what they read from the snapshot here.
+	/// </summary>
+	public virtual void __ndfe235c50c3380c096e67ea5(int count)
+	{
+	}
+
+	protected virtual void DisposeResources()
+	{
+	}
+
+	public void Dispose()
+	{
+		DisposeResources();
+	}
+}
