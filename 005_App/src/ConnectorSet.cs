@@ -54,8 +54,8 @@ public struct ConnectorSet {
                 if (!ConnectorSet.IsOptional(kind)) {
                     throw new System.ArgumentException(ResourceStrings4.GetString(-194565954) + kind.ToString() + ResourceStrings4.GetString(-194565941));
                 }
-            } else if (!ConnectorSet.AreCompatible(slot.qwt(), kind)) {
-                throw new System.ArgumentException(ResourceStrings4.GetString(-194565954) + slot.qwt().ToString() + ResourceStrings4.GetString(-194565926));
+            } else if (!ConnectorSet.AreCompatible(slot.GetId(), kind)) {
+                throw new System.ArgumentException(ResourceStrings4.GetString(-194565954) + slot.GetId().ToString() + ResourceStrings4.GetString(-194565926));
             }
         }
     }

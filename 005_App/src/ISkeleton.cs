@@ -6,6 +6,7 @@ public interface ISkeleton
     evveTix.CharacterAnimation.Bone3D GetPelvis();
     evveTix.CharacterAnimation.Bone3D GetSpine();
     evveTix.CharacterAnimation.Bone3D GetChest();
+    evveTix.CharacterAnimation.Bone3D GetLowerSpine();
     evveTix.CharacterAnimation.Bone3D GetNeck();
     evveTix.CharacterAnimation.Bone3D GetLeftCollar();
     /// <summary>

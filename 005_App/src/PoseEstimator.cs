@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using cytaRia;
 using SharpDX;
+using static PrincipalAxes;
 
 internal sealed class PoseEstimator {
     const int MinPoints = 10;

@@ -17,8 +17,8 @@ public sealed class PoseFitter
 	public PoseFitter(ISkeleton skeleton)
 	{
 		this.skeleton = skeleton;
-		rightChain = new Bone3D[] { skeleton.__n71ba0af557fa5eafd59d8eed(), skeleton.GetChest(), skeleton.GetSpine(), skeleton.GetRightCollar() };
-		leftChain = new Bone3D[] { skeleton.__n71ba0af557fa5eafd59d8eed(), skeleton.GetChest(), skeleton.GetSpine(), skeleton.GetLeftShoulder() };
+		rightChain = new Bone3D[] { skeleton.GetLowerSpine(), skeleton.GetChest(), skeleton.GetSpine(), skeleton.GetRightCollar() };
+		leftChain = new Bone3D[] { skeleton.GetLowerSpine(), skeleton.GetChest(), skeleton.GetSpine(), skeleton.GetLeftShoulder() };
 	}
 
 	public void Solve(Pose3D pose)
@@ -27,7 +27,7 @@ public sealed class PoseFitter
 			return;
 		// Targets are taken from the incoming pose before any angle is changed.
 		FitObjective objective = new FitObjective(this, pose);
-		Vector3 angles = NelderMeadOptimizer.uwj(new Func<Vector3, float>(objective.Evaluate), FitObjective.GetSearchAngles(), new Func<Vector3[], bool>(FitObjective.IsWithinTolerance), NelderMeadOptimizer.NelderMeadOptions.Default);
+		Vector3 angles = NelderMeadOptimizer.Minimize(new Func<Vector3, float>(objective.Evaluate), FitObjective.GetSearchAngles(), new Func<Vector3[], bool>(FitObjective.IsWithinTolerance), 3, Vector3.Add, Vector3.Multiply, NelderMeadOptimizer.NelderMeadOptions.Default);
 		objective.ApplyAngles(pose, angles);
 	}
 
@@ -63,7 +63,7 @@ public sealed class PoseFitter
 		{
 			// The first bone gets the opposite X, which balances the bend against the chest and
 			// spine.
-			SetAngles(pose, owner.skeleton.__n71ba0af557fa5eafd59d8eed(), -angles.X, angles.Y, angles.Z);
+			SetAngles(pose, owner.skeleton.GetLowerSpine(), -angles.X, angles.Y, angles.Z);
 			SetAngles(pose, owner.skeleton.GetChest(), angles.X, angles.Y, angles.Z);
 			// Y is left unchanged on the spine bone.
 			SetAngles(pose, owner.skeleton.GetSpine(), angles.X, null, angles.Z);

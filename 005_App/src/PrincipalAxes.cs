@@ -64,7 +64,7 @@ public static class PrincipalAxes
         double[] d = new double[3];
         double[,] temp = new double[3, 3];
 
-        MatrixDecomposition.EigenDecomposition(matrix, 3, 3, 2, 2, 2, ref d, ref ev, ref temp);
+        MatrixDecomposition.DecomposeZeroBased(matrix, 3, 3, 2, 2, 2, ref d, ref ev, ref temp);
 
         // Each eigenvector is a column of ev, and d holds its eigenvalue. The length is the square
         // root of that variance, so it is a standard deviation in data units.

@@ -20,11 +20,11 @@ internal struct RayHit
 
 	public static RayHit Intersect(ref Ray ray, ref JointState2 a, ref JointState2 b, ref JointState2 c)
 	{
-		zalleLixMath.Vector3d pa = VectorConversions.ToIPiMathVector3d(a.Position);
-		zalleLixMath.Vector3d pb = VectorConversions.ToIPiMathVector3d(b.Position);
-		zalleLixMath.Vector3d pc = VectorConversions.ToIPiMathVector3d(c.Position);
-		zalleLixMath.Vector3d origin = VectorConversions.ToIPiMathVector3d(ray.Position);
-		zalleLixMath.Vector3d direction = VectorConversions.ToIPiMathVector3d(ray.Direction);
+		zalleLixMath.Vector3d pa = VectorConversions.ToZalleLixMathVector3d(a.Position);
+		zalleLixMath.Vector3d pb = VectorConversions.ToZalleLixMathVector3d(b.Position);
+		zalleLixMath.Vector3d pc = VectorConversions.ToZalleLixMathVector3d(c.Position);
+		zalleLixMath.Vector3d origin = VectorConversions.ToZalleLixMathVector3d(ray.Position);
+		zalleLixMath.Vector3d direction = VectorConversions.ToZalleLixMathVector3d(ray.Direction);
 
 		// Here * is the cross product and | the dot product; normal is not normalized, and its
 		// squared length scales the barycentric weights below.

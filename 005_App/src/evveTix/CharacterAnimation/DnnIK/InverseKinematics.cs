@@ -357,9 +357,9 @@ namespace evveTix.CharacterAnimation.DnnIK
 		private SharpDX.Quaternion Algin2DFlipAndRotationOfHead(SharpDX.Quaternion qand, SharpDX.Vector3 v2, SharpDX.Vector3 pL)
 		{
 			var vbA = SharpDX.Vector3.Transform(Vector3.UnitZ, qand);
-			var plane = new global::zalleLixMath.Plane(VectorConversions.ToIPiMathVector3d(vbA), Vector3d.Zero); // the plane on wich the skeleton face direction lies
-			var vvs1 = plane.Project(VectorConversions.ToIPiMathVector3d(v2));
-			var vvs2 = plane.Project(VectorConversions.ToIPiMathVector3d(pL));
+			var plane = new global::zalleLixMath.Plane(VectorConversions.ToZalleLixMathVector3d(vbA), Vector3d.Zero); // the plane on wich the skeleton face direction lies
+			var vvs1 = plane.Project(VectorConversions.ToZalleLixMathVector3d(v2));
+			var vvs2 = plane.Project(VectorConversions.ToZalleLixMathVector3d(pL));
 			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(vvs1), VectorConversions.ToSharpDXVector3(vvs2), vbA);
 			// Unlike the method above, the signed angle is compared without Abs. Every negative
 			// angle passes, and only positive angles of 0.7 rad or more become Identity.
