@@ -72,7 +72,7 @@ internal sealed class MarkerStage : PlaybackStage
 		{
 			Texture2DBase texture2DBase = this.context.Scene.PrimaryForeground[camera];
 			Vector2 vector = this.markerRenderers[camera].Process(texture2DBase);
-			vector = this.tracker.RefineMarkerPosition(texture2DBase, vector);
+			vector = this.tracker.MapDisplayToVideo(texture2DBase, vector);
 			calibrationFrame.MarkerPositions2D[camera, 0] = vector;
 			// Only marker 0 exists, so it is always marked as an inlier.
 			calibrationFrame.IsInlier[0] = true;
