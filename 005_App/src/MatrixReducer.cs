@@ -19,7 +19,7 @@ internal sealed class MatrixReducer {
 			for (int j = 1; j <= cols - i; j++) {
 				v[j] = a[i, j + offset];
 			}
-			Householder.Generate(ref v, cols - i, ref t);
+			HouseholderReflector.GenerateReflector(ref v, cols - i, ref t);
 			tau[i] = t;
 
 			offset = 1 - i;
@@ -30,7 +30,7 @@ internal sealed class MatrixReducer {
 			v[1] = 1;
 			if (i < cols) {
 				// Applies the reflector to the remaining rows i+1..rows-1, columns i..cols-1.
-				Householder.ApplyRight(ref a, tau[i], ref v, i + 1, rows - 1, i, cols - 1, ref work);
+				HouseholderReflector.ApplyReflectorRight(ref a, tau[i], ref v, i + 1, rows - 1, i, cols - 1, ref work);
 			}
 		}
 	}
@@ -58,7 +58,7 @@ internal sealed class MatrixReducer {
 				v[j] = a[i, j + offset];
 			}
 			v[1] = 1;
-			Householder.ApplyRight(ref basis, tau[i], ref v, 0, basisRows - 1, i, cols - 1, ref work);
+			HouseholderReflector.ApplyReflectorRight(ref basis, tau[i], ref v, 0, basisRows - 1, i, cols - 1, ref work);
 		}
 	}
 
@@ -101,7 +101,7 @@ internal sealed class MatrixReducer {
 			for (int j = 1; j <= length; j++) {
 				v[j] = a[i, j + offset];
 			}
-			Householder.Generate(ref v, length, ref t);
+			HouseholderReflector.GenerateReflector(ref v, length, ref t);
 			tau[i] = t;
 
 			offset = 1 - i;
@@ -110,7 +110,7 @@ internal sealed class MatrixReducer {
 			}
 			v[1] = 1;
 			if (i < cols) {
-				Householder.ApplyRight(ref a, tau[i], ref v, i + 1, rows, i, cols, ref work);
+				HouseholderReflector.ApplyReflectorRight(ref a, tau[i], ref v, i + 1, rows, i, cols, ref work);
 			}
 		}
 	}
@@ -138,7 +138,7 @@ internal sealed class MatrixReducer {
 				v[j] = a[i, j + offset];
 			}
 			v[1] = 1;
-			Householder.ApplyRight(ref basis, tau[i], ref v, 1, basisRows, i, cols, ref work);
+			HouseholderReflector.ApplyReflectorRight(ref basis, tau[i], ref v, 1, basisRows, i, cols, ref work);
 		}
 	}
 
