@@ -561,9 +561,43 @@ internal static class BinaryIoExtensions
 	public static void WriteCalibrationEntry(this BinaryWriter w, SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration f)
 	{
 		w.WriteVector3(f.Position);
-		w.Write(f.Confidence);
+		w.Write(f.IsCameraRelative);
 		w.Write(f.IsReliable);
 		w.WriteArray(f.TrackingStates, WriteEnum<SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>);
+	}
+
+	public static K2SkeletonFrame ReadKinect2Frame(this BinaryReader r)
+	{
+		K2SkeletonBody[] bodies = r.ReadArray(ReadKinect2Body);
+		return bodies == null ? null : new K2SkeletonFrame(bodies);
+	}
+
+	public static K2SkeletonBody ReadKinect2Body(this BinaryReader r)
+	{
+		TrackingStatus[] statuses = r.ReadArray(x => x.ReadEnum<TrackingStatus>(false));
+		return new K2SkeletonBody(statuses, r.ReadArray(ReadVector3d), null);
+	}
+
+	public static SkeletonCalibrationResultData ReadCalibrationResult(this BinaryReader r)
+	{
+		Dictionary<int, SkeletonCalibrationResultData.SkeletonBodyCalibration> bodies = r.ReadDictionary(x => x.ReadInt32(), ReadCalibrationBody);
+		return bodies == null ? null : new SkeletonCalibrationResultData { Bodies = bodies };
+	}
+
+	public static SkeletonCalibrationResultData.SkeletonBodyCalibration ReadCalibrationBody(this BinaryReader r)
+	{
+		return new SkeletonCalibrationResultData.SkeletonBodyCalibration { Joints = r.ReadDictionary(x => x.ReadInt32(), ReadCalibrationEntry) };
+	}
+
+	public static SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration ReadCalibrationEntry(this BinaryReader r)
+	{
+		return new SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration
+		{
+			Position = r.ReadVector3(),
+			IsCameraRelative = r.ReadBoolean(),
+			IsReliable = r.ReadBoolean(),
+			TrackingStates = r.ReadArray(x => x.ReadEnum<SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>(false))
+		};
 	}
 
 	public static void WriteDictionary<K, V>(this BinaryWriter w, Dictionary<K, V> dic, Action<BinaryWriter, K> keyWriter, Action<BinaryWriter, V> valueWriter)

@@ -306,6 +306,68 @@ internal static partial class MotionCaptureSerializer
     }), Tuple.Create<int, int>(0, project.GetCalibrationFrames().Length), project.GetMarkersPerFrame());
   }
 
+  private static void ReadMarkerPositions2D(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.MarkerPositions2D = markersPerFrame == 1
+      ? BinaryIoExtensions.ReadColumnByRef<SharpDX.Vector2>(reader, BinaryIoExtensions.ReadVector2Into)
+      : BinaryIoExtensions.ReadArray2DByRef<SharpDX.Vector2>(reader, BinaryIoExtensions.ReadVector2Into);
+  }
+
+  private static void ReadMarkerPosition3D(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    if (markersPerFrame == 1)
+      BinaryIoExtensions.ReadVector3Into(reader, ref frame.MarkerPosition3D[0]);
+    else
+      frame.MarkerPosition3D = BinaryIoExtensions.ReadArray<SharpDX.Vector3>(reader, BinaryIoExtensions.ReadVector3);
+  }
+
+  private static bool[] ReadFlags(BinaryReader reader, bool[] flags, int markersPerFrame)
+  {
+    if (markersPerFrame != 1)
+      return BinaryIoExtensions.ReadArray<bool>(reader, p => p.ReadBoolean());
+    flags[0] = reader.ReadBoolean();
+    return flags;
+  }
+
+  private static void ReadMarkerPosition3DValidTrack(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.MarkerPosition3DValid = MotionCaptureSerializer.ReadFlags(reader, frame.MarkerPosition3DValid, markersPerFrame);
+  }
+
+  private static void ReadInlierTrack(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.IsInlier = MotionCaptureSerializer.ReadFlags(reader, frame.IsInlier, markersPerFrame);
+  }
+
+  private static void ReadGroundPlaneTrack(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.IsGroundPlane = MotionCaptureSerializer.ReadFlags(reader, frame.IsGroundPlane, markersPerFrame);
+  }
+
+  private static void ReadOcclusion(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.Occlusion = markersPerFrame == 1
+      ? BinaryIoExtensions.ReadColumn<bool>(reader, p => p.ReadBoolean())
+      : BinaryIoExtensions.ReadArray2D<bool>(reader, p => p.ReadByte() != 0);
+  }
+
+  private static void ReadKinectMarkerPositions3D(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.CameraPositions3D = markersPerFrame == 1
+      ? BinaryIoExtensions.ReadColumnByRef<SharpDX.Vector3>(reader, BinaryIoExtensions.ReadVector3Into)
+      : BinaryIoExtensions.ReadArray2DByRef<SharpDX.Vector3>(reader, BinaryIoExtensions.ReadVector3Into);
+  }
+
+  private static void ReadKinectSkeletons(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.KinectSkeletons = BinaryIoExtensions.ReadArray<K2SkeletonFrame>(reader, BinaryIoExtensions.ReadKinect2Frame);
+  }
+
+  private static void ReadKinectSkeletonBodyIds(BinaryReader reader, CalibrationFrame frame, int markersPerFrame)
+  {
+    frame.KinectSkeletonBodyIds = BinaryIoExtensions.ReadArray<int[]>(reader, p => BinaryIoExtensions.ReadArray<int>(p, q => q.ReadInt32()));
+  }
+
   private static void writePose(this BinaryWriter writer, Pose3D pose3D)
   {
     if (pose3D == null)

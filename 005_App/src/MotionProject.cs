@@ -535,7 +535,7 @@ public sealed class MotionProject
     {
         WriteFlagStream(false);
         header.SubKind = ProjectSubKind.Action;
-        VideoFormat fmt = session.IsActive() ? VideoFormat.RGB : VideoFormat.RGB_DEPTH_xyz;
+        VideoFormat fmt = session.IsActive() ? VideoFormat.Color : VideoFormat.DepthAndColor;
         header.VideoLayout = new VideoLayout(fmt, session.GetFirstIndex(), session.GetLastIndex(),
             default(CameraModelFlags), null);
         SetTimePerFrame(TimeSpanHelper.FromSecondsPrecise(1.0 / session.GetTimeStamp()));
@@ -724,7 +724,7 @@ public sealed class MotionProject
             {
                 XmlElement cameraCalibrationFrames = doc.CreateElement(ResourceStrings4.GetString(-194561224));
                 root.AppendChild(cameraCalibrationFrames);
-                XmlHelpers.WriteFrameRate(doc, cameraCalibrationFrames, ResourceStrings4.GetString(-194609830), (float)FrameRate);
+                XmlHelpers.AddAttribute(doc, cameraCalibrationFrames, ResourceStrings4.GetString(-194609830), (float)FrameRate);
 
                 for (int cf = 0; cf < GetCalibrationFrames().Length; ++cf)
                 {
@@ -738,13 +738,13 @@ public sealed class MotionProject
                     frameResults.Attributes.Append(frameV);
 
                     XmlAttribute xyz = doc.CreateAttribute(ResourceStrings4.GetString(-194609783));
-                    xyz.Value = XmlHelpers.EmbeddedFloatInvariant(GetCalibrationFrames()[cf].MarkerPosition3D[0]);
+                    xyz.Value = XmlHelpers.FormatValue(GetCalibrationFrames()[cf].MarkerPosition3D[0]);
                     frameResults.Attributes.Append(xyz);
 
                     XmlAttribute frame = doc.CreateAttribute(ResourceStrings4.GetString(-194609766));
                     frame.Value = "";
                     for (int index = 0; index < GetCalibrationFrames()[cf].MarkerPositions2D.Length; ++index)
-                        frame.Value = frame.Value + XmlHelpers.EmbeddedFloatInvariant(GetCalibrationFrames()[cf].MarkerPositions2D[index, 0]) + ResourceStrings4.GetString(-194524041);
+                        frame.Value = frame.Value + XmlHelpers.FormatValue(GetCalibrationFrames()[cf].MarkerPositions2D[index, 0]) + ResourceStrings4.GetString(-194524041);
                     frameResults.Attributes.Append(frame);
                 }
 

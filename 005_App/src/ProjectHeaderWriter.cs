@@ -6,7 +6,7 @@ using System.Linq;
 using evveTix.CharacterAnimation;
 using evveTix.MotionCapture;
 using evveTix.MotionCapture.Calibration;
-using evveTix.MotionCapture.GyroSensor;
+using static evveTix.MotionCapture.GyroSensor;
 using evveTix.MotionCapture.Persistence;
 using evveTix.Optics;
 using evveTix.Video;
@@ -424,7 +424,7 @@ internal sealed partial class ProjectHeaderWriter
 		MotionCaptureSerializer.MocapTrackDescriptor[] array2 = array;
 		foreach (MotionCaptureSerializer.MocapTrackDescriptor track in array2)
 		{
-			BinaryIoExtensions.WriteEnum<MotionCaptureSerializer.MocapTrackCode>(bw, track.aeme);
+			BinaryIoExtensions.WriteEnum<MotionCaptureSerializer.MocapTrackCode>(bw, track.TrackCode);
 			foreach (PoseStore frame in character.Frames)
 			{
 				track.WriteCallback(bw, frame);
@@ -640,7 +640,7 @@ internal sealed partial class ProjectHeaderWriter
 			bw.Write(characterIndex);
 			BinaryIoExtensions.EndRecord(bw, be);
 			ChunkRef be2 = BinaryIoExtensions.BeginRecord(bw, 42, -1);
-			BinaryIoExtensions.WriteEnum<MotionCaptureSerializer.MocapTrackCode>(bw, trackDescription.aeme);
+			BinaryIoExtensions.WriteEnum<MotionCaptureSerializer.MocapTrackCode>(bw, trackDescription.TrackCode);
 			BinaryIoExtensions.EndRecord(bw, be2);
 		}
 

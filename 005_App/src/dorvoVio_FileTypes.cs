@@ -1,5 +1,4 @@
 using evveTix;
-using evveTix.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,11 +6,8 @@ using System.Linq;
 using zalleLixMath;
 using System.Xml;
 using evveTix.MotionCapture;
-using evveTix.SolverUtils;
 using evveTix.CharacterAnimation;
-using evveTix.CharacterEngine;
 using System.Numerics;
-using evveTix.Errors;
 using cytaRia;
 
 

@@ -420,14 +420,14 @@ namespace evveTix.MotionCapture
 		}
 
 		/// <summary>
-		/// NoShirt shows bare arms in the shirt color slot, TShirt shows bare forearms in the hand
+		/// LongSleeveShirt shows the arms in the shirt color, TShirt shows bare forearms in the hand
 		/// color; other models keep ArmsColor independent.
 		/// </summary>
 		private static void EnsureColorCorrespondenceToClothingModel(ActorAppearance appearance)
 		{
 			switch (appearance.ClothingModel)
 			{
-				case ClothingModel.NoShirt:
+				case ClothingModel.LongSleeveShirt:
 					appearance.ArmsColor = appearance.ShirtColor;
 					break;
 				case ClothingModel.TShirt:
@@ -453,7 +453,7 @@ namespace evveTix.MotionCapture
 		{
 			switch (this.ClothingModel)
 			{
-				case ClothingModel.NoShirt:
+				case ClothingModel.LongSleeveShirt:
 					if (this.ArmsColor != this.ShirtColor)
 						this.Appearance.ClothingModel = ClothingModel.TShirtOverLongSleeveShirt;
 					break;

@@ -1,6 +1,5 @@
 using evveTix.CharacterAnimation;
 using evveTix.MotionCapture.Calibration;
-using evveTix.MotionCapture.Tracking;
 using evveTix.Optics;
 using evveTix.Video;
 using SharpDX;
