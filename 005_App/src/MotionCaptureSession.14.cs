@@ -185,6 +185,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		}
 	}
 
+	private sealed class FrameAlignmentStep
+	{
+		public FrameTiming Samples;
+
+		public TimeSpan akpo;
+
+		public TimeSpan End;
+	}
+
 	private sealed class FrameBlendContext
 	{
 		public double Fraction;
@@ -376,6 +385,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// from the dispatcher.
 			Owner.Dispatcher.InvokeAsync(LoadAction).Wait();
 		}
+	}
+
+	private sealed class ProcessingContext
+	{
+		public int Index;
+
+		public MotionCaptureSession Owner;
 	}
 
 	private sealed class JointDistanceTest
