@@ -1,12 +1,12 @@
 using System;
 
 /// <summary>
-/// Register the error handler before calling Start. WaitForCompletion returns false on timeout,
-/// going by its bool result.
+/// Run starts the task and calls back with its error, or null, when it ends; Start while it runs
+/// cancels it. WaitForCompletion returns false on timeout, going by its bool result.
 /// </summary>
 internal interface ITaskRunner
 {
-    void SetErrorHandler(Action<Exception> action);
+    void Run(Action<Exception> onCompleted);
     void Start();
     bool IsRunning();
     string Name { get; }

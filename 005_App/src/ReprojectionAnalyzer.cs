@@ -19,7 +19,7 @@ public sealed class ReprojectionAnalyzer
     /// A null cameraIds means all cameras, by index. With n cameras there are n(n-1)/2 pairs, so
     /// fewer than two cameras gives no pairs.
     /// </summary>
-    public ReprojectionAnalyzer(MotionProject project, int[] cameraIds)
+    public ReprojectionAnalyzer(MotionProject project, int[] cameraIds = null)
     {
         if (cameraIds == null)
         {
