@@ -593,7 +593,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         return (new SharpDX.Vector3(center.X - sample.X, center.Y - sample.Y, center.Z - sample.Z)).LengthSquared() < radiusSquared;
     }
     protected void ResetMetrics() {
-        fpsCalculator.Reset(0d);
+        fpsCalculator.Reset();
         runStopwatch.Reset();
         totalStopwatch.Reset();
         processedFrames = 0;
@@ -685,6 +685,18 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         }
         public int GetCount() {
             return 8;
+        }
+        /// <summary>
+        /// Creates the GPU buffer that Flush fills, one Vector4 per sample of the capacity.
+        /// </summary>
+        public void Begin() {
+            this.SetBuffer(SharpDX.Toolkit.Graphics.Buffer.Structured.New<SharpDX.Vector4>(this.graphicsDevice, this.GetCapacity(), false));
+        }
+        public int GetIndexCount() {
+            return this.GetSampleTotal();
+        }
+        public int GetIndexOffset() {
+            return 0;
         }
         public void SetVisible(bool visible) { }
         public void Flush() {

@@ -203,7 +203,7 @@ public sealed class FrameSource : IRecordSource
     /// Each result is decoded into the shared frame buffer and then passed to the command. When the
     /// command is neither undoable nor a rotation handler, nothing is decoded.
     /// </summary>
-    public void WriteResult(IResultInfo result)
+    public void ReportResult(IResultInfo result)
     {
         if (GetCurrentFrame() == null)
         {
