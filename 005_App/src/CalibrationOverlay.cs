@@ -49,13 +49,13 @@ public sealed class CalibrationOverlay : ModelNode
         CalibrationFrame frame=GetCurrentFrame();
         // A missing frame, missing blob data or an out-of-range camera index means no markers, and
         // no exception is thrown.
-        BlobFinder.BlobEllipse[] blobs=frame!=null&&frame.alks!=null&&frame.alks.Length>cameraIndex&&cameraIndex>=0
-            ? frame.alks[cameraIndex]
+        BlobFinder.BlobEllipse[] blobs=frame!=null&&frame.DetectedBlobs!=null&&frame.DetectedBlobs.Length>cameraIndex&&cameraIndex>=0
+            ? frame.DetectedBlobs[cameraIndex]
             : null;
         if(blobs==null||blobs.Length==0)
             return;
 
-        bool[] rejected=frame.alkt!=null ? frame.alkt[cameraIndex] : null;
+        bool[] rejected=frame.DetectedBlobFlags!=null ? frame.DetectedBlobFlags[cameraIndex] : null;
         Camera camera=Project.GetCameras()[cameraIndex];
         UseLighting=true;
         SetOpacity(0.75f);
@@ -70,11 +70,11 @@ public sealed class CalibrationOverlay : ModelNode
             Tint=accepted ? (partiallyVisible ? SharpDX.Color.Green : SharpDX.Color.Yellow) : SharpDX.Color.Red;
             // Each blob is drawn as five markers: its centre and four corners, each corner offset
             // by plus or minus each of the two half-axis vectors.
-            PrepareMarker(blob.agaf, camera, scene);
-            PrepareMarker(blob.agaf-blob.agag*blob.agah-blob.agai*blob.HalfSizeV, camera, scene);
-            PrepareMarker(blob.agaf-blob.agag*blob.agah+blob.agai*blob.HalfSizeV, camera, scene);
-            PrepareMarker(blob.agaf+blob.agag*blob.agah-blob.agai*blob.HalfSizeV, camera, scene);
-            PrepareMarker(blob.agaf+blob.agag*blob.agah+blob.agai*blob.HalfSizeV, camera, scene);
+            PrepareMarker(blob.Origin, camera, scene);
+            PrepareMarker(blob.Origin-blob.AxisU*blob.HalfSizeU-blob.AxisV*blob.HalfSizeV, camera, scene);
+            PrepareMarker(blob.Origin-blob.AxisU*blob.HalfSizeU+blob.AxisV*blob.HalfSizeV, camera, scene);
+            PrepareMarker(blob.Origin+blob.AxisU*blob.HalfSizeU-blob.AxisV*blob.HalfSizeV, camera, scene);
+            PrepareMarker(blob.Origin+blob.AxisU*blob.HalfSizeU+blob.AxisV*blob.HalfSizeV, camera, scene);
         }
     }
 

@@ -100,15 +100,15 @@ internal sealed class CalibrationSolver2 : ObservableBase
         for(frame = project.RegionOfInterest.BeginFrame; frame <= project.RegionOfInterest.EndFrame; ++frame)
         {
             var calibrationFrame = project.GetCalibrationFrames()[frame];
-            if(calibrationFrame.alks != null)
+            if(calibrationFrame.DetectedBlobs != null)
             {
                 for(camera = 0; camera < project.GetCameras().Count; ++camera)
                 {
-                    foreach(var point in calibrationFrame.alks[camera])
+                    foreach(var point in calibrationFrame.DetectedBlobs[camera])
                     {
                         // Sizes are binned at 1/40 per bin across 50 bins, covering 0 to 1.25;
                         // values outside are counted in blobCount but land in no bin.
-                        var uIndex = (int)Math.Round(point.agah * 40);
+                        var uIndex = (int)Math.Round(point.HalfSizeU * 40);
                         if(uIndex >= 0 && uIndex < 50)
                             ++uHistogram[uIndex];
                         var vIndex = (int)Math.Round(point.HalfSizeV * 40);
@@ -149,17 +149,17 @@ internal sealed class CalibrationSolver2 : ObservableBase
         for(filterFrame = project.RegionOfInterest.BeginFrame; filterFrame <= project.RegionOfInterest.EndFrame; ++filterFrame)
         {
             var calibrationFrame = project.GetCalibrationFrames()[filterFrame];
-            if(calibrationFrame.alks != null)
+            if(calibrationFrame.DetectedBlobs != null)
             {
                 for(filterCamera = 0; filterCamera < project.GetCameras().Count; ++filterCamera)
                 {
-                    var blobs = calibrationFrame.alks[filterCamera];
+                    var blobs = calibrationFrame.DetectedBlobs[filterCamera];
                     for(blob = 0; blob < blobs.Length; ++blob)
                     {
                         var point = blobs[blob];
                         // The flag is rewritten for every blob, so earlier marks are replaced
                         // rather than accumulated.
-                        calibrationFrame.alkt[filterCamera][blob] = Math.Abs(point.agah - uMedian) > 0.05 || Math.Abs(point.HalfSizeV - vMedian) > 0.05;
+                        calibrationFrame.DetectedBlobFlags[filterCamera][blob] = Math.Abs(point.HalfSizeU - uMedian) > 0.05 || Math.Abs(point.HalfSizeV - vMedian) > 0.05;
                     }
                 }
             }

@@ -53,7 +53,7 @@ public sealed partial class CalibrationSummary
     /// </summary>
     internal static bool IsPartiallyVisible(CalibrationFrame frame)
     {
-        return frame != null && frame.alks != null && IsPartiallyVisible(frame.alkt);
+        return frame != null && frame.DetectedBlobs != null && IsPartiallyVisible(frame.DetectedBlobFlags);
     }
     private static bool IsPartiallyVisible(bool[][] excluded)
     {
@@ -108,7 +108,7 @@ public sealed partial class CalibrationSummary
             frame = project.GetCalibrationFrames()[frameIndex];
             // A frame without blob data anywhere in the range makes the whole summary Empty rather
             // than partial.
-            if (frame.alks == null)
+            if (frame.DetectedBlobs == null)
                 return Empty;
             if (IsPartiallyVisible(frame))
             {
@@ -120,12 +120,12 @@ public sealed partial class CalibrationSummary
                     {
                         firstCamera = cameras[firstIndex];
                         secondCamera = cameras[secondIndex];
-                        firstBlobs = frame.alks[firstIndex];
+                        firstBlobs = frame.DetectedBlobs[firstIndex];
                         bool[] firstExcluded;
-                        secondBlobs = frame.alks[secondIndex];
+                        secondBlobs = frame.DetectedBlobs[secondIndex];
                         bool[] secondExcluded;
-                        firstExcluded = frame.alkt[firstIndex];
-                        secondExcluded = frame.alkt[secondIndex];
+                        firstExcluded = frame.DetectedBlobFlags[firstIndex];
+                        secondExcluded = frame.DetectedBlobFlags[secondIndex];
                         for (firstBlob = 0; firstBlob < firstBlobs.Length; firstBlob++)
                         {
                             if (!firstExcluded[firstBlob])
@@ -139,8 +139,8 @@ public sealed partial class CalibrationSummary
                                     if (!secondExcluded[secondBlob] && ((secondBlobs.Length >= firstBlobs.Length && firstBlob <= secondBlob) || (secondBlobs.Length <= firstBlobs.Length && firstBlob >= secondBlob)))
                                     {
                                         BlobFinder.BlobEllipse first = firstBlobs[firstBlob];
-                                        firstCenter = Vector3dExtensions.ToVector3(first.agaf);
-                                        firstNormal = Vector3dExtensions.ToVector3(first.agak);
+                                        firstCenter = Vector3dExtensions.ToVector3(first.Origin);
+                                        firstNormal = Vector3dExtensions.ToVector3(first.Normal);
                                         // Normals are flipped to point toward negative Z so that
                                         // both cameras report them with the same orientation
                                         // before comparison.
@@ -150,8 +150,8 @@ public sealed partial class CalibrationSummary
                                         }
                                         BlobFinder.BlobEllipse second = secondBlobs[secondBlob];
                                         Vector3 secondCenter, secondNormal;
-                                        secondCenter = Vector3dExtensions.ToVector3(second.agaf);
-                                        secondNormal = Vector3dExtensions.ToVector3(second.agak);
+                                        secondCenter = Vector3dExtensions.ToVector3(second.Origin);
+                                        secondNormal = Vector3dExtensions.ToVector3(second.Normal);
                                         if (secondNormal.Z > 0)
                                         {
                                             secondNormal = -secondNormal;
@@ -188,6 +188,9 @@ public sealed partial class CalibrationSummary
         distanceSum /= pairCount;
         angleSum /= pairCount;
         return new CalibrationSummary(validFrames, angleSum, distanceSum);
+    }
+    private CalibrationSummary()
+    {
     }
     private CalibrationSummary(int frameCount, double meanAngleRadians, double meanDistance)
     {
@@ -233,7 +236,7 @@ public sealed partial class CalibrationSummary
                 matched = new bool[cameras.Count][];
                 for (matchIndex = 0; matchIndex < cameras.Count; matchIndex++)
                 {
-                    matched[matchIndex] = new bool[frame.alkt[matchIndex].Length];
+                    matched[matchIndex] = new bool[frame.DetectedBlobFlags[matchIndex].Length];
                 }
                 bool[] firstExcluded, firstMatched, secondExcluded, secondMatched;
                 for (firstIndex = 0; firstIndex < cameras.Count - 1; firstIndex++)
@@ -241,10 +244,10 @@ public sealed partial class CalibrationSummary
                     {
                         firstCamera = cameras[firstIndex];
                         secondCamera = cameras[secondIndex];
-                        firstBlobs = frame.alks[firstIndex];
+                        firstBlobs = frame.DetectedBlobs[firstIndex];
                         firstExcluded = excluded[firstIndex];
                         firstMatched = matched[firstIndex];
-                        secondBlobs = frame.alks[secondIndex];
+                        secondBlobs = frame.DetectedBlobs[secondIndex];
                         secondExcluded = excluded[secondIndex];
                         secondMatched = matched[secondIndex];
                         for (firstBlob = 0; firstBlob < firstBlobs.Length; firstBlob++)
@@ -256,15 +259,15 @@ public sealed partial class CalibrationSummary
                                     if (!secondExcluded[secondBlob] && ((secondBlobs.Length >= firstBlobs.Length && firstBlob <= secondBlob) || (secondBlobs.Length <= firstBlobs.Length && firstBlob >= secondBlob)))
                                     {
                                         BlobFinder.BlobEllipse first = firstBlobs[firstBlob];
-                                        firstCenter = Vector3dExtensions.ToVector3(first.agaf);
-                                        firstNormal = Vector3dExtensions.ToVector3(first.agak);
+                                        firstCenter = Vector3dExtensions.ToVector3(first.Origin);
+                                        firstNormal = Vector3dExtensions.ToVector3(first.Normal);
                                         if (firstNormal.Z > 0)
                                         {
                                             firstNormal = -firstNormal;
                                         }
                                         BlobFinder.BlobEllipse second = secondBlobs[secondBlob];
-                                        secondCenter = Vector3dExtensions.ToVector3(second.agaf);
-                                        secondNormal = Vector3dExtensions.ToVector3(second.agak);
+                                        secondCenter = Vector3dExtensions.ToVector3(second.Origin);
+                                        secondNormal = Vector3dExtensions.ToVector3(second.Normal);
                                         if (secondNormal.Z > 0)
                                         {
                                             secondNormal = -secondNormal;
@@ -293,7 +296,7 @@ public sealed partial class CalibrationSummary
                 {
                     original = excluded[cameraIndex];
                     bool[] target;
-                    target = frame.alkt[cameraIndex];
+                    target = frame.DetectedBlobFlags[cameraIndex];
                     found = matched[cameraIndex];
                     for (blobIndex = 0; blobIndex < target.Length; blobIndex++)
                     {
@@ -323,13 +326,13 @@ public sealed partial class CalibrationSummary
             bool[][] flags;
             if (!cache.TryGetValue(frameIndex, out flags))
             {
-                flags = new bool[frame.alkt.Length][];
+                flags = new bool[frame.DetectedBlobFlags.Length][];
                 for (int camera = 0; camera < flags.Length; camera++)
                 {
-                    flags[camera] = new bool[frame.alkt[camera].Length];
+                    flags[camera] = new bool[frame.DetectedBlobFlags[camera].Length];
                     for (int blob = 0; blob < flags[camera].Length; blob++)
                     {
-                        flags[camera][blob] = frame.alkt[camera][blob];
+                        flags[camera][blob] = frame.DetectedBlobFlags[camera][blob];
                     }
                 }
                 cache[frameIndex] = flags;

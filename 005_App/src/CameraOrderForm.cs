@@ -110,8 +110,8 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         ApplyIfChanged<bool>(occlusion, ref frame.Occlusion, ref changed);
         ApplyIfChanged<bool>(isHighlighted, ref frame.IsHighlighted, ref changed);
         ApplyIfChanged<bool>(misdetect, ref frame.Misdetect, ref changed);
-        ApplyIfChanged<BlobFinder.BlobEllipse>(blobEllipses, ref frame.alks, ref changed);
-        ApplyIfChanged<bool>(blobFlags, ref frame.alkt, ref changed);
+        ApplyIfChanged<BlobFinder.BlobEllipse>(blobEllipses, ref frame.DetectedBlobs, ref changed);
+        ApplyIfChanged<bool>(blobFlags, ref frame.DetectedBlobFlags, ref changed);
         ApplyIfChanged<SharpDX.Vector3>(cameraPositions3D, ref frame.CameraPositions3D, ref changed);
         ApplyIfChanged(kinectSkeletons, ref frame.KinectSkeletons, ref changed);
         ApplyIfChanged<int>(kinectSkeletonBodyIds, ref frame.KinectSkeletonBodyIds, ref changed);

@@ -117,7 +117,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         // computed position; the calibrated height Y is kept.
         if (singleCamera) {
             var currentCamera = context.Scene.Cameras[context.Scene.CurrentCameraIndex];
-            CalibrationTask.aerg(info.GetSegments()[context.Scene.CurrentCameraIndex].GetGroundPlane(), context, 0);
+            CalibrationTask.AlignSingleCamera(info.GetSegments()[context.Scene.CurrentCameraIndex].GetGroundPlane(), context, 0);
             var position = Scene2.GetCameraPosition(context.Scene.IsDepthVideo);
             currentCamera.Position = new SharpDX.Vector3(position.X, currentCamera.Position.Y, position.Z);
         }

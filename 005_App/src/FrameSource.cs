@@ -251,7 +251,7 @@ public sealed class FrameSource : IRecordSource
 
             // Picks which stored background image to feed; a null image skips the copy, but the
             // commands still run on the buffer as it stands.
-            byte[] source = primary ? GetCalibration().Background.Primary : GetCalibration().Background.Secondary;
+            byte[] source = primary ? GetCalibration().Background.primaryKey : GetCalibration().Background.secondaryKey;
             if (source != null)
             {
                 // The copy length is the source length, so the target buffer must be at least that

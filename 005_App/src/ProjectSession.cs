@@ -55,21 +55,21 @@ internal sealed class ProjectSession : DispatcherBase, IDisposable
         var f = captureSession.Project.acte()[captureSession.CurrentFrame];
         // Per-frame result arrays are created lazily and sized by camera count; a frame already
         // holding results keeps them.
-        if( f.alks == null )
-            f.alks = new BlobFinder.BlobEllipse[blobFinders.Length][];
-        if( f.alkt == null )
-            f.alkt = new bool[blobFinders.Length][];
+        if( f.DetectedBlobs == null )
+            f.DetectedBlobs = new BlobFinder.BlobEllipse[blobFinders.Length][];
+        if( f.DetectedBlobFlags == null )
+            f.DetectedBlobFlags = new bool[blobFinders.Length][];
         Parallel.For( 0, blobFinders.Length, delegate ( int cam )
         {
             // A camera with results already stored is skipped, so re-running a frame does not redo
             // detection or reset its flags.
-            if( f.alks[cam] == null )
+            if( f.DetectedBlobs[cam] == null )
             {
                 BlobFinder.BlobEllipse[] hits = blobFinders[cam].FindEllipses();
-                f.alks[cam] = hits;
+                f.DetectedBlobs[cam] = hits;
                 // One flag per detected ellipse, parallel to the hits array and starting all
                 // false.
-                f.alkt[cam] = new bool[hits.Length];
+                f.DetectedBlobFlags[cam] = new bool[hits.Length];
             }
         } );
 
