@@ -73,7 +73,7 @@ internal sealed class AviExportJob : PlaybackStage
     {
         UpdateProgress();
         if (progressCallback != null)
-            progressCallback(aggm - BeginFrame);
+            progressCallback(currentFrame - BeginFrame);
 
         for (int i = 0; i < context.CharacterCount; i++)
         {
@@ -103,7 +103,7 @@ internal sealed class AviExportJob : PlaybackStage
             {
                 // The first frame has no earlier write to wait for; later frames wait so
                 // RenderedBytes is not overwritten while in use.
-                if (aggm != BeginFrame)
+                if (currentFrame != BeginFrame)
                     Writer.WaitForPendingWrite();
 
                 Writer.WriteFrame(RenderedBytes);
@@ -145,6 +145,6 @@ internal sealed class AviExportJob : PlaybackStage
 
     protected override int GetItemCount()
     {
-        return hasStopped ? 0 : aggl.Count(c => c);
+        return hasStopped ? 0 : processedFrames.Count(c => c);
     }
 }

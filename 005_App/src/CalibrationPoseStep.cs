@@ -23,7 +23,7 @@ internal sealed class CalibrationPoseStep : PlaybackStage
 		nextFrame = null;
 	}
 
-	protected override string Title
+	protected override string Caption
 	{
 		get
 		{

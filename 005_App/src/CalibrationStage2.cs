@@ -2,10 +2,10 @@ internal sealed class CalibrationStage2 : PlaybackStage
 {
 	private readonly ProjectSession session;
 
-	protected override string GetTitle()
-	{
+	protected override string Caption
+	{ get {
 		return ResourceStrings4.GetString(-194613897);
-	}
+	} }
 
 	/// <summary>
 	/// Calibration frames are created lazily, so the session has storage before the first frame

@@ -107,9 +107,9 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         }
     }
 
-    protected override string GetStepName() {
+    protected override string Caption { get {
         return "Showing up the character";
-    }
+    } }
 
     public override void Dispose() {
         DisposableHelper.SafeDispose(new object[] { poseFilter, poseSampler, skinPass });

@@ -91,7 +91,7 @@ internal class ClampedRangeSampler : MocapEvaluatorBase
         }
     }
 
-    protected override string DisplayName
+    protected override string Caption
     {
         get { return ResourceStrings4.GetString( -194561093 ); }
     }

@@ -69,10 +69,10 @@ internal sealed class FramePlayer : FrameProgressTracker
 		context.SuppressPropertyChangedForTracking = true;
 	}
 
-	protected override string GetPerfCounterName()
-	{
+	protected override string Caption
+	{ get {
 		return perfCounterName;
-	}
+	} }
 
 	/// <summary>
 	/// The region bounds must be read before the base flush and OnStart, because BeginFrame and
@@ -89,8 +89,8 @@ internal sealed class FramePlayer : FrameProgressTracker
 		SetRunning(true);
 		SetPaused(false);
 
-		for (int i = 0; i < updatePools.Length; i++)
-			updatePools[i] = false;
+		for (int i = 0; i < processedFrames.Length; i++)
+			processedFrames[i] = false;
 
 		// Forward playback starts at the region's first frame, backward playback at its last.
 		currentFrame = IsForward() ? BeginFrame : EndFrame;

@@ -14,7 +14,7 @@ internal abstract class FrameSequenceBase : FrameProgressTracker
 	{
 		base.Flush();
 		this.OnStart();
-		this.PlaybackFrame = this.EndFrame;
+		this.currentFrame = this.EndFrame;
 		this.SetRunning(true);
 		this.context.CurrentFrame = this.EndFrame;
 	}
@@ -25,8 +25,8 @@ internal abstract class FrameSequenceBase : FrameProgressTracker
 		// sequence ends.
 		if (this.context.CurrentFrame > this.BeginFrame && this.context.CurrentFrame > 0 && !this.IsPaused())
 		{
-			this.PlaybackFrame -= 1;
-			this.context.CurrentFrame = this.PlaybackFrame;
+			this.currentFrame -= 1;
+			this.context.CurrentFrame = this.currentFrame;
 			return;
 		}
 		this.OnStarted();

@@ -48,7 +48,7 @@ internal sealed class MarkerStage : PlaybackStage
 		this.context.Project.SetCalibrationMode(true);
 		this.nextFrame = null;
 	}
-	protected override string StageName
+	protected override string Caption
 	{
 		get
 		{

@@ -68,7 +68,7 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
     public virtual void Initialize2()
     {
         // Needs the session's frame count, so this must run before Flush, which clears this array.
-        _preRenderedFrames = new bool[context.FramesCount];
+        processedFrames = new bool[context.FramesCount];
         SceneController.LoadFromSession(context.Scene);
     }
 
@@ -79,14 +79,14 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
 
         SetRunning(true);
         SetPaused(false);
-        for (int i = 0; i < _preRenderedFrames.Length; i++)
+        for (int i = 0; i < processedFrames.Length; i++)
         {
-            _preRenderedFrames[i] = false;
+            processedFrames[i] = false;
         }
 
         // Forward playback starts at BeginFrame and reverse playback starts at EndFrame.
-        _playbackFrame = IsForward ? BeginFrame : EndFrame;
-        context.CurrentFrame = _playbackFrame;
+        currentFrame = IsForward ? BeginFrame : EndFrame;
+        context.CurrentFrame = currentFrame;
 
         AddCompleted(new EventHandler<FramesPerSecondEventArgs>(OnFramesPerSecondChanged));
         RefreshIfNeeded(true);
@@ -212,9 +212,9 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
     {
         if (IsForward)
         {
-            return (_playbackFrame + 1);
+            return (currentFrame + 1);
         }
-        return (_playbackFrame - 1);
+        return (currentFrame - 1);
     }
 
     protected virtual bool TryAdvanceFrame()
@@ -225,8 +225,8 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
             // FramesCount - 1; at either edge playback finishes through OnStarted.
             if ((IsForward && context.CurrentFrame < EndFrame && context.CurrentFrame < context.FramesCount - 1) || (!IsForward && context.CurrentFrame > BeginFrame && context.CurrentFrame > 0))
             {
-                _playbackFrame = GetNextFrame();
-                context.CurrentFrame = _playbackFrame;
+                currentFrame = GetNextFrame();
+                context.CurrentFrame = currentFrame;
                 context.SuppressPropertyChangedForTracking = true;
                 return true;
             }

@@ -359,7 +359,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
         mBeginFrame = context.Project.RegionOfInterest.BeginFrame;
     }
 
-    protected override string OperationName
+    protected override string Caption
     {
         get
         {

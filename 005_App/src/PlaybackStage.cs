@@ -4,7 +4,7 @@ internal abstract class PlaybackStage : FrameProgressTracker
 	{
 		base.Flush();
 		OnStart();
-		aggm = BeginFrame;
+		currentFrame = BeginFrame;
 		SetRunning(true);
 		context.CurrentFrame = BeginFrame;
 	}
@@ -14,8 +14,8 @@ internal abstract class PlaybackStage : FrameProgressTracker
 		// Stops at the stage end, the last project frame or a pause, and then completes the stage.
 		if (context.CurrentFrame < EndFrame && context.CurrentFrame < context.FramesCount - 1 && !IsPaused())
 		{
-			aggm++;
-			context.CurrentFrame = aggm;
+			currentFrame++;
+			context.CurrentFrame = currentFrame;
 			return;
 		}
 		OnStarted();

@@ -290,14 +290,14 @@ internal class PoseEditSession : AnimationPlayerBase2
         return !simplifiedMode && context.Scene.HeadTrackingEnabled && context.Scene.TrackHead;
     }
 
-    protected override string __nd0be78b0477802e402fdec7e()
-    {
+    protected override string Caption
+    { get {
         if (simplifiedMode)
         {
             return IsForward ? ResourceStrings4.GetString(-194561050) : ResourceStrings4.GetString(-194561525);
         }
         return IsForward ? ResourceStrings4.GetString(-194561093) : ResourceStrings4.GetString(-194561071);
-    }
+    } }
 
     protected virtual bool IsStandardMode()
     {
@@ -518,7 +518,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             }
             // Marks the neighbouring frame for processing again and saves its pose so that it can
             // be restored.
-            aggl[next] = false;
+            processedFrames[next] = false;
             nextFramePose = context.CharacterMocaps[SceneController.SelectedCharacterIndex].__n0d2ca29017704f34c2a15b82()[next].KeyPose2?.Clone();
             return true;
         }

@@ -15,9 +15,9 @@ internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
 		}
 	}
 
-	protected override string __nd0be78b0477802e402fdec7e() {
+	protected override string Caption { get {
 		return ResourceStrings4.GetString(-194561525);
-	}
+	} }
 
 	protected override void OnStart() {
 		base.OnStart();

@@ -10,10 +10,10 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
     {
     }
 
-    protected override string GetDisplayName()
-    {
+    protected override string Caption
+    { get {
         return ResourceStrings4.GetString(-194613941);
-    }
+    } }
 
     public override async void Flush()
     {

@@ -26,10 +26,10 @@ sealed class ProjectTask : ClampedRangeSampler
         }
     }
 
-    protected override string __nd0be78b0477802e402fdec7e()
-    {
+    protected override string Caption
+    { get {
         return ResourceStrings4.GetString(-194561050);
-    }
+    } }
 
     protected override void OnStart()
     {

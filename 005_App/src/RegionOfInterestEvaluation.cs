@@ -143,10 +143,10 @@ internal class RegionOfInterestEvaluation : FrameSequenceBase
         this.context.TrajectoryFilterPasses = Math.Max(this.context.TrajectoryFilterPasses, this.filterPasses);
     }
 
-    protected override string __nd0be78b0477802e402fdec7e()
-    {
+    protected override string Caption
+    { get {
         return ResourceStrings4.GetString(-194561071);
-    }
+    } }
 
     protected override void HideProgress()
     {

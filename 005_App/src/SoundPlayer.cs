@@ -23,7 +23,7 @@ public sealed class SoundPlayer : IDisposable
     protected int pendingOffset;
     private AsyncSeeker seeker;
     private EventHandler positionChanged;
-    private volatile PlaybackState2 state;
+    private volatile ellaZa.Player.PlayerState state;
     private EventHandler stateChanged;
     private EventHandler stopped;
     private IOException lastError;
@@ -213,10 +213,10 @@ public sealed class SoundPlayer : IDisposable
             looping = value;
             switch (GetState())
             {
-                case PlaybackState2.Playing:
+                case ellaZa.Player.PlayerState.PlayingForward:
                     Play();
                     break;
-                case PlaybackState2.PlayingBackward:
+                case ellaZa.Player.PlayerState.PlayingBackward:
                     Pause();
                     break;
             }
@@ -410,7 +410,7 @@ public sealed class SoundPlayer : IDisposable
             double clockSeconds;
             lock (clockLock)
             {
-                if (GetState() == PlaybackState2.Stopped || clock == null)
+                if (GetState() == ellaZa.Player.PlayerState.Paused || clock == null)
                 {
                     return TimeSpanHelper.FromSecondsPrecise(GetCurrentFrame() / GetFrameRate());
                 }
@@ -433,19 +433,19 @@ public sealed class SoundPlayer : IDisposable
     /// <summary>
     /// Gets the state of the player.
     /// </summary>
-    public PlaybackState2 GetState()
+    public ellaZa.Player.PlayerState GetState()
     {
         return state;
     }
 
-    private void SetState(PlaybackState2 value)
+    private void SetState(ellaZa.Player.PlayerState value)
     {
         if (value != state)
         {
             // Stopped is raised only on a change from a playing state to Stopped, and before
             // StateChanged, while the state still holds the old value.
-            if ((state == PlaybackState2.PlayingBackward || state == PlaybackState2.Playing) &&
-                value == PlaybackState2.Stopped)
+            if ((state == ellaZa.Player.PlayerState.PlayingBackward || state == ellaZa.Player.PlayerState.PlayingForward) &&
+                value == ellaZa.Player.PlayerState.Paused)
             {
                 OnStopped(EventArgs.Empty);
             }
@@ -542,7 +542,7 @@ public sealed class SoundPlayer : IDisposable
         lock (clockLock)
         {
             Stop();
-            SetState(PlaybackState2.Playing);
+            SetState(ellaZa.Player.PlayerState.PlayingForward);
             StartClock();
         }
     }
@@ -554,7 +554,7 @@ public sealed class SoundPlayer : IDisposable
             // The clock direction is taken from the state (-1 for PlayingBackward), so the state
             // must be set before StartClock.
             Stop();
-            SetState(PlaybackState2.PlayingBackward);
+            SetState(ellaZa.Player.PlayerState.PlayingBackward);
             StartClock();
         }
     }
@@ -565,7 +565,7 @@ public sealed class SoundPlayer : IDisposable
         {
             // Handlers are removed before clock.Stop so the join does not deliver late ticks or
             // stop callbacks to this player.
-            SetState(PlaybackState2.Stopped);
+            SetState(ellaZa.Player.PlayerState.Paused);
             if (clock != null)
             {
                 clock.RemoveStoppedHandler(OnClockStopped);
@@ -615,10 +615,10 @@ public sealed class SoundPlayer : IDisposable
         // reads them at creation.
         switch (saved.state)
         {
-            case PlaybackState2.Playing:
+            case ellaZa.Player.PlayerState.PlayingForward:
                 Play();
                 break;
-            case PlaybackState2.PlayingBackward:
+            case ellaZa.Player.PlayerState.PlayingBackward:
                 Pause();
                 break;
         }
@@ -676,7 +676,7 @@ public sealed class SoundPlayer : IDisposable
             {
                 Stop();
                 SetLastError(frame.GetError());
-                SetState(PlaybackState2.Error);
+                SetState(ellaZa.Player.PlayerState.IOError);
             }));
             return;
         }
@@ -1034,13 +1034,13 @@ public sealed class SoundPlayer : IDisposable
             }
         }
 
-        private static int GetDirection(PlaybackState2 value)
+        private static int GetDirection(ellaZa.Player.PlayerState value)
         {
-            if (value == PlaybackState2.Playing)
+            if (value == ellaZa.Player.PlayerState.PlayingForward)
             {
                 return 1;
             }
-            if (value == PlaybackState2.PlayingBackward)
+            if (value == ellaZa.Player.PlayerState.PlayingBackward)
             {
                 return -1;
             }
@@ -1060,12 +1060,12 @@ public sealed class SoundPlayer : IDisposable
                 {
                     switch (player.GetState())
                     {
-                        case PlaybackState2.Playing:
+                        case ellaZa.Player.PlayerState.PlayingForward:
                             // Forward playback uses CreateBuffer, and PlayingBackward uses
                             // CreateSurface.
                             output = player.segmentFactory.CreateBuffer(format.GetDroppedFrames(), format.GetErrorCount(), format.GetTotalFrames());
                             break;
-                        case PlaybackState2.PlayingBackward:
+                        case ellaZa.Player.PlayerState.PlayingBackward:
                             output = player.segmentFactory.CreateSurface(format.GetDroppedFrames(), format.GetErrorCount(), format.GetTotalFrames());
                             break;
                         default:
@@ -1602,7 +1602,7 @@ public sealed class SoundPlayer : IDisposable
 
     private sealed class PlayerState
     {
-        public PlaybackState2 state;
+        public ellaZa.Player.PlayerState state;
         public int frame;
         public bool looping;
         public bool paused;

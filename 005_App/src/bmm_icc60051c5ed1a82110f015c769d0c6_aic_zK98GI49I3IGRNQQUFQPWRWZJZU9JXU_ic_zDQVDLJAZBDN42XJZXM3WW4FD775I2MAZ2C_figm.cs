@@ -204,10 +204,10 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		}
 	}
 
-	protected override string __nd0be78b0477802e402fdec7e()
-	{
+	protected override string Caption
+	{ get {
 		return ResourceStrings4.GetString(-194613941);
-	}
+	} }
 
 	public override void Dispose()
 	{

@@ -149,20 +149,20 @@ namespace App.Views
             ProcessClip(null, false);
         }
 
-        protected void BeginProcessing(MocapDocument document)
+        protected void BeginProcessing(MotionCaptureSession document)
         {
             mProcessingStartTime = DateTime.Now;
             document.ProcessingProgress.Show(false, string.Empty);
             document.Scene.abov();
         }
 
-        protected void EndProcessing(MocapDocument document)
+        protected void EndProcessing(MotionCaptureSession document)
         {
             document.ProcessingProgress.Hide(false);
             document.Scene.abov();
         }
 
-        private void UpdateProcessingProgress(MocapDocument document, float progress)
+        private void UpdateProcessingProgress(MotionCaptureSession document, float progress)
         {
             // The scene is redrawn only when the whole-percent value is a multiple of 3 (0, 3, 6
             // and so on), which limits redraws during long runs. Messages are still pumped on

@@ -250,10 +250,10 @@ namespace App.Views
         }
 
         /// <summary>
-        /// This throws if DataContext is not a MocapDocument, so the handlers below rely on the
+        /// This throws if DataContext is not a MotionCaptureSession, so the handlers below rely on the
         /// binding being set before the user can click.
         /// </summary>
-        CharacterViewport Doc { get { return ((MocapDocument)DataContext).Scene; } }
+        CharacterViewport Doc { get { return ((MotionCaptureSession)DataContext).Scene; } }
 
         public Bone3D SelectedBone
         {

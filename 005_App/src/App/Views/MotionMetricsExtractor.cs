@@ -20,9 +20,9 @@ namespace App.Views
 			Parent
 		}
 
-		private readonly MocapDocument document;
+		private readonly MotionCaptureSession document;
 
-		public MotionMetricsExtractor(MocapDocument project)
+		public MotionMetricsExtractor(MotionCaptureSession project)
 		{
 			if (project == null)
 			{
@@ -36,7 +36,7 @@ namespace App.Views
 		/// a negative character index, an empty or reversed range, or too few frames for a
 		/// derivative; the null is still passed to NormalizeGrid.
 		/// </summary>
-		public BoneChannel CreateMotionBuffer(MotionMetricSpec mt, Bone3D boneMetricAngle, int characterIndexInProject, int startFrame, int endFrame, RotationType rotationType, LinearMotionType linearMotionType, EulerOrder eulerCalculator)
+		public BoneChannel CreateMotionBuffer(BoneMetric mt, Bone3D boneMetricAngle, int characterIndexInProject, int startFrame, int endFrame, RotationType rotationType, LinearMotionType linearMotionType, EulerOrder eulerCalculator)
 		{
 			if (characterIndexInProject < 0 || endFrame <= startFrame)
 			{
@@ -46,13 +46,13 @@ namespace App.Views
 			bool usePostPoseSetup = false;
 			switch (mt.GetMetricType())
 			{
-			case MotionMetricSpec.BoneMetricType.EulerAngle:
+			case BoneMetric.BoneMetricType.EulerAngle:
 			{
 				dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame);
 				FillEulerAngles(boneMetricAngle, startFrame, endFrame, rotationType, eulerCalculator, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				break;
 			}
-			case MotionMetricSpec.BoneMetricType.AngularVelocity:
+			case BoneMetric.BoneMetricType.AngularVelocity:
 				// Velocity needs two frames and yields one sample fewer. For frames 10..14 that is
 				// 5 poses and 4 samples.
 				if (endFrame - startFrame > 1)
@@ -61,7 +61,7 @@ namespace App.Views
 					FillAngularVelocity(boneMetricAngle, startFrame, endFrame, rotationType, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				}
 				break;
-			case MotionMetricSpec.BoneMetricType.AngularAcceleration:
+			case BoneMetric.BoneMetricType.AngularAcceleration:
 				// Acceleration needs three frames and yields two samples fewer than the pose
 				// count.
 				if (endFrame - startFrame > 2)
@@ -70,29 +70,29 @@ namespace App.Views
 					FillAngularAcceleration(boneMetricAngle, startFrame, endFrame, rotationType, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				}
 				break;
-			case MotionMetricSpec.BoneMetricType.Coordinate:
+			case BoneMetric.BoneMetricType.Coordinate:
 				dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame);
 				FillCoordinates(boneMetricAngle, startFrame, endFrame, linearMotionType, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				break;
-			case MotionMetricSpec.BoneMetricType.Velocity:
+			case BoneMetric.BoneMetricType.Velocity:
 				if (endFrame - startFrame > 1)
 				{
 					dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame - 1);
 					FillVelocity(boneMetricAngle, startFrame, endFrame, linearMotionType, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				}
 				break;
-			case MotionMetricSpec.BoneMetricType.Acceleration:
+			case BoneMetric.BoneMetricType.Acceleration:
 				if (endFrame - startFrame > 2)
 				{
 					dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame - 2);
 					FillAcceleration(boneMetricAngle, startFrame, endFrame, linearMotionType, characterIndexInProject, usePostPoseSetup, dataStorage[0], dataStorage[1], dataStorage[2]);
 				}
 				break;
-			case MotionMetricSpec.BoneMetricType.Quaternion:
+			case BoneMetric.BoneMetricType.Quaternion:
 				dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame);
 				FillQuaternion(boneMetricAngle, startFrame, endFrame, rotationType, characterIndexInProject, usePostPoseSetup, dataStorage);
 				break;
-			case MotionMetricSpec.BoneMetricType.RotationMatrix:
+			case BoneMetric.BoneMetricType.RotationMatrix:
 				dataStorage = new BoneChannel(boneMetricAngle.Name, mt, startFrame, endFrame);
 				FillRotationMatrix(boneMetricAngle, startFrame, endFrame, rotationType, characterIndexInProject, usePostPoseSetup, dataStorage);
 				break;

@@ -36,7 +36,7 @@ namespace App.Views
             // while closed.
             this.popup.Opened += new EventHandler((sender, e) =>
             {
-                MocapDocument document = this.DataContext as MocapDocument;
+                MotionCaptureSession document = this.DataContext as MotionCaptureSession;
                 if (document != null)
                 {
                     document.Scene.PropertyChanged += new PropertyChangedEventHandler(this.OnScenePropertyChanged);
@@ -50,7 +50,7 @@ namespace App.Views
         {
             // Unsubscribe uses the current DataContext. If it changed while the popup was open,
             // the handler added on the old scene is not removed here.
-            MocapDocument document = this.DataContext as MocapDocument;
+            MotionCaptureSession document = this.DataContext as MotionCaptureSession;
             if (document != null)
             {
                 document.Scene.PropertyChanged -= new PropertyChangedEventHandler(this.OnScenePropertyChanged);
