@@ -776,7 +776,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (!ajrs.rrq() || Project == null)
+            if (!ajrs.HasChanges() || Project == null)
             {
                 return false;
             }
@@ -788,7 +788,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (ProjectDescriptor.IsLiveSession || !ajrs.rse(this))
+            if (ProjectDescriptor.IsLiveSession || !ajrs.CanUndo(this))
             {
                 return false;
             }
@@ -804,7 +804,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         StopTracking();
-        if (ajrs.rsc(this))
+        if (ajrs.Undo(this))
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
@@ -823,7 +823,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (ProjectDescriptor.IsLiveSession || !ajrs.rsf(this))
+            if (ProjectDescriptor.IsLiveSession || !ajrs.CanRedo(this))
             {
                 return false;
             }
@@ -839,7 +839,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         StopTracking();
-        if (ajrs.rsd(this))
+        if (ajrs.Redo(this))
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
@@ -860,14 +860,14 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             return;
         }
-        ajrs.rrv(this);
+        ajrs.Clear(this);
     }
 
     internal void RecordUndoPoint(int frame)
     {
         if (!ProjectDescriptor.IsLiveSession)
         {
-            ajrs.rrz(this, frame);
+            ajrs.RecordPoint(this, frame);
         }
     }
 
@@ -875,7 +875,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (!ProjectDescriptor.IsLiveSession)
         {
-            ajrs.rsa(this, beginFrame, endFrame);
+            ajrs.RecordChange(this, beginFrame, endFrame);
         }
     }
 

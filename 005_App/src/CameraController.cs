@@ -91,7 +91,7 @@ internal sealed class CameraController : SceneBoundBehavior
 			if (rules.GetSelected())
 			{
 				this.dragMode = CameraController.DragMode.Pan;
-				base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ojs);
+				base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ScrollAll);
 			}
 			else if (rules.GetLocked())
 			{
@@ -110,7 +110,7 @@ internal sealed class CameraController : SceneBoundBehavior
 				}
 				if (this.dragMode != CameraController.DragMode.None)
 				{
-					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ojt);
+					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.SizeAll);
 				}
 			}
 			// Every drag starts from zero deltas against the current view so deltas are relative
@@ -156,7 +156,7 @@ internal sealed class CameraController : SceneBoundBehavior
 			// by the mode.
 			this.CommitCamera();
 			this.dragMode = CameraController.DragMode.None;
-			base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ojp);
+			base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.Arrow);
 			base.GetDocument().__nd12bef00916707a4c64dd0ae(false);
 		}
 	}
@@ -175,7 +175,7 @@ internal sealed class CameraController : SceneBoundBehavior
 				if (base.GetDocument().__na992654c51ccc828d84253a8(rules.GetOffset() - this.dragStart))
 				{
 					this.dragMode = CameraController.DragMode.Pan;
-					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ojs);
+					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ScrollAll);
 					base.GetDocument().__nd12bef00916707a4c64dd0ae(true);
 					this.rotationDelta = Quaternion.Identity;
 					this.panOffset = this.ComputePan(rules.GetOffset());

@@ -258,17 +258,6 @@ public interface IResultInfo
     TimeSpan? GetDelay(int first, int second);
 }
 
-/// <summary>
-/// ServiceEndPoint carries its own address and port, which need not match IPAddress.
-/// </summary>
-internal interface INetworkInfo
-{
-    Guid AdvertisingId { get; }
-    string HostName { get; }
-    System.Net.IPAddress IPAddress { get; }
-    System.Net.IPEndPoint ServiceEndPoint { get; }
-}
-
 public interface IPacketWriter
 {
     void Write(byte[] data, bool flush);

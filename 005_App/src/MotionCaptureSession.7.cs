@@ -299,7 +299,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         return info;
     }
 
-    public zensaNix.ViewModelBase CreateViewModel()
+    public cytaRia.ViewModelBase CreateViewModel()
     {
         LiveSourceSelectionViewModel viewModel = new LiveSourceSelectionViewModel(busyGate, this);
 

@@ -202,7 +202,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         IsDisposed = true;
     }
 
-    protected override void __n34a24c65acebb78cd7f17def()
+    protected override void OnVideoClosed()
     {
         scene.PrimaryBackground = null;
         scene.PrimaryForeground = null;

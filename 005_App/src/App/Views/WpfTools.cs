@@ -435,13 +435,13 @@ namespace App.Views
         {
             switch (cursorType)
             {
-                case CursorKind.POINTER:
+                case CursorKind.Arrow:
                     Cursor = Cursors.Arrow;
                     break;
-                case CursorKind.TIMELINE_DRAGGING:
+                case CursorKind.SizeAll:
                     Cursor = Cursors.SizeAll;
                     break;
-                case CursorKind.BACKGROUND_DRAGGING:
+                case CursorKind.ScrollAll:
                     Cursor = Cursors.ScrollAll;
                     break;
             }
