@@ -35,7 +35,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     /// <summary>
     /// Releases the effects and buffers.
     /// </summary>
-    protected override void ReleaseResources()
+    protected override void DisposeResources()
     {
         firstEffect.Dispose();
         secondEffect.Dispose();
@@ -45,7 +45,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
         valueBuffer.Dispose();
         weightEffect.Dispose();
         weightBuffer.Dispose();
-        base.ReleaseResources();
+        base.DisposeResources();
     }
 
     private static void BuildPairs(Character3D character, out int capsuleCount, out PairIndices[] pairs)
@@ -131,7 +131,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     /// <summary>
     /// Does nothing.
     /// </summary>
-    public override void Apply(PoseStore[] poses, double[] parameters)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] parameters)
     {
     }
 

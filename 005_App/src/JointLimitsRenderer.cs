@@ -41,7 +41,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
         boneBuffer = buffer;
     }
 
-    public override Texture2DBase GetOutputTexture()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -51,7 +51,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
     /// </summary>
     private bool UsesOldImplementation()
     {
-        return (int)GetSession().GetTrackingOptions().LimitsMode == 0;
+        return (int)ork().GetTrackingOptions().LimitsMode == 0;
     }
 
     public int GetActiveJointCount()
@@ -104,9 +104,9 @@ internal sealed class JointLimitsRenderer : DeformerBase
         int oldIndex = 0;
         int swingTwistIndex = 0;
         // Starts at 1, so bone 0 is never limited or uploaded.
-        for (int i = 1; i < GetSession().GetSelectedCharacter().Bones.Count; i++)
+        for (int i = 1; i < ork().GetSelectedCharacter().Bones.Count; i++)
         {
-            Bone3D bone = GetSession().GetSelectedCharacter().Bones[i];
+            Bone3D bone = ork().GetSelectedCharacter().Bones[i];
             var limits = bone.Joint as SwingTwistJointLimits;
             if (limits == null)
             {
@@ -142,7 +142,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
         swingTwistEffect.Parameters[ResourceStrings4.GetString(-194632848)].SetResource(swingTwistJointDepthBuffer);
     }
 
-    protected override void OnDisposing()
+    protected override void DisposeResources()
     {
         boneRecordBuffer.Dispose();
         ellipseStateBuffer.Dispose();
@@ -154,7 +154,14 @@ internal sealed class JointLimitsRenderer : DeformerBase
         reductionEffect.Dispose();
         GetBoneBuffer().Dispose();
         auxiliaryBuffer.Dispose();
-        base.OnDisposing();
+        base.DisposeResources();
+    }
+
+    /// <summary>
+    /// Adds nothing: SpinePipeline runs this stage through SetTechnique and Apply.
+    /// </summary>
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    {
     }
 
     /// <summary>

@@ -1,7 +1,5 @@
 using cytaRia;
 
-using evveTix.Drawing;
-
 using zalleLixMath;
 
 using System;
