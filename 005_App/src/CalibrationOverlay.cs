@@ -7,6 +7,10 @@ public sealed class CalibrationOverlay : ModelNode
     private MotionProject project;
     private bool showAllCameras;
 
+    public CalibrationOverlay() : base(LookupKeys.ShaderKeys.LookupKey1)
+    {
+    }
+
     public MotionProject Project {
         get => project;
         set => project=value;

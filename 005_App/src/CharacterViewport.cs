@@ -161,7 +161,7 @@ public sealed partial class CharacterViewport : Scene2
 			// Outside edit mode every skin is fully opaque; in edit mode only the selected
 			// character is, and others are drawn at 0.2.
 			bool isCurrent = !IsInEditMode || i == SelectedCharacterIndex;
-			CharacterArrayVisualizer[i].SkinOpacity = isCurrent ? 1f : 0.2f;
+			CharacterArrayVisualizer[i].StrobeAlpha = isCurrent ? 1f : 0.2f;
 		}
 	}
 
@@ -512,7 +512,7 @@ public sealed partial class CharacterViewport : Scene2
 
 		// The first character's appearance is cloned so later edits to the skin do not change the
 		// default.
-		defaultAppearance = Character3DVisualizer.Skin.GetAppearance().Clone();
+		defaultAppearance = Character3DVisualizer.Skin.GetActiveAppearance().Clone();
 		RaisePropertyChanged(nameof(Character3D));
 		contentLoaded = true;
 		InvalidateCostFunction();
@@ -597,7 +597,7 @@ public sealed partial class CharacterViewport : Scene2
 	public void LoadProject(int width, int height, int cameraCount, SessionViewPolicy projectDescription)
 	{
 		ProjectDescriptor = projectDescription;
-		PickViewportBackgroundColor(projectDescription.GetBackgroundColor());
+		PickViewportBackgroundColor(projectDescription.BackgroundColor());
 		characterArrayVisualizer.SetDepthEnabled(projectDescription.IsCalibrationAllowed());
 		LightVisualizer.SetOpacity(projectDescription.DefaultGain());
 
@@ -937,16 +937,16 @@ public sealed partial class CharacterViewport : Scene2
 			if (ProjectDescriptor.IsLiveSession)
 				clusteredDepthObjectsVisualizer.Prepare(this);
 			else if (ShowClusteredDepthObjects && IsDepthVideo && PrimaryForeground != null)
-				clusteredDepthObjectsVisualizer.Render(PrimaryForeground != null ? PrimaryForeground : SecondaryForeground, PrimaryBackground != null ? PrimaryBackground : SecondaryBackground, Cameras, Character3D, CameraFusionRenderer.RenderMode.PureCloud);
+				clusteredDepthObjectsVisualizer.Render(PrimaryForeground != null ? PrimaryForeground : SecondaryForeground, PrimaryBackground != null ? PrimaryBackground : SecondaryBackground, Cameras, Character3D, CameraFusionRenderer.RenderMode.SinglePass);
 			else
-				clusteredDepthObjectsVisualizer.Render(null, null, null, null, CameraFusionRenderer.RenderMode.PureCloud);
+				clusteredDepthObjectsVisualizer.Render(null, null, null, null, CameraFusionRenderer.RenderMode.SinglePass);
 			clusteredDepthObjectsVisualizer.Prepare(this);
 		}
 
 
 		GraphicsDevice.SetDepthStencilState(GraphicsDevice.DepthStencilStates.None);
 
-		Thumbnails.Images = ProjectDescriptor.IsMarkerTrackingEnabled() ? SecondaryForeground : PrimaryForeground;
+		Thumbnails.Tiles = ProjectDescriptor.IsMarkerTrackingEnabled() ? SecondaryForeground : PrimaryForeground;
 
 		UpdateVisualizers();
 
@@ -1055,7 +1055,7 @@ public sealed partial class CharacterViewport : Scene2
 		GraphicsDevice.Clear(viewportBackgroundColor);
 
 		// First pass - draw everything except the depth layer markers.
-		foreach (var visualizer in DisplayList.Where(a => !(a is DepthLayerMarker)))
+		foreach (var visualizer in pieces.Where(a => !(a is DepthLayerMarker)))
 			visualizer.Prepare(this);
 		DrawAdditionalPointClouds();
 		videoRenderer.DrawFront(this);
@@ -1066,9 +1066,9 @@ public sealed partial class CharacterViewport : Scene2
 		// Edit-mode results and depth layer markers are drawn only in edit mode.
 		if (IsInEditMode)
 		{
-			foreach (var edit in DisplayList.OfType<IResultSink>())
+			foreach (var edit in pieces.OfType<IResultSink>())
 				edit.Consume(this);
-			foreach (var layer in DisplayList.Where(a => a is DepthLayerMarker))
+			foreach (var layer in pieces.Where(a => a is DepthLayerMarker))
 				layer.Prepare(this);
 		}
 	}
@@ -1138,7 +1138,7 @@ public sealed partial class CharacterViewport : Scene2
 			// 1920x1080 target, pixel (960, 540) becomes (0.5, 0.5).
 			var scaleN = screenScale / sizefuture;
 
-			color = new SharpDX.Color(colorPicker.GetRGBAFromScale(futureTransfer, scaleN));
+			color = new SharpDX.Color(colorPicker.SamplePixel(futureTransfer, scaleN));
 		}
 		finally
 		{

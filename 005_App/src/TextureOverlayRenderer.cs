@@ -198,6 +198,26 @@ public sealed partial class TextureOverlayRenderer : RenderableBase
         base.ReleaseResources();
     }
 
+    /// <summary>
+    /// Rebuilds what depends on the image size: the grid with one quad per pixel and the passes
+    /// that map the colour image into the camera and into camera space.
+    /// </summary>
+    void InitOutputs(int width, int height)
+    {
+        DisposeOutputs();
+        VertexPositionTexture[] vertices;
+        uint[] indices;
+        BuildGridGeometry(width, height, out vertices, out indices);
+        var device = _compositeEffect.GraphicsDevice;
+        _vertexBuffer = Buffer.Vertex.New(device, vertices);
+        _indexBuffer = Buffer.Index.New(device, indices);
+        _vertexLayout = VertexInputLayout.New(0, VertexElement.Position<Vector3>(0, 0), VertexElement.TextureCoordinate<Vector2>(0, 12));
+        _verticesCount = vertices.Length;
+        _indicesCount = indices.Length;
+        _cameraTextureEffect = new CameraTextureEffect(_contentManager, PixelFormats2.Rgba32Float, width, height);
+        _cameraSpaceEffect = new CameraSpaceEffect(_contentManager, width, height);
+    }
+
     void DisposeOutputs()
     {
         DisposableHelper.SafeDispose(new object[] { _vertexBuffer, _indexBuffer, _cameraTextureEffect, _cameraSpaceEffect });
