@@ -131,6 +131,36 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         }
     }
 
+    private static void ApplyIfChanged<T>(T[] source, ref T[] target, ref bool changed)
+      where T : struct
+    {
+        if (!AreEqual<T>(source, target))
+        {
+            target = source;
+            changed = true;
+        }
+    }
+
+    private static void ApplyIfChanged<T>(T[,] source, ref T[,] target, ref bool changed)
+      where T : struct
+    {
+        if (!AreEqual<T>(source, target))
+        {
+            target = source;
+            changed = true;
+        }
+    }
+
+    private static void ApplyIfChanged<T>(T[][] source, ref T[][] target, ref bool changed)
+      where T : struct
+    {
+        if (!AreEqual<T>(source, target))
+        {
+            target = source;
+            changed = true;
+        }
+    }
+
     private static void ApplyIfChanged(zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] source, ref zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[] target, ref bool changed)
     {
         if (!AreEqual(source, target))
@@ -427,7 +457,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return false;
         }
-        if (!AreEqual<bool>(first.alky, second.alky))
+        if (!AreEqual<bool>(first.IsCameraRelative, second.IsCameraRelative))
         {
             return false;
         }
@@ -435,7 +465,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return false;
         }
-        if (!AreEqual<evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>(first.alla, second.alla))
+        if (!AreEqual<evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>(first.TrackingStates, second.TrackingStates))
         {
             return false;
         }

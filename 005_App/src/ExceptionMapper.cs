@@ -82,6 +82,15 @@ internal static class ExceptionMapper
         return new ApplicationException(txt, e);
     }
 
+    /// <summary>
+    /// For an argument whose value is not accepted: the message is chosen as CreateWrappedException
+    /// chooses it without a user message, and names the argument.
+    /// </summary>
+    public static ArgumentException CreateInvalidValueArgumentException(string argName, Exception e, bool hideInnerMessage)
+    {
+        return new ArgumentException(CreateWrappedException(null, e, hideInnerMessage).Message, argName, e);
+    }
+
     public static string GetPropertyPath<TArgs, TProp>(Expression<Func<TArgs, TProp>> expression)
     {
         if (expression == null)
