@@ -302,7 +302,7 @@ public sealed class MarkerOverlay:RenderableBase
 			// 1, so a highlighted current marker ends at 3.
 			if(this.Project.defaultIndex<0||マーカー番号==this.Project.defaultIndex)
 			{
-				色=ColorPalettes.xml;
+				色=ColorPalettes.MagentaAlt;
 				拡大率=拡大率+new Vector3(1);
 			}
 		}
