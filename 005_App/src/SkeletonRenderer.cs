@@ -147,11 +147,11 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         LimitRadians = MathUtil.DegreesToRadians(LimitDegrees);
         if (options.Solver.UseLimbLength)
         {
-            Solver = new CharacterPoseApplier(setup.GetCharacter(), setup.GetRestPose(), LimbLength, LimbLength, LimbLength);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), LimbLength, LimbLength, LimbLength);
         }
         else
         {
-            Solver = new CharacterPoseApplier(setup.GetCharacter(), setup.GetRestPose(), 0.0, 0.0, 0.0);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), 0.0, 0.0, 0.0);
         }
         // Buffer slot allocation restarts at zero each time costs are configured.
         BufferOffset = 0u;
@@ -160,7 +160,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
     protected override void ApplyOptions(CharacterViewport viewport)
     {
         ConfigureCost(viewport);
-        Character3D character = setup.GetCharacter();
+        Character3D character = setup.GetSelectedCharacter();
         // Cursors are reset before joints are re-added so repeated option changes do not run past
         // the arrays.
         JointCursor = 0;
@@ -190,17 +190,17 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
     {
         // The neck constraint is always added first so it sits at Constraints[0]; the head is
         // added second only for depth video.
-        AddConstraint(setup.GetCharacter().Neck, LimitDegrees);
+        AddConstraint(setup.GetSelectedCharacter().Neck, LimitDegrees);
         FillJointRecord(Constraints[0], ref JointRecords[JointCursor], ref BufferOffset, false);
-        JointIds[JointCount] = (uint)Constraints[0].Bone().GetId();
+        JointIds[JointCount] = (uint)Constraints[0].Bone().GetDepth();
         JointIndices[JointCount] = (uint)JointCursor;
         JointCursor++;
         JointCount++;
         if (scene.IsDepthVideo)
         {
-            AddConstraint(setup.GetCharacter().Head, LimitDegrees);
+            AddConstraint(setup.GetSelectedCharacter().Head, LimitDegrees);
             FillJointRecord(Constraints[1], ref JointRecords[JointCursor], ref BufferOffset, false);
-            JointIds[JointCount] = (uint)Constraints[1].Bone().GetId();
+            JointIds[JointCount] = (uint)Constraints[1].Bone().GetDepth();
             JointIndices[JointCount] = (uint)JointCursor;
             JointCursor++;
             JointCount++;
@@ -221,7 +221,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
 
     protected void FillJointRecord(BoneAxisFrame frame, ref JointRecord record, ref uint offset, bool single)
     {
-        record.BoneId = (uint)frame.Bone().GetId();
+        record.BoneId = (uint)frame.Bone().GetDepth();
         record.Length = frame.LimitRadians();
         record.StartOffset = offset;
         record.EndOffset = offset + 1u;
@@ -241,10 +241,10 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         ChainCount = 0;
         // The middle axis gets three times the limit of the other two, e.g. 20 degrees gives 20,
         // 60, 20; the radian limits below use the same ratio.
-        Solver.AddJointConstraint(setup.GetCharacter().Head, LimitDegrees, 3f * LimitDegrees, LimitDegrees, scene.JointLimitsType);
+        Solver.AddJointConstraint(setup.GetSelectedCharacter().Head, LimitDegrees, 3f * LimitDegrees, LimitDegrees, scene.JointLimitsType);
         // The shader arrays have five fixed slots; only the first is used for the head, the rest
         // stay zero.
-        uint[] boneIds = new uint[] { (uint)character.Head.GetId(), 0u, 0u, 0u, 0u };
+        uint[] boneIds = new uint[] { (uint)character.Head.GetDepth(), 0u, 0u, 0u, 0u };
         Vector3[] limits = new Vector3[] { new Vector3(LimitRadians, 3f * LimitRadians, LimitRadians), Vector3.Zero, Vector3.Zero, Vector3.Zero, Vector3.Zero };
         uint[] offsets = new uint[] { BufferOffset, 0u, 0u, 0u, 0u };
         var axes = new Vector3[15];
