@@ -166,7 +166,7 @@ using System.Linq;
 
 		System.Nullable<SharpDX.Vector3> ColorPointToDepthPoint (int i, double xbase, double yBase, float middlePixelValue)
 		{
-			var map = base.context.Scene.GetDepthToSensorSpaceTable (i);
+			var map = base.context.Scene.GetDepthToCameraSpaceTable (i);
 
 			// The table is only read inside its bounds; points that map outside it give null.
 			if (xbase < 0 || xbase > map.Width - 1.0 || yBase < 0 || yBase > map.Height - 1.0)
