@@ -57,7 +57,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
 
     protected override int ComputeBoneCount()
     {
-        return GetSource().__ncfe2af872b9a8f683ac5aac7();
+        return GetSource().GetCount();
     }
 
     protected override void RebuildBoneTable()
@@ -72,7 +72,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
     {
         // Azure sensors use a factor of 1; every other model uses 0.5.
         var num = ((GetSession().GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) ? 1 : 0.5f);
-        if (CameraOverlayRenderer2.IsSupported) return num / (4 * GetSource().__ncfe2af872b9a8f683ac5aac7() * TextureShiftWriter.DefaultScale);
+        if (CameraOverlayRenderer2.IsSupported) return num / (4 * GetSource().GetCount() * TextureShiftWriter.DefaultScale);
         // For example, 1024 entries with factor 0.5 gives 0.25.
         return num * GetSource().GetCount() / 2048f;
     }
@@ -94,7 +94,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         // The last argument is always passed on as false, whatever the caller gives.
         base.Configure(a, c, e, false);
         GetSource().SetVisible(a);
-        ActiveEffect.Parameters[ResourceStrings4.GetString(-194605425)].SetResource<Buffer>(GetSource().__nade666f775d61039ad74075c());
+        ActiveEffect.Parameters[ResourceStrings4.GetString(-194605425)].SetResource<Buffer>(GetSource().GetBuffer());
     }
 
     private void UploadCapsules()
@@ -129,7 +129,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         // values match the flushed data.
         GetSource().Flush();
 
-        int value = GetSource().__nae484a24eeff80c654979589();
+        int value = GetSource().GetIndexCount();
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194606832)].SetValue(value);
         UploadOffsets();
     }
@@ -165,7 +165,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
             ActiveEffect.Parameters[ResourceStrings4.GetString(-194525033)].SetValue(num);
             // A camera's item count is the next camera's offset minus its own; the last camera
             // runs up to the total count.
-            int num2 = ((num >= GetSession().GetCameras().Count - 1) ? GetSource().__nae484a24eeff80c654979589() : (int)GetSource().GetIndices()[num + 1]) - (int)GetSource().GetIndices()[num];
+            int num2 = ((num >= GetSession().GetCameras().Count - 1) ? GetSource().GetIndexCount() : (int)GetSource().GetIndices()[num + 1]) - (int)GetSource().GetIndices()[num];
             if (num2 > 0)
             {
                 // This rounds up, so a partial group still runs; for 1000 items in groups of 256,
@@ -175,13 +175,13 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
             }
         }
 
-        Deformer.abro(GetSource().__nae484a24eeff80c654979589(), VertexCount);
+        Deformer.abro(GetSource().GetIndexCount(), VertexCount);
     }
 
     protected override void OnBeforeRender()
     {
         capsuleRenderer.Draw();
-        Texture2DBase value = GetSource().__nd1cdee437f6d6205d121e7ba();
+        Texture2DBase value = GetSource().GetTexture();
         if (value != null) RenderTarget.Draw(value);
     }
 }
