@@ -8,7 +8,7 @@ static class MarkerPicker
     public static GaussianTreeNode FindNearest( IEnumerable<GaussianTreeNode> nodes, GaussianTreeNode target, Character3D c )
     {
         var bone = c.Bones[target.GetIndex()];
-        var node = BoneHierarchyExtensions.pwe( bone ) ?? bone;
+        var node = BoneHierarchyExtensions.GetMirrorBone( bone ) ?? bone;
         // Candidates are mirrored across X before measuring, so a marker on one side is compared
         // with the matching position on the other.
         return nodes.Select( a => new Pair6<GaussianTreeNode, float>( a, Vector3.Distance( target.GetGaussian().Position, new Vector3( -1, 1, 1 ) * a.GetGaussian().Position ) ) ).Where( t =>
