@@ -88,7 +88,7 @@ internal sealed class CharacterSkinSampler
         for (vertexIndex = 0; vertexIndex < fixedJointCharacter.GetVertexCount(); vertexIndex++)
         {
             vertex = skinner.GetSkinnedBones()[vertexIndex];
-            boneIndex = ((int) (vertex.altr)[0]);
+            boneIndex = ((int) (vertex.Normal)[0]);
             weight = (vertex.BoneIndices)[0];
             for (influence = 1; influence < 4; influence++)
             {
@@ -96,10 +96,10 @@ internal sealed class CharacterSkinSampler
                 if ((vertex.BoneIndices)[influence] > weight)
                 {
                     weight = (vertex.BoneIndices)[influence];
-                    boneIndex = ((int) (vertex.altr)[influence]);
+                    boneIndex = ((int) (vertex.Normal)[influence]);
                 }
             }
-            var state = new JointState2() { Position = (SharpDX.Vector3) vertex.altn, Velocity = vertex.alto, Id = boneIndex, Weight = weight };
+            var state = new JointState2() { Position = (SharpDX.Vector3) vertex.Neighbours, Velocity = vertex.Weights, Id = boneIndex, Weight = weight };
             if (includeTexCoords)
             {
                 var renderVertex = renderVertices[vertexIndex];

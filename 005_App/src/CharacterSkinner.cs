@@ -214,8 +214,8 @@ public sealed class CharacterSkinner : IDisposable
         // W is reset to 1 after the transform, so a projective pose matrix cannot leave a scaled
         // position.
         value.W = 1f;
-        GetSkinningData()[a].altn = value;
-        GetSkinningData()[a].alto = normal;
+        GetSkinningData()[a].Neighbours = value;
+        GetSkinningData()[a].Weights = normal;
     }
 
     private void UpdateNormals()
@@ -232,15 +232,15 @@ public sealed class CharacterSkinner : IDisposable
         // applier.
         for (var num = 0; num < GetVertexCount(); num++)
         {
-            GetSkinningData()[num].alto = vertexNormals[num];
+            GetSkinningData()[num].Weights = vertexNormals[num];
         }
     }
 
     private void ComputeFaceNormal(uint a, uint c, uint e, uint h)
     {
-        var a2 = ToVector3(GetSkinningData()[a].altn);
-        var a3 = ToVector3(GetSkinningData()[c].altn);
-        var a4 = ToVector3(GetSkinningData()[e].altn);
+        var a2 = ToVector3(GetSkinningData()[a].Neighbours);
+        var a3 = ToVector3(GetSkinningData()[c].Neighbours);
+        var a4 = ToVector3(GetSkinningData()[e].Neighbours);
 
         Vector3 vector = a2 - a3;
         Vector3 vector2 = a2 - a4;

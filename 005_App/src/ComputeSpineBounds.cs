@@ -54,16 +54,16 @@ public sealed class ComputeSpineBounds {
         int maxY = 0;
         // Ten joints are sampled: the root, the child below each forearm, shin and the neck, and
         // the forearm and shin bones themselves.
-        ExpandBounds(character.Root.rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.LForearm.Children[0].rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.RForearm.Children[0].rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.LShin.Children[0].rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.RShin.Children[0].rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.Neck.Children[0].rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.LForearm.rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.RForearm.rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.LShin.rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
-        ExpandBounds(character.RShin.rxw(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.Root.GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.LForearm.Children[0].GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.RForearm.Children[0].GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.LShin.Children[0].GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.RShin.Children[0].GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.Neck.Children[0].GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.LForearm.GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.RForearm.GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.LShin.GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
+        ExpandBounds(character.RShin.GetDepth(), transforms, camera, ref minX, ref maxX, ref minY, ref maxY);
         return ClampBounds(camera, minX, maxX, minY, maxY, margin);
     }
 

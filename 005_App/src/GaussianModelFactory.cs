@@ -41,6 +41,20 @@ public sealed partial class GaussianModelFactory : ICharacterBuilder, System.IDi
         }
         return builder;
     }
+    /// <summary>
+    /// The manual presets build the body from outline shapes, the generated ones sample the skin.
+    /// </summary>
+    private void EnsureBuilder() {
+        switch (GetPreset()) {
+            case App.Views.ReconstructionMode.ManualRough:
+            case App.Views.ReconstructionMode.ManualDetailed:
+                GetOrCreateBuilder(CreateOutlineBuilder);
+                break;
+            default:
+                GetOrCreateBuilder(CreateBodyCloudBuilder);
+                break;
+        }
+    }
     private BodyCloudBuilder CreateBodyCloudBuilder() {
         return new BodyCloudBuilder(characterSource.Value);
     }

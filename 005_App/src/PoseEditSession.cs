@@ -63,12 +63,12 @@ internal class PoseEditSession : AnimationPlayerBase2
     /// </summary>
     private float LimbDeviation(BoneLimitSolver limb, Matrix[] first, Matrix[] second)
     {
-        Vector3 rootFirst = first[limb.GetRootBone().rxw()].TranslationVector;
-        Vector3 rootSecond = second[limb.GetRootBone().rxw()].TranslationVector;
-        Vector3 hingeFirst = first[limb.GetHingeBone().rxw()].TranslationVector;
-        Vector3 hingeSecond = second[limb.GetHingeBone().rxw()].TranslationVector;
-        Vector3 endFirst = first[limb.GetEndBone().rxw()].TranslationVector;
-        Vector3 endSecond = second[limb.GetEndBone().rxw()].TranslationVector;
+        Vector3 rootFirst = first[limb.GetRootBone().GetDepth()].TranslationVector;
+        Vector3 rootSecond = second[limb.GetRootBone().GetDepth()].TranslationVector;
+        Vector3 hingeFirst = first[limb.GetHingeBone().GetDepth()].TranslationVector;
+        Vector3 hingeSecond = second[limb.GetHingeBone().GetDepth()].TranslationVector;
+        Vector3 endFirst = first[limb.GetEndBone().GetDepth()].TranslationVector;
+        Vector3 endSecond = second[limb.GetEndBone().GetDepth()].TranslationVector;
         float limbLength = (hingeFirst - rootFirst).Length() + (endFirst - hingeFirst).Length();
         float squaredOffsets = (rootFirst - rootSecond).LengthSquared()
                                + (hingeFirst - hingeSecond).LengthSquared()

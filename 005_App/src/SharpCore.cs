@@ -90,16 +90,16 @@ public sealed class BoneAnimationEffect : RenderPass
         // or removing one changes which bone each slot refers to.
         boneCoords = new float[10];
         int boneIndex = 0;
-        boneCoords[boneIndex++] = BoneCoord(model.Root.rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.Neck.Children[0].rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.LForearm.Children[0].rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.RForearm.Children[0].rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.LShin.Children[0].rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.RShin.Children[0].rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.LForearm.rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.RForearm.rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.LShin.rxw());
-        boneCoords[boneIndex++] = BoneCoord(model.RShin.rxw());
+        boneCoords[boneIndex++] = BoneCoord(model.Root.GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.Neck.Children[0].GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.LForearm.Children[0].GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.RForearm.Children[0].GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.LShin.Children[0].GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.RShin.Children[0].GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.LForearm.GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.RForearm.GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.LShin.GetDepth());
+        boneCoords[boneIndex++] = BoneCoord(model.RShin.GetDepth());
         effect.Parameters[ResourceStrings4.GetString(-194631671)].SetValue<float>(boneCoords);
         effect.Parameters[ResourceStrings4.GetString(-194551851)].SetValue<int>(cameras);
         effect.Parameters[ResourceStrings4.GetString(-194527157)].SetValue<int>(width);
@@ -433,6 +433,16 @@ public sealed partial class StatisticsModel
     private double epsilon;
     private double separableDelta;
     private StatisticsModel.WeightScheme weightScheme;
+    /// <summary>
+    /// How the ranked particles are weighted; the field is never set, so the logarithmic default
+    /// is used.
+    /// </summary>
+    public enum WeightScheme
+        {
+        Logarithmic,
+        Equal,
+        Linear
+        }
     public int GetParticleCount()
         {
         return particleCount;

@@ -50,7 +50,7 @@ public sealed class SkinPoseRenderer : IDisposable
             {
                 // The parent's bind matrix must already be final, so every parent has to come
                 // before its children in Bones.
-                int num = this.character.Bones[i].Parent.rxw();
+                int num = this.character.Bones[i].Parent.GetDepth();
                 // Local times parent puts the bone in model space under SharpDX's row-vector
                 // order.
                 this.bindMatrices[i] = this.bindMatrices[i] * this.bindMatrices[num];

@@ -21,7 +21,7 @@ public sealed class SwingTwistSolver
         upperArm = shUpperArmL;
         // Bind-pose arm direction is the upper-arm offset turned by the shoulder slot's T-pose
         // rotation. upAxis is perpendicular to it and to rightAxis.
-        var armDirBind = Vector3.Transform(shUpperArmL.Offset, shUpperArmL.Character.TPose.Rotations[shShldrL.rxw()]);
+        var armDirBind = Vector3.Transform(shUpperArmL.Offset, shUpperArmL.Character.TPose.Rotations[shShldrL.GetDepth()]);
         armDirBind.Normalize();
         upAxis = Vector3.Cross(armDirBind, rightAxis);
         upAxis.Normalize();
@@ -77,7 +77,7 @@ public sealed class SwingTwistSolver
 
         var swingX = 0.0f;
         var swingZ = 0.0f;
-        var shldrTwist = shoulder.rxv.GetTwistAngle(currentPose.Rotations[shoulder.rxw()], Animation2.JointLimits.JointLimitsType.SWING_TWIST);
+        var shldrTwist = shoulder.rxv.GetTwistAngle(currentPose.Rotations[shoulder.GetDepth()], Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         // Below the threshold no swing is added, but the existing twist is still removed. With 20
         // degrees, a 15-degree bend gives swingX = swingZ = 0.
         if (armBendAngle >= stiffThresholdAngle)
@@ -101,19 +101,19 @@ public sealed class SwingTwistSolver
 
         var shldrTwistSw = new SwingTwist(0f, 0f, swingX - shldrTwist);
         var shldr2 = shoulder.rxv.GetExportedLimitedSwingTwistOrientation(shldrTwistSw);
-        currentPose.Rotations[shoulder.rxw()] *= shldr2;
+        currentPose.Rotations[shoulder.GetDepth()] *= shldr2;
 
         // The shoulder correction is taken out of the upper-arm rotation before that rotation's
         // twist is measured.
-        var elbowTwist = Quaternion.Invert(shldr2) * currentPose.Rotations[upperArm.rxw()];
+        var elbowTwist = Quaternion.Invert(shldr2) * currentPose.Rotations[upperArm.GetDepth()];
         var elbowTwistSw = upperArm.rxv.GetTwistAngle(elbowTwist, Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         var elbowSw = new SwingTwist(0f, 0f, swingZ - elbowTwistSw);
         var chest3 = shoulder.rxv.GetExportedLimitedSwingTwistOrientation(elbowSw);
-        currentPose.Rotations[upperArm.rxw()] = elbowTwist * chest3;
+        currentPose.Rotations[upperArm.GetDepth()] = elbowTwist * chest3;
 
         if (ui)
         {
-            currentPose.Rotations[elbow.rxw()] = elbow.ToLocalRotation(stiffElbow, currentPose);
+            currentPose.Rotations[elbow.GetDepth()] = elbow.ToLocalRotation(stiffElbow, currentPose);
         }
     }
 }

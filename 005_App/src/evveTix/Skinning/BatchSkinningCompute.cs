@@ -104,7 +104,7 @@ namespace evveTix.Skinning
         private void Apply(PoseStore[] frames)
         {
             // Rebound each dispatch because the pose buffer resource may be replaced by Draw.
-            dqParam.SetResource(DualQuaternionPoseBatch.Buffer);
+            dqParam.SetResource(DualQuaternionPoseBatch.SkinnedVertices);
             // Unbinds render targets and UAV slot 0, so no resource is bound as both output and
             // input when the compute shader runs.
             device.ResetTargets();
@@ -121,7 +121,7 @@ namespace evveTix.Skinning
         {
             AbsPoseBatch.ApplyEffect();
             DualQuaternionPoseBatch.Draw(AbsPoseBatch);
-            dqParam.SetResource(DualQuaternionPoseBatch.Buffer);
+            dqParam.SetResource(DualQuaternionPoseBatch.SkinnedVertices);
             device.ResetTargets();
             dc.ComputeShader.SetUnorderedAccessView(0, null);
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, inputVertexData.Length);
