@@ -118,9 +118,9 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
 
     private void SubmitSummaryQuery() {
         this.SceneController.LoadFromScene(this.context, this.characterIndex);
-        this.skinPass.UpdateLimbsRelations(this.SceneController, 32);
+        this.skinPass.Prepare(this.SceneController, 32);
 
-        this.skinPass.ApplyBoneTransform(poseFilter);
+        this.skinPass.SetSource(poseFilter);
 
         this.poseFilter.UpdateLimbsRelations(this.context.Scene);
     }
@@ -134,8 +134,8 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         this.poseSampler.setup.GetCharacterFrames()[this.SceneController.SelectedCharacterIndex].KeyPose1 = maxPose;
 
         this.poseSampler.UpdateLimbsRelations(context.Scene);
-        this.skinPass.UpdateLimbsRelations(this.SceneController, 32);
+        this.skinPass.Prepare(this.SceneController, 32);
 
-        this.skinPass.ApplyBoneTransform(poseSampler);
+        this.skinPass.SetSource(poseSampler);
     }
 }

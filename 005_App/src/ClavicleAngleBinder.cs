@@ -9,7 +9,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
     /// The base step runs first, then both clavicles are recomputed from the current pose before
     /// the effect parameters are set. The shader therefore always sees values for this step.
     /// </summary>
-    public override void PrepareStep(int step)
+    public override void __ndfe235c50c3380c096e67ea5(int step)
     {
         base.PrepareStep(step);
         rightClavicleRotation = ComputeClavicleRotation(GetModel().GetSkeleton().RClavicle, GetModel().GetCurrentPose(), out rightClavicleBend);
@@ -41,7 +41,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
         return Vector3.Transform(bone.Children[0].Offset, eulerAngles.ToQuaternion());
     }
 
-    public override void ProcessSamples(PoseStore[] a, double[] c)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] a, double[] c)
     {
     }
 

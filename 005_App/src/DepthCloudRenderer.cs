@@ -84,7 +84,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
 
     public override void Prepare(SessionSnapshot a, int c)
     {
-        __n9255992add7d365195f9a8e6(a);
+        SetSession(a);
         VertexCount = c;
         OnSizeChanged();
     }

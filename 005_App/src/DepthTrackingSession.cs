@@ -299,7 +299,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     }
     public void RefreshSceneBinding() {
         sceneBinder.LoadFromSession(context.Scene);
-        stageSwitch.UpdateActiveStage(sceneBinder);
+        stageSwitch.Attach(sceneBinder);
     }
     /// <summary>
     /// Flush re-runs OnStart, recreating the components, and then marks the process running and not
@@ -471,7 +471,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         sceneBinder.LoadFromSession(context.Scene);
         characterSetup.SetGeneration(true, outputCount);
         characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-        stageSwitch.rsk(sceneBinder, characterSetup, outputCount);
+        stageSwitch.Prepare(sceneBinder, characterSetup, outputCount);
         stageSwitch.ConfigurePipeline();
         startFrame = context.CurrentFrame;
         firstContinuousFrame = startFrame;
@@ -509,7 +509,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         var action = new ActionWrapper(characterSetup, stageSwitch, () => {
             sceneBinder.LoadFromScene(context, 0);
             characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-            stageSwitch.rsk(sceneBinder, characterSetup, characterSetup.GenerationSize);
+            stageSwitch.Prepare(sceneBinder, characterSetup, characterSetup.GenerationSize);
         }) {
             GenerationSize = characterSetup.GenerationSize
         };

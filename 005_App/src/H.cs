@@ -450,7 +450,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
 }
 
 internal sealed class FrameProcessor : ShaderEffectBase {
-    public override void ProcessSamples(PoseStore[] frames, double[] values) {
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] frames, double[] values) {
     }
 
     public override void UpdateBuffers() {

@@ -91,7 +91,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         base.Initialize2();
         defaultBuffer.Attach(SceneController);
         optionBuffer.Attach(SceneController);
-        switchableStage.UpdateActiveStage(SceneController);
+        switchableStage.Attach(SceneController);
     }
 
     public void BeginEdit(bool forward, bool useStage, bool simplified)

@@ -135,7 +135,7 @@ public sealed class RenderBatch : DeformerBase
 		return pipelines[0].GetDroppedCount();
 	}
 
-	protected override void ReleaseResources()
+	protected override void DisposeResources()
 	{
 		// Skips index 0 because those texture slots were never filled. Disposing them would touch
 		// null entries.
@@ -146,7 +146,7 @@ public sealed class RenderBatch : DeformerBase
 		{
 			disposable.Dispose();
 		}
-		base.ReleaseResources();
+		base.DisposeResources();
 	}
 
 	public void SetItems(PoseStore[] items)
@@ -189,7 +189,7 @@ public sealed class RenderBatch : DeformerBase
 		}
 	}
 
-	public override void Process(PoseStore[] inputPoses, double[] outputWeights)
+	public override void __n97a15d36eaa8a24037494097(PoseStore[] inputPoses, double[] outputWeights)
 	{
 		SetItems(inputPoses);
 		AccumulateValues(outputWeights);

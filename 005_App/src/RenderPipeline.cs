@@ -55,11 +55,11 @@ internal sealed class RenderPipeline : DeformerBase
         return this.renderer.Height();
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeResources()
     {
         this.renderer.Dispose();
         this.stage.Dispose();
-        base.ReleaseResources();
+        base.DisposeResources();
     }
 
     private bool IsDepthVideoTracking(SessionSnapshot session)
@@ -77,7 +77,8 @@ internal sealed class RenderPipeline : DeformerBase
             if (this.IsDepthVideoTracking(null))
             {
                 // Depth-video tracking sends poses to the stage instead of the renderer.
-                this.stage.FinishStage(poses);
+                this.stage.SetPoses(poses);
+                this.stage.Update();
             }
             else
             {
@@ -106,7 +107,7 @@ internal sealed class RenderPipeline : DeformerBase
     /// <summary>
     /// Frames are submitted before timestamps, so the values follow the poses they belong to.
     /// </summary>
-    public override void UpdateFrame(PoseStore[] poses, double[] values)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
     {
         this.SubmitFrames(poses);
         this.SubmitTimestamps(values);
@@ -121,7 +122,7 @@ internal sealed class RenderPipeline : DeformerBase
     {
         if (this.IsDepthVideoTracking(session))
         {
-            this.stage.__n9255992add7d365195f9a8e6(session);
+            this.stage.SetSession(session);
             // The stage is told whether the renderer's precomputed flag is clear.
             this.stage.DispatchToStage(this.fullSize, levels, index, !this.CheckReady());
         }
@@ -138,7 +139,7 @@ internal sealed class RenderPipeline : DeformerBase
         if (this.IsDepthVideoTracking(null))
         {
             this.stage.ConfigurePipeline();
-            this.stage.__ndfe235c50c3380c096e67ea5(this.ork(), value);
+            this.stage.Prepare(this.ork(), value);
         }
     }
 }

@@ -20,8 +20,8 @@ public sealed class SceneRenderer : DeformerBase {
         : base(new SessionSnapshot(viewport)) {
 
         var contentManager = viewport.Content;
-        this.control = new RenderBatch(this.GetSession(), viewport.ContentManagers, appVersion, privatedata, 128);
-        this.backGroundModel = new ActorModifierStack(this.GetSession());
+        this.control = new RenderBatch(this.ork(), viewport.ContentManagers, appVersion, privatedata, 128);
+        this.backGroundModel = new ActorModifierStack(this.ork());
 
         // Read before IsPaused is set; fallbackEnabled is still false here, so the stack always
         // starts unpaused.
@@ -29,7 +29,7 @@ public sealed class SceneRenderer : DeformerBase {
         this.backGroundModel.IsPaused = this.fallbackEnabled;
 
         this.backObject = new ParallelDispatcher(this.backGroundModel);
-        this.maskModel = new Deformer(this.GetSession(), contentManager);
+        this.maskModel = new Deformer(this.ork(), contentManager);
         // Batching is on for every new renderer; SetBatching can turn it off later.
         this.SetBatching(true);
     }
@@ -79,7 +79,7 @@ public sealed class SceneRenderer : DeformerBase {
         return this.control.GetPrimaryLimit();
     }
 
-    protected override void UnloadContent() {
+    protected override void DisposeResources() {
 
         this.control.Dispose();
         if (this.backGroundModel != null) {
@@ -87,15 +87,15 @@ public sealed class SceneRenderer : DeformerBase {
         }
         this.maskModel.Dispose();
 
-        base.UnloadContent();
+        base.DisposeResources();
     }
 
-    public override void Draw(PoseStore[] poses, double[] values) {
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values) {
 
         // In fallback mode only the mask deformer sees the poses; the batch and the modifier stack
         // are skipped for this frame.
         if (this.IsFallbackEnabled()) {
-            this.maskModel.ApplyPoses(poses, values);
+            this.maskModel.__n97a15d36eaa8a24037494097(poses, values);
             return;
         }
 
@@ -113,8 +113,8 @@ public sealed class SceneRenderer : DeformerBase {
         }
 
         // The modifier stack runs only when the dispatcher does not, and never in playback mode.
-        if (!prepareChange && this.backGroundModel != null && !this.GetSession().GetTrackingOptions().IsPlaybackMode) {
-            this.backGroundModel.ApplyModifiers(poses, values);
+        if (!prepareChange && this.backGroundModel != null && !this.ork().GetTrackingOptions().IsPlaybackMode) {
+            this.backGroundModel.__n97a15d36eaa8a24037494097(poses, values);
         }
 
         // Values are accumulated after the poses are set, so the batch sees this frame's poses.
@@ -125,31 +125,28 @@ public sealed class SceneRenderer : DeformerBase {
         }
     }
 
-    public override Texture2DBase GetOutputTexture() {
-        return this.control.GetOutputTexture();
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba() {
+        return this.control.__nd1cdee437f6d6205d121e7ba();
     }
 
     public void Load(SessionSnapshot session, ExpansionLevels levels, int index) {
         this.control.ApplyToBatches(session, levels, index);
     }
 
-    public override void OnDeviceChanged(int sensor) {
+    public override void __ndfe235c50c3380c096e67ea5(int sensor) {
 
-        // The base class is updated first so GetSession returns the session the batch is given
-        // below.
-        base.OnDeviceChanged(sensor);
+        // The base class is updated first; the batch shares this renderer's session.
+        base.__ndfe235c50c3380c096e67ea5(sensor);
 
         if (this.IsFallbackEnabled()) {
-            this.maskModel.OnDeviceChanged(sensor);
+            this.maskModel.__ndfe235c50c3380c096e67ea5(sensor);
             return;
         }
 
-        this.control.SetSession(this.GetSession());
-
-        this.control.OnDeviceChanged(sensor);
+        this.control.__ndfe235c50c3380c096e67ea5(sensor);
 
         if (this.backGroundModel != null) {
-            this.backGroundModel.OnDeviceChanged(sensor);
+            this.backGroundModel.__ndfe235c50c3380c096e67ea5(sensor);
         }
     }
 }

@@ -23,7 +23,7 @@ internal abstract class ShaderEffectBase : DeformerBase
     /// <summary>
     /// Always null: these effects write to their buffer, not to a texture.
     /// </summary>
-    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture()
+    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -62,7 +62,7 @@ internal abstract class ShaderEffectBase : DeformerBase
         string text = (isSkinned ? ResourceStrings4.GetString(-194632936) : ResourceStrings4.GetString(-194524456));
         return text + techniqueIndex.ToString();
     }
-    public override void ProcessSamples(PoseStore[] poses, double[] values)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
     {
     }
     /// <summary>

@@ -100,7 +100,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 			{
 				evveTix.CharacterAnimation.Pose3D pose = this.primarySolver.ExtractPose();
 				this.secondarySolver.setup.GetCharacterFrames()[this.SceneController.SelectedCharacterIndex].KeyPose1 = pose;
-				this.skinPass.__ndfe235c50c3380c096e67ea5(this.SceneController, 32);
+				this.skinPass.Prepare(this.SceneController, 32);
 				this.secondarySolver.ApplyTo(this.context.Scene);
 			});
 		secondaryEvaluator.SetIndex(this.secondarySolver.GetMaxIterations());
@@ -112,7 +112,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 	private void ReloadPrimary()
 	{
 		this.SceneController.LoadFromScene(this.context, this.SceneController.SelectedCharacterIndex);
-		this.skinPass.__ndfe235c50c3380c096e67ea5(this.SceneController, 32);
+		this.skinPass.Prepare(this.SceneController, 32);
 		this.primarySolver.ApplyTo(this.context.Scene);
 	}
 
