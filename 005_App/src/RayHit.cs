@@ -75,7 +75,7 @@ internal struct RayHit
 
 		var result = new JointState2
 		{
-			Position = VectorConversions.ToSharpDXVector3(point),
+			Position = MathConversionExtensions.ToSharpDxVector3(point),
 			Velocity = weightA * a.Velocity + weightB * b.Velocity + weightC * c.Velocity,
 			Uv = weightA * a.Uv + weightB * b.Uv + weightC * c.Uv
 		};
