@@ -72,6 +72,51 @@ public sealed class CharacterSkinner : IDisposable
     // Vertex normals
     private Vector3[] vertexNormals;
 
+    /// <summary>
+    /// The shape is applied to character's own skeleton; skeleton takes the resulting proportions
+    /// and gives the triangles. Both come from the same meshes, so their vertices match.
+    /// </summary>
+    public CharacterSkinner(SharpDX.Toolkit.Content.ContentManager content, SkinnedCharacter character, SkinnedCharacter skeleton)
+    {
+        SetDevice(GraphicsDeviceExtensions.GetGraphicsDevice(content));
+        shapeApplier = new BodyShapeApplier(character);
+        this.character = character.GetCharacter();
+        SetSkeleton(skeleton);
+        vertexData = character.BuildRenderVertices();
+        SetVertexCount((uint)vertexData.Length);
+        // Bone indices and weights travel in the Tangent and Binormal channels, as the shape
+        // applier reads them.
+        var data = new BatchSkinningCompute.InputVertex[vertexData.Length];
+        for (int i = 0; i < data.Length; i++)
+        {
+            data[i].Normal = (Vector4)vertexData[i].Tangent;
+            data[i].BoneIndices = (Vector4)vertexData[i].Binormal;
+        }
+        SetSkinningData(data);
+        skinningBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<BatchSkinningCompute.InputVertex>(device, data.Length);
+        // One link per triangle corner.
+        ushort[] indices = skeleton.GetIndices();
+        SetLinkCount((uint)indices.Length);
+        links = new CharacterSkinner.VertexFaceLink[indices.Length];
+        for (int i = 0; i < indices.Length; i++)
+        {
+            links[i].vertexIndex = indices[i];
+            links[i].faceIndex = (uint)(i / 3);
+        }
+        Array.Sort(links);
+        linkEnds = new uint[vertexData.Length];
+        foreach (CharacterSkinner.VertexFaceLink link in links)
+        {
+            linkEnds[link.vertexIndex]++;
+        }
+        for (int v = 1; v < linkEnds.Length; v++)
+        {
+            linkEnds[v] += linkEnds[v - 1];
+        }
+        linkNormals = new Vector3[indices.Length];
+        vertexNormals = new Vector3[vertexData.Length];
+    }
+
     protected GraphicsDevice GetDevice()
     {
         return device;
