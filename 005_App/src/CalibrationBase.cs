@@ -15,14 +15,14 @@ public sealed class ShardPredictor : ParameterizedModel
     {
         model = function;
         outputCount = count;
-        SetParameters(function.irf());
+        SetParameters(function.GetParameters());
         // GetOutputCount is virtual, but the class is sealed, so outputCount is already set by
         // this point.
         outputs = new double[GetOutputCount()];
     }
     public override int GetFeatureCount()
     {
-        return model.__n926ec768bc572403cdfd7a03();
+        return model.GetParameterCount();
     }
     public override int GetOutputCount()
     {
@@ -30,7 +30,7 @@ public sealed class ShardPredictor : ParameterizedModel
     }
     public override bool IsTrained()
     {
-        return model.__nd113edb49372e2829420a026();
+        return model.IsValid();
     }
     public override double[] Evaluate(EvaluationContext context, double[][] inputs)
     {
@@ -38,7 +38,7 @@ public sealed class ShardPredictor : ParameterizedModel
         // same array is reused on every call, and each call overwrites the previous result.
         for (int i = 0; i < outputs.Length; i++)
         {
-            outputs[i] = model.__n97a15d36eaa8a24037494097(inputs[i]);
+            outputs[i] = model.ComputeError(inputs[i]);
         }
         return outputs;
     }
@@ -52,7 +52,22 @@ internal abstract partial class CalibrationBase
     {
         FirstCamera = first;
         SecondCamera = second;
-        wjs(calibrationData, out Calibration);
+        Convert(calibrationData, out Calibration);
+    }
+    /// <summary>
+    /// Reads the bytes as the K4A calibration struct they hold.
+    /// </summary>
+    internal static void Convert(byte[] calibrationData, out K4AdotNet.Sensor.Calibration calibration)
+    {
+        GCHandle handle = GCHandle.Alloc(calibrationData, GCHandleType.Pinned);
+        try
+        {
+            calibration = Marshal.PtrToStructure<K4AdotNet.Sensor.Calibration>(handle.AddrOfPinnedObject());
+        }
+        finally
+        {
+            handle.Free();
+        }
     }
     internal static bool IsValidCalibrationData(byte[] calibrationData)
     {
