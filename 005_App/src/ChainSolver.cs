@@ -84,7 +84,7 @@ internal sealed class ChainSolver
 	{
 		// Throws InvalidOperationException when no node has this bone id. Only the first match is
 		// updated.
-		nodes.First((ChainNode node) => node.GetBone().qwt() == boneId).SetTarget(target);
+		nodes.First((ChainNode node) => node.GetBone().GetId() == boneId).SetTarget(target);
 	}
 
 	public void Solve()
@@ -249,7 +249,7 @@ internal sealed class ChainSolver
 				// Every node is moved, including those without a target, using the original bone
 				// centroid and the combined rotation.
 				node.SetSolvedPosition(targetCentroid + VectorExtensions2.Rotate(totalRotation, node.GetBone().Position - boneCentroid));
-				node.SetSolvedRotation(totalRotation * node.GetBone().qww());
+				node.SetSolvedRotation(totalRotation * node.GetBone().GetRotation());
 			}
 		}
 
@@ -337,7 +337,7 @@ internal sealed class ChainSolver
 				node.SetSolvedPosition(TransformOffset(offsets[i], ref rotation));
 				// The solved rotation puts the fitted rotation ahead of the bone's own rotation
 				// from qww.
-				node.SetSolvedRotation(rotation * node.GetBone().qww());
+				node.SetSolvedRotation(rotation * node.GetBone().GetRotation());
 			}
 		}
 
