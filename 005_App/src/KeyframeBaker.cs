@@ -1,5 +1,4 @@
 using zalleLixMath;
-using dorvoVio.Pulgin;
 using evveTix;
 using evveTix.CharacterAnimation;
 using System;
@@ -12,6 +11,7 @@ internal sealed partial class KeyframeBaker
 {
     private readonly ITrackingSession _charMocapsInfo;
     private PoseConstraintApplier _epnodeSkipCheck;
+    private readonly SplineInterpolator _interpolator;
     public KeyframeBaker(ITrackingSession characterMocaps)
     {
         _charMocapsInfo = characterMocaps;
