@@ -158,7 +158,7 @@ public sealed class ShinTracker
 
     Quaternion result = boneAxisTwist * primaryAxisTwist * parentTransform.GetBindRotation();
 
-    pose.Rotations[ParentBone.rxw()] = result;
+    pose.Rotations[ParentBone.GetDepth()] = result;
   }
 
   /// <summary>
@@ -182,6 +182,6 @@ public sealed class ShinTracker
 
     Quaternion result = boneAxisTwist * primaryAxisTwist * childTransform.GetBindRotation();
 
-    pose.Rotations[ChildBone.rxw()] = result;
+    pose.Rotations[ChildBone.GetDepth()] = result;
   }
 }
