@@ -76,10 +76,10 @@ public class SkeletonRetargeter : RetargeterBase
         float[] weights = new float[bones.Length];
         for (int i = 0; i < weights.Length; i++)
         {
-            int index = bones[i].GetIndex();
+            int index = bones[i].GetBoneIndex();
             // The two limb roots, Slot25 and Slot30, weigh three times more than other chain
             // bones.
-            if (index == connectorSet.Slot25.GetIndex() || index == connectorSet.Slot30.GetIndex())
+            if (index == connectorSet.Slot25.GetBoneIndex() || index == connectorSet.Slot30.GetBoneIndex())
                 weights[i] = 3f;
             else
                 weights[i] = 1f;
@@ -142,9 +142,9 @@ public class SkeletonRetargeter : RetargeterBase
 
     private void SetBodyTargets( RetargetInput input )
     {
-        chainSolver.SetTarget( BoneId.Hips, input.Body.Hips );
-        chainSolver.SetTarget( BoneId.Spine, input.Body.Spine );
-        chainSolver.SetTarget( BoneId.Abdomen, input.Body.Abdomen );
+        chainSolver.SetTarget( BoneId.Root, input.Body.Hips );
+        chainSolver.SetTarget( BoneId.LowerSpine, input.Body.Spine );
+        chainSolver.SetTarget( BoneId.MiddleSpine, input.Body.Abdomen );
         chainSolver.SetTarget( BoneId.Chest, input.Body.Chest );
         chainSolver.SetTarget( BoneId.Neck, input.Body.Neck );
         // Each limb root target is moved along the limb so the limb's model length is kept.
@@ -208,7 +208,7 @@ public class SkeletonRetargeter : RetargeterBase
         foreach (ChainSolver.ChainNode node in chainSolver.GetNodes())
         {
             Bone bone = node.GetBone();
-            target.SetRotation( bone.GetIndex(), bone.GetRotation() );
+            target.SetRotation( bone.GetBoneIndex(), bone.GetRotation() );
         }
         // The root position is written only with the spine enabled; for arms alone only rotations
         // are written.
