@@ -499,7 +499,7 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
         rootParameter.SetValue<float>(GetBoneCoord(session.GetSelectedCharacter().Root));
     }
 
-    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture() {
+    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba() {
         return null;
     }
 
@@ -510,13 +510,13 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
         base.DisposeResources();
     }
 
-    public override void Prepare(int frameCount) {
-        base.Prepare(frameCount);
-        ankleHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().AnkleHeight);
-        toeHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().ToeHeight);
+    public override void __ndfe235c50c3380c096e67ea5(int frameCount) {
+        base.__ndfe235c50c3380c096e67ea5(frameCount);
+        ankleHeightParameter.SetValue<float>(ork().GetSelectedCharacter().AnkleHeight);
+        toeHeightParameter.SetValue<float>(ork().GetSelectedCharacter().ToeHeight);
     }
 
-    public override void ProcessFrames(PoseStore[] frames, double[] heights) {
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] frames, double[] heights) {
         skinningRenderer.UpdateFrames(frames);
         heightPass.Clear();
         RenderHeights(frames.Length, skinningRenderer, heightPass.GetTarget());
@@ -533,7 +533,7 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
     }
 
     private float GetBoneCoord(evveTix.CharacterAnimation.Bone3D bone) {
-        return RenderPass.ToTexelCoord(bone.GetDepth(), GetSession().GetSelectedCharacter().Bones.Count);
+        return RenderPass.ToTexelCoord(bone.GetDepth(), ork().GetSelectedCharacter().Bones.Count);
     }
 
     public void AccumulateHeights(double[] heights) {
