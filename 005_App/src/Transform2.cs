@@ -11,12 +11,12 @@ internal sealed class Transform2 : MatrixTransform
   public Transform2(XmlReader reader)
     : base(reader, ResourceStrings4.GetString(-194550352))
   {
-    agek(null);
+    SetText(null);
   }
 
   public override void WriteXml(XmlWriter writer)
   {
-    agek(null);
+    SetText(null);
     WriteXml(writer, ResourceStrings4.GetString(-194550352));
   }
 }
