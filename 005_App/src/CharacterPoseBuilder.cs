@@ -385,7 +385,7 @@ public sealed class CharacterPoseBuilder
         protected System.Numerics.Matrix4x4 basis;
         protected System.Numerics.Matrix4x4 basisTranspose;
 
-        protected App.Views.JointLimits.cut limits;
+        protected App.Views.JointLimits.LimitData limits;
 
         /// <summary>
         /// This margin is kept inside every limit by Clamp. It is 0.1° in radians.
@@ -449,7 +449,7 @@ public sealed class CharacterPoseBuilder
             this.twist = twistAngle;
         }
 
-        protected override System.Numerics.Quaternion __n0036a7b70fbed74b69bcc46d(
+        protected override System.Numerics.Quaternion DoReplaceAxis(
             System.Numerics.Quaternion rotation, bool keepTwist)
         {
             var angles = this.Decompose(rotation);
@@ -525,7 +525,7 @@ public sealed class CharacterPoseBuilder
         /// path, but with no clamping. Round-tripping through CaptureState gives back the input up
         /// to float error and quaternion sign.
         /// </summary>
-        public override System.Numerics.Quaternion __n5efad318811789c67344c17c(
+        public override System.Numerics.Quaternion RestoreState(
             Point3 angles)
         {
             var swing = System.Math.Sqrt(angles.X * angles.X + angles.Y * angles.Y);
@@ -602,11 +602,11 @@ public sealed class CharacterPoseBuilder
 
         private Point3 ClampAngles(Point3 angles)
         {
-            // The twist limits use the aiet/aien pair. The swing X limits use aiep/aiej and the
-            // swing Y limits use aier/aiel. Each pair is passed as (min, max).
-            var twistAngle = this.Clamp(angles.Z, this.limits.aiet, this.limits.aien);
-            var swingX = this.Clamp(angles.X, this.limits.aiep, this.limits.aiej);
-            var swingY = this.Clamp(angles.Y, this.limits.aier, this.limits.aiel);
+            // The twist limits use the third axis, swing X the first and swing Y the second. Each
+            // pair is passed as (min, max).
+            var twistAngle = this.Clamp(angles.Z, this.limits.Min3Rad, this.limits.Max3Rad);
+            var swingX = this.Clamp(angles.X, this.limits.Min1Rad, this.limits.Max1Rad);
+            var swingY = this.Clamp(angles.Y, this.limits.Min2Rad, this.limits.Max2Rad);
             Point3 result;
             result = default(Point3);
             result.X = swingX;
