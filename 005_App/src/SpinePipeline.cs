@@ -80,13 +80,13 @@ public sealed class SpinePipeline : DeformerBase
 
     /// <summary>Gets whether the motion is filtered.</summary>
     /// <returns>The value.</returns>
-    public bool IsMotionFiltered() => this.spineFilter.ois();
+    public bool IsMotionFiltered() => this.spineFilter.IsMotionFiltered();
 
     /// <summary>Sets whether the motion is filtered.</summary>
     /// <param name="value">The value.</param>
     public void SetMotionFiltered(bool value)
     {
-        this.spineFilter.oit(value);
+        this.spineFilter.SetMotionFiltered(value);
     }
 
     /// <summary>Disposes the stages, the effect and the buffers.</summary>

@@ -1,0 +1,26 @@
+/// <summary>
+/// The motion filter stage of SpinePipeline for depth video. Its compute pass runs only while
+/// motion filtering is on.
+/// </summary>
+internal sealed class SpineMotionFilter : ShaderEffectBase
+{
+    private bool motionFiltered;
+
+    public bool IsMotionFiltered()
+    {
+        return motionFiltered;
+    }
+
+    public void SetMotionFiltered(bool value)
+    {
+        motionFiltered = value;
+    }
+
+    public override void UpdateBuffers()
+    {
+        if (motionFiltered)
+        {
+            GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
+        }
+    }
+}
