@@ -338,7 +338,7 @@ internal sealed partial class ProjectHeaderWriter
 			{
 				ChunkRef be5 = BinaryIoExtensions.BeginRecord(this.writer, 31, -1);
 				BinaryIoExtensions.WriteVector3(this.writer, header.CameraCalibrationResult[i].Position);
-				BinaryIoExtensions.WriteVector3(this.writer, header.CameraCalibrationResult[i].hwa());
+				BinaryIoExtensions.WriteQuaternion(this.writer, header.CameraCalibrationResult[i].GetRotation());
 				BinaryIoExtensions.EndRecord(this.writer, be5);
 			}
 			BinaryIoExtensions.EndRecord(this.writer, be4);
@@ -489,6 +489,10 @@ internal sealed partial class ProjectHeaderWriter
 
 	private abstract partial class TimelineTrackEntry : TrackEntry
 	{
+		protected TimelineTrackEntry(int id, int type) : base(id, type)
+		{
+		}
+
 		protected abstract TimelineTrack GetTrack(ProjectHeader header);
 
 		public override bool ShouldWrite(ProjectHeader header)
@@ -721,6 +725,10 @@ internal sealed partial class ProjectHeaderWriter
 
 	private sealed partial class TakesTrackEntry : TimelineTrackEntry
 	{
+		public TakesTrackEntry(int id) : base(id, 1)
+		{
+		}
+
 		public override bool ShouldWrite(ProjectHeader header)
 		{
 			if (base.ShouldWrite(header))

@@ -201,13 +201,55 @@ public sealed partial class ProjectReader
             switch (chunk.ChunkIndex())
             {
                 case 14:
-                    character.Appearance = sac(chunk);
+                    character.Appearance = ReadAppearance(chunk);
                     break;
                 case 17:
                     break;
             }
         }
         return character;
+    }
+
+    private ActorAppearance ReadAppearance(ChunkRef parent)
+    {
+        var appearance = new ActorAppearance();
+        foreach (var chunk in BinaryIoExtensions.EnumerateChildRecords(reader, parent))
+        {
+            switch (chunk.ChunkIndex())
+            {
+                case 15:
+                    appearance.Gender = BinaryIoExtensions.ReadEnum<Gender>(reader, false);
+                    appearance.Height = reader.ReadSingle();
+                    appearance.Weight = reader.ReadSingle();
+                    appearance.BodyMassIndex = reader.ReadSingle();
+                    appearance.ChestSize = reader.ReadSingle();
+                    appearance.BustSize = reader.ReadSingle();
+                    appearance.WaistSize = reader.ReadSingle();
+                    appearance.HipsSize = reader.ReadSingle();
+                    appearance.BellySize = reader.ReadSingle();
+                    appearance.HeadSizeScale = reader.ReadSingle();
+                    appearance.ArmsLengthScale = reader.ReadSingle();
+                    appearance.LegsLengthScale = reader.ReadSingle();
+                    appearance.ShouldersWidthScale = reader.ReadSingle();
+                    appearance.FeetSizeScale = reader.ReadSingle();
+                    break;
+                case 16:
+                    appearance.ClothingModel = BinaryIoExtensions.ReadEnum<ClothingModel>(reader, false);
+                    appearance.ShirtColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.PantsColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.HandsColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.HeadColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.ShoesColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.ShoeSolesColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.HairColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.ArmsColor = BinaryIoExtensions.ReadColor(reader);
+                    appearance.ShirtLength = reader.ReadSingle();
+                    appearance.LongSleeveLength = reader.ReadSingle();
+                    appearance.ShortSleeveLength = reader.ReadSingle();
+                    break;
+            }
+        }
+        return appearance;
     }
 
     /// <summary>

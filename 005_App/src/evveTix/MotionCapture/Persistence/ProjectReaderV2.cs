@@ -30,6 +30,22 @@ namespace evveTix.MotionCapture.Persistence
                 );
         }
 
+        /// <summary>
+        /// Reads a whole project in this format: the signature the caller has checked, the skipped
+        /// headers, the compressed project header, then character frames, prop frames and
+        /// calibration frames.
+        /// </summary>
+        public MotionProject ReadTake()
+        {
+            _binaryReader.ReadInt32();
+            ReadHeader();
+            var project = new MotionProject(ReadProjectHeader());
+            ReadJointSensorLinks_FrameInformation_Rot(project);
+            ReadProps_PropFrames(project);
+            project.SetCalibrationFrames(ReadCalibrationFrames(project.GetMarkersPerFrame()));
+            return project;
+        }
+
         private void ReadHeader()
         {
             int serializedHeadersCount = _binaryReader.ReadInt32();
@@ -990,4 +1006,13 @@ namespace evveTix.MotionCapture.Persistence
             }
             #endregion 
         }
+
+    /// <summary>
+    /// Takes the place of the joint header type that older projects serialized; its data is not
+    /// used and is dropped when read.
+    /// </summary>
+    [Serializable]
+    internal sealed class JointHeaderStub
+    {
     }
+}
