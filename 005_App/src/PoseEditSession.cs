@@ -116,8 +116,8 @@ internal class PoseEditSession : AnimationPlayerBase2
         activeSetup = simplified ? solverDefaults : characterSetup;
         activeSetup.SetGeneration(useStage, outputCount);
         activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-        activeTarget.rsk(SceneController, activeSetup, outputCount);
-        activeTarget.__n6d0a71a90c6cc70b3e606990();
+        activeTarget.Prepare(SceneController, activeSetup, outputCount);
+        activeTarget.ConfigurePipeline();
         if (IsHeadTrackingActive())
         {
             selectionState.SetGeneration(useStage, outputCount);
@@ -290,14 +290,14 @@ internal class PoseEditSession : AnimationPlayerBase2
         return !simplifiedMode && context.Scene.HeadTrackingEnabled && context.Scene.TrackHead;
     }
 
-    protected override string __nd0be78b0477802e402fdec7e()
-    {
+    protected override string Caption
+    { get {
         if (simplifiedMode)
         {
             return IsForward ? ResourceStrings4.GetString(-194561050) : ResourceStrings4.GetString(-194561525);
         }
         return IsForward ? ResourceStrings4.GetString(-194561093) : ResourceStrings4.GetString(-194561071);
-    }
+    } }
 
     protected virtual bool IsStandardMode()
     {
@@ -351,7 +351,7 @@ internal class PoseEditSession : AnimationPlayerBase2
     {
         SceneController.LoadFromScene(context, characterIndex);
         activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
-        activeTarget.rsk(SceneController, activeSetup, activeSetup.GenerationSize);
+        activeTarget.Prepare(SceneController, activeSetup, activeSetup.GenerationSize);
     }
 
     private void OnHeadStep()
@@ -359,7 +359,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         Pose3D pose = activeSetup.GetPose();
         selectionState.setup.GetCharacterFrames()[SceneController.SelectedCharacterIndex].KeyPose1 = pose;
         selectionState.Enter(context.Scene);
-        activeTarget.rsk(SceneController, selectionState, selectionState.GenerationSize);
+        activeTarget.Prepare(SceneController, selectionState, selectionState.GenerationSize);
     }
 
     internal sealed class AutoRecoverEditSession : PoseEditSession
@@ -518,7 +518,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             }
             // Marks the neighbouring frame for processing again and saves its pose so that it can
             // be restored.
-            aggl[next] = false;
+            processedFrames[next] = false;
             nextFramePose = context.CharacterMocaps[SceneController.SelectedCharacterIndex].__n0d2ca29017704f34c2a15b82()[next].KeyPose2?.Clone();
             return true;
         }
