@@ -25,6 +25,13 @@ internal class LockedByteSource : IFrameBuffer
         messageBuffer = threadBytes;
     }
 
+    /// <summary>
+    /// Guards a new zero-filled buffer of the given length.
+    /// </summary>
+    public LockedByteSource(int length) : this(new byte[length])
+    {
+    }
+
     public int GetLength()
     {
         return messageBuffer.Length;
