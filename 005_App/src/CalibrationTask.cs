@@ -34,16 +34,16 @@ internal abstract class CalibrationTask : ObservableBase
 		return 10.0;
 	}
 
-	public override void ResetPlane()
+	public override void Execute()
 	{
 		floorPlane = null;
-		ocb(RunPlaneStep);
+		Post(RunPlaneStep);
 	}
 
-	protected override void ApplyPlaneAlignment()
+	protected override void NotifyHandlers()
 	{
 		AlignCamerasToPlane(floorPlane, Context, cameraIndices, floorOffset);
-		base.ApplyPlaneAlignment();
+		base.NotifyHandlers();
 	}
 
 	public static void AlignSingleCamera(zalleLixMath.Plane? a, MotionCaptureSession c, double e)
@@ -92,7 +92,7 @@ internal abstract class CalibrationTask : ObservableBase
 						{
 							foreach (KeyValuePair<int, CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration> item2 in body.Value.Joints)
 							{
-								if (item2.Value.alky)
+								if (item2.Value.IsCameraRelative)
 								{
 									item2.Value.Position = Vector3.Transform(item2.Value.Position, matrix3x);
 									item2.Value.Position.Y += num5;

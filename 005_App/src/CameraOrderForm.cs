@@ -427,7 +427,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return false;
         }
-        if (!AreEqual<bool>(first.alky, second.alky))
+        if (!AreEqual<bool>(first.IsCameraRelative, second.IsCameraRelative))
         {
             return false;
         }
@@ -435,7 +435,7 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return false;
         }
-        if (!AreEqual<evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>(first.alla, second.alla))
+        if (!AreEqual<evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration.JointTrackingState>(first.TrackingStates, second.TrackingStates))
         {
             return false;
         }
