@@ -181,47 +181,47 @@ namespace evveTix.Biomech.Editor
         }
         private MotionMetricsExtractor.LinearMotionType linearMotionTypeValue = MotionMetricsExtractor.LinearMotionType.Global;
 
-        public CoordinateUnits LinearCoordinateUnitValue
+        public MeasurementUnit LinearCoordinateUnitValue
         {
             get { return linearCoordinateUnitValue; }
             set { linearCoordinateUnitValue = value; NotifyPropertyChanged(LinearCoordinateUnitValuePropName); }
         }
-        private CoordinateUnits linearCoordinateUnitValue = CoordinateUnits.Meters;
+        private MeasurementUnit linearCoordinateUnitValue = MeasurementUnit.MeterUnit;
 
-        public CoordinateUnits VelocityUnitValue
+        public MeasurementUnit VelocityUnitValue
         {
             get { return velocityUnitValue; }
             set { velocityUnitValue = value; NotifyPropertyChanged(VelocityUnitValuePropName); }
         }
-        private CoordinateUnits velocityUnitValue = CoordinateUnits.MetersPerSecond;
+        private MeasurementUnit velocityUnitValue = MeasurementUnit.MeterPerSecondUnit;
 
-        public CoordinateUnits AccelerationUnitValue
+        public MeasurementUnit AccelerationUnitValue
         {
             get { return accelerationUnitValue; }
             set { accelerationUnitValue = value; NotifyPropertyChanged(AccelerationUnitValuePropName); }
         }
-        private CoordinateUnits accelerationUnitValue = CoordinateUnits.MetersPerSecondSquared;
+        private MeasurementUnit accelerationUnitValue = MeasurementUnit.MeterPerSecond2Unit;
 
-        public CoordinateUnits EulerAngleUnitValue
+        public MeasurementUnit EulerAngleUnitValue
         {
             get { return eulerAngleUnitValue; }
             set { eulerAngleUnitValue = value; NotifyPropertyChanged(EulerAngleUnitValuePropName); }
         }
-        private CoordinateUnits eulerAngleUnitValue = CoordinateUnits.Degrees;
+        private MeasurementUnit eulerAngleUnitValue = MeasurementUnit.DegreeUnit;
 
-        public CoordinateUnits AngularVelocityUnitValue
+        public MeasurementUnit AngularVelocityUnitValue
         {
             get { return angularVelocityUnitValue; }
             set { angularVelocityUnitValue = value; NotifyPropertyChanged(AngularVelocityUnitValuePropName); }
         }
-        private CoordinateUnits angularVelocityUnitValue = CoordinateUnits.DegreesPerSecond;
+        private MeasurementUnit angularVelocityUnitValue = MeasurementUnit.DegreePerSecondUnit;
 
-        public CoordinateUnits AngularAccelerationUnitValue
+        public MeasurementUnit AngularAccelerationUnitValue
         {
             get { return angularAccelerationUnitValue; }
             set { angularAccelerationUnitValue = value; NotifyPropertyChanged(AngularAccelerationUnitValuePropName); }
         }
-        private CoordinateUnits angularAccelerationUnitValue = CoordinateUnits.DegreesPerSecondSquared;
+        private MeasurementUnit angularAccelerationUnitValue = MeasurementUnit.DegreePerSecond2Unit;
 
         public EulerOrder EulerCoordinateSystem
         {
@@ -403,12 +403,12 @@ namespace evveTix.Biomech.Editor
             RotationTypeValue = MotionMetricsExtractor.RotationType.Local;
             LinearMotionTypeValue = MotionMetricsExtractor.LinearMotionType.Global;
 
-            LinearCoordinateUnitValue = CoordinateUnits.Meters;
-            VelocityUnitValue = CoordinateUnits.MetersPerSecond;
-            AccelerationUnitValue = CoordinateUnits.MetersPerSecondSquared;
-            EulerAngleUnitValue = CoordinateUnits.Degrees;
-            AngularVelocityUnitValue = CoordinateUnits.DegreesPerSecond;
-            AngularAccelerationUnitValue = CoordinateUnits.DegreesPerSecondSquared;
+            LinearCoordinateUnitValue = MeasurementUnit.MeterUnit;
+            VelocityUnitValue = MeasurementUnit.MeterPerSecondUnit;
+            AccelerationUnitValue = MeasurementUnit.MeterPerSecond2Unit;
+            EulerAngleUnitValue = MeasurementUnit.DegreeUnit;
+            AngularVelocityUnitValue = MeasurementUnit.DegreePerSecondUnit;
+            AngularAccelerationUnitValue = MeasurementUnit.DegreePerSecond2Unit;
 
             // The calculator is bound to this context for the editor's lifetime.
             calculator = new MotionMetricsExtractor(this.MocapContext);
