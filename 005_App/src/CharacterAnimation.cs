@@ -622,12 +622,9 @@ internal sealed class PoseFitObjective2 : ObjectiveFunction
 
     /// <summary>Gets a value indicating whether this instance has a gradient.</summary>
     /// <value><c>true</c> if this instance has a gradient; otherwise, <c>false</c>.</value>
-    public override bool SupportsGradient
+    public override bool IsValid()
     {
-        get
-        {
-            return false;
-        }
+        return false;
     }
 
     #endregion
@@ -637,7 +634,7 @@ internal sealed class PoseFitObjective2 : ObjectiveFunction
     /// <summary>Evaluates the parameter.</summary>
     /// <param name="parameter">The parameter.</param>
     /// <returns>Result value.</returns>
-    public override double Evaluate(double[] parameter)
+    public override double ComputeError(double[] parameter)
     {
         this.ApplyAngles(parameter, this.workingPose);
         return this.Evaluate(this.workingPose);
