@@ -56,7 +56,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
     protected override void Run() {
         UpdateProgress();
 
-        // Characters are processed in order from index 0. FinishBulkMatchingFrame advances the
+        // Characters are processed in order from index 0. FlushRenderingFlags advances the
         // index and restarts until CharacterCount is reached.
         characterIndex = 0;
 
@@ -77,7 +77,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         StartProcessing();
     }
 
-    protected override void FinishBulkMatchingFrame() {
+    protected override void FlushRenderingFlags() {
         characterIndex = characterIndex + 1;
 
         // The base finish and the constraint store run only once, after the last character.
@@ -86,7 +86,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
             return;
         }
 
-        base.FinishBulkMatchingFrame();
+        base.FlushRenderingFlags();
 
         context.Scene.CostFunctionOptions.StoreConstraintsToMemory(false);
     }

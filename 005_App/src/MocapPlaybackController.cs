@@ -200,14 +200,14 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
         };
         evaluator.SetIndex(mActiveModel.GetIndex());
         solver.Begin(evaluator, null);
-        ProcessStep();
+        ProcessBatch();
     }
 
     /// <summary>
     /// Steps through the characters one by one within the frame; only after the last one are the
     /// frame range and filter handled before the base class advances.
     /// </summary>
-    protected override void OnBatchCompleted()
+    protected override void FlushRenderingFlags()
     {
         mCharacterIndex = mCharacterIndex + 1;
         if (mCharacterIndex < context.CharacterCount)
@@ -224,7 +224,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
             ScheduleFilterUpdate();
         }
 
-        base.OnBatchCompleted();
+        base.FlushRenderingFlags();
     }
 
     /// <summary>
@@ -254,7 +254,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
     /// If none of these stop it, the work resumes through the dispatcher so the UI thread stays
     /// responsive.
     /// </summary>
-    protected override void ProcessStep()
+    protected override void ProcessBatch()
     {
         BatchStopwatch.Start();
         TimeSpan elapsed = TimeSpan.Zero;
@@ -275,7 +275,7 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
 
         if (mSolver.IsFinished() || IsPaused())
         {
-            OnBatchCompleted();
+            FlushRenderingFlags();
             return;
         }
 
@@ -434,6 +434,6 @@ internal sealed class MocapPlaybackController : AnimationPlayerBase2
 
     private void ContinueProcessing()
     {
-        ProcessStep();
+        ProcessBatch();
     }
 }

@@ -231,10 +231,10 @@ internal class PoseEditSession : AnimationPlayerBase2
             headAction.SetIndex(selectionState.GetMaxIterations());
             Timeline.Assign(headAction, null);
         }
-        __na3cf6e7bf9ecde2b10c4976c();
+        ProcessBatch();
     }
 
-    protected override void __neac956386153953960ffd92d()
+    protected override void FlushRenderingFlags()
     {
         // Each character is optimized in turn; the frame advances only after the last one.
         if (ShouldAdvance())
@@ -255,7 +255,7 @@ internal class PoseEditSession : AnimationPlayerBase2
                     ApplyAutoRecover();
                 }
             }
-            base.__neac956386153953960ffd92d();
+            base.FlushRenderingFlags();
         }
     }
 
@@ -386,10 +386,10 @@ internal class PoseEditSession : AnimationPlayerBase2
         {
         }
 
-        protected override void __neac956386153953960ffd92d()
+        protected override void FlushRenderingFlags()
         {
             context.ApplyDnnTrackingToFrame(context.CurrentFrame);
-            base.__neac956386153953960ffd92d();
+            base.FlushRenderingFlags();
         }
 
         protected override bool ShouldAdvance()

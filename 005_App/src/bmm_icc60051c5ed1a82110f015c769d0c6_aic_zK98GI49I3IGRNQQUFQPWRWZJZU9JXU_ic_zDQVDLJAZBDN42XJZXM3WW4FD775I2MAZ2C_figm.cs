@@ -106,7 +106,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		secondaryEvaluator.SetIndex(this.secondarySolver.GetMaxIterations());
 		this.optimizer.Assign(secondaryEvaluator, null);
 
-		this.__na3cf6e7bf9ecde2b10c4976c();
+		this.ProcessBatch();
 	}
 
 	private void ReloadPrimary()
@@ -116,7 +116,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		this.primarySolver.ApplyTo(this.context.Scene);
 	}
 
-	protected override void __neac956386153953960ffd92d()
+	protected override void FlushRenderingFlags()
 	{
 		// Characters are solved one after another. StartSolvers runs again for each index until
 		// CharacterCount is reached, and only then does the base finish run and the cost-function
@@ -128,7 +128,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		}
 		else
 		{
-			base.__neac956386153953960ffd92d();
+			base.FlushRenderingFlags();
 			this.context.Scene.CostFunctionOptions.__ne980b626835fd15884f2e759(false);
 		}
 	}
@@ -151,7 +151,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		return this.secondarySolver.ExtractPose();
 	}
 
-	protected override void __na3cf6e7bf9ecde2b10c4976c()
+	protected override void ProcessBatch()
 	{
 		this.BatchStopwatch.Start();
 		TimeSpan previousElapsed = TimeSpan.Zero;
@@ -179,14 +179,14 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		// finalize the solving if converged or paused
 		if (this.optimizer.IsReady() || this.IsPaused())
 		{
-			this.__neac956386153953960ffd92d();
+			this.FlushRenderingFlags();
 		}
 		else
 		{
 			// solver didn't converge, continue with the optimization
 			this.context.Dispatcher.BeginInvoke(GetDispatcherPriority(), (Action)(delegate
 			{
-				this.__na3cf6e7bf9ecde2b10c4976c();
+				this.ProcessBatch();
 			}));
 		}
 	}
