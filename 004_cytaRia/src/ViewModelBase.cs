@@ -8,15 +8,16 @@ namespace cytaRia
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Stores the value and raises PropertyChanged when it differs from the field; returns
-        /// whether it changed.
+        /// Stores the value and raises PropertyChanged when it differs from the field, then for each
+        /// dependent property; returns whether it changed.
         /// </summary>
-        protected bool SetPropertyValue<T>(T value, ref T field, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        protected bool SetPropertyValue<T>(T value, ref T field, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null, params string[] dependentPropertyNames)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return false;
             field = value;
             OnPropertyChanged(propertyName);
+            OnPropertiesChanged(dependentPropertyNames);
             return true;
         }
 

@@ -46,7 +46,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             do {
                 TimeSpan[] frameTimes = new TimeSpan[sourceCount];
                 for (int i = 0; i < sourceCount; i++) {
-                    TimeSpan? timestamp = reader.CurrentFrame.GetTimestamp(sourceId, i);
+                    TimeSpan? timestamp = reader.CurrentFrame.GetDelay(sourceId, i);
                     if (!timestamp.HasValue) {
                         throw new FormatException(ResourceStrings4.GetString(-194617563));
                     }
@@ -246,11 +246,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
     }
 
-    private SceneJobQueue GetCameraRig() {
+    private SceneJobQueue GetJobQueue() {
         return cameraRig;
     }
 
-    private void SetCameraRig(SceneJobQueue value) {
+    private void SetJobQueue(SceneJobQueue value) {
         cameraRig = value;
         RaisePropertyChanged(ResourceStrings4.GetString(-194625264));
     }
@@ -314,8 +314,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     }
 
     private void OnSelectedCharacterChanged(object sender, EventArgs e) {
-        if (ajor != null) {
-            ajor.SelectedCharacterIndex = scene.SelectedCharacterIndex;
+        if (project != null) {
+            project.SelectedCharacterIndex = scene.SelectedCharacterIndex;
         }
         RaisePropertyChanged(ResourceStrings4.GetString(-194529921));
         RaisePropertyChanged(ResourceStrings4.GetString(-194567937));

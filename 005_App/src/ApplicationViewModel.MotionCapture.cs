@@ -283,7 +283,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             var e = new FramesPerSecondEventArgs();
             e.SetFrameCount(frameCount);
             e.SetElapsed(watch.Elapsed);
-            DelegateHelper.RaiseEvent(this, ajre, e);
+            DelegateHelper.RaiseEvent(this, PassCompleted, e);
             UpdateCurrentFramePoses();
         }
         else
@@ -304,8 +304,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             if (UseOldTrackingAlgorithm)
             {
                 SetCurrentJob(new ProjectRunStep(this));
-                GetCurrentJob().AddTicked(ajre);
-                GetCurrentJob().AddCompleted(ajre);
+                GetCurrentJob().AddTicked(PassCompleted);
+                GetCurrentJob().AddCompleted(PassCompleted);
             }
             else
             {

@@ -166,7 +166,7 @@ internal sealed class LiveSourceSelectionViewModel : ViewModelBase, IDisposable
             // The window is closed, and the view-model disposed, before Completed is raised, so
             // handlers run after monitoring has stopped.
             CloseThisWindow(this);
-            RaiseEvent(Completed);
+            this.RaiseEvent(Completed);
         }
     }
 

@@ -27,7 +27,7 @@ public sealed class MainApplication : System.Windows.Application
         {
             // If the pool cannot be created, the failure is only logged and _resourcePool stays
             // null; OnExit passes it to SafeDispose without checking.
-            _resourcePool = new ResourcePool(DataContextFactory.Key, () => new DataContextFactory(Dispatcher, GetSession), false, null, contextForwarder, 1);
+            _resourcePool = new ResourcePool(DataContextFactory.AssemblyTitle, () => new DataContextFactory(Dispatcher, GetSession), false, null, contextForwarder, 1);
         }
         catch (Exception ex) { TempLogger.Log(ResourceStrings4.GetString(-194597677) + ex, Array.Empty<object>()); }
         _updateHandler = new zensaNix.AutoUpdateHandler(ServiceLocator.GetRequiredService<AppVersionManager>());

@@ -133,7 +133,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void SelectCamera(int cameraIndex)
     {
         Scene.SetCurrentCameraIndex(cameraIndex);
-        ajor.CurrentMocapVersion = cameraIndex;
+        project.CurrentMocapVersion = cameraIndex;
     }
     public void StartClothingTracking()
     {
@@ -235,7 +235,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             return;
         StopTracking();
         TrackingOptions trackingOptions = Scene.TrackingOptions;
-        if (!trackingOptions.Calibration.IsModelHuman())
+        if (!trackingOptions.Calibration.IsValid())
         {
             ShowTrackingError();
             return;
@@ -524,15 +524,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // are three and four; otherwise they are one and two.
         TrackerFactory trackerFactory = new TrackerFactory();
         trackerFactory.useAlternate = forward;
-        trackerFactory.singleFrame = singleFrame;
+        trackerFactory.useSecondary = singleFrame;
         trackerFactory.viewer = this;
         if (!CanTrack())
             return;
         StopTracking();
-        if (CheckTrackingPermission(trackerFactory.singleFrame ? (trackerFactory.useAlternate ? ActionCatalog.SlotThree : ActionCatalog.SlotFour) : (trackerFactory.useAlternate ? ActionCatalog.SlotOne : ActionCatalog.SlotTwo)))
+        if (CheckTrackingPermission(trackerFactory.useSecondary ? (trackerFactory.useAlternate ? ActionCatalog.SlotThree : ActionCatalog.SlotFour) : (trackerFactory.useAlternate ? ActionCatalog.SlotOne : ActionCatalog.SlotTwo)))
             return;
         TrackingOptions trackingOptions = this.Scene.TrackingOptions;
-        if (!trackingOptions.Calibration.IsModelHuman())
+        if (!trackingOptions.Calibration.IsValid())
         {
             ShowTrackingError();
             return;
@@ -542,7 +542,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         int missingFrame;
         // Single-frame tracking needs every pose in the region, and it throws with the first
         // missing frame number.
-        if (trackerFactory.singleFrame && !JitterRemover.FindFirstMissingPose(this, startFrame, endFrame, out missingFrame))
+        if (trackerFactory.useSecondary && !JitterRemover.FindFirstMissingPose(this, startFrame, endFrame, out missingFrame))
         {
             throw new ApplicationException(string.Format(ResourceStrings4.GetString(-194619141), missingFrame));
         }
@@ -557,8 +557,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 UseGaussianCostForTracking = false;
             }
-            bool useGaussianCost = UseGaussianCostForTracking && !trackerFactory.singleFrame;
-            contentLoader.BeginEdit(trackerFactory.useAlternate, useGaussianCost, trackerFactory.singleFrame);
+            bool useGaussianCost = UseGaussianCostForTracking && !trackerFactory.useSecondary;
+            contentLoader.BeginEdit(trackerFactory.useAlternate, useGaussianCost, trackerFactory.useSecondary);
             SetCurrentJob(contentLoader);
         }
         else
@@ -610,7 +610,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void ExportVideo(string path, TimelineClip clip, AviEncodingSettings settings, Action<bool> resultCallback)
     {
         ActivationRelay activationRelay = new ActivationRelay();
-        activationRelay.resultCallback = resultCallback;
+        activationRelay.callback = resultCallback;
         if (!IsVideoOpen)
             return;
 
@@ -623,7 +623,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             throw new ArgumentException(ResourceStrings4.GetString(-194618423));
         }
         SetCurrentJob(new AviExportJob(this, path, clip, settings, null));
-        if (activationRelay.resultCallback != null)
+        if (activationRelay.callback != null)
         {
             GetCurrentJob().AddTicked(new EventHandler<FramesPerSecondEventArgs>(activationRelay.OnActivated));
             GetCurrentJob().AddCompleted(new EventHandler<FramesPerSecondEventArgs>(activationRelay.OnDeactivated));
@@ -647,7 +647,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
         // The current viewport settings are saved before every overlay is turned off; the finished
         // callback puts them back after the last camera.
-        settingsApplier.snapshot = new ViewSettingsSnapshot(this);
+        settingsApplier.settings = new ViewSettingsSnapshot(this);
         settingsApplier.showDimensions = ShowViewportDimensions;
         ShowBones = false;
         ShowVideo = false;

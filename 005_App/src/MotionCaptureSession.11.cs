@@ -173,7 +173,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 // interest pushes its direction onto the region, and the region pushes its
                 // direction onto every take lying fully inside it. Clearing a direction to null is
                 // never propagated.
-                var regionOfInterest = ajor?.RegionOfInterest;
+                var regionOfInterest = project?.RegionOfInterest;
                 if (!ReferenceEquals(take, regionOfInterest)
                     && regionOfInterest != null && directionValue != null
                     && take.BeginFrame <= regionOfInterest.BeginFrame
@@ -228,7 +228,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // The take containing the current frame is preferred, and the region of interest is the
         // fallback. If neither exists, the selection becomes null.
         MovementDirectionSelectedTake = Takes?.FirstOrDefault(x => x.Contains(currentFrame)) ??
-                                        ajor?.RegionOfInterest;
+                                        project?.RegionOfInterest;
 
         // Reselecting the same take raises nothing through the setter. A take without a stored
         // direction is still re-announced here, because its computed value may have moved with the
@@ -304,7 +304,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         var take = MovementDirectionSelectedTake;
 
-        var poseSet = ajor?.GetPoseStores();
+        var poseSet = project?.GetPoseStores();
         // Vector3.Zero stands for "no position": no selection, no poses, or a first frame outside
         // the pose list.
         if (take == null || poseSet == null || poseSet.Count == 0)
@@ -373,7 +373,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// </summary>
     internal Angle ComputeMovementDirection(TimelineClip take)
     {
-        var poseSet = ajor?.GetPoseStores();
+        var poseSet = project?.GetPoseStores();
         if (poseSet == null || poseSet.Count == 0)
             return Angle.RightAngle;
 
@@ -483,7 +483,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
     private CharacterPoseController CreateTakeController(int index)
     {
-        return new CharacterPoseController(ajor, scene.GetCharacter3D(index), index);
+        return new CharacterPoseController(project, scene.GetCharacter3D(index), index);
     }
 
     private bool HasGroundPlaneAfterFrame(CalibrationFrame calibration, int frame)

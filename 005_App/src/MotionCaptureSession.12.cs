@@ -73,7 +73,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // Restores the pass count saved in the constructor before listeners hear about the
             // end.
             this.viewer.TrajectoryFilterPasses = this.savedPasses;
-            var handler = this.viewer.JobProgressChanged;
+            var handler = this.viewer.PassCompleted;
             if (handler == null)
             {
                 return;
@@ -135,7 +135,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                     estimator.RegisterPose(frame.GetPoseData(PoseStore.DnnPoseKind.Raw));
                     if (estimator.HeightEstimation != null)
                     {
-                        evveTix.CharacterAnimation.Character3D bodyShape = this.viewer.GetCharacter(0);
+                        evveTix.CharacterAnimation.Character3D bodyShape = this.viewer.GetCharacter3D(0);
                         // The estimated height goes to both the actor properties and the first
                         // character, so they stay equal.
                         this.viewer.ActorProperties.Height = bodyShape.Height = (float)estimator.HeightEstimation.Value;
@@ -144,7 +144,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                         // the updated height.
                         if ((object)frame?.GetPoseData(PoseStore.DnnPoseKind.Filtered) != null)
                         {
-                            var pose = this.viewer.BuildPose3D(PoseStore.DnnPoseKind.Filtered, 0, (global::evveTix.CharacterAnimation.Character3D)(bodyShape), frame, null);
+                            var pose = this.viewer.ApplyDnnPose(PoseStore.DnnPoseKind.Filtered, 0, (global::evveTix.CharacterAnimation.Character3D)(bodyShape), frame, null);
                             frame.SetPose3DForAllKinds((global::evveTix.CharacterAnimation.Pose3D)(pose));
                         }
                     }
@@ -316,10 +316,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // ClampedRangeSampler, useSecondary alone gives PoseSequenceValidator, and neither
             // flag gives RegionOfInterestEvaluation.
             var tracker = this.useAlternate ? ((this.useSecondary) ? ((TimedProcess)(new ProjectTask(this.viewer))) : ((TimedProcess)(new ClampedRangeSampler(this.viewer)))) : ((this.useSecondary) ? (TimedProcess)(new PoseSequenceValidator(this.viewer)) : (TimedProcess)(new RegionOfInterestEvaluation(this.viewer)));
-            // Ticks and completion both report through JobProgressChanged as it is at creation
+            // Ticks and completion both report through PassCompleted as it is at creation
             // time.
-            tracker.AddTicked(this.viewer.JobProgressChanged);
-            tracker.AddCompleted(this.viewer.JobProgressChanged);
+            tracker.AddTicked(this.viewer.PassCompleted);
+            tracker.AddCompleted(this.viewer.PassCompleted);
             return (TimedProcess)(tracker);
         }
     }
@@ -402,7 +402,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public ProjectSettings source;
         internal void OnSceneChanged(object sender, System.EventArgs args)
         {
-            this.viewer.FinishLoading((object)(sender), new MotionCaptureSession.ChangeEventArgs { HasProjectSettings = this.source != null });
+            this.viewer.FinishLoading((object)(sender), new MotionCaptureSession.ChangeEventArgs { ProjectOpened = this.source != null });
         }
     }
 

@@ -303,7 +303,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 					// after missing hosts have already been ruled out.
 					IEnumerable<string> enumerable3 = (from x in enumerable
 						where DelegateCache.Instance.IsApiVersionOutdated(x)
-						select DelegateCache.Instance.ReadHostName(x)).Intersect(selection.AllowedHosts, StringComparer.InvariantCultureIgnoreCase);
+						select DelegateCache.Instance.GetHostName(x)).Intersect(selection.AllowedHosts, StringComparer.InvariantCultureIgnoreCase);
 					if (enumerable3.Any())
 					{
 						throw new ApplicationException(ResourceStrings4.GetString(-194628706) + string.Join(ResourceStrings4.GetString(-194572445), enumerable3));
@@ -314,7 +314,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				}
 				try
 				{
-					mainWindow.busyGate.ApplyLiveSources(enumerable);
+					mainWindow.busyGate.StartSources(enumerable);
 				}
 				catch (ApplicationException)
 				{
@@ -384,7 +384,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// Restores the pass count captured at construction, overwriting any change made while
 			// the preview ran.
 			owner.TrajectoryFilterPasses = originalPasses;
-			owner.PreviewBoundsChanged?.Invoke(sender, e);
+			owner.PassCompleted?.Invoke(sender, e);
 		}
 
 		private void OnCaptureReady(FramePlayer sender)
@@ -397,7 +397,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			CreatePreview();
 			// The queue is registered with the session before it starts, so its completion can
 			// clear it again.
-			owner.SetActiveJobQueue(jobQueue);
+			owner.SetJobQueue(jobQueue);
 			jobQueue.Start();
 		}
 
@@ -417,7 +417,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// Reads the last pose before jobQueue is cleared; a null queue or result leaves the
 			// frame poses unchanged.
 			Pose3D pose = jobQueue?.GetLastPose()?.Pose;
-			owner.SetActiveJobQueue(null);
+			owner.SetJobQueue(null);
 			jobQueue = null;
 			ApplyMocapPose(pose);
 			owner.ApplyDnnTrackingToFrame(owner.CurrentFrame);
@@ -615,13 +615,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				Appearance = appearance,
 				RHandTrack = new TimelineTrack
 				{
-					Duration = owner.motionProject.Duration,
-					TimePerFrame = owner.motionProject.GetTimePerFrame()
+					Duration = owner.Project.Duration,
+					TimePerFrame = owner.Project.GetTimePerFrame()
 				},
 				LHandTrack = new TimelineTrack
 				{
-					Duration = owner.motionProject.Duration,
-					TimePerFrame = owner.motionProject.GetTimePerFrame()
+					Duration = owner.Project.Duration,
+					TimePerFrame = owner.Project.GetTimePerFrame()
 				}
 			};
 		}

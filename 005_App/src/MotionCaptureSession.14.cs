@@ -16,7 +16,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	{
 		internal TimeSpan GetFrameTime(TimeSpan time)
 		{
-			return akor.timestamps[akor.firstIndex - akop + IndexOffset];
+			return Timing.timestamps[Timing.firstIndex - StartIndex + IndexOffset];
 		}
 	}
 
@@ -58,13 +58,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				// Every gate step must succeed in order; the first one that returns false sets
 				// Failed and skips the rest, so the update handler is attached only after the
 				// source reports Broadcasting.
-				if (Owner.busyGate.foa(Owner.LevelOfDetail > 0))
+				if (Owner.busyGate.RunAllSources(Owner.LevelOfDetail > 0))
 				{
 					// An exception here is caught separately so ErrorMessage keeps its text and
 					// the later state changes are not attempted.
 					try
 					{
-						Owner.liveStatusHelper.hln(Owner.busyGate.fob());
+						Owner.liveStatusHelper.hln(Owner.busyGate.CollectResults());
 					}
 					catch (Exception ex)
 					{
@@ -76,7 +76,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 						// The status must pass through Connecting and BroadcastingPreparing before
 						// it may be moved to BroadcastingPrepared; the order of these calls
 						// matters.
-						if (Owner.busyGate.foc(LiveSourceStatus.Connecting) && Owner.busyGate.foc(LiveSourceStatus.BroadcastingPreparing) && Owner.busyGate.fod(LiveSourceStatus.BroadcastingPrepared))
+						if (Owner.busyGate.AllAcceptStatus(LiveSourceStatus.Connecting) && Owner.busyGate.AllAcceptStatus(LiveSourceStatus.BroadcastingPreparing) && Owner.busyGate.AllStatusEquals(LiveSourceStatus.BroadcastingPrepared))
 						{
 							// The selector is created once and kept in CameraPoseSelector, so
 							// repeated starts reuse the same delegate. Poses follow the order of
@@ -84,12 +84,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 							TransformTriple[] poses = Owner.Scene.Cameras.Select(CameraPoseSelector ?? (CameraPoseSelector = ToCameraPose)).ToArray();
 							// Camera poses and the character height are sent before the status is
 							// moved to Broadcasting.
-							if (Owner.busyGate.foe(poses, Owner.Character3D.Height) && Owner.busyGate.foc(LiveSourceStatus.BroadcastingPrepared) && Owner.busyGate.fod(LiveSourceStatus.Broadcasting))
+							if (Owner.busyGate.ApplyCalibration(poses, Owner.Character3D.Height) && Owner.busyGate.AllAcceptStatus(LiveSourceStatus.BroadcastingPrepared) && Owner.busyGate.AllStatusEquals(LiveSourceStatus.Broadcasting))
 							{
-								Owner.LiveStatus.CameraFramesPerSecond = Owner.busyGate.fnw();
+								Owner.LiveStatus.CameraFramesPerSecond = Owner.busyGate.MinimumScore();
 								// The update handler is attached last, after the frame rate has
 								// been read, so no update arrives before LiveStatus holds it.
-								Owner.busyGate.fnx(new EventHandler(Owner.OnLiveSourceUpdated));
+								Owner.busyGate.AddStatusChanged(new EventHandler(Owner.OnLiveSourceUpdated));
 							}
 							else
 							{
@@ -151,7 +151,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 		internal void ApplyLimits(evveTix.CharacterAnimation.Pose3D pose)
 		{
-			evveTix.CharacterAnimation.Character3D character = Owner.akap(0);
+			evveTix.CharacterAnimation.Character3D character = Owner.GetCharacter3D(0);
 			// Each flag independently enables a swing-twist limit on one toe or hand of character
 			// 0; flags can be combined.
 			if (LimitFlags.IsVisible)
@@ -195,8 +195,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
 			// Blends the two frames on either side of the target index. The index must be at least
 			// 1 and below Frames.Count, or the lookup throws.
-			PoseStore previous = header.Frames[Step.Samples.lastFrameIndex + Step.Samples.akje - 1];
-			PoseStore next = header.Frames[Step.Samples.lastFrameIndex + Step.Samples.akje];
+			PoseStore previous = header.Frames[Step.Samples.lastFrameIndex + Step.Samples.frameCount - 1];
+			PoseStore next = header.Frames[Step.Samples.lastFrameIndex + Step.Samples.frameCount];
 			return InterpolatePoses(previous, next, (float)Fraction);
 		}
 
@@ -355,7 +355,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		}
 	}
 
-	private sealed class ResourceLoader
+	private sealed class ClipResourceLoader
 	{
 		public AnimationClipBase Resource;
 
@@ -626,6 +626,106 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		internal float GetTupleFirst(ValueTuple<float, float> tuple)
 		{
 			return tuple.Item1;
+		}
+
+		internal bool IsItemReady(FrameSource source)
+		{
+			return source.IsSpecialized();
+		}
+
+		internal SharpDX.Matrix GetInverseTransform(evveTix.Optics.Camera camera)
+		{
+			return SharpDX.Matrix.Invert(camera.View);
+		}
+
+		internal CameraParameters ToCameraParameters(evveTix.Optics.Camera camera)
+		{
+			return new CameraParameters
+			{
+				Width = camera.ResolutionWidth,
+				Height = camera.ResolutionHeight,
+				FocalLength = (float)camera.FocalLengthInPixels
+			};
+		}
+
+		/// <summary>
+		/// Runs a collection, waits for finalizers, then collects again, so objects freed by
+		/// finalizers are reclaimed too.
+		/// </summary>
+		internal void ReleaseMemory()
+		{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+		}
+
+		internal evveTix.CharacterAnimation.TimelineTrack GetRightHandTrack(CharacterHeader header)
+		{
+			return header.RHandTrack;
+		}
+
+		internal bool GetFrameFlag(PoseStore frame)
+		{
+			return frame.IsTracked();
+		}
+
+		internal void SetFrameFlag(PoseStore frame, bool value)
+		{
+			frame.SetTracked(value);
+		}
+
+		internal bool GetFrameState(PoseStore frame)
+		{
+			return frame.IsLocked();
+		}
+
+		internal void SetFrameState(PoseStore frame, bool value)
+		{
+			frame.SetLocked(value);
+		}
+
+		internal TimeSpan AverageTimeSpan(TimeSpan[] durations)
+		{
+			return new TimeSpan((long)Math.Round(durations.Average(GetTickCount)));
+		}
+
+		internal long GetTickCount(TimeSpan duration)
+		{
+			return duration.Ticks;
+		}
+
+		internal PoseStore GetFirstFrame(CharacterHeader header)
+		{
+			return header.Frames[0];
+		}
+
+		/// <summary>
+		/// The frame's own index when it holds a ground plane, otherwise -1, which IsValidIndex
+		/// rejects.
+		/// </summary>
+		internal int GetGroundPlaneIndex(evveTix.MotionCapture.Calibration.CalibrationFrame frame, int index)
+		{
+			return frame.IsGroundPlane.Any(v => v) ? index : -1;
+		}
+
+		internal bool IsValidIndex(int index)
+		{
+			return index != -1;
+		}
+
+		internal string GetHostName(LiveSourceInfo info)
+		{
+			return info.HostName;
+		}
+
+		internal bool IsVersionCompatible(LiveSourceSelectionViewModel.LiveSourceItem item)
+		{
+			return item.HasCompatibleVersion;
+		}
+
+		internal bool IsApiVersionOutdated(LiveSourceInfo info)
+		{
+			return !LiveSourceFactory.IsCurrentVersion(info.APIVersion);
 		}
 	}
 }

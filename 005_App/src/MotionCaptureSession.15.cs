@@ -6,7 +6,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 {
     private sealed class ChangeEventArgs : EventArgs
     {
-        public bool SessionMode;
+        public bool ProjectOpened;
     }
 
     public struct DnnPoseOutputContainer
@@ -154,11 +154,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         public float Damping;
 
-        public float Stiffness;
+        public float SecondDamping;
 
         public Vector3 Position;
 
-        public Vector3 Velocity;
+        public Vector3 Midpoint;
     }
 
     /// <summary>

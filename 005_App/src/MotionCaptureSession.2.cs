@@ -19,7 +19,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // would drive the head solve.
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
         context.frames = Project.GetFramePoses()[frameIndex];
-        this.GetCharacter(0);
+        this.GetCharacter3D(0);
         // Nothing is applied unless filtered pose data, KeyPose2 and a filtered 3D pose all exist.
         // If any one is missing the call silently does nothing.
         if (context.frames.GetFilteredPoseData() != null)
@@ -36,10 +36,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                             .Select<int, PoseData3>(context.GetPose3D)
                             .Where(DelegateCache.Instance.HasPoseData).ToArray();
 
-                        this.inverseKinematics.ApplyHeadDepth(context.frames.KeyPose2, context.frames.GetFilteredPose3D(), 0, this.GetCharacter(0), context.frames.GetFilteredPoseData(), poses);
+                        this.inverseKinematics.ApplyHeadDepth(context.frames.KeyPose2, context.frames.GetFilteredPose3D(), 0, this.GetCharacter3D(0), context.frames.GetFilteredPoseData(), poses);
                     }
                     else
-                        this.inverseKinematics.ApplyHeadRGB(context.frames.KeyPose2, 0, this.GetCharacter(0), context.frames.GetFilteredPoseData());
+                        this.inverseKinematics.ApplyHeadRGB(context.frames.KeyPose2, 0, this.GetCharacter3D(0), context.frames.GetFilteredPoseData());
 
                     // KeyPose1 takes a full copy of the updated KeyPose2. KeyPose3 only receives
                     // the neck and head rotations, so its other joints keep their own values.
@@ -78,7 +78,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void ApplyHandsAsync(int frameIndex)
     {
         ApplyHandsContext context = new ApplyHandsContext();
-        context.owner = this;
+        context.viewer = this;
         context.frameIndex = frameIndex;
         if (Project.GetFramePoses()[context.frameIndex]?.KeyPose2 == null)
         {
@@ -104,7 +104,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
         PoseStore frame = Project.GetFramePoses()[frameIndex];
-        Character3D character = this.GetCharacter(0);
+        Character3D character = this.GetCharacter3D(0);
         if (frame?.GetFilteredPoseData() != null && frame?.KeyPose2 != null)
         {
             // Resetting the foot and toe to identity first makes the solve independent of any
@@ -121,9 +121,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 frame.KeyPose2.Rotations[Character3D.RToe.GetIndex()] = SharpDX.Quaternion.Identity;
             }
             if (left)
-                this.inverseKinematics.ApplyLeftFoot(frame.KeyPose2, 0, this.GetCharacter(0), frame.GetFilteredPoseData());
+                this.inverseKinematics.ApplyLeftFoot(frame.KeyPose2, 0, this.GetCharacter3D(0), frame.GetFilteredPoseData());
             if (right)
-                this.inverseKinematics.ApplyRightFoot(frame.KeyPose2, 0, this.GetCharacter(0), frame.GetFilteredPoseData());
+                this.inverseKinematics.ApplyRightFoot(frame.KeyPose2, 0, this.GetCharacter3D(0), frame.GetFilteredPoseData());
             if (left)
                 PoseSolverBase.LimitLeftToe(character, JointLimits.JointLimitsType.SWING_TWIST, frame.KeyPose2);
             if (right)
@@ -152,7 +152,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
         PoseStore frame = Project.GetFramePoses()[frameIndex];
-        Character3D character = this.GetCharacter(0);
+        Character3D character = this.GetCharacter3D(0);
         if (frame?.GetFilteredPoseData() != null && frame?.KeyPose2 != null)
         {
             // The hands are reset to identity before their orientation is solved and limited, as
@@ -207,8 +207,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         job.Owner = this;
         job.StartFrame = startFrame;
         job.EndFrame = endFrame;
-        // Without the tracker instance in ajom, reprocessing does nothing at all.
-        if (this.ajom != null)
+        // Without the tracker instance in poseTracker, reprocessing does nothing at all.
+        if (this.poseTracker != null)
         {
             StatusWindow.ShowAndInvoke(job.RunOnDispatcher, ResourceStrings4.GetString(-194621504), false, true);
         }
@@ -347,7 +347,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 }
                 else
                 {
-                    this.TriangulatePose(this.ajop, screenPoses, worldPoses, boxes, result, true);
+                    TriangulatePose(this.boardCalibrator, screenPoses, worldPoses, boxes, result, true);
                 }
 
                 entry.SetPoseData(result);
@@ -371,7 +371,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         Pose3D pose = null;
         if (Project.GetFramePoses()[frameIndex].GetPoseData(kind) != null)
         {
-            pose = this.SolvePose(kind, 0, this.GetCharacter(0), Project.GetFramePoses()[frameIndex], null);
+            pose = this.ApplyDnnPose(kind, 0, this.GetCharacter3D(0), Project.GetFramePoses()[frameIndex], null);
         }
         // The Filtered 3D pose is always overwritten, and set to null when no pose data exists, so
         // a failed detection clears any earlier solve.
@@ -388,16 +388,16 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         SharpDX.Toolkit.Graphics.Texture2DBase texture = Scene.IsDepthVideo ? this.scene.SecondaryForeground[view] : this.scene.PrimaryForeground[view];
         try
         {
-            if (!this.ajom.TryEnqueue(texture, view, this.ToRegionRect(region)))
+            if (!this.poseTracker.TryEnqueue(texture, view, this.ToRegionRect(region)))
                 throw new ApplicationException(ResourceStrings4.GetString(-194621469));
             PoseOutput result;
             // Wait up to 10 seconds for the tracker result. A timeout or failed enqueue is shown
             // to the user and leaves output null, and callers treat that null as no detection.
-            if (!this.ajom.TryPopResult(out result, 10000))
+            if (!this.poseTracker.TryPopResult(out result, 10000))
                 throw new ApplicationException(ResourceStrings4.GetString(-194621951));
             if (AutoRecoverWithAI)
             {
-                this.StoreRegistryFlag(true);
+                StoreRegistryFlag(true);
             }
 
             output = result;
@@ -513,15 +513,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         var reader = new JointConfidenceReader3();
         reader.Pose = pose;
         // A pose counts as valid when the median-based average confidence over the joints listed
-        // in ajog is at least 0.4. A null pose is always invalid.
-        return reader.Pose != null && SignalFilters.MedianAverage(ajog.Select<int, float>(reader.GetConfidence).ToArray()) >= 0.4f;
+        // in auxiliaryJointIndices is at least 0.4. A null pose is always invalid.
+        return reader.Pose != null && SignalFilters.MedianAverage(auxiliaryJointIndices.Select<int, float>(reader.GetConfidence).ToArray()) >= 0.4f;
     }
 
     public bool IsValidPose2D(PoseData2 pose)
     {
         var reader = new JointConfidenceReader();
-        reader.Pose = pose;
-        return reader.Pose != null && SignalFilters.MedianAverage(ajog.Select<int, float>(reader.GetJointConfidence).ToArray()) >= 0.4f;
+        reader.pose = pose;
+        return reader.pose != null && SignalFilters.MedianAverage(auxiliaryJointIndices.Select<int, float>(reader.GetJointConfidence).ToArray()) >= 0.4f;
     }
 
     private bool IsBoxMovementSmall(BoundingBox previous, BoundingBox current, float seconds)
@@ -562,8 +562,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         result.Y = Math.Max(0f, result.Y);
         // Clamping uses the first camera's resolution for every view, so all views are assumed to
         // share one resolution.
-        result.Width = Math.Min(this.ajor.GetCameras()[0].ResolutionWidth - result.X, result.Width);
-        result.Height = Math.Min(this.ajor.GetCameras()[0].ResolutionHeight - result.Y, result.Height);
+        result.Width = Math.Min(this.project.GetCameras()[0].ResolutionWidth - result.X, result.Width);
+        result.Height = Math.Min(this.project.GetCameras()[0].ResolutionHeight - result.Y, result.Height);
         return result;
     }
 
@@ -624,14 +624,14 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             FramesPerSecondEventArgs args = new FramesPerSecondEventArgs();
             args.SetFrameCount(loop.lastRangeLength);
             args.SetElapsed(stopwatch.Elapsed);
-            DelegateHelper.RaiseEvent(this, this.ajre, args);
+            DelegateHelper.RaiseEvent(this, this.PassCompleted, args);
             TrackingJob.ApplyTrackingResult(this, loop.track, false);
             this.UpdateCurrentFramePoses();
         }
         else
         {
-            this.ajon.SetBodyPart(loop.track);
-            this.BeginJob(this.ajon);
+            this.trackingJob.SetBodyPart(loop.track);
+            this.BeginJob(this.trackingJob);
         }
         return true;
     }
@@ -639,7 +639,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private bool AreFramesClear(int start, int end)
     {
         start = Math.Max(0, start);
-        end = Math.Min(end, this.ajor.MaxFrameIndex);
+        end = Math.Min(end, this.project.MaxFrameIndex);
         for (int frame = start; frame <= end; frame++)
             if (this.HasMissingRawPose(frame)) return false;
         return true;

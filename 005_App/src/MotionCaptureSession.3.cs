@@ -37,7 +37,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private void TransformPointsByView(int viewIndex, Vector3[] points)
     {
         for (int i = 0; i < points.Length; i++)
-            points[i] = VectorConversions.ToNumericsVector3(SharpDX.Vector3.TransformCoordinate(VectorConversions.ToSharpDXVector3(points[i]), ajoo[viewIndex]));
+            points[i] = VectorConversions.ToNumericsVector3(SharpDX.Vector3.TransformCoordinate(VectorConversions.ToSharpDXVector3(points[i]), cameraMatrices[viewIndex]));
     }
 
     private void ScalePoints(Vector3[] points, float scale)
@@ -54,7 +54,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private bool HasMissingRawPose(int frame)
     {
         //проверим, есть ли непроверенные кадры в выбранных камерах.
-        for (int c = 0; c < GetViewCount(); c++)
+        for (int c = 0; c < GetCameraCount(); c++)
         {
             // Each camera must have a raw pose in this frame; a missing raw entry counts as
             // missing.

@@ -647,12 +647,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
   {
     // The tracker is disposed and nulled, and the job handlers are detached, so a second call does
     // nothing.
-    this.tracker?.Dispose();
-    this.tracker = null;
+    this.poseTracker?.Dispose();
+    this.poseTracker = null;
     if (null != trackingJob)
     {
-      trackingJob.RemoveTicked(TrackingJobHandler);
-      trackingJob.RemoveCompleted(TrackingJobHandler);
+      trackingJob.RemoveTicked(PassCompleted);
+      trackingJob.RemoveCompleted(PassCompleted);
       trackingJob = null;
     }
   }

@@ -49,8 +49,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         //
         // Bones for orientation
         //
-        if (ajod == null)
-            ajod = new int[]
+        if (headBoneIndices == null)
+            headBoneIndices = new int[]
             {
                 Character3D.Neck.GetDepth(),
                 Character3D.Head.GetDepth(),
@@ -71,7 +71,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         //
         // Neural network tracker.
         //
-        if (ajom != null && ajon != null)
+        if (poseTracker != null && trackingJob != null)
             return true;
 
         string modelsDir;
@@ -84,16 +84,16 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 RaiseNvArStatusChanged(TrackerBase.RuntimeVersion);
                 return false;
             }
-            if (ajom == null)
-                ajom = CreatePoseTracker(modelsDir);
-            if (ajon == null)
-                ajon = CreateTrackingResultSink();
+            if (poseTracker == null)
+                poseTracker = CreatePoseTracker(modelsDir);
+            if (trackingJob == null)
+                trackingJob = CreateTrackingResultSink();
 
-            ajoo = Project.GetCameras()
+            cameraMatrices = Project.GetCameras()
                 .Select(o => DelegateCache.Instance.GetInverseTransform(o))
                 .ToArray();
 
-            ajop = BoardCalibrator.Create(Project);
+            boardCalibrator = BoardCalibrator.Create(Project);
         }
         catch (Exception ex) {
             MessageBox.Show(ResourceStrings4.GetString(-194623196) + Environment.NewLine + ex.Message, ResourceStrings4.GetString(-194621619), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -105,25 +105,25 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
     public void AddNvArStatusChanged(EventHandler<VersionCheckEventArgs> handler)
     {
-        EventHandler<VersionCheckEventArgs> current = ajol;
+        EventHandler<VersionCheckEventArgs> current = versionCheckHandlers;
         EventHandler<VersionCheckEventArgs> previous;
         do
         {
             previous = current;
             var combined = (EventHandler<VersionCheckEventArgs>)Delegate.Combine(previous, handler);
-            current = Interlocked.CompareExchange(ref ajol, combined, previous);
+            current = Interlocked.CompareExchange(ref versionCheckHandlers, combined, previous);
         } while (current != previous);
     }
 
     public void RemoveNvArStatusChanged(EventHandler<VersionCheckEventArgs> handler)
     {
-        EventHandler<VersionCheckEventArgs> current = ajol;
+        EventHandler<VersionCheckEventArgs> current = versionCheckHandlers;
         EventHandler<VersionCheckEventArgs> previous;
         do
         {
             previous = current;
             var remaining = (EventHandler<VersionCheckEventArgs>)Delegate.Remove(previous, handler);
-            current = Interlocked.CompareExchange(ref ajol, remaining, previous);
+            current = Interlocked.CompareExchange(ref versionCheckHandlers, remaining, previous);
         } while (current != previous);
     }
 
@@ -134,7 +134,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             newVersion,
             GpuSupport.GetProfileName(GpuSupport.GetBestTier(GpuCatalog.GetCompatibleAdapters())),
             IsEnvironmentCompatibleWithNvAR);
-        ajol?.Invoke(this, args);
+        versionCheckHandlers?.Invoke(this, args);
 
         HideAIBasedFeatures = args.HideAIBasedFeatures;
     }
@@ -165,8 +165,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private TrackingJob CreateTrackingResultSink()
     {
         var job = new TrackingJob(this);
-        job.AddTicked(ajre);
-        job.AddCompleted(ajre);
+        job.AddTicked(PassCompleted);
+        job.AddCompleted(PassCompleted);
         return job;
     }
 
@@ -336,7 +336,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                     var args = new FramesPerSecondEventArgs();
                     args.SetFrameCount(lastFrame - startFrame);
                     args.SetElapsed(stopwatch.Elapsed);
-                    DelegateHelper.RaiseEvent(this, ajre, args);
+                    DelegateHelper.RaiseEvent(this, PassCompleted, args);
 
                     ApplyFilterPasses();
                     break;
@@ -362,15 +362,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     #region Project
 
     public MotionProject Project {
-        get { return ajor; }
+        get { return project; }
         private set {
-            if (ajor == value) return;
-            if (ajor != null)
+            if (project == value) return;
+            if (project != null)
             {
-                ajor.PausePlayback = null;
-                ajor.ResumePlayback = null;
-                ajor.LeftMoved = null;
-                ajor.RightMoved = null;
+                project.PausePlayback = null;
+                project.ResumePlayback = null;
+                project.LeftMoved = null;
+                project.RightMoved = null;
             }
 
             if (value != null)
@@ -381,10 +381,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 value.RightMoved = OnRegionEndChanged;
             }
 
-            ajor = value;
+            project = value;
             ajrs.Reset();
 
-            if (ajor != null)
+            if (project != null)
             {
                 SelectedCharacterIndex = 0;
                 SyncSceneFromProject();
@@ -392,29 +392,29 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
     }
 
-    public SessionViewPolicy ProjectDescriptor => Project == null ? SessionViewPolicy.MissingProject : Project.ProjectDescriptor;
+    public SessionViewPolicy ProjectDescriptor => Project == null ? SessionViewPolicy.Default : Project.ProjectDescriptor;
 
     public void AddProjectChanged(EventHandler handler)
     {
-        EventHandler current = ajot;
+        EventHandler current = changeHandlers;
         EventHandler previous;
         do
         {
             previous = current;
             var combined = (EventHandler)Delegate.Combine(previous, handler);
-            current = Interlocked.CompareExchange(ref ajot, combined, previous);
+            current = Interlocked.CompareExchange(ref changeHandlers, combined, previous);
         } while (current != previous);
     }
 
     public void RemoveProjectChanged(EventHandler handler)
     {
-        EventHandler current = ajot;
+        EventHandler current = changeHandlers;
         EventHandler previous;
         do
         {
             previous = current;
             var remaining = (EventHandler)Delegate.Remove(previous, handler);
-            current = Interlocked.CompareExchange(ref ajot, remaining, previous);
+            current = Interlocked.CompareExchange(ref changeHandlers, remaining, previous);
         } while (current != previous);
     }
 

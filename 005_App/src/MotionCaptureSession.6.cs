@@ -201,7 +201,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		Project = null;
 		FixedCurrentFrame = 0;
 		scene.ShowPoseMismatch = false;
-		scene.UpdateDepth(640, 480, 1, SessionViewPolicy.CorrectProportions);
+		scene.UpdateDepth(640, 480, 1, SessionViewPolicy.Default);
 		scene.SetCurrentVideoSetIndex(0);
 		UpdateViewCharacter();
 		scene.CalibratedKinectBoardVisualizer.Project = null;
@@ -293,7 +293,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			ApplyCalibrationSettings(context.source, isRequiredToLoad);
 		SyncSceneFromProject();
 		RefreshAllPanels();
-		DelegateHelper.RaiseEvent(this, ProjectChanged);
+		DelegateHelper.RaiseEvent(this, changeHandlers);
 		FixedCurrentFrame = Project.CurrentFrame;
 		GetDefaultSource().CurrentFrame = Project.CurrentFrame;
 		// Either defers FinishLoading until the scene changes or finishes at once; both paths
@@ -555,7 +555,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	public void SelectFirstGroundMarker(int ix)
 	{
 		CalibrationFrame frame = Project.GetCalibrationFrames()[ix];
-		for (int m = 0; m < currentProject.GetMarkersPerFrame(); m++)
+		for (int m = 0; m < Project.GetMarkersPerFrame(); m++)
 			if (frame.IsGroundPlane[m])
 			{
 				CurrentMarkerIndex = m;

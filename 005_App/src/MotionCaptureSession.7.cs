@@ -351,7 +351,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         loader.names = names;
 
-        loader.akms = -1;
+        loader.state = -1;
 
         loader.builder.Start(ref loader);
 
@@ -362,20 +362,20 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
     {
         FrameRateImport frameRateImport = new FrameRateImport();
 
-        frameRateImport.akin = this;
+        frameRateImport.viewer = this;
 
         if (!IsVideoOpen)
         {
             return false;
         }
 
-        frameRateImport.akio = Project.VideoFilePath;
+        frameRateImport.fileName = Project.VideoFilePath;
 
-        frameRateImport.akip = false;
+        frameRateImport.synchronized = false;
 
         App.Views.StatusWindow.ShowAndInvoke(new System.Action(frameRateImport.ImportFrameRate), ResourceStrings4.GetString(-194618143), !silent, true);
 
-        return frameRateImport.akip;
+        return frameRateImport.synchronized;
     }
 
     private bool SynchronizeFrameTimes(System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> sensorTimes)
@@ -447,15 +447,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     {
                         FrameCopyContext copyContext = new FrameCopyContext();
 
-                        copyContext.akor = timing;
+                        copyContext.Timing = timing;
 
-                        copyContext.akop = copyContext.akor.firstIndex;
+                        copyContext.StartIndex = copyContext.Timing.firstIndex;
 
                         PoseStore[] firstPoses = Project.acsz().Select(DelegateCache.Instance.GetFirstFrame).ToArray();
 
                         copyContext.IndexOffset = 0;
 
-                        while (copyContext.IndexOffset < copyContext.akop)
+                        while (copyContext.IndexOffset < copyContext.StartIndex)
                         {
                             System.TimeSpan[] array = sensorTimes[0].Select(copyContext.GetFrameTime).ToArray();
 
@@ -486,7 +486,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             int sampleIndex = 0;
 
-            timing.akje = 0;
+            timing.frameCount = 0;
 
             // Walks adjacent frame pairs (lastFrameIndex - 1, lastFrameIndex) while advancing
             // through the samples, ending when either the frames or the samples run out.
@@ -508,7 +508,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 step.End = list[step.Samples.lastFrameIndex] - step.akpo;
 
                 // targetIndex below sampleIndex means no sample falls up to this frame time.
-                int targetIndex = akae(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
+                int targetIndex = FindNearestIndex(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
 
                 if (targetIndex < sampleIndex)
                 {
@@ -544,15 +544,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 {
                     FrameBlendContext blendContext = new FrameBlendContext();
 
-                    blendContext.akps = step;
+                    blendContext.Step = step;
 
-                    System.TimeSpan offset = blendContext.akps.Samples.timestamps[sampleIndex] - blendContext.akps.akpo;
+                    System.TimeSpan offset = blendContext.Step.Samples.timestamps[sampleIndex] - blendContext.Step.akpo;
 
                     // Blend fraction is the sample's place between the two frame times. With
                     // frames at 100 ms and 133 ms and a sample at 110 ms it is 10 / 33, about
                     // 0.30. A zero-length step divides by zero and gives infinity or NaN instead
                     // of throwing.
-                    blendContext.akpr = offset.TotalMilliseconds / blendContext.akps.End.TotalMilliseconds;
+                    blendContext.Fraction = offset.TotalMilliseconds / blendContext.Step.End.TotalMilliseconds;
 
                     PoseStore[] blendedPoses = Project.acsz().Select(blendContext.InterpolateFrame).ToArray();
 
@@ -562,7 +562,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                     sampleIndex++;
 
-                    blendContext.akps.Samples.akje++;
+                    blendContext.Step.Samples.frameCount++;
                 }
 
                 sampleIndex = targetIndex;
@@ -591,13 +591,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                 insertContext.timeline = timing;
 
-                insertContext.akif = count - framesCount;
+                insertContext.count = count - framesCount;
 
                 PoseStore[] lastPoses = Project.acsz().Select(insertContext.timeline.GetLastFrame).ToArray();
 
-                insertContext.akig = 0;
+                insertContext.offset = 0;
 
-                while (insertContext.akig < insertContext.akif)
+                while (insertContext.offset < insertContext.count)
                 {
                     System.TimeSpan[] array2 = sensorTimes[0].Select(insertContext.GetFrameTime).ToArray();
 
@@ -605,7 +605,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     // in at one place.
                     Project.actv(sampleIndex, lastPoses, array2);
 
-                    insertContext.akig++;
+                    insertContext.offset++;
                 }
             }
 

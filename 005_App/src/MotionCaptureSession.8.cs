@@ -581,7 +581,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
             // The characters array is indexed with SelectedCharacterIndex without checking the
             // range, so an index outside the array throws.
-            return ajor.GetCharacters()[SelectedCharacterIndex].RHandTrack;
+            return project.GetCharacters()[SelectedCharacterIndex].RHandTrack;
 		}
 	}
 
@@ -604,7 +604,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
             // The characters array is indexed with SelectedCharacterIndex without checking the
             // range, so an index outside the array throws.
-            return ajor.GetCharacters()[SelectedCharacterIndex].LHandTrack;
+            return project.GetCharacters()[SelectedCharacterIndex].LHandTrack;
 		}
 	}
 

@@ -397,7 +397,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         {
             scene.DrawAndPresent();
         };
-        for (int j = 0; j < ajor.GetCharacters().Length; j++)
+        for (int j = 0; j < project.GetCharacters().Length; j++)
         {
             scene.CharacterArrayVisualizer[j].Frames = Project.GetCharacters()[j].Frames;
             scene.CharacterArrayVisualizer[j].ActorProperties.PropertyChanged += delegate
@@ -430,7 +430,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         // Calibrations are synced both before and after the secondary cameras are replaced, so the
         // primary and secondary sets both come out matched.
         SyncCameraCalibrations(true);
-        MotionProject project = ajor;
+        MotionProject project = this.project;
         CharacterViewport viewport = scene;
         evveTix.Optics.Camera[] cameras;
         if (IsVideoOpen && GetVideoPlayer().SecondaryVideoHeaders != null)
@@ -661,7 +661,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         RaisePropertyChanged(ResourceStrings4.GetString(-194619345));
         RaisePropertyChanged(ResourceStrings4.GetString(-194619339));
         RaisePropertyChanged(ResourceStrings4.GetString(-194618963));
-        akai();
+        StopStreaming();
     }
 
     private void UpdateCharacterPose(int characterIndex)
@@ -696,7 +696,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         if (characterIndex == SelectedCharacterIndex)
         {
-            akaj(false);
+            UpdateStreamingState(false);
         }
     }
 

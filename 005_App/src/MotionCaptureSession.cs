@@ -66,9 +66,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 	private bool isPlaybackPaused;
 
-	private bool hideAIBasedFeatures = RegistryHelper.RestoreBooleanValue(ResourceStrings4.GetString(-194629002), initialValue: false);
+	private bool hideAIBasedFeatures = RegistryHelper.RestoreBooleanValue(ResourceStrings4.GetString(-194629002), defaultValue: false);
 
-	private double smoothingFactor = 0.5;
+	private double ignoreJointRatio = 0.5;
 
 	private InverseKinematics inverseKinematics = new InverseKinematics();
 
@@ -182,7 +182,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 	private TimedProcess characterSet;
 
-	public EventHandler<FramesPerSecondEventArgs> FrameRateChanged;
+	public EventHandler<FramesPerSecondEventArgs> PassCompleted;
 
 	public EventHandler<FramesPerSecondEventArgs> JobStateChanged;
 

@@ -87,7 +87,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     }
     public void StartCalibration()
     {
-        SetCalibrator(new GroundPlaneFitter(ajor, Scene, new EventHandler(HandleProjectChanged), false));
+        SetCalibrator(new GroundPlaneFitter(project, Scene, new EventHandler(HandleProjectChanged), false));
         GetCalibrator().MarkGroundMarkers();
     }
     public void ClearCameraMarkers(bool includeGroundPlaneCalibration)
@@ -96,21 +96,21 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         int num=-1;
         if (!includeGroundPlaneCalibration)
         {
-            num=ajor.RepresentCalibrationIndex;
+            num=project.RepresentCalibrationIndex;
             // An out-of-range index would make the per-camera clears throw, so nothing is touched.
-            if (num < 0 || num >= ajor.GetCameras().Count)
+            if (num < 0 || num >= project.GetCameras().Count)
             {
                 return;
             }
         }
         // The loop stops at FramesCount even if the region of interest runs past the last frame.
-        for (int i=ajor.RegionOfInterest.BeginFrame; i <= ajor.RegionOfInterest.EndFrame && i < ajor.FramesCount; i++)
+        for (int i=project.RegionOfInterest.BeginFrame; i <= project.RegionOfInterest.EndFrame && i < project.FramesCount; i++)
         {
-            if (ajor.GetCalibrationFrames() == null)
+            if (project.GetCalibrationFrames() == null)
             {
                 continue;
             }
-            representCalibration=ajor.GetCalibrationFrames()[i];
+            representCalibration=project.GetCalibrationFrames()[i];
             if (representCalibration == null||representCalibration.MarkerPositions2D == null)
             {
                 continue;
@@ -138,7 +138,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                     }
                     else
                     {
-                        representCalibration.Misdetect = new bool[ajor.GetCameras().Count, getLenth];
+                        representCalibration.Misdetect = new bool[project.GetCameras().Count, getLenth];
                         for (int k=0; k < representCalibration.Misdetect.GetLength(0); k++)
                         {
                             // When Misdetect is first allocated, column j is filled so that only
@@ -162,8 +162,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         EventForwarder forwarder=new EventForwarder();
         forwarder.owner=this;
-        forwarder.keepLastFrame=keepLastFrame;
-        SetCalibrator(new GroundPlaneFitter(ajor, Scene, new EventHandler(forwarder.OnEvent), forwarder.keepLastFrame));
+        forwarder.flag=keepLastFrame;
+        SetCalibrator(new GroundPlaneFitter(project, Scene, new EventHandler(forwarder.OnEvent), forwarder.flag));
         bool report;
         GetCalibrator().RunCalibration(out report);
         // A pass that did not produce a report leaves the floor still to be set.
@@ -218,7 +218,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     }
     private void RefreshCameraView()
     {
-        Matrix view=Project.GetCameras()[ajor.RepresentCalibrationIndex].View;
+        Matrix view=Project.GetCameras()[project.RepresentCalibrationIndex].View;
         Matrix view1=Scene.View;
         // The camera is reselected afterwards only if the scene was viewing exactly through the
         // representative camera before the transform. Otherwise a free view chosen by the user is
@@ -228,7 +228,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         RaisePropertyChanged(ResourceStrings4.GetString(-194623243));
         if (num)
         {
-            SelectCamera(ajor.RepresentCalibrationIndex);
+            SelectCamera(project.RepresentCalibrationIndex);
         }
     }
     private void RaiseStateChanged()
@@ -319,7 +319,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (updateStatistics)
         {
             // updateStatistics reselects the representative camera, which also refreshes the view.
-            SelectCamera(ajor.RepresentCalibrationIndex);
+            SelectCamera(project.RepresentCalibrationIndex);
         }
     }
     public bool RequireScaleSetting
@@ -365,11 +365,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Quaternion rotation;
             PoseUtilities.ComputeRelativeMotion(Character3D.TPose, CurrentMocapFrame.Poses_, out translation, out rotation);
             Matrix delta=ApplyWorldTransform(translation, rotation);
-            AnimationEditor.SetPreciseTransformValue(delta);
+            AnimationEditor.SetTransform(delta);
         }
         else
         {
-            AnimationEditor.SetPreciseTransformValue(Matrix.Identity);
+            AnimationEditor.SetTransform(Matrix.Identity);
         }
     }
     private Matrix ApplyWorldTransform(Vector3 kinectBoardGroundRotationAxis, Quaternion kinectBoardGroundRotationAngle)
@@ -405,7 +405,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // editor reported.
         quaternion.Invert();
         Matrix matrix=ApplyWorldTransform(-actualResidualGroundRotation.Translation, quaternion);
-        AnimationEditor.SetPreciseTransformValue(matrix);
+        AnimationEditor.SetTransform(matrix);
     }
     internal Matrix TransformPoses(Vector3 axis, Quaternion rotationAngle, bool onlySceneCharacters)
     {
@@ -438,7 +438,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public bool TryStartCalibration(bool throwExceptionOnPrerequisiteError)
     {
         NewCalibrationState state=new NewCalibrationState();
-        state.owner=this;
+        state.viewer=this;
         StopTracking();
         if (!ProjectDescriptor.IsCalibrationAllowed())
         {
@@ -476,7 +476,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 return false;
             }
         }
-        int minimumFrames=CalibrationStage.GetFrameMargin(ajor);
+        int minimumFrames=CalibrationStage.GetFrameMargin(project);
         if (Project.RegionOfInterest == null||Project.RegionOfInterest.FramesCount < minimumFrames)
         {
             if (throwExceptionOnPrerequisiteError)
@@ -498,12 +498,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // The pass count starts at 1 for the final solver pass, and each optional pre-pass adds
         // one. This total feeds the "n of m" labels.
         state.index=1;
-        state.useSkeletonPass=IsSkeletonCalibrationAvailable();
+        state.useSkeleton=IsSkeletonCalibrationAvailable();
         if (runMarkerPass)
         {
             state.index++;
         }
-        if (state.useSkeletonPass)
+        if (state.useSkeleton)
         {
             state.index++;
         }
@@ -531,7 +531,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
         else if (ProjectDescriptor.IsCalibrationAllowed())
         {
-            if (state.useSkeletonPass)
+            if (state.useSkeleton)
             {
                 StartSkeletonPass(0, state.index);
             }
@@ -595,7 +595,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             }
             return false;
         }
-        int numMinimumRequiredSolverIterations=CalibrationStage.GetFrameMargin(ajor);
+        int numMinimumRequiredSolverIterations=CalibrationStage.GetFrameMargin(project);
         if (Project.RegionOfInterest == null||Project.RegionOfInterest.FramesCount < numMinimumRequiredSolverIterations)
         {
             if (throwExceptionOnPrerequisiteError)
@@ -729,7 +729,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private void StartSkeletonPass(int useKinectDataNow, int useKinectDataTotal)
     {
         PassState state=new PassState();
-        state.owner=this;
+        state.viewer=this;
         state.passIndex=useKinectDataNow;
         state.passCount=useKinectDataTotal;
         SetActiveOperation(new DualSensorGroup(this, clipLoader, FormatPassLabel(state.passIndex, state.passCount)));

@@ -106,7 +106,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
   private bool IsSkeletonCalibrationAvailable()
   {
     if (this.ProjectDescriptor.IsCalibrationAllowed() && CalibrationSettings.DebugCalibrationSolverUseSkeletonKinect)
-      return DualSensorGroup.IsSupported(this.ajor);
+      return DualSensorGroup.IsSupported(this.project);
 
     return false;
   }
@@ -442,7 +442,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
   {
     // Depth video uses the depth skeleton numbering and other video uses the body model numbering.
     // All index-based accessors below map through this choice.
-    if (this.ajor.GetVideoLayout().HasDepth)
+    if (this.project.GetVideoLayout().HasDepth)
       return boneIds;
     return bodyJointIndices;
   }
