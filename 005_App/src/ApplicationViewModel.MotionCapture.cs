@@ -33,13 +33,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             BeginRegionEdit(Project.RegionOfInterest.BeginFrame, Project.RegionOfInterest.EndFrame);
             for (int i = Project.RegionOfInterest.BeginFrame + 1; i <= Project.RegionOfInterest.EndFrame; ++i)
             {
-                Pose3D framePose = Project.acto()[i].KeyPose1.Clone();
+                Pose3D framePose = Project.GetFrames()[i].KeyPose1.Clone();
                 if (pose.ApplyTo(framePose, Character3D, true))
                 {
-                    Project.acto()[i].KeyPose1 = framePose;
-                    Project.acto()[i].KeyPose3 = null;
-                    Project.acto()[i].KeyPose2 = framePose.Clone();
-                    Project.acto()[i].BoneMatrices = null;
+                    Project.GetFrames()[i].KeyPose1 = framePose;
+                    Project.GetFrames()[i].KeyPose3 = null;
+                    Project.GetFrames()[i].KeyPose2 = framePose.Clone();
+                    Project.GetFrames()[i].BoneMatrices = null;
                     applied = true;
                 }
             }
@@ -92,10 +92,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         for (int i = Project.RegionOfInterest.BeginFrame + 1; i <= Project.RegionOfInterest.EndFrame; ++i)
         {
             Project.actr(i, new PoseStore());
-            Project.acto()[i].KeyPose1 = Character3D.TPose.Clone();
-            Project.acto()[i].KeyPose3 = null;
-            Project.acto()[i].KeyPose2 = null;
-            Project.acto()[i].BoneMatrices = null;
+            Project.GetFrames()[i].KeyPose1 = Character3D.TPose.Clone();
+            Project.GetFrames()[i].KeyPose3 = null;
+            Project.GetFrames()[i].KeyPose2 = null;
+            Project.GetFrames()[i].BoneMatrices = null;
         }
 
         RHandKeyFrameHandler.ydd(Project.RegionOfInterest.BeginFrame + 1, Project.RegionOfInterest.EndFrame);
@@ -117,7 +117,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         Character3D.ZReflect(scene.DefaultCamera.Position, scene.SelectedBone);
-        if (Project != null && Project.acto().Count > 0)
+        if (Project != null && Project.GetFrames().Count > 0)
         {
             CurrentMocapFrame.KeyPose3 = null;
             CurrentMocapFrame.KeyPose2 = CurrentMocapFrame.KeyPose1.Clone();
@@ -324,7 +324,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vgi();
+            actorCollection[SelectedCharacterIndex].GetFilter().vgi();
             RefreshAllPanels();
         }
     }
@@ -337,7 +337,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vfo(path);
+            actorCollection[SelectedCharacterIndex].GetFilter().vfo(path);
         }
         else
         {
@@ -360,7 +360,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vfq(writer);
+            actorCollection[SelectedCharacterIndex].GetFilter().vfq(writer);
             return true;
         }
         return false;
@@ -384,7 +384,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vfu(path);
+            actorCollection[SelectedCharacterIndex].GetFilter().vfu(path);
             RefreshAllPanels();
         }
         else
@@ -397,7 +397,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vfu(reader);
+            actorCollection[SelectedCharacterIndex].GetFilter().vfu(reader);
             RefreshAllPanels();
         }
         else
@@ -410,7 +410,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].zxx().vgj();
+            actorCollection[SelectedCharacterIndex].GetFilter().vgj();
             RefreshAllPanels();
         }
     }
@@ -419,7 +419,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            if (actorCollection[SelectedCharacterIndex].zxx().vgh())
+            if (actorCollection[SelectedCharacterIndex].GetFilter().vgh())
             {
                 RefreshAllPanels();
             }

@@ -304,7 +304,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         var take = MovementDirectionSelectedTake;
 
-        var poseSet = project?.GetPoseStores();
+        var poseSet = project?.GetFrames();
         // Vector3.Zero stands for "no position": no selection, no poses, or a first frame outside
         // the pose list.
         if (take == null || poseSet == null || poseSet.Count == 0)
@@ -373,7 +373,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// </summary>
     internal Angle ComputeMovementDirection(TimelineClip take)
     {
-        var poseSet = project?.GetPoseStores();
+        var poseSet = project?.GetFrames();
         if (poseSet == null || poseSet.Count == 0)
             return Angle.RightAngle;
 
@@ -439,16 +439,16 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             var end = Project.RegionOfInterest.EndFrame;
             for (var frame = begin; frame <= end; frame++)
             {
-                var pose = Project.GetPoseStores()[frame].GetFilteredPose3D();
+                var pose = Project.GetFrames()[frame].GetFilteredPose3D();
 
                 if (pose == null)
                     continue;
 
                 // Frames without a filtered pose keep their existing key poses. Only frames that
                 // have one are overwritten in all three slots.
-                Project.GetPoseStores()[frame].KeyPose2 = pose;
-                Project.GetPoseStores()[frame].KeyPose3 = pose;
-                Project.GetPoseStores()[frame].KeyPose1 = pose;
+                Project.GetFrames()[frame].KeyPose2 = pose;
+                Project.GetFrames()[frame].KeyPose3 = pose;
+                Project.GetFrames()[frame].KeyPose1 = pose;
             }
 
             PoseGapFiller.BuildSegments(this, Project.FrameRate);
@@ -459,10 +459,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         // If the raw DNN entry is missing, or the character's pose is missing or invalid, the
         // result is null rather than a default box.
-        if (!Project.GetPoseStores()[frame].GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw))
+        if (!Project.GetFrames()[frame].GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw))
             return default(BoundingBox?);
 
-        if (Project.GetPoseStores()[frame].GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetPose(characterIndex, out PoseStore.BodyPose pose)
+        if (Project.GetFrames()[frame].GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetPose(characterIndex, out PoseStore.BodyPose pose)
             && pose.IsValid)
             return pose.GetBoundingBox();
 

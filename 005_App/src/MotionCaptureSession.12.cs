@@ -126,7 +126,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         internal void EstimateBodyHeight()
         {
             this.viewer.DetectPoses((int)(this.viewer.CurrentFrame), MotionCaptureSession.PoseRefreshMode.Default);
-            PoseStore frame = this.viewer.Project.GetPoseFrames()[this.viewer.CurrentFrame];
+            PoseStore frame = this.viewer.Project.GetFrames()[this.viewer.CurrentFrame];
             if (this.useRawPose)
             {
                 if ((object)frame?.GetPoseData(PoseStore.DnnPoseKind.Raw) != null)
@@ -280,7 +280,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             this.viewer.Project.FrameRate = frameRate;
             // Frame duration is the reciprocal of the rate read from the file, e.g. 30 fps gives
             // about 33.333 ms.
-            this.viewer.Project.SetFrameDuration(cytaRia.TimeSpanHelper.FromSecondsPrecise(1d / frameRate));
+            this.viewer.Project.SetTimePerFrame(cytaRia.TimeSpanHelper.FromSecondsPrecise(1d / frameRate));
             // Frame times are synchronized only after the rate and duration are set.
             this.synchronized = this.viewer.SynchronizeFrameTimes((IReadOnlyList<TimeSpan[]>)timestamps);
         }

@@ -18,7 +18,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // Redetection must happen before the frame's poses are read, otherwise stale filtered data
         // would drive the head solve.
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
-        context.frames = Project.GetFramePoses()[frameIndex];
+        context.frames = Project.GetFrames()[frameIndex];
         this.GetCharacter3D(0);
         // Nothing is applied unless filtered pose data, KeyPose2 and a filtered 3D pose all exist.
         // If any one is missing the call silently does nothing.
@@ -46,8 +46,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                     context.frames.KeyPose1 = context.frames.KeyPose2.Clone();
                     if (context.frames?.KeyPose3 != null)
                     {
-                        context.frames.KeyPose3.Rotations[Character3D.Neck.GetIndex()] = context.frames.KeyPose2.Rotations[Character3D.Neck.GetIndex()];
-                        context.frames.KeyPose3.Rotations[Character3D.Head.GetIndex()] = context.frames.KeyPose2.Rotations[Character3D.Head.GetIndex()];
+                        context.frames.KeyPose3.Rotations[Character3D.Neck.GetDepth()] = context.frames.KeyPose2.Rotations[Character3D.Neck.GetDepth()];
+                        context.frames.KeyPose3.Rotations[Character3D.Head.GetDepth()] = context.frames.KeyPose2.Rotations[Character3D.Head.GetDepth()];
                     }
                 }
                 this.UpdateCurrentFramePoses();
@@ -67,7 +67,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         context.frameIndex = frameIndex;
         // Applying needs a KeyPose2 on the frame. Note that this head path reports the Feet body
         // part in its error message.
-        if (Project.GetFramePoses()[context.frameIndex]?.KeyPose2 == null)
+        if (Project.GetFrames()[context.frameIndex]?.KeyPose2 == null)
         {
             this.ShowPoseError(BodyPart.Feet);
             return;
@@ -80,7 +80,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         ApplyHandsContext context = new ApplyHandsContext();
         context.viewer = this;
         context.frameIndex = frameIndex;
-        if (Project.GetFramePoses()[context.frameIndex]?.KeyPose2 == null)
+        if (Project.GetFrames()[context.frameIndex]?.KeyPose2 == null)
         {
             this.ShowPoseError(BodyPart.Hands);
             return;
@@ -103,7 +103,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void ApplyFeetPose(int frameIndex, bool redetect, bool left, bool right)
     {
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
-        PoseStore frame = Project.GetFramePoses()[frameIndex];
+        PoseStore frame = Project.GetFrames()[frameIndex];
         Character3D character = this.GetCharacter3D(0);
         if (frame?.GetFilteredPoseData() != null && frame?.KeyPose2 != null)
         {
@@ -112,13 +112,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // solved.
             if (left)
             {
-                frame.KeyPose2.Rotations[Character3D.LFoot.GetIndex()] = SharpDX.Quaternion.Identity;
-                frame.KeyPose2.Rotations[Character3D.LToe.GetIndex()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.LFoot.GetDepth()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.LToe.GetDepth()] = SharpDX.Quaternion.Identity;
             }
             if (right)
             {
-                frame.KeyPose2.Rotations[Character3D.RFoot.GetIndex()] = SharpDX.Quaternion.Identity;
-                frame.KeyPose2.Rotations[Character3D.RToe.GetIndex()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.RFoot.GetDepth()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.RToe.GetDepth()] = SharpDX.Quaternion.Identity;
             }
             if (left)
                 this.inverseKinematics.ApplyLeftFoot(frame.KeyPose2, 0, this.GetCharacter3D(0), frame.GetFilteredPoseData());
@@ -134,13 +134,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 if (left)
                 {
-                    frame.KeyPose3.Rotations[Character3D.LFoot.GetIndex()] = frame.KeyPose2.Rotations[Character3D.LFoot.GetIndex()];
-                    frame.KeyPose3.Rotations[Character3D.LToe.GetIndex()] = frame.KeyPose2.Rotations[Character3D.LToe.GetIndex()];
+                    frame.KeyPose3.Rotations[Character3D.LFoot.GetDepth()] = frame.KeyPose2.Rotations[Character3D.LFoot.GetDepth()];
+                    frame.KeyPose3.Rotations[Character3D.LToe.GetDepth()] = frame.KeyPose2.Rotations[Character3D.LToe.GetDepth()];
                 }
                 if (right)
                 {
-                    frame.KeyPose3.Rotations[Character3D.RFoot.GetIndex()] = frame.KeyPose2.Rotations[Character3D.RFoot.GetIndex()];
-                    frame.KeyPose3.Rotations[Character3D.RToe.GetIndex()] = frame.KeyPose2.Rotations[Character3D.RToe.GetIndex()];
+                    frame.KeyPose3.Rotations[Character3D.RFoot.GetDepth()] = frame.KeyPose2.Rotations[Character3D.RFoot.GetDepth()];
+                    frame.KeyPose3.Rotations[Character3D.RToe.GetDepth()] = frame.KeyPose2.Rotations[Character3D.RToe.GetDepth()];
                 }
             }
 
@@ -151,7 +151,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void ApplyHandsPose(int frameIndex, bool redetect, bool left, bool right)
     {
         if (redetect) this.DetectPoses(frameIndex, PoseRefreshMode.All);
-        PoseStore frame = Project.GetFramePoses()[frameIndex];
+        PoseStore frame = Project.GetFrames()[frameIndex];
         Character3D character = this.GetCharacter3D(0);
         if (frame?.GetFilteredPoseData() != null && frame?.KeyPose2 != null)
         {
@@ -159,11 +159,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // with the feet.
             if (left)
             {
-                frame.KeyPose2.Rotations[Character3D.LHand.GetIndex()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.LHand.GetDepth()] = SharpDX.Quaternion.Identity;
             }
             if (right)
             {
-                frame.KeyPose2.Rotations[Character3D.RHand.GetIndex()] = SharpDX.Quaternion.Identity;
+                frame.KeyPose2.Rotations[Character3D.RHand.GetDepth()] = SharpDX.Quaternion.Identity;
             }
             if (left)
                 this.inverseKinematics.ApplyHandOrientation(frame.KeyPose2, frame.GetFilteredPoseData(), character.LHand, true);
@@ -179,11 +179,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 if (left)
                 {
-                    frame.KeyPose3.Rotations[Character3D.LHand.GetIndex()] = frame.KeyPose2.Rotations[Character3D.LHand.GetIndex()];
+                    frame.KeyPose3.Rotations[Character3D.LHand.GetDepth()] = frame.KeyPose2.Rotations[Character3D.LHand.GetDepth()];
                 }
                 if (right)
                 {
-                    frame.KeyPose3.Rotations[Character3D.RHand.GetIndex()] = frame.KeyPose2.Rotations[Character3D.RHand.GetIndex()];
+                    frame.KeyPose3.Rotations[Character3D.RHand.GetDepth()] = frame.KeyPose2.Rotations[Character3D.RHand.GetDepth()];
                 }
             }
 
@@ -243,7 +243,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             var filteredScreenPoses = new PoseData2[this.GetCameraCount()];
             var filteredPoses = new PoseData3[this.GetCameraCount()];
             PoseData3 result = null;
-            var store = Project.GetFramePoses()[frameIndex];
+            var store = Project.GetFrames()[frameIndex];
             var entry = store.GetOrCreateEntry(kind);
             // An entry that already holds data is left untouched, so redetection only fills empty
             // entries. In that case the solve below still runs.
@@ -369,17 +369,17 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         Pose3D pose = null;
-        if (Project.GetFramePoses()[frameIndex].GetPoseData(kind) != null)
+        if (Project.GetFrames()[frameIndex].GetPoseData(kind) != null)
         {
-            pose = this.ApplyDnnPose(kind, 0, this.GetCharacter3D(0), Project.GetFramePoses()[frameIndex], null);
+            pose = this.ApplyDnnPose(kind, 0, this.GetCharacter3D(0), Project.GetFrames()[frameIndex], null);
         }
         // The Filtered 3D pose is always overwritten, and set to null when no pose data exists, so
         // a failed detection clears any earlier solve.
-        Project.GetFramePoses()[frameIndex].SetPose3D(PoseStore.DnnPoseKind.Filtered, pose);
+        Project.GetFrames()[frameIndex].SetPose3D(PoseStore.DnnPoseKind.Filtered, pose);
 
         if (mode != PoseRefreshMode.AllPose2AndPose3)
         {
-            Project.GetFramePoses()[frameIndex].SetPose3D(PoseStore.DnnPoseKind.Raw, pose);
+            Project.GetFrames()[frameIndex].SetPose3D(PoseStore.DnnPoseKind.Raw, pose);
         }
     }
 

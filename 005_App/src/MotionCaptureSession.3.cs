@@ -58,7 +58,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             // Each camera must have a raw pose in this frame; a missing raw entry counts as
             // missing.
-            PoseStore store = Project.GetPoseFrames()[frame];
+            PoseStore store = Project.GetFrames()[frame];
             PoseStore.BodyPose pose;
             if (!store.GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw) ||
                 !store.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetPose(c, out pose))

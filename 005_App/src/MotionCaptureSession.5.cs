@@ -367,16 +367,16 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             if (project == value) return;
             if (project != null)
             {
-                project.PausePlayback = null;
-                project.ResumePlayback = null;
+                project.CameraSwitchingInProgress = null;
+                project.CameraSwitchingFinished = null;
                 project.LeftMoved = null;
                 project.RightMoved = null;
             }
 
             if (value != null)
             {
-                value.PausePlayback = sceneCallbacks.Pause;
-                value.ResumePlayback = sceneCallbacks.Resume;
+                value.CameraSwitchingInProgress = sceneCallbacks.Pause;
+                value.CameraSwitchingFinished = sceneCallbacks.Resume;
                 value.LeftMoved = OnRegionBeginChanged;
                 value.RightMoved = OnRegionEndChanged;
             }

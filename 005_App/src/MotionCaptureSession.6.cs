@@ -176,7 +176,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	public void UpdateStatistics()
 	{
 		AnimationPlayer player = GetDefaultSource();
-		IReadOnlyList<PoseStore> frames = Project.GetCharacterFrames();
+		IReadOnlyList<PoseStore> frames = Project.GetFrames();
 		player.SetFrames(frames, Project.GetTimePerFrame());
 	}
 	/// <summary>
@@ -225,7 +225,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	private void BindProject()
 	{
 		Project = ResolveProjectHost();
-		GetDefaultSource().SetFrames(Project.GetCharacterFrames(), Project.GetTimePerFrame());
+		GetDefaultSource().SetFrames(Project.GetFrames(), Project.GetTimePerFrame());
 		BindCharacters();
 	}
 	private void DispatchInitialize()
@@ -241,7 +241,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		var context = new ProjectLoadContext();
 		context.viewer = this;
 		context.source = settings;
-		GetDefaultSource().SetFrames(Project.GetCharacterFrames(), Project.GetTimePerFrame());
+		GetDefaultSource().SetFrames(Project.GetFrames(), Project.GetTimePerFrame());
 		KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
 		KinectMarkerCalibrationStatistics = CalibrationResult.Empty;
 		KinectSkeletonCalibrationStatistics = CalibrationReport.Instance;
@@ -376,7 +376,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			var handler = actorCollection[index];
 			if (handler.HasRetargeter())
 			{
-				handler.GetRetargeter().Rebuild();
+				handler.GetFilter().Rebuild();
 				if (index == SelectedCharacterIndex)
 					RefreshAllPanels();
 			}

@@ -386,7 +386,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             timing.timestamps = sensorTimes.Select(DelegateCache.Instance.AverageTimeSpan).ToList();
 
-            System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> map = Project.acsz()[0].FramesTimeSpans;
+            System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> map = Project.GetCharacters()[0].FramesTimeSpans;
 
             // Reduces each recorded frame's per-sensor times to one mean tick value, rounded to
             // whole ticks, so the frame list can be compared with the averaged sensor timestamps
@@ -451,7 +451,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                         copyContext.StartIndex = copyContext.Timing.firstIndex;
 
-                        PoseStore[] firstPoses = Project.acsz().Select(DelegateCache.Instance.GetFirstFrame).ToArray();
+                        PoseStore[] firstPoses = Project.GetCharacters().Select(DelegateCache.Instance.GetFirstFrame).ToArray();
 
                         copyContext.IndexOffset = 0;
 
@@ -459,7 +459,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                         {
                             System.TimeSpan[] array = sensorTimes[0].Select(copyContext.GetFrameTime).ToArray();
 
-                            Project.actv(0, firstPoses, array);
+                            Project.InsertFrameIntoAll(0, firstPoses, array);
 
                             list.Insert(0, array[0]);
 
@@ -477,7 +477,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             // together and stay aligned by index.
             for (int i = 0; i < dropCount; i++)
             {
-                Project.actt(0);
+                Project.RemoveFrameFromAll(0);
 
                 list.RemoveAt(0);
             }
@@ -526,7 +526,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                         int removeIndex = before.TotalMilliseconds > after.TotalMilliseconds ? step.Samples.lastFrameIndex - 1 : step.Samples.lastFrameIndex;
 
-                        Project.actt(removeIndex);
+                        Project.RemoveFrameFromAll(removeIndex);
 
                         list.RemoveAt(removeIndex);
 
@@ -554,11 +554,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     // of throwing.
                     blendContext.Fraction = offset.TotalMilliseconds / blendContext.Step.End.TotalMilliseconds;
 
-                    PoseStore[] blendedPoses = Project.acsz().Select(blendContext.InterpolateFrame).ToArray();
+                    PoseStore[] blendedPoses = Project.GetCharacters().Select(blendContext.InterpolateFrame).ToArray();
 
                     System.TimeSpan[] blendedTimes = sensorTimes[0].Select(blendContext.InterpolateTime).ToArray();
 
-                    Project.actv(sampleIndex, blendedPoses, blendedTimes);
+                    Project.InsertFrameIntoAll(sampleIndex, blendedPoses, blendedTimes);
 
                     sampleIndex++;
 
@@ -568,7 +568,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 sampleIndex = targetIndex;
             }
 
-            int framesCount = Project.acsz()[0].Frames.Count;
+            int framesCount = Project.GetCharacters()[0].Frames.Count;
 
             int count = timing.timestamps.Count;
 
@@ -582,7 +582,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 {
                     // Removes from the highest index downward, so the indexes still to be removed
                     // do not move.
-                    Project.actt(framesCount - 1 - i);
+                    Project.RemoveFrameFromAll(framesCount - 1 - i);
                 }
             }
             else if (framesCount < count)
@@ -593,7 +593,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                 insertContext.count = count - framesCount;
 
-                PoseStore[] lastPoses = Project.acsz().Select(insertContext.timeline.GetLastFrame).ToArray();
+                PoseStore[] lastPoses = Project.GetCharacters().Select(insertContext.timeline.GetLastFrame).ToArray();
 
                 insertContext.offset = 0;
 
@@ -603,7 +603,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                     // Each pass inserts at the same sampleIndex, so every repeated last pose goes
                     // in at one place.
-                    Project.actv(sampleIndex, lastPoses, array2);
+                    Project.InsertFrameIntoAll(sampleIndex, lastPoses, array2);
 
                     insertContext.offset++;
                 }
@@ -611,11 +611,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             // Frame count, region of interest and track durations are refreshed only after all
             // inserts and removals, because they are read from the final frame list.
-            Project.FramesCount = Project.acsz()[0].Frames.Count;
+            Project.FramesCount = Project.GetCharacters()[0].Frames.Count;
 
             UpdateRegionOfInterest();
 
-            Project.actl().Duration = Project.Duration;
+            Project.GetTakesTrack().Duration = Project.Duration;
 
             Project.MainTimelineTrack.Duration = Project.Duration;
 
@@ -642,9 +642,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         {
             if (IsFramePoseDefault(i))
             {
-                Project.acto()[i].KeyPose2 = Project.acto()[i - 1].KeyPose2.Clone();
+                Project.GetFrames()[i].KeyPose2 = Project.GetFrames()[i - 1].KeyPose2.Clone();
                 // Both key poses are cloned from KeyPose2 of the previous frame.
-                Project.acto()[i].KeyPose1 = Project.acto()[i - 1].KeyPose2.Clone();
+                Project.GetFrames()[i].KeyPose1 = Project.GetFrames()[i - 1].KeyPose2.Clone();
             }
         }
     }

@@ -629,7 +629,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		}
         // Returns null only when the collection is null. An index outside the collection is not
         // caught here.
-        return this.actorCollection[index].GetRetargeter();
+        return this.actorCollection[index].GetFilter();
 	}
 
 	public evveTix.MotionCapture.ActorProperties ActorProperties

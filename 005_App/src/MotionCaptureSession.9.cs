@@ -58,13 +58,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 return result;
             }
 
-            return actorCollection[SelectedCharacterIndex].zxx().GetRootRotation();
+            return actorCollection[SelectedCharacterIndex].GetFilter().GetRootRotation();
         }
         set
         {
             if (HasMotionTransferProfile)
             {
-                actorCollection[SelectedCharacterIndex].zxx().SetRootRotation(value);
+                actorCollection[SelectedCharacterIndex].GetFilter().SetRootRotation(value);
                 // The edit is ended right after the rotation is set, so it is committed as one
                 // change.
                 animationEditor.End();
@@ -82,7 +82,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 return null;
             }
 
-            return actorCollection[SelectedCharacterIndex].zxx().EditableBoneMap;
+            return actorCollection[SelectedCharacterIndex].GetFilter().EditableBoneMap;
         }
     }
 
@@ -92,7 +92,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         {
             if (actorCollection != null)
             {
-                return actorCollection[SelectedCharacterIndex].zxy();
+                return actorCollection[SelectedCharacterIndex].HasFilter();
             }
 
             return false;
@@ -384,7 +384,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         scene.TrackRightLeg = true;
         scene.fka.Project = Project;
         scene.fkb.Project = Project;
-        scene.CameraArrayVisualizer.ypb = Project.acto();
+        scene.CameraArrayVisualizer.ypb = Project.GetFrames();
         scene.fkc.rpv = Project;
         scene.fkc.rpw = Character3D;
         scene.fkc.rpx = scene.CharacterArrayVisualizer.rdz();
@@ -646,9 +646,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         // Retargeted poses cached on each frame are cleared, so the new profile is used to rebuild
         // them.
-        for (int i = 0; i < Project.acto().Count; i++)
+        for (int i = 0; i < Project.GetFrames().Count; i++)
         {
-            Project.acto()[i].ajks = null;
+            Project.GetFrames()[i].ajks = null;
         }
 
         RefreshAllPanels();
@@ -668,10 +668,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
     {
         // A null collection or an empty slot counts as having no transfer profile, so the pose is
         // skipped.
-        if (actorCollection?[characterIndex]?.zxy() ?? false)
+        if (actorCollection?[characterIndex]?.HasFilter() ?? false)
         {
             Skeleton skeleton = scene.GetTargetCharacter(characterIndex);
-            if (Project.acto().Count > 0)
+            if (Project.GetFrames().Count > 0)
             {
                 // The cached retargeted pose is used when there is one. Otherwise the first key
                 // pose is retargeted on the fly.
@@ -679,7 +679,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 if (pose3D == null)
                 {
                     evveTix.CharacterAnimation.Pose3D pose3D2 = characterMocaps[characterIndex].GetFrames()[CurrentFrame].KeyPose1;
-                    skeleton.CurrentPose = actorCollection[characterIndex].zxx().RetargetPose(pose3D2);
+                    skeleton.CurrentPose = actorCollection[characterIndex].GetFilter().RetargetPose(pose3D2);
                 }
                 else
                 {
@@ -690,7 +690,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             {
                 // With no per-frame data, the live pose of the 3D character is retargeted.
                 evveTix.CharacterAnimation.Pose3D currentPose = Character3D.CurrentPose;
-                skeleton.CurrentPose = actorCollection[characterIndex].zxx().RetargetPose(currentPose);
+                skeleton.CurrentPose = actorCollection[characterIndex].GetFilter().RetargetPose(currentPose);
             }
         }
 

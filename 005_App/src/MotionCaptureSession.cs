@@ -653,7 +653,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		};
 		// An index with no entry, or an entry without KeyPose2, shows a pose error instead of
 		// starting recovery.
-		if (Project.acto()[closure.Index]?.KeyPose2 == null)
+		if (Project.GetFrames()[closure.Index]?.KeyPose2 == null)
 		{
 			ShowPoseError(BodyPart.Head);
 		}
