@@ -15,14 +15,14 @@ public sealed class ShardPredictor : ParameterizedModel
     {
         model = function;
         outputCount = count;
-        SetParameters(function.irf());
+        SetParameters(function.GetParameters());
         // GetOutputCount is virtual, but the class is sealed, so outputCount is already set by
         // this point.
         outputs = new double[GetOutputCount()];
     }
     public override int GetFeatureCount()
     {
-        return model.__n926ec768bc572403cdfd7a03();
+        return model.GetParameterCount();
     }
     public override int GetOutputCount()
     {
@@ -30,7 +30,7 @@ public sealed class ShardPredictor : ParameterizedModel
     }
     public override bool IsTrained()
     {
-        return model.__nd113edb49372e2829420a026();
+        return model.IsValid();
     }
     public override double[] Evaluate(EvaluationContext context, double[][] inputs)
     {
@@ -38,7 +38,7 @@ public sealed class ShardPredictor : ParameterizedModel
         // same array is reused on every call, and each call overwrites the previous result.
         for (int i = 0; i < outputs.Length; i++)
         {
-            outputs[i] = model.__n97a15d36eaa8a24037494097(inputs[i]);
+            outputs[i] = model.ComputeError(inputs[i]);
         }
         return outputs;
     }
@@ -52,7 +52,22 @@ internal abstract partial class CalibrationBase
     {
         FirstCamera = first;
         SecondCamera = second;
-        wjs(calibrationData, out Calibration);
+        Convert(calibrationData, out Calibration);
+    }
+    /// <summary>
+    /// Reads the bytes as the K4A calibration struct they hold.
+    /// </summary>
+    internal static void Convert(byte[] calibrationData, out K4AdotNet.Sensor.Calibration calibration)
+    {
+        GCHandle handle = GCHandle.Alloc(calibrationData, GCHandleType.Pinned);
+        try
+        {
+            calibration = Marshal.PtrToStructure<K4AdotNet.Sensor.Calibration>(handle.AddrOfPinnedObject());
+        }
+        finally
+        {
+            handle.Free();
+        }
     }
     internal static bool IsValidCalibrationData(byte[] calibrationData)
     {
@@ -63,40 +78,5 @@ internal abstract partial class CalibrationBase
         // Raw data is accepted only when its length matches the exact unmanaged size of the K4A
         // calibration struct, so it can be reinterpreted as that struct.
         return calibrationData.Length == Marshal.SizeOf<K4AdotNet.Sensor.Calibration>();
-    }
-}
-internal sealed class SpineRotationEffect : ShaderEffectBase
-{
-    public SpineRotationEffect(SessionSnapshot session, ContentManager content, IBufferProvider bufferProvider, int capacity, bool enabled)
-        : base(session, content, bufferProvider, capacity, enabled, ResourceStrings4.GetString(-194626290), 3, 1f)
-    {
-        // The three arrays below must stay in the same chest, head, neck order, because the shader
-        // pairs index, rest rotation and weight by position.
-        int chest = session.GetSelectedCharacter().Chest.GetDepth();
-        int head = session.GetSelectedCharacter().Head.GetDepth();
-        int neck = session.GetSelectedCharacter().Neck.GetDepth();
-        int[] boneIndices = new int[3] { chest, head, neck };
-        SharpDX.Quaternion[] rotations = session.GetSelectedCharacter().TPose.Rotations;
-        SharpDX.Quaternion[] restRotations = new SharpDX.Quaternion[3]
-        {
-            rotations[chest],
-            rotations[head],
-            rotations[neck]
-        };
-        // The chest takes the full spine rotation, and the head and neck take smaller shares.
-        float[] weights = new float[3] { 1f, 0.15f, 0.3f };
-        effect.Parameters[ResourceStrings4.GetString(-194632848)].SetValue(boneIndices);
-        effect.Parameters[ResourceStrings4.GetString(-194626264)].SetValue(restRotations);
-        effect.Parameters[ResourceStrings4.GetString(-194626243)].SetValue(weights);
-        effect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(session.GetSelectedCharacter().Bones.Count);
-        effect.Parameters[ResourceStrings4.GetString(-194633690)].SetResource(bufferProvider.GetRotationBuffer());
-    }
-    public override void ProcessSamples(PoseStore[] poses, double[] values)
-    {
-    }
-    public override void UpdateBuffers()
-    {
-        // This dispatches three thread groups when the tracking option is set and one otherwise.
-        GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, ork().GetTrackingOptions().wxd ? 3 : 1);
     }
 }

@@ -56,7 +56,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
     protected override void Run() {
         UpdateProgress();
 
-        // Characters are processed in order from index 0. FinishBulkMatchingFrame advances the
+        // Characters are processed in order from index 0. FlushRenderingFlags advances the
         // index and restarts until CharacterCount is reached.
         characterIndex = 0;
 
@@ -77,7 +77,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         StartProcessing();
     }
 
-    protected override void FinishBulkMatchingFrame() {
+    protected override void FlushRenderingFlags() {
         characterIndex = characterIndex + 1;
 
         // The base finish and the constraint store run only once, after the last character.
@@ -86,7 +86,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
             return;
         }
 
-        base.FinishBulkMatchingFrame();
+        base.FlushRenderingFlags();
 
         context.Scene.CostFunctionOptions.StoreConstraintsToMemory(false);
     }
@@ -118,9 +118,9 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
 
     private void SubmitSummaryQuery() {
         this.SceneController.LoadFromScene(this.context, this.characterIndex);
-        this.skinPass.UpdateLimbsRelations(this.SceneController, 32);
+        this.skinPass.Prepare(this.SceneController, 32);
 
-        this.skinPass.ApplyBoneTransform(poseFilter);
+        this.skinPass.SetSource(poseFilter);
 
         this.poseFilter.UpdateLimbsRelations(this.context.Scene);
     }
@@ -134,8 +134,8 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         this.poseSampler.setup.GetCharacterFrames()[this.SceneController.SelectedCharacterIndex].KeyPose1 = maxPose;
 
         this.poseSampler.UpdateLimbsRelations(context.Scene);
-        this.skinPass.UpdateLimbsRelations(this.SceneController, 32);
+        this.skinPass.Prepare(this.SceneController, 32);
 
-        this.skinPass.ApplyBoneTransform(poseSampler);
+        this.skinPass.SetSource(poseSampler);
     }
 }

@@ -176,7 +176,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	public void UpdateStatistics()
 	{
 		AnimationPlayer player = GetDefaultSource();
-		IReadOnlyList<PoseStore> frames = Project.GetCharacterFrames();
+		IReadOnlyList<PoseStore> frames = Project.GetFrames();
 		player.SetFrames(frames, Project.GetTimePerFrame());
 	}
 	/// <summary>
@@ -201,7 +201,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		Project = null;
 		FixedCurrentFrame = 0;
 		scene.ShowPoseMismatch = false;
-		scene.UpdateDepth(640, 480, 1, SessionViewPolicy.CorrectProportions);
+		scene.UpdateDepth(640, 480, 1, SessionViewPolicy.Default);
 		scene.SetCurrentVideoSetIndex(0);
 		UpdateViewCharacter();
 		scene.CalibratedKinectBoardVisualizer.Project = null;
@@ -225,7 +225,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	private void BindProject()
 	{
 		Project = ResolveProjectHost();
-		GetDefaultSource().SetFrames(Project.GetCharacterFrames(), Project.GetTimePerFrame());
+		GetDefaultSource().SetFrames(Project.GetFrames(), Project.GetTimePerFrame());
 		BindCharacters();
 	}
 	private void DispatchInitialize()
@@ -241,7 +241,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		var context = new ProjectLoadContext();
 		context.viewer = this;
 		context.source = settings;
-		GetDefaultSource().SetFrames(Project.GetCharacterFrames(), Project.GetTimePerFrame());
+		GetDefaultSource().SetFrames(Project.GetFrames(), Project.GetTimePerFrame());
 		KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
 		KinectMarkerCalibrationStatistics = CalibrationResult.Empty;
 		KinectSkeletonCalibrationStatistics = CalibrationReport.Instance;
@@ -293,7 +293,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			ApplyCalibrationSettings(context.source, isRequiredToLoad);
 		SyncSceneFromProject();
 		RefreshAllPanels();
-		DelegateHelper.RaiseEvent(this, ProjectChanged);
+		DelegateHelper.RaiseEvent(this, changeHandlers);
 		FixedCurrentFrame = Project.CurrentFrame;
 		GetDefaultSource().CurrentFrame = Project.CurrentFrame;
 		// Either defers FinishLoading until the scene changes or finishes at once; both paths
@@ -376,7 +376,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			var handler = actorCollection[index];
 			if (handler.HasRetargeter())
 			{
-				handler.GetRetargeter().Rebuild();
+				handler.GetFilter().Rebuild();
 				if (index == SelectedCharacterIndex)
 					RefreshAllPanels();
 			}
@@ -555,7 +555,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	public void SelectFirstGroundMarker(int ix)
 	{
 		CalibrationFrame frame = Project.GetCalibrationFrames()[ix];
-		for (int m = 0; m < currentProject.GetMarkersPerFrame(); m++)
+		for (int m = 0; m < Project.GetMarkersPerFrame(); m++)
 			if (frame.IsGroundPlane[m])
 			{
 				CurrentMarkerIndex = m;

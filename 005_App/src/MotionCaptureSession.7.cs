@@ -351,7 +351,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         loader.names = names;
 
-        loader.akms = -1;
+        loader.state = -1;
 
         loader.builder.Start(ref loader);
 
@@ -362,20 +362,20 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
     {
         FrameRateImport frameRateImport = new FrameRateImport();
 
-        frameRateImport.akin = this;
+        frameRateImport.viewer = this;
 
         if (!IsVideoOpen)
         {
             return false;
         }
 
-        frameRateImport.akio = Project.VideoFilePath;
+        frameRateImport.fileName = Project.VideoFilePath;
 
-        frameRateImport.akip = false;
+        frameRateImport.synchronized = false;
 
         App.Views.StatusWindow.ShowAndInvoke(new System.Action(frameRateImport.ImportFrameRate), ResourceStrings4.GetString(-194618143), !silent, true);
 
-        return frameRateImport.akip;
+        return frameRateImport.synchronized;
     }
 
     private bool SynchronizeFrameTimes(System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> sensorTimes)
@@ -386,7 +386,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             timing.timestamps = sensorTimes.Select(DelegateCache.Instance.AverageTimeSpan).ToList();
 
-            System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> map = Project.acsz()[0].FramesTimeSpans;
+            System.Collections.Generic.IReadOnlyList<System.TimeSpan[]> map = Project.GetCharacters()[0].FramesTimeSpans;
 
             // Reduces each recorded frame's per-sensor times to one mean tick value, rounded to
             // whole ticks, so the frame list can be compared with the averaged sensor timestamps
@@ -447,19 +447,19 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     {
                         FrameCopyContext copyContext = new FrameCopyContext();
 
-                        copyContext.akor = timing;
+                        copyContext.Timing = timing;
 
-                        copyContext.akop = copyContext.akor.firstIndex;
+                        copyContext.StartIndex = copyContext.Timing.firstIndex;
 
-                        PoseStore[] firstPoses = Project.acsz().Select(DelegateCache.Instance.GetFirstFrame).ToArray();
+                        PoseStore[] firstPoses = Project.GetCharacters().Select(DelegateCache.Instance.GetFirstFrame).ToArray();
 
                         copyContext.IndexOffset = 0;
 
-                        while (copyContext.IndexOffset < copyContext.akop)
+                        while (copyContext.IndexOffset < copyContext.StartIndex)
                         {
                             System.TimeSpan[] array = sensorTimes[0].Select(copyContext.GetFrameTime).ToArray();
 
-                            Project.actv(0, firstPoses, array);
+                            Project.InsertFrameIntoAll(0, firstPoses, array);
 
                             list.Insert(0, array[0]);
 
@@ -477,7 +477,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             // together and stay aligned by index.
             for (int i = 0; i < dropCount; i++)
             {
-                Project.actt(0);
+                Project.RemoveFrameFromAll(0);
 
                 list.RemoveAt(0);
             }
@@ -486,7 +486,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             int sampleIndex = 0;
 
-            timing.akje = 0;
+            timing.frameCount = 0;
 
             // Walks adjacent frame pairs (lastFrameIndex - 1, lastFrameIndex) while advancing
             // through the samples, ending when either the frames or the samples run out.
@@ -508,7 +508,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 step.End = list[step.Samples.lastFrameIndex] - step.akpo;
 
                 // targetIndex below sampleIndex means no sample falls up to this frame time.
-                int targetIndex = akae(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
+                int targetIndex = FindNearestIndex(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
 
                 if (targetIndex < sampleIndex)
                 {
@@ -526,7 +526,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                         int removeIndex = before.TotalMilliseconds > after.TotalMilliseconds ? step.Samples.lastFrameIndex - 1 : step.Samples.lastFrameIndex;
 
-                        Project.actt(removeIndex);
+                        Project.RemoveFrameFromAll(removeIndex);
 
                         list.RemoveAt(removeIndex);
 
@@ -544,31 +544,31 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 {
                     FrameBlendContext blendContext = new FrameBlendContext();
 
-                    blendContext.akps = step;
+                    blendContext.Step = step;
 
-                    System.TimeSpan offset = blendContext.akps.Samples.timestamps[sampleIndex] - blendContext.akps.akpo;
+                    System.TimeSpan offset = blendContext.Step.Samples.timestamps[sampleIndex] - blendContext.Step.akpo;
 
                     // Blend fraction is the sample's place between the two frame times. With
                     // frames at 100 ms and 133 ms and a sample at 110 ms it is 10 / 33, about
                     // 0.30. A zero-length step divides by zero and gives infinity or NaN instead
                     // of throwing.
-                    blendContext.akpr = offset.TotalMilliseconds / blendContext.akps.End.TotalMilliseconds;
+                    blendContext.Fraction = offset.TotalMilliseconds / blendContext.Step.End.TotalMilliseconds;
 
-                    PoseStore[] blendedPoses = Project.acsz().Select(blendContext.InterpolateFrame).ToArray();
+                    PoseStore[] blendedPoses = Project.GetCharacters().Select(blendContext.InterpolateFrame).ToArray();
 
                     System.TimeSpan[] blendedTimes = sensorTimes[0].Select(blendContext.InterpolateTime).ToArray();
 
-                    Project.actv(sampleIndex, blendedPoses, blendedTimes);
+                    Project.InsertFrameIntoAll(sampleIndex, blendedPoses, blendedTimes);
 
                     sampleIndex++;
 
-                    blendContext.akps.Samples.akje++;
+                    blendContext.Step.Samples.frameCount++;
                 }
 
                 sampleIndex = targetIndex;
             }
 
-            int framesCount = Project.acsz()[0].Frames.Count;
+            int framesCount = Project.GetCharacters()[0].Frames.Count;
 
             int count = timing.timestamps.Count;
 
@@ -582,7 +582,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 {
                     // Removes from the highest index downward, so the indexes still to be removed
                     // do not move.
-                    Project.actt(framesCount - 1 - i);
+                    Project.RemoveFrameFromAll(framesCount - 1 - i);
                 }
             }
             else if (framesCount < count)
@@ -591,31 +591,31 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                 insertContext.timeline = timing;
 
-                insertContext.akif = count - framesCount;
+                insertContext.count = count - framesCount;
 
-                PoseStore[] lastPoses = Project.acsz().Select(insertContext.timeline.GetLastFrame).ToArray();
+                PoseStore[] lastPoses = Project.GetCharacters().Select(insertContext.timeline.GetLastFrame).ToArray();
 
-                insertContext.akig = 0;
+                insertContext.offset = 0;
 
-                while (insertContext.akig < insertContext.akif)
+                while (insertContext.offset < insertContext.count)
                 {
                     System.TimeSpan[] array2 = sensorTimes[0].Select(insertContext.GetFrameTime).ToArray();
 
                     // Each pass inserts at the same sampleIndex, so every repeated last pose goes
                     // in at one place.
-                    Project.actv(sampleIndex, lastPoses, array2);
+                    Project.InsertFrameIntoAll(sampleIndex, lastPoses, array2);
 
-                    insertContext.akig++;
+                    insertContext.offset++;
                 }
             }
 
             // Frame count, region of interest and track durations are refreshed only after all
             // inserts and removals, because they are read from the final frame list.
-            Project.FramesCount = Project.acsz()[0].Frames.Count;
+            Project.FramesCount = Project.GetCharacters()[0].Frames.Count;
 
             UpdateRegionOfInterest();
 
-            Project.actl().Duration = Project.Duration;
+            Project.GetTakesTrack().Duration = Project.Duration;
 
             Project.MainTimelineTrack.Duration = Project.Duration;
 
@@ -642,9 +642,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         {
             if (IsFramePoseDefault(i))
             {
-                Project.acto()[i].KeyPose2 = Project.acto()[i - 1].KeyPose2.Clone();
+                Project.GetFrames()[i].KeyPose2 = Project.GetFrames()[i - 1].KeyPose2.Clone();
                 // Both key poses are cloned from KeyPose2 of the previous frame.
-                Project.acto()[i].KeyPose1 = Project.acto()[i - 1].KeyPose2.Clone();
+                Project.GetFrames()[i].KeyPose1 = Project.GetFrames()[i - 1].KeyPose2.Clone();
             }
         }
     }
