@@ -175,7 +175,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
             }
         }
 
-        Deformer.abro(GetSource().GetIndexCount(), VertexCount);
+        Deformer.DispatchKernel(GetSource().GetIndexCount(), VertexCount);
     }
 
     protected override void OnBeforeRender()
