@@ -225,7 +225,7 @@ public sealed class DifferentialMutator : SolverBase
       {
          // The sampleIndex == dimension test forces the last visited gene to be picked. A trial
          // therefore never comes out equal to its input, even when crossoverRate is 0.
-         if (lookup.jzu() < crossoverRate || sampleIndex == dimension)
+         if (lookup.NextFraction() < crossoverRate || sampleIndex == dimension)
          {
             trial[frameStart] = target[frameStart] + scale * (donors[0][frameStart] - donors[1][frameStart]);
          }
@@ -289,7 +289,7 @@ public abstract class PoseOptimizerBase : ParameterizedModel
          costValues[j] += cost;
       }
 
-      currentIteration = context.uqf();
+      currentIteration = context.GetGenerationCount();
       return costValues;
    }
 
@@ -301,13 +301,13 @@ public abstract class PoseOptimizerBase : ParameterizedModel
    {
       scene = viewport;
       options = setup.GetTrackingOptions();
-      viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.jec(false);
+      viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(false);
       viewport.CostFunctionOptions.__n36f0ff8e76c79de524971992(true);
       costFunction = viewport.CostFunction;
       SetInitialPose(setup.GetSelectedPose());
       setup.GetSelectedCharacterFrame().BoneMatrices = setup.GetSelectedCharacter().ToAbsolutePose(setup.GetSelectedPose());
       ApplyOptions(viewport);
-      costFunction.__n9255992add7d365195f9a8e6(setup);
+      costFunction.LoadSnapshot(setup);
       if (options.LimitJoints)
       {
          var boneAssigner = costFunction as IBoneAssigner;
@@ -330,7 +330,7 @@ public abstract class PoseOptimizerBase : ParameterizedModel
       }
 
       sampleAssigner = new ParallelPoseApplier(this);
-      costFunction.__ndfe235c50c3380c096e67ea5(GetOutputCount());
+      costFunction.SetFrame(GetOutputCount());
    }
 
    public virtual Pose3D AdjustPose(Pose3D pose)
@@ -498,10 +498,10 @@ public sealed class OptimizationRunner
       optimizer.Initialize(viewport);
       context = new EvaluationContext(optimizer, new DifferentialMutator())
       {
-         upl = 1,
-         upi = optimizer.GetOutputCount(),
-         upj = 0.8,
-         upk = 0.9
+         InitRange = 1,
+         PopulationSize = optimizer.GetOutputCount(),
+         MutationScale = 0.8,
+         CrossoverRate = 0.9
       };
       iteration = 0;
       // Without a dispatcher there is no UI loop to yield to, so the whole run happens in one
@@ -524,7 +524,7 @@ public sealed class OptimizationRunner
       var timeSpan = TimeSpan.Zero;
       do
       {
-         context.uqe();
+         context.ContinueRunning();
          iteration++;
          MaybeUpdatePreview();
          timeSpan = sliceWatch.Elapsed;
@@ -553,7 +553,7 @@ public sealed class OptimizationRunner
    {
       do
       {
-         context.uqe();
+         context.ContinueRunning();
          iteration++;
          MaybeUpdatePreview();
          if (optimizer.IsTrained())
@@ -597,7 +597,7 @@ public sealed class OptimizationRunner
    {
       if (GetResult().Appearance != null)
       {
-         viewport.CharacterArrayVisualizer[optimizer.setup.SelectedCharacterIndex].Skin.jdx(GetResult().Appearance);
+         viewport.CharacterArrayVisualizer[optimizer.setup.SelectedCharacterIndex].Skin.SetActiveAppearance(GetResult().Appearance);
       }
 
       if (GetResult().KeyPose1 != null)
@@ -631,7 +631,7 @@ public sealed class OptimizationRunner
    {
       totalWatch.Stop();
       SetElapsedTime(totalWatch.Elapsed);
-      SetIterationCount(context.uqg());
+      SetIterationCount(context.GetEvaluationCount());
       double iterations = GetIterationCount();
       var elapsed = GetElapsedTime();
       // Iterations per second. For example, 300 iterations in 2.5 s give 120. A zero elapsed time
