@@ -13,7 +13,6 @@ using evveTix;
 using evveTix.CharacterAnimation;
 using evveTix.CharacterAnimation.ImportExport;
 using evveTix.CharacterAnimation.ImportExport.ValveDMX;
-using evveTix.DepthCamera;
 using evveTix.Optics;
 
 /// <summary>
@@ -159,10 +158,10 @@ public sealed class ComputeSpineBounds {
         halfSize = 0.75f * height;
         size = 2f * halfSize;
         FloatRectangle co = new FloatRectangle {
-            aclm = size,
-            acln = size,
-            aclk = projected.X - halfSize,
-            acll = projected.Y - halfSize
+            Width = size,
+            Height = size,
+            X = projected.X - halfSize,
+            Y = projected.Y - halfSize
         };
         return co;
     }
