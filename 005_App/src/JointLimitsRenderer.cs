@@ -51,7 +51,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
     /// </summary>
     private bool UsesOldImplementation()
     {
-        return (int)ork().GetTrackingOptions().LimitsMode == 0;
+        return (int)ork().GetTrackingOptions().JointLimitsMode == 0;
     }
 
     public int GetActiveJointCount()
