@@ -1,3 +1,4 @@
+using evveTix.CharacterAnimation;
 using SharpDX;
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,122 @@ internal static partial class MotionCaptureSerializer
       Binder = (SerializationBinder) binder,
       SurrogateSelector = (ISurrogateSelector) selector
     };
+  }
+
+  public static BinaryFormatter CreateFormatterWithAppearance()
+  {
+    SurrogateSelector selector = new SurrogateSelector();
+    StreamingContext context = new StreamingContext(StreamingContextStates.All);
+    selector.AddSurrogate(typeof (ActorAppearance), context, (ISerializationSurrogate) new MotionCaptureSerializer.ActorAppearanceSurrogate());
+    BinaryFormatter formatter = MotionCaptureSerializer.CreateFormatter();
+    if (formatter.SurrogateSelector != null)
+      selector.ChainSelector(formatter.SurrogateSelector);
+    formatter.SurrogateSelector = (ISurrogateSelector) selector;
+    if (formatter.Binder == null)
+      formatter.Binder = (SerializationBinder) new MotionCaptureSerializer.TypeNameBinder();
+    MotionCaptureSerializer.TypeNameBinder binder = formatter.Binder as MotionCaptureSerializer.TypeNameBinder;
+    if (binder != null)
+    {
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615213), typeof (ActorAppearance).FullName);
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615165), typeof (Gender).FullName);
+      binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615110), typeof (ClothingModel).FullName);
+    }
+    return formatter;
+  }
+
+  private sealed class ActorAppearanceSurrogate : ISerializationSurrogate
+  {
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+      ActorAppearance appearance = (ActorAppearance) obj;
+      info.AddValue(ResourceStrings4.GetString(-194638409), (object) appearance.Gender);
+      info.AddValue(ResourceStrings4.GetString(-194548542), appearance.Height);
+      info.AddValue(ResourceStrings4.GetString(-194526725), appearance.Weight);
+      info.AddValue(ResourceStrings4.GetString(-194638798), appearance.BodyMassIndex);
+      info.AddValue(ResourceStrings4.GetString(-194638762), appearance.ChestSize);
+      info.AddValue(ResourceStrings4.GetString(-194638746), appearance.BustSize);
+      info.AddValue(ResourceStrings4.GetString(-194638731), appearance.WaistSize);
+      info.AddValue(ResourceStrings4.GetString(-194638715), appearance.HipsSize);
+      info.AddValue(ResourceStrings4.GetString(-194638778), appearance.BellySize);
+      info.AddValue(ResourceStrings4.GetString(-194638396), appearance.HeadSizeScale);
+      info.AddValue(ResourceStrings4.GetString(-194638360), appearance.ShouldersWidthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638350), appearance.ArmsLengthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638824), appearance.LegsLengthScale);
+      info.AddValue(ResourceStrings4.GetString(-194638802), appearance.FeetSizeScale);
+      info.AddValue(ResourceStrings4.GetString(-194638076), (object) appearance.ShirtColor);
+      info.AddValue(ResourceStrings4.GetString(-194638059), (object) appearance.PantsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638042), (object) appearance.HandsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638025), (object) appearance.HeadColor);
+      info.AddValue(ResourceStrings4.GetString(-194638009), (object) appearance.ShoesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637976), (object) appearance.ShoeSolesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637955), (object) appearance.HairColor);
+      info.AddValue(ResourceStrings4.GetString(-194637939), (object) appearance.ArmsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638700), appearance.ShirtLength);
+      info.AddValue(ResourceStrings4.GetString(-194638635), (object) appearance.ClothingModel);
+      info.AddValue(ResourceStrings4.GetString(-194638682), appearance.LongSleeveLength);
+      info.AddValue(ResourceStrings4.GetString(-194638643), appearance.ShortSleeveLength);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+      ActorAppearance appearance = new ActorAppearance();
+      appearance.Gender = (Gender) info.GetValue(ResourceStrings4.GetString(-194638409), typeof (Gender));
+      appearance.Height = info.GetSingle(ResourceStrings4.GetString(-194548542));
+      appearance.Weight = info.GetSingle(ResourceStrings4.GetString(-194526725));
+      appearance.BodyMassIndex = info.GetSingle(ResourceStrings4.GetString(-194638798));
+      appearance.ChestSize = info.GetSingle(ResourceStrings4.GetString(-194638762));
+      appearance.BustSize = info.GetSingle(ResourceStrings4.GetString(-194638746));
+      appearance.WaistSize = info.GetSingle(ResourceStrings4.GetString(-194638731));
+      appearance.HipsSize = info.GetSingle(ResourceStrings4.GetString(-194638715));
+      appearance.BellySize = info.GetSingle(ResourceStrings4.GetString(-194638778));
+      appearance.HeadSizeScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638396), 1f);
+      appearance.ShouldersWidthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638360), 1f);
+      appearance.ArmsLengthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638350), 1f);
+      appearance.LegsLengthScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638824), 1f);
+      appearance.FeetSizeScale = ActorAppearanceSurrogate.GetSingleOrDefault(info, ResourceStrings4.GetString(-194638802), 1f);
+      appearance.ShirtColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638076));
+      appearance.PantsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638059));
+      appearance.HandsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638042));
+      appearance.HeadColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638025));
+      appearance.ShoesColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194638009));
+      appearance.ShoeSolesColor = ActorAppearanceSurrogate.GetColorOrDefault(info, ResourceStrings4.GetString(-194637976), appearance.ShoesColor);
+      appearance.HairColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194637955));
+      appearance.ArmsColor = ActorAppearanceSurrogate.GetColor(info, ResourceStrings4.GetString(-194637939));
+      appearance.ShirtLength = info.GetSingle(ResourceStrings4.GetString(-194638700));
+      appearance.ClothingModel = (ClothingModel) info.GetValue(ResourceStrings4.GetString(-194638635), typeof (ClothingModel));
+      appearance.LongSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638682));
+      appearance.ShortSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638643));
+      return (object) appearance;
+    }
+
+    private static float GetSingleOrDefault(SerializationInfo info, string name, float defaultValue)
+    {
+      try
+      {
+        return info.GetSingle(name);
+      }
+      catch (SerializationException)
+      {
+        return defaultValue;
+      }
+    }
+
+    private static Color GetColor(SerializationInfo info, string name)
+    {
+      return (Color) info.GetValue(name, typeof (Color));
+    }
+
+    private static Color GetColorOrDefault(SerializationInfo info, string name, Color defaultValue)
+    {
+      try
+      {
+        return ActorAppearanceSurrogate.GetColor(info, name);
+      }
+      catch (SerializationException)
+      {
+        return defaultValue;
+      }
+    }
   }
 
   private sealed class Vector2Surrogate : ISerializationSurrogate

@@ -1,0 +1,36 @@
+using System.IO;
+using evveTix.CharacterAnimation;
+using SharpDX;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// Issue #8: an actor's appearance saved to a file and loaded back (ActorProperties.Save and
+    /// Load go through these two calls).
+    /// </summary>
+    public class ActorAppearanceFileTests
+    {
+        [Fact]
+        public void AppearanceFileReadsBackEqual()
+        {
+            var appearance = new ActorAppearance
+            {
+                Gender = Gender.Female,
+                Height = 1.7f,
+                Weight = 60f,
+                HeadSizeScale = 1.1f,
+                FeetSizeScale = 0.9f,
+                ShirtColor = Color.Red,
+                ShoeSolesColor = Color.Blue,
+                ClothingModel = ClothingModel.TShirt,
+                ShortSleeveLength = 0.3f,
+            };
+            var stream = new MemoryStream();
+            appearance.SaveToStream(stream);
+            stream.Position = 0;
+
+            Assert.Equal(appearance, ActorAppearance.CreateFromStream(stream));
+        }
+    }
+}
