@@ -63,12 +63,12 @@ internal class PoseEditSession : AnimationPlayerBase2
     /// </summary>
     private float LimbDeviation(BoneLimitSolver limb, Matrix[] first, Matrix[] second)
     {
-        Vector3 rootFirst = first[limb.GetRootBone().rxw()].TranslationVector;
-        Vector3 rootSecond = second[limb.GetRootBone().rxw()].TranslationVector;
-        Vector3 hingeFirst = first[limb.GetHingeBone().rxw()].TranslationVector;
-        Vector3 hingeSecond = second[limb.GetHingeBone().rxw()].TranslationVector;
-        Vector3 endFirst = first[limb.GetEndBone().rxw()].TranslationVector;
-        Vector3 endSecond = second[limb.GetEndBone().rxw()].TranslationVector;
+        Vector3 rootFirst = first[limb.GetRootBone().GetDepth()].TranslationVector;
+        Vector3 rootSecond = second[limb.GetRootBone().GetDepth()].TranslationVector;
+        Vector3 hingeFirst = first[limb.GetHingeBone().GetDepth()].TranslationVector;
+        Vector3 hingeSecond = second[limb.GetHingeBone().GetDepth()].TranslationVector;
+        Vector3 endFirst = first[limb.GetEndBone().GetDepth()].TranslationVector;
+        Vector3 endSecond = second[limb.GetEndBone().GetDepth()].TranslationVector;
         float limbLength = (hingeFirst - rootFirst).Length() + (endFirst - hingeFirst).Length();
         float squaredOffsets = (rootFirst - rootSecond).LengthSquared()
                                + (hingeFirst - hingeSecond).LengthSquared()
@@ -91,7 +91,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         base.Initialize2();
         defaultBuffer.Attach(SceneController);
         optionBuffer.Attach(SceneController);
-        switchableStage.UpdateActiveStage(SceneController);
+        switchableStage.Attach(SceneController);
     }
 
     public void BeginEdit(bool forward, bool useStage, bool simplified)
@@ -231,10 +231,10 @@ internal class PoseEditSession : AnimationPlayerBase2
             headAction.SetIndex(selectionState.GetMaxIterations());
             Timeline.Assign(headAction, null);
         }
-        __na3cf6e7bf9ecde2b10c4976c();
+        ProcessBatch();
     }
 
-    protected override void __neac956386153953960ffd92d()
+    protected override void FlushRenderingFlags()
     {
         // Each character is optimized in turn; the frame advances only after the last one.
         if (ShouldAdvance())
@@ -255,7 +255,7 @@ internal class PoseEditSession : AnimationPlayerBase2
                     ApplyAutoRecover();
                 }
             }
-            base.__neac956386153953960ffd92d();
+            base.FlushRenderingFlags();
         }
     }
 
@@ -386,10 +386,10 @@ internal class PoseEditSession : AnimationPlayerBase2
         {
         }
 
-        protected override void __neac956386153953960ffd92d()
+        protected override void FlushRenderingFlags()
         {
             context.ApplyDnnTrackingToFrame(context.CurrentFrame);
-            base.__neac956386153953960ffd92d();
+            base.FlushRenderingFlags();
         }
 
         protected override bool ShouldAdvance()
