@@ -1,11 +1,11 @@
 public sealed class BoneMetric {
     private BoneMetric.BoneMetricType metricType;
-    private MetricRecord record;
+    private MeasurementUnit record;
     private static readonly System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, string> Titles;
-    private static readonly System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MetricRecord> DefaultRecords;
+    private static readonly System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MeasurementUnit> DefaultRecords;
     private static readonly System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, int> ComponentCounts;
     private static readonly System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, System.Collections.Generic.List<string>> ComponentNames;
-    public BoneMetric(BoneMetric.BoneMetricType type, MetricRecord metricRecord) {
+    public BoneMetric(BoneMetric.BoneMetricType type, MeasurementUnit metricRecord) {
         SetMetricType(type);
         // Quaternion and RotationMatrix map to null default records, so this constructor always
         // rejects those two types, whatever record is passed. The type check below runs only for
@@ -16,7 +16,7 @@ public sealed class BoneMetric {
         // A null metricRecord reaches this call and throws NullReferenceException, not the
         // ApplicationException used for a mismatch. The record must report the same type it is
         // being attached to.
-        if (metricRecord.GetMetricType() != type) {
+        if (metricRecord.GetMetricKind() != type) {
             throw new System.ApplicationException(ResourceStrings4.GetString(-194558865) + metricRecord.Title + ResourceStrings4.GetString(-194558859) + Titles[type]);
         }
         SetRecord(metricRecord);
@@ -44,13 +44,13 @@ public sealed class BoneMetric {
         titles.Add(BoneMetric.BoneMetricType.Quaternion, ResourceStrings4.GetString(-194558208));
         titles.Add(BoneMetric.BoneMetricType.RotationMatrix, ResourceStrings4.GetString(-194558191));
         Titles = titles;
-        System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MetricRecord> records = new System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MetricRecord>();
-        records.Add(BoneMetric.BoneMetricType.Coordinate, MetricRecord.Coordinate);
-        records.Add(BoneMetric.BoneMetricType.Velocity, MetricRecord.Velocity);
-        records.Add(BoneMetric.BoneMetricType.Acceleration, MetricRecord.Acceleration);
-        records.Add(BoneMetric.BoneMetricType.EulerAngle, MetricRecord.EulerAngle);
-        records.Add(BoneMetric.BoneMetricType.AngularVelocity, MetricRecord.AngularVelocity);
-        records.Add(BoneMetric.BoneMetricType.AngularAcceleration, MetricRecord.AngularAcceleration);
+        System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MeasurementUnit> records = new System.Collections.Generic.Dictionary<BoneMetric.BoneMetricType, MeasurementUnit>();
+        records.Add(BoneMetric.BoneMetricType.Coordinate, MeasurementUnit.MeterUnit);
+        records.Add(BoneMetric.BoneMetricType.Velocity, MeasurementUnit.MeterPerSecondUnit);
+        records.Add(BoneMetric.BoneMetricType.Acceleration, MeasurementUnit.MeterPerSecond2Unit);
+        records.Add(BoneMetric.BoneMetricType.EulerAngle, MeasurementUnit.DegreeUnit);
+        records.Add(BoneMetric.BoneMetricType.AngularVelocity, MeasurementUnit.DegreePerSecondUnit);
+        records.Add(BoneMetric.BoneMetricType.AngularAcceleration, MeasurementUnit.DegreePerSecond2Unit);
         records.Add(BoneMetric.BoneMetricType.Quaternion, null);
         records.Add(BoneMetric.BoneMetricType.RotationMatrix, null);
         DefaultRecords = records;
@@ -98,10 +98,10 @@ public sealed class BoneMetric {
     public bool IsCurrentVector() {
         return IsVectorType(GetMetricType());
     }
-    public MetricRecord GetRecord() {
+    public MeasurementUnit GetRecord() {
         return record;
     }
-    private void SetRecord(MetricRecord metricRecord) {
+    private void SetRecord(MeasurementUnit metricRecord) {
         record = metricRecord;
     }
     public string Title {

@@ -37,39 +37,39 @@ public sealed class MeasurementUnit
         /// These fields are public and not readonly. Assigning a new instance to one later would
         /// not update the lists below, which keep the object captured at type initialization.
         /// </summary>
-        public static MeasurementUnit FootUnit = new MeasurementUnit(MeasurementUnit.UnitType.Foot, BoneMetric.BoneMetricType.Coordinate, ResourceStrings.GetString(563256685), ResourceStrings.GetString(563256678), ResourceStrings.GetString(563256689));
+        public static MeasurementUnit FootUnit = new MeasurementUnit(MeasurementUnit.UnitType.Foot, BoneMetric.BoneMetricType.Coordinate, ResourceStrings4.GetString(563256685), ResourceStrings4.GetString(563256678), ResourceStrings4.GetString(563256689));
 
-        public static MeasurementUnit InchUnit = new MeasurementUnit(MeasurementUnit.UnitType.Inch, BoneMetric.BoneMetricType.Coordinate, ResourceStrings.GetString(563256650), ResourceStrings.GetString(563256647), ResourceStrings.GetString(563256670));
+        public static MeasurementUnit InchUnit = new MeasurementUnit(MeasurementUnit.UnitType.Inch, BoneMetric.BoneMetricType.Coordinate, ResourceStrings4.GetString(563256650), ResourceStrings4.GetString(563256647), ResourceStrings4.GetString(563256670));
 
-        public static MeasurementUnit MeterUnit = new MeasurementUnit(MeasurementUnit.UnitType.Meter, BoneMetric.BoneMetricType.Coordinate, ResourceStrings.GetString(563256621), ResourceStrings.GetString(563256633), ResourceStrings.GetString(563256625));
+        public static MeasurementUnit MeterUnit = new MeasurementUnit(MeasurementUnit.UnitType.Meter, BoneMetric.BoneMetricType.Coordinate, ResourceStrings4.GetString(563256621), ResourceStrings4.GetString(563256633), ResourceStrings4.GetString(563256625));
 
-        public static MeasurementUnit CentimeterUnit = new MeasurementUnit(MeasurementUnit.UnitType.Centimeter, BoneMetric.BoneMetricType.Coordinate, ResourceStrings.GetString(563256588), ResourceStrings.GetString(563256607), ResourceStrings.GetString(563256598));
+        public static MeasurementUnit CentimeterUnit = new MeasurementUnit(MeasurementUnit.UnitType.Centimeter, BoneMetric.BoneMetricType.Coordinate, ResourceStrings4.GetString(563256588), ResourceStrings4.GetString(563256607), ResourceStrings4.GetString(563256598));
 
-        public static MeasurementUnit MilePerHourUnit = new MeasurementUnit(MeasurementUnit.UnitType.MilePerHour, BoneMetric.BoneMetricType.Velocity, ResourceStrings.GetString(563256824), ResourceStrings.GetString(563256780), ResourceStrings.GetString(563256774));
+        public static MeasurementUnit MilePerHourUnit = new MeasurementUnit(MeasurementUnit.UnitType.MilePerHour, BoneMetric.BoneMetricType.Velocity, ResourceStrings4.GetString(563256824), ResourceStrings4.GetString(563256780), ResourceStrings4.GetString(563256774));
 
-        public static MeasurementUnit FootPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.FootPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings.GetString(563256749), ResourceStrings.GetString(563256755), ResourceStrings.GetString(563256716));
+        public static MeasurementUnit FootPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.FootPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings4.GetString(563256749), ResourceStrings4.GetString(563256755), ResourceStrings4.GetString(563256716));
 
-        public static MeasurementUnit MeterPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.MeterPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings.GetString(563256722), ResourceStrings.GetString(563253883), ResourceStrings.GetString(563253877));
+        public static MeasurementUnit MeterPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.MeterPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings4.GetString(563256722), ResourceStrings4.GetString(563253883), ResourceStrings4.GetString(563253877));
 
-        public static MeasurementUnit CentimeterPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.CentimeterPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings.GetString(563253853), ResourceStrings.GetString(563253817), ResourceStrings.GetString(563253810));
+        public static MeasurementUnit CentimeterPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.CentimeterPerSecond, BoneMetric.BoneMetricType.Velocity, ResourceStrings4.GetString(563253853), ResourceStrings4.GetString(563253817), ResourceStrings4.GetString(563253810));
 
-        public static MeasurementUnit KilometerPerHourUnit = new MeasurementUnit(MeasurementUnit.UnitType.KilometerPerHour, BoneMetric.BoneMetricType.Velocity, ResourceStrings.GetString(563253777), ResourceStrings.GetString(563254008), ResourceStrings.GetString(563254005));
+        public static MeasurementUnit KilometerPerHourUnit = new MeasurementUnit(MeasurementUnit.UnitType.KilometerPerHour, BoneMetric.BoneMetricType.Velocity, ResourceStrings4.GetString(563253777), ResourceStrings4.GetString(563254008), ResourceStrings4.GetString(563254005));
 
-        public static MeasurementUnit FootPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.FootPerSecond2, BoneMetric.BoneMetricType.Acceleration, ResourceStrings.GetString(563253983), ResourceStrings.GetString(563253944), ResourceStrings.GetString(563253943));
+        public static MeasurementUnit FootPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.FootPerSecond2, BoneMetric.BoneMetricType.Acceleration, ResourceStrings4.GetString(563253983), ResourceStrings4.GetString(563253944), ResourceStrings4.GetString(563253943));
 
-        public static MeasurementUnit MeterPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.MeterPerSecond2, BoneMetric.BoneMetricType.Acceleration, ResourceStrings.GetString(563253909), ResourceStrings.GetString(563254129), ResourceStrings.GetString(563254093));
+        public static MeasurementUnit MeterPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.MeterPerSecond2, BoneMetric.BoneMetricType.Acceleration, ResourceStrings4.GetString(563253909), ResourceStrings4.GetString(563254129), ResourceStrings4.GetString(563254093));
 
-        public static MeasurementUnit RadianUnit = new MeasurementUnit(MeasurementUnit.UnitType.Radian, BoneMetric.BoneMetricType.EulerAngle, ResourceStrings.GetString(563254061), ResourceStrings.GetString(563254072), ResourceStrings.GetString(563254066));
+        public static MeasurementUnit RadianUnit = new MeasurementUnit(MeasurementUnit.UnitType.Radian, BoneMetric.BoneMetricType.EulerAngle, ResourceStrings4.GetString(563254061), ResourceStrings4.GetString(563254072), ResourceStrings4.GetString(563254066));
 
-        public static MeasurementUnit DegreeUnit = new MeasurementUnit(MeasurementUnit.UnitType.Degree, BoneMetric.BoneMetricType.EulerAngle, ResourceStrings.GetString(563254016), ResourceStrings.GetString(563254047), ResourceStrings.GetString(563254249));
+        public static MeasurementUnit DegreeUnit = new MeasurementUnit(MeasurementUnit.UnitType.Degree, BoneMetric.BoneMetricType.EulerAngle, ResourceStrings4.GetString(563254016), ResourceStrings4.GetString(563254047), ResourceStrings4.GetString(563254249));
 
-        public static MeasurementUnit RadianPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.RadianPerSecond, BoneMetric.BoneMetricType.AngularVelocity, ResourceStrings.GetString(563254247), ResourceStrings.GetString(563254223), ResourceStrings.GetString(563254235));
+        public static MeasurementUnit RadianPerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.RadianPerSecond, BoneMetric.BoneMetricType.AngularVelocity, ResourceStrings4.GetString(563254247), ResourceStrings4.GetString(563254223), ResourceStrings4.GetString(563254235));
 
-        public static MeasurementUnit DegreePerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.DegreePerSecond, BoneMetric.BoneMetricType.AngularVelocity, ResourceStrings.GetString(563254178), ResourceStrings.GetString(563254154), ResourceStrings.GetString(563254150));
+        public static MeasurementUnit DegreePerSecondUnit = new MeasurementUnit(MeasurementUnit.UnitType.DegreePerSecond, BoneMetric.BoneMetricType.AngularVelocity, ResourceStrings4.GetString(563254178), ResourceStrings4.GetString(563254154), ResourceStrings4.GetString(563254150));
 
-        public static MeasurementUnit RadianPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.RadianPerSecond2, BoneMetric.BoneMetricType.AngularAcceleration, ResourceStrings.GetString(563253345), ResourceStrings.GetString(563253324), ResourceStrings.GetString(563253338));
+        public static MeasurementUnit RadianPerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.RadianPerSecond2, BoneMetric.BoneMetricType.AngularAcceleration, ResourceStrings4.GetString(563253345), ResourceStrings4.GetString(563253324), ResourceStrings4.GetString(563253338));
 
-        public static MeasurementUnit DegreePerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.DegreePerSecond2, BoneMetric.BoneMetricType.AngularAcceleration, ResourceStrings.GetString(563253304), ResourceStrings.GetString(563253255), ResourceStrings.GetString(563253269));
+        public static MeasurementUnit DegreePerSecond2Unit = new MeasurementUnit(MeasurementUnit.UnitType.DegreePerSecond2, BoneMetric.BoneMetricType.AngularAcceleration, ResourceStrings4.GetString(563253304), ResourceStrings4.GetString(563253255), ResourceStrings4.GetString(563253269));
 
         /// <summary>
         /// Static initializers run in textual order, so these lists must stay below the unit

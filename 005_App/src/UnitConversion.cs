@@ -14,108 +14,108 @@ public static class UnitConversion
     /// gives the target unit. For example, 1.8 m as Coordinate to Foot is 1.8 * 3.28084 = 5.905 ft.
     /// Every inner table must hold its base unit with factor 1.
     /// </summary>
-    private static Dictionary<BoneMetric.BoneMetricType, Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>> unitFactors = new Dictionary<BoneMetric.BoneMetricType, Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>>
+    private static Dictionary<BoneMetric.BoneMetricType, Dictionary<MeasurementUnit.UnitType, float>> unitFactors = new Dictionary<BoneMetric.BoneMetricType, Dictionary<MeasurementUnit.UnitType, float>>
     {
         {
             BoneMetric.BoneMetricType.Coordinate,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Meter,
+                    MeasurementUnit.UnitType.Meter,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Centimeter,
+                    MeasurementUnit.UnitType.Centimeter,
                     100f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Foot,
+                    MeasurementUnit.UnitType.Foot,
                     3.28084f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Inch,
+                    MeasurementUnit.UnitType.Inch,
                     39.37008f
                 }
             }
         },
         {
             BoneMetric.BoneMetricType.Velocity,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.MeterPerSecond,
+                    MeasurementUnit.UnitType.MeterPerSecond,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.CentimeterPerSecond,
+                    MeasurementUnit.UnitType.CentimeterPerSecond,
                     100f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.KilometerPerHour,
+                    MeasurementUnit.UnitType.KilometerPerHour,
                     3.6f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.FootPerSecond,
+                    MeasurementUnit.UnitType.FootPerSecond,
                     3.28084f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.MilePerHour,
+                    MeasurementUnit.UnitType.MilePerHour,
                     2.2369363f
                 }
             }
         },
         {
             BoneMetric.BoneMetricType.Acceleration,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.MeterPerSecond2,
+                    MeasurementUnit.UnitType.MeterPerSecond2,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.FootPerSecond2,
+                    MeasurementUnit.UnitType.FootPerSecond2,
                     3.28084f
                 }
             }
         },
         {
             BoneMetric.BoneMetricType.EulerAngle,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Radian,
+                    MeasurementUnit.UnitType.Radian,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.Degree,
+                    MeasurementUnit.UnitType.Degree,
                     57.29578f
                 }
             }
         },
         {
             BoneMetric.BoneMetricType.AngularVelocity,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.RadianPerSecond,
+                    MeasurementUnit.UnitType.RadianPerSecond,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.DegreePerSecond,
+                    MeasurementUnit.UnitType.DegreePerSecond,
                     57.29578f
                 }
             }
         },
         {
             BoneMetric.BoneMetricType.AngularAcceleration,
-            new Dictionary<dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType, float>
+            new Dictionary<MeasurementUnit.UnitType, float>
             {
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.RadianPerSecond2,
+                    MeasurementUnit.UnitType.RadianPerSecond2,
                     1f
                 },
                 {
-                    dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.UnitType.DegreePerSecond2,
+                    MeasurementUnit.UnitType.DegreePerSecond2,
                     57.29578f
                 }
             }
@@ -123,27 +123,27 @@ public static class UnitConversion
     };
 
     /// <summary>
-    /// Assumes the value is in the base unit of the metric type of unit.akyt(). An unlisted type or
-    /// unit throws KeyNotFoundException.
+    /// Assumes the value is in the base unit of the unit's metric type. An unlisted type or unit
+    /// throws KeyNotFoundException.
     /// </summary>
-    public static float ScaleByUnit(float value, dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd unit)
+    public static float ScaleByUnit(float value, MeasurementUnit unit)
     {
-		return value * unitFactors[unit.akyt()][unit.akyn()];
+		return value * unitFactors[unit.GetMetricKind()][unit.GetUnitKind()];
 	}
 
 	/// <summary>
 	/// Returns target factor over source factor, so multiplying a source value by it gives the
 	/// target value. Degree to Radian is 1 / 57.29578 = 0.01745. The value argument is not used.
 	/// </summary>
-	public static float ConversionRatio(float value, dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd source, dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd target)
+	public static float ConversionRatio(float value, MeasurementUnit source, MeasurementUnit target)
     {
-		// The akyn() results of both units must match, or an ArgumentException is thrown before
-		// any lookup.
-		if (source.akyn() != target.akyn())
+		// Both units must measure the same metric, or an ArgumentException is thrown before any
+		// lookup.
+		if (source.GetMetricKind() != target.GetMetricKind())
 		{
 			throw new ArgumentException(ResourceStrings4.GetString(-194559383));
 		}
-		return unitFactors[target.akyt()][target.akyn()] / unitFactors[source.akyt()][source.akyn()];
+		return unitFactors[target.GetMetricKind()][target.GetUnitKind()] / unitFactors[source.GetMetricKind()][source.GetUnitKind()];
 	}
 
 	/// <summary>
@@ -152,16 +152,16 @@ public static class UnitConversion
 	/// </summary>
 	public static void NormalizeGrid(BoneChannel channel)
     {
-		if (channel == null || channel.pvl()
+		if (channel == null || channel.GetSource()
 			.GetRecord() == null)
 		{
 			return;
 		}
-		for (int i = 0; i < channel.pvi(); i++)
+		for (int i = 0; i < channel.GetTrackCount(); i++)
 		{
-			for (int j = 0; j < channel.pvh(); j++)
+			for (int j = 0; j < channel.GetFrameCount(); j++)
 			{
-				channel[i][j] = ScaleByUnit(channel[i][j], channel.pvl()
+				channel[i][j] = ScaleByUnit(channel[i][j], channel.GetSource()
 					.GetRecord());
 			}
 		}

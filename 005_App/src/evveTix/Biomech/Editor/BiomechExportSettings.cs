@@ -79,19 +79,19 @@ namespace evveTix.Biomech.Editor
                         "LinearCoordinatesUnit",
                         CreateAccessor(
                             a => a.LinearCoordinateUnitValue.ToString(),
-                            (a, v) => a.LinearCoordinateUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.LinearCoordinateUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     },
                     {
                         "VelocityUnits",
                         CreateAccessor(
                             a => a.VelocityUnitValue.ToString(),
-                            (a, v) => a.VelocityUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.VelocityUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     },
                     {
                         "AccelerationUnits",
                         CreateAccessor(
                             a => a.AccelerationUnitValue.ToString(),
-                            (a, v) => a.AccelerationUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.AccelerationUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     }
                 }
             },
@@ -151,19 +151,19 @@ namespace evveTix.Biomech.Editor
                         "EulerAngleUnits",
                         CreateAccessor(
                             a => a.EulerAngleUnitValue.ToString(),
-                            (a, v) => a.EulerAngleUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.EulerAngleUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     },
                     {
                         "AngularVelocityUnits",
                         CreateAccessor(
                             a => a.AngularVelocityUnitValue.ToString(),
-                            (a, v) => a.AngularVelocityUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.AngularVelocityUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     },
                     {
                         "AngularAccelerationUnits",
                         CreateAccessor(
                             a => a.AngularAccelerationUnitValue.ToString(),
-                            (a, v) => a.AngularAccelerationUnitValue = MeasurementUnit.FromUnitType(ParseEnum<MeasurementUnit.UnitType>(v)))
+                            (a, v) => a.AngularAccelerationUnitValue = MeasurementUnit.FindByKind(ParseEnum<MeasurementUnit.UnitType>(v)))
                     }
                 }
             },
