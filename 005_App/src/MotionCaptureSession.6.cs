@@ -55,7 +55,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		if (error != null)
 			throw new InvalidOperationException(error + ResourceStrings4.GetString(-194624271));
 	}
-	public override void OpenAnimationFile(string name)
+	public void OpenAnimationFile(string name)
 	{
 		TryOpenFile(name, null, false);
 	}
