@@ -599,7 +599,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
         if (GetActiveOperation() != null)
         {
-            GetActiveOperation().Abort();
+            GetActiveOperation().Stop();
         }
     }
     public void StopTracking()

@@ -505,7 +505,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (CalibrationCompleted != null && GetActiveOperation() != null)
         {
             var args = new CalibrationEventArgs();
-            args.SetElapsed(GetActiveOperation().GetElapsed());
+            args.SetElapsed(GetActiveOperation().GetElapsedTime());
             args.SetEnabled(true);
             CalibrationCompleted.Invoke(sender, args);
         }
@@ -529,7 +529,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             return false;
 
         MessageDialog.ShowError(ResourceStrings4.GetString(-194620185), exception.Message);
-        GetActiveOperation().Abort();
+        GetActiveOperation().Stop();
         GetActiveOperation().Release();
         return true;
     }
@@ -551,7 +551,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             return;
 
         var args = new CalibrationEventArgs();
-        args.SetElapsed(GetActiveOperation().GetElapsed());
+        args.SetElapsed(GetActiveOperation().GetElapsedTime());
         // A cancelled run reports a null result, and a summary is computed only for a finished
         // run.
         args.SetResult(GetActiveOperation().IsCancelled() ? null : CalibrationSummary.Compute(Project));

@@ -227,12 +227,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             if (sender != (object)viewer.GetActiveOperation()) return;
             // A completed operation ends the chain and raises CalibrationCompleted; otherwise the
             // next pass starts with the same total.
-            if (viewer.GetActiveOperation().IsCompleted())
+            if (viewer.GetActiveOperation().IsDone())
             {
                 if (viewer.CalibrationCompleted != null)
                 {
                     var calibrationArgs = new CalibrationEventArgs();
-                    calibrationArgs.SetElapsed(viewer.GetActiveOperation().GetElapsed());
+                    calibrationArgs.SetElapsed(viewer.GetActiveOperation().GetElapsedTime());
                     calibrationArgs.SetEnabled(true);
                     viewer.CalibrationCompleted.Invoke(viewer, calibrationArgs);
                 }

@@ -117,9 +117,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		internal TransformTriple ToCameraPose(evveTix.Optics.Camera camera)
 		{
 			TransformTriple pose = default(TransformTriple);
-			pose.acyr = Owner.ToVector3d(camera.Position);
-			pose.acys = Owner.ToVector3d(camera.Direction);
-			pose.acyt = Owner.ToVector3d(camera.Up);
+			pose.Position = Owner.ToVector3d(camera.Position);
+			pose.Direction = Owner.ToVector3d(camera.Direction);
+			pose.Up = Owner.ToVector3d(camera.Up);
 			return pose;
 		}
 

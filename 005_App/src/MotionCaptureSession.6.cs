@@ -374,7 +374,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		if (e.PropertyName == ResourceStrings4.GetString(-194547951) && actorCollection != null)
 		{
 			var handler = actorCollection[index];
-			if (handler.HasRetargeter())
+			if (handler.HasFilter())
 			{
 				handler.GetFilter().Rebuild();
 				if (index == SelectedCharacterIndex)

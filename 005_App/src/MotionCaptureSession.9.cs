@@ -43,7 +43,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 return null;
             }
 
-            return actorCollection[SelectedCharacterIndex].zxw();
+            return actorCollection[SelectedCharacterIndex].GetTarget();
         }
     }
 
