@@ -1,9 +1,14 @@
 /// <summary>
-/// The tool selected in the scene controller (ISceneController.GetSelection).
+/// The scene view's tool (ISceneController.GetSelection): the value is the tool's place in the
+/// scene view's tool list, so the order here follows that list.
 /// </summary>
 public enum AnimationMode
 {
-    None,
-    CAMERA_SYSTEM_TRANSLATE,
-    CAMERA_SYSTEM_SCENE_ORIENT
+    Select,
+    Move,
+    Rotate,
+    Scale,
+    Pose,
+    FloorAdjust,
+    Jump
 }

@@ -338,7 +338,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     }
     public bool CoordinateSystemMoveToolActivated
     {
-        get { return AnimationEditor.GetSelection() == AnimationMode.CAMERA_SYSTEM_TRANSLATE; }
+        get { return AnimationEditor.GetSelection() == AnimationMode.FloorAdjust; }
     }
     public void RefreshToolState()
     {
@@ -348,7 +348,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            return AnimationEditor.GetSelection() == AnimationMode.CAMERA_SYSTEM_SCENE_ORIENT;
+            return AnimationEditor.GetSelection() == AnimationMode.Jump;
         }
     }
     public void RaiseTransformChanged()
