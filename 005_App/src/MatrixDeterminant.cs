@@ -27,7 +27,7 @@ public sealed class MatrixDeterminant {
 		int[] pivots = new int[0];
 		// Factoring is done in place, so a copy keeps the caller's matrix unchanged.
 		double[,] a = (double[,])aInput.Clone();
-		cjx.adxi(ref a, n, n, ref pivots);
+		matinv.rmatrixlu(ref a, n, n, ref pivots);
 		return DeterminantFromFactors(a, pivots, n);
 	}
 }

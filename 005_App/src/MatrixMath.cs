@@ -9,7 +9,7 @@ internal sealed class MatrixMath
   public static double[] SolveLinear(double[] point, double[, ] matrix)
   {
     var ret = new double[point.GetLength(0)];
-    blas.matrixvectormultiply(ref matrix, 0, matrix.GetLength(0) - 1, 0, matrix.GetLength(1) - 1, false, ref point, 0, point.Length - 1, 1d, ref ret, 0, ret.Length - 1, 0d);
+    MatrixOps.matrixvectormultiply(ref matrix, 0, matrix.GetLength(0) - 1, 0, matrix.GetLength(1) - 1, false, ref point, 0, point.Length - 1, 1d, ref ret, 0, ret.Length - 1, 0d);
     return ret;
   }
 
@@ -22,7 +22,7 @@ internal sealed class MatrixMath
     pointDouble[2] = point.Z;
 
     var outPoint = new double[3];
-    blas.matrixvectormultiply(ref matrix, 0, matrix.GetLength(0) - 1, 0, matrix.GetLength(1) - 1, false, ref pointDouble, 0, pointDouble.Length - 1, 1d, ref outPoint, 0, outPoint.Length - 1, 0d);
+    MatrixOps.matrixvectormultiply(ref matrix, 0, matrix.GetLength(0) - 1, 0, matrix.GetLength(1) - 1, false, ref pointDouble, 0, pointDouble.Length - 1, 1d, ref outPoint, 0, outPoint.Length - 1, 0d);
 
     return new Vector3((float)outPoint[0], (float)outPoint[1], (float)outPoint[2]);
   }
@@ -42,7 +42,7 @@ internal sealed class MatrixMath
     var ret = new double[matrix1.GetLength(0), matrix1.GetLength(1)];
     var work = new double[Math.Max(matrix1.GetLength(0), matrix1.GetLength(1)) + 1];
 
-    blas.matrixmatrixmultiply(ref matrix1, 0, matrix1.GetLength(0) - 1, 0, matrix1.GetLength(1) - 1, false,
+    MatrixOps.gpk(ref matrix1, 0, matrix1.GetLength(0) - 1, 0, matrix1.GetLength(1) - 1, false,
                               ref matrix2, 0, matrix2.GetLength(0) - 1, 0, matrix2.GetLength(1) - 1, false,
                               1d, ref ret, 0, ret.GetLength(0) - 1, 0, ret.GetLength(1) - 1, 0d, ref work);
     return ret;

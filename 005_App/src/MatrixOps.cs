@@ -68,4 +68,23 @@ internal static class MatrixOps
 			}
 		}
 	}
+
+	/// <summary>
+	/// y := alpha * op(A) * x + beta * y on the given ranges, where op transposes when its flag is
+	/// set. With beta 0 the old values of y are not read.
+	/// </summary>
+	public static void matrixvectormultiply(ref double[,] a, int i1, int i2, int j1, int j2, bool trans, ref double[] x, int ix1, int ix2, double alpha, ref double[] y, int iy1, int iy2, double beta)
+	{
+		int rows = trans ? j2 - j1 + 1 : i2 - i1 + 1;
+		int inner = trans ? i2 - i1 + 1 : j2 - j1 + 1;
+		for (int i = 0; i < rows; i++)
+		{
+			double sum = 0;
+			for (int k = 0; k < inner; k++)
+			{
+				sum += (trans ? a[i1 + k, j1 + i] : a[i1 + i, j1 + k]) * x[ix1 + k];
+			}
+			y[iy1 + i] = beta == 0 ? alpha * sum : alpha * sum + beta * y[iy1 + i];
+		}
+	}
 }
