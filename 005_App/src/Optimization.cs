@@ -25,7 +25,7 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
     {
         // An all-zero genotype means no offset from the starting position and angle. The result
         // before any evolution is therefore the unchanged start.
-        SetBestGenotype(new double[ParameterCount]);
+        SetParameters(new double[GetParameterCount()]);
         m_solver = solver;
 
         // Both poses are cloned. SolvePose rewrites m_pose on every evaluation, and m_startPose
@@ -54,11 +54,11 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
         m_restStaticAngle = absOffsetAngle;
     }
 
-    public override int ParameterCount => 4;
+    public override int GetParameterCount() => 4;
 
-    public override bool UsesAnalyticGradient => false;
+    public override bool IsValid() => false;
 
-    public override double Evaluate(double[] vars)
+    public override double ComputeError(double[] vars)
     {
         Vector3 pos;
         float angle;
