@@ -376,7 +376,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 		internal void LoadResource()
 		{
-			Resource.__nff9e9ebedb8c6b920f22b8d0(ResourcePath, Owner.GraphicsDevice);
+			Resource.Load(ResourcePath, Owner.GraphicsDevice);
 		}
 
 		internal void InvokeLoadOnDispatcher()

@@ -36,7 +36,7 @@ public abstract class CharacterModel : MotionRetargeter
 	{
 		Stream stream = EmbeddedResourceLoader.OpenStream(ResourceStrings4.GetString(-194537174) + (fast ? ResourceStrings4.GetString(-194537138) : ResourceStrings4.GetString(-194537165)) + ResourceStrings4.GetString(-194547167));
 		EndorphinCharacterBuilder builder = new EndorphinCharacterBuilder();
-		builder.__nff9e9ebedb8c6b920f22b8d0(stream, (GraphicsDevice)null);
+		builder.Load(stream, (GraphicsDevice)null);
 		return builder.GetRig();
 	}
 
