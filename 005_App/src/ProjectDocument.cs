@@ -408,6 +408,14 @@ internal sealed class ProjectDocument : INotifyPropertyChanged
         }
     }
 
+    /// <summary>
+    /// No page of the wizard offers compression, so a new project starts uncompressed.
+    /// </summary>
+    internal bool GetIsCompressed()
+    {
+        return false;
+    }
+
     public void LoadProject(string projectToLoadPath)
     {
         try

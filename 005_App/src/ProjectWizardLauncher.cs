@@ -15,7 +15,7 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 
 	public ProjectSettings CreateActor(string projectName, VideoLayout videoLayout, SemanticVersion version, int cameraCount, evveTix.CharacterAnimation.ActorAppearance appearance, ActorHeightSelector heightSelector, bool autoAdjustFov)
 	{
-		var newProjectWindow = new NewProjectWindow(projectName, videoLayout, version, cameraCount, appearance, heightSelector, this.mainWindow.GetRecentFiles())
+		var newProjectWindow = new CustomFovWizard(projectName, videoLayout, version, cameraCount, appearance, heightSelector, this.mainWindow.GetRecentFiles())
 		{
 			Owner = this.mainWindow
 		};
@@ -28,10 +28,10 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 	    // Camera FOV stays null unless set manually or by a known preset, 56 for narrow and 75 for
 	    // wide.
 	    num = null;
-	    switch (newProjectWindow.GetSettings().FovMode)
+	    switch (newProjectWindow.CalibrationData.FovMode)
 	    {
 	        case FovMode.Manual:
-	            num = newProjectWindow.GetSettings().CameraFov;
+	            num = newProjectWindow.CalibrationData.CameraFov;
 	            break;
 	        case FovMode.PsEyeNarrow:
 	            num = 56.0;
@@ -43,14 +43,14 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 	    value = false;
 		// IsLooping can only become true for calibration projects without depth cameras; every
 		// other kind keeps it false.
-		if (newProjectWindow.GetSettings().ProjectSubKind == ProjectSubKind.Calibration && !newProjectWindow.GetSettings().CameraSetup.HasDepth)
+		if (newProjectWindow.CalibrationData.ProjectSubKind == ProjectSubKind.Calibration && !newProjectWindow.CalibrationData.videoLayout.HasDepth)
 	    {
-	        CameraModelFlags cameraModels = newProjectWindow.GetSettings().CameraSetup.CameraModelsCombination;
+	        CameraModelFlags cameraModels = newProjectWindow.CalibrationData.videoLayout.CameraModelsCombination;
 	        // The PsEye check comes first, so a setup that also includes Kinect2 follows the PsEye
 	        // rule.
 	        if ((cameraModels & CameraModelFlags.PsEye) == CameraModelFlags.PsEye)
 	        {
-	            value = (newProjectWindow.GetSettings().FovMode == FovMode.PsEyeWide || newProjectWindow.GetSettings().FovMode == FovMode.PsEyeNarrow);
+	            value = (newProjectWindow.CalibrationData.FovMode == FovMode.PsEyeWide || newProjectWindow.CalibrationData.FovMode == FovMode.PsEyeNarrow);
 	        }
 	        else if ((cameraModels & CameraModelFlags.Kinect2HD) == CameraModelFlags.Kinect2HD && (cameraModels & CameraModelFlags.Kinect2Depth) == CameraModelFlags.Kinect2Depth)
 	        {
@@ -58,7 +58,7 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 	        }
 	        else
 	        {
-	            value = newProjectWindow.GetSettings().AutoAdjustFov;
+	            value = newProjectWindow.CalibrationData.AutoAdjustFov;
 	        }
 	    }
 	    else
@@ -73,10 +73,10 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 			CameraFov = num,
 			IsLooping = value,
 			AutoAdjustFov = autoAdjustFov,
-			ScenePath = newProjectWindow.GetSettings().ScenePath,
-			Appearances = newProjectWindow.GetSettings().GetAppearances(),
-			SubKind = newProjectWindow.GetSettings().ProjectSubKind,
-			IsCompressed = newProjectWindow.GetSettings().GetIsCompressed()
+			ScenePath = newProjectWindow.CalibrationData.ScenePath,
+			Appearances = newProjectWindow.CalibrationData.GetActiveActors(),
+			SubKind = newProjectWindow.CalibrationData.ProjectSubKind,
+			IsCompressed = newProjectWindow.CalibrationData.GetIsCompressed()
 		};
 	}
 }
