@@ -109,7 +109,8 @@ public sealed class VideoPlayer : AnimationPlayerBase, IVideoSession
 
 		player.AddPositionChangedHandler(OnPositionChanged);
 		player.AddStateChangedHandler(OnStateChanged);
-		player.RequestFrame(player.GetCurrentFrame());
+		// Attaching a sink already handed it the current frame.
+		ShowCurrentFrame();
 	}
 
 	/// <summary>
