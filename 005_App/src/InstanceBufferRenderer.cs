@@ -7,6 +7,15 @@ public abstract class InstanceBufferRenderer : InstancedShapePrimitive
 
     protected Buffer<InstanceData> InstanceBuffer;
 
+    /// <summary>
+    /// The instance buffer holds one batch; DrawBatches refills it for every batch.
+    /// </summary>
+    public override void ApplyDefaults(Scene2 scene)
+    {
+        base.ApplyDefaults(scene);
+        InstanceBuffer = Buffer.New<InstanceData>(scene.GraphicsDevice, BatchSize, BufferFlags.StructuredBuffer | BufferFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Dynamic);
+    }
+
     protected override void ReleaseResources()
     {
         DisposableHelper.SafeDispose(InstanceBuffer);
