@@ -89,7 +89,7 @@ internal sealed partial class ClusterBuilder
             KeyValuePair<int, List<GaussianTreeNode>> group = groups.First();
             groups.Remove(group.Key);
             KeyValuePair<int, List<GaussianTreeNode>> parentGroup = default(KeyValuePair<int, List<GaussianTreeNode>>);
-            Bone3D parent = BoneHierarchyExtensions.GetLogicalParent(character.Bones[group.Key]);
+            Bone3D parent = BoneHierarchyExtensions.GetMirrorBone(character.Bones[group.Key]);
             if (parent != null)
             {
                 // The indexer throws if the logical parent's depth has no group. That happens when
