@@ -13,21 +13,21 @@ namespace App.Views
 			{
 				return null;
 			}
-			dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd item = (dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value;
-			switch (item.akyt())
+			MeasurementUnit item = (MeasurementUnit)value;
+			switch (item.GetMetricKind())
 			{
 			case BoneMetric.BoneMetricType.Velocity:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zXHTHCTYYKX24C8EDXZNUR_ejd.IndexOf((dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value);
+				return MeasurementUnit.VelocityUnits.IndexOf((MeasurementUnit)value);
 			case BoneMetric.BoneMetricType.Acceleration:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zCZ3BE324Q7BW6643CJRCL8AYH7WA_ejd.IndexOf((dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value);
+				return MeasurementUnit.AccelerationUnits.IndexOf((MeasurementUnit)value);
 			case BoneMetric.BoneMetricType.EulerAngle:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_z2AZT9T9VJMQ42UQ_ejd.IndexOf((dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value);
+				return MeasurementUnit.AngleUnits.IndexOf((MeasurementUnit)value);
 			case BoneMetric.BoneMetricType.AngularVelocity:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zTGXRPPQHHXREA5L58R5HQQZDWJ5MET5LRW_ejd.IndexOf((dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value);
+				return MeasurementUnit.AngularVelocityUnits.IndexOf((MeasurementUnit)value);
 			case BoneMetric.BoneMetricType.AngularAcceleration:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_z9WS9XWZLV6JL687RGQA34HHDW8BF8B2JXKKNH7GA_ejd.IndexOf((dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd)value);
+				return MeasurementUnit.AngularAccelerationUnits.IndexOf((MeasurementUnit)value);
 			case BoneMetric.BoneMetricType.Coordinate:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zJVGAB89UGJK5ZCZ_ejd.IndexOf(item);
+				return MeasurementUnit.LengthUnits.IndexOf(item);
 			}
 			return 0;
 		}
@@ -42,17 +42,17 @@ namespace App.Views
 			switch (metricType)
 			{
 			case BoneMetric.BoneMetricType.Coordinate:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zJVGAB89UGJK5ZCZ_ejd[(int)value];
+				return MeasurementUnit.LengthUnits[(int)value];
 			case BoneMetric.BoneMetricType.Velocity:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zXHTHCTYYKX24C8EDXZNUR_ejd[(int)value];
+				return MeasurementUnit.VelocityUnits[(int)value];
 			case BoneMetric.BoneMetricType.Acceleration:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zCZ3BE324Q7BW6643CJRCL8AYH7WA_ejd[(int)value];
+				return MeasurementUnit.AccelerationUnits[(int)value];
 			case BoneMetric.BoneMetricType.EulerAngle:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_z2AZT9T9VJMQ42UQ_ejd[(int)value];
+				return MeasurementUnit.AngleUnits[(int)value];
 			case BoneMetric.BoneMetricType.AngularVelocity:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_zTGXRPPQHHXREA5L58R5HQQZDWJ5MET5LRW_ejd[(int)value];
+				return MeasurementUnit.AngularVelocityUnits[(int)value];
 			case BoneMetric.BoneMetricType.AngularAcceleration:
-				return dje_zUKH6M5S5R4DEWX47S4T4N7T66TZJRUT3ML8BQAHHDXSBNPZ_ejd.dje_z9WS9XWZLV6JL687RGQA34HHDW8BF8B2JXKKNH7GA_ejd[(int)value];
+				return MeasurementUnit.AngularAccelerationUnits[(int)value];
 			}
 			return null;
 		}
