@@ -44,7 +44,7 @@ namespace App.Timeline
             }
             else
             {
-                this.messageText.Text = message + StringTable.Get(478276696);
+                this.messageText.Text = message + ResourceStrings4.GetString(478276696);
                 this.previousCursor = base.Owner.Cursor;
                 base.Owner.Cursor = Cursors.Wait;
                 // The worker starts before ShowDialog, which blocks this call until FinishWork
@@ -88,7 +88,7 @@ namespace App.Timeline
         private void ShowError(Exception error)
         {
             string message = error.Message;
-            Dialogs.ShowError(StringTable.Get(478263506), message);
+            MessageDialog.ShowError(ResourceStrings4.GetString(478263506), message);
         }
     }
 }
