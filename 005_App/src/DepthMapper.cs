@@ -46,7 +46,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 
 		// A missing approximation falls back to the default. Whether the factory calibration
 		// exists is then derived from this approximation.
-		_colorToDepth = aDepth.GetDepthToColorApproximation() ?? DepthToColorApproximation.Default;
+		_colorToDepth = aDepth.GetDepthToColor() ?? DepthToColorApproximation.Default;
 		_calibration = ToCalibration(_colorToDepth);
 
 		_colorImageWidth = aColor.GetWidth();
@@ -171,12 +171,12 @@ sealed partial class DepthMapper : IDepthSensorInfo
 
 		public float? MeasureDepth(Vector2 aPoint) => _a.ReadDepth(_depthPixels, aPoint);
 
-		public Vector3? TryGetSpacePoint(Vector2 aPoint)
+		public Vector3? TryUnproject(Vector2 aPoint)
 		{
 			var depth = MeasureDepth(aPoint);
 			if (!depth.HasValue)
 				return null;
-			return _a.GetCalibrationInfo().TryGetSpacePoint(aPoint, depth.Value);
+			return _a.GetCalibrationInfo().TryUnprojectScreen(aPoint, depth.Value);
 		}
 
 		public Vector2? TrackPointSmoothed(Vector2 aPoint)
@@ -264,7 +264,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 
 		public float? MeasureDepth(Vector2 aPoint) => _a.ReadDepth(_depthPixels, aPoint);
 
-		public Vector3? TryGetSpacePoint(Vector2 aPoint)
+		public Vector3? TryUnproject(Vector2 aPoint)
 		{
 			var depth = MeasureDepth(aPoint);
 			if (!depth.HasValue)
@@ -301,7 +301,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 		/// Depth arrives in metres and is passed in millimetres. The source and target geometry are
 		/// both Depth, so the result is in depth-camera space.
 		/// </summary>
-		public Vector3? TryGetSpacePoint(Vector2 aCoordsInDepth, float aDepth) =>
+		public Vector3? TryUnprojectScreen(Vector2 aCoordsInDepth, float aDepth) =>
 			VectorConversions2.ToNullableVector3(_calibration.Convert2DTo3D(VectorConversions2.ToFloat2(aCoordsInDepth),
 				aDepth * 1000f, CalibrationGeometry.Depth, CalibrationGeometry.Depth));
 
@@ -398,7 +398,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 			// When the table cannot produce a point, for example because it falls outside the
 			// image, the pinhole unprojection is used instead. This way the method always returns
 			// a value.
-			var point = TryGetSpacePoint(depthPixels, depth);
+			var point = TryUnprojectScreen(depthPixels, depth);
 			if (!point.HasValue)
 				return _depth.UnprojectToPoint(depthNormalized, depth);
 			return point.Value;
@@ -417,7 +417,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 			return _color.UnprojectToPoint(new Vector2((float)colorX, (float)colorY), depth);
 		}
 
-		public Vector3? TryGetSpacePoint(Vector2 aCoordsInDepth, float aDepth)
+		public Vector3? TryUnprojectScreen(Vector2 aCoordsInDepth, float aDepth)
 		{
 			// Both the floor and the ceiling of each coordinate must lie inside the image, so that
 			// every neighbouring pixel used for sampling exists. With width 512, x = 510.5 passes,
