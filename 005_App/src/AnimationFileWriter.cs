@@ -600,6 +600,11 @@ public sealed partial class AnimationFileWriter : IDisposable
 			padding = PadToAlignment(buffer.Limit(), isSmall);
 		}
 
+		public RecordChunk(int type, byte[] data)
+			: this(type, new ByteBuffer(data))
+		{
+		}
+
 		public void WriteTo(BinaryWriter target)
 		{
 			if (isSmall)

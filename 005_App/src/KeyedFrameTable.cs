@@ -26,6 +26,17 @@ public sealed partial class KeyedFrameTable : ArrayTypeInfo
 			this[name, this.currentFrame] = value;
 		}
 	}
+	public ArrayTypeInfo this[string name, int frame]
+	{
+		get
+		{
+			return this.GetEntry(name, frame);
+		}
+		set
+		{
+			this.SetEntry(name, frame, value);
+		}
+	}
 	public void SetEntry(string name, int row, int column, ArrayTypeInfo value)
 	{
 		this[name, base.adgp(row, column)] = value;

@@ -78,7 +78,7 @@ public sealed class SparseMatrix : ElementGrid<double>
     /// <summary>
     /// Cells never set read as 0.0.
     /// </summary>
-    public override double __nc25c16531b4e5e68c47eccd5(int row, int column)
+    public override double GetElement(int row, int column)
     {
         CellIndex si = new CellIndex(row, column);
 
@@ -88,7 +88,7 @@ public sealed class SparseMatrix : ElementGrid<double>
             return 0.0;
     }
 
-    public override double __nc25c16531b4e5e68c47eccd5(int row)
+    public override double GetElement(int row)
     {
         throw new System.ArgumentException(ResourceStrings4.GetString(-194557331));
     }
@@ -194,7 +194,7 @@ public sealed class SparseMatrix : ElementGrid<double>
             current = cell;
 
             stringRepresentation.Append(ResourceStrings4.GetString(-194558493) + current.GetRow().ToString() + ResourceStrings4.GetString(-194558468) + current.GetColumn().ToString() + ResourceStrings4.GetString(-194572404));
-            stringRepresentation.Append(ResourceStrings4.GetString(-194560905) + __nc25c16531b4e5e68c47eccd5(current.GetRow(), current.GetColumn()).ToString());
+            stringRepresentation.Append(ResourceStrings4.GetString(-194560905) + GetElement(current.GetRow(), current.GetColumn()).ToString());
 
             if (adfx())
             {

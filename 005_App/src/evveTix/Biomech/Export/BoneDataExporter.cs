@@ -28,11 +28,11 @@ namespace evveTix.Biomech.Export
         {
             switch (expParams.GetSourceKind())
             {
-                case MotionSettings.SourceKind.Matlab:
+                case MotionSettings.SourceKind.Mat:
 
                     return new BoneDataToMATExporter(expParams);
 
-                case MotionSettings.SourceKind.Txt:
+                case MotionSettings.SourceKind.Tsv:
                 case MotionSettings.SourceKind.Clipboard:
 
                     return new BoneDataToTextExporter(expParams);
@@ -73,7 +73,7 @@ namespace evveTix.Biomech.Export
 
                             endFrame = bmc.EndFrame;
 
-                        BoneMetric bmp = bmc.GetMetric();
+                        BoneMetric bmp = bmc.GetSource();
 
                         // search in existing
                         bool found = false;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 using evveTix.Biomech.CSMatIO;
 using evveTix.Biomech.CSMatIO.Types;
@@ -22,11 +23,11 @@ namespace evveTix.Biomech.Export
             // Progress restarts at zero per call, so one exporter object can run several exports.
             PercentComplete = 0;
             
-            writer = new AnimationFileWriter(exporterParams.GetName());
+            writer = new AnimationFileWriter(new BinaryWriter(new FileStream(exporterParams.GetName(), FileMode.Create)));
 
             /// write header
 
-            writer.WriteComment(Constants.Profile.Header + Environment.OSVersion.Platform.ToString() +
+            writer.WriteHeader(Constants.Profile.Header + Environment.OSVersion.Platform.ToString() +
                                            " synthesized at " + DateTime.Now.ToString(Constants.DataTableFormats.DateTimeWithSeconds));
 
             // The parameters variable is written first, so it comes before the profile data in the
@@ -35,7 +36,7 @@ namespace evveTix.Biomech.Export
 
             /// separate structs for each export profile
 
-            KeyedFrameTable parentStruct = new KeyedFrameTable("bone_data_profiles", new int[] { 1, 1 }, false);
+            KeyedFrameTable parentStruct = new KeyedFrameTable("bone_data_profiles", new int[] { 1, 1 }, 0);
 
             /// create struct for each profile
 
@@ -43,7 +44,7 @@ namespace evveTix.Biomech.Export
             {
                 if (bc.CountItems() > 0)
                 {
-                    KeyedFrameTable childStruct = new KeyedFrameTable(bc.GetBone().Name.Replace(' ', '_'), new int[] { 1, 1 }, false);
+                    KeyedFrameTable childStruct = new KeyedFrameTable(bc.GetBone().Name.Replace(' ', '_'), new int[] { 1, 1 }, 0);
 
                     parentStruct[childStruct.Name, 0] = childStruct;
                 }
@@ -58,9 +59,8 @@ namespace evveTix.Biomech.Export
 
             /// write empty structs
 
-            writer.WriteMATVariableHeader(parentStruct, ref numElements, ref pos);
-            writer.WriteMATStructStart(parentStruct);
-            writer.WriteMATStructFieldsEnd();
+            writer.WriteEntryRecord(parentStruct, ref numElements, ref pos);
+            writer.WriteEntryProperties(parentStruct);
 
             /// traverse through profiles
 
@@ -71,7 +71,7 @@ namespace evveTix.Biomech.Export
                     // A new struct replaces the empty placeholder under the same field name, with
                     // spaces in bone names turned into underscores to keep them usable as field
                     // names.
-                    KeyedFrameTable profileStruct = new KeyedFrameTable(bc.GetBone().Name.Replace(' ', '_'), new int[] { 1, 1 }, false);
+                    KeyedFrameTable profileStruct = new KeyedFrameTable(bc.GetBone().Name.Replace(' ', '_'), new int[] { 1, 1 }, 0);
 
                     // add profile as child
                     parentStruct[profileStruct.Name, 0] = profileStruct;
@@ -87,13 +87,13 @@ namespace evveTix.Biomech.Export
                     foreach (BoneChannel bmc in bc)
                     {
                         // add segment as child
-                        KeyedFrameTable segmentStruct = new KeyedFrameTable(bmc.GetMetric().Title, new int[] { bmc.GetFrameCount(), 1 }, false);
+                        KeyedFrameTable segmentStruct = new KeyedFrameTable(bmc.GetSource().Title, new int[] { bmc.GetFrameCount(), 1 }, 0);
 
-                        profileStruct[bmc.GetMetric().Title, 0] = segmentStruct;
+                        profileStruct[bmc.GetSource().Title, 0] = segmentStruct;
 
                         for (int i = 0; i < bmc.GetFrameCount(); i++)
                         {
-                            ElementGrid<int> timeElemVariable = new ElementGrid<int>(Constants.Segmentation.TimingColumn, new int[] { 1, 1 });
+                            ElementGrid<int> timeElemVariable = new ElementGrid<int>(Constants.Segmentation.TimingColumn, new int[] { 1, 1 }, 0);
 
                             timeElemVariable.SetElement(bmc.GetStartFrame() + i, 0, 0);
 
@@ -101,29 +101,27 @@ namespace evveTix.Biomech.Export
                             
                             // traverse through segment metrics
 
-                            for (int k = 0; k < bmc.GetMetricCount(); k++)
+                            for (int k = 0; k < bmc.GetTrackCount(); k++)
                             {
-                                ElementGrid<float> metricsElemVariable = new ElementGrid<float>(bmc.GetMetricName(k), new int[] { 1, 1 });
+                                ElementGrid<float> metricsElemVariable = new ElementGrid<float>(bmc.GetTrackName(k), new int[] { 1, 1 }, 0);
 
                                 // bmc[k][i] is indexed relative to the channel's first frame,
                                 // unlike GetValue in the text exporter, which takes an absolute
                                 // frame.
                                 metricsElemVariable.SetElement(bmc[k][i], 0, 0);
 
-                                segmentStruct[bmc.GetMetricName(k), i] = metricsElemVariable;
+                                segmentStruct[bmc.GetTrackName(k), i] = metricsElemVariable;
                             }
                         }
                     }
 
-                    writer.WriteMATVariable(profileStruct);
+                    writer.WriteEntry(profileStruct);
                 }
             }
             
-            writer.WriteMATStructEnd();
-
-            // The header is updated only after the struct end is written, so the size stored
+            // The header is updated only after every profile is written, so the size stored
             // covers every profile.
-            writer.UpdateMATVariableHeader(numElements, pos);
+            writer.PatchBlockSize(numElements, pos);
 
             // The writer is released and cleared so the same instance can export again; an
             // exception before this leaves it open until Dispose is called.
@@ -136,11 +134,11 @@ namespace evveTix.Biomech.Export
         {
             /// structure with exporter parameters
 
-            KeyedFrameTable expConfig = new KeyedFrameTable("export_parameters", new int[] { 1, 1 }, false);
+            KeyedFrameTable expConfig = new KeyedFrameTable("export_parameters", new int[] { 1, 1 }, 0);
 
             /// create bone export section
 
-            KeyedFrameTable dataFormats = new KeyedFrameTable("data_formats", new int[] { 1, 1 }, false);
+            KeyedFrameTable dataFormats = new KeyedFrameTable("data_formats", new int[] { 1, 1 }, 0);
 
             MLChar lmType = new MLChar("LinearMotionType", exporterParams.GetLinearMotionType().ToString());
 
@@ -150,7 +148,7 @@ namespace evveTix.Biomech.Export
 
             dataFormats["RotationType", 0] = rotType;
 
-            MLChar eulerConvention = new MLChar("EulerConvention", exporterParams.EulerCoordinateSystem.ToCode());
+            MLChar eulerConvention = new MLChar("EulerConvention", exporterParams.EulerCoordinateSystem.ToString());
 
             dataFormats["EulerConvention", 0] = eulerConvention;
 
@@ -158,7 +156,7 @@ namespace evveTix.Biomech.Export
 
             /// create segments write columns
 
-            KeyedFrameTable segmentList = new KeyedFrameTable("segment_export_entries", new int[] { 1, 1 }, false);
+            KeyedFrameTable segmentList = new KeyedFrameTable("segment_export_entries", new int[] { 1, 1 }, 0);
 
             foreach(MotionSettings.BoneSegment entry in exporterParams.GetBoneSegments())
                 
@@ -168,7 +166,7 @@ namespace evveTix.Biomech.Export
             
             // write metrics
 
-            KeyedFrameTable metricsStruct = new KeyedFrameTable("metrics_list", new int[] { 1, 1 }, false);
+            KeyedFrameTable metricsStruct = new KeyedFrameTable("metrics_list", new int[] { 1, 1 }, 0);
             MLChar metricsItem;
 
             // This dereferences the result without a null check, so export data with no
@@ -187,12 +185,12 @@ namespace evveTix.Biomech.Export
             
             expConfig["metrics_list", 0] = metricsStruct;
 
-            writer.WriteMATVariable(expConfig);
+            writer.WriteEntry(expConfig);
         }
         
         void WriteSegmentData(KeyedFrameTable parent, MotionSettings.BoneSegment data)
         {
-            KeyedFrameTable segmentStruct = new KeyedFrameTable(data.Label, new int[] { 1, 1 }, false);
+            KeyedFrameTable segmentStruct = new KeyedFrameTable(data.Label, new int[] { 1, 1 }, 0);
 
             // Zero or negative dimensions are left out, so the struct holds only fields that were
             // set.
@@ -204,16 +202,16 @@ namespace evveTix.Biomech.Export
             
                 AddSegmentValue(segmentStruct, Constants.Segmentation.RotationZ, data.SpanLength);
 
-            if (data.Width > 0)
+            if (data.Influence > 0)
             
-                AddSegmentValue(segmentStruct, Constants.Segmentation.RotationY, data.Width);
+                AddSegmentValue(segmentStruct, Constants.Segmentation.RotationY, data.Influence);
 
             parent[data.Label, 0] = segmentStruct;
         }
         
         void AddSegmentValue(KeyedFrameTable parent, string valueName, float value)
         {
-            ElementGrid<float> rotationValue = new ElementGrid<float>(valueName, new int[] { 1, 1 });
+            ElementGrid<float> rotationValue = new ElementGrid<float>(valueName, new int[] { 1, 1 }, 0);
 
             rotationValue.SetElement(value, 0, 0);
 

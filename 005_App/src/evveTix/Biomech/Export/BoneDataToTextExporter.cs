@@ -7,6 +7,11 @@ namespace evveTix.Biomech.Export
 {
     public sealed partial class BoneDataToTextExporter : BoneDataExporter
     {
+        public BoneDataToTextExporter(MotionSettings expParams)
+            : base(expParams)
+        {
+        }
+
         public override void Export(BoneChannelList[] exportData, Action<float> UpdateProgressCallback)
         {
             // A null name sends the text to the clipboard; any other name is a file path, replaced
@@ -82,11 +87,11 @@ namespace evveTix.Biomech.Export
                             {
                                 // find given profile's metrics collection
 
-                                if (bmc.GetStartFrame() <= i && bmc.EndFrame >= i && bmc.GetMetric().GetMetricType() == bmp.GetMetricType())
+                                if (bmc.GetStartFrame() <= i && bmc.EndFrame >= i && bmc.GetSource().GetMetricType() == bmp.GetMetricType())
                                 {
                                     // add metrics items here
 
-                                    for (int k = 0; k < bmc.GetMetricCount(); k++)
+                                    for (int k = 0; k < bmc.GetTrackCount(); k++)
                                     {
                                         var metrValue = bmc.GetValue(k, i);
                                         {
@@ -120,7 +125,7 @@ namespace evveTix.Biomech.Export
             writer.Write("Linear motion type:\t{0}\r\nRotation type:\t{1}\r\nEuler convention:\t{2}\r\nExported segments:\t",
                          exporterParams.GetLinearMotionType(),
                          exporterParams.GetRotationType(),
-                         exporterParams.EulerCoordinateSystem.ToCode());
+                         exporterParams.EulerCoordinateSystem.ToString());
           
             foreach (MotionSettings.BoneSegment entry in exporterParams.GetBoneSegments())
             {
@@ -227,8 +232,8 @@ namespace evveTix.Biomech.Export
             if(data.SpanLength > 0)
                 writer.Write("\t{0}=1", data.SpanLength);
             
-            if(data.Width > 0)
-                writer.Write("\t{0}=1", data.Width);
+            if(data.Influence > 0)
+                writer.Write("\t{0}=1", data.Influence);
         }
 
         void PutBoneDataToClipboard(string contentString)

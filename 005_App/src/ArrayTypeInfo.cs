@@ -1,0 +1,164 @@
+using System;
+using System.Text;
+
+/// <summary>
+/// Base of the MAT-file (level 5) arrays written by AnimationFileWriter: name, dimensions, array
+/// class (adfs: 1 cell, 2 struct, 4 char, 5 sparse, 6-15 numeric) and the flag bits (0x800
+/// complex) that go into the array flags element.
+/// </summary>
+public class ArrayTypeInfo
+{
+	protected int adfk;
+
+	private int[] dimensions;
+
+	protected int adfj;
+
+	public ArrayTypeInfo(string name, int[] dimensions, int type, int attributes)
+	{
+		Name = name;
+		this.dimensions = (int[])dimensions.Clone();
+		adfk = type;
+		adfj = attributes;
+	}
+
+	public string Name { get; private set; }
+
+	protected int CellType
+	{
+		get { return adfk; }
+		set { adfk = value; }
+	}
+
+	protected int CellSize { get; set; }
+
+	protected int TypeFlags
+	{
+		get { return adfj; }
+	}
+
+	public int RowsCount
+	{
+		get { return dimensions[0]; }
+	}
+
+	public int ColumnsCount
+	{
+		get { return dimensions[1]; }
+	}
+
+	public int CellsCount
+	{
+		get { return RowsCount * ColumnsCount; }
+	}
+
+	public bool DocumentationColumns
+	{
+		get { return adfx(); }
+	}
+
+	public int GetBytesPerRow()
+	{
+		return CellSize;
+	}
+
+	/// <summary>
+	/// MAT arrays are stored column by column.
+	/// </summary>
+	public int GetCellIndex(int row, int column)
+	{
+		return row + column * RowsCount;
+	}
+
+	public int adgp(int row, int column)
+	{
+		return GetCellIndex(row, column);
+	}
+
+	public virtual void Resize(int w, int h)
+	{
+		dimensions = new int[] { w, h };
+	}
+
+	public virtual int GetLayoutKey()
+	{
+		return (adfk & 0xFF) | (int)(adfj & 0xFFFFFF00);
+	}
+
+	public int[] adfn()
+	{
+		return dimensions;
+	}
+
+	public int adfo()
+	{
+		return RowsCount;
+	}
+
+	public int adfp()
+	{
+		return ColumnsCount;
+	}
+
+	public int adfr()
+	{
+		return CellsCount;
+	}
+
+	public int adfs()
+	{
+		return adfk;
+	}
+
+	public int adgq()
+	{
+		return CellSize;
+	}
+
+	public bool adfx()
+	{
+		return (adfj & 0x800) != 0;
+	}
+
+	public bool adfy()
+	{
+		return adfk == 5;
+	}
+
+	public byte[] adfm()
+	{
+		return Encoding.ASCII.GetBytes(Name);
+	}
+
+	public static string adfu(int type)
+	{
+		switch (type)
+		{
+		case 1: return "mxCELL_CLASS";
+		case 2: return "mxSTRUCT_CLASS";
+		case 4: return "mxCHAR_CLASS";
+		case 5: return "mxSPARSE_CLASS";
+		case 6: return "mxDOUBLE_CLASS";
+		case 7: return "mxSINGLE_CLASS";
+		case 8: return "mxINT8_CLASS";
+		case 9: return "mxUINT8_CLASS";
+		case 10: return "mxINT16_CLASS";
+		case 11: return "mxUINT16_CLASS";
+		case 12: return "mxINT32_CLASS";
+		case 13: return "mxUINT32_CLASS";
+		case 14: return "mxINT64_CLASS";
+		case 15: return "mxUINT64_CLASS";
+		default: return "unknown " + type;
+		}
+	}
+
+	public virtual Type ElementType()
+	{
+		return typeof(object);
+	}
+
+	public virtual string ContentToString()
+	{
+		return Name;
+	}
+}
