@@ -26,7 +26,7 @@ internal abstract class CalibrationTask : ObservableBase
 
 	protected double ComputeDefaultFloorY()
 	{
-		return DepthSensorsSpecifity.GetFloorYCorrectionMeters(DepthSensorsSpecifity.GetSpecModel(Context.Project.acsr()[cameraIndices[0]].ModelName));
+		return DepthSensorsSpecifity.GetFloorYCorrectionMeters(DepthSensorsSpecifity.GetSpecModel(Context.Project.GetCameras()[cameraIndices[0]].ModelName));
 	}
 
 	public override double ComputeValue()
@@ -70,16 +70,16 @@ internal abstract class CalibrationTask : ObservableBase
 			int[] array = e;
 			foreach (int num6 in array)
 			{
-				Camera camera = c.Project.acsr()[num6];
+				Camera camera = c.Project.GetCameras()[num6];
 				Vector3 vector3 = Vector3.Transform(camera.Position, matrix3x);
 				vector3.Y += num5;
 				camera.Position = vector3;
 				camera.Rotation = quaternion * camera.Rotation;
 				camera.Rotation.Normalize();
 			}
-			if (c.Project.acte() != null)
+			if (c.Project.GetCalibrationFrames() != null)
 			{
-				foreach (CalibrationFrame item in c.Project.acte())
+				foreach (CalibrationFrame item in c.Project.GetCalibrationFrames())
 				{
 					if (item.MarkerPosition3DValid[0])
 					{
@@ -109,7 +109,7 @@ internal abstract class CalibrationTask : ObservableBase
 
 	protected Vector4[] CaptureBackgroundTexture(int a)
 	{
-		Camera camera = Context.Project.acsr()[a];
+		Camera camera = Context.Project.GetCameras()[a];
 		TextureBuffer background = Context.Scene.PrimaryBackground[a];
 		int num = background.GetWidth();
 		int num2 = background.GetHeight();

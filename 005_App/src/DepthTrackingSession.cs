@@ -60,7 +60,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         // The extended cost model uses 8 components per sample instead of 4.
         int componentCount = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56() ? 8 : 4;
         context.Scene.ClusteredDepthObjectsVisualizer.kjt(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
-        context.Project.acug(info);
+        context.Project.InitializeLive(info);
         sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.kjo(), info.GetFirstIndex(), componentCount);
     }
     protected override void OnStart() {
@@ -106,7 +106,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         context.Scene.fme(info.IsActive() ? info.GetBlocks().Select((block) => block.GetApproximation()).ToArray() : null, info.GetSegments().Select((segment) => segment.GetDepthTable()).ToArray(), null);
         // The acceptance window depends on the sensor model of the first project device. Azure
         // Kinect uses the narrower window [-0.2, -0.0025]; other models use [-1.0, -0.005].
-        if (context.Project.acsr()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) {
+        if (context.Project.GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) {
             maxAcceptedScore = -0.0025f;
             minAcceptedScore = -0.2f;
         } else {
@@ -141,7 +141,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                     System.Windows.MessageBox.Show(context.MainWindow, ResourceStrings4.GetString(-194609404), ResourceStrings4.GetString(-194624824), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 }
             } else {
-                context.Project.acsz()[0].AddFrameTimeSpans(frame.timestamps);
+                context.Project.GetCharacters()[0].AddFrameTimeSpans(frame.timestamps);
                 // Recorded points are in camera space and are moved into world space here. For
                 // live input, the transform is not applied at this point.
                 if (isPlayback) {
@@ -543,8 +543,8 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         var poseStore = new PoseStore();
         AppendPose(poseStore);
         if (currentFrameIndex > 0) {
-            var previousTime = context.Project.acsz()[0].FramesTimeSpans[currentFrameIndex - 1][0];
-            var currentTime = context.Project.acsz()[0].FramesTimeSpans[currentFrameIndex][0];
+            var previousTime = context.Project.GetCharacters()[0].FramesTimeSpans[currentFrameIndex - 1][0];
+            var currentTime = context.Project.GetCharacters()[0].FramesTimeSpans[currentFrameIndex][0];
             // Prediction is used only when the gap between frame timestamps rounds to exactly one
             // frame period. At 30 fps, a gap of 0.033 s gives 1 and prediction runs, while a
             // dropped frame gives 2 and the stored pose is copied. Prediction is allowed only
@@ -552,7 +552,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             if (System.Math.Round((currentTime - previousTime).TotalSeconds * context.Project.FrameRate) == 1) {
                 poseSmoother.ApplyPrediction(GetExtraCount(), (currentFrameIndex > (firstContinuousFrame + 3)), context, currentFrameIndex);
             } else {
-                var pose = context.Project.acto()[currentFrameIndex].KeyPose2;
+                var pose = context.Project.GetFrames()[currentFrameIndex].KeyPose2;
                 poseStore.KeyPose2 = pose.Clone();
                 poseStore.KeyPose1 = pose.Clone();
             }
@@ -575,14 +575,14 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     /// For example, a count of 10000 removes 1.
     /// </summary>
     private void AppendPose(PoseStore poseStore) {
-        context.Project.acts(poseStore);
-        if (context.Project.acto().Count >= 10000 && !context.LiveStatus.IsRecording) {
-            int excess = context.Project.acto().Count - 10000 + 1;
+        context.Project.AddCharacterFrame(poseStore);
+        if (context.Project.GetFrames().Count >= 10000 && !context.LiveStatus.IsRecording) {
+            int excess = context.Project.GetFrames().Count - 10000 + 1;
             for (int i = 0; i < excess; i++) {
-                context.Project.actt(0);
+                context.Project.RemoveFrameFromAll(0);
                 // The region start is shifted only while it is above frame 0.
                 if (context.Project.RegionOfInterest.BeginFrame > 0) {
-                    context.Project.RegionOfInterest.BeginTime -= context.Project.acth();
+                    context.Project.RegionOfInterest.BeginTime -= context.Project.GetTimePerFrame();
                 }
                 currentFrameIndex--;
             }
