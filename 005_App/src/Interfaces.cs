@@ -346,11 +346,6 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     void Reset();
 }
 
-public interface IArrayFactory<T>
-{
-    T[] CreateArray(int rows, int columns);
-}
-
 public interface IFormatConverter
 {
     IBitmapConverter GetConverter(cytaRia.Imaging.BitmapFormat format);

@@ -1,0 +1,4 @@
+public interface IArrayFactory<T>
+{
+    T[] CreateArray(int rows, int columns);
+}
