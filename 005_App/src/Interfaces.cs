@@ -59,16 +59,6 @@ public interface IDataMapper
     SoundPlayer Map(IFrameSequence sequence);
 }
 
-internal interface ISource
-{
-    string Name { get; }
-    int GetIndex();
-    bool HasValue();
-    AssetDescriptor GetResult();
-    AssetCategory GetInfo();
-    string GetDisplayName();
-}
-
 internal interface IValueFormatter
 {
     string Name { get; }
