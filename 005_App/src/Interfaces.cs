@@ -59,16 +59,6 @@ public interface IDataMapper
     SoundPlayer Map(IFrameSequence sequence);
 }
 
-internal interface ISource
-{
-    string Name { get; }
-    int GetIndex();
-    bool HasValue();
-    AssetDescriptor GetResult();
-    AssetCategory GetInfo();
-    string GetDisplayName();
-}
-
 internal interface IValueFormatter
 {
     string Name { get; }
@@ -344,11 +334,6 @@ public interface IVideoSession : IPlaybackTimeline, System.ComponentModel.INotif
     ActorHeightSelector ActorAndTakeData { get; }
     void SelectVideo(int index);
     void Reset();
-}
-
-public interface IArrayFactory<T>
-{
-    T[] CreateArray(int rows, int columns);
 }
 
 public interface IFormatConverter
