@@ -73,7 +73,7 @@ namespace evveTix.Biomech.Export
 
                     UpdateProgressCallback(PercentComplete);
                 }
-                line = i.ToString();
+                line = i.ToString() + "\t";
 
                 foreach (var bc in exportData)
                 {
