@@ -20,9 +20,9 @@ internal sealed class ArchiveEntry : Codec
     {
         // The model payload is read before the flags short, so the reader's read order must match
         // this sequence.
-        skeletonModel = new SkeletonModelRecord();
+        skeletonModel = new SkeletonModelRecord(default);
         skeletonModel.LoadBytes(reader.GetPayload());
-        Flags = reader.ReadShort();
+        Flags = reader.GetVersion();
         frame = new CodecFrame();
         // With no hints, or an empty or null payload, the frame stays empty but is never null.
         if (hints != null)
@@ -50,7 +50,7 @@ internal sealed class ArchiveEntry : Codec
     /// </summary>
     public int ReadInto(byte[] bytes, int pos, int size, byte[] target)
     {
-        if (size > skeletonModel.GetLength())
+        if (size > skeletonModel.GetMaxDataSize())
         {
             throw new NullDataException();
         }

@@ -7,6 +7,6 @@ using zalleLixSkeletonModels;
 internal interface ISkeletonModelSource
 {
     SkeletonModel GetSkeletonModel();
-    int GetBoneCount();
+    int GetMaxDataSize();
     int GetHeight();
 }
