@@ -79,6 +79,22 @@ internal sealed partial class HeatmapPalette : IImageSource
   }
 
   /// <summary>
+  /// Each 16-bit depth sample, shifted down to its 13-bit palette index, becomes one Bgr32 pixel of
+  /// the palette colour.
+  /// </summary>
+  private void kby(byte[] source, byte[] target)
+  {
+    for (int pixel = 0; pixel < target.Length / 4; ++pixel)
+    {
+      uint color = HeatmapPalette.palette[BitConverter.ToUInt16(source, pixel * 2) >> 3];
+      target[pixel * 4] = (byte) color;
+      target[pixel * 4 + 1] = (byte) (color >> 8);
+      target[pixel * 4 + 2] = (byte) (color >> 16);
+      target[pixel * 4 + 3] = (byte) 0;
+    }
+  }
+
+  /// <summary>
   /// Only the first 1001 entries are copied: the overflow slot and the gradient, plus the first
   /// fill entry. The reported 0..8000 range matches the level scaling, in which index i stands for
   /// i*8 units.

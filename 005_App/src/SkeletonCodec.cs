@@ -42,7 +42,7 @@ sealed class SkeletonCodec : ISessionSource
         // frame set the footer carries null data.
         var current = frame;
 
-        var data = current == null ? null : current.ToBytes();
+        var data = current == null ? null : current.Serialize();
 
         footer.SetData(data);
 
