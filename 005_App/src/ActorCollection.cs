@@ -321,7 +321,7 @@ public static class MatrixConverter2
 		u = new double[matrix.GetLength(0), matrix.GetLength(0)];
 		w = new double[Math.Min(matrix.GetLength(0), matrix.GetLength(1))];
 		vt = new double[matrix.GetLength(1), matrix.GetLength(1)];
-		MatrixDecomposition.aclq(matrix, matrix.GetLength(0), matrix.GetLength(1), 2, 2, 2, ref w, ref u, ref vt);
+		MatrixDecomposition.DecomposeZeroBased(matrix, matrix.GetLength(0), matrix.GetLength(1), 2, 2, 2, ref w, ref u, ref vt);
 	}
 
 	public static Vector3 Centroid(List<Vector3> points)

@@ -91,7 +91,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // Loop for all frames of the region except the first to set the same pose
         for (int i = Project.RegionOfInterest.BeginFrame + 1; i <= Project.RegionOfInterest.EndFrame; ++i)
         {
-            Project.actr(i, new PoseStore());
+            Project.SetCharacterFrame(i, new PoseStore());
             Project.GetFrames()[i].KeyPose1 = Character3D.TPose.Clone();
             Project.GetFrames()[i].KeyPose3 = null;
             Project.GetFrames()[i].KeyPose2 = null;

@@ -370,11 +370,11 @@ internal sealed class CameraController : SceneBoundBehavior
 		// Reference compare picks which visualizer's transform maps the bone into scene space.
 		if ((object)bone3D2.Character == (object)base.GetScene().Character3D)
 		{
-			vector = Vector3.TransformCoordinate(vector, base.GetScene().Character3DVisualizer.ncq());
+			vector = Vector3.TransformCoordinate(vector, base.GetScene().Character3DVisualizer.GetWorldMatrix());
 		}
 		else if (base.GetScene().SelectedImportedBone != null)
 		{
-			vector = Vector3.TransformCoordinate(vector, base.GetScene().TargetCharacter3DVisualizer.ncq());
+			vector = Vector3.TransformCoordinate(vector, base.GetScene().TargetCharacter3DVisualizer.GetWorldMatrix());
 		}
 		return vector;
 	}

@@ -54,7 +54,7 @@ internal sealed class CameraStreamSet
         FrameSource source = sources[index];
         FrameBufferSink sink = source.GetCurrentFrame() as FrameBufferSink;
         sink.SetPixelBuffer(buffer);
-        source.__nceb2d1117fc754d9afa5f7c7(frameSequence.CurrentFrame);
+        source.ReportResult(frameSequence.CurrentFrame);
         buffer = sink.GetPixelBuffer();
         return sink.GetBitmapInfo();
     }

@@ -70,7 +70,7 @@ internal sealed class ChainSolver2 : AnimatedElement
         Bone sharedBone = AnimatedElement.FindSharedNode(this.nodes);
         if (sharedBone != null)
         {
-            failureMessage = (sharedBone.qwt().ToString() + ResourceStrings4.GetString(-194566717));
+            failureMessage = (sharedBone.GetId().ToString() + ResourceStrings4.GetString(-194566717));
             return false;
         }
         if (!(AnimatedElement.IsChain(this.nodes)))

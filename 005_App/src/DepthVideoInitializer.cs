@@ -18,12 +18,12 @@ internal sealed class DepthVideoInitializer : SequenceNode
             throw new InvalidOperationException(ResourceStrings4.GetString(-194639438));
         }
         // When this condition holds no detection tasks are added, so the node has no children.
-        if (session.Project.acsr().Count > 1 && session.Project.acsi() == ProjectSubKind.Action)
+        if (session.Project.GetCameras().Count > 1 && session.Project.acsi() == ProjectSubKind.Action)
         {
             return;
         }
         int first = 0;
-        int last = session.Project.acsr().Count;
+        int last = session.Project.GetCameras().Count;
         if (sensorIndex != -1)
         {
             first = sensorIndex;

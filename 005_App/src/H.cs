@@ -17,7 +17,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
     protected override void OnDocumentChanged() {
         gizmo = TransformGizmo2.Create(GetScene());
         gizmo.IsVisible = false;
-        GetScene().Insert(GetScene().Count - 2, gizmo);
+        GetScene().InsertComponent(GetScene().Count - 2, gizmo);
     }
 
     public override void Attach() {
@@ -33,7 +33,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         hoveredItem = null;
         gizmo.ResetHandleColors();
         gizmo.IsVisible = false;
-        GetScene().SetHoveredBone(null, false);
+        GetScene().HighlightBone(null, false);
         GetDocument().Invalidate();
         base.Detach();
     }
@@ -339,9 +339,9 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                     gizmo.ResetHandleColors();
                 }
                 if (boneVisual != null) {
-                    GetScene().SetHoveredBone(boneVisual.GetBone(), false);
+                    GetScene().HighlightBone(boneVisual.GetBone(), false);
                 } else if (boneVisual == null && hoveredItem is BoneVisual) {
-                    GetScene().SetHoveredBone(null, false);
+                    GetScene().HighlightBone(null, false);
                 }
                 hoveredItem = hit;
                 GetDocument().Invalidate();
@@ -428,11 +428,11 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
     /// handle is set only when the gizmo accepts the hit as a drag start.
     /// </summary>
     private RenderableBase HitTest(OverlayRules input, out RenderableBase handle, out BoneVisual boneVisual) {
-        RenderableBase hit = GetScene().HitTest(input.GetOffset());
+        RenderableBase hit = GetScene().Pick(input.GetOffset());
         handle = null;
         boneVisual = hit as BoneVisual;
         if (boneVisual != null) {
-            if (GetScene().IndexOfCharacter(boneVisual.GetBone().Character) < 0) {
+            if (GetScene().IndexOfCharacter3D(boneVisual.GetBone().Character) < 0) {
                 boneVisual = null;
                 return hit;
             }

@@ -76,7 +76,7 @@ public sealed class KeyFrameHandler
 
 	private TimelineTrack GetTrack(int characterIndex)
 	{
-		return this.TrackProvider(this.StudioModel.Project.acsz()[characterIndex]);
+		return this.TrackProvider(this.StudioModel.Project.GetCharacters()[characterIndex]);
 	}
 
 	private void ActiveTrack_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

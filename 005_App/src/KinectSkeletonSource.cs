@@ -131,7 +131,7 @@ internal sealed class KinectSkeletonSource : IRecordSource
     /// Does nothing when there is no handler, so no data is read or decoded. The index range comes
     /// from the frame size, and only the bytes actually read are decoded.
     /// </summary>
-    public void __nceb2d1117fc754d9afa5f7c7(IResultInfo timestamp)
+    public void ReportResult(IResultInfo timestamp)
     {
         if (frameHandler == null)
             return;

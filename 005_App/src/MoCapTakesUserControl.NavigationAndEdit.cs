@@ -121,7 +121,7 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
         HideProgress();
         PriorityStopwatch.Stop();
         context.Character3D.PoseToShow = null;
-        context.Scene.ForceTreeRebuild();
+        context.Scene.DrawAndPresent();
         context.AutoSaveProject();
         SetRunning(false);
         SetPaused(false);
@@ -243,7 +243,7 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
         {
             Timeline.FinishGeneration();
             ApplyCurrentPose();
-            context.Scene.ForceTreeRebuild();
+            context.Scene.DrawAndPresent();
             RedrawStopwatch.Restart();
 
             UpdateProgress();
@@ -280,6 +280,6 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
 
     private void OnFramesPerSecondChanged(object sender, FramesPerSecondEventArgs e)
     {
-        context.Scene.ForceTreeRebuild();
+        context.Scene.DrawAndPresent();
     }
 }

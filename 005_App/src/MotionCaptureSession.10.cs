@@ -34,7 +34,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (this.Project != null)
         {
             this.Project.CurrentFrame = this.CurrentFrame;
-            this.Project.CurrentMocapVersion = this.scene.CurrentCameraIndex;
+            this.Project.defaultIndex = this.scene.CurrentCameraIndex;
             if (this.GetVideoPlayer() != null)
             {
                 if (this.Project.GetSubKind() == ProjectSubKind.Action)

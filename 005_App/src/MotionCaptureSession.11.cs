@@ -404,11 +404,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             fileName = sfd.GetFileName();
         }
 
-        Camera camera = Project.GetCameras()[Project.DepthCameraIndex];
-        Texture2DBase foreground = Scene.PrimaryForeground[Project.DepthCameraIndex];
-        TextureBuffer background = Scene.PrimaryBackground[Project.DepthCameraIndex];
+        Camera camera = Project.GetCameras()[Project.defaultIndex];
+        Texture2DBase foreground = Scene.PrimaryForeground[Project.defaultIndex];
+        TextureBuffer background = Scene.PrimaryBackground[Project.defaultIndex];
 
-        using (var builder = new DepthLookupBuilder(camera, Scene.GetDepthCorrectionShifts(Project.DepthCameraIndex)))
+        using (var builder = new DepthLookupBuilder(camera, Scene.GetDepthCorrectionShifts(Project.defaultIndex)))
         {
             builder.BuildCorrectionTables(foreground, (Texture2D)background, scene.Content);
             // File.OpenWrite does not truncate, so if the existing file is longer than the new

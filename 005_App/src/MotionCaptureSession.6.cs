@@ -113,19 +113,19 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		if (animation == null)
 		{
 			actorCollection[SelectedCharacterIndex] = CharacterSlot.Empty;
-			scene.SetBvhAnimation(null);
+			scene.SetTargetCharacter(null);
 			if (data.GetRig().RefPose.Translation.Y == 0.0f)
 				// Some projects were saved with wrong TPose. Fix it.
 				data.GetRig().RefPose.Translation = data.GetPoses()[0].Translation;
 			// The rig scale relative to the character gives the height, e.g. a scale of 1.1 on a
 			// default height of 1.7 stores 1.87.
 			var skeletonHeight = SkeletonHelper.ComputeScale(scene.Character3D, data.GetRig());
-			Project.GetCharacters()[Project.CurrentMediaSourceIndex].Appearance.Height = skeletonHeight * scene.Character3D.DefaultHeight;
+			Project.GetCharacters()[Project.activeCharacterIndex].Appearance.Height = skeletonHeight * scene.Character3D.DefaultHeight;
 		}
 		else
 		{
 			actorCollection[SelectedCharacterIndex] = new CharacterSlot(ExportProfile.FromFile(selectedProjectFileName), animation);
-			scene.SetBvhAnimation(data.GetRig());
+			scene.SetTargetCharacter(data.GetRig());
 			SideBySideEnabled = true; // Just animated actor has a skeleton placed in (0,0,0) so it is inside other actor. Let's show all other actors side by side.
 			ActorProperties.Height = scene.Character3D.DefaultHeight;
 		}
@@ -201,13 +201,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		Project = null;
 		FixedCurrentFrame = 0;
 		scene.ShowPoseMismatch = false;
-		scene.UpdateDepth(640, 480, 1, SessionViewPolicy.Default);
-		scene.SetCurrentVideoSetIndex(0);
+		scene.LoadProject(640, 480, 1, SessionViewPolicy.Default);
+		scene.SetCurrentCameraIndex(0);
 		UpdateViewCharacter();
 		scene.CalibratedKinectBoardVisualizer.Project = null;
 		scene.CalibratedKinect3DBoardVisualizer.Project = null;
 		scene.Kinect3DBoardVisualizer.Project = null;
-		scene.SetBvhAnimation(null);
+		scene.SetTargetCharacter(null);
 		ActorProperties.Height = Character3D.DefaultHeight;
 		actorCollection = null;
 		OpenedAnimationFilePathName = null;
@@ -354,16 +354,16 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	{
 		var headers = Project.GetCharacters();
 		var appearances = headers.Select(h => h.Appearance).ToArray();
-		scene.SetCharactersAppearance(appearances);
+		scene.SetCharacterAppearances(appearances);
 		actorCollection = new ActorCollection(Project.GetCharacters().Length);
 		characterMocaps = Enumerable.Range(0, Project.GetCharacters().Length).Select(new Func<int, CharacterPoseController>(CreateTakeController)).ToArray();
 		for (int ix = 0; ix < scene.CharacterCount; ++ix)
-			scene.GetCharacter3DByIndex(ix).PropertyChanged += OnCharacterPropertyChanged;
+			scene.GetCharacter3D(ix).PropertyChanged += OnCharacterPropertyChanged;
 	}
 	private void OnCharacterPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
 		Character3D source = (Character3D)sender;
-		int index = scene.GetSourceIndex(source);
+		int index = scene.IndexOfCharacter3D(source);
 		// A character no longer in the scene unsubscribes itself so old characters stop driving
 		// rebuilds.
 		if (index < 0)

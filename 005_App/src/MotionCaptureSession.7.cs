@@ -256,7 +256,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         // A take with no frames gives null. A failed notify still returns a result, holding the
         // project path with zero frames and zero duration.
-        Project.RegionOfInterest.Duration = Position - Project.acth() - Project.RegionOfInterest.BeginTime;
+        Project.RegionOfInterest.Duration = Position - Project.GetTimePerFrame() - Project.RegionOfInterest.BeginTime;
 
         Project.FramesCount = Project.RegionOfInterest.FramesCount;
 

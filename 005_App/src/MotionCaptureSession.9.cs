@@ -384,10 +384,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         scene.TrackRightLeg = true;
         scene.fka.Project = Project;
         scene.fkb.Project = Project;
-        scene.CameraArrayVisualizer.ypb = Project.GetFrames();
-        scene.fkc.rpv = Project;
-        scene.fkc.rpw = Character3D;
-        scene.fkc.rpx = scene.CharacterArrayVisualizer.rdz();
+        scene.CameraArrayVisualizer.TrackedObjects = Project.GetFrames();
+        scene.BoneDirectionsLayer.Animation = Project;
+        scene.BoneDirectionsLayer.Character = Character3D;
+        scene.BoneDirectionsLayer.HighlightClip = scene.CharacterArrayVisualizer.rdz();
         scene.CharacterArrayVisualizer.rdz().Parent = MainTimelineTrack;
         scene.CharacterArrayVisualizer.rdz().Duration = System.TimeSpan.Zero;
         scene.CharacterArrayVisualizer.rec(Project.RegionOfInterest);

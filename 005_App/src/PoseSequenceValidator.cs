@@ -7,8 +7,8 @@ internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
 		// Every frame in the region of interest needs a pose for every item in acsz before
 		// refinement starts; the range includes EndFrame.
 		for (int i = dataset.Project.RegionOfInterest.BeginFrame; i <= dataset.Project.RegionOfInterest.EndFrame; i++) {
-			for (int j = 0; j < dataset.Project.acsz().Length; j++) {
-				if (dataset.Project.acsz()[j].Frames[i].ajkq == null) {
+			for (int j = 0; j < dataset.Project.GetCharacters().Length; j++) {
+				if (dataset.Project.GetCharacters()[j].Frames[i].ajkq == null) {
 					throw new System.Exception(ResourceStrings4.GetString(-194620868));
 				}
 			}

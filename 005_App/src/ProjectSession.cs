@@ -20,7 +20,7 @@ internal sealed class ProjectSession : DispatcherBase, IDisposable
         List<Camera> cl;
         // One depth builder and one blob finder per camera, so camera index c selects the same
         // entry in both arrays and in the scene's per-camera lists.
-        depthBuilders = new DepthLookupBuilder[ (cl=session.Project.acsr()).Count ];
+        depthBuilders = new DepthLookupBuilder[ (cl=session.Project.GetCameras()).Count ];
         blobFinders = new BlobFinder[depthBuilders.Length];
         for( int i=0; i<depthBuilders.Length; i++ )
         {
@@ -52,7 +52,7 @@ internal sealed class ProjectSession : DispatcherBase, IDisposable
     }
     private void DetectBlobs()
     {
-        var f = captureSession.Project.acte()[captureSession.CurrentFrame];
+        var f = captureSession.Project.GetCalibrationFrames()[captureSession.CurrentFrame];
         // Per-frame result arrays are created lazily and sized by camera count; a frame already
         // holding results keeps them.
         if( f.DetectedBlobs == null )

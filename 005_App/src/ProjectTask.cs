@@ -16,9 +16,9 @@ sealed class ProjectTask : ClampedRangeSampler
         // Both region bounds are inclusive; frames 10 to 12 check three frames per actor.
         for (int frameIndex = gizmoWindow.Project.RegionOfInterest.BeginFrame; frameIndex <= gizmoWindow.Project.RegionOfInterest.EndFrame; frameIndex++)
         {
-            for (int actorIndex = 0; actorIndex < gizmoWindow.Project.acsz().Length; actorIndex++)
+            for (int actorIndex = 0; actorIndex < gizmoWindow.Project.GetCharacters().Length; actorIndex++)
             {
-                if (gizmoWindow.Project.acsz()[actorIndex].Frames[frameIndex].ajkq == null)
+                if (gizmoWindow.Project.GetCharacters()[actorIndex].Frames[frameIndex].ajkq == null)
                 {
                     throw new Exception(ResourceStrings4.GetString(-194620868));
                 }

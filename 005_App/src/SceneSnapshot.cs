@@ -65,8 +65,8 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
         _takes = new PoseTrackBase(session.Takes);
         // Unlike the captures above, this dereferences Project directly, and the index into
         // CharacterMocaps assumes one mocap per header in the same order.
-        _rightHandTracks = session.Project.acsz().Select((header, index) => new PoseTrack(header.RHandTrack, session.CharacterMocaps[index].GetCharacter().RHand, header.Frames)).ToArray();
-        _leftHandTracks = session.Project.acsz().Select((header, index) => new PoseTrack(header.LHandTrack, session.CharacterMocaps[index].GetCharacter().LHand, header.Frames)).ToArray();
+        _rightHandTracks = session.Project.GetCharacters().Select((header, index) => new PoseTrack(header.RHandTrack, session.CharacterMocaps[index].GetCharacter().RHand, header.Frames)).ToArray();
+        _leftHandTracks = session.Project.GetCharacters().Select((header, index) => new PoseTrack(header.LHandTrack, session.CharacterMocaps[index].GetCharacter().LHand, header.Frames)).ToArray();
     }
 
     /// <summary>
@@ -139,11 +139,11 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
         // These loops assume the hand-track arrays and the project headers have at least
         // CharacterCount entries; a larger count would index out of range.
         for (var index = 0; index < session.CharacterCount; index++)
-            if (_rightHandTracks[index].kql(session.Project.acsz()[index].RHandTrack))
+            if (_rightHandTracks[index].kql(session.Project.GetCharacters()[index].RHandTrack))
                 changed = true;
 
         for (var index = 0; index < session.CharacterCount; index++)
-            if (_leftHandTracks[index].kql(session.Project.acsz()[index].LHandTrack))
+            if (_leftHandTracks[index].kql(session.Project.GetCharacters()[index].LHandTrack))
                 changed = true;
 
         return changed;

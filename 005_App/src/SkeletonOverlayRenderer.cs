@@ -702,13 +702,13 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
             // observations are still drawn below.
             var color = UntrackedColor;
             var hasUnreliableCameras = false;
-            if (jointResult.Value.IsValid)
+            if (jointResult.Value.IsCameraRelative)
             {
                 if (!jointResult.Value.IsReliable)
                 {
                     color = ColorPalettes.RedTone;
                 }
-                else if (jointResult.Value.CameraStates.Any(s => s == JointTrackingState.Unreliable))
+                else if (jointResult.Value.TrackingStates.Any(s => s == JointTrackingState.Unreliable))
                 {
                     color = ColorPalettes.GreenYellowTone;
                     hasUnreliableCameras = true;
@@ -728,7 +728,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                 if (prevCalibFrame != null && prevCalibFrame.KinectSkeletonCalibrationResult != null
                     && prevCalibFrame.KinectSkeletonCalibrationResult.Bodies.TryGetValue(bodyId, out prevBody)
                     && prevBody.Joints.TryGetValue(jointResult.Key, out prevJoint)
-                    && prevJoint.IsValid)
+                    && prevJoint.IsCameraRelative)
                 {
                     addTrajectory(prevJoint.Position, jointResult.Value.Position);
                 }
@@ -758,15 +758,15 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                     if (!showResiduals)
                     {
                         var jointColor = color;
-                        // CameraStates is indexed by camera index, so it must hold an entry for
+                        // TrackingStates is indexed by camera index, so it must hold an entry for
                         // every camera in the range.
-                        if (jointResult.Value.CameraStates[camIndex] == JointTrackingState.None)
+                        if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.None)
                         {
                             jointColor = UntrackedColor;
                         }
                         else if (hasUnreliableCameras)
                         {
-                            if (jointResult.Value.CameraStates[camIndex] == JointTrackingState.Unreliable)
+                            if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.Unreliable)
                                 jointColor = ColorPalettes.OrangeTone;
                             else
                                 jointColor = ColorPalettes.GreenYellowTone;
@@ -775,9 +775,9 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                         _InstanceData[instanceNum].Color = new Vector4(jointColor.ToVector3(), 1);
                         instanceNum++;
                     }
-                    else if (jointResult.Value.IsValid)
+                    else if (jointResult.Value.IsCameraRelative)
                     {
-                        var isOutlierResidual = jointResult.Value.CameraStates[camIndex] == JointTrackingState.Outlier;
+                        var isOutlierResidual = jointResult.Value.TrackingStates[camIndex] == JointTrackingState.Outlier;
                         // Outlier residuals are always drawn; others appear only on the current
                         // frame or when fused residuals are chosen (mode 2), which keeps the view
                         // readable.

@@ -681,16 +681,16 @@ public sealed class SoundPlayer : IDisposable
             return;
         }
 
-        // Sinks are updated in parallel, so Update must be safe to call concurrently for different
+        // Sinks are updated in parallel, so ReportResult must be safe to call concurrently for different
         // sinks.
-        Parallel.ForEach(GetSinks(), sink => sink.Update(frame));
+        Parallel.ForEach(GetSinks(), sink => sink.ReportResult(frame));
     }
 
     private void OnRecordChanged(object sender, EventArgs e)
     {
         IRecordSource record = (IRecordSource)sender;
         // Only the record that changed is refreshed, using the current frame.
-        frameCache.Get(GetCurrentFrame(), frame => record.Update(frame));
+        frameCache.Get(GetCurrentFrame(), frame => record.ReportResult(frame));
     }
 
     private void OnSeek(int frame)

@@ -33,7 +33,7 @@ public sealed class ThresholdSelector : IAggregator<ColorRange, WeightedColor>
         return new WeightedColor(default(Color), -1d);
     }
 
-    public WeightedColor CombineResults(IEnumerable<WeightedColor> results)
+    public WeightedColor Combine(IEnumerable<WeightedColor> results)
     {
         return new WeightedColor(results);
     }

@@ -278,24 +278,24 @@ public sealed class BoneDirectionLayer : InstanceBufferRenderer
 				int currentInstanceData = frame - beginFrame - 1; // array indices starts from 0
 				// Joint positions are built lazily from KeyPose1 and cached on the frame, so they
 				// are computed at most once per frame until something clears them.
-				if (this.Animation.acto()[frame].JointPositions == null)
+				if (this.Animation.GetFrames()[frame].JointPositions == null)
 				{
-					this.Animation.acto()[frame].JointPositions = new Vector3[this.Character.Bones.Count];
-					this.Animation.acto()[frame].BoneMatrices = this.Character.ToAbsolutePose(this.Animation.acto()[frame].KeyPose1);
+					this.Animation.GetFrames()[frame].JointPositions = new Vector3[this.Character.Bones.Count];
+					this.Animation.GetFrames()[frame].BoneMatrices = this.Character.ToAbsolutePose(this.Animation.GetFrames()[frame].KeyPose1);
 					for (int b = 0; b < this.Character.Bones.Count; b++)
 					{
-						this.Animation.acto()[frame].JointPositions[b] = this.Animation.acto()[frame].BoneMatrices[b].TranslationVector;
+						this.Animation.GetFrames()[frame].JointPositions[b] = this.Animation.GetFrames()[frame].BoneMatrices[b].TranslationVector;
 					}
 				}
 
-				if (this.Animation.acto()[frame].JointPositions != null && frame > beginFrame)
+				if (this.Animation.GetFrames()[frame].JointPositions != null && frame > beginFrame)
 				{
 					useMultipleInstances = true;
 					instanceData[currentInstanceData].Color = new Vector4(0, 1, 0, 1);
 					// Joint positions are looked up by the bone's GetDepth() value, so that value
 					// has to index the per-bone arrays built just above.
-					Vector3 p1 = this.Animation.acto()[frame - 1].JointPositions[activeBone.GetDepth()];
-					Vector3 p2 = this.Animation.acto()[frame].JointPositions[activeBone.GetDepth()];
+					Vector3 p1 = this.Animation.GetFrames()[frame - 1].JointPositions[activeBone.GetDepth()];
+					Vector3 p2 = this.Animation.GetFrames()[frame].JointPositions[activeBone.GetDepth()];
 					Vector3 dir = p2 - p1;
 					Matrix rotation = VectorAngles.RotationMatrixBetween(DiamondPrimitive.GetCenterOffset(), dir);
 					// The diamond is stretched along its own axis so its length equals the

@@ -81,7 +81,7 @@ internal class TwoBoneSolver : AnimatedElement
         Bone duplicate = this.FindDuplicateBone();
         if ((duplicate != null))
         {
-            failureMessage = (duplicate.qwt().ToString() + ResourceStrings4.GetString(-194566717));
+            failureMessage = (duplicate.GetId().ToString() + ResourceStrings4.GetString(-194566717));
             return false;
         }
         if ((this.root.GetNode().Position == this.middle.GetNode().Position))

@@ -17,8 +17,8 @@ namespace App.Timeline
     /// </summary>
     public sealed class MotionTransferView : UserControl, IComponentConnector, IStyleConnector
     {
-        public static readonly DependencyProperty SelectedSourceBoneNameProperty = DependencyProperty.Register(StringTable.beb(478253739), typeof(string), typeof(MotionTransferView));
-        public static readonly DependencyProperty SelectedTargetBoneNameProperty = DependencyProperty.Register(StringTable.beb(478253708), typeof(string), typeof(MotionTransferView));
+        public static readonly DependencyProperty SelectedSourceBoneNameProperty = DependencyProperty.Register(ResourceStrings4.GetString(478253739), typeof(string), typeof(MotionTransferView));
+        public static readonly DependencyProperty SelectedTargetBoneNameProperty = DependencyProperty.Register(ResourceStrings4.GetString(478253708), typeof(string), typeof(MotionTransferView));
 
         public Action SelectionChangedCallback;
 
@@ -83,7 +83,7 @@ namespace App.Timeline
                 return;
             }
             contentLoaded = true;
-            Uri resourceLocator = new Uri(StringTable.beb(478253665), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(478253665), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 
