@@ -37,7 +37,7 @@ internal sealed class KinectSkeletonSource : IRecordSource
         skeletonReader = new SkeletonBinaryReader(physicalDepthSensor.GetBuffer().GetSkeletonModel());
         // A single buffer sized from the source is reused for every frame, so frames must not be
         // read at the same time.
-        frameBuffer = new byte[physicalDepthSensor.GetBuffer().__ndb9bcef499fae898b23c04ae()];
+        frameBuffer = new byte[physicalDepthSensor.GetBuffer().GetMaxDataSize()];
     }
 
     public int GetWidth()
@@ -50,7 +50,7 @@ internal sealed class KinectSkeletonSource : IRecordSource
         return height;
     }
 
-    public string __n4fcecd2bc3a456c95dead91e()
+    public string GetName()
     {
         return id;
     }
@@ -111,7 +111,7 @@ internal sealed class KinectSkeletonSource : IRecordSource
         } while (!ReferenceEquals(eventHandler1, eventHandler2));
     }
 
-    public void __n5632d889ebc77cbd7a09fced(EventHandler value)
+    public void RemoveChangedHandler(EventHandler value)
     {
         EventHandler eventHandler1 = changed;
         EventHandler eventHandler2;
