@@ -182,12 +182,12 @@ internal sealed class IkChain
 		/// </summary>
 		private void CaptureRestPose()
 		{
-			Quaternion quaternion = this.GetRootJoint().GetTransform().qwv();
-			Quaternion quaternion2 = Quaternion.Inverse(this.GetRootJoint().GetTransform().qww());
+			Quaternion quaternion = this.GetRootJoint().GetTransform().GetPoseAbsoluteRotation();
+			Quaternion quaternion2 = Quaternion.Inverse(this.GetRootJoint().GetTransform().GetRotation());
 			Vector3 vector = this.GetMiddleJoint().GetTransform().Position - this.GetRootJoint().GetTransform().Position;
 			this.predshoulderRelativeElbow = VectorExtensions2.Rotate(quaternion2, vector);
-			Quaternion quaternion3 = this.GetMiddleJoint().GetTransform().qwv();
-			Quaternion quaternion4 = Quaternion.Inverse(this.GetMiddleJoint().GetTransform().qww());
+			Quaternion quaternion3 = this.GetMiddleJoint().GetTransform().GetPoseAbsoluteRotation();
+			Quaternion quaternion4 = Quaternion.Inverse(this.GetMiddleJoint().GetTransform().GetRotation());
 			Vector3 vector2 = this.GetEndJoint().GetTransform().Position - this.GetMiddleJoint().GetTransform().Position;
 			this.elbowRelativeWrist = VectorExtensions2.Rotate(quaternion4, vector2);
 			if (this.GetTipJoint() != null)
@@ -196,8 +196,8 @@ internal sealed class IkChain
 				// position is later added to the elbow position.
 				this.handRelativeWrist = new Vector3?(VectorExtensions2.Rotate(quaternion4, this.GetTipJoint().GetTransform().Position - this.GetMiddleJoint().GetTransform().Position));
 			}
-			this.parentLocalPose = this.GetRootJoint().GetTransform().qxa().CaptureState(quaternion);
-			this.endLocalPose = this.GetMiddleJoint().GetTransform().qxa().CaptureState(quaternion3);
+			this.parentLocalPose = this.GetRootJoint().GetTransform().GetTransform().CaptureState(quaternion);
+			this.endLocalPose = this.GetMiddleJoint().GetTransform().GetTransform().CaptureState(quaternion3);
 		}
 
 		protected IkChain.ChainJoint GetRootJoint()
@@ -232,7 +232,7 @@ internal sealed class IkChain
 			this.GetRootJoint().SetSolvedPosition(new Vector3?(this.GetRootJoint().GetTransform().Position));
 			// The root's solved rotation is in world space: the parent's world rotation times the
 			// solved local rotation.
-			this.GetRootJoint().SetSolvedRotation(new Quaternion?(this.GetRootJoint().GetTransform().Parent.qww() * quaternion));
+			this.GetRootJoint().SetSolvedRotation(new Quaternion?(this.GetRootJoint().GetTransform().Parent.GetRotation() * quaternion));
 			Vector3 vector;
 			Vector3 vector2;
 			Vector3? vector3;
@@ -252,8 +252,8 @@ internal sealed class IkChain
 
 		protected virtual void ComputeRotations(double[] variables, out Quaternion parentRotation, out Quaternion quaternion)
 		{
-			parentRotation = this.ApplyRotation(this.parentLocalPose, variables[0], variables[1], this.GetRootJoint().GetTransform().qxa());
-			quaternion = this.ApplyRotation(this.endLocalPose, variables[2], variables[3], this.GetMiddleJoint().GetTransform().qxa());
+			parentRotation = this.ApplyRotation(this.parentLocalPose, variables[0], variables[1], this.GetRootJoint().GetTransform().GetTransform());
+			quaternion = this.ApplyRotation(this.endLocalPose, variables[2], variables[3], this.GetMiddleJoint().GetTransform().GetTransform());
 		}
 
 		protected virtual Quaternion ApplyRotation(RotationTransform.Point3 rotation, double horizontalVariableRotationDegrees, double verticalVariableRotationDegrees, RotationTransform mathUtility)
@@ -263,12 +263,12 @@ internal sealed class IkChain
 			// value, so the captured rest pose stays unchanged.
 			rotation.X += this.damping * (float)horizontalVariableRotationDegrees;
 			rotation.Y += this.damping * (float)verticalVariableRotationDegrees;
-			return mathUtility.__n5efad318811789c67344c17c(rotation);
+			return mathUtility.RestoreState(rotation);
 		}
 
 		private void ComputePositions(ref Quaternion parentRotationDelta, ref Quaternion quaternion, out Vector3 elbowPosition, out Vector3 wristPosition, out Vector3? handPosition)
 		{
-			Quaternion quaternion2 = this.GetRootJoint().GetTransform().Parent.qww() * parentRotationDelta;
+			Quaternion quaternion2 = this.GetRootJoint().GetTransform().Parent.GetRotation() * parentRotationDelta;
 			elbowPosition = this.GetRootJoint().GetTransform().Position + VectorExtensions2.Rotate(quaternion2, this.predshoulderRelativeElbow);
 			Quaternion quaternion3 = quaternion2 * quaternion;
 			wristPosition = elbowPosition + VectorExtensions2.Rotate(quaternion3, this.elbowRelativeWrist);
@@ -337,8 +337,8 @@ internal sealed class IkChain
 
 		protected override void ComputeRotations(double[] varyingParameters, out Quaternion absoluteShoulderRotation, out Quaternion parentRelativeElbowRotation)
 		{
-			absoluteShoulderRotation = this.ApplyRotation(base.parentLocalPose, varyingParameters[0], varyingParameters[1], this.GetRootJoint().GetTransform().qxa());
-			parentRelativeElbowRotation = this.ApplyLimbRotation(this.endLocalPose, varyingParameters[2], varyingParameters[3], varyingParameters[4], this.GetMiddleJoint().GetTransform().qxa());
+			absoluteShoulderRotation = this.ApplyRotation(base.parentLocalPose, varyingParameters[0], varyingParameters[1], this.GetRootJoint().GetTransform().GetTransform());
+			parentRelativeElbowRotation = this.ApplyLimbRotation(this.endLocalPose, varyingParameters[2], varyingParameters[3], varyingParameters[4], this.GetMiddleJoint().GetTransform().GetTransform());
 		}
 
 		protected Quaternion ApplyLimbRotation(RotationTransform.Point3 rotation, double horizontalVariableRotationDegrees, double verticalVariableRotationDegrees, double roll, RotationTransform mathUtility)
@@ -347,7 +347,7 @@ internal sealed class IkChain
 			rotation.Y += this.damping * (float)verticalVariableRotationDegrees;
 			// Roll is scaled by 10 degrees per unit, twice the angle step.
 			rotation.Z += this.rotationWeight * (float)roll;
-			return mathUtility.__n5efad318811789c67344c17c(rotation);
+			return mathUtility.RestoreState(rotation);
 		}
 
 		protected readonly float rotationWeight = VectorExtensions2.ToRadians(10f);

@@ -43,7 +43,7 @@ internal sealed class IkChainSolver2 : PoseSolver
             // Only the rotations and positions the solver produced are written; anything else
             // keeps its captured value.
             if(joint.GetSolvedRotation().HasValue)
-                joint.GetTransform().qwx(joint.GetSolvedRotation().Value);
+                joint.GetTransform().SetRotation(joint.GetSolvedRotation().Value);
             if(joint.GetSolvedPosition().HasValue)
                 joint.GetTransform().Position=joint.GetSolvedPosition().Value;
         }
@@ -55,8 +55,8 @@ internal sealed class IkChainSolver2 : PoseSolver
     private void PushRotations(IPoseTarget target)
     {
         Bone first=chain.GetJoints()[0].GetTransform();
-        target.SetRotation(first.qwy(), first.qww());
+        target.SetRotation(first.GetBoneIndex(), first.GetRotation());
         Bone second=chain.GetJoints()[1].GetTransform();
-        target.SetRotation(second.qwy(), second.qww());
+        target.SetRotation(second.GetBoneIndex(), second.GetRotation());
     }
 }
