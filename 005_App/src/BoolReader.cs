@@ -18,7 +18,7 @@ internal sealed class AudioDecoder : Codec
 	{
 		dimensions = new GridDimensions();
 		dimensions.Deserialize(reader.GetPayload());
-		Index = reader.__nc9dec3ca4fb2b444bffaeca0();
+		Index = reader.GetVersion();
 	}
 
 	public IStatisticsCounter GetHeader()

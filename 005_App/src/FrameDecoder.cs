@@ -32,7 +32,7 @@ internal sealed class FrameDecoder : IVideoSource, Codec
             statistics.Deserialize(backgroundSource.GetPayload());
 
         frameBuffer = new byte[calibrationData.GetFrameCount()];
-        this.CodecType = (CodecTypeId)reader.__nc9dec3ca4fb2b444bffaeca0();
+        this.CodecType = (CodecTypeId)reader.GetVersion();
         switch (this.CodecType)
         {
             case CodecTypeId.DepthLz4:

@@ -25,7 +25,7 @@ internal sealed class BayerFrameDecoder : IVideoSource, Codec
             if (d.GetPayload().Length > 0)
                 statistics.Deserialize(d.GetPayload());
 
-        CodecType = (CodecTypeId)fs.__nc9dec3ca4fb2b444bffaeca0();
+        CodecType = (CodecTypeId)fs.GetVersion();
         switch (CodecType)
         {
             case CodecTypeId.BayerSubtractedBackgroundLz4:
