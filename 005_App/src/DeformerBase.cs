@@ -8,7 +8,7 @@ using SharpDX.Toolkit.Graphics;
 /// </summary>
 public abstract class DeformerBase : IDisposable
 {
-	private readonly SessionSnapshot snapshot;
+	private SessionSnapshot snapshot;
 
 	/// <summary>
 	/// Scales the cost a stage adds.
@@ -23,6 +23,11 @@ public abstract class DeformerBase : IDisposable
 	public SessionSnapshot ork()
 	{
 		return snapshot;
+	}
+
+	public void SetSession(SessionSnapshot value)
+	{
+		snapshot = value;
 	}
 
 	/// <summary>

@@ -392,7 +392,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
     }
 
-    public SessionViewPolicy ProjectDescriptor => Project == null ? SessionViewPolicy.Default : Project.ProjectDescriptor;
+    public SessionViewPolicy ProjectDescriptor => Project == null ? SessionViewPolicy.MissingProject : Project.ProjectDescriptor;
 
     public void AddProjectChanged(EventHandler handler)
     {

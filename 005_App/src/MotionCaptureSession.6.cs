@@ -201,7 +201,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		Project = null;
 		FixedCurrentFrame = 0;
 		scene.ShowPoseMismatch = false;
-		scene.LoadProject(640, 480, 1, SessionViewPolicy.Default);
+		scene.LoadProject(640, 480, 1, SessionViewPolicy.CorrectProportions);
 		scene.SetCurrentCameraIndex(0);
 		UpdateViewCharacter();
 		scene.CalibratedKinectBoardVisualizer.Project = null;

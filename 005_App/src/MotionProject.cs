@@ -42,7 +42,7 @@ public sealed class MotionProject
     public EventHandler RightMoved;
     public Func<TimelineClip, bool, TimeSpan, TimeSpan> SnappingCallback;
 
-    private SessionViewPolicy projectDescriptor = SessionViewPolicy.Default;
+    private SessionViewPolicy projectDescriptor = SessionViewPolicy.Invalid;
     public int defaultIndex = -1;
 
     /// <summary>

@@ -135,13 +135,16 @@ public sealed class SceneRenderer : DeformerBase {
 
     public override void __ndfe235c50c3380c096e67ea5(int sensor) {
 
-        // The base class is updated first; the batch shares this renderer's session.
+        // The base class is updated first so ork() returns the session the batch is given
+        // below.
         base.__ndfe235c50c3380c096e67ea5(sensor);
 
         if (this.IsFallbackEnabled()) {
             this.maskModel.__ndfe235c50c3380c096e67ea5(sensor);
             return;
         }
+
+        this.control.SetSession(this.ork());
 
         this.control.__ndfe235c50c3380c096e67ea5(sensor);
 

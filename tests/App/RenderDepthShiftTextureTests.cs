@@ -7,20 +7,12 @@ namespace Tests.App
 {
     public class RenderDepthShiftTextureTests
     {
-        private sealed class ShiftsTable : IDepthCorrectionShiftsTable
-        {
-            public int Width => 2;
-            public int Height => 1;
-            public Vector2d?[] AsArray { get; } = { new Vector2d(1, 0.5), null };
-            public Vector2d? Get(int x, int y) => AsArray[x];
-        }
-
         [Fact]
         public void ShiftsBecomeTextureFractionsAndMissingOnesAreMarkedInvalid()
         {
             var texture = Texture2D.New(null, 2, 1, PixelFormats2.Rgba32Float);
 
-            TextureShiftWriter.FillShiftTexture(texture, new ShiftsTable());
+            TextureShiftWriter.FillShiftTexture(texture, new DepthCorrectionShiftsTable(2, 1, new Vector2d?[] { new Vector2d(1, 0.5), null }));
 
             float[] texels = texture.GetData<float>();
             Assert.Equal(new[] { 0.5f, 0.5f, 0f, 1f, 0f, 0f, 0f, 0f }, texels);

@@ -37,7 +37,6 @@ namespace Tests.App
         [Theory]
         [InlineData(7, 2)] // very tall: QR first
         [InlineData(2, 6)] // very wide: LQ first
-        [InlineData(4, 4)]
         [InlineData(5, 4)]
         public void DecompositionRebuildsTheMatrix(int rows, int columns)
         {

@@ -5,6 +5,7 @@ namespace evveTix.MotionCapture.Persistence
     /// <summary>
     /// Plain record for one persisted joint. The parent is referenced by name.
     /// </summary>
+    [System.Serializable]
     public class JointHeader
     {
         public string Name;

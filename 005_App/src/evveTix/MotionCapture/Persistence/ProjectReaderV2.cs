@@ -338,7 +338,7 @@ namespace evveTix.MotionCapture.Persistence
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194617090), typeof(JitterRemovalOptions).FullName);
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616530), typeof(CalibrationHeader).FullName);
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616489), typeof(CharacterHeader).FullName);
-                binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616418), typeof(JointHeaderStub).FullName);
+                binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616418), typeof(JointHeader).FullName);
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616383), typeof(TimelineTrack).FullName);
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616321), typeof(TimelineClip).FullName);
             }
@@ -1006,13 +1006,4 @@ namespace evveTix.MotionCapture.Persistence
             }
             #endregion 
         }
-
-    /// <summary>
-    /// Takes the place of the joint header type that older projects serialized; its data is not
-    /// used and is dropped when read.
-    /// </summary>
-    [Serializable]
-    internal sealed class JointHeaderStub
-    {
-    }
 }
