@@ -35,11 +35,6 @@ public sealed class GaussianModel : RenderableBase
         return visibleLevels;
     }
 
-    public float GetPointSize()
-    {
-        return pointSize;
-    }
-
     public void SetPointSize(float value)
     {
         pointSize = value;

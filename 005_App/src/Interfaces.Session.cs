@@ -17,7 +17,7 @@ internal interface IValueFormatter
     string Format(object value);
     bool TryParse(string text, out object value);
     object Convert(MotionCaptureSession session);
-    void ApplyValue(MotionCaptureSession session, object value);
+    void Assign(MotionCaptureSession session, object value);
     bool Accepts(INamedItem item);
 }
 

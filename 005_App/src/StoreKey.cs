@@ -58,7 +58,7 @@ internal sealed class StoreKey : IEquatable<StoreKey>
 
         try
         {
-            this.Formatter.Apply(session, this.Value);
+            this.Formatter.Assign(session, this.Value);
             return true;
         }
         catch (Exception)
