@@ -17,6 +17,21 @@ internal sealed partial class FrameCache
     private Quaternion? rootRotation;
     private readonly IDictionary<int, ProjectFilter> axisY2DPreview = new Dictionary<int, ProjectFilter>();
 
+    public FrameCache(MotionCaptureSession project)
+        : this(project, new SceneSnapshot(project))
+    {
+    }
+
+    private FrameCache(MotionCaptureSession project, SceneSnapshot groundHeight)
+        : this(project, groundHeight, new BoneBindingKey(project.BatchEditor))
+    {
+    }
+
+    private FrameCache(MotionCaptureSession project, SceneSnapshot groundHeight, BoneBindingKey batchOutput)
+        : this(project, groundHeight, batchOutput, null)
+    {
+    }
+
     private FrameCache(MotionCaptureSession project, SceneSnapshot groundHeight,
         BoneBindingKey batchOutput, IDictionary<int, ProjectFilter> axisY2DPreview)
     {

@@ -11,7 +11,6 @@ using evveTix;
 using evveTix.CharacterAnimation;
 using evveTix.CharacterAnimation.ImportExport;
 using evveTix.CharacterAnimation.ImportExport.ValveDMX;
-using evveTix.DepthCamera;
 using evveTix.Optics;
 
 /// <summary>
@@ -25,6 +24,13 @@ internal sealed class BoneCursor {
     private BoneCursor(FrameCache cache, DataProcessor dataProcessor) {
         frameCache = cache;
         processor = dataProcessor;
+    }
+
+    /// <summary>
+    /// A cursor over the session's present state.
+    /// </summary>
+    public static BoneCursor Create(MotionCaptureSession session) {
+        return new BoneCursor(new FrameCache(session), new DataProcessor(session));
     }
 
     /// <summary>

@@ -504,6 +504,39 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
     }
 
     private delegate bool EqualityPredicate<T>(T first, T second);
+
+    /// <summary>
+    /// Copies the fields of the project's calibration frame at frameIndex; with no such frame the
+    /// fields stay null.
+    /// </summary>
+    public CalibrationSnapshot(MotionCaptureSession session, int frameIndex)
+    {
+        if (session == null)
+        {
+            throw new ArgumentNullException(nameof(session));
+        }
+        FrameIndex = frameIndex;
+        evveTix.MotionCapture.Calibration.CalibrationFrame[] frames = session.Project?.GetCalibrationFrames();
+        if (frameIndex < 0 || frames == null || frames.Length <= frameIndex || frames[frameIndex] == null)
+        {
+            return;
+        }
+        evveTix.MotionCapture.Calibration.CalibrationFrame frame = frames[frameIndex];
+        markerPositions2D = CopyArray2D(frame.MarkerPositions2D);
+        markerPositions3D = CopyArray(frame.MarkerPosition3D);
+        markerPositions3DValid = CopyArray(frame.MarkerPosition3DValid);
+        isInlier = CopyArray(frame.IsInlier);
+        isGroundPlane = CopyArray(frame.IsGroundPlane);
+        occlusion = CopyArray2D(frame.Occlusion);
+        isHighlighted = CopyArray(frame.IsHighlighted);
+        misdetect = CopyArray2D(frame.Misdetect);
+        blobEllipses = frame.DetectedBlobs?.Select(CopyArray).ToArray();
+        blobFlags = frame.DetectedBlobFlags?.Select(CopyArray).ToArray();
+        cameraPositions3D = CopyArray2D(frame.CameraPositions3D);
+        kinectSkeletons = (zalleLixSkeletonModels.Kinect2.K2SkeletonFrame[])frame.KinectSkeletons?.Clone();
+        kinectSkeletonBodyIds = frame.KinectSkeletonBodyIds?.Select(CopyArray).ToArray();
+        kinectSkeletonCalibrationResult = frame.KinectSkeletonCalibrationResult?.Clone();
+    }
 }
 
 public sealed class CameraOverlayRenderer : RenderableBase

@@ -654,4 +654,29 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         this.TransformPoints(camera, points, new Vector3(scale, scale, scale));
     }
+
+    private sealed class ProcessingJob
+    {
+        public MotionCaptureSession Owner;
+        public int StartFrame;
+        public int EndFrame;
+        public System.Action cachedAction;
+        internal void RunOnDispatcher()
+        {
+            if (this.cachedAction == null)
+            {
+                this.cachedAction = new System.Action(this.ProcessFrames);
+            }
+            this.Owner.Dispatcher.InvokeAsync(this.cachedAction).Wait();
+        }
+
+        internal void ProcessFrames()
+        {
+            // Both ends are inclusive; poses are detected again where a frame lacks a raw pose.
+            for (int i = this.StartFrame; i <= this.EndFrame; i++)
+            {
+                this.Owner.DetectPoses(i, PoseRefreshMode.All);
+            }
+        }
+    }
 }

@@ -668,4 +668,30 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	public int[] FeetRelatedJoints => footBoneIndices;
 
 	public int[] HandsRelatedJoints => handBoneIndices;
+
+	private sealed class JointClosure
+	{
+		public MotionCaptureSession Owner;
+
+		public int Index;
+
+		public Action cachedAction;
+
+		internal void RunRefreshOnDispatcher()
+		{
+			if (cachedAction == null)
+			{
+				cachedAction = new Action(RefreshFrame);
+			}
+			Owner.Dispatcher.InvokeAsync(cachedAction).Wait();
+		}
+
+		internal void RefreshFrame()
+		{
+			// Rotations are reset before the head pose is applied, so the new pose is not combined
+			// with the old one.
+			Owner.ResetJointRotations(Index, Owner.headBoneIndices);
+			Owner.ApplyHeadPose(Index, true);
+		}
+	}
 }

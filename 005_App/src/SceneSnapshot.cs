@@ -94,7 +94,7 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
             // The scene is notified only when a camera actually changed. Because changed starts
             // false, no earlier section can trigger this.
             if (changed)
-                session.Scene.__n3a47093b9fb99ad736fdba3b();
+                session.Scene.NotifyStateChanged();
         }
 
         if (session.Scene != null
@@ -114,7 +114,7 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
         // before returning.
         if (session.Scene != null && _lightSnapshot.ApplyTo(session.Scene.Light))
         {
-            session.Scene.abox();
+            session.Scene.NotifyPending();
             changed = true;
         }
 
@@ -133,17 +133,17 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
         if (session.Project != null && _regionOfInterest.ApplyTo(session.Project.RegionOfInterest))
             changed = true;
 
-        if (_takes.kql(session.Takes))
+        if (_takes.ApplyTo(session.Takes))
             changed = true;
 
         // These loops assume the hand-track arrays and the project headers have at least
         // CharacterCount entries; a larger count would index out of range.
         for (var index = 0; index < session.CharacterCount; index++)
-            if (_rightHandTracks[index].kql(session.Project.GetCharacters()[index].RHandTrack))
+            if (_rightHandTracks[index].ApplyTo(session.Project.GetCharacters()[index].RHandTrack))
                 changed = true;
 
         for (var index = 0; index < session.CharacterCount; index++)
-            if (_leftHandTracks[index].kql(session.Project.GetCharacters()[index].LHandTrack))
+            if (_leftHandTracks[index].ApplyTo(session.Project.GetCharacters()[index].LHandTrack))
                 changed = true;
 
         return changed;

@@ -21,7 +21,7 @@ internal sealed class ViewStateSnapshot
         {
             m_cameraView = _project.Scene.View;
             if (_project.AnimationEditor != null)
-                m_cameraAspect = _project.AnimationEditor.GetAspect();
+                m_cameraAspect = _project.AnimationEditor.GetUserData();
 
             if (_project.Project != null)
                 m_inputIndex = _project.Project.CurrentFrame;
@@ -49,7 +49,7 @@ internal sealed class ViewStateSnapshot
             project.Scene.View = m_cameraView;
             // The aspect is restored only together with a changed view.
             if (project.AnimationEditor != null && m_cameraAspect != null)
-                project.AnimationEditor.SetAspect(m_cameraAspect);
+                project.AnimationEditor.SetUserData(m_cameraAspect);
         }
     }
 }
