@@ -166,7 +166,7 @@ internal abstract class AnimatedElement
 
         public RotationTransform GetBone()
         {
-            return GetNode().qxa();
+            return GetNode().GetTransform();
         }
 
         public void Aim( Vector3 target, float weight )
@@ -178,11 +178,11 @@ internal abstract class AnimatedElement
 
             // Turn that carries the bone's current pointing direction onto the direction from the
             // bone toward the target.
-            var delta = VectorExtensions2.FromToRotation( VectorExtensions2.Rotate( GetNode().qww(), Axis ), target - GetNode().Position );
+            var delta = VectorExtensions2.FromToRotation( VectorExtensions2.Rotate( GetNode().GetRotation(), Axis ), target - GetNode().Position );
             if( weight >= 1.0f )
-                GetNode().qwx( delta * GetNode().qww() );
+                GetNode().SetRotation( delta * GetNode().GetRotation() );
             else
-                GetNode().qwx( Quaternion.Lerp( Quaternion.Identity, delta, weight ) * GetNode().qww() );
+                GetNode().SetRotation( Quaternion.Lerp( Quaternion.Identity, delta, weight ) * GetNode().GetRotation() );
         }
 
         /// <summary>

@@ -28,6 +28,11 @@ public sealed partial class CameraMatrix : Transform3
 		this.SetValues(focalX, focalY, skew, x, y);
 	}
 
+	private CameraMatrix(Matrix3 matrix)
+		: base(matrix)
+	{
+	}
+
 	public static CameraMatrix GetIdentity()
 	{
 		// Lazily built and shared, so callers must not modify the returned instance.

@@ -2,6 +2,11 @@ using evveTix.CharacterAnimation;
 
 public class CharacterBoneMapBuilder : MotionRetargeter
 {
+	public CharacterBoneMapBuilder(Character3D character, Skeleton skeleton)
+		: base(character, skeleton, CreateTransferProfile(character))
+	{
+	}
+
 	/// <summary>
 	/// Maps each character bone to a target bone name with two factors.
 	/// </summary>

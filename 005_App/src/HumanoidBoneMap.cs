@@ -5,6 +5,11 @@ using evveTix.CharacterAnimation;
 /// </summary>
 public sealed class HumanoidBoneMap : MotionRetargeter
 {
+	public HumanoidBoneMap(Character3D character, Skeleton skeleton)
+		: base(character, skeleton, CreateProfile(character, skeleton))
+	{
+	}
+
 	/// <summary>
 	/// Both name columns are resource strings, so every name must match a bone in the character or
 	/// the skeleton.

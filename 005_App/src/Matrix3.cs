@@ -30,6 +30,11 @@ public partial class Matrix3
 		CopyFrom(values);
 	}
 
+	public Matrix3(Matrix3 source)
+		: this(source.ToArray())
+	{
+	}
+
 	public int RowCount()
 	{
 		return rowCount;

@@ -1,5 +1,10 @@
 internal sealed class RigBuilder : MotionRetargeter
 {
+    public RigBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
+        : base(character, skeleton, CreateProfile(character, skeleton))
+    {
+    }
+
     /// <summary>
     /// Maps each character bone to a skeleton marker name, every one with both weights at 1.
     /// </summary>

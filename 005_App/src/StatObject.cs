@@ -13,9 +13,9 @@ public sealed class ParticleSwarmUpdater : SolverBase
 
         while (sampleIndex++ < length)
         {
-            // A slot is updated when lookup.jzu() falls below rigid, and always on the last pass,
+            // A slot is updated when lookup.NextFraction() falls below rigid, and always on the last pass,
             // where sampleIndex has reached length.
-            if (lookup.jzu() < rigid || sampleIndex == length)
+            if (lookup.NextFraction() < rigid || sampleIndex == length)
             {
                 // Moves the value toward expected plus the strain difference: stiffness 0.5, value
                 // 2, expected 4, strains 1 and 0 give 2 + 0.5 × (2 + 1) = 3.5.

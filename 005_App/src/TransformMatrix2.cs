@@ -3,4 +3,8 @@
 /// </summary>
 public sealed class TransformMatrix2 : Matrix3
 {
+    public TransformMatrix2()
+        : base(4, 4)
+    {
+    }
 }

@@ -5,6 +5,11 @@
 public class ValueSourceBase
     : Matrix3
 {
+    public ValueSourceBase(int rows, int columns)
+        : base(rows, columns)
+    {
+    }
+
     public int GetPrimaryCount()
     {
         return RowCount();

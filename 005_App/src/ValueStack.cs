@@ -1,5 +1,10 @@
 public abstract class ValueStack : ColumnVector
 {
+    protected ValueStack(int length)
+        : base(length)
+    {
+    }
+
     /// <summary>
     /// Pushes a new value.
     /// </summary>

@@ -12,6 +12,11 @@ public sealed class Vector4Value : ValueStack
         this[3] = w;
     }
 
+    public Vector4Value(double[] values)
+        : this(values[0], values[1], values[2], values[3])
+    {
+    }
+
     public double GetX()
     {
         return this[0];

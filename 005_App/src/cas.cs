@@ -332,6 +332,16 @@ internal sealed class AnimationLoader : AnimationClipBase {
 
 public partial class ColumnVector : Matrix3
 {
+    public ColumnVector(int length)
+        : base(length, 1)
+    {
+    }
+
+    public ColumnVector(double[,] values)
+        : base(values)
+    {
+    }
+
     public ColumnVector(double[] initializer)
         : base(initializer.Length, 1)
     {

@@ -123,14 +123,14 @@ internal class TwoBoneSolver : AnimatedElement
         {
             throw new System.ArgumentException(ResourceStrings4.GetString(-194568153));
         }
-        this.pza(referenceBone);
+        this.Attach(referenceBone);
         return this.IsAttached();
     }
     protected override void OnAttach()
     {
         this.OnBeforeReset();
         this.Position = this.tip.GetNode().Position;
-        this.TargetRotation = this.tip.GetNode().qww();
+        this.TargetRotation = this.tip.GetNode().GetRotation();
         // The frames are captured while planeNormal is still whatever it was before;
         // UpdatePlaneNormal runs only afterwards.
         this.root.CaptureFrame(this.middle.GetNode().Position, this.planeNormal);
@@ -172,7 +172,7 @@ internal class TwoBoneSolver : AnimatedElement
         // Rotation blending runs even when Scale is 0.
         if ((0 < this.RotationWeight))
         {
-            this.tip.SetRotation(Quaternion.Slerp(this.tip.GetNode().qww(), this.TargetRotation, this.RotationWeight));
+            this.tip.SetRotation(Quaternion.Slerp(this.tip.GetNode().GetRotation(), this.TargetRotation, this.RotationWeight));
         }
         this.OnAfterUpdate();
     }
@@ -213,12 +213,12 @@ internal class TwoBoneSolver : AnimatedElement
         {
             Quaternion item = VectorExtensions2.QuaternionFromBasis(Vector3.Subtract(childPosition, this.GetNode().Position), normal);
             this.childOffset = Vector3.Subtract(childPosition, this.GetNode().Position);
-            this.rotationOffset = VectorExtensions2.RelativeRotation(this.GetNode().qww(), item);
-            this.inverseInitialRotation = Quaternion.Inverse(this.GetNode().qww());
+            this.rotationOffset = VectorExtensions2.RelativeRotation(this.GetNode().GetRotation(), item);
+            this.inverseInitialRotation = Quaternion.Inverse(this.GetNode().GetRotation());
             this.localPlaneNormal = VectorExtensions2.Rotate(this.inverseInitialRotation, normal);
         }
         public Quaternion ComputeRotation(Vector3 direction, Vector3 normal) => VectorExtensions2.QuaternionFromBasis(direction, normal) * this.rotationOffset;
-        public Vector3 GetLocalDirection() => VectorExtensions2.Rotate(this.GetNode().qww(), this.localPlaneNormal);
+        public Vector3 GetLocalDirection() => VectorExtensions2.Rotate(this.GetNode().GetRotation(), this.localPlaneNormal);
         /// <summary>
         /// Rotates the rest-pose child offset by the change from the initial rotation, which keeps
         /// the bone length fixed.
@@ -236,8 +236,8 @@ public sealed class SplineInterpolator : SplineBase
     /// The rotation variant uses four taps, index-2 to index+1, with weights -1,-5,5,1 over 16.
     /// These sum to 0, so constant inputs give the identity update.
     /// </summary>
-    protected override Quaternion Interpolate(int index, Quaternion rotation, Vector3[] values) => rotation * SplineBase.Exponential(0.0625f * (((-values[(index - 2)] - (5f * values[(index - 1)])) + (5f * values[index])) + values[(index + 1)]));
-    protected override Vector4 Interpolate(int index, Vector4[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
-    protected override Vector3 Interpolate(int index, Vector3[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
-    protected override Vector2 Interpolate(int index, Vector2[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
+    protected override Quaternion ComputeSquadPoint(int index, Quaternion rotation, Vector3[] values) => rotation * SplineBase.Exponential(0.0625f * (((-values[(index - 2)] - (5f * values[(index - 1)])) + (5f * values[index])) + values[(index + 1)]));
+    protected override Vector4 ComputeTangent(int index, Vector4[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
+    protected override Vector3 ComputeTangent(int index, Vector3[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
+    protected override Vector2 ComputeTangent(int index, Vector2[] values) => (((0.0625f * values[(index - 2)]) + (0.25f * values[(index - 1)]) + (0.375f * values[index]) + (0.25f * values[(index + 1)])) + (0.0625f * values[(index + 2)]));
 }
