@@ -39,4 +39,38 @@ public sealed class CalibrationEventArgs : EventArgs
     {
         result = value;
     }
+
+    private CalibrationResult calibration;
+    private CalibrationReport options;
+    private System.Collections.Generic.IEnumerable<evveTix.Optics.MultiCameraSystemCalibrationStatistics> statistics;
+
+    public CalibrationResult GetCalibration()
+    {
+        return calibration;
+    }
+
+    public void SetCalibration(CalibrationResult value)
+    {
+        calibration = value;
+    }
+
+    public CalibrationReport GetOptions()
+    {
+        return options;
+    }
+
+    public void SetOptions(CalibrationReport value)
+    {
+        options = value;
+    }
+
+    public System.Collections.Generic.IEnumerable<evveTix.Optics.MultiCameraSystemCalibrationStatistics> GetStatistics()
+    {
+        return statistics;
+    }
+
+    public void SetStatistics(System.Collections.Generic.IEnumerable<evveTix.Optics.MultiCameraSystemCalibrationStatistics> value)
+    {
+        statistics = value;
+    }
 }

@@ -296,10 +296,10 @@ internal sealed class ContextEventForwarder : IChangeNotifier, IDisposable
                     calibrationFinishedArg.DepthMarkerCalibrationStat = new ContextEventForwarder.DepthMarkerCalibrationStatProps()
                     {
                         Quality = EnumTextConverter.FormatCalibrationQuality(args.GetCalibration().CalibrationQuality),
-                        GoodFramesCount = args.GetCalibration().GoodFramesCount,
-                        AveragePositionError = args.GetCalibration().AveragePositionError,
-                        MarkerCloudMinSize = args.GetCalibration().MarkerCloudMinSize,
-                        OcclusionPercent = args.GetCalibration().MarkerOcclusionPercent
+                        GoodFramesCount = args.GetCalibration().InlierCount,
+                        AveragePositionError = args.GetCalibration().MeanError,
+                        MarkerCloudMinSize = args.GetCalibration().MinBaselineAxis,
+                        OcclusionPercent = args.GetCalibration().ViewCoverage
                     };
                 }
                 if (args.GetOptions() != null)
@@ -307,10 +307,10 @@ internal sealed class ContextEventForwarder : IChangeNotifier, IDisposable
                     calibrationFinishedArg.DepthSkeletonCalibrationStat = new ContextEventForwarder.DepthSkeletonCalibrationStatProps()
                     {
                         Quality = EnumTextConverter.FormatCalibrationQuality(args.GetOptions().CalibrationQuality),
-                        GoodFramesCount = args.GetOptions().ValidFramesCount,
-                        AveragePositionError = args.GetOptions().AveragePositionError,
-                        MarkerCloudMinSize = args.GetOptions().MarkerCloudMinSize,
-                        OcclusionPercent = args.GetOptions().BodyOcclusionPercent,
+                        GoodFramesCount = args.GetOptions().FrameCount,
+                        AveragePositionError = args.GetOptions().MeanError,
+                        MarkerCloudMinSize = args.GetOptions().MinBoundsExtent,
+                        OcclusionPercent = args.GetOptions().OutlierPercent,
                         BodyCount = args.GetOptions().BodyCount
                     };
                 }

@@ -41,7 +41,7 @@ internal sealed class LockedCompletionSource : ITaskRunner
         if (m_isRunning) throw new InvalidOperationException("Cannot modify an AsyncOperation while it's running");
     }
 
-    public void Execute(Action<Exception> callback)
+    public void Run(Action<Exception> callback)
     {
         lock (m_locker)
         {
@@ -104,14 +104,11 @@ internal sealed class LockedCompletionSource : ITaskRunner
         }
     }
 
-    public bool IsRunning
+    public bool IsRunning()
     {
-        get
+        lock (m_locker)
         {
-            lock (m_locker)
-            {
-                return m_isRunning;
-            }
+            return m_isRunning;
         }
     }
 

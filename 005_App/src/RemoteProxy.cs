@@ -34,7 +34,7 @@ internal sealed class RemoteProxy : IDataProbe, ISource
         return (int)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "XL5LGYd(L6", new object[] { this });
     }
 
-    string ISource.GetKey()
+    string ISource.GetDescription()
     {
         return (string)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "EOE6aYd(LE", new object[] { this });
     }
@@ -89,7 +89,7 @@ internal sealed class RemoteProxy : IDataProbe, ISource
         return (bool)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "(q$f]Yd(Lt", new object[] { options });
     }
 
-    bool IDataProbe.TryGetFlag(out bool flag)
+    bool IDataProbe.TryGetState(out bool flag)
     {
         var arguments = new object[] { this, false };
         ScriptEngine engine = ResourceLoader.GetInvoker();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using zensaNix;
 
 sealed class ResourcePool2 : IDisposable
 {

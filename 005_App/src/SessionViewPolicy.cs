@@ -23,6 +23,16 @@ public abstract class SessionViewPolicy
     public static readonly SessionViewPolicy Default = new DefaultSession();
 
     /// <summary>
+    /// Shared plain instances under the names their users give them: a project whose layout is not
+    /// read yet, the session without a project, and the empty 640x480 scene.
+    /// </summary>
+    public static readonly SessionViewPolicy Invalid = new DefaultSession();
+
+    public static readonly SessionViewPolicy MissingProject = new DefaultSession();
+
+    public static readonly SessionViewPolicy CorrectProportions = new DefaultSession();
+
+    /// <summary>
     /// The plain policy itself, with no overrides.
     /// </summary>
     private sealed class DefaultSession : SessionViewPolicy
