@@ -69,8 +69,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         CurrentMocapFrame.BoneMatrices = null;
         if (ProjectDescriptor.EnableOtherTracks)
         {
-            RHandKeyFrameHandler.ydd(CurrentFrame, CurrentFrame);
-            LHandKeyFrameHandler.ydd(CurrentFrame, CurrentFrame);
+            RHandKeyFrameHandler.RemoveClipsInRange(CurrentFrame, CurrentFrame);
+            LHandKeyFrameHandler.RemoveClipsInRange(CurrentFrame, CurrentFrame);
         }
         Character3D.CurrentPose = CurrentMocapFrame.KeyPose1;
     }
@@ -98,8 +98,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Project.GetFrames()[i].BoneMatrices = null;
         }
 
-        RHandKeyFrameHandler.ydd(Project.RegionOfInterest.BeginFrame + 1, Project.RegionOfInterest.EndFrame);
-        LHandKeyFrameHandler.ydd(Project.RegionOfInterest.BeginFrame + 1, Project.RegionOfInterest.EndFrame);
+        RHandKeyFrameHandler.RemoveClipsInRange(Project.RegionOfInterest.BeginFrame + 1, Project.RegionOfInterest.EndFrame);
+        LHandKeyFrameHandler.RemoveClipsInRange(Project.RegionOfInterest.BeginFrame + 1, Project.RegionOfInterest.EndFrame);
         if (CurrentFrame > Project.RegionOfInterest.BeginFrame && CurrentFrame <= Project.RegionOfInterest.EndFrame)
         {
             Character3D.CurrentPose = CurrentMocapFrame.KeyPose1;
@@ -186,8 +186,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             }
             if (ProjectDescriptor.EnableOtherTracks)
             {
-                RHandKeyFrameHandler.ydl();
-                LHandKeyFrameHandler.ydl();
+                RHandKeyFrameHandler.OnPoseChanged();
+                LHandKeyFrameHandler.OnPoseChanged();
             }
         }
         UpdateCharacterPose(SelectedCharacterIndex);
@@ -324,20 +324,20 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vgi();
+            actorCollection[SelectedCharacterIndex].GetFilter().Rebuild();
             RefreshAllPanels();
         }
     }
 
     /// <summary>
-    /// Load character motion transfer (retargeting) mapping from file.
+    /// Save character motion transfer (retargeting) mapping into the file.
     /// </summary>
     /// <param name="path">The path to the file.</param>
     public void LoadTransferProfile(string path)
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vfo(path);
+            actorCollection[SelectedCharacterIndex].GetFilter().SaveToFile(path);
         }
         else
         {
@@ -360,7 +360,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vfq(writer);
+            actorCollection[SelectedCharacterIndex].GetFilter().WriteXml(writer);
             return true;
         }
         return false;
@@ -384,7 +384,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vfu(path);
+            actorCollection[SelectedCharacterIndex].GetFilter().LoadFromFile(path);
             RefreshAllPanels();
         }
         else
@@ -397,7 +397,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vfu(reader);
+            actorCollection[SelectedCharacterIndex].GetFilter().LoadFromFile(reader);
             RefreshAllPanels();
         }
         else
@@ -410,7 +410,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            actorCollection[SelectedCharacterIndex].GetFilter().vgj();
+            actorCollection[SelectedCharacterIndex].GetFilter().ClearProfile();
             RefreshAllPanels();
         }
     }
@@ -419,7 +419,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (HasMotionTransferProfile)
         {
-            if (actorCollection[SelectedCharacterIndex].GetFilter().vgh())
+            if (actorCollection[SelectedCharacterIndex].GetFilter().DetectRootRotation())
             {
                 RefreshAllPanels();
             }
@@ -808,8 +808,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
-                RHandKeyFrameHandler.yds();
-                LHandKeyFrameHandler.yds();
+                RHandKeyFrameHandler.RefreshAllCharacters();
+                LHandKeyFrameHandler.RefreshAllCharacters();
             }
             UpdateAllCharacterPoses();
             AnimationEditor.End();
@@ -843,8 +843,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
-                RHandKeyFrameHandler.yds();
-                LHandKeyFrameHandler.yds();
+                RHandKeyFrameHandler.RefreshAllCharacters();
+                LHandKeyFrameHandler.RefreshAllCharacters();
             }
             UpdateAllCharacterPoses();
             AnimationEditor.End();

@@ -13,7 +13,7 @@ public sealed class JitterRemover {
 		PoseStore poseStore = source.GetFrames()[frame];
 		if (source.GetJitterOptions().UseDnnPose) {
 			if (poseStore.GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Filtered)) {
-				return poseStore.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].ToPose();
+				return poseStore.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].GetPose3D();
 			} else {
 				return null;
 			}
@@ -25,7 +25,7 @@ public sealed class JitterRemover {
 	public static Pose3D SelectPose(bool useDnnPose, PoseStore poseStore) {
 		if (useDnnPose) {
 			if (poseStore.GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Filtered)) {
-				return poseStore.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].ToPose();
+				return poseStore.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].GetPose3D();
 			} else {
 				return null;
 			}
@@ -265,7 +265,7 @@ public sealed class JitterRemover {
 			source.GetFrames()[c].JointPositions = new SharpDX.Vector3[character3D.Bones.Count];
 			source.GetFrames()[c].JointWeights = new float?[character3D.Bones.Count];
 			source.GetFrames()[c].BoneMatrices = character3D.ToAbsolutePose(source.GetFrames()[c].KeyPose1);
-			source.GetFrames()[c].SmoothedAbsoluteRotations2 = new SharpDX.Quaternion?[character3D.Bones.Count];
+			source.GetFrames()[c].JointRotations = new SharpDX.Quaternion?[character3D.Bones.Count];
 			for (int i = 0; i < character3D.Bones.Count; i++) {
 				source.GetFrames()[c].JointPositions[i] = source.GetFrames()[c].BoneMatrices[i].TranslationVector;
 			}
@@ -483,7 +483,7 @@ public sealed class JitterRemover {
 
 				SharpDX.Quaternion smoothed = SharpDX.Quaternion.RotationMatrix(sum / weight);
 				smoothed.Normalize();
-				source.GetFrames()[frame].SmoothedAbsoluteRotations2[bone.GetDepth()] = smoothed;
+				source.GetFrames()[frame].JointRotations[bone.GetDepth()] = smoothed;
 			}
 		}
 	}

@@ -100,20 +100,20 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 this.scene.View = this.scene.DefaultCamera.View;
             }
         }
-        // Hand tracks are built before the base refresh and cleared right after it, so they exist
-        // only while the scene is drawn.
+        // The hands of the current frame are recalculated before the base refresh, and the pose it
+        // shows is captured right after it as the last known one.
         if (ProjectDescriptor.EnableOtherTracks)
         {
-            RHandKeyFrameHandler?.CreateTracks(CurrentFrame);
-            LHandKeyFrameHandler?.CreateTracks(CurrentFrame);
+            RHandKeyFrameHandler?.RefreshFrameOnAllCharacters(CurrentFrame);
+            LHandKeyFrameHandler?.RefreshFrameOnAllCharacters(CurrentFrame);
         }
         if (Project != null) UpdateCurrentFramePoses();
         base.RefreshScene();
         AnimationEditor.End();
         if (ProjectDescriptor.EnableOtherTracks)
         {
-            RHandKeyFrameHandler?.ClearTracks();
-            LHandKeyFrameHandler?.ClearTracks();
+            RHandKeyFrameHandler?.CapturePose();
+            LHandKeyFrameHandler?.CapturePose();
         }
         // A running job is told the frame moved. Every job except depth tracking first records an
         // undo point at the current frame plus the job's extra count.

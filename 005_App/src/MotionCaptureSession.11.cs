@@ -462,7 +462,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (!Project.GetFrames()[frame].GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw))
             return default(BoundingBox?);
 
-        if (Project.GetFrames()[frame].GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetPose(characterIndex, out PoseStore.BodyPose pose)
+        if (Project.GetFrames()[frame].GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetBodyPose(characterIndex, out PoseStore.BodyPose pose)
             && pose.IsValid)
             return pose.GetBoundingBox();
 

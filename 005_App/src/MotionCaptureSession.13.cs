@@ -392,7 +392,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// Poses are detected before the tracked pose is read, so the preview starts from the
 			// current frame's detection.
 			owner.DetectPoses(owner.CurrentFrame, PoseRefreshMode.Default);
-			Pose3D pose = owner.CurrentMocapFrame?.GetTrackedPose();
+			Pose3D pose = owner.CurrentMocapFrame?.GetFilteredPose3D();
 			ApplyMocapPose(pose);
 			CreatePreview();
 			// The queue is registered with the session before it starts, so its completion can
@@ -430,10 +430,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// the other; RefinedPose is cleared because it was derived from the old pose.
 			if (!(pose == null))
 			{
-				owner.CurrentMocapFrame.Pose = pose.Clone();
-				owner.CurrentMocapFrame.SmoothedPose = pose.Clone();
-				owner.CurrentMocapFrame.RefinedPose = null;
-				owner.CurrentMocapFrame.AbsolutePose = owner.Character3D.ToAbsolutePose(pose);
+				owner.CurrentMocapFrame.KeyPose1 = pose.Clone();
+				owner.CurrentMocapFrame.KeyPose2 = pose.Clone();
+				owner.CurrentMocapFrame.KeyPose3 = null;
+				owner.CurrentMocapFrame.BoneMatrices = owner.Character3D.ToAbsolutePose(pose);
 				owner.UpdateCurrentFramePoses();
 			}
 		}

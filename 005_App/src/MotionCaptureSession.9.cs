@@ -648,7 +648,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         // them.
         for (int i = 0; i < Project.GetFrames().Count; i++)
         {
-            Project.GetFrames()[i].ajks = null;
+            Project.GetFrames()[i].KeyPose4 = null;
         }
 
         RefreshAllPanels();
@@ -675,7 +675,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             {
                 // The cached retargeted pose is used when there is one. Otherwise the first key
                 // pose is retargeted on the fly.
-                evveTix.CharacterAnimation.Pose3D pose3D = characterMocaps[characterIndex].GetFrames()[CurrentFrame].ajks;
+                evveTix.CharacterAnimation.Pose3D pose3D = characterMocaps[characterIndex].GetFrames()[CurrentFrame].KeyPose4;
                 if (pose3D == null)
                 {
                     evveTix.CharacterAnimation.Pose3D pose3D2 = characterMocaps[characterIndex].GetFrames()[CurrentFrame].KeyPose1;

@@ -363,7 +363,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             Vector3 translation;
             Quaternion rotation;
-            PoseUtilities.ComputeRelativeMotion(Character3D.TPose, CurrentMocapFrame.Poses_, out translation, out rotation);
+            PoseUtilities.ComputeRelativeMotion(Character3D.TPose, CurrentMocapFrame.KeyPose1, out translation, out rotation);
             Matrix delta=ApplyWorldTransform(translation, rotation);
             AnimationEditor.SetTransform(delta);
         }
@@ -417,7 +417,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Character3D character3D=characterMocaps[i].GetCharacter();
             for (int j=0; j < characterHeader.Frames.Count; j++)
             {
-                foreach (Pose3D pose3D in characterHeader.Frames[j].GetPoses())
+                foreach (Pose3D pose3D in characterHeader.Frames[j].EnumerateKeyPoses())
                 {
                     // With onlySceneCharacters set, the character's own TPose is skipped, because
                     // it is the reference that ComputeRelativeMotion measures against.

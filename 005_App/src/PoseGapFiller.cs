@@ -201,7 +201,7 @@ internal sealed class PoseGapFiller
     {
         if (useDnnPose)
         {
-            frame.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].SetPose(pose);
+            frame.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].SetPose3D(pose);
         }
         else
         {
