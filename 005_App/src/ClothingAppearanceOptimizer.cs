@@ -109,8 +109,8 @@ public sealed partial class ClothingAppearanceOptimizer : PoseOptimizerBase
     {
         context.CostFunctionOptions.SetDataOnly(OptimizeFilmParameters());
         options.Enabled = true;
-        setup.ApplySettings(options);
-        _baseActorAppearance = setup.GetAppearance().Clone();
+        setup.ApplyTrackingOptions(options);
+        _baseActorAppearance = setup.GetSelectedAppearance().Clone();
         _baseCameraLight = context.Light.Clone();
         _camerasCount = context.Cameras.Count;
     }
@@ -123,7 +123,7 @@ public sealed partial class ClothingAppearanceOptimizer : PoseOptimizerBase
     public override void FillSample(double[] population, PoseStore materialModel)
     {
         materialModel.Appearance = _baseActorAppearance.Clone();
-        materialModel.KeyPose1 = setup.GetKeyPose().Clone();
+        materialModel.KeyPose1 = setup.GetSelectedPose().Clone();
         int i = 0;
 
         if (_variableSet == AppearanceVariant.ColorOnly || _variableSet == AppearanceVariant.All)

@@ -84,7 +84,7 @@ public sealed class JitterRemover {
 			out beginFrame,
 			out endFrame);
 
-		scene.Scene.RefreshCharactersAsync();
+		scene.Scene.DrawAndPresent();
 	}
 
 	public static void SmoothJointsInRange(IMotionSource source, JointLimits.JointLimitsType jointLimitsType, bool smoothRoot, out int modifiedBeginFrame, out int modifiedEndFrame) {
@@ -373,7 +373,7 @@ public sealed class JitterRemover {
 
 	static float GetTwistAngleDiff(IMotionSource source, int frame, Bone3D bone, JointLimits.JointLimitsType jointLimitsType) {
 		SharpDX.Quaternion rotation = GetFramePose(source, frame).Rotations[bone.GetDepth()];
-		return bone.Joint.DecomposeSwingTwist(rotation, jointLimitsType).Twist;
+		return bone.Joint.GetSwingAndTwist(rotation, jointLimitsType).Twist;
 	}
 
 	static void TrimSpikeRotation(IMotionSource source, int frame, Bone3D bone, int beginFrame, int endFrame, JointLimits.JointLimitsType jointLimitsType) {

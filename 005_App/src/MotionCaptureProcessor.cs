@@ -143,9 +143,9 @@ public sealed class MotionCaptureProcessor
         {
             // The root bone is skipped and keeps its rotation. Copied rotations are normalized so
             // drift in the solved values does not scale the bones.
-            if (dnnMData.SolvedRotations[boneIndex] != null && boneIndex != character.Root.GetDepth())
+            if (dnnMData.JointRotations[boneIndex] != null && boneIndex != character.Root.GetDepth())
             {
-                pose3DAtZeroFrame.Rotations[boneIndex] = dnnMData.SolvedRotations[boneIndex].Value;
+                pose3DAtZeroFrame.Rotations[boneIndex] = dnnMData.JointRotations[boneIndex].Value;
                 pose3DAtZeroFrame.Rotations[boneIndex].Normalize();
             }
         }
@@ -175,10 +175,10 @@ public sealed class MotionCaptureProcessor
     {
         Bone3D bone = character.Bones[boneIndex];
         Quaternion boneRotation = posePreviousFrame.Rotations[boneIndex];
-        JointLimits joint = bone.Joint;
-        SwingTwist swingTwist = joint.QuaternionToSwingTwist(boneRotation, JointLimits.JointLimitsType.SWING_TWIST);
+        App.Views.JointLimits joint = bone.Joint;
+        SwingTwist swingTwist = joint.GetSwingAndTwist(boneRotation, JointLimits.JointLimitsType.SWING_TWIST);
         swingTwist.Twist = twist;
-        posePreviousFrame.Rotations[boneIndex] = joint.SwingTwistToQuaternion(swingTwist);
+        posePreviousFrame.Rotations[boneIndex] = joint.GetExportedLimitedSwingTwistOrientation(swingTwist);
         // This is the rotation removed by replacing the twist. Applying it to a foot child keeps
         // the foot's orientation unchanged when only the leg's twist changes.
         Quaternion twistRotation = boneRotation * Quaternion.Invert(posePreviousFrame.Rotations[boneIndex]);

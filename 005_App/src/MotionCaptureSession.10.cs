@@ -30,7 +30,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 gyroSensor.RawOrientation = this.GetVideoPlayer().GyroOrientations[i++];
             }
         }
-        this.scene.CharacterArrayVisualizer.GetDataCollection().BeginTime = this.Position;
+        this.scene.CharacterArrayVisualizer.GetStrobeRange().BeginTime = this.Position;
         if (this.Project != null)
         {
             this.Project.CurrentFrame = this.CurrentFrame;
@@ -133,7 +133,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void SelectCamera(int cameraIndex)
     {
         Scene.SetCurrentCameraIndex(cameraIndex);
-        project.CurrentMocapVersion = cameraIndex;
+        project.defaultIndex = cameraIndex;
     }
     public void StartClothingTracking()
     {

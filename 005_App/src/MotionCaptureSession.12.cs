@@ -69,7 +69,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // target and method.
             this.sequence.RemoveTicked(new global::System.EventHandler<FramesPerSecondEventArgs>(this.OnSequenceEnded));
             this.sequence.RemoveCompleted(new global::System.EventHandler<FramesPerSecondEventArgs>(this.OnSequenceEnded));
-            this.viewer.Scene.Refresh();
+            this.viewer.Scene.DrawAndPresent();
             // Restores the pass count saved in the constructor before listeners hear about the
             // end.
             this.viewer.TrajectoryFilterPasses = this.savedPasses;

@@ -380,7 +380,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
 			player.RemoveTicked(new EventHandler<FramesPerSecondEventArgs>(OnTrackerCompleted));
 			player.RemoveCompleted(new EventHandler<FramesPerSecondEventArgs>(OnTrackerCompleted));
-			owner.Scene.ResetPreview();
+			owner.Scene.DrawAndPresent();
 			// Restores the pass count captured at construction, overwriting any change made while
 			// the preview ran.
 			owner.TrajectoryFilterPasses = originalPasses;

@@ -18,7 +18,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 Project.GetOptions().LevelOfDetail = value;
                 scene.CharacterArrayVisualizer.LevelOfDetail = value;
                 // Cost options depend only on whether the detail level is above 0.
-                scene.CostFunctionOptions.__nb009731ad1229a6ec4a71cdf(value > 0);
+                scene.CostFunctionOptions.SetSelected(value > 0);
                 scene.DrawAndPresent();
                 RaisePropertyChanged(ResourceStrings4.GetString(-194622941));
             }
@@ -272,7 +272,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             return;
         }
 
-        System.Collections.Generic.IReadOnlyList<zalleLixSkeletonModels.TakeData> readOnlyList = GetVideoPlayer().ActorAndTakeData.tyk(0);
+        System.Collections.Generic.IReadOnlyList<zalleLixSkeletonModels.TakeData> readOnlyList = GetVideoPlayer().ActorAndTakeData.GetTake(0);
         if (readOnlyList == null || readOnlyList.Count == 0)
         {
             FixedCurrentFrame = 0;
@@ -382,18 +382,18 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         scene.TrackRightArm = true;
         scene.TrackLeftLeg = true;
         scene.TrackRightLeg = true;
-        scene.fka.Project = Project;
-        scene.fkb.Project = Project;
+        scene.MarkerLayer.Project = Project;
+        scene.SkeletonLayer.Project = Project;
         scene.CameraArrayVisualizer.TrackedObjects = Project.GetFrames();
         scene.BoneDirectionsLayer.Animation = Project;
         scene.BoneDirectionsLayer.Character = Character3D;
-        scene.BoneDirectionsLayer.HighlightClip = scene.CharacterArrayVisualizer.rdz();
-        scene.CharacterArrayVisualizer.rdz().Parent = MainTimelineTrack;
-        scene.CharacterArrayVisualizer.rdz().Duration = System.TimeSpan.Zero;
-        scene.CharacterArrayVisualizer.rec(Project.RegionOfInterest);
+        scene.BoneDirectionsLayer.HighlightClip = scene.CharacterArrayVisualizer.GetStrobeRange();
+        scene.CharacterArrayVisualizer.GetStrobeRange().Parent = MainTimelineTrack;
+        scene.CharacterArrayVisualizer.GetStrobeRange().Duration = System.TimeSpan.Zero;
+        scene.CharacterArrayVisualizer.SetHighlightRange(Project.RegionOfInterest);
         // Each time this runs it adds another handler, and the earlier ones are not removed, so
         // the same notification can redraw more than once.
-        scene.CharacterArrayVisualizer.reb().PropertyChanged += delegate
+        scene.CharacterArrayVisualizer.GetHighlightRange().PropertyChanged += delegate
         {
             scene.DrawAndPresent();
         };
@@ -468,7 +468,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             scene.GyroSensors = new evveTix.MotionCapture.GyroSensor[0];
         }
 
-        scene.GyroVisualizer.npf(IsVideoOpen);
+        scene.GyroVisualizer.SetAnimated(IsVideoOpen);
     }
 
     /// <summary>

@@ -26,4 +26,11 @@ public partial class TransformMatrix : Matrix3
         Matrix3 product = new Matrix3(left.ToArray());
         return new TransformMatrix((product * (Matrix3)right).ToArray());
     }
+
+    /// <summary>
+    /// A zero 3x4 matrix, filled in by the caller.
+    /// </summary>
+    public TransformMatrix() : base(3, 4)
+    {
+    }
 }

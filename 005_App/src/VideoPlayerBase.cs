@@ -359,4 +359,12 @@ public abstract class VideoPlayerBase : AnimationPlayerBase
 	protected abstract IVideoSession CreatePlayer(string p0);
 
 	protected abstract void OnVideoClosed();
+
+	/// <summary>
+	/// Redraws the scene for the current state; the player itself has nothing to draw, the session
+	/// overrides it.
+	/// </summary>
+	protected virtual void RefreshScene()
+	{
+	}
 }

@@ -97,5 +97,22 @@ namespace evveTix.SharpDXIntegration
 		{
 			return Copy(t, new Rectangle(0, 0, t.Width, t.Height));
 		}
+
+		/// <summary>
+		/// Copies the rectangle of the texture, row by row, into a new texture of its size and format.
+		/// </summary>
+		public static Texture2D Copy(Texture2D t, Rectangle rect)
+		{
+			int pixelSize = t.Format.SizeInBytes;
+			byte[] source = t.GetData<byte>();
+			byte[] buffer = new byte[rect.Width * rect.Height * pixelSize];
+			for (int row = 0; row < rect.Height; row++)
+			{
+				Buffer.BlockCopy(source, ((rect.Top + row) * t.Width + rect.Left) * pixelSize, buffer, row * rect.Width * pixelSize, rect.Width * pixelSize);
+			}
+			Texture2D ret = Texture2D.New(t.GraphicsDevice, rect.Width, rect.Height, t.Format, TextureFlags.ShaderResource, 1, ResourceUsage.Default);
+			ret.SetData<byte>(buffer);
+			return ret;
+		}
 	}
 }
