@@ -416,7 +416,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             using (var stream = File.OpenWrite(fileName))
             using (var writer = new BinaryWriter(stream))
             {
-                builder.GetIntrinsics().Serialize(writer);
+                builder.GetIntrinsics().Save(writer);
             }
         }
     }
@@ -478,7 +478,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private void CloseSafely()
     {
         if (!IsDisposed)
-            CloseSession(false);
+            Play(false);
     }
 
     private CharacterPoseController CreateTakeController(int index)
@@ -530,7 +530,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         MessageDialog.ShowError(ResourceStrings4.GetString(-194620185), exception.Message);
         GetActiveOperation().Stop();
-        GetActiveOperation().Release();
+        GetActiveOperation().EnableRecovery();
         return true;
     }
 
@@ -554,7 +554,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         args.SetElapsed(GetActiveOperation().GetElapsedTime());
         // A cancelled run reports a null result, and a summary is computed only for a finished
         // run.
-        args.SetResult(GetActiveOperation().IsCancelled() ? null : CalibrationSummary.Compute(Project));
+        args.SetResult(GetActiveOperation().IsDone() ? null : CalibrationSummary.Compute(Project));
         CalibrationCompleted.Invoke(sender, args);
     }
 

@@ -86,7 +86,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             this.viewer.ApplyDnnTrackingToFrame((int)(this.viewer.CurrentFrame));
             // Playback advances only after the current frame has been tracked, so frames are
             // processed one at a time.
-            this.sequence.ContinuePlayback();
+            this.sequence.Execute();
         }
     }
 
@@ -449,7 +449,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         internal Vector3? ReprojectJoint(int i, int c)
         {
             var v = this.poses2D[i].JointPositionsPx[c];
-            SharpDX.Vector3? target = this.projector.Unproject(VectorConversions.ToSharpDXVector2(v));
+            SharpDX.Vector3? target = this.projector.TryUnproject(VectorConversions.ToSharpDXVector2(v));
             Vector3? position = target.HasValue ? VectorConversions.ToNumericsVector3(target.Value) : (Vector3?)null;
             if (position != null)
             {

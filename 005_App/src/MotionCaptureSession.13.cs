@@ -52,7 +52,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				// 14 fill 5 frames and set lastRangeLength to 5.
 				for (int j = beginFrame; j <= endFrame; j++)
 				{
-					TrackingJob.AutofillActorHandsFromClip(owner, track, j);
+					TrackingJob.AdjustBasedOnMocapHint(owner, track, j);
 				}
 				lastRangeLength = endFrame - beginFrame + 1;
 			}
@@ -416,12 +416,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			}
 			// Reads the last pose before jobQueue is cleared; a null queue or result leaves the
 			// frame poses unchanged.
-			Pose3D pose = jobQueue?.GetLastPose()?.Pose;
+			Pose3D pose = jobQueue?.GetLastPose()?.KeyPose1;
 			owner.SetJobQueue(null);
 			jobQueue = null;
 			ApplyMocapPose(pose);
 			owner.ApplyDnnTrackingToFrame(owner.CurrentFrame);
-			player.Update();
+			player.Execute();
 		}
 
 		private void ApplyMocapPose(Pose3D pose)

@@ -64,7 +64,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 					// the later state changes are not attempted.
 					try
 					{
-						Owner.liveStatusHelper.hln(Owner.busyGate.CollectResults());
+						Owner.liveStatusHelper.SetDepthSource(Owner.busyGate.CollectResults());
 					}
 					catch (Exception ex)
 					{

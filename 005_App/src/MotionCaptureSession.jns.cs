@@ -772,7 +772,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 return true;
             }
-            if (Project.GetCalibrationFrames()[frameIndex].KinectSkeletons == null || Project.GetCalibrationFrames()[frameIndex].KinectJointPositions == null)
+            if (Project.GetCalibrationFrames()[frameIndex].KinectSkeletons == null || Project.GetCalibrationFrames()[frameIndex].KinectSkeletonBodyIds == null)
             {
                 return true;
             }

@@ -76,4 +76,8 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
         yield return new DefaultConfig();
         yield return new SolverSettings();
     }
+
+    public ProjectRunStep(MotionCaptureSession context) : base(context)
+    {
+    }
 }

@@ -407,5 +407,13 @@ namespace evveTix.CharacterAnimation
             // arithmetic.
             return TimeSpan.FromTicks(TimePerFrame.Ticks * frame);
         }
+
+        /// <summary>
+        /// Whether the frame lies in the clip, both ends included.
+        /// </summary>
+        public bool Contains(int frame)
+        {
+            return BeginFrame <= frame && frame <= EndFrame;
+        }
     }
 }

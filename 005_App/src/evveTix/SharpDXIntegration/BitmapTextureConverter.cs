@@ -108,7 +108,7 @@ namespace evveTix.SharpDXIntegration
 			byte[] buffer = new byte[rect.Width * rect.Height * pixelSize];
 			for (int row = 0; row < rect.Height; row++)
 			{
-				Buffer.BlockCopy(source, ((rect.Top + row) * t.Width + rect.Left) * pixelSize, buffer, row * rect.Width * pixelSize, rect.Width * pixelSize);
+				System.Buffer.BlockCopy(source, ((rect.Top + row) * t.Width + rect.Left) * pixelSize, buffer, row * rect.Width * pixelSize, rect.Width * pixelSize);
 			}
 			Texture2D ret = Texture2D.New(t.GraphicsDevice, rect.Width, rect.Height, t.Format, TextureFlags.ShaderResource, 1, ResourceUsage.Default);
 			ret.SetData<byte>(buffer);
