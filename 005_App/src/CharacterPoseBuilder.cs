@@ -252,7 +252,7 @@ public sealed class CharacterPoseBuilder
             // node follows the body above the lower spine.
             SharpDX.Matrix absolute = GetBone().Children[0].GetAbsoluteTransform(pose);
             transform.Position = VectorConversions.ToNumericsVector3(absolute.TranslationVector);
-            transform.qwx(
+            transform.SetRotation(
                 VectorConversions.ToNumericsQuaternion(GetBone().Parent.GetAbsoluteRotation(pose)));
         }
 
@@ -316,7 +316,7 @@ public sealed class CharacterPoseBuilder
             SharpDX.Matrix absolute = GetBone().Children[0].GetAbsoluteTransform(pose);
             transform.Position = VectorConversions.ToNumericsVector3(absolute.TranslationVector);
             // Unlike the lower-spine node, the rotation is the chest's own.
-            transform.qwx(
+            transform.SetRotation(
                 VectorConversions.ToNumericsQuaternion(GetBone().GetAbsoluteRotation(pose)));
         }
 
@@ -803,14 +803,14 @@ public sealed class CharacterPoseBuilder
 
             var node = BoneNode.CreateChestNode(chest);
             return AddTransform(node, id,
-                left ? BoneId.ShoulderEndLeft : BoneId.ShoulderEndRight, pose, null);
+                left ? BoneId.NeckToShoulderLeft : BoneId.NeckToShoulderRight, pose, null);
         }
 
         public void RefreshTransform(Bone transform, Pose3D pose)
         {
-            // qwy is used as the cache key. The transform must be present in the cache, or the
+            // GetBoneIndex is used as the cache key. The transform must be present in the cache, or the
             // lookup throws.
-            this.state.GetLinks()[transform.qwy()].Item2.UpdateTransform(
+            this.state.GetLinks()[transform.GetBoneIndex()].Item2.UpdateTransform(
                 transform, pose);
         }
 
@@ -917,8 +917,8 @@ public sealed class CharacterPoseBuilder
             var parent = transform.Parent;
             transform.Position =
                 parent.Position +
-                System.Numerics.Vector3.Transform(this.projectedOffset, parent.qww());
-            transform.qwx(
+                System.Numerics.Vector3.Transform(this.projectedOffset, parent.GetRotation());
+            transform.SetRotation(
                 VectorConversions.ToNumericsQuaternion(GetBone().GetAbsoluteRotation(pose)));
         }
 
@@ -1000,7 +1000,7 @@ public sealed class CharacterPoseBuilder
         {
             SharpDX.Matrix absolute = this.bone.GetAbsoluteTransform(pose);
             transform.Position = VectorConversions.ToNumericsVector3(absolute.TranslationVector);
-            transform.qwx(
+            transform.SetRotation(
                 VectorConversions.ToNumericsQuaternion(bone.GetAbsoluteRotation(pose)));
         }
 
@@ -1057,7 +1057,7 @@ public sealed class CharacterPoseBuilder
         {
             this.context = context;
             var connectors = this.BuildConnectors(pose);
-            ojq(ref connectors, new PoseTarget(pose, context), mode, context.GetCharacter().Height,
+            BuildRig(ref connectors, new PoseTarget(pose, context), mode, context.GetCharacter().Height,
                 VectorConversions.ToNumericsVector3(context.GetCharacter().Head.Offset),
                 context.GetCharacter().Head.Children[0].Offset.Y);
             this.chains = new BoneLimitSolver[]
@@ -1149,8 +1149,8 @@ public sealed class CharacterPoseBuilder
 
             var joints = new TwistSettings.ArmJoints
             {
-                vlc = range.Value.First, vld = range.Value.Second,
-                vle = range.Value.Third, vlf = range.Value.Fourth
+                Target = range.Value.First, Origin = range.Value.Second,
+                EndA = range.Value.Third, EndB = range.Value.Fourth
             };
             return joints;
         }
@@ -1169,14 +1169,14 @@ public sealed class CharacterPoseBuilder
                 var hinge = this.context.GetTransformById(chain.GetHingeBone().GetDepth(), pose);
                 var end = this.context.GetTransformById(chain.GetEndBone().GetDepth(), pose);
                 this.chainPoses[i] = (end.Position, hinge.Position,
-                    end.qww());
+                    end.GetRotation());
             }
 
-            for (var i = 0; i < BodyDefinition.abjn.Length; i++)
+            for (var i = 0; i < BodyDefinition.Length; i++)
             {
-                var joint = BodyDefinition.abjn[i].aeqt.lhi();
+                var joint = BodyDefinition[i][BodyDefinition[i].Length - 1];
                 this.points[i] =
-                    this.context.GetTransformById(joint.GetNode().qwy(), pose).Position;
+                    this.context.GetTransformById(joint.GetBoneIndex(), pose).Position;
             }
 
             this.points[this.points.Length - 1] = VectorConversions.ToNumericsVector3(this.GetCharacter().MiddleSpine
@@ -1190,15 +1190,15 @@ public sealed class CharacterPoseBuilder
             // Joint indices outside pose.Rotations are skipped. The solve then does not build on
             // the previous frame's rotations.
             var i = 0;
-            for (; i < BodyDefinition.abjn.Length; i++)
+            for (; i < BodyDefinition.Length; i++)
             {
-                for (var j = 0; j < BodyDefinition.abjn[i].aeqt.lhh();
+                for (var j = 0; j < BodyDefinition[i].Length;
                      j++)
                 {
-                    var joint = BodyDefinition.abjn[i].aeqt.lhg(j);
-                    if (joint.GetNode().qwy() < pose.Rotations.Length)
+                    var joint = BodyDefinition[i][j];
+                    if (joint.GetBoneIndex() < pose.Rotations.Length)
                     {
-                        pose.Rotations[joint.GetNode().qwy()] =
+                        pose.Rotations[joint.GetBoneIndex()] =
                             SharpDX.Quaternion.Identity;
                     }
                 }
@@ -1207,43 +1207,43 @@ public sealed class CharacterPoseBuilder
             ConstraintSolver.SolverState state;
             System.Numerics.Vector3 center;
             state = default(ConstraintSolver.SolverState);
-            state.okc = this.points[0];
-            state.okd = this.points[1];
-            state.okg = this.points[2];
-            state.okh = this.points[3];
-            state.oke = this.points[4];
-            state.okf = this.points[5];
-            state.okl = this.points[6];
-            state.oko = this.points[7];
-            state.okm = this.points[8];
-            state.okp = this.points[9];
+            state.Neck = this.points[0];
+            state.Head = this.points[1];
+            state.LeftShoulder = this.points[2];
+            state.RightShoulder = this.points[3];
+            state.LeftHip = this.points[4];
+            state.RightHip = this.points[5];
+            state.LeftToe = this.points[6];
+            state.RightToe = this.points[7];
+            state.LeftHandPoint = this.points[8];
+            state.RightHandPoint = this.points[9];
             // Velocity here holds the chain's middle (hinge) point, not a speed. ComputeStretch
             // reads it that way.
-            state.oki = new JointPose
+            state.LeftArm = new JointPose
             {
                 Position = this.chainPoses[0].Item1,
                 Velocity = this.chainPoses[0].Item2
             };
-            state.okj = new JointPose
+            state.RightArm = new JointPose
             {
                 Position = this.chainPoses[1].Item1,
                 Velocity = this.chainPoses[1].Item2
             };
-            state.okk = new JointPose
+            state.LeftLeg = new JointPose
             {
                 Position = this.chainPoses[2].Item1,
                 Velocity = this.chainPoses[2].Item2
             };
-            state.okn = new JointPose
+            state.RightLeg = new JointPose
             {
                 Position = this.chainPoses[3].Item1,
                 Velocity = this.chainPoses[3].Item2
             };
-            state.okq = this.upperLength;
-            state.okr = this.lowerLength;
-            state.oks = this.targets;
-            state.okt = this.leftTwist;
-            state.oku = this.rightTwist;
+            state.UpperLength = this.upperLength;
+            state.LowerLength = this.lowerLength;
+            state.HeadTargets = this.targets;
+            state.LeftHand = this.leftTwist;
+            state.RightHand = this.rightTwist;
             // The last slot of points holds the middle-spine point. It is used as the pelvis
             // center.
             center = this.points[this.points.Length - 1];
@@ -1251,19 +1251,19 @@ public sealed class CharacterPoseBuilder
             // shifted hip points and center.
             ApplyStretch(ref state, ref center);
             this.AlignSpine(pose, center,
-                state.oke, state.okf);
-            ojr(ref state, new PoseTarget(pose, context), flags);
+                state.LeftHip, state.RightHip);
+            SolveRig(ref state, new PoseTarget(pose, context), flags);
         }
 
         private static void ApplyStretch(ref ConstraintSolver.SolverState state, ref System.Numerics.Vector3 center)
         {
-            var left = ComputeStretch(state.okk, state.oke, state.okr);
-            // Both legs use okr, the lower length. okq, the upper length, is not used here.
-            var right = ComputeStretch(state.okn, state.okf, state.okr);
+            var left = ComputeStretch(state.LeftLeg, state.LeftHip, state.LowerLength);
+            // Both legs use LowerLength, the lower length. UpperLength, the upper length, is not used here.
+            var right = ComputeStretch(state.RightLeg, state.RightHip, state.LowerLength);
             // The center moves by the mean of the two hip shifts, so it stays between the hips.
             var shift = (left + right) * 0.5f;
-            state.oke += left;
-            state.okf += right;
+            state.LeftHip += left;
+            state.RightHip += right;
             center = center + shift;
         }
 

@@ -46,17 +46,17 @@ public static class GeometryExtensions
         return (degrees / 180) * (float)Math.PI;
     }
 
-    public static bool HasNaN(this System.Numerics.Vector2 v)
+    public static bool HasNaN(System.Numerics.Vector2 v)
     {
         return float.IsNaN(v.X) || float.IsNaN(v.Y);
     }
 
-    public static bool HasNaN(this System.Numerics.Vector3 v)
+    public static bool HasNaN(System.Numerics.Vector3 v)
     {
         return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z);
     }
 
-    public static bool HasNaN(this System.Numerics.Quaternion v)
+    public static bool HasNaN(System.Numerics.Quaternion v)
     {
         return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z) || float.IsNaN(v.W);
     }
@@ -160,7 +160,7 @@ public static class GeometryExtensions
     /// </summary>
     /// <param name="angle">Angle given in degrees</param>
     /// <returns>Angle in radians</returns>
-    public static float ToRadians(this float angle)
+    public static float ToRadians(float angle)
     {
         return angle * (float)Math.PI / 180f;
     }
@@ -170,7 +170,7 @@ public static class GeometryExtensions
     /// </summary>
     /// <param name="v">The vector to convert</param>
     /// <returns>A <see cref="zalleLixMath.Vector3d"/> with the same components as the vector</returns>
-    public static zalleLixMath.Vector3d ToVector3d(this System.Numerics.Vector3 v)
+    public static zalleLixMath.Vector3d ToVector3d(System.Numerics.Vector3 v)
     {
         return new zalleLixMath.Vector3d(v.X, v.Y, v.Z);
     }
@@ -180,12 +180,12 @@ public static class GeometryExtensions
     /// </summary>
     /// <param name="v">The vector to normalize</param>
     /// <returns>The normalized version of the input vector</returns>
-    public static System.Numerics.Vector3 Normalized(this System.Numerics.Vector3 v)
+    public static System.Numerics.Vector3 Normalized(System.Numerics.Vector3 v)
     {
         return System.Numerics.Vector3.Normalize(v);
     }
 
-    public static System.Numerics.Vector3 Rotate(this System.Numerics.Quaternion q, System.Numerics.Vector3 v)
+    public static System.Numerics.Vector3 Rotate(System.Numerics.Quaternion q, System.Numerics.Vector3 v)
     {
         return System.Numerics.Vector3.Transform(v, q);
     }

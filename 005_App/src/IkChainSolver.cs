@@ -27,7 +27,7 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
         {
             return;
         }
-        origTargetRotation = EndJoint.GetNode().GetRotation();
+        origTargetRotation = GetJoint(2).GetNode().GetRotation();
         hasOriginalRotation = true;
     }
 
@@ -38,7 +38,7 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
         {
             return;
         }
-        nodeDir = CoreJoint.GetHeading();
+        nodeDir = GetJoint(0).GetLocalDirection();
         hasNodeDir = true;
     }
 
@@ -48,23 +48,23 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
         // The rotations captured here are the reference poses that the ParentRelative,
         // CoreRelative and FarNodeDirection modes measure later rotations against.
         origRelativeRotation = attachedNode.GetRotation();
-        if (CoreJoint.GetNode().Parent != null)
+        if (GetJoint(0).GetNode().Parent != null)
         {
             // Only set when the core joint has a parent; the modes that read it return early when
             // the parent is null.
-            origParentRelativeRotation = Quaternion.Inverse(origRelativeRotation) * CoreJoint.GetNode().Parent.GetRotation();
+            origParentRelativeRotation = Quaternion.Inverse(origRelativeRotation) * GetJoint(0).GetNode().Parent.GetRotation();
         }
-        origConRotation = EndJoint.GetNode().GetRotation();
+        origConRotation = GetJoint(2).GetNode().GetRotation();
 
-        var right = System.Numerics.Vector3.Cross(MidJoint.GetNode().Position - CoreJoint.GetNode().Position, EndJoint.GetNode().Position - MidJoint.GetNode().Position);
+        var right = System.Numerics.Vector3.Cross(GetJoint(1).GetNode().Position - GetJoint(0).GetNode().Position, GetJoint(2).GetNode().Position - GetJoint(1).GetNode().Position);
         // A nearly straight chain gives a near-zero cross product that cannot be normalized, so
         // the previous heading is kept.
         if (right.LengthSquared() > 8e-5f)
         {
-            origHeading = System.Numerics.Vector3.Normalize(right);
+            Shift = System.Numerics.Vector3.Normalize(right);
         }
 
-        nodeDir = origHeading;
+        nodeDir = Shift;
     }
 
     protected override void OnBeforeUpdate()
@@ -75,17 +75,17 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
             ParallelPower = VectorExtensions2.Clamp(ParallelPower, 0f, 1f);
             // Stores the captured heading so OnAfterUpdate can put it back; the guide heading
             // overrides it only for the duration of this update.
-            guideHeading = origHeading;
+            guideHeading = Shift;
             // Normalized because the Lerp results from CalcGuideHeading are generally not unit
             // length.
-            origHeading = VectorExtensions2.Normalized(CalcGuideHeading());
+            Shift = VectorExtensions2.Normalized(CalcGuideHeading());
         }
         if (ParallelPower * Scale > 0)
         {
             // A rotation captured through CaptureTargetRotation is used once and then dropped;
             // otherwise the end joint's rotation before solving is kept, so OnAfterUpdate can
             // blend back toward it.
-            targetRotationPreview = hasOriginalRotation ? origTargetRotation : EndJoint.GetNode().GetRotation();
+            targetRotationPreview = hasOriginalRotation ? origTargetRotation : GetJoint(2).GetNode().GetRotation();
             hasOriginalRotation = false;
         }
     }
@@ -96,14 +96,14 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
         {
             // Must run whenever OnBeforeUpdate swapped the heading, or the guide heading would
             // become the base for the next frame.
-            origHeading = guideHeading;
+            Shift = guideHeading;
         }
         if (ParallelPower * Scale > 0)
         {
             // Blends the solved end rotation back toward the preserved one by ParallelPower *
             // Scale, e.g. 0.5 * 1 undoes half of the solver's change.
-            EndJoint.SetRotation(Quaternion.Slerp(
-                EndJoint.GetNode().GetRotation(),
+            GetJoint(2).SetRotation(Quaternion.Slerp(
+                GetJoint(2).GetNode().GetRotation(),
                 targetRotationPreview,
                 ParallelPower * Scale));
         }
@@ -115,10 +115,10 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
         // Zero or negative power leaves the heading unchanged without evaluating any mode.
         if (power <= 0)
         {
-            return origHeading;
+            return Shift;
         }
 
-        switch (OFSTechnique)
+        switch (Mode)
         {
             case IkSolveMode.CapturedDirection:
                 if (!hasNodeDir)
@@ -128,43 +128,43 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
                 // The captured direction is used once; the next update captures a fresh one unless
                 // CaptureTargetPosition is called in between.
                 hasNodeDir = false;
-                return System.Numerics.Vector3.Lerp(origHeading, nodeDir, power);
+                return System.Numerics.Vector3.Lerp(Shift, nodeDir, power);
             case IkSolveMode.ParentRelative:
-                if (CoreJoint.GetNode().Parent == null)
+                if (GetJoint(0).GetNode().Parent == null)
                 {
-                    return origHeading;
+                    return Shift;
                 }
                 // The parent's rotation relative to the pose captured in OnBeforeReset.
-                var parentDelta = CoreJoint.GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation);
+                var parentDelta = GetJoint(0).GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation);
                 return VectorExtensions2.Rotate(
                     Quaternion.Slerp(Quaternion.Identity, parentDelta * Quaternion.Inverse(origRelativeRotation), power),
-                    origHeading);
+                    Shift);
             case IkSolveMode.CoreRelative:
-                var coreRelativeDelta = currentConRotation * Quaternion.Inverse(origConRotation);
+                var coreRelativeDelta = TargetRotation * Quaternion.Inverse(origConRotation);
                 return VectorExtensions2.Rotate(
                     Quaternion.Slerp(Quaternion.Identity, coreRelativeDelta, power),
-                    origHeading);
+                    Shift);
             case IkSolveMode.FarNodeDirection:
-                if (CoreJoint.GetNode().Parent == null)
+                if (GetJoint(0).GetNode().Parent == null)
                 {
-                    return origHeading;
+                    return Shift;
                 }
 
-                if (OriginalPlacementPreservingAxis == MirrorAxis.None || OriginalPlacementPreservingAxis == MirrorAxis.Undefined)
+                if (Axis == MirrorAxis.RightLeg || Axis == MirrorAxis.LeftLeg)
                 {
                     Report(ResourceStrings4.GetString(-194566480));
-                    return origHeading;
+                    return Shift;
                 }
 
-                var dir = VectorExtensions2.Normalized(Position - CoreJoint.GetNode().Position);
+                var dir = VectorExtensions2.Normalized(Position - GetJoint(0).GetNode().Position);
                 // Moves the target direction into the reference frame of the parent at reset, so
                 // the guide positions are compared in a fixed frame.
-                dir = VectorExtensions2.Rotate(Quaternion.Inverse(CoreJoint.GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation)), dir);
-                switch (OriginalPlacementPreservingAxis)
+                dir = VectorExtensions2.Rotate(Quaternion.Inverse(GetJoint(0).GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation)), dir);
+                switch (Axis)
                 {
                     default:
                         break;
-                    case MirrorAxis.NegativeX:
+                    case MirrorAxis.LeftArm:
                         // Mirroring on X lets the same guide table serve the opposite side; the
                         // result is mirrored back below.
                         dir.X = -dir.X;
@@ -184,11 +184,11 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
                     // full proximity.
                     point = VectorExtensions2.BlendDirections(point, Guides[i].Direction, Guides[i].Proximity);
                 }
-                switch (OriginalPlacementPreservingAxis)
+                switch (Axis)
                 {
                     default:
                         break;
-                    case MirrorAxis.NegativeX:
+                    case MirrorAxis.LeftArm:
                         point.X = -point.X;
                         // After mirroring back, the heading is also negated, because mirroring
                         // reverses the handedness of the cross-product heading.
@@ -196,34 +196,34 @@ internal sealed partial class IkChainSolver : TwoBoneSolver
                         break;
                 }
 
-                dir = VectorExtensions2.Rotate(CoreJoint.GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation), point);
+                dir = VectorExtensions2.Rotate(GetJoint(0).GetNode().Parent.GetRotation() * Quaternion.Inverse(origParentRelativeRotation), point);
 
                 if (power >= 1)
                 {
                     return dir;
                 }
-                return System.Numerics.Vector3.Lerp(origHeading, dir, power);
+                return System.Numerics.Vector3.Lerp(Shift, dir, power);
             case IkSolveMode.PeripheryBearingFromFarNode:
                 if (AuxiliaryPoint == null)
                 {
                     Report(ResourceStrings4.GetString(-194566426));
-                    return origHeading;
+                    return Shift;
                 }
                 // The heading is perpendicular to the plane through the core joint, the auxiliary
                 // point and the target; it is returned without normalizing, and OnBeforeUpdate
                 // normalizes it.
-                var heading = System.Numerics.Vector3.Cross(AuxiliaryPoint.Value - CoreJoint.GetNode().Position, Position - CoreJoint.GetNode().Position);
+                var heading = System.Numerics.Vector3.Cross(AuxiliaryPoint.Value - GetJoint(0).GetNode().Position, Position - GetJoint(0).GetNode().Position);
                 if (heading.LengthSquared() <= 8e-5f)
                 {
-                    return origHeading;
+                    return Shift;
                 }
                 if (power >= 1f)
                 {
                     return heading;
                 }
-                return System.Numerics.Vector3.Lerp(origHeading, heading, power);
+                return System.Numerics.Vector3.Lerp(Shift, heading, power);
         }
-        return origHeading;
+        return Shift;
     }
 
     private static float SmoothStep(float x, float lo, float hi)

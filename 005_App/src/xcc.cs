@@ -225,6 +225,8 @@ internal class TwoBoneSolver : AnimatedElement
         /// </summary>
         public Vector3 GetChildOffset(Quaternion rotation) => VectorExtensions2.Rotate(rotation * this.inverseInitialRotation, this.childOffset);
     }
+    /// <summary>The bend-plane normal (planeNormal), as the limb chains and IkChainSolver set it.</summary>
+    public Vector3 Shift { get => this.planeNormal; set => this.planeNormal = value; }
 }
 /// <summary>
 /// Five-tap smoothing with weights 1,4,6,4,1 over 16, which sum to 1. index needs two valid samples

@@ -116,10 +116,10 @@ namespace evveTix.CharacterAnimation.DnnIK
 		{
 			var handPoints = new TwistSettings.ArmJoints
 			{
-				elbow = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftElbow : PoseModel.BodyNvar34.JointIndicies.RightElbow]),
-				wrist = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftWrist : PoseModel.BodyNvar34.JointIndicies.RightWrist]),
-				handIndexPoint = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftIndexKnuckle : PoseModel.BodyNvar34.JointIndicies.RightIndexKnuckle]),
-				handPinkyPoint = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftPinkyKnuckle : PoseModel.BodyNvar34.JointIndicies.RightPinkyKnuckle]),
+				Target = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftElbow : PoseModel.BodyNvar34.JointIndicies.RightElbow]),
+				Origin = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftWrist : PoseModel.BodyNvar34.JointIndicies.RightWrist]),
+				EndA = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftIndexKnuckle : PoseModel.BodyNvar34.JointIndicies.RightIndexKnuckle]),
+				EndB = GeometryExtensions.ToNullable(dnnPose.JointPositionsM[isLeft ? PoseModel.BodyNvar34.JointIndicies.LeftPinkyKnuckle : PoseModel.BodyNvar34.JointIndicies.RightPinkyKnuckle]),
 			};
 			return handPoints;
 		}
@@ -128,7 +128,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 		{
 			switch (boneType)
 			{
-				case TwoBoneIkSolver2.IkJoint.Neck:
+				case TwoBoneIkSolver2.IkJoint.Base:
 					// Both cases clamp the same incoming absolute rotation, each against its own
 					// bone's joint.
 					return GetAbsoluteRotationRespectsJointLimits(character3D.Neck, neckAbsoluteRotation);
@@ -160,7 +160,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			// before calling this.
 			var globalRotation = handBone.Parent.GetAbsoluteRotation(pose3D); // solved forearm rotation
 			var handPoints = GetHandPoints(dnnPose, isLeft);
-			var lcByGlobal = TwistSettings.GetAbsoluteRotationRespectJointLimitsMapSpaces(
+			var lcByGlobal = TwistSettings.ComputeAlignment(
 													VectorConversions.ToNumericsQuaternion(globalRotation),
 													isLeft,
 													handPoints,
