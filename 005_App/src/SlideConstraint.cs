@@ -27,7 +27,7 @@ internal sealed class SlideConstraint
 
     public void ApplyLimit(IPoseTarget token, float scale)
     {
-        this.Parent.GetModifiedUpdate()?.QueueTransformReset(token, default(float?));
+        this.Parent.GetTransform()?.ApplyFilter(token, default(float?));
         this.scale = scale;
     }
 
@@ -36,12 +36,12 @@ internal sealed class SlideConstraint
         token.ApplyPose(this.BoneParent);
         token.ApplyPose(this.Parent);
         token.ApplyPose(this.GetTarget());
-        Quaternion? delta = SlideConstraint.ComputeRotation(this.scale, this.Parent.GetOriginalOrientation(), this.BoneParent.GetOrientation(), this.Parent.Position, this.Parent.Position, this.GetTarget().Position, this.Parent.Position, aimUp, aimLeft, this.rightFacing);
+        Quaternion? delta = SlideConstraint.ComputeRotation(this.scale, this.Parent.GetPoseAbsoluteRotation(), this.BoneParent.GetRotation(), this.Parent.Position, this.Parent.Position, this.GetTarget().Position, this.Parent.Position, aimUp, aimLeft, this.rightFacing);
         if (delta.HasValue)
         {
-            this.Parent.SetOrientation(this.BoneParent.GetOrientation() * delta.Value);
-            this.Parent.SetChanged(true);
-            token.SetRotation(this.Parent.GetIndex(), this.Parent.GetOrientation());
+            this.Parent.SetRotation(this.BoneParent.GetRotation() * delta.Value);
+            this.Parent.CalcMatrices(true);
+            token.SetRotation(this.Parent.GetBoneIndex(), this.Parent.GetRotation());
         }
     }
 

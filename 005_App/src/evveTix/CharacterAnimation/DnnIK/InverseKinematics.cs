@@ -241,14 +241,14 @@ namespace evveTix.CharacterAnimation.DnnIK
 
 
 			var globalAppliedRotation = appliedRotation * Quaternion.Identity;
-			var lcByGlobal = footBone.Joint.GetRotatedSwingTwist(globalAppliedRotation, JointLimits.JointLimitsType.SWING_TWIST);
+			var lcByGlobal = footBone.Joint.GetSwingAndTwist(globalAppliedRotation, JointLimits.JointLimitsType.SWING_TWIST);
 
 			// Only swing is kept for the foot. Twist is forced to 0 so the foot never rolls about
 			// its own axis from the detected toe points.
 			lcByGlobal.Twist = 0;
 			// The swing-only angles are turned back into a rotation and clamped again by the
 			// foot's swing/twist limits before being stored.
-			pose3D.Rotations[footBone.GetDepth()] = GetAbsoluteRotationRespectsJointLimits(footBone, footBone.Joint.GetRotatedAngles(lcByGlobal));
+			pose3D.Rotations[footBone.GetDepth()] = GetAbsoluteRotationRespectsJointLimits(footBone, footBone.Joint.GetExportedLimitedSwingTwistOrientation(lcByGlobal));
 		}
 
 		private SharpDX.Quaternion GetRotationOfFoot(
@@ -346,7 +346,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			v3 = v3.Normalize();
 			var svvDA = GeometryExtensions.Normalized(pMid - pL);
 
-			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(svvDA), VectorConversions.ToSharpDXVector3(v3), VectorConversions.ToSharpDXVector3(nrPn1));
+			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(svvDA), VectorConversions.ToSharpDXVector3(v3.ToNumericsVector3()), VectorConversions.ToSharpDXVector3(nrPn1));
 			// The 0.7 constant is used here as an angle limit in radians. Corrections with
 			// magnitude 0.7 or more fall back to Identity, and only the accepted angle becomes a
 			// rotation about Z.
@@ -360,7 +360,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			var plane = new global::zalleLixMath.Plane(VectorConversions.ToZalleLixMathVector3d(vbA), Vector3d.Zero); // the plane on wich the skeleton face direction lies
 			var vvs1 = plane.Project(VectorConversions.ToZalleLixMathVector3d(v2));
 			var vvs2 = plane.Project(VectorConversions.ToZalleLixMathVector3d(pL));
-			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(vvs1), VectorConversions.ToSharpDXVector3(vvs2), vbA);
+			var vangle = VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(vvs1.ToNumericsVector3()), VectorConversions.ToSharpDXVector3(vvs2.ToNumericsVector3()), vbA);
 			// Unlike the method above, the signed angle is compared without Abs. Every negative
 			// angle passes, and only positive angles of 0.7 rad or more become Identity.
 			var all = vangle < NOSE_OFFSET_Z_RELATIVE_TO_HEAD_HEIGHT ? SharpDX.Quaternion.RotationAxis(vbA, vangle) : SharpDX.Quaternion.Identity;
@@ -447,7 +447,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			var pl1 = new global::zalleLixMath.Plane(GeometryExtensions.ToVector3d(xx1), GeometryExtensions.ToVector3d(AnkleBone));
 			// The result is a signed angle in radians between the projected toe-to-toe line and
 			// the side axis, not a distance. It is null when any keypoint is missing.
-			return VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(pl1.Project(GeometryExtensions.ToVector3d(dfs))), VectorConversions.ToSharpDXVector3(xx), VectorConversions.ToSharpDXVector3(xx1));
+			return VectorAngles.SignedAngleAroundAxis(VectorConversions.ToSharpDXVector3(pl1.Project(GeometryExtensions.ToVector3d(dfs)).ToNumericsVector3()), VectorConversions.ToSharpDXVector3(xx), VectorConversions.ToSharpDXVector3(xx1));
 		}
 		#endregion
 
