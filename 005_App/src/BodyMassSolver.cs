@@ -116,7 +116,7 @@ internal sealed class BodyMassSolver
         for (int i = 0; i < snapshot.GetCameras().Count; i++)
         {
             var pos = ComputeSpineBounds.ComputeSpineBox(snapshot.GetSelectedCharacter(), snapshot.GetSelectedPose(), snapshot.GetCameras()[i]);
-            cameraWeights[i] = pos.aclm * pos.aclm;
+            cameraWeights[i] = pos.Width * pos.Width;
         }
         // Averages only the slots of active cameras. Weights are the inverse relative to that
         // average: squares of 4 and 1 give an average of 2.5, then weights 0.625 and 2.5.

@@ -19,14 +19,14 @@ public abstract class IkSolverBase : PoseSolverBase
 		// Derived once per call, so AngleDegrees must be set before this runs; 1 degree gives
 		// about 0.01745 radians.
 		AngleRadians = MathUtil.DegreesToRadians(AngleDegrees);
-		options.CostFunctionOptions.__na8f3c8505cc3bb089e4b11bd(CostFunctionKind.Disabled);
-		options.CostFunctionOptions.__n36f0ff8e76c79de524971992(true);
-		options.CostFunctionOptions.__n1e29a79014f2e06f3a6aceb7(true);
-		options.CostFunctionOptions.__ne980b626835fd15884f2e759(false);
-		Character3D c = setup.slp();
+		options.CostFunctionOptions.SetToggleValue(CostFunctionKind.Disabled);
+		options.CostFunctionOptions.SetActive(true);
+		options.CostFunctionOptions.SetVisible(true);
+		options.CostFunctionOptions.SetLocked(false);
+		Character3D c = setup.GetSelectedCharacter();
 		// A new applier is built on every call, so constraints from earlier calls are dropped and
 		// all additions must follow this line.
-		Solver = new CharacterPoseApplier(c, setup.slq(), Tolerance, Tolerance, Tolerance);
+		Solver = new CharacterPoseApplier(c, setup.GetSelectedPose(), Tolerance, Tolerance, Tolerance);
 		Solver.AddJointConstraint(c.Root, 0.1f, RootStiffness, 0.1f, options.JointLimitsType);
 		Solver.AddJointConstraint(c.Chest, 0.1f, 0.1f, 0.1f, options.JointLimitsType);
 		// Clavicles are constrained only when shoulder tracking is enabled; otherwise they stay
@@ -52,9 +52,9 @@ public abstract class IkSolverBase : PoseSolverBase
 		base.SetInitialPose(a);
 		if (!options.wxc)
 		{
-			CopyTPoseRotation(a, setup.slp().RClavicle); CopyTPoseRotation(a, setup.slp().LClavicle);
+			CopyTPoseRotation(a, setup.GetSelectedCharacter().RClavicle); CopyTPoseRotation(a, setup.GetSelectedCharacter().LClavicle);
 		}
-		CopyTPoseRotation(a, setup.slp().RFoot); CopyTPoseRotation(a, setup.slp().LFoot);
-		CopyTPoseRotation(a, setup.slp().RToe); CopyTPoseRotation(a, setup.slp().LToe);
+		CopyTPoseRotation(a, setup.GetSelectedCharacter().RFoot); CopyTPoseRotation(a, setup.GetSelectedCharacter().LFoot);
+		CopyTPoseRotation(a, setup.GetSelectedCharacter().RToe); CopyTPoseRotation(a, setup.GetSelectedCharacter().LToe);
 	}
 }

@@ -33,7 +33,7 @@ internal abstract class MocapEvaluatorBase : PlaybackStage {
 		if (mocapRunner != null) {
 			mocapRunner.Cancel();
 		}
-		context.Scene.abov();
+		context.Scene.DrawAndPresent();
 	}
 
 	protected override void OnStart() {
@@ -45,7 +45,7 @@ internal abstract class MocapEvaluatorBase : PlaybackStage {
 	protected override void OnStarted() {
 		context.ApplyFilterPasses();
 		HideProgress();
-		context.Scene.abov();
+		context.Scene.DrawAndPresent();
 	}
 
 	protected override void Run() {
@@ -70,7 +70,7 @@ internal abstract class MocapEvaluatorBase : PlaybackStage {
 		for (i = 0; i < poses.Length; i++) {
 			if (poses[i] == null) continue;
 
-			PoseStore store = context.CharacterMocaps[i].prq();
+			PoseStore store = context.CharacterMocaps[i].CurrentFrameData();
 			Pose3D pose3D = poses[i].Clone();
 			store.KeyPose2 = pose3D;
 			store.KeyPose3 = null;

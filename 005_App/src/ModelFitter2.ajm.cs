@@ -12,12 +12,12 @@ public sealed class BalancePoseSolver : RagdollPoseModifier
     }
     protected override void ApplyOptions(CharacterViewport s)
     {
-        s.CostFunctionOptions.__na8f3c8505cc3bb089e4b11bd(CostFunctionKind.Default);
-        s.CostFunctionOptions.__n36f0ff8e76c79de524971992(true);
-        s.CostFunctionOptions.__n1e29a79014f2e06f3a6aceb7(true);
-        s.CostFunctionOptions.__ne980b626835fd15884f2e759(false);
-        var c = setup.slp();
-        Solver = new CharacterPoseApplier(c, setup.slq(), 0.001, 0.001, 0.001);
+        s.CostFunctionOptions.SetToggleValue(CostFunctionKind.Default);
+        s.CostFunctionOptions.SetActive(true);
+        s.CostFunctionOptions.SetVisible(true);
+        s.CostFunctionOptions.SetLocked(false);
+        var c = setup.GetSelectedCharacter();
+        Solver = new CharacterPoseApplier(c, setup.GetSelectedPose(), 0.001, 0.001, 0.001);
         // Root gets a small second limit and thighs a larger one; the meaning of each slot belongs
         // to AddJointConstraint.
         Solver.AddJointConstraint(c.Root, 0, 0.1f, 0, s.JointLimitsType);

@@ -79,14 +79,14 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 	{
 		BoneAxisFrame lfr = new BoneAxisFrame(bone3D, range);
 		Constraints.Add(lfr);
-		lfr.ApplyPose(setup.slq());
+		lfr.ApplyPose(setup.GetSelectedPose());
 	}
 
 	public override void FillSample(double[] a, PoseStore r)
 	{
 		// Each sample starts from the setup pose, so motion from earlier samples never
 		// accumulates.
-		r.KeyPose1.CopyFrom(setup.slq());
+		r.KeyPose1.CopyFrom(setup.GetSelectedPose());
 		Solver.ApplyMotion(a, r.KeyPose1);
 		r.Appearance = null;
 	}
@@ -155,7 +155,7 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 	public override void SetInitialPose(evveTix.CharacterAnimation.Pose3D pose)
 	{
 		base.SetInitialPose(pose);
-		var c = setup.slp();
+		var c = setup.GetSelectedCharacter();
 
 		// Without depth the feet and toes are reset to the T-pose here; with depth they are
 		// limited later by ApplyToeLimits.
@@ -263,8 +263,8 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 
 	protected virtual void RemoveClavicleTwists(evveTix.CharacterAnimation.Pose3D p)
 	{
-		RemoveClavicleTwist(setup.slp().RClavicle, p);
-		RemoveClavicleTwist(setup.slp().LClavicle, p);
+		RemoveClavicleTwist(setup.GetSelectedCharacter().RClavicle, p);
+		RemoveClavicleTwist(setup.GetSelectedCharacter().LClavicle, p);
 	}
 
 	void RemoveClavicleTwist(Bone3D b, evveTix.CharacterAnimation.Pose3D p)

@@ -218,7 +218,7 @@ public abstract class AppearanceCostModel : PoseOptimizerBase
         // The setup's appearance and pose are cloned so that applying a sampled colour never
         // alters the shared setup.
         store.Appearance = setup.GetAppearance().Clone();
-        store.KeyPose1 = setup.GetPose().Clone();
+        store.KeyPose1 = setup.GetSelectedPose().Clone();
         int index = 0;
         // This consumes three variables in r, g, b order, matching GetFeatureCount.
         Color color = ReadColor(vars, ref index);
@@ -687,10 +687,10 @@ internal abstract class ScaledCostModel : PoseSolverBase
     {
         fk.CostFunctionOptions.SetToggleValue(CostFunctionKind.No);
         fk.CostFunctionOptions.SetActive(true);
-        fk.CostFunctionOptions.SetForwardTracking(false);
+        fk.CostFunctionOptions.SetVisible(false);
         fk.CostFunctionOptions.SetLocked(false);
         // The solver is recreated on every ApplyOptions call from the setup's current character
         // and pose.
-        Solver = new CharacterPoseApplier(setup.GetCharacter(), setup.GetPose(), 0d, 0d, 0d);
+        Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), 0d, 0d, 0d);
     }
 }

@@ -46,9 +46,9 @@ public sealed class OptimizerBase : BatchScheduler
 	protected override void LoadNextJob()
 	{
 		base.LoadNextJob();
-		_floatBuffer = GetFirst().GetDataSource() as IFloatBufferProvider;
-		_valueProvider = GetFirst().GetDataSource() as IDoubleArrayProvider;
-		_evaluator = GetFirst().GetEvaluator();
+		_floatBuffer = GetFirst().GetRoot() as IFloatBufferProvider;
+		_valueProvider = GetFirst().GetRoot() as IDoubleArrayProvider;
+		_evaluator = GetFirst().GetTimeline();
 		if (_valueProvider != null)
 		{
 			// When the data source exposes its own array, trial values are written straight into
@@ -70,7 +70,7 @@ public sealed class OptimizerBase : BatchScheduler
 		{
 			for (int j = 0; j < RemainingGenerations; j++)
 			{
-				_positions[i * RemainingGenerations + j] = Clock.Next(1.0);
+				_positions[i * RemainingGenerations + j] = Clock.NextFraction();
 				_trial[i * RemainingGenerations + j] = _positions[i * RemainingGenerations + j];
 			}
 		}
@@ -116,7 +116,7 @@ public sealed class OptimizerBase : BatchScheduler
 				_trial[i * RemainingGenerations + j] = _bestPosition[j];
 			}
 		}
-		GetFirst().Render();
+		GetFirst().Refresh();
 	}
 
 	private void Mutate()
@@ -176,25 +176,25 @@ public sealed class OptimizerBase : BatchScheduler
 			// needs at least three members or these loops never end.
 			do
 			{
-				first = Clock.Next(GenerationSize);
+				first = Clock.NextInt(GenerationSize);
 			}
 			while (first == i);
 			int second;
 			do
 			{
-				second = Clock.Next(GenerationSize);
+				second = Clock.NextInt(GenerationSize);
 			}
 			while (second == i || second == first);
 			int firstOffset = RemainingGenerations * first;
 			int secondOffset = RemainingGenerations * second;
 			// Start at a random coordinate and wrap around, so every coordinate is visited exactly
 			// once.
-			int index = Clock.Next(RemainingGenerations);
+			int index = Clock.NextInt(RemainingGenerations);
 			while (step++ < RemainingGenerations)
 			{
 				// The last visited coordinate is always mutated, guaranteeing each trial differs
 				// from its parent in at least one value.
-				if (Clock.NextDouble() < settings.GetMutationRate() || step == RemainingGenerations)
+				if (Clock.NextFraction() < settings.GetMutationRate() || step == RemainingGenerations)
 				{
 					// Best position plus a scaled difference of two random members; with rate 0.5,
 					// best 0.2 and donors 0.9 and 0.5 the result is 0.4.

@@ -12,7 +12,7 @@ public sealed class OptimizerStep
         {
             // The final step always writes, so at least one component differs from what trial held
             // before, even when crossoverRate is zero.
-            if (lookup.jzu() < crossoverRate || sampleIndex == dimension)
+            if (lookup.NextFraction() < crossoverRate || sampleIndex == dimension)
             {
                 trial[frameStart] = baseVector[frameStart] + (weight * ((donors[0][frameStart] + donors[1][frameStart]) - donors[2][frameStart] - donors[3][frameStart]));
             }

@@ -21,4 +21,8 @@ internal abstract class PlaybackStage : FrameProgressTracker
 		OnStarted();
 		RaiseTickedIfRunning();
 	}
+
+	protected PlaybackStage(MotionCaptureSession session, bool isEnabled) : base(session, isEnabled)
+	{
+	}
 }

@@ -15,13 +15,13 @@ internal abstract class SkeletonSolverBase : RagdollPoseModifier
 
 	protected override void ApplyOptions(CharacterViewport a)
 	{
-		a.CostFunctionOptions.SetCostFunction(default(CostFunctionKind));
-		a.CostFunctionOptions.SetLimitsFullRange(true);
-		a.CostFunctionOptions.SetRestrictLimitsReset(true);
-		a.CostFunctionOptions.SetCalibrateHeight(false);
+		a.CostFunctionOptions.SetToggleValue(default(CostFunctionKind));
+		a.CostFunctionOptions.SetActive(true);
+		a.CostFunctionOptions.SetVisible(true);
+		a.CostFunctionOptions.SetLocked(false);
 		// The pose applier is re-created from the current setup every time the options are
 		// applied.
-		Solver = new CharacterPoseApplier(setup.GetModel(), setup.GetSkeleton(), 0d, 0d, 0d);
+		Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), 0d, 0d, 0d);
 	}
 
 	protected override void ComputeBoneTargets(Animation2.JointLimits.JointLimitsType a)

@@ -33,14 +33,14 @@ public class SpineTrackingSolver : RagdollPoseModifier
 
     protected override void ApplyOptions(CharacterViewport viewport)
     {
-        viewport.CostFunctionOptions.SetConstraintKind(CostFunctionKind.None);
-        viewport.CostFunctionOptions.SetHeadSticky(true);
-        viewport.CostFunctionOptions.SetFeetSticky(true);
-        viewport.CostFunctionOptions.SetStillnessBias(false);
-        var character = setup.GetCharacter();
+        viewport.CostFunctionOptions.SetToggleValue(CostFunctionKind.None);
+        viewport.CostFunctionOptions.SetActive(true);
+        viewport.CostFunctionOptions.SetVisible(true);
+        viewport.CostFunctionOptions.SetLocked(false);
+        var character = setup.GetSelectedCharacter();
         // The solver must exist before any joint constraint is added, ConfigureSpine included,
         // because all of them go through it.
-        Solver = new CharacterPoseApplier(character, setup.GetSkeleton(), limitWeight, limitWeight, limitWeight);
+        Solver = new CharacterPoseApplier(character, setup.GetSelectedPose(), limitWeight, limitWeight, limitWeight);
         // The root gets hipLimit on its second axis, while the other two axes and all three chest
         // axes use the tighter spineLimit.
         Solver.AddJointConstraint(character.Root, spineLimit, hipLimit, spineLimit, viewport.JointLimitsType);
@@ -72,13 +72,13 @@ public class SpineTrackingSolver : RagdollPoseModifier
             // neck by weight and limit the head through a joint constraint.
             if (viewport.IsDepthVideo)
             {
-                AddConstraint(setup.GetCharacter().Neck, headWeight);
-                AddConstraint(setup.GetCharacter().Head, headWeight);
+                AddConstraint(setup.GetSelectedCharacter().Neck, headWeight);
+                AddConstraint(setup.GetSelectedCharacter().Head, headWeight);
             }
             else
             {
-                AddConstraint(setup.GetCharacter().Neck, headWeight);
-                var character = setup.GetCharacter();
+                AddConstraint(setup.GetSelectedCharacter().Neck, headWeight);
+                var character = setup.GetSelectedCharacter();
 
                 Solver.AddJointConstraint(character.Head, headLimit, headLimit, headLimit, viewport.JointLimitsType);
             }
