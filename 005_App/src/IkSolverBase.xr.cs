@@ -50,7 +50,7 @@ public abstract class IkSolverBase : PoseSolverBase
 		// Base runs first so the rotations copied below overwrite whatever it set for these
 		// joints.
 		base.SetInitialPose(a);
-		if (!options.wxc)
+		if (!options.SmoothTrajectory)
 		{
 			CopyTPoseRotation(a, setup.GetSelectedCharacter().RClavicle); CopyTPoseRotation(a, setup.GetSelectedCharacter().LClavicle);
 		}

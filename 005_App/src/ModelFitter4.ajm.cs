@@ -99,7 +99,7 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 	protected int ScaleToSpeed(int a)
 	{
 		TrackingFlags ut = options.Calibration;
-		int supported = Convert.ToInt32(ut.lwi) + Convert.ToInt32(ut.lwk) + Convert.ToInt32(ut.lwl) + Convert.ToInt32(ut.lwm) + Convert.ToInt32(ut.lwn);
+		int supported = Convert.ToInt32(ut.Torso) + Convert.ToInt32(ut.LeftArm) + Convert.ToInt32(ut.RightArm) + Convert.ToInt32(ut.LeftLeg) + Convert.ToInt32(ut.RightLeg);
 		// Scales the distance above 40 by the fraction of enabled flags out of five, e.g. a = 100
 		// with 3 flags gives 40 + 60*3/5 = 76; with no flags it is always 40.
 		return 40 + ((a - 40) * supported) / 5;
@@ -161,12 +161,12 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 		// limited later by ApplyToeLimits.
 		if (!options.UseDepth)
 		{
-			if (options.Calibration.lwm)
+			if (options.Calibration.LeftLeg)
 			{
 				ResetBoneRotation(c.LFoot, pose);
 				ResetBoneRotation(c.LToe, pose);
 			}
-			if (options.Calibration.lwn)
+			if (options.Calibration.RightLeg)
 			{
 				ResetBoneRotation(c.RFoot, pose);
 				ResetBoneRotation(c.RToe, pose);
@@ -175,7 +175,7 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 
 		// The head and neck are reset only while extra joints are enabled and hand tracking is
 		// off.
-		if ((extraJointsEnabled && !options.TrackHands) && options.Calibration.lwj)
+		if ((extraJointsEnabled && !options.TrackHands) && options.Calibration.Head)
 		{
 			ResetBoneRotation(c.Head, pose);
 			ResetBoneRotation(c.Neck, pose);
@@ -195,13 +195,13 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 
 	public static void ApplyLeftToeLimitIfEnabled(Character3D c, TrackingOptions r, JointLimitsType l, evveTix.CharacterAnimation.Pose3D p)
 	{
-		if (r.UseDepth && r.Calibration.lwm)
+		if (r.UseDepth && r.Calibration.LeftLeg)
 			LimitLeftToe(c, l, p);
 	}
 
 	public static void ApplyRightToeLimitIfEnabled(Character3D c, TrackingOptions r, JointLimitsType l, evveTix.CharacterAnimation.Pose3D p)
 	{
-		if (r.UseDepth && r.Calibration.lwn)
+		if (r.UseDepth && r.Calibration.RightLeg)
 			LimitRightToe(c, l, p);
 	}
 
@@ -221,9 +221,9 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 		{
 			// The hand reset happens before the limits below, so the limits start from the T-pose
 			// rotation.
-			if (options.Calibration.lwk)
+			if (options.Calibration.LeftArm)
 				ResetBoneRotation(Solver.GetCharacter().LHand, p);
-			if (options.Calibration.lwl)
+			if (options.Calibration.RightArm)
 				ResetBoneRotation(Solver.GetCharacter().RHand, p);
 		}
 
@@ -233,22 +233,22 @@ public abstract class PoseSolverBase : PoseOptimizerBase
 
 	public static void LimitLeftHand(Character3D c, TrackingOptions r, JointLimitsType l, evveTix.CharacterAnimation.Pose3D p)
 	{
-		if (r.Calibration.lwk)
+		if (r.Calibration.LeftArm)
 			JointLimitCostFunction.Optimize(new ArmPoseConstraint(c.LHand, p, l));
 	}
 
 	public static void LimitRightHand(Character3D c, TrackingOptions r, JointLimitsType l, evveTix.CharacterAnimation.Pose3D p)
 	{
-		if (r.Calibration.lwl)
+		if (r.Calibration.RightArm)
 			JointLimitCostFunction.Optimize(new ArmPoseConstraint(c.RHand, p, l));
 	}
 
 	protected void ApplyFootLimits(evveTix.CharacterAnimation.Pose3D p)
 	{
 		var c = Solver.GetCharacter();
-		if (options.Calibration.lwm)
+		if (options.Calibration.LeftLeg)
 			RemoveFootTwist(c.LFoot, p);
-		if (options.Calibration.lwn)
+		if (options.Calibration.RightLeg)
 			RemoveFootTwist(c.RFoot, p);
 	}
 

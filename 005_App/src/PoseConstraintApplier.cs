@@ -15,26 +15,26 @@ internal sealed class PoseConstraintApplier
     {
         this.ct = ct;
         this.applyCorrection = applyCorrection;
-        TrackingFlags options = ct.TrackingOptions.Flags;
+        TrackingFlags options = ct.TrackingOptions.Calibration;
 
         this.fixBoneData = new Dictionary<BoneLimitSolver, JointState>[ct.CharacterCount];
 
         for (int iCharacter = 0; iCharacter < ct.CharacterCount; ++iCharacter)
         {
-            Character3D character = ct.ICharacterMocaps[iCharacter].GetCharacterMocap();
+            Character3D character = ct.ICharacterMocaps[iCharacter].GetCharacter();
             var dict = new Dictionary<BoneLimitSolver, JointState>();
             fixBoneData[iCharacter] = dict;
 
-            if (options.FixLeftArmFlip)
+            if (options.LeftArm)
                 AddCorrectionData(dict, iCharacter, poseCount, character.LeftArm, ArmChain.AlignmentTolerance);
 
-            if (options.FixRightArmFlip)
+            if (options.RightArm)
                 AddCorrectionData(dict, iCharacter, poseCount, character.RightArm, ArmChain.AlignmentTolerance);
 
-            if (options.FixLeftLegFlip)
+            if (options.LeftLeg)
                 AddCorrectionData(dict, iCharacter, poseCount, character.LeftLeg, TwoBoneIkSolver.AlignmentTolerance);
 
-            if (options.FixRightLegFlip)
+            if (options.RightLeg)
                 AddCorrectionData(dict, iCharacter, poseCount, character.RightLeg, TwoBoneIkSolver.AlignmentTolerance);
         }
     }
@@ -70,8 +70,8 @@ internal sealed class PoseConstraintApplier
         float boneOffsetLen = GetBoneOffsetAngle(pose, childBone);
         JointState data = fixBoneData[characterIndex][bone];
 
-        SwingTwist parentSwingTwist = parentBone.Joint.Decompose(pose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
-        SwingTwist childSwingTwist = childBone.Joint.Decompose(pose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist parentSwingTwist = parentBone.Joint.GetSwingAndTwist(pose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist childSwingTwist = childBone.Joint.GetSwingAndTwist(pose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
 
         // A pose whose hinge bone is bent past the threshold becomes the new anchor; a straight
         // (near-singular) pose takes the anchor twist instead.
@@ -132,12 +132,12 @@ internal sealed class PoseConstraintApplier
         // Reads poseIndex - 1 and poseIndex + 1, so the first and last poses must not be passed
         // here.
         Pose3D prevPose = GetPose(characterIndex, poseIndex - 1);
-        SwingTwist prevParentSwingTwist = parentBone.Joint.Decompose(prevPose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
-        SwingTwist prevChildSwingTwist = childBone.Joint.Decompose(prevPose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist prevParentSwingTwist = parentBone.Joint.GetSwingAndTwist(prevPose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist prevChildSwingTwist = childBone.Joint.GetSwingAndTwist(prevPose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
 
         Pose3D nextPose = GetPose(characterIndex, poseIndex + 1);
-        SwingTwist nextParentSwingTwist = parentBone.Joint.Decompose(nextPose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
-        SwingTwist nextChildSwingTwist = childBone.Joint.Decompose(nextPose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist nextParentSwingTwist = parentBone.Joint.GetSwingAndTwist(nextPose.Rotations[parentBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist nextChildSwingTwist = childBone.Joint.GetSwingAndTwist(nextPose.Rotations[childBone.GetDepth()], JointLimits.JointLimitsType.SWING_TWIST);
 
         // Plain average of the neighbour twists, e.g. 0.4 and 0.8 give 0.6; values across the
         // twist wrap are not unwrapped.
@@ -165,7 +165,7 @@ internal sealed class PoseConstraintApplier
             if (endRotation.IsIdentity)
                 return false;
 
-            SwingTwist endSwingTwist = bone.GetEndBone().Joint.Decompose(endRotation, JointLimits.JointLimitsType.SWING_TWIST);
+            SwingTwist endSwingTwist = bone.GetEndBone().Joint.GetSwingAndTwist(endRotation, JointLimits.JointLimitsType.SWING_TWIST);
             if (Math.Abs(endSwingTwist.Swing2) < 0.001f && Math.Abs(endSwingTwist.Twist) < 0.001f)
                 return false;
 
@@ -173,7 +173,7 @@ internal sealed class PoseConstraintApplier
         }
 
         if (endIndex == character.LFoot.GetDepth() || endIndex == character.RFoot.GetDepth())
-            return ct.TrackingOptions.TrackFootRotation;
+            return ct.TrackingOptions.UseDepth;
 
         // Only chains ending in a hand or foot are expected here.
         throw new ArgumentException();
@@ -181,7 +181,7 @@ internal sealed class PoseConstraintApplier
 
     private void CorrectPose(int characterIndex, Pose3D pose, BoneLimitSolver bone, float parentTwist, float childTwist, int poseIndex)
     {
-        Character3D character = ct.ICharacterMocaps[characterIndex].GetCharacterMocap();
+        Character3D character = ct.ICharacterMocaps[characterIndex].GetCharacter();
 
         Bone3D parentBone = bone.GetRootBone();
         Bone3D childBone = bone.GetHingeBone();
@@ -192,7 +192,7 @@ internal sealed class PoseConstraintApplier
         Quaternion parentRotation, childRotation, endAbsoluteRotation;
 
         parentRotation = pose.Rotations[parentBone.GetDepth()];
-        SwingTwist parentSwingTwist = parentBone.Joint.Decompose(parentRotation, JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist parentSwingTwist = parentBone.Joint.GetSwingAndTwist(parentRotation, JointLimits.JointLimitsType.SWING_TWIST);
 
         // Nothing changes when the parent twist already matches, which also skips the hand and toe
         // limits.
@@ -220,7 +220,7 @@ internal sealed class PoseConstraintApplier
         // The end offset is brought into the new parent's space so the child keeps pointing the
         // end bone at the same place.
         Vector3 rotatedEndOffsetVectorParent = Vector3.Transform(rotatedEndOffsetVector, Quaternion.Invert(newParentRotation));
-        SwingTwist childSwingTwist = childBone.Joint.Decompose(childRotation, JointLimits.JointLimitsType.SWING_TWIST);
+        SwingTwist childSwingTwist = childBone.Joint.GetSwingAndTwist(childRotation, JointLimits.JointLimitsType.SWING_TWIST);
 
         Quaternion newChildRotation = FromTwistFromVector(childBone, childSwingTwist.Twist, endBoneOffset, rotatedEndOffsetVectorParent);
         pose.Rotations[childBone.GetDepth()] = newChildRotation;
@@ -228,7 +228,7 @@ internal sealed class PoseConstraintApplier
         if (endBoneInSingularChain)
         {
             Quaternion endRotation = endBone.ToLocalRotation(endAbsoluteRotation, pose);
-            SwingTwist endSwingTwist = endBone.Joint.Decompose(endRotation, JointLimits.JointLimitsType.SWING_TWIST);
+            SwingTwist endSwingTwist = endBone.Joint.GetSwingAndTwist(endRotation, JointLimits.JointLimitsType.SWING_TWIST);
 
             double limit = Math.PI;
             double lowLimit = -Math.PI;
@@ -237,7 +237,7 @@ internal sealed class PoseConstraintApplier
             if (endSwingTwist.Twist > limit || endSwingTwist.Twist < lowLimit)
             {
                 endSwingTwist.NormalizeTwist();
-                endRotation = endBone.Joint.Compose(endSwingTwist);
+                endRotation = endBone.Joint.GetExportedLimitedSwingTwistOrientation(endSwingTwist);
             }
 
             pose.Rotations[endBone.GetDepth()] = endRotation;
@@ -251,7 +251,7 @@ internal sealed class PoseConstraintApplier
 
     private void CorrectSpecificPose(int characterIndex, Pose3D pose, BoneLimitSolver bone)
     {
-        Character3D character = ct.ICharacterMocaps[characterIndex].GetCharacterMocap();
+        Character3D character = ct.ICharacterMocaps[characterIndex].GetCharacter();
         int boneIndex = bone.GetRootBone().GetDepth();
 
         // CHECK IF BONE IS PART OF SPECIFIC CORRECTION AND APPLY IT IF TRUE
@@ -271,13 +271,13 @@ internal sealed class PoseConstraintApplier
 
         // find placement with 0 twist
         Quaternion tmp = VectorAngles.RotationBetweenVectors(vector, target);
-        float t0 = bone.Joint.Decompose(tmp, JointLimits.JointLimitsType.SWING_TWIST).Twist;
-        Vector3 v0 = Vector3.Transform(Vector3.UnitX, bone.Joint.GetInverseSwapMatrix());
+        float t0 = bone.Joint.GetSwingAndTwist(tmp, JointLimits.JointLimitsType.SWING_TWIST).Twist;
+        Vector3 v0 = Vector3.Transform(Vector3.UnitX, bone.Joint.GetCNCG());
         twist = Quaternion.RotationAxis(v0, twistAngle - t0);
 
         // find placement with given twist
         Quaternion tmp2 = VectorAngles.RotationBetweenVectors(Vector3.Transform(vector, twist), target);
-        var t2 = bone.Joint.Decompose(tmp2, JointLimits.JointLimitsType.SWING_TWIST).Twist;
+        var t2 = bone.Joint.GetSwingAndTwist(tmp2, JointLimits.JointLimitsType.SWING_TWIST).Twist;
         var a = Quaternion.RotationAxis(Vector3.Transform(v0, tmp2), twistAngle - t2) * tmp2;
         a.Normalize();
 
@@ -305,12 +305,12 @@ internal sealed class PoseConstraintApplier
     {
         // Uses the most refined pose present: key pose 3, then key pose 2, then the filtered
         // integrated pose.
-        PoseStore p = ct.ICharacterMocaps[characterIndex].GetCharacterPoses()[poseIndex];
+        PoseStore p = ct.ICharacterMocaps[characterIndex].GetFrames()[poseIndex];
         if (p.KeyPose3 != null)
             return p.KeyPose3;
         if (p.KeyPose2 != null)
             return p.KeyPose2;
-        return p.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].GetIntegratedPose();
+        return p.GetPoseEntries()[PoseStore.DnnPoseKind.Filtered].GetPose3D();
     }
 
     /// <summary>

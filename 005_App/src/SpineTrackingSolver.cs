@@ -13,9 +13,9 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         int count = base.GetFeatureCount();
 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
-            if (options.SpineTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 // The super flexible spine adds three solver features, and FillSample writes them
                 // right after the base features.
@@ -47,7 +47,7 @@ public class SpineTrackingSolver : RagdollPoseModifier
         Solver.AddJointConstraint(character.Chest, spineLimit, spineLimit, spineLimit, viewport.JointLimitsType);
         ConfigureSpine();
 
-        if (options.ConstrainFeet)
+        if (options.UseDepth)
         {
             // Feet get no limit on the third axis, only on the first two.
             Solver.AddJointConstraint(character.LFoot, BlendWeight, BlendWeight, 0.0f, viewport.JointLimitsType);
@@ -89,11 +89,11 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         var character = Solver.GetCharacter();
 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
             // In any spine mode but super flexible, the clavicles may turn on one axis only,
             // scaled by RotationScale.
-            if (options.SpineTrackingMode != SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions != SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 Solver.AddJointConstraint(character.RClavicle, 0.0f, 0.0f, RotationScale, scene.JointLimitsType);
                 Solver.AddJointConstraint(character.LClavicle, 0.0f, 0.0f, RotationScale, scene.JointLimitsType);
@@ -112,10 +112,10 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         base.FillSample(resultPars, store);
         // parameters for super flexible spine 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
 
-            if (options.SpineTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 // Offset base.GetFeatureCount() sets where these values start, after the base
                 // parameters and matching the extra count in GetFeatureCount.

@@ -18,4 +18,9 @@ internal sealed class ToeAngleAdjuster : JointLimitCostFunction
 		float angle = MathUtil.DegreesToRadians(a);
 		return Quaternion.RotationAxis(Vector3.UnitX, angle);
 	}
+
+	public ToeAngleAdjuster(Bone3D bone, Pose3D pose, App.Views.JointLimits.JointLimitsType limitsType)
+		: base(bone, pose, limitsType)
+	{
+	}
 }
