@@ -40,7 +40,7 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
         m_absPose = Character.ToAbsolutePose(pose);
         m_posWorld = m_posWorldSrc;
 
-        m_restStaticAngle = solver.GetStaticError(m_pose, m_absPoseSrc, jointLimits);
+        m_restStaticAngle = solver.ComputeAsymmetryFactor(m_pose, m_absPoseSrc, jointLimits);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
 
     public void GetResult(out Vector3 posOut, out float staticAngle)
     {
-        ApplyParameters(GetBestGenotype(), out posOut, out staticAngle);
+        ApplyParameters(GetParameters(), out posOut, out staticAngle);
     }
 
     private double Evaluate(Vector3 pos, float angle)
@@ -125,7 +125,7 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
         Quaternion q = q1;
         Quaternion iq2 = q2;
 
-        return QuaternionMath.GetAngle(q, iq2);
+        return QuaternionMath.AngleTo(q, iq2);
     }
 
     public static void Solve(BoneLimitSolver solver, Pose3D pose, out Vector3 posOut, out float staticAngle, JointLimits.JointLimitsType jointLimits)
@@ -135,13 +135,13 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
         var optim = new PoseOptimizer2(solver, pose, jointLimits);
         ParameterizedModel tp = new ShardPredictor(optim, 80);
         var ga = new EvaluationContext(tp, new DifferentialMutator());
-        ga.TerminateMutationProb = 0.001;
-        ga.NumGenerations = tp.GetOutputCount();
-        ga.MutationProb = 0.8;
-        ga.CrossOverProb = 0.9;
+        ga.InitRange = 0.001;
+        ga.PopulationSize = tp.GetOutputCount();
+        ga.MutationScale = 0.8;
+        ga.CrossoverRate = 0.9;
         for (int j = 0; j < 30; ++j)
         {
-            ga.Evolve();
+            ga.ContinueRunning();
             optim.GetResult(out posOut, out staticAngle);
         }
         // The final result is taken from the best genotype after all 30 generations.
@@ -161,13 +161,13 @@ internal sealed class PoseOptimizer2 : ObjectiveFunction
         var optim = new PoseOptimizer2(solver, pose, posOut, staticAngle, jointLimits);
         ParameterizedModel tp = new ShardPredictor(optim, 80);
         var ga = new EvaluationContext(tp, new DifferentialMutator());
-        ga.TerminateMutationProb = epsg;
-        ga.NumGenerations = tp.GetOutputCount();
-        ga.MutationProb = 0.8;
-        ga.CrossOverProb = 0.9;
+        ga.InitRange = epsg;
+        ga.PopulationSize = tp.GetOutputCount();
+        ga.MutationScale = 0.8;
+        ga.CrossoverRate = 0.9;
         for (int j = 0; j < 30; ++j)
         {
-            ga.Evolve();
+            ga.ContinueRunning();
         }
         optim.GetResult(out posOut, out staticAngle);
     }
@@ -217,7 +217,7 @@ public abstract class AppearanceCostModel : PoseOptimizerBase
     {
         // The setup's appearance and pose are cloned so that applying a sampled colour never
         // alters the shared setup.
-        store.Appearance = setup.GetAppearance().Clone();
+        store.Appearance = setup.GetSelectedAppearance().Clone();
         store.KeyPose1 = setup.GetSelectedPose().Clone();
         int index = 0;
         // This consumes three variables in r, g, b order, matching GetFeatureCount.
@@ -496,7 +496,7 @@ internal sealed class AnimationFileReader : IFrameSequence, IDisposable
             m_timing = new TimingReader(track);
             // The shared frame buffer holds the largest payload, which is the chunk size minus the
             // index table and timing parts. It is clamped at 0 when those parts exceed the chunk.
-            SetData(new byte[Math.Max(maxSize - m_indexTable.GetOffset() - m_timing.GetSize(), 0)]);
+            SetData(new byte[Math.Max(maxSize - m_indexTable.GetOffset() - m_timing.GetByteCount(), 0)]);
             SetIndex(-1);
             IsValid = false;
         }
@@ -540,7 +540,7 @@ internal sealed class AnimationFileReader : IFrameSequence, IDisposable
 
         public TimeSpan? GetDelay(int start, int count)
         {
-            return m_timing.GetDelay(start, count);
+            return m_timing.GetCell(start, count);
         }
 
         public void ReadFrame(Stream stream, BinaryReader reader, int index, int size, long offset)
@@ -554,7 +554,7 @@ internal sealed class AnimationFileReader : IFrameSequence, IDisposable
                 // The payload excludes the trailing index table and timing data. For example, a
                 // 1000-byte chunk with a 16-byte index table and 8 bytes of timing leaves 976
                 // bytes.
-                int dataSize = size - m_indexTable.GetOffset() - m_timing.GetSize();
+                int dataSize = size - m_indexTable.GetOffset() - m_timing.GetByteCount();
                 // A frame larger than the preallocated buffer, or a negative size, is treated as
                 // corrupt rather than resizing the buffer.
                 if (dataSize > GetData().Length || dataSize < 0)
