@@ -27,4 +27,12 @@ internal sealed class BackgroundImage : IBackgroundUpdater
    {
       return format;
    }
+
+   /// <summary>
+   /// Puts the background back where the frame holds the marker colour (ellaZa's bitmap restorer).
+   /// </summary>
+   public void UpdateBackground(byte[] first, byte[] second)
+   {
+      new ellaZa.Background.BitmapBackgroundRestorer(new ellaZa.Codecs.ImageLike.BackgroundData(background.primaryKey, background.secondaryKey), format).Restore(first, second);
+   }
 }

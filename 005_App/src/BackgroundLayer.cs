@@ -25,4 +25,13 @@ internal sealed class BackgroundLayer : IBackgroundUpdater
             return background;
         }
     }
+
+    /// <summary>
+    /// Puts the background back where the Bayer frame holds the marker (ellaZa's Bayer restorer);
+    /// the start and end index are the frame's width and height.
+    /// </summary>
+    public void UpdateBackground(byte[] first, byte[] second)
+    {
+        new ellaZa.Background.BayerBackgroundRestorer(new ellaZa.Codecs.ImageLike.BackgroundData(background.primaryKey, background.secondaryKey), startIndex, endIndex, (ellaZa.Codecs.ImageLike.Color.Bayer.BayerPattern)pattern).Restore(first, second);
+    }
 }

@@ -65,6 +65,14 @@ public sealed class Vector32 : ValueStack
       matrix[2, 1] = vector[0];
       return matrix;
    }
+
+   public Vector32() : this(0.0, 0.0, 0.0)
+   {
+   }
+
+   public Vector32(ColumnVector vector) : this(vector[0], vector[1], vector[2])
+   {
+   }
 }
 
 public sealed class SolverSettingsDefaults : CharacterSetupState

@@ -985,13 +985,13 @@ public sealed partial class CharacterViewport : Scene2
 				costFunction.SetScene(this);
 				// The size level is reset to 1 every frame unless the caller suppresses it.
 				if (!SuppressCostFunctionGenerationSizeChange)
-					costFunction.SetSizeLevel(1);
+					costFunction.SetFrame(1);
 				// The lock state is lifted only while samples are processed and then put back as
 				// it was.
 				bool wasLocked = costFunction.IsLocked();
 				costFunction.SetLocked(false);
 				CurrentPoseMismatch = costFunction.ProcessSamples(this);
-				SharpDX.Toolkit.Graphics.Texture2DBase maskLayer = costFunction.CostMeasureMask();
+				SharpDX.Toolkit.Graphics.Texture2DBase maskLayer = costFunction.__nd1cdee437f6d6205d121e7ba();
 				videoRenderer.UpdateSourceTexture(maskLayer, null);
 				HeadUpDisplay.GetTopLabel().SetText(string.Format("Pose Miss: {0:#,##0.##0}", CurrentPoseMismatch));
 				costFunction.SetLocked(wasLocked);

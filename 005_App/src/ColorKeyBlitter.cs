@@ -26,6 +26,25 @@ internal sealed class ColorKeyBlitter : IBackgroundUpdater
     }
 
     /// <summary>
+    /// Copies the source frame to the destination with the background put in where the key colour
+    /// is; the same array may be both.
+    /// </summary>
+    public unsafe void UpdateBackground(byte[] first, byte[] second)
+    {
+        fixed (byte* source = first, destination = second, backgroundImage = this.background.primaryKey)
+        {
+            if (this.pixelFormat == PixelFormat3.I420)
+            {
+                this.CopyKeyedPlanar(source, destination, backgroundImage);
+            }
+            else
+            {
+                this.CopyKeyedPacked(source, destination, backgroundImage);
+            }
+        }
+    }
+
+    /// <summary>
     /// Packed layout uses 4 bytes per pixel and bufferWidth / 2 pixels per row, for example 320
     /// pixels when bufferWidth is 640. The source, destination and background advance together.
     /// </summary>

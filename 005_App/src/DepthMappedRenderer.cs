@@ -17,11 +17,11 @@ using System.Linq;
         {
             // All three capabilities are needed because the mappers, the secondary camera info and
             // the background textures come from them.
-            if (!captureContext.ProjectDescriptor.HasSecondaryVideo() || !captureContext.ProjectDescriptor.HasBackgroundAndSkeleton() || !captureContext.GetCapability().HasDepthToColorMapping)
+            if (!captureContext.ProjectDescriptor.HasSecondaryVideo() || !captureContext.ProjectDescriptor.HasBackgroundAndSkeleton() || !captureContext.GetVideoPlayer().HasDepthToColorMapping)
                 throw new InvalidOperationException();
 
-            PrimaryCamera = new velveMex.SensorCameraInfo(captureContext.GetCapability().PrimaryVideoWidth, captureContext.GetCapability().PrimaryVideoHeight);
-            SensorSecondaryCameraInfo = new velveMex.SensorCameraInfo(captureContext.GetCapability().SecondaryVideoWidth, captureContext.GetCapability().SecondaryVideoHeight);
+            PrimaryCamera = new velveMex.SensorCameraInfo(captureContext.GetVideoPlayer().PrimaryVideoWidth, captureContext.GetVideoPlayer().PrimaryVideoHeight);
+            SensorSecondaryCameraInfo = new velveMex.SensorCameraInfo(captureContext.GetVideoPlayer().SecondaryVideoWidth, captureContext.GetVideoPlayer().SecondaryVideoHeight);
             
 
             _colorTransform = new CameraTextureEffect(captureContext.Scene.Content, PixelFormats2.Rgba32Float, PrimaryCamera.Width, PrimaryCamera.Height, 1.0);
@@ -36,7 +36,7 @@ using System.Linq;
             
             for (int i = 0; i < _depthToColorMappers.Length; i++)
             {
-                _depthToColorMappers[i] = ColorMapperFactory.CreateSubpixelColorToDepthMapper(PrimaryCamera, SensorSecondaryCameraInfo, captureContext.GetCapability().DepthToColorApproximations[i]);
+                _depthToColorMappers[i] = ColorMapperFactory.CreateSubpixelColorToDepthMapper(PrimaryCamera, SensorSecondaryCameraInfo, captureContext.GetVideoPlayer().DepthToColorApproximations[i]);
                 var camera = captureContext.Project.GetCameraList()[i];
                 var model = velveMex.DepthSensorsSpecifity.GetSpecModel(camera.ModelName);
                 // The default distance is stored in millimetres, so a 2.5 m default becomes 2500;
@@ -53,8 +53,8 @@ using System.Linq;
 		{
 			var mapper = this._depthToColorMappers [i];
 			var camera = this.GetCamera (i);
-			var forSize = this.context.GetCapability().PrimaryVideoTextures [i];
-			var background = this.context.GetCapability().PrimaryBackgroundTextures [i];
+			var forSize = this.context.GetVideoPlayer().PrimaryVideoTextures [i];
+			var background = this.context.GetVideoPlayer().PrimaryBackgroundTextures [i];
 
 			// Refills MappedPixels for camera i, so the reads below only see this camera's depth.
 			this.CreateBackground (forSize, (SharpDX.Toolkit.Graphics.Texture2D)background, camera);

@@ -25,4 +25,14 @@ internal abstract class ManipulatorPanelBase : SessionViewPolicy
     {
         get { return sensorIsKinect; }
     }
+
+    public override bool HasSecondaryVideo()
+    {
+        return sensorIsKinect;
+    }
+
+    public override bool HasBackgroundAndSkeleton()
+    {
+        return true;
+    }
 }

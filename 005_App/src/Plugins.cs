@@ -65,34 +65,34 @@ internal static class EnumTextConverter
     }
 
 
-    public static ExportJob.ExportFormat ParsePointCloudFormat(string str, string argName = null)
+    public static App.Views.ExportJob.ExportFormat ParsePointCloudFormat(string str, string argName = null)
     {
         var value = str.ToLowerInvariant();
-        if (value == ResourceStrings4.GetString(-194593527)) return ExportJob.ExportFormat.PointCloud;
-        if (value == ResourceStrings4.GetString(-194573831)) return ExportJob.ExportFormat.Obj;
+        if (value == ResourceStrings4.GetString(-194593527)) return App.Views.ExportJob.ExportFormat.PointCloud;
+        if (value == ResourceStrings4.GetString(-194573831)) return App.Views.ExportJob.ExportFormat.Obj;
         // These two strings also name MotionSettings.SourceKind.Mat in ParseExportFormat, so one
         // option text means different things depending on which parser reads it.
         if (value == ResourceStrings4.GetString(-194600220) ||
             value == ResourceStrings4.GetString(-194600233))
-            return ExportJob.ExportFormat.Material;
-        if (value == ResourceStrings4.GetString(-194593533)) return ExportJob.ExportFormat.Polygon;
-        if (value == ResourceStrings4.GetString(-194593507)) return ExportJob.ExportFormat.Part;
-        if (value == ResourceStrings4.GetString(-194593513)) return ExportJob.ExportFormat.Points;
-        if (value == ResourceStrings4.GetString(-194640406)) return ExportJob.ExportFormat.Xyz;
+            return App.Views.ExportJob.ExportFormat.Material;
+        if (value == ResourceStrings4.GetString(-194593533)) return App.Views.ExportJob.ExportFormat.Polygon;
+        if (value == ResourceStrings4.GetString(-194593507)) return App.Views.ExportJob.ExportFormat.Part;
+        if (value == ResourceStrings4.GetString(-194593513)) return App.Views.ExportJob.ExportFormat.Points;
+        if (value == ResourceStrings4.GetString(-194640406)) return App.Views.ExportJob.ExportFormat.Xyz;
         throw ExceptionMapper.CreateInvalidValueArgumentException(argName, null, false);
     }
 
-    public static string FormatPointCloudFormat(this ExportJob.ExportFormat analyzeType)
+    public static string FormatPointCloudFormat(this App.Views.ExportJob.ExportFormat analyzeType)
     {
         switch (analyzeType)
         {
-            case ExportJob.ExportFormat.Obj: return ResourceStrings4.GetString(-194573831);
-            case ExportJob.ExportFormat.PointCloud: return ResourceStrings4.GetString(-194593527);
-            case ExportJob.ExportFormat.Material: return ResourceStrings4.GetString(-194600233);
-            case ExportJob.ExportFormat.Polygon: return ResourceStrings4.GetString(-194593533);
-            case ExportJob.ExportFormat.Part: return ResourceStrings4.GetString(-194593507);
-            case ExportJob.ExportFormat.Points: return ResourceStrings4.GetString(-194593513);
-            case ExportJob.ExportFormat.Xyz: return ResourceStrings4.GetString(-194640406);
+            case App.Views.ExportJob.ExportFormat.Obj: return ResourceStrings4.GetString(-194573831);
+            case App.Views.ExportJob.ExportFormat.PointCloud: return ResourceStrings4.GetString(-194593527);
+            case App.Views.ExportJob.ExportFormat.Material: return ResourceStrings4.GetString(-194600233);
+            case App.Views.ExportJob.ExportFormat.Polygon: return ResourceStrings4.GetString(-194593533);
+            case App.Views.ExportJob.ExportFormat.Part: return ResourceStrings4.GetString(-194593507);
+            case App.Views.ExportJob.ExportFormat.Points: return ResourceStrings4.GetString(-194593513);
+            case App.Views.ExportJob.ExportFormat.Xyz: return ResourceStrings4.GetString(-194640406);
             default: throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(-194593503));
         }
     }

@@ -66,7 +66,7 @@ internal sealed class RenderPipeline : DeformerBase
     {
         // A null session means the current one is used.
         SessionSnapshot snapshot = (session == null) ? this.ork() : session;
-        return snapshot.GetIsDepthVideo() && snapshot.GetTrackingOptions().wxg;
+        return snapshot.GetIsDepthVideo() && snapshot.GetTrackingOptions().LimitJoints;
     }
 
     public void SubmitFrames(PoseStore[] poses)

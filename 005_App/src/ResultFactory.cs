@@ -2,13 +2,14 @@ using cytaRia.Imaging;
 
 internal sealed class ResultFactory
 {
-    public crd Create(BackgroundLayer2 a)
+    public IBufferOperations Create(ellaZa.Format.TrackKind a)
     {
         switch (a)
         {
-            // Any value other than Buffered or Remapped falls through to NoOpPoseSink.
-            case BackgroundLayer2.Buffered: return new amc();
-            case BackgroundLayer2.Remapped: return new IndexRemapper();
+            // Any value other than the skeleton and video kinds falls through to NoOpPoseSink.
+            case ellaZa.Format.TrackKind.Skeleton: return new amc();
+            case ellaZa.Format.TrackKind.Color:
+            case ellaZa.Format.TrackKind.Depth: return new IndexRemapper();
             default: return new NoOpPoseSink();
         }
     }

@@ -395,4 +395,20 @@ public abstract class SessionViewPolicy
     /// Set once in the constructor; the private setter leaves it read-only to callers.
     /// </summary>
     public bool IsLiveSession { get; private set; }
+
+    /// <summary>
+    /// Colour video recorded beside the depth video (depth policies say so).
+    /// </summary>
+    public virtual bool HasSecondaryVideo()
+    {
+        return false;
+    }
+
+    /// <summary>
+    /// Depth backgrounds and sensor skeletons come with the video (depth policies).
+    /// </summary>
+    public virtual bool HasBackgroundAndSkeleton()
+    {
+        return false;
+    }
 }

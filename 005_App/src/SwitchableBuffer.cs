@@ -1,4 +1,4 @@
-public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
+public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner, IPlaybackController
 {
     private readonly SceneRenderer smallRenderer;
 
@@ -127,18 +127,18 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
         return currentRenderer.GetHeight();
     }
 
-    protected override void DisposeBuffers()
+    protected override void DisposeResources()
     {
         // Both renderers are disposed whichever is current, before the base releases its own
         // buffers.
         smallRenderer.Dispose();
         largeRenderer.Dispose();
-        base.DisposeBuffers();
+        base.DisposeResources();
     }
 
-    public override void ProcessSamples(PoseStore[] poses, double[] weights)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] weights)
     {
-        currentRenderer.Draw(poses, weights);
+        currentRenderer.__n97a15d36eaa8a24037494097(poses, weights);
     }
 
     public void Assign(ExpansionLevels levels, int index)
@@ -146,18 +146,48 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
         expansionLevels = levels;
     }
 
-    public override void Prepare(int frame)
+    public override void __ndfe235c50c3380c096e67ea5(int frame)
     {
         // The snapshot is pushed into the current renderer each frame, since a switch may have
         // made a different renderer current since the last call.
-        currentRenderer.SetSnapshot(GetSnapshot());
-        currentRenderer.Load(GetSnapshot(), expansionLevels, frame);
-        currentRenderer.Prepare(frame);
+        currentRenderer.SetSession(ork());
+        currentRenderer.Load(ork(), expansionLevels, frame);
+        currentRenderer.__ndfe235c50c3380c096e67ea5(frame);
     }
 
-    public override SharpDX.Toolkit.Graphics.Texture2DBase GetTexture()
+    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
-        return currentRenderer.GetTexture();
+        return currentRenderer.__nd1cdee437f6d6205d121e7ba();
+    }
+
+    public void LoadFrames(PoseStore[] frames, double[] times)
+    {
+        __n97a15d36eaa8a24037494097(frames, times);
+    }
+
+    public void LoadSnapshot(SessionSnapshot snapshot)
+    {
+        SetSession(snapshot);
+    }
+
+    public void SetScene(CharacterViewport scene)
+    {
+        ork().LoadFromSession(scene);
+    }
+
+    public void SetFrame(int frame)
+    {
+        __ndfe235c50c3380c096e67ea5(frame);
+    }
+
+    /// <summary>
+    /// Scores the selected character of the scene in its current pose.
+    /// </summary>
+    public double? ProcessSamples(CharacterViewport scene)
+    {
+        var values = new double[1];
+        __n97a15d36eaa8a24037494097(new[] { ork().GetSelectedCharacterFrame() }, values);
+        return values[0];
     }
 
     private void UpdateCurrentRenderer()

@@ -12,4 +12,12 @@ public partial class Transform3 : Matrix3
 	{
 		return new Transform3(Matrix3.Transpose(matrix));
 	}
+
+	public Transform3() : base(3, 3)
+	{
+	}
+
+	public Transform3(Matrix3 matrix) : base(matrix.ToArray())
+	{
+	}
 }

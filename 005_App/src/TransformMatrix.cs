@@ -26,4 +26,24 @@ public partial class TransformMatrix : Matrix3
         Matrix3 product = new Matrix3(left.ToArray());
         return new TransformMatrix((product * (Matrix3)right).ToArray());
     }
+
+    public TransformMatrix(Matrix3 matrix) : base(matrix.ToArray())
+    {
+    }
+
+    public TransformMatrix(double[,] values) : base(values)
+    {
+    }
+
+    /// <summary>
+    /// The identity transform [I | 0], made once; callers copy it through the constructors.
+    /// </summary>
+    public static TransformMatrix pva()
+    {
+        if (cachedInstance == null)
+        {
+            cachedInstance = new TransformMatrix(new double[,] { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 } });
+        }
+        return cachedInstance;
+    }
 }
