@@ -68,7 +68,7 @@ internal sealed class BayerTileReader : IVideoSource, Codec
             var image = new byte[info.ImageSizeInBytes];
             // A decode that fills less than a whole image is rejected rather than returning a
             // partial frame.
-            if (DecodeTile(data, 0, data.Length, image) != image.Length)
+            if (Decode(data, 0, data.Length, image) != image.Length)
             {
                 throw new NullDataException();
             }
@@ -77,7 +77,7 @@ internal sealed class BayerTileReader : IVideoSource, Codec
         return null;
     }
 
-    public int DecodeTile(byte[] source, int offset, int length, byte[] destination)
+    public int Decode(byte[] source, int offset, int length, byte[] destination)
     {
         BitmapInfo info;
         converter.Convert(source, offset, length, tileBuffer, out info);

@@ -21,7 +21,7 @@ internal sealed class BinaryItem : IDataProbe, ISource
 
     int ISource.GetIndex() => (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "+1J\\fYd(M1", new object[] { this });
 
-    string ISource.__n12b0f5556ae4330bbee72eaf() => (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "OLM[-Yd(M1", new object[] { this });
+    string ISource.GetDescription() => (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "OLM[-Yd(M1", new object[] { this });
 
     AssetDescriptor ISource.GetResult() => (AssetDescriptor)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "hm^&'Yd(M0", new object[] { this });
 
@@ -72,7 +72,7 @@ internal sealed class BinaryItem : IDataProbe, ISource
 
     bool IDataProbe.TryAccept(PlaybackTiming timing) => (bool)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "5de&0Yd(Kq", new object[] { this, timing });
 
-    bool IDataProbe.__n4bebaf8e43266c1001f09a3d(out bool result)
+    bool IDataProbe.TryGetState(out bool result)
     {
         object[] args = new object[2];
         args[0] = this;

@@ -21,12 +21,12 @@ internal sealed class AudioDecoder : Codec
 		Index = reader.GetVersion();
 	}
 
-	public IStatisticsCounter GetHeader()
+	public IStatisticsCounter GetFormat()
 	{
 		return dimensions;
 	}
 
-	public int CopyBytes(byte[] source, int offset, int count, byte[] destination)
+	public int Decode(byte[] source, int offset, int count, byte[] destination)
 	{
 		// Writes at destination offset 0 and returns count unchanged.
 		System.Buffer.BlockCopy(source, offset, destination, 0, count);

@@ -21,7 +21,7 @@ internal sealed class BufferReader : Codec
 		// The state is filled from the payload before Code is read from the source.
 		state.Deserialize(reader.GetPayload());
 
-		Code = reader.__nc9dec3ca4fb2b444bffaeca0();
+		Code = reader.GetVersion();
 	}
 	
 	/// <summary>
@@ -43,7 +43,7 @@ internal sealed class BufferReader : Codec
 	{
 		// Lengths above the limit held by the state throw NullDataException before any bytes are
 		// copied.
-		if (length > state.__ndb9bcef499fae898b23c04ae())
+		if (length > state.GetPriority())
 			throw new NullDataException();
 
 		// The copy always lands at index 0 of the target; the return value is the requested

@@ -12,7 +12,7 @@ internal sealed class ByteSink : IPacketWriter
 	{
 		if (isComplete)
 		{
-			this.target.SetBackground(data, data.Length, data);
+			this.target.Process(data, data.Length, data);
 		}
 	}
 }

@@ -19,6 +19,16 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
     #region Public Methods and Operators
 
     /// <summary>
+    /// One marker pass per camera; the help text is the pass label shown with the step title.
+    /// </summary>
+    public MarkerCalibrator(MotionCaptureSession session, string helpText) : base(session)
+    {
+        this.helpText = helpText;
+        imageMarkers = Enumerable.Range(0, session.Scene.Cameras.Count).Select(i => new ScreenEffectRenderer()).ToArray();
+        calibrationMarker = new ImageTracker();
+    }
+
+    /// <summary>
     /// Gets and sets the color of the image markers.
     /// </summary>
     /// <value>
@@ -48,7 +58,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
 
     #region Methods
 
-    protected override string HelpText
+    protected override string Caption
     {
         get
         {
@@ -64,7 +74,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
         // image markers.
         for (int i = 0; i < imageMarkers.Length; i++)
         {
-            var texture = context.GetVideoSource().SecondaryCalibrationBackgroundTextures[i];
+            var texture = context.GetVideoPlayer().SecondaryCalibrationBackgroundTextures[i];
 
             imageMarkers[i].SetSourceTexture((Texture2D)texture);
         }
@@ -73,9 +83,9 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
         // project are kept.
         if (null == context.Project.GetCalibrationFrames())
         {
-            context.Project.InitializeCalibrationFrames();
+            context.Project.InitCalibrationFrames();
         }
-        context.Project.SetHeuristicDetection(true);
+        context.Project.SetHasMarkerData(true);
     }
 
     protected override void Run()
@@ -92,7 +102,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
 
         for (int i = 0; i < imageMarkers.Length; i++)
         {
-            Texture2DBase videoTexture = context.GetVideoSource().SecondaryVideoTextures[i];
+            Texture2DBase videoTexture = context.GetVideoPlayer().SecondaryVideoTextures[i];
 
             Vector2 position = imageMarkers[i].Process(videoTexture);
             // The tracked position comes back in display coordinates and is mapped into video
@@ -131,7 +141,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
 
         // The crossbar view is refreshed only after every marker of this frame is written, and
         // before the frame advances.
-        context.Scene.UpdateMarkerPositionsTo3DCrossBar();
+        context.Scene.DrawAndPresent();
         AdvanceFrame();
     }
 
@@ -140,7 +150,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
         base.OnStarted();
 
         context.AutoSaveProject();
-        context.Scene.UpdateMarkerPositionsTo3DCrossBar();
+        context.Scene.DrawAndPresent();
         // The trackers are disposed here, so Run must not be called again on this instance after
         // OnStarted.
         this.calibrationMarker.Dispose();
@@ -158,7 +168,7 @@ internal sealed class MarkerCalibrator : DepthMappedRenderer
         context.KinectSkeletonCalibrationStatistics = CalibrationReport.Instance;
     }
 
-    protected override float GetMaximumDepth(Rectangle roi, out int totalPixelCount)
+    protected override float AverageAround(Rectangle roi, out int totalPixelCount)
     {
         // Starts at float.MinValue so any valid depth wins; if no pixel in the region has positive
         // W, that value is returned with a count of zero.

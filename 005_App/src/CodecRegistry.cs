@@ -14,36 +14,36 @@ internal sealed class CodecRegistry
         // at an existing creator.
         Dictionary<CodecTypeId, CodecFactory> dictionary = new Dictionary<CodecTypeId, CodecFactory>
         {
-            { CodecTypeId.RealSenseL515_DEPTH, this.CreateFrameDecoder },
-            { CodecTypeId.RealSenseIR565_DEPTH, this.CreateFrameDecoder },
-            { CodecTypeId.RealSenseL535_DEPTH, this.CreateFrameDecoder },
-            { CodecTypeId.RealSenseD435i_YUY2_DEPTH, this.CreateFrameDecoder },
-            { CodecTypeId.Y8_ALIGNED, this.CreateFrameDecoderPipeline },
-            { CodecTypeId.Y8_CAMERA, this.CreateFrameDecoderPipeline },
-            { CodecTypeId.Y8_INFRARED, this.CreateFrameDecoderPipeline },
-            { CodecTypeId.Y16_ALIGNED, this.CreateBayerFrameDecoder },
-            { CodecTypeId.Y16_CAMERA, this.CreateBayerFrameDecoder },
-            { CodecTypeId.Y16_INFRARED, this.CreateBayerFrameDecoder },
-            { CodecTypeId.Z16, this.CreateVideoCodecPipeline },
-            { CodecTypeId.Z16_ALIGNED, this.CreateVideoCodecPipeline },
-            { CodecTypeId.K4A_MJPEG, this.CreateVideoCodecPipeline },
-            { CodecTypeId.ARCHIVE, this.CreateArchiveEntry },
-            { CodecTypeId.RAW, this.CreateBufferReader },
-            { CodecTypeId.RAW_ALIGNED, this.CreateBufferReader },
-            { CodecTypeId.AUDIO, this.CreateAudioDecoder },
+            { CodecTypeId.DepthLzf, this.CreateFrameDecoder },
+            { CodecTypeId.DepthSubtractedBackgroundLzf, this.CreateFrameDecoder },
+            { CodecTypeId.DepthLz4, this.CreateFrameDecoder },
+            { CodecTypeId.DepthSubtractedBackgroundLz4, this.CreateFrameDecoder },
+            { CodecTypeId.BitmapUncompressed, this.CreateFrameDecoderPipeline },
+            { CodecTypeId.BitmapSubtractedBackgroundLzf, this.CreateFrameDecoderPipeline },
+            { CodecTypeId.BitmapSubtractedBackgroundLz4, this.CreateFrameDecoderPipeline },
+            { CodecTypeId.BayerUncompressed, this.CreateBayerFrameDecoder },
+            { CodecTypeId.BayerSubtractedBackgroundLzf, this.CreateBayerFrameDecoder },
+            { CodecTypeId.BayerSubtractedBackgroundLz4, this.CreateBayerFrameDecoder },
+            { CodecTypeId.YuvUncompressed, this.CreateVideoCodecPipeline },
+            { CodecTypeId.YuvSubtractedBackgroundLzf, this.CreateVideoCodecPipeline },
+            { CodecTypeId.YuvSubtractedBackgroundLz4, this.CreateVideoCodecPipeline },
+            { CodecTypeId.Skeleton, this.CreateArchiveEntry },
+            { CodecTypeId.GyroQuaternionUpsideDown, this.CreateBufferReader },
+            { CodecTypeId.GyroQuaternion, this.CreateBufferReader },
+            { CodecTypeId.SoundUncompressed, this.CreateAudioDecoder },
         };
 
-        // PNG and JPEG are registered only when a converter is given, because both decoders take a
+        // Bayer JPEG and JPEG are registered only when a converter is given, because both decoders take a
         // converter from it; without one, IsSupported returns false for them and Create throws
         // NotSupportedException.
         if (formatConverter != null)
         {
             this.formatConverter = formatConverter;
 
-            // PNG streams are decoded through a Gray8 converter, while JPEG goes through
+            // Bayer JPEG streams are decoded through a Gray8 converter, while JPEG goes through
             // CreateImageDecoder with Bgr24.
-            dictionary.Add(CodecTypeId.PNG, (reader, payload) => new BayerTileReader(reader, payload, this.formatConverter.GetConverter(BitmapFormat.Gray8)));
-            dictionary.Add(CodecTypeId.JPEG, this.CreateImageDecoder);
+            dictionary.Add(CodecTypeId.BayerJpeg, (reader, payload) => new BayerTileReader(reader, payload, this.formatConverter.GetConverter(BitmapFormat.Gray8)));
+            dictionary.Add(CodecTypeId.Jpeg, this.CreateImageDecoder);
         }
 
         this.codecsQueries = dictionary;
@@ -60,9 +60,9 @@ internal sealed class CodecRegistry
     {
         // The id read from the reader picks the factory; an unknown id throws
         // NotSupportedException with that id in the message.
-        if (!this.codecsQueries.TryGetValue((CodecTypeId)reader.__nc9dec3ca4fb2b444bffaeca0(), out CodecFactory factory))
+        if (!this.codecsQueries.TryGetValue((CodecTypeId)reader.GetVersion(), out CodecFactory factory))
         {
-            throw new NotSupportedException(string.Format(LocalizedStrings.GetText07(), reader.__nc9dec3ca4fb2b444bffaeca0()));
+            throw new NotSupportedException(string.Format(LocalizedStrings.GetText07(), reader.GetVersion()));
         }
 
         return factory(reader, payload);

@@ -44,7 +44,7 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 	{
 		// Keys 1, 2 and 3 identify fields in saved data, so they must stay stable.
 		serializer = new KeyedSerializer<DepthCalibrationData>();
-		serializer.Register(1, x => SerializeColorApproximation(x.GetColorApproximation()), (x, y) => x.SetColorApproximation(ParseColorApproximation(y)));
+		serializer.Register(1, x => SerializeColorApproximation(x.GetDepthToColor()), (x, y) => x.SetColorApproximation(ParseColorApproximation(y)));
 		serializer.Register(2, x => SerializeCameraSpaceTable(x.GetCameraSpaceTable()), (x, y) =>
 		{
 			lock (x.syncRoot)
@@ -56,7 +56,7 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 		});
 		// Key 3 copies the approximation restored by key 1 and adds its extra data. If no
 		// approximation exists, the current value stays unchanged.
-		serializer.Register(3, x => SerializeSpecCalibration(x.GetColorApproximation()), (x, y) => x.SetColorApproximation(ParseSpecCalibration(y, x.GetColorApproximation())));
+		serializer.Register(3, x => SerializeSpecCalibration(x.GetDepthToColor()), (x, y) => x.SetColorApproximation(ParseSpecCalibration(y, x.GetDepthToColor())));
 	}
 	
 	/// <summary>
@@ -76,7 +76,7 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 
 		if (co is IDepthCalibrationSource me)
 		{
-			this.SetColorApproximation(me.GetColorApproximation());
+			this.SetColorApproximation(me.GetDepthToColor());
 			this.SetCameraSpaceTable(me.GetCameraSpaceTable());
 		}
 	}
@@ -95,7 +95,7 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 	/// <summary>
 	/// Получает таблицу, отображающую уменьшенные глубинные координаты в координаты потока кадров цветной камеры.
 	/// </summary>
-	public velveMex.IDepthToColorApproximation GetColorApproximation()
+	public velveMex.IDepthToColorApproximation GetDepthToColor()
 	{
 		return this.colorApproximation;
 	}
@@ -372,16 +372,16 @@ internal sealed class DepthCalibrationData : CameraConfigBase, IDepthCalibration
 		// rotation is already reset to 0.
 		result.SetCameraSpaceTable(new velveMex.Rotator(this.GetRotation(), this.GetWidth(), this.GetHeight()).Rotate(result.GetCameraSpaceTable()));
 
-		if (result.GetColorApproximation() != null && this.GetRotation() != 0)
+		if (result.GetDepthToColor() != null && this.GetRotation() != 0)
 		{
 			// An approximation that already carries a nonzero rotator is rejected instead of being
 			// rotated a second time.
-			if (result.GetColorApproximation().CoordinatesRotator != null && result.GetColorApproximation().CoordinatesRotator.Rotation != 0)
+			if (result.GetDepthToColor().CoordinatesRotator != null && result.GetDepthToColor().CoordinatesRotator.Rotation != 0)
 			{
 				throw new InvalidOperationException();
 			}
 
-			result.SetColorApproximation(new velveMex.DepthToColorApproximation(result.GetColorApproximation()) { CoordinatesRotator = velveMex.CoordinatesRotators.Get(this.GetRotation()) });
+			result.SetColorApproximation(new velveMex.DepthToColorApproximation(result.GetDepthToColor()) { CoordinatesRotator = velveMex.CoordinatesRotators.Get(this.GetRotation()) });
 		}
 
 		return result;

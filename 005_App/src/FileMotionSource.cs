@@ -91,7 +91,7 @@ internal sealed class FileMotionSource : ITaskRunner
     /// Only one load may run at a time; a second call before completion throws
     /// InvalidOperationException.
     /// </summary>
-    public void Start(Action<Exception> callback)
+    public void Run(Action<Exception> callback)
     {
         lock (this.mLockObj)
         {

@@ -39,8 +39,8 @@ internal sealed class FrameDecoder : IVideoSource, Codec
             case CodecTypeId.DepthSubtractedBackgroundLz4:
                 this.decoder = new Lz4Codec();
                 break;
-            case CodecTypeId.RawDepth4:
-            case CodecTypeId.RawDepth8:
+            case CodecTypeId.DepthLzf:
+            case CodecTypeId.DepthSubtractedBackgroundLzf:
                 this.decoder = new WordBuffer();
                 break;
         }
@@ -87,13 +87,13 @@ internal sealed class FrameDecoder : IVideoSource, Codec
         if (encoded != null && encoded.Length != 0)
         {
             byte[] decoded = new byte[frameBuffer.Length];
-            if (DecodeFrame(encoded, 0, encoded.Length, decoded) != decoded.Length)
+            if (Decode(encoded, 0, encoded.Length, decoded) != decoded.Length)
                 throw new NullDataException();
             return decoded;
         }
         return null;
     }
-    public int DecodeFrame(byte[] frame, int offset, int length, byte[] output)
+    public int Decode(byte[] frame, int offset, int length, byte[] output)
     {
         int len = this.decoder.Decode(frame, offset, length, output, output.Length);
         // Checked against the shared frame length, not the output length, so output must be

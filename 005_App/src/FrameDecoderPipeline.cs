@@ -23,7 +23,7 @@ internal sealed class FrameDecoderPipeline : IVideoSource, Codec
 		if (statisticsSource.GetPayload() != null && statisticsSource.GetPayload().Length != 0)
 			statistics.Deserialize(statisticsSource.GetPayload());
 
-		CodecType = (CodecTypeId)header.GetCodecTypeId();
+		CodecType = (CodecTypeId)header.GetVersion();
 
 		// Any codec id other than the two background-subtracted ones falls back to the plain block
 		// codec.

@@ -148,7 +148,7 @@ internal sealed class FramePlayer : FrameProgressTracker
 		maxEndFrame = Math.Min(Math.Min(maxEndFrame, context.Project.RegionOfInterest.EndFrame), context.FramesCount - 1);
 
 		context.ReprocessRange(minBeginFrame, maxEndFrame);
-		context.Scene.RefreshMarkers();
+		context.Scene.DrawAndPresent();
 
 		SetRunning(false);
 		SetPaused(false);
@@ -199,7 +199,7 @@ internal sealed class FramePlayer : FrameProgressTracker
 		// by default, instead of on every frame.
 		if (playbackTimer.Elapsed > GetFrameInterval())
 		{
-			context.Scene.RefreshMarkers();
+			context.Scene.DrawAndPresent();
 			playbackTimer.Restart();
 			UpdateProgress();
 			context.SuppressPropertyChangedForTracking = false;

@@ -1,11 +1,14 @@
 using evveTix;
 using zalleLixMath;
-using ixmeDex.MainWindowStuff;
 using zensaNix;
 using System.Windows;
 
 internal abstract class FrameSequenceBase : FrameProgressTracker
 {
+	protected FrameSequenceBase(MotionCaptureSession session, bool isEnabled) : base(session, isEnabled)
+	{
+	}
+
 	/// <summary>
 	/// Playback starts at EndFrame and runs backwards, so both the playback and context frames are
 	/// set there.

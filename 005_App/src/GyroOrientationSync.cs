@@ -112,8 +112,8 @@ internal sealed class GyroOrientationSync
             }
 
             var handler = new MocapFrameReader(new BufferReader(
-                reader.GetTrack().GetPackages().ElementAt(camN).GetStreams().ElementAt(rootN),
-                reader.GetGroup().GetNodes().ElementAt(camN).GetChildren().ElementAt(rootN)));
+                reader.GetTrack().GetKeyframes().ElementAt(camN).GetStreams().ElementAt(rootN),
+                reader.GetGroup().GetGroups().ElementAt(camN).GetChildren().ElementAt(rootN)));
 
             reader.TrySeek(beginFrame);
 

@@ -10,6 +10,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
     private SharpDX.Quaternion dragRotation = SharpDX.Quaternion.Identity;
     private SharpDX.Quaternion initialRotation = SharpDX.Quaternion.Identity;
     public bool applyJointLimits = true;
+    private TransformGizmo2 gizmo;
 
     public BoneRotationTool() {
     }
@@ -214,8 +215,8 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         if (bone == null) {
             return rotation;
         }
-        SharpDX.Vector3 boneAxis = SharpDX.Vector3.Transform(bone.Joint.GetBoneAxis(), initialRotation);
-        SharpDX.Vector3 limitAxis = bone.Joint.GetLimitAxis();
+        SharpDX.Vector3 boneAxis = SharpDX.Vector3.Transform(bone.Joint.GetDir(), initialRotation);
+        SharpDX.Vector3 limitAxis = bone.Joint.GetAxis();
         SharpDX.Vector3 difference = limitAxis - axis;
         // A rotation about the limit axis or about the bone's own axis is a twist, not a bend, so
         // it passes unchanged.
@@ -564,6 +565,10 @@ internal sealed class BoneSetBuilder : MotionRetargeter {
         ResourceStrings4.GetString(-194534006),
         ResourceStrings4.GetString(-194534011)
     };
+
+    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
+        : base(character, skeleton, BuildProfile(character, skeleton)) {
+    }
 
     private static MotionTransferProfile BuildProfile(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton) {
         MotionTransferProfile profile = new MotionTransferProfile();

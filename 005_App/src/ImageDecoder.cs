@@ -29,7 +29,7 @@ internal sealed class ImageDecoder : IVideoSource, Codec
         }
         // The raw codec id is cast without a range check, so an id the enum does not name is kept
         // as a plain number.
-        this.CodecType = (CodecTypeId)mode.GetCodecId();
+        this.CodecType = (CodecTypeId)mode.GetVersion();
         // Background images are decompressed once here, so every later read of Background gets raw
         // pixels.
         this.ConfigureData();
@@ -72,9 +72,9 @@ internal sealed class ImageDecoder : IVideoSource, Codec
 
         BitmapInfo format = new BitmapInfo { Width = this.motionCaptureSessionData.GetWidth(), Height = this.motionCaptureSessionData.GetHeight(), Format = this.GetFormat() };
         byte[] bytes = new byte[format.ImageSizeInBytes];
-        // A short decode or a size mismatch counts as corrupt data, because ReadPixels signals
+        // A short decode or a size mismatch counts as corrupt data, because Decode signals
         // both as 0.
-        if (ReadPixels(rgb24, 0, rgb24.Length, bytes) != bytes.Length)
+        if (Decode(rgb24, 0, rgb24.Length, bytes) != bytes.Length)
         {
             throw new NullDataException();
         }
@@ -90,7 +90,7 @@ internal sealed class ImageDecoder : IVideoSource, Codec
     /// <param name="compLength">Compressed length for clips</param>
     /// <param name="dest">destination to hold clips after decompression</param>
     /// <returns>length of decompressed video</returns>
-    public int ReadPixels(byte[] comp, int compOffset, int compLength, byte[] dest)
+    public int Decode(byte[] comp, int compOffset, int compLength, byte[] dest)
     {
         // Any converter exception, and any frame whose size differs from the session's width and
         // height, is reported as 0 bytes. Callers must treat 0 as failure.

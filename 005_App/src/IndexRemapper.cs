@@ -7,7 +7,7 @@ using System;
 internal sealed class IndexRemapper
     : IBufferOperations
 {
-    public void MapRange(ByteBlob blob, int start, int end)
+    public void SetRange(ByteBlob blob, int start, int end)
     {
         var bounds = new RangeBounds();
         bounds.RangeStart = start;

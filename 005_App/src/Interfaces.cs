@@ -73,6 +73,7 @@ public interface IVideoSource : Codec
     int GetFrameCount();
     IVideoConfig GetFrameHeader();
     IStatisticsProvider GetDetails();
+    int Decode(byte[] data, int offset, int length, byte[] output);
 }
 
 public interface IMotionSource
@@ -113,6 +114,7 @@ public interface IAudioStream : IDisposable
     double GetDuration();
     long GetLength();
     double GetTime();
+    void Play();
 }
 
 public interface IArrayBuffer<T> : IDoubleArrayProvider, AnimationLayer

@@ -10,7 +10,7 @@ internal sealed class JpegPixelDecoder : IBitmapConverter
 {
     private readonly BitmapFormat format;
 
-    public JpegPixelDecoder(BitmapFormat format = BitmapFormat.Bgra32)
+    public JpegPixelDecoder(BitmapFormat format = BitmapFormat.Bgr32)
     {
         this.format = format;
     }

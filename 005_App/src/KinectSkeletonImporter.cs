@@ -174,10 +174,10 @@ internal sealed class KinectSkeletonImporter : ObservableBase
         {
             _MWidth = width;
             _MHeight = height;
-            _MEntry = new ArchiveEntry(track.GetKeyframes()[width].__n5754a386a12aa2272c127468()[height],
-                group.GetGroups()[width].__n85631fd4d43360c7aaf20ecf()[height]);
-            _MReader = new SkeletonBinaryReader(_MEntry.GetBuffer().__n9e3706a56429c0abf55dd7ad());
-            _MBuffer = new byte[_MEntry.GetBuffer().__ndb9bcef499fae898b23c04ae()];
+            _MEntry = new ArchiveEntry(track.GetKeyframes()[width].GetStreams()[height],
+                group.GetGroups()[width].GetChildren()[height]);
+            _MReader = new SkeletonBinaryReader(_MEntry.GetBuffer().GetSkeletonModel());
+            _MBuffer = new byte[_MEntry.GetBuffer().GetMaxDataSize()];
         }
 
         public K2SkeletonFrame ReadFrame(IResultInfo frame)

@@ -21,7 +21,7 @@ internal sealed class MocapFrameReader
     public MocapFrameReader(BufferReader source)
     {
         SetSource(source);
-        _MocapDataStreamBuffer = new byte[source.GetBuffer().__ndb9bcef499fae898b23c04ae()];
+        _MocapDataStreamBuffer = new byte[source.GetBuffer().GetPriority()];
     }
 
     public BufferReader GetSource()

@@ -46,7 +46,7 @@ public sealed class ModelLoader
 					// registered with the wrong creator fails here with InvalidCastException.
 					ArchiveEntry entry = (ArchiveEntry)codecRegistry.Create(codecInfo, content);
 					string layerCaption = string.Format(LocalizedStrings.GetText09(), codecInfo.GetName());
-					return new KinectSkeletonSource(channelId, codecId, codecInfo.GetName(), codecInfo.GetVersion(), codecInfo.GetMetadata(), layerCaption, entry);
+					return new KinectSkeletonSource(channelId, codecId, codecInfo.GetName(), codecInfo.GetDescription(), codecInfo.GetEntries(), layerCaption, entry);
 				}) }
 		};
 	}
@@ -70,15 +70,15 @@ public sealed class ModelLoader
 
 
 	/// <summary>
-	/// The lookup key is codecInfo.GetCodecId(); the codecId argument is only passed through to the
+	/// The lookup key is codecInfo.GetVersion(); the codecId argument is only passed through to the
 	/// creator.
 	/// </summary>
 	public IRecordSource Create(int channelId, int codecId, IShortReader codecInfo, IPayloadSource content, bool lastParams)
 	{
-		if (!codecs2ctors.TryGetValue((CodecTypeId)codecInfo.GetCodecId(), out var ctor))
+		if (!codecs2ctors.TryGetValue((CodecTypeId)codecInfo.GetVersion(), out var ctor))
 		{
 			// Codecs missing from the map are rejected before any decoder is created.
-			throw new NotSupportedException(string.Format(LocalizedStrings.GetText07(), codecInfo.GetCodecId()));
+			throw new NotSupportedException(string.Format(LocalizedStrings.GetText07(), codecInfo.GetVersion()));
 		}
 
 		return ctor(channelId, codecId, codecInfo, content, lastParams);
@@ -93,7 +93,7 @@ public sealed class ModelLoader
 	protected FrameSource createFrameSource(int channelId, int codecId, IShortReader codecInfo, string layerCaption, IVideoSource video, Func<BytePairKey, IBackgroundUpdater> updaterFactory, Func<BytePairKey, IHasBackground> backgroundFactory, IImageSource converter, bool lastParams)
 	{
 		IPacketWriter writer = ChooseLayer(video.Background, video.IsReady(), updaterFactory, backgroundFactory);
-		return new FrameSource(channelId, codecId, codecInfo.GetName(), codecInfo.GetVersion(), codecInfo.GetMetadata(), layerCaption, video, writer, converter, lastParams);
+		return new FrameSource(channelId, codecId, codecInfo.GetName(), codecInfo.GetDescription(), codecInfo.GetEntries(), layerCaption, video, writer, converter, lastParams);
 	}
 
 
@@ -164,7 +164,7 @@ public sealed class ModelLoader
 		IVideoSource video = (IVideoSource)codecRegistry.Create(codecInfo, content);
 		IColorFormatSource colorSource = (IColorFormatSource)video.GetFrameHeader();
 		PixelFormat3 pixelFormat = colorSource.GetColorFormat();
-		YuvToBgrConverter converter = new YuvToBgrConverter(colorSource);
+		YuvToBgrConverter converter = new YuvToBgrConverter(colorSource, pixelFormat);
 		string layerCaption = string.Format(LocalizedStrings.GetText11(), pixelFormat);
 		return createFrameSource(channelId, codecId, codecInfo, layerCaption, video, key => new ColorKeyBlitter(key, video.GetWidth(), video.GetHeight(), pixelFormat), key => new ForegroundMaskFilter(key, video.GetWidth(), video.GetHeight(), pixelFormat), converter, lastParams);
 	}
@@ -199,7 +199,7 @@ public sealed class ModelLoader
 	private IRecordSource openStreamLayer(int channelId, int codecId, IShortReader codecInfo, IPayloadSource content, bool lastParams)
 	{
 		BufferReader reader = (BufferReader)codecRegistry.Create(codecInfo, content);
-		return new StreamDescriptor(channelId, codecId, codecInfo.GetName(), codecInfo.GetVersion(), codecInfo.GetMetadata(), LocalizedStrings.GetText05(), reader);
+		return new StreamDescriptor(channelId, codecId, codecInfo.GetName(), codecInfo.GetDescription(), codecInfo.GetEntries(), LocalizedStrings.GetText05(), reader);
 	}
 
 

@@ -54,7 +54,7 @@ public sealed class SoundPlayer : IDisposable
         }
 
         frameCache = new FrameCache(sequence, GetCacheCapacity(sequence));
-        frameRate = sequence.GetTrack().GetFrameRate();
+        frameRate = sequence.GetTrack().GetOffset();
         records = CreateRecords(sequence, loader, includeHidden);
 
         if (segmentFactory != null)
@@ -92,7 +92,7 @@ public sealed class SoundPlayer : IDisposable
     {
         // Holds about three seconds of frames, but never more than the sequence has. For example,
         // 30 fps gives Ceiling(90.0) = 90, and a 40-frame sequence gives 40.
-        return Math.Min(sequence.GetFrameCount(), (int)Math.Ceiling(3.0 * sequence.GetTrack().GetFrameRate()));
+        return Math.Min(sequence.GetFrameCount(), (int)Math.Ceiling(3.0 * sequence.GetTrack().GetOffset()));
     }
 
     private ReadOnlyCollection<IRecordSource> CreateRecords(IFrameSequence sequence, ModelLoader loader, bool includeHidden)
@@ -100,9 +100,9 @@ public sealed class SoundPlayer : IDisposable
         // Package i pairs with group node i by position, so the track and the group must list
         // their items in the same order.
         List<IRecordSource> result =
-            sequence.GetTrack().GetPackages()
+            sequence.GetTrack().GetKeyframes()
                 .SelectMany((package, index) =>
-                    CreatePackageRecords(loader, index, package, sequence.GetGroup().GetNodes().ElementAt(index), includeHidden))
+                    CreatePackageRecords(loader, index, package, sequence.GetGroup().GetGroups().ElementAt(index), includeHidden))
                 .ToList();
 
         // Each record is told about changes so it can be refreshed with the current frame on its
@@ -116,7 +116,7 @@ public sealed class SoundPlayer : IDisposable
         // Stream i pairs with child i of the group node. Streams the loader cannot handle yield
         // null and are dropped, so record indices can skip.
         return package.GetStreams()
-            .Select((reader, index) => loader.CanCreate(reader.GetKind())
+            .Select((reader, index) => loader.IsSupported(reader.GetVersion())
                 ? loader.Create(packageIndex, index, reader, group.GetChildren().ElementAt(index), includeHidden)
                 : null)
             .Where(record => record != null);
@@ -723,7 +723,7 @@ public sealed class SoundPlayer : IDisposable
             this.packageIndex = packageIndex;
             this.streamIndex = streamIndex;
             this.decoder = decoder;
-            buffer = new byte[decoder.GetFormat().GetBufferSize()];
+            buffer = new byte[decoder.GetFormat().GetByteSize()];
             this.stream = stream;
         }
 
@@ -800,7 +800,7 @@ public sealed class SoundPlayer : IDisposable
         {
             if (!started)
             {
-                stream.Start();
+                stream.Play();
                 started = true;
             }
         }
@@ -1110,7 +1110,7 @@ public sealed class SoundPlayer : IDisposable
 
         public static SoundSourceSelector Find(IFrameSequence sequence)
         {
-            IReadOnlyList<ISkeletonPackage> packages = sequence.GetTrack().GetPackages();
+            IReadOnlyList<ISkeletonPackage> packages = sequence.GetTrack().GetKeyframes();
             // Only the first package whose header is Audio is used, and only its first stream and
             // the first child of its group node.
             Pair10<ISkeletonPackage, int> match = packages
@@ -1121,7 +1121,7 @@ public sealed class SoundPlayer : IDisposable
                 IShortReader reader = match.GetFirst().GetStreams().FirstOrDefault();
                 if (reader != null)
                 {
-                    IPayloadSource payload = sequence.GetGroup().GetNodes().ElementAt(match.GetSecond()).GetChildren().FirstOrDefault();
+                    IPayloadSource payload = sequence.GetGroup().GetGroups().ElementAt(match.GetSecond()).GetChildren().FirstOrDefault();
                     return new SoundSourceSelector(match.GetSecond(), 0, reader, payload);
                 }
             }
@@ -1368,7 +1368,7 @@ public sealed class SoundPlayer : IDisposable
         public FrameCache(IFrameSequence sequence, int capacity)
         {
             this.sequence = sequence;
-            streamCounts = sequence.GetTrack().GetPackages().Select(package => package.GetStreams().Count()).ToArray();
+            streamCounts = sequence.GetTrack().GetKeyframes().Select(package => package.GetStreams().Count()).ToArray();
             frames = new Dictionary<int, BufferedFrame>(capacity);
             this.capacity = capacity;
         }

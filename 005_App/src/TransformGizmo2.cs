@@ -202,6 +202,11 @@ public sealed class TransformGizmo2 : RenderableBase, DepthLayerMarker
     /// <summary>   The guide color. </summary>
     private Color guideColor;
 
+    public bool IsVisible { get => refreshRequired; set => refreshRequired = value; }
+    public Vector3 ActiveAxis => PickedPoint;
+    public ModelNode RotationRing => arrowX;
+    public Color HandleColor => guideColor;
+
     /// <summary>
     /// Calculates location, scales to screen constant size.
     /// </summary>

@@ -288,7 +288,7 @@ internal sealed class VideoLoadOperation : ITaskRunner
             return true;
         }
 
-        public bool ReportMissingFile(string path)
+        public bool Confirm(string path)
         {
             // Completes with an IOException, and the false return tells the session not to
             // continue.

@@ -521,26 +521,26 @@ sealed class SkeletonCalibration : DepthMappedRenderer
     }
     protected override void OnStart()
     {
-        BeginProcessing();
-        m_Main.InitializeDnnTracker();
+        ResetTimers();
+        context.InitializeDnnTracker();
         // Statistics are reset before a run so that stale results are not shown alongside new
         // ones.
-        m_Main.KinectMarkerCalibrationStatistics = CalibrationResult.Empty;
-        m_Main.KinectSkeletonCalibrationStatistics = CalibrationReport.Instance;
+        context.KinectMarkerCalibrationStatistics = CalibrationResult.Empty;
+        context.KinectSkeletonCalibrationStatistics = CalibrationReport.Instance;
 
         // Calibration frames are allocated only on first use. Existing frames are kept.
-        if (m_Main.Project.GetCalibrationFrames() == null)
+        if (context.Project.GetCalibrationFrames() == null)
         {
-            m_Main.Project.AllocateCalibrationFrames();
+            context.Project.InitCalibrationFrames();
         }
 
-        m_Main.Project.Setup_KeyframeNavigationButton(true);
+        context.Project.SetHasMarkerData(true);
 
         nextFrame = null;
         // Indexed [frame - BeginFrame, camera, marker], sized to the region of interest.
-        markerCosines = new float[m_Main.Project.RegionOfInterest.FramesCount, GetCameraCount(), m_Main.Project.GetMarkerCount()];
+        markerCosines = new float[context.Project.RegionOfInterest.FramesCount, GetCameraCount(), context.Project.GetMarkerCount()];
     }
-    protected override string Title
+    protected override string Caption
     {
         get
         {
@@ -549,11 +549,11 @@ sealed class SkeletonCalibration : DepthMappedRenderer
     }
     private int GetCameraCount()
     {
-        return m_Main.Project.GetCameraCount();
+        return context.Project.GetCameraCount();
     }
     protected override void Run()
     {
-        BeginFrameProcessing();
+        UpdateProgress();
         // Drop the arrays the previous pass lent to this frame, so that only the new allocations
         // below belong to it.
         if (nextFrame != null)
@@ -562,33 +562,33 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             nextFrame.CameraPositions3D = null;
             nextFrame = null;
         }
-        evveTix.MotionCapture.Calibration.CalibrationFrame val = m_Main.Project.GetCalibrationFrames()[m_Main.CurrentFrame];
+        evveTix.MotionCapture.Calibration.CalibrationFrame val = context.Project.GetCalibrationFrames()[context.CurrentFrame];
         // Allocate fresh arrays rather than writing into the shared ones, which would also
         // overwrite the previous frame's samples.
-        val.MarkerPositions2D = new Vector2[m_Main.Scene.Cameras.Count, m_Main.Project.GetMarkerCount()];
-        val.CameraPositions3D = new Vector3[m_Main.Scene.Cameras.Count, m_Main.Project.GetMarkerCount()];
+        val.MarkerPositions2D = new Vector2[context.Scene.Cameras.Count, context.Project.GetMarkerCount()];
+        val.CameraPositions3D = new Vector3[context.Scene.Cameras.Count, context.Project.GetMarkerCount()];
         if (val.DnnPoses == null)
         {
             val.DnnPoses = new MotionCaptureSession.DnnPoseOutputContainer[GetCameraCount()];
         }
         for (int i = 0; i < GetCameraCount(); i++)
         {
-            MotionCaptureSession current = m_Main;
+            MotionCaptureSession current = context;
             int viewID = i;
             brideRo.PoseOutput output;
             current.RunPoseDetection(viewID, out output, null);
             // Every part of the output must be present and valid. Otherwise every marker sample
             // for this camera is cleared.
             if (!(null == output) && !(null == output.BoundingBox)
-            && !(null == output.Pose2) && !(null == output.Pose3) && m_Main.IsValidOutput(output))
+            && !(null == output.Pose2) && !(null == output.Pose3) && context.IsValidOutput(output))
             {
-                for (int j = 0; j < m_Main.Project.GetMarkerCount(); j++)
+                for (int j = 0; j < context.Project.GetMarkerCount(); j++)
                 {
                     // A joint is accepted only at confidence 0.8 or higher and when its bone's
                     // elevation is below maxElevation.
-                    if (m_Main.GetJointConfidence(j, output.Pose2) >= minConfidence && IsMarkerUsable(j, output.Pose3, out float num2))
+                    if (context.GetJointConfidence(j, output.Pose2) >= minConfidence && IsMarkerUsable(j, output.Pose3, out float num2))
                     {
-                        Vector2 val2 = m_Main.GetJointPosition2D(j, output.Pose2);
+                        Vector2 val2 = context.GetJointPosition2D(j, output.Pose2);
                         val.MarkerPositions2D[i, j] = val2;
                         Vector3? val3 = MapPixelToWorld(i, val2);
                         // No depth at the joint's pixel means the sample counts as both
@@ -600,7 +600,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
                             // The value is stored per frame, camera and marker and later divides
                             // the ray offset in OffsetAlongRay. For example, num2 = 0.6 gives 0.8.
                             float num3 = (float)Math.Sqrt(1f - num2 * num2);
-                            markerCosines[m_Main.Project.CurrentFrame - BeginFrame, i, j] = num3;
+                            markerCosines[context.Project.CurrentFrame - BeginFrame, i, j] = num3;
                             val.CameraPositions3D[i, j] = val3.Value;
                         }
                         // This flag is provisional. Later in this camera's pass it tells the
@@ -651,7 +651,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             }
             else
             {
-                for (int j = 0; j < m_Main.Project.GetMarkerCount(); j++)
+                for (int j = 0; j < context.Project.GetMarkerCount(); j++)
                 {
                     MotionCaptureSession.ClearMarkerSample(val, i, j);
                 }
@@ -660,7 +660,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         // A marker is an inlier only when at least two cameras see it unoccluded. For example,
         // with three cameras and the marker visible on cameras 0 and 2, it is an inlier; counting
         // stops at the second hit.
-        for (int j = 0; j < m_Main.Project.GetMarkerCount(); j++)
+        for (int j = 0; j < context.Project.GetMarkerCount(); j++)
         {
             val.IsInlier[j] = false;
             int num6 = 0;
@@ -677,20 +677,20 @@ sealed class SkeletonCalibration : DepthMappedRenderer
                 }
             }
         }
-        m_Main.Scene.RefreshCameraMatrixAndFrustum();
+        context.Scene.RefreshCameraMatrixAndFrustum();
         // The frame after this one must be inside the region of interest and inside the frame
         // array.
-        if (m_Main.CurrentFrame + 1 <= m_Main.Project.RegionOfInterest.EndFrame
-        && m_Main.CurrentFrame + 1 < m_Main.Project.GetCalibrationFrames().Length)
+        if (context.CurrentFrame + 1 <= context.Project.RegionOfInterest.EndFrame
+        && context.CurrentFrame + 1 < context.Project.GetCalibrationFrames().Length)
         {
-            nextFrame = m_Main.Project.GetCalibrationFrames()[m_Main.CurrentFrame + 1];
+            nextFrame = context.Project.GetCalibrationFrames()[context.CurrentFrame + 1];
             // The next frame starts out sharing this frame's 2D and 3D arrays by reference. The
             // sharing is dropped at the start of the next Run or in OnStarted, before any fresh
             // arrays are allocated.
             nextFrame.MarkerPositions2D = val.MarkerPositions2D;
             nextFrame.CameraPositions3D = val.CameraPositions3D;
         }
-        UpdateTrackPos();
+        AdvanceFrame();
     }
     /// <summary>
     /// The elevation is the arcsine of the bone direction's Z component, in radians. A NaN bone
@@ -698,7 +698,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
     /// </summary>
     private bool IsMarkerUsable(int markerIndex, brideRo.PoseData3 pose, out float elevation)
     {
-        Tuple<int, int> markerJointIdx = m_Main.GetJointPair(markerIndex);
+        Tuple<int, int> markerJointIdx = context.GetJointPair(markerIndex);
         System.Numerics.Vector3 val =
         pose.JointPositionsM[markerJointIdx.Item1] - pose.JointPositionsM[markerJointIdx.Item2];
         if (NaNChecks.IsNaN(val))
@@ -720,9 +720,9 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             nextFrame.CameraPositions3D = null;
             nextFrame = null;
         }
-        m_Main.AutoSaveProject();
+        context.AutoSaveProject();
         base.OnStarted();
-        m_Main.Scene.RefreshCameraMatrixAndFrustum();
+        context.Scene.RefreshCameraMatrixAndFrustum();
         // The scale is the estimated height times 1.007, divided by 1.75 m. For example, 1.80 m
         // gives 1.80 * 1.007 / 1.75 ≈ 1.036. With no estimate the scale is 1.
         float num = heightEstimator.HeightEstimation.HasValue
@@ -730,12 +730,12 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             : 1f;
         // The loop covers every processed frame, inclusive. markerCosines is indexed relative to
         // BeginFrame.
-        for (int j = BeginFrame; j <= m_Main.Project.CurrentFrame; j++)
+        for (int j = BeginFrame; j <= context.Project.CurrentFrame; j++)
         {
-            evveTix.MotionCapture.Calibration.CalibrationFrame val = m_Main.Project.GetCalibrationFrames()[j];
-            for (int i = 0; i < m_Main.Project.GetMarkerCount(); i++)
+            evveTix.MotionCapture.Calibration.CalibrationFrame val = context.Project.GetCalibrationFrames()[j];
+            for (int i = 0; i < context.Project.GetMarkerCount(); i++)
             {
-                float num2 = m_Main.GetJointWeight(i) * num;
+                float num2 = context.GetJointWeight(i) * num;
                 for (int k = 0; k < GetCameraCount(); k++)
                 {
                     val.CameraPositions3D[k, i] = OffsetAlongRay(k, val.CameraPositions3D[k, i], num2, markerCosines[j - BeginFrame, k, i]);
@@ -757,7 +757,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
     /// Averages Z over pixels whose W is positive; Right and Bottom are exclusive. Returns 0 with
     /// count 0 when no pixel qualifies.
     /// </summary>
-    protected override float ComputeAverageDepth(Rectangle area, out int count)
+    protected override float AverageAround(Rectangle area, out int count)
     {
         float num = 0f;
         int num2 = 0;

@@ -61,7 +61,7 @@ internal sealed class BayerFrameDecoder : IVideoSource, Codec
 
     public BytePairKey Background => calibration.Background;
 
-    public int DecodeFrame(byte[] a, int b, int c, byte[] output)
+    public int Decode(byte[] a, int b, int c, byte[] output)
     {
         // The whole output buffer is offered as the capacity; the return value comes from the
         // block decoder.
