@@ -21,9 +21,9 @@ internal sealed class ActorCollection
 		{
 			// A newly assigned slot picks up the collection's current enabled state, so it matches
 			// slots that SetEnabled has already switched.
-			if (value.zxy())
+			if (value.HasFilter())
 			{
-				value.zxx().ven = enabled;
+				value.GetFilter().enableLegIk = enabled;
 			}
 			slots[index] = value;
 		}
@@ -32,7 +32,7 @@ internal sealed class ActorCollection
 	public ActorCollection(int count)
 	{
 		slots = (from index in Enumerable.Range(0, count)
-			select CharacterSlot.zxt).ToArray();
+			select CharacterSlot.Empty).ToArray();
 	}
 
 	public bool GetEnabled()
@@ -42,17 +42,17 @@ internal sealed class ActorCollection
 
 	/// <summary>
 	/// Stores the flag first so that slots assigned later inherit it, then applies it to the slots
-	/// that pass zxy.
+	/// that pass HasFilter.
 	/// </summary>
 	public void SetEnabled(bool value)
 	{
 		enabled = value;
 		CharacterSlot[] array = slots;
 		foreach (CharacterSlot item in from slot in array
-			where slot.zxy()
+			where slot.HasFilter()
 			select slot)
 		{
-			item.zxx().ven = value;
+			item.GetFilter().enableLegIk = value;
 		}
 	}
 
@@ -60,10 +60,10 @@ internal sealed class ActorCollection
 	{
 		CharacterSlot[] array = slots;
 		foreach (CharacterSlot item in from slot in array
-			where slot.zxy()
+			where slot.HasFilter()
 			select slot)
 		{
-			item.zxx().vgi();
+			item.GetFilter().Rebuild();
 		}
 	}
 }
@@ -120,8 +120,8 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		{
 			array[i] = ComputeCost(samples[i]);
 		}
-		iterations = context.uqf();
-		Quaternion quaternion = ToRotation(context.uqi());
+		iterations = context.GetGenerationCount();
+		Quaternion quaternion = ToRotation(context.GetBestVector());
 		solvedPosition = Vector3.Transform(joint.GetDir(), quaternion);
 		return array;
 	}
@@ -131,7 +131,7 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		Vector3 vector = default(Vector3);
 		Quaternion rotation = ToRotation(parameters);
 		double num2 = joint.ComputeAxisCost(rotation, limitsType);
-		double num3 = QuaternionMath.irz(rotation, targetRotation);
+		double num3 = QuaternionMath.ShortestAngleTo(rotation, targetRotation);
 		vector = Vector3.Transform(joint.GetDir(), rotation) - targetPosition;
 		double num4 = vector.Length();
 		// The limit cost is weighted ten times, so staying inside the joint limits outweighs
@@ -163,17 +163,17 @@ internal sealed class JointRotationSolver : ParameterizedModel
 	{
 		JointRotationSolver solver = new JointRotationSolver(joint, targetRotation, limitsType);
 		EvaluationContext context = new EvaluationContext(solver, new OptimizerStep());
-		context.upl = 0.01;
-		context.upi = solver.GetOutputCount();
-		context.upj = 0.8;
-		context.upk = 0.9;
+		context.InitRange = 0.01;
+		context.PopulationSize = solver.GetOutputCount();
+		context.MutationScale = 0.8;
+		context.CrossoverRate = 0.9;
 		// Always runs a fixed 100 steps and returns the current best parameters, whether or not
 		// IsTrained has turned true.
 		for (int i = 0; i < 100; i++)
 		{
-			context.uqe();
+			context.ContinueRunning();
 		}
-		return solver.ToRotation(context.uqi());
+		return solver.ToRotation(context.GetBestVector());
 	}
 }
 

@@ -77,8 +77,8 @@ internal sealed class AviExportJob : PlaybackStage
 
         for (int i = 0; i < context.CharacterCount; i++)
         {
-            context.CharacterMocaps[i].__n22de62532cb0e24cb923be5f().CurrentPose =
-                context.CharacterMocaps[i].prq().ajkp.Clone();
+            context.CharacterMocaps[i].GetCharacter().CurrentPose =
+                context.CharacterMocaps[i].CurrentFrameData().KeyPose1.Clone();
         }
 
         if (!IsPaused())

@@ -223,9 +223,9 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void ApplyDetectedPose(evveTix.CharacterAnimation.Pose3D pose) {
         lastDetectedPose = pose;
         var characterIndex = context.SelectedCharacterIndex;
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose2 = pose.Clone();
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose1 = pose.Clone();
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose3 = null;
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose2 = pose.Clone();
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose1 = pose.Clone();
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose3 = null;
         previousSmoothedPose = null;
     }
     protected override int GetItemCount() {
@@ -249,9 +249,9 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void ResetScene() {
         context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, 0, sampleBuffer.GetIndices());
         for (var i = 0; i < context.CharacterCount; i++) {
-            var character = context.akap(i);
+            var character = context.GetCharacter3D(i);
             character.CurrentPose = context.Character3D.TPose.Clone();
-            context.CharacterMocaps[i].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose1 = character.CurrentPose.Clone();
+            context.CharacterMocaps[i].GetFrames()[context.CurrentFrame].KeyPose1 = character.CurrentPose.Clone();
         }
         context.RefreshView();
         context.Scene.DrawAndPresent();
@@ -361,7 +361,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         }
     }
     protected void ApplyFilterResult() {
-        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].prq();
+        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].CurrentFrameData();
         var pose = ResolvePose(out float score);
         if (pose == null) {
             // When no pose is accepted, the previous KeyPose2 is kept, so the character holds
@@ -400,7 +400,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     /// frame after a reset has no previous pose and is stored unchanged.
     /// </summary>
     private void SmoothPose(float weight) {
-        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].prq();
+        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].CurrentFrameData();
         if (previousSmoothedPose != null) {
             var smoothed = previousSmoothedPose.Clone();
             var target = poseStore.KeyPose2;
@@ -482,7 +482,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         for (int frame = startFrame - 1; frame >= context.Project.RegionOfInterest.BeginFrame; frame--) {
             bool missingPose = false;
             for (int character = 0; character < context.CharacterCount; character++) {
-                if (context.CharacterMocaps[character].__n0d2ca29017704f34c2a15b82()[frame].KeyPose2 == null) {
+                if (context.CharacterMocaps[character].GetFrames()[frame].KeyPose2 == null) {
                     missingPose = true;
                 }
             }
@@ -492,7 +492,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             firstContinuousFrame = frame;
             bool boundary = false;
             for (int character = 0; character < context.CharacterCount; character++) {
-                if (context.CharacterMocaps[character].__n0c0ffd99d0afc7d2ddc3aec0(frame)) {
+                if (context.CharacterMocaps[character].HasPoseGap(frame)) {
                     boundary = true;
                 }
             }

@@ -36,9 +36,9 @@ internal sealed class ExportJob : ObservableBase
         problem = new CameraRigProblem(session.Project, thorough);
         CalibrationResult.UpdateInliers(session.Project, !thorough);
         EvaluationContext evaluation = new EvaluationContext(problem, new DifferentialMutator());
-        evaluation.Spread = 1d;
-        evaluation.Dimension = problem.GetOutputCount();
-        evaluation.MutationFactor = 0.8;
+        evaluation.InitRange = 1d;
+        evaluation.PopulationSize = problem.GetOutputCount();
+        evaluation.MutationScale = 0.8;
         evaluation.CrossoverRate = 0.9;
         this.context = evaluation;
 
@@ -49,7 +49,7 @@ internal sealed class ExportJob : ObservableBase
 
     private void Iterate()
     {
-        context.Step();
+        context.ContinueRunning();
         problem.ResetToInitial();
         if (fillMarkers)
         {
@@ -57,18 +57,18 @@ internal sealed class ExportJob : ObservableBase
         }
 
         // Stops on request or once the iteration count reaches the limit.
-        bool done = isStopped || !(context.GetIteration() < iterationCount);
+        bool done = isStopped || !(context.GetGenerationCount() < iterationCount);
 
         // In thorough mode inliers are recomputed every 50 iterations.
-        if (thorough && context.GetIteration() % 50 == 0)
+        if (thorough && context.GetGenerationCount() % 50 == 0)
         {
             CalibrationResult.UpdateInliers(session.Project, !thorough);
         }
 
         // Progress and redraw happen only on even iterations, halving display cost.
-        if (context.GetIteration() % 2 == 0)
+        if (context.GetGenerationCount() % 2 == 0)
         {
-            onValueChanged((double)context.GetIteration() / iterationCount);
+            onValueChanged((double)context.GetGenerationCount() / iterationCount);
 
             Redraw();
             session.Scene.NotifyStateChanged();

@@ -105,13 +105,13 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
 
     protected void SetTrackDirection()
     {
-        context.GetVideoSession()?.Reset();
-        context.GetVideoSession()?.SelectVideo(IsForward ? 1 : -1);
+        context.GetVideoPlayer()?.Reset();
+        context.GetVideoPlayer()?.SelectVideo(IsForward ? 1 : -1);
     }
 
     protected void RefreshTrack()
     {
-        context.GetVideoSession()?.Reset();
+        context.GetVideoPlayer()?.Reset();
     }
 
     protected override void OnStarted()
@@ -195,7 +195,7 @@ internal abstract class AnimationPlayerBase2 : FrameProgressTracker, IDisposable
             return;
         }
         // Poses are written to the character picked in the snapshot taken at Initialize2.
-        PoseStore poseStore = context.CharacterMocaps[SceneController.SelectedCharacterIndex].GetPoseStore();
+        PoseStore poseStore = context.CharacterMocaps[SceneController.SelectedCharacterIndex].CurrentFrameData();
         ApplyPose(poseStore, pose);
     }
 

@@ -45,7 +45,7 @@ internal class PoseEditSession : AnimationPlayerBase2
     /// </summary>
     private float ComputeRecoveryScale(Pose3D before, Pose3D detected)
     {
-        Character3D character = context.akap(characterIndex);
+        Character3D character = context.GetCharacter3D(characterIndex);
         Matrix[] first = character.ToAbsolutePose(before);
         Matrix[] second = character.ToAbsolutePose(detected);
         float leftArm = LimbDeviation(character.LeftArm, first, second);
@@ -172,7 +172,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         bool missing = false;
         for (int i = 0; i < context.CharacterCount; i++)
         {
-            if (context.CharacterMocaps[i].__n0d2ca29017704f34c2a15b82()[frame].KeyPose2 == null)
+            if (context.CharacterMocaps[i].GetFrames()[frame].KeyPose2 == null)
             {
                 missing = true;
             }
@@ -188,7 +188,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         bool key = false;
         for (int i = 0; i < context.CharacterCount; i++)
         {
-            if (context.CharacterMocaps[i].__n0c0ffd99d0afc7d2ddc3aec0(frame))
+            if (context.CharacterMocaps[i].HasPoseGap(frame))
             {
                 key = true;
             }
@@ -444,7 +444,7 @@ internal class PoseEditSession : AnimationPlayerBase2
                         // re-fit did not improve it enough.
                         if (nextFramePose != null)
                         {
-                            ApplyPose(context.CharacterMocaps[SceneController.SelectedCharacterIndex].prq(), nextFramePose);
+                            ApplyPose(context.CharacterMocaps[SceneController.SelectedCharacterIndex].CurrentFrameData(), nextFramePose);
                         }
                         ReverseDirection(false, frame);
                         isBacktracking = false;
@@ -469,7 +469,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             {
                 return false;
             }
-            PoseStore store = context.CharacterMocaps[SceneController.SelectedCharacterIndex].prq();
+            PoseStore store = context.CharacterMocaps[SceneController.SelectedCharacterIndex].CurrentFrameData();
             poseBeforeRecovery = store.KeyPose2.Clone();
             Pose3D corrected = poseBeforeRecovery.Clone();
             context.DetectPoses(frame, default(MotionCaptureSession.PoseRefreshMode));
@@ -477,7 +477,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             // The detection is used only if every raw entry is valid; only its body rotations are
             // copied into the current pose.
             if (detected != null
-                && store.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].ajmi().All(entry => entry.Value.IsValid))
+                && store.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].GetBodyPoses().All(entry => entry.Value.IsValid))
             {
                 trajectoryEditor.CopyBodyRotations(detected, corrected);
                 trajectoryEditor.StorePose(context, characterIndex, frame, corrected);
@@ -494,7 +494,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             // the earlier pose is put back.
             if ((residual - residualBeforeRecovery) / Math.Abs(residualBeforeRecovery) >= -0.01f)
             {
-                ApplyPose(context.CharacterMocaps[SceneController.SelectedCharacterIndex].prq(), poseBeforeRecovery);
+                ApplyPose(context.CharacterMocaps[SceneController.SelectedCharacterIndex].CurrentFrameData(), poseBeforeRecovery);
             }
             else if (HasEnoughSamples())
             {
@@ -519,7 +519,7 @@ internal class PoseEditSession : AnimationPlayerBase2
             // Marks the neighbouring frame for processing again and saves its pose so that it can
             // be restored.
             processedFrames[next] = false;
-            nextFramePose = context.CharacterMocaps[SceneController.SelectedCharacterIndex].__n0d2ca29017704f34c2a15b82()[next].KeyPose2?.Clone();
+            nextFramePose = context.CharacterMocaps[SceneController.SelectedCharacterIndex].GetFrames()[next].KeyPose2?.Clone();
             return true;
         }
 

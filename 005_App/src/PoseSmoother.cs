@@ -30,7 +30,7 @@ internal sealed class PoseSmoother
 	private SecondOrderFilter fourthFilter = new SecondOrderFilter();
 	public PoseSmoother(MotionCaptureSession session)
 	{
-		Character3D character = session.GetCharacter(0);
+		Character3D character = session.GetCharacter3D(0);
 		// Keys are each bone's GetDepth() value, which is also used as the index into Rotations.
 		// The initializer calls Add, so two of these bones sharing a value would throw here.
 		blendWeights = new Dictionary<int, float> { { character.Root.GetDepth(), 0.5f }, { character.RShoulder.GetDepth(), 0.5f }, { character.LShoulder.GetDepth(), 0.5f }, { character.RForearm.GetDepth(), 0.5f }, { character.LForearm.GetDepth(), 0.5f }, { character.RThigh.GetDepth(), 0.5f }, { character.LThigh.GetDepth(), 0.5f }, { character.RShin.GetDepth(), 0.5f }, { character.LShin.GetDepth(), 0.5f } };
@@ -141,8 +141,8 @@ internal sealed class PoseSmoother
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{
-			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter(i));
-			character = session.GetCharacter(i);
+			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter3D(i));
+			character = session.GetCharacter3D(i);
 			result = basePose.Clone();
 			if (usePrediction)
 			{
@@ -309,8 +309,8 @@ internal sealed class PoseSmoother
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{
-			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter(i));
-			_ = session.GetCharacter(i);
+			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter3D(i));
+			_ = session.GetCharacter3D(i);
 			result = basePose.Clone();
 			if (usePrediction)
 			{

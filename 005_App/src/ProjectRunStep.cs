@@ -61,7 +61,7 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
             // A null pose leaves that character's stored poses unchanged.
             if (poses[index] != null)
             {
-                PoseStore store = this.context.CharacterMocaps[index].GetPoseStore();
+                PoseStore store = this.context.CharacterMocaps[index].CurrentFrameData();
                 // Each slot gets its own clone, so later edits to one key pose do not change the
                 // other or the solver's result.
                 store.KeyPose3 = poses[index].Clone();

@@ -18,7 +18,7 @@ sealed class ProjectTask : ClampedRangeSampler
         {
             for (int actorIndex = 0; actorIndex < gizmoWindow.Project.GetCharacters().Length; actorIndex++)
             {
-                if (gizmoWindow.Project.GetCharacters()[actorIndex].Frames[frameIndex].ajkq == null)
+                if (gizmoWindow.Project.GetCharacters()[actorIndex].Frames[frameIndex].KeyPose2 == null)
                 {
                     throw new Exception(ResourceStrings4.GetString(-194620868));
                 }

@@ -86,7 +86,7 @@ public static class QuaternionMath
     /// </summary>
     public static Quaternion ToRotationQuaternion(this Vector3 vector)
     {
-        var num = MathUtil2.Sqrt(vector.X * vector.X + vector.Y * vector.Y + vector.Z * vector.Z);
+        var num = MathUtil2.SquareRoot(vector.X * vector.X + vector.Y * vector.Y + vector.Z * vector.Z);
 
         // The short-vector branch normalizes (v, 1), a first-order match for (sin|v| / |v| · v,
         // cos|v|) that avoids 0 / 0. A zero vector gives the identity.
@@ -97,8 +97,8 @@ public static class QuaternionMath
         else
         {
             // |v| is taken as the half-angle, so this undoes ToRotationVector.
-            var num1 = MathUtil2.Cos(num);
-            var num2 = MathUtil2.Sin(num) / num;
+            var num1 = MathUtil2.Cosine(num);
+            var num2 = MathUtil2.Sine(num) / num;
 
             return new Quaternion(num2 * vector.X, num2 * vector.Y, num2 * vector.Z, num1);
         }

@@ -56,7 +56,7 @@ internal class RegionOfInterestEvaluation : FrameSequenceBase
             {
                 // The scan stops before the first frame where any character lacks a key pose, so
                 // lastFrame always has poses for every character.
-                if (budSession.CharacterMocaps[budIndex].__n0d2ca29017704f34c2a15b82()[budFrame].KeyPose2 == null)
+                if (budSession.CharacterMocaps[budIndex].GetFrames()[budFrame].KeyPose2 == null)
                 {
                     budMissing = true;
                 }
@@ -74,7 +74,7 @@ internal class RegionOfInterestEvaluation : FrameSequenceBase
             bool budStop = false;
             for (int budIndex = 0; budIndex < budSession.CharacterCount; budIndex++)
             {
-                if (budSession.CharacterMocaps[budIndex].__n0c0ffd99d0afc7d2ddc3aec0(budFrame))
+                if (budSession.CharacterMocaps[budIndex].HasPoseGap(budFrame))
                 {
                     budStop = true;
                 }
@@ -210,7 +210,7 @@ internal class RegionOfInterestEvaluation : FrameSequenceBase
         {
             if (budPoses[budIndex] != null)
             {
-                PoseStore budStore = this.context.CharacterMocaps[budIndex].prq();
+                PoseStore budStore = this.context.CharacterMocaps[budIndex].CurrentFrameData();
                 // Two separate clones are stored so the two key poses never share one instance,
                 // and KeyPose3 is cleared.
                 budStore.KeyPose2 = budPoses[budIndex].Clone();

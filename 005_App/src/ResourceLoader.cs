@@ -122,4 +122,16 @@ internal sealed class ScriptEngine
     {
         return new NotSupportedException("The hidden method body \"" + key + "\" is not part of this source.");
     }
+
+    /// <summary>
+    /// The kinds that DecoderKind (ActorCollection.cs) tells its data items apart by.
+    /// </summary>
+    internal enum BindingTarget
+    {
+        Generic,
+        Naturalis,
+        Mixamo,
+        iPi,
+        StandardRigged,
+    }
 }
