@@ -8,7 +8,7 @@ using evveTix.CharacterAnimation;
 /// </summary>
 internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
     private PoseFilterDefaults poseFilter;
-    private PoseSampler poseSampler;
+    private CharacterSetupState poseSampler;
     private SkinDeformPass skinPass;
     private int characterIndex;
 
@@ -16,7 +16,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         // The filter, the sampler, the skin pass and the timeline all share the first content
         // manager of the scene.
         poseFilter = new PoseFilterDefaults(session.Scene.ContentManagers[0]);
-        poseSampler = new PoseSampler(session.Scene.ContentManagers[0]);
+        poseSampler = new CharacterSetupState(session.Scene.ContentManagers[0]);
 
         poseFilter.setup = this.SceneController;
         poseSampler.setup = this.SceneController;
@@ -39,10 +39,10 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         SceneController.LoadFromSession(context.Scene);
 
         poseFilter.SetGeneration(false, poseFilter.GenerationSize);
-        poseFilter.UpdateLimbsRelations(context.Scene);
+        poseFilter.Initialize(context.Scene);
 
         poseSampler.SetGeneration(false, poseSampler.GenerationSize);
-        poseSampler.UpdateLimbsRelations(context.Scene);
+        poseSampler.Initialize(context.Scene);
     }
 
     protected override void ResetTrack() {
@@ -74,7 +74,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         exampleWrapper.SetIndex(poseSampler.GetMaxIterations());
         this.Timeline.Assign(exampleWrapper, null);
 
-        StartProcessing();
+        ProcessBatch();
     }
 
     protected override void FlushRenderingFlags() {
@@ -122,7 +122,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
 
         this.skinPass.SetSource(poseFilter);
 
-        this.poseFilter.UpdateLimbsRelations(this.context.Scene);
+        this.poseFilter.Initialize(this.context.Scene);
     }
 
     private void SubmitExampleQuery() {
@@ -133,7 +133,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
         // relations are rebuilt.
         this.poseSampler.setup.GetCharacterFrames()[this.SceneController.SelectedCharacterIndex].KeyPose1 = maxPose;
 
-        this.poseSampler.UpdateLimbsRelations(context.Scene);
+        this.poseSampler.Initialize(context.Scene);
         this.skinPass.Prepare(this.SceneController, 32);
 
         this.skinPass.SetSource(poseSampler);

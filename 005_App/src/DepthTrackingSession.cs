@@ -58,7 +58,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         ConfigureCameras(info);
         evveTix.Optics.Camera camera = context.Scene.Cameras[context.Scene.CurrentCameraIndex];
         // The extended cost model uses 8 components per sample instead of 4.
-        int componentCount = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56() ? 8 : 4;
+        int componentCount = context.Scene.CostFunctionOptions.IsSelected() ? 8 : 4;
         context.Scene.ClusteredDepthObjectsVisualizer.kjt(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
         context.Project.InitializeLive(info);
         sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.kjo(), info.GetFirstIndex(), componentCount);
@@ -464,13 +464,13 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void ResetFilter() {
         filterPipeline.Reset();
         ConfigureFilterPasses();
-        var useExtendedModel = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56();
+        var useExtendedModel = context.Scene.CostFunctionOptions.IsSelected();
         var outputCount = characterSetup.GetOutputCount();
         stageSwitch.DispatchToStage(useExtendedModel, context.Scene.Character3DVisualizer.GaussianModel, outputCount, false);
         context.CurrentFrame = 0;
         sceneBinder.LoadFromSession(context.Scene);
         characterSetup.SetGeneration(true, outputCount);
-        characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+        characterSetup.Initialize(context.Scene);
         stageSwitch.Prepare(sceneBinder, characterSetup, outputCount);
         stageSwitch.ConfigurePipeline();
         startFrame = context.CurrentFrame;
@@ -508,7 +508,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void SubmitGeneration() {
         var action = new ActionWrapper(characterSetup, stageSwitch, () => {
             sceneBinder.LoadFromScene(context, 0);
-            characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+            characterSetup.Initialize(context.Scene);
             stageSwitch.Prepare(sceneBinder, characterSetup, characterSetup.GenerationSize);
         }) {
             GenerationSize = characterSetup.GenerationSize

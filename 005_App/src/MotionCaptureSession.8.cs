@@ -500,7 +500,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// Puts back the pass count saved by SavePendingTrajectoryFilterPasses. It does nothing when no
     /// value is saved.
     /// </summary>
-    private void ApplyPendingTrajectoryFilterPasses()
+    internal void ApplyPendingTrajectoryFilterPasses()
 	{
         if (pendingFrame.HasValue)
 		{
@@ -512,7 +512,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// Saves the current pass count and sets filtering to 0 passes. If the count is already 0 it
     /// returns at once, so an earlier saved value is not overwritten with zero.
     /// </summary>
-    private void SavePendingTrajectoryFilterPasses()
+    internal void SavePendingTrajectoryFilterPasses()
 	{
         var passes = this.TrajectoryFilterPasses;
         if (passes == 0)

@@ -101,7 +101,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         Timeline.Reset();
         UpdateFilterPasses();
         // The cost option picks the buffer when no stage is used and is also passed to the stage.
-        bool costOption = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56();
+        bool costOption = context.Scene.CostFunctionOptions.IsSelected();
         int outputCount = characterSetup.GetOutputCount();
         if (useStage)
         {
@@ -115,7 +115,7 @@ internal class PoseEditSession : AnimationPlayerBase2
         SceneController.LoadFromSession(context.Scene);
         activeSetup = simplified ? solverDefaults : characterSetup;
         activeSetup.SetGeneration(useStage, outputCount);
-        activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+        activeSetup.Initialize(context.Scene);
         activeTarget.Prepare(SceneController, activeSetup, outputCount);
         activeTarget.ConfigurePipeline();
         if (IsHeadTrackingActive())
@@ -350,7 +350,7 @@ internal class PoseEditSession : AnimationPlayerBase2
     private void OnSetupStep()
     {
         SceneController.LoadFromScene(context, characterIndex);
-        activeSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+        activeSetup.Initialize(context.Scene);
         activeTarget.Prepare(SceneController, activeSetup, activeSetup.GenerationSize);
     }
 

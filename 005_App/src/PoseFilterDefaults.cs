@@ -1,25 +1,31 @@
 using evveTix.CharacterAnimation;
+using SharpDX.Toolkit.Content;
 
-public sealed class PoseFilterDefaults : PoseEditorBase
+public sealed class PoseFilterDefaults : CharacterSetupState
 {
-	protected override void Initialize(CharacterViewport viewport)
+	public PoseFilterDefaults(ContentManager content)
+		: base(content)
+	{
+	}
+
+	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		// A single value of 0.1 is shared by the step size and every weight. The tolerance is set
 		// on its own.
 		float num = 0.1f;
-		tolerance = 0.001f;
-		stepSize = num;
-		positionWeight = num;
-		rotationWeight = num;
-		scaleWeight = num;
-		smoothingWeight = num;
-		base.Initialize(viewport);
+		LimbLength = 0.001f;
+		LimitDegrees = num;
+		RootLimitYZ = num;
+		RootLimitX = num;
+		ChestLimit = num;
+		FootLimit = num;
+		base.ApplyOptions(viewport);
 	}
 
 	/// <summary>
 	/// Does nothing on purpose, so this editor never changes a pose.
 	/// </summary>
-	public override void ApplyPose(Pose3D pose)
+	public override void OnPoseApplied(Pose3D pose)
 	{
 	}
 }

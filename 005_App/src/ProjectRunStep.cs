@@ -4,6 +4,10 @@ using System.Threading.Tasks;
 
 internal sealed class ProjectRunStep : MocapEvaluatorBase
 {
+    public ProjectRunStep(MotionCaptureSession session) : base(session)
+    {
+    }
+
     public override int BeginFrame => this.context.Project.RegionOfInterest.BeginFrame;
 
     protected override void InitializeFilterPasses()
@@ -35,7 +39,7 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
     {
         // At least one pass is scheduled even when the context asks for zero filter passes.
         this.ScheduleFrames(this.context.Project.RegionOfInterest.BeginFrame, this.context.Project.RegionOfInterest.EndFrame, Math.Max(this.context.TrajectoryFilterPasses, 1));
-        this.context.BeginFiltering();
+        this.context.SavePendingTrajectoryFilterPasses();
         this.HideProgress();
     }
 
@@ -44,18 +48,18 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
         base.Stop();
         // After a stop, a filter pass count of zero is raised to 1 before filtering ends.
         this.context.TrajectoryFilterPasses = Math.Max(this.context.TrajectoryFilterPasses, 1);
-        this.context.EndFiltering();
+        this.context.ApplyPendingTrajectoryFilterPasses();
     }
 
-    protected override void ConfigureScene()
+    protected override void OnBeforeStep()
     {
-        base.ConfigureScene();
+        base.OnBeforeStep();
         this.context.Scene.CostFunctionOptions.SetStillnessBias(false);
     }
 
     protected override void ApplyPoses()
     {
-        evveTix.CharacterAnimation.Pose3D[] poses = this.mocapRunner.GetPoses();
+        evveTix.CharacterAnimation.Pose3D[] poses = this.mocapRunner.GetRootPoses();
         for (int index = 0; index < poses.Length; index++)
         {
             // A null pose leaves that character's stored poses unchanged.
