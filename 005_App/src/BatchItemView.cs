@@ -90,7 +90,7 @@ public sealed class BatchItemView
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendLine(item.GetDocument().ToString());
-            foreach (StoreKey key in item.adrc)
+            foreach (StoreKey key in item.customLimits)
             {
                 builder.AppendLine(ResourceStrings4.GetString(-194567491) + key.ToString());
             }

@@ -347,7 +347,7 @@ public sealed class BatchProcessor : INotifyPropertyChanged
             rangeStep.Name = ResourceStrings4.GetString(-194562444);
 
             var mappingStep = new LockedCompletionSource(this.scheduler);
-            mappingStep.SetCompletedCallback(() => this.SetBonesMapping(item.GetDocument(), item.StoreKeys));
+            mappingStep.SetCompletedCallback(() => this.SetBonesMapping(item.GetDocument(), item.customLimits));
             mappingStep.Name = ResourceStrings4.GetString(-194562409) + item.GetDocument().Name;
 
             var firstSource = new FileMotionSource(this.session, this.scheduler);
@@ -397,7 +397,7 @@ public sealed class BatchProcessor : INotifyPropertyChanged
         foreach (var key in keys)
         {
             if (key != null && !key.TryRemove(this.session))
-                throw new ApplicationException(ResourceStrings4.GetString(-194563790) + key.Model.Name + ResourceStrings4.GetString(-194563729) + key.Resolve());
+                throw new ApplicationException(ResourceStrings4.GetString(-194563790) + key.Formatter.Name + ResourceStrings4.GetString(-194563729) + key.Resolve());
         }
     }
 

@@ -251,7 +251,7 @@ public sealed class BatchViewModel : INotifyPropertyChanged
         foreach (IValueFormatter formatter in SettingsBindings.SettingsWithCapability(source))
         {
             object value = formatter.Convert(Project);
-            batchItem.Settings.Add(new StoreKey(formatter)
+            batchItem.customLimits.Add(new StoreKey(formatter)
             {
                 Value = value
             });

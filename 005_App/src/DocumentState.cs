@@ -9,6 +9,20 @@ internal sealed class DocumentState : IEquatable<DocumentState>
 {
     private string _BatchPathname;
 
+    /// <summary>
+    /// A new, unnamed and empty batch.
+    /// </summary>
+    public DocumentState() : this(null, new ProjectItemList())
+    {
+    }
+
+    /// <summary>
+    /// A batch as loaded: its baseline is a clone of the loaded settings, so it starts unmodified.
+    /// </summary>
+    public DocumentState(string batchPathname, ProjectItemList recordingSettings) : this(batchPathname, recordingSettings, recordingSettings.Clone())
+    {
+    }
+
     public DocumentState(string batchPathname, ProjectItemList recordingSettings, ProjectItemList baseRecordingSettings)
     {
         BatchPathname = batchPathname;

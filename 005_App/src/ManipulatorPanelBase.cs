@@ -25,4 +25,14 @@ internal abstract class ManipulatorPanelBase : SessionViewPolicy
     {
         get { return sensorIsKinect; }
     }
+
+    public override bool IsKinect4AzExtension()
+    {
+        return sensorIsKinect;
+    }
+
+    public override bool IsVfcExtension()
+    {
+        return sensorIsKinectWrapper;
+    }
 }

@@ -463,6 +463,6 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
     {
         // A limit is valid only if its joint is a known setting and accepts the current document,
         // so the limits must be checked again after the document changes.
-        return v != null && SettingsBindings.AllSettings.Contains(v.Joint) && v.Joint.Accepts(GetDocument());
+        return v != null && SettingsBindings.AllSettings.Contains(v.Formatter) && v.Formatter.Accepts(GetDocument());
     }
 }

@@ -395,4 +395,18 @@ public abstract class SessionViewPolicy
     /// Set once in the constructor; the private setter leaves it read-only to callers.
     /// </summary>
     public bool IsLiveSession { get; private set; }
+
+    /// <summary>
+    /// Whether the recording holds colour with its depth (the RGB point-cloud export needs both
+    /// this and IsVfcExtension); only depth layouts say so.
+    /// </summary>
+    public virtual bool IsKinect4AzExtension()
+    {
+        return false;
+    }
+
+    public virtual bool IsVfcExtension()
+    {
+        return false;
+    }
 }

@@ -123,7 +123,7 @@ internal sealed class TrackingJob : FrameProgressTracker
 
         // Indexes pose stores by currentFrame, so the store list must cover every frame up to
         // EndFrame.
-        PoseData3 mocapTDPose = GetTDPoseIfAny(context.Project.GetPoseStores()[currentFrame]);
+        PoseData3 mocapTDPose = GetTDPoseIfAny(context.Project.GetFrames()[currentFrame]);
         if (mocapTDPose != null)
         {
             height.RegisterPose(mocapTDPose);

@@ -146,7 +146,7 @@ namespace evveTix.Biomech.Editor
         }
         private bool pointCloudRGBSelected = false;
 
-        public ExportJob.ExportFormat PointCloudExportFormat
+        public App.Views.ExportJob.ExportFormat PointCloudExportFormat
         {
             get { return pointCloudExportFormat; }
             set 
@@ -159,7 +159,7 @@ namespace evveTix.Biomech.Editor
                 NotifyPropertyChanged(RgbAvailablePropName);
             }
         }
-        private ExportJob.ExportFormat pointCloudExportFormat;
+        private App.Views.ExportJob.ExportFormat pointCloudExportFormat;
 
         public string PointCloudExportFileName { get; private set; }
 
@@ -284,7 +284,7 @@ namespace evveTix.Biomech.Editor
                     MocapContext.SetLastSessionPath(MocapContext.GetLastSessionPath() + addToOptionsString);
                 }
 
-                bool? result = MocapContext.BatchEditor.Execute(pass);
+                bool? result = MocapContext.BatchEditor.TryRecordItem(pass);
                 // A null result from the batch editor counts as success, the same as true. Only an
                 // explicit false stops the pass.
                 return result == null || result == true;
@@ -339,7 +339,7 @@ namespace evveTix.Biomech.Editor
             ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "YdLpKYd(K(", args);
         }
 
-        public void ExportPointCloud(TimelineClip take, ExportJob exportParams)
+        public void ExportPointCloud(TimelineClip take, App.Views.ExportJob exportParams)
         {
             object[] args = { this, take, exportParams };
             ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "S[>i7Yd(L<", args);
@@ -352,7 +352,7 @@ namespace evveTix.Biomech.Editor
         public bool RgbAvailable =>
             MocapContext.ProjectDescriptor.IsKinect4AzExtension() &&
             MocapContext.ProjectDescriptor.IsVfcExtension() &&
-            PointCloudExportFormat != ExportJob.ExportFormat.Xyz;
+            PointCloudExportFormat != App.Views.ExportJob.ExportFormat.Xyz;
 
         #endregion
 
@@ -461,7 +461,7 @@ namespace evveTix.Biomech.Editor
         {
             get
             {
-                return MocapContext.Project.GetRenderingCameraList().Count;
+                return MocapContext.Project.GetCameraList().Count;
             }
         }
 

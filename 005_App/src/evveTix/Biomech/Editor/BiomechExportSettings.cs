@@ -199,7 +199,7 @@ namespace evveTix.Biomech.Editor
                         "PointCloudExportFormat",
                         CreateAccessor(
                             a => Convert.ToString(a.PointCloudExportFormat, invCultureInfo),
-                            (a, v) => a.PointCloudExportFormat = ParseEnum<ExportJob.ExportFormat>(v))
+                            (a, v) => a.PointCloudExportFormat = ParseEnum<App.Views.ExportJob.ExportFormat>(v))
                     },
                     {
                         "SelectedCameras",
