@@ -59,9 +59,9 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         evveTix.Optics.Camera camera = context.Scene.Cameras[context.Scene.CurrentCameraIndex];
         // The extended cost model uses 8 components per sample instead of 4.
         int componentCount = context.Scene.CostFunctionOptions.IsSelected() ? 8 : 4;
-        context.Scene.ClusteredDepthObjectsVisualizer.kjt(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
+        context.Scene.ClusteredDepthObjectsVisualizer.RenderCached(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
         context.Project.InitializeLive(info);
-        sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.kjo(), info.GetFirstIndex(), componentCount);
+        sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.GetBoneCount(), info.GetFirstIndex(), componentCount);
     }
     protected override void OnStart() {
         CreateComponents(context);
@@ -103,7 +103,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                 }
             }
         }
-        context.Scene.fme(info.IsActive() ? info.GetBlocks().Select((block) => block.GetApproximation()).ToArray() : null, info.GetSegments().Select((segment) => segment.GetDepthTable()).ToArray(), null);
+        context.Scene.SetCalibrationTables(info.IsActive() ? info.GetBlocks().Select((block) => block.GetApproximation()).ToArray() : null, info.GetSegments().Select((segment) => segment.GetDepthTable()).ToArray(), null);
         // The acceptance window depends on the sensor model of the first project device. Azure
         // Kinect uses the narrower window [-0.2, -0.0025]; other models use [-1.0, -0.005].
         if (context.Project.GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) {
@@ -160,7 +160,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                     var radiusSquared = center.W * center.W;
                     sampleBuffer.CollectSamples(frame, sample => IsWithinRadius(ref center, radiusSquared, ref sample));
                 }
-                context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, (uint)sampleBuffer.GetSampleTotal(), sampleBuffer.GetIndices());
+                context.Scene.ClusteredDepthObjectsVisualizer.UpdateInstances(sampleBuffer.GetSampleStore().Vectors, (uint)sampleBuffer.GetSampleTotal(), sampleBuffer.GetIndices());
                 var skeletonFrame = frame.ReadFrame(0, frameSource.GetData().GetSegments()[0].GetSkeletonModel());
                 if (skeletonFrame != null && skeletonFrame.Bodies.Length > 0 && skeletonFrame.Bodies[0] != null) {
                     var tPoseData = zalleLixSkeletonModels.Kinect2.K2TrackingCalc.GetActorTPoseData(skeletonFrame.Bodies[0]);
@@ -247,7 +247,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         OnStarted();
     }
     private void ResetScene() {
-        context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, 0, sampleBuffer.GetIndices());
+        context.Scene.ClusteredDepthObjectsVisualizer.UpdateInstances(sampleBuffer.GetSampleStore().Vectors, 0, sampleBuffer.GetIndices());
         for (var i = 0; i < context.CharacterCount; i++) {
             var character = context.GetCharacter3D(i);
             character.CurrentPose = context.Character3D.TPose.Clone();

@@ -53,7 +53,7 @@ public sealed class KeyFrameHandler
 		this.CapturePose();
 		this.AddOrRemoveTrackChangeHandler();
 
-		studioModel.Scene.fiu += (object s, EventArgs e) => this.AddOrRemoveTrackChangeHandler();
+		studioModel.Scene.SelectedCharacterChanged += (object s, EventArgs e) => this.AddOrRemoveTrackChangeHandler();
 	}
 
 	#endregion

@@ -99,9 +99,9 @@ internal sealed class PoseSmoother
 		}
 		else
 		{
-			// Only LIMBS_IK and NEXT_BODY are handled. Any other prediction type throws rather
+			// Only LIMBS_IK and QUATERNION_DIFFS are handled. Any other prediction type throws rather
 			// than leaving the target frame untouched.
-			if (session.Scene.PredictionType != PredictionType.NEXT_BODY)
+			if (session.Scene.PredictionType != PredictionType.QUATERNION_DIFFS)
 			{
 				throw new ArgumentException();
 			}
@@ -125,18 +125,18 @@ internal sealed class PoseSmoother
 		flags = session.Scene.TrackingOptions.Calibration;
 		if (flags.RightArm)
 		{
-			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+			KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
 			{
-				rHandKeyFrameHandler.PrepareFrame(targetFrame);
+				rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		if (flags.LeftArm)
 		{
-			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+			KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
 			{
-				lHandKeyFrameHandler.PrepareFrame(targetFrame);
+				lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		for (i = 0; i < session.CharacterCount; i++)
@@ -293,18 +293,18 @@ internal sealed class PoseSmoother
 		flags = session.Scene.TrackingOptions.Calibration;
 		if (flags.RightArm)
 		{
-			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+			KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
 			{
-				rHandKeyFrameHandler.PrepareFrame(targetFrame);
+				rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		if (flags.LeftArm)
 		{
-			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+			KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
 			{
-				lHandKeyFrameHandler.PrepareFrame(targetFrame);
+				lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		for (i = 0; i < session.CharacterCount; i++)
@@ -361,7 +361,7 @@ internal sealed class PoseSmoother
 	private void SolveLimb(BoneLimitSolver limb, Pose3D pose, Matrix[] poseAbsolute, Matrix[] currentAbsolute, Matrix[] olderAbsolute, float blend, MotionCaptureSession session)
 	{
 		// The weight is computed before the pose is changed by the solve.
-		float weight = limb.ComputeBlendWeight(pose, currentAbsolute, session.Scene.JointLimitsType);
+		float weight = limb.ComputeAsymmetryFactor(pose, currentAbsolute, session.Scene.JointLimitsType);
 		// The end bone's target is extrapolated from its current and two-steps-older world
 		// positions, using the same formula as the root.
 		Vector3 target = Extrapolate(currentAbsolute[limb.GetEndBone().GetDepth()].TranslationVector, olderAbsolute[limb.GetEndBone().GetDepth()].TranslationVector, blend, 2);
@@ -390,15 +390,15 @@ internal sealed class PoseSmoother
 		int targetFrame = currentFrame + step;
 		Pose3D result;
 		int previousFrame = currentFrame - step;
-		HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+		KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 		if (rHandKeyFrameHandler != null)
 		{
-			rHandKeyFrameHandler.PrepareFrame(targetFrame);
+			rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 		}
-		HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+		KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 		if (lHandKeyFrameHandler != null)
 		{
-			lHandKeyFrameHandler.PrepareFrame(targetFrame);
+			lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{

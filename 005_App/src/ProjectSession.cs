@@ -24,7 +24,7 @@ internal sealed class ProjectSession : DispatcherBase, IDisposable
         blobFinders = new BlobFinder[depthBuilders.Length];
         for( int i=0; i<depthBuilders.Length; i++ )
         {
-            depthBuilders[i] = new DepthLookupBuilder( cl[i], session.Scene.flu( i ) );
+            depthBuilders[i] = new DepthLookupBuilder( cl[i], session.Scene.GetDepthCorrectionShifts( i ) );
             // Blob finder takes the intrinsics of its camera's depth builder, so builders must be
             // created before finders.
             blobFinders[i] = new BlobFinder( depthBuilders[i].GetIntrinsics() );

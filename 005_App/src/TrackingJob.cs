@@ -144,7 +144,7 @@ internal sealed class TrackingJob : FrameProgressTracker
         // Only the Raw DNN pose counts; frames without one add nothing to the height estimate.
         if (frame.GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw))
         {
-            return frame.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].GetPose();
+            return frame.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].GetPoseData();
         }
         return null;
     }
@@ -246,7 +246,7 @@ internal sealed class TrackingJob : FrameProgressTracker
 
         HideProgress();
 
-        context.Scene.RenderScene();
+        context.Scene.DrawAndPresent();
         SetRunning(false);
         SetPaused(false);
         context.SuppressPropertyChangedForTracking = false;
@@ -281,7 +281,7 @@ internal sealed class TrackingJob : FrameProgressTracker
         // bounded.
         if (renderStopwatch.Elapsed > renderInterval)
         {
-            context.Scene.RenderScene();
+            context.Scene.DrawAndPresent();
             renderStopwatch.Restart();
             UpdateProgress();
             context.SuppressPropertyChangedForTracking = false;
@@ -356,6 +356,6 @@ internal sealed class TrackingJob : FrameProgressTracker
 
     private void OnFramesPerSecond(object sender, FramesPerSecondEventArgs e)
     {
-        context.Scene.RenderScene();
+        context.Scene.DrawAndPresent();
     }
 }

@@ -803,7 +803,7 @@ namespace evveTix.Biomech.Editor
         public int GetCharacterIndex()
         {
             var character = MocapContext.Character3D;
-            var index = MocapContext.Scene.GetCharacterIndex(character);
+            var index = MocapContext.Scene.IndexOfCharacter3D(character);
             return index;
         }
 
