@@ -74,21 +74,21 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
 
     public bool ShowCollisionObjects
     {
-        get => _actorList[0].ShowCollisionObjects;
+        get => _actorList[0].ShowCollisions;
         set
         {
             foreach (var actor in _actorList)
-                actor.ShowCollisionObjects = value;
+                actor.ShowCollisions = value;
         }
     }
 
     public bool ShowMassObjects
     {
-        get => _actorList[0].ShowMassObjects;
+        get => _actorList[0].ShowCenterOfMass;
         set
         {
             foreach (var actor in _actorList)
-                actor.ShowMassObjects = value;
+                actor.ShowCenterOfMass = value;
         }
     }
 
@@ -131,7 +131,7 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
     /// Kept even before content loads so ApplyDefaults can hand the chosen mode to the factory it
     /// creates.
     /// </summary>
-    ReconstructionMode GaussianModelMode { get; set; } = GaussianModelFactory.DefaultMode;
+    ReconstructionMode GaussianModelMode { get; set; } = GaussianModelFactory.DefaultPreset;
 
     GaussianModelFactory _gaussianModelFactory;
 
@@ -144,7 +144,7 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
             // The factory exists only after ApplyDefaults; before that the mode is just stored and
             // applied later.
             if (_gaussianModelFactory != null)
-                _gaussianModelFactory.SetMode(value);
+                _gaussianModelFactory.SetPreset(value);
         }
     }
 
@@ -244,31 +244,31 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
 
     public bool ShowStrobe
     {
-        get => _actorList[0].SkeletonStrobeVisualizer.ShowStrobe;
+        get => _actorList[0].SkeletonStrobeVisualizer.showPrimary;
         set
         {
             foreach (var actor in _actorList)
-                actor.SkeletonStrobeVisualizer.ShowStrobe = value;
+                actor.SkeletonStrobeVisualizer.showPrimary = value;
         }
     }
 
     public bool ShowExtraStrobe
     {
-        get => _actorList[0].SkeletonStrobeVisualizer.ShowExtraStrobe;
+        get => _actorList[0].SkeletonStrobeVisualizer.showSecondary;
         set
         {
             foreach (var actor in _actorList)
-                actor.SkeletonStrobeVisualizer.ShowExtraStrobe = value;
+                actor.SkeletonStrobeVisualizer.showSecondary = value;
         }
     }
 
     public int SkeletonStrobeStep
     {
-        get => _actorList[0].SkeletonStrobeVisualizer.Step;
+        get => _actorList[0].SkeletonStrobeVisualizer.frameStep;
         set
         {
             foreach (var actor in _actorList)
-                actor.SkeletonStrobeVisualizer.Step = value;
+                actor.SkeletonStrobeVisualizer.frameStep = value;
         }
     }
 
@@ -280,7 +280,7 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
     {
         base.ApplyDefaults(cx);
         var factory = new GaussianModelFactory(cx.Content);
-        factory.SetMode(RenderSettings);
+        factory.SetPreset(RenderSettings);
         _gaussianModelFactory = factory;
         LoadContentInternal(cx);
     }
@@ -360,15 +360,15 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
     public void RefreshSkins()
     {
         foreach (var actor in _actorList)
-            actor.Skin.ResetSkeletonsShaderResource();
+            actor.Skin.ApplyAppearance();
     }
 
-    public bool AnyFlagged() => _actorList.Any(l => l.IsFlagged);
+    public bool AnyFlagged() => _actorList.Any(l => l.RenderBones);
 
     public void SetAllFlagged(bool value)
     {
         foreach (var a in _actorList)
-            a.IsFlagged = value;
+            a.RenderBones = value;
     }
 
     public override void Render(Scene2 cx)
@@ -394,7 +394,7 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
         for (int i = 0; i < Count; i++)
         {
             _actorList[i].BoundingRectVisualizer.Visible = show;
-            _actorList[i].BoundingRectVisualizer.SetHeight(height);
+            _actorList[i].BoundingRectVisualizer.SetMarkerSize(height);
         }
     }
 }

@@ -17,4 +17,13 @@ public static class FileDialogDefaults
     /// it.
     /// </summary>
     public static readonly FileTypesGroup VideoFiles = new FileTypesGroup("Recorded video", new FileType[] { avi, ipimocap });
+
+    /// <summary>
+    /// The biomech profile type, written from its caller (BiomechEditor.IsFileNameOfProfile): no
+    /// file holds its name or extension, so it is named by its member name and takes it as its
+    /// extension.
+    /// </summary>
+    public static readonly FileType BiomechProfile = new FileType(nameof(BiomechProfile), "." + nameof(BiomechProfile));
+
+    public static readonly FileTypesGroup AllBiomechProjects = new FileTypesGroup(nameof(AllBiomechProjects), new FileType[] { BiomechProfile });
 }

@@ -2,9 +2,6 @@
 
 using cytaRia;
 using evveTix.CharacterAnimation;
-using evveTix.Render;
-using evveTix.Sensors;
-using evveTix.Skeletons;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;

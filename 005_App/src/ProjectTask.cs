@@ -55,6 +55,6 @@ sealed class ProjectTask : ClampedRangeSampler
     /// </summary>
     protected override void OnProgress(int frameIndex)
     {
-        LoadNearbyFrames(trajectoryPasses);
+        base.OnProgress(trajectoryPasses);
     }
 }

@@ -101,7 +101,7 @@ private static string SerializeTargetDescriptor(MotionCaptureSession session){va
 /// Null or empty text leaves the current transfer profile unchanged, so clearing this setting is
 /// not possible through Assign.
 /// </summary>
-private static void DeserializeTargetDescriptor(MotionCaptureSession session,string text){if(!string.IsNullOrEmpty(text))session.ReadTransferProfile(new StringReader(text));}
+private static void DeserializeTargetDescriptor(MotionCaptureSession session,string text){if(!string.IsNullOrEmpty(text))session.ImportTransferProfile(new StringReader(text));}
 /// <summary>
 /// Each call builds a new list in AllSettings order. Callers may change the result without
 /// affecting the registry.

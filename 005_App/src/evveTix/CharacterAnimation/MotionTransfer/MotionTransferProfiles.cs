@@ -154,7 +154,7 @@ namespace evveTix.CharacterAnimation.MotionTransfer
                 }
 
                 // The joint is cleared to match the identity rotations set on the ref pose.
-                bone.Joint.Set(SharpDX.Quaternion.Identity);
+                bone.Joint.SetOrientation(SharpDX.Quaternion.Identity);
             }
 
             // Bone 0 is taken as the root: its bind-pose world position becomes the pose
