@@ -88,7 +88,7 @@ internal sealed class CharacterPoseTrack : AnimationPlayerBase2 {
 
         base.FlushRenderingFlags();
 
-        context.Scene.CostFunctionOptions.StoreConstraintsToMemory(false);
+        context.Scene.CostFunctionOptions.SetActive(false);
     }
 
     protected override void ApplyPose(PoseStore store, Pose3D e) {

@@ -54,7 +54,7 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
     protected override void OnBeforeStep()
     {
         base.OnBeforeStep();
-        this.context.Scene.CostFunctionOptions.SetStillnessBias(false);
+        this.context.Scene.CostFunctionOptions.SetLocked(false);
     }
 
     protected override void ApplyPoses()
