@@ -268,10 +268,10 @@ partial class CalibrationBase2 : ObservableBase
         }
 
         Optimizer = new EvaluationContext(ErrorSolver, new DifferentialMutator());
-        Optimizer.upl = 1d;
-        Optimizer.upi = ErrorSolver.GetOutputCount();
-        Optimizer.upj = 0.8;
-        Optimizer.upk = 0.9;
+        Optimizer.InitRange = 1d;
+        Optimizer.PopulationSize = ErrorSolver.GetOutputCount();
+        Optimizer.MutationScale = 0.8;
+        Optimizer.CrossoverRate = 0.9;
         if (ShouldRefine)
         {
             Reconstructor.UpdateOcclusionFlags(ScaleFactor);
@@ -325,28 +325,28 @@ partial class CalibrationBase2 : ObservableBase
     /// </summary>
     void Step()
     {
-        Optimizer.uqe();
+        Optimizer.ContinueRunning();
         ErrorSolver.Optimize();
         
         // An improvement counts only when the loss drops by at least relativeTolerance relative to
         // the new best. Smaller gains do not reset the stall counter.
         if (ErrorSolver.BestLoss < bestLoss && (Math.Abs(bestLoss - ErrorSolver.BestLoss)/ErrorSolver.BestLoss >= relativeTolerance))
         {
-            lastImprovementIteration = Optimizer.uqf();
+            lastImprovementIteration = Optimizer.GetGenerationCount();
             bestLoss = ErrorSolver.BestLoss;
         }
 
         bool done = false;
-        if (Optimizer.uqf() > TargetFrames/3 && (Optimizer.uqf() - lastImprovementIteration)> TargetFrames * 0.08)
+        if (Optimizer.GetGenerationCount() > TargetFrames/3 && (Optimizer.GetGenerationCount() - lastImprovementIteration)> TargetFrames * 0.08)
             done = true;
         else
-            done = this.isStopped || Optimizer.uqf() >= TargetFrames;
+            done = this.isStopped || Optimizer.GetGenerationCount() >= TargetFrames;
 
 
         // Progress and redraw are throttled to every tenth iteration plus the final one.
-        if (done || (Optimizer.uqf()%10) == 0)
+        if (done || (Optimizer.GetGenerationCount()%10) == 0)
         {
-            this.onValueChanged(done ? 1.0 : (double)Optimizer.uqf()/(double)TargetFrames);
+            this.onValueChanged(done ? 1.0 : (double)Optimizer.GetGenerationCount()/(double)TargetFrames);
             NotifyProgress();
             ProcessHost.NotifyStateChanged();
         }
@@ -486,4 +486,16 @@ partial class CalibrationBase2 : ObservableBase
     private int lastImprovementIteration;
     private double relativeTolerance;
     private double bestLoss = double.MaxValue;
+
+    /// <summary>
+    /// The cost model of a segment (CreateLoader) and of the final joint segment (CreateRefiner);
+    /// DisabledNoWorldTransform builds neither.
+    /// </summary>
+    public enum SolverType
+    {
+        Global,
+        Ptz1Axis,
+        Ptz4Axis,
+        DisabledNoWorldTransform
+    }
 }

@@ -123,13 +123,13 @@ internal static class VectorExtensions
 /// Splits the region of interest into batches no larger than the frame count the device allows,
 /// with one reprojector per batch.
 /// </summary>
-internal sealed class FrameBatcher : IDisposable
+internal sealed class CameraSolver : IDisposable
 {
     private int count;
     private int[] frameCounts;
     private MarkerReprojector[] collections;
     private double[][] results;
-    public FrameBatcher(ContentManager contentManager, MotionProject project, int Centers, int[] camIds)
+    public CameraSolver(ContentManager contentManager, MotionProject project, int Centers, int[] camIds)
     {
         // A null camera list means all cameras, 0 to N - 1.
         if (camIds == null) camIds = Enumerable.Range(0, project.GetCameras().Count).ToArray();

@@ -66,11 +66,11 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
             CalibrationFrame frame = sourceRig.GetCalibrationFrames()[iFrame];
             if (frame != null)
             {
-                if (frame.CalibrationDots != null)
+                if (frame.DetectedBlobs != null)
                 {
                     for (int iCamera = 0; iCamera < sourceRig.GetCameras().Count; iCamera++)
                     {
-                        BlobFinder.BlobEllipse[] dots = frame.CalibrationDots[iCamera];
+                        BlobFinder.BlobEllipse[] dots = frame.DetectedBlobs[iCamera];
                         if (dots != null)
                         {
                             for (int iDot = 0; iDot < dots.Length; iDot++)
@@ -189,10 +189,10 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
                 Camera cameraI = cameras[iCamera];
                 Camera cameraJ = cameras[jCamera];
 
-                BlobFinder.BlobEllipse[] dotsI = frame.CalibrationDots[iCamera];
-                bool[] isolatedI = frame.CalibrationDotRejected[iCamera];
-                BlobFinder.BlobEllipse[] dotsJ = frame.CalibrationDots[jCamera];
-                bool[] isolatedJ = frame.CalibrationDotRejected[jCamera];
+                BlobFinder.BlobEllipse[] dotsI = frame.DetectedBlobs[iCamera];
+                bool[] isolatedI = frame.DetectedBlobFlags[iCamera];
+                BlobFinder.BlobEllipse[] dotsJ = frame.DetectedBlobs[jCamera];
+                bool[] isolatedJ = frame.DetectedBlobFlags[jCamera];
 
                 for (int iDot = 0; iDot < dotsI.Length; iDot++)
                 {
@@ -240,12 +240,12 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
         }
         else
         {
-            Vector3 dir = Vector3dExtensions.ToVector3(dotI.Position);
+            Vector3 dir = Vector3dExtensions.ToVector3(dotI.Origin);
             Vector3 tangent = Vector3dExtensions.ToVector3(dotI.Normal);
             Vector3 posI = Vector3.Transform(dir, cameraI.Rotation) + cameraI.Position;
             tangent = Vector3.Transform(tangent, cameraI.Rotation);
 
-            dir = Vector3dExtensions.ToVector3(dotJ.Position);
+            dir = Vector3dExtensions.ToVector3(dotJ.Origin);
             Vector3 universal = Vector3dExtensions.ToVector3(dotJ.Normal);
             Vector3 posJ = Vector3.Transform(dir, cameraJ.Rotation) + cameraJ.Position;
             universal = Vector3.Transform(universal, cameraJ.Rotation);
@@ -270,7 +270,7 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
 
     private Vector3[] Dot2Corners(Camera cam, BlobFinder.BlobEllipse dot)
     {
-        Vector3 center = Vector3dExtensions.ToVector3(dot.Position);
+        Vector3 center = Vector3dExtensions.ToVector3(dot.Origin);
         Vector3 axisOfLengthX = Vector3dExtensions.ToVector3(dot.Normal);
         Vector3 axisOfLengthY = Vector3dExtensions.ToVector3(dot.AxisV);
         // Signs are flipped so corner order does not depend on which way the blob finder pointed
@@ -301,10 +301,10 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
     private BlobFinder.BlobEllipse ConvertDot(Camera oldCam, Camera newCam, BlobFinder.BlobEllipse dot)
     {
         zalleLixMath.Vector3d[] srcPositions = new zalleLixMath.Vector3d[4];
-        srcPositions[0] = dot.Position - dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
-        srcPositions[1] = dot.Position + dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
-        srcPositions[2] = dot.Position - dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
-        srcPositions[3] = dot.Position + dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
+        srcPositions[0] = dot.Origin - dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
+        srcPositions[1] = dot.Origin + dot.HalfSizeU * dot.AxisU - dot.HalfSizeV * dot.AxisV;
+        srcPositions[2] = dot.Origin - dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
+        srcPositions[3] = dot.Origin + dot.HalfSizeU * dot.AxisU + dot.HalfSizeV * dot.AxisV;
         zalleLixMath.Vector3d biasedCenter;
         // scale the corners by the ratio of the fields of view of the new and the old camera
         {
@@ -326,8 +326,8 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
         zalleLixMath.Vector3d biasedX = ((srcPositions[1] + srcPositions[3]) / 2.0 - biasedCenter);
         zalleLixMath.Vector3d biasedY = ((srcPositions[2] + srcPositions[3]) / 2.0 - biasedCenter);
         BlobFinder.BlobEllipse biasDot = new BlobFinder.BlobEllipse();
-        biasDot.Position = biasedCenter;
-        biasDot.Diameter = dot.Diameter;
+        biasDot.Origin = biasedCenter;
+        biasDot.HalfSizeW = dot.HalfSizeW;
         biasDot.AxisU = biasedX.Normalize();
         biasDot.HalfSizeU = biasedX.Length;
         biasDot.AxisV = biasedY.Normalize();

@@ -43,7 +43,7 @@ internal abstract class CalibrationOptimizerBase : ParameterizedModel, IDisposab
         this.calibration = data;
         this.errorCalc = new ReprojectionAnalyzer(data, cams);
         DisposableHelper.SafeDispose(this.solver);
-        this.solver = new CameraSolver(content, data, this.GetOutputCount(), this.cameraIndices);
+        this.solver = new CameraSolver(content[0], data, this.GetOutputCount(), this.cameraIndices);
         this.LoadCameras();
         this.SetParameters(new double[this.GetFeatureCount()]);
         this.CountValidObservations();
@@ -63,7 +63,7 @@ internal abstract class CalibrationOptimizerBase : ParameterizedModel, IDisposab
     {
         if (this.solver != null)
         {
-            this.solver.mpd();
+            this.solver.StartBatches();
         }
         this.CountValidObservations();
     }
@@ -97,7 +97,8 @@ internal abstract class CalibrationOptimizerBase : ParameterizedModel, IDisposab
 
     protected void RunSolver(Camera[][] jacobianCameras, double[] jacobian)
     {
-        this.solver.mpe(jacobianCameras, jacobian);
+        this.solver.AssignCameras(jacobianCameras);
+        this.solver.CollectResults(jacobian);
     }
 
     /// <summary>

@@ -14,11 +14,11 @@ internal sealed class CalibrationPoseStep : PlaybackStage
 		ResetTimers();
 		context.InitializeDnnTracker();
 		CalibrationReport2.ApplyCalibrationStatistics(context);
-		if (context.Project.Frames == null)
+		if (context.Project.GetCalibrationFrames() == null)
 		{
-			context.Project.CreateFrames();
+			context.Project.InitCalibrationFrames();
 		}
-		context.Project.IsDnnCalibration = true;
+		context.Project.SetHasMarkerData(true);
 		// Clears any preview link left over from an earlier run.
 		nextFrame = null;
 	}
@@ -41,22 +41,22 @@ internal sealed class CalibrationPoseStep : PlaybackStage
 			nextFrame.MarkerPositions2D = null;
 			nextFrame = null;
 		}
-		CalibrationFrame calibrationFrame = context.Project.Frames[context.CurrentFrame];
+		CalibrationFrame calibrationFrame = context.Project.GetCalibrationFrames()[context.CurrentFrame];
 		// Rows are cameras and columns are markers, and the row index used below is the sensor
 		// index.
-		calibrationFrame.MarkerPositions2D = new Vector2[context.Scene.Cameras.Count, context.Project.NumMarkers];
+		calibrationFrame.MarkerPositions2D = new Vector2[context.Scene.Cameras.Count, context.Project.GetMarkersPerFrame()];
 		if (calibrationFrame.DnnPoses == null)
 		{
-			calibrationFrame.DnnPoses = new MotionCaptureSession.DnnPoseOutputContainer[context.Project.NumDepthSensors];
+			calibrationFrame.DnnPoses = new MotionCaptureSession.DnnPoseOutputContainer[context.Project.GetCameraCount()];
 		}
-		for (int i = 0; i < context.Project.NumDepthSensors; i++)
+		for (int i = 0; i < context.Project.GetCameraCount(); i++)
 		{
 			context.RunPoseDetection(i, out var pose, null);
 			// Results are stored only when all parts of the pose are present and the context
 			// accepts the output. Anything else clears this sensor's sample.
 			if (pose != null && pose.BoundingBox.HasValue && pose.Pose2 != null && pose.Pose3 != null && context.IsValidOutput(pose))
 			{
-				for (int j = 0; j < context.Project.NumMarkers; j++)
+				for (int j = 0; j < context.Project.GetMarkersPerFrame(); j++)
 				{
 					Vector2 markerPosition = (calibrationFrame.MarkerPositions2D[i, j] = context.GetJointPosition2D(j, pose.Pose2));
 					bool misdetected = NaNChecks.IsNaN(markerPosition);
@@ -77,9 +77,9 @@ internal sealed class CalibrationPoseStep : PlaybackStage
 		context.Scene.DrawAndPresent();
 		// The next frame shares this frame's positions for display only when it is still inside
 		// the region of interest and the frame array.
-		if (context.CurrentFrame + 1 <= context.Project.RegionOfInterest.EndFrame && context.CurrentFrame + 1 < context.Project.Frames.Length)
+		if (context.CurrentFrame + 1 <= context.Project.RegionOfInterest.EndFrame && context.CurrentFrame + 1 < context.Project.GetCalibrationFrames().Length)
 		{
-			nextFrame = context.Project.Frames[context.CurrentFrame + 1];
+			nextFrame = context.Project.GetCalibrationFrames()[context.CurrentFrame + 1];
 			nextFrame.MarkerPositions2D = calibrationFrame.MarkerPositions2D;
 		}
 		AdvanceFrame();

@@ -37,31 +37,31 @@ internal sealed class CalibrationSolver2 : ObservableBase
         else MarkBlobsBySize();
         context = new EvaluationContext(optimizer, new DifferentialMutator())
         {
-            upl = 1,
-            upi = optimizer.GetOutputCount(),
-            upj = 0.8,
-            upk = 0.9
+            InitRange = 1,
+            PopulationSize = optimizer.GetOutputCount(),
+            MutationScale = 0.8,
+            CrossoverRate = 0.9
         };
         Post(Step);
     }
     
     private void Step()
     {
-        context.uqe();
+        context.ContinueRunning();
         optimizer.ApplyCurrentParameters();
         // Stopping is honoured only between steps, so at least one iteration runs after Execute.
-        bool final = isStopped || context.uqf() >= maxIterations;
+        bool final = isStopped || context.GetGenerationCount() >= maxIterations;
         // Progress and scene refresh happen every second iteration and always on the last, which
         // keeps redraw cost down.
-        if (final || context.uqf() % 2 == 0)
+        if (final || context.GetGenerationCount() % 2 == 0)
         {
             // The final report is pinned to 1 so a stop request still ends at full progress.
-            onValueChanged.Invoke(final ? 1 : context.uqf() / (double)maxIterations);
+            onValueChanged.Invoke(final ? 1 : context.GetGenerationCount() / (double)maxIterations);
             RefreshScene();
-            session.Scene.__n3a47093b9fb99ad736fdba3b();
+            session.Scene.NotifyStateChanged();
         }
         // Visibility is refined every tenth iteration, and only in refine mode.
-        if (context.uqf() % 10 == 0 && refineVisibility) UpdateVisibility();
+        if (context.GetGenerationCount() % 10 == 0 && refineVisibility) UpdateVisibility();
         // The corrected parameters are applied to frames once, after the last step, not on every
         // iteration.
         if (final) Post(NotifyHandlers);
@@ -76,7 +76,7 @@ internal sealed class CalibrationSolver2 : ObservableBase
         base.NotifyHandlers();
     }
     
-    protected void RefreshScene() => session.Scene.abov();
+    protected void RefreshScene() => session.Scene.DrawAndPresent();
 
     /// <summary>
     /// Flags blobs whose u or v half size lies more than 0.05 from the median size over the region

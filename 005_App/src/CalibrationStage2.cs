@@ -14,7 +14,7 @@ internal sealed class CalibrationStage2 : PlaybackStage
 	protected override void OnStart()
 	{
 		ResetTimers();
-		context.KinectBoardCalibrationStatistics = CalibrationSummary.abyd;
+		context.KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
 		if (context.Project.GetCalibrationFrames() == null)
 			context.Project.InitCalibrationFrames();
 	}
@@ -30,7 +30,7 @@ internal sealed class CalibrationStage2 : PlaybackStage
 	/// </summary>
 	protected override void OnStarted()
 	{
-		context.Scene.abov();
+		context.Scene.DrawAndPresent();
 		base.OnStarted();
 		cytaRia.DisposableHelper.SafeDispose(session);
 	}
@@ -39,7 +39,7 @@ internal sealed class CalibrationStage2 : PlaybackStage
 	{
 		base.Stop();
 		session.Stop();
-		context.KinectBoardCalibrationStatistics = CalibrationSummary.abyd;
-		context.Scene.abov();
+		context.KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
+		context.Scene.DrawAndPresent();
 	}
 }

@@ -102,9 +102,9 @@ internal abstract class CalibrationTask : ObservableBase
 					}
 				}
 			}
-			c.Scene.__n3a47093b9fb99ad736fdba3b();
+			c.Scene.NotifyStateChanged();
 		}
-		c.Scene.abov();
+		c.Scene.DrawAndPresent();
 	}
 
 	protected Vector4[] CaptureBackgroundTexture(int a)
@@ -118,7 +118,7 @@ internal abstract class CalibrationTask : ObservableBase
 		{
 			effect.UpdateDepthTable(Context.Scene.GetDepthToCameraSpaceTable(a));
 			effect.RenderCamera((Texture2D)background, camera);
-			effect.ryo().GetData(array);
+			effect.GetTarget().GetData(array);
 		}
 		return array;
 	}

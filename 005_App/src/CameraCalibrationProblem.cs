@@ -45,7 +45,7 @@ internal sealed class CameraCalibrationProblem : ObjectiveFunction
         positionScale *= initialDistance;
         // The starting vector is all zeros, which means no offset and no rotation from the
         // starting poses.
-        SetLastValue(new double[GetParameterCount()]);
+        SetParameters(new double[GetParameterCount()]);
         markerPositions = new SharpDX.Vector2[trackingData.GetCameras().Count][];
         normalizedPositions = new SharpDX.Vector2[trackingData.GetCameras().Count][];
         normalizationTransforms = new SharpDX.Matrix[trackingData.GetCameras().Count];
@@ -69,7 +69,7 @@ internal sealed class CameraCalibrationProblem : ObjectiveFunction
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override bool SupportsGradient()
+    public override bool IsValid()
     {
         return false;
     }
@@ -82,10 +82,10 @@ internal sealed class CameraCalibrationProblem : ObjectiveFunction
 
     public void ApplyInitialState()
     {
-        ApplyVector(GetLastValue());
+        ApplyVector(GetParameters());
     }
 
-    public override double Evaluate(double[] parameters)
+    public override double ComputeError(double[] parameters)
     {
         ApplyVector(parameters);
         evveTix.Optics.Camera[] cameras = new evveTix.Optics.Camera[cameraIds.Length];

@@ -43,9 +43,9 @@ internal sealed class MarkerStage : PlaybackStage
 		}
 		if (this.context.Project.GetCalibrationFrames() == null)
 		{
-			this.context.Project.CreateCalibrationFrames();
+			this.context.Project.InitCalibrationFrames();
 		}
-		this.context.Project.SetCalibrationMode(true);
+		this.context.Project.SetHasMarkerData(true);
 		this.nextFrame = null;
 	}
 	protected override string Caption
@@ -77,7 +77,7 @@ internal sealed class MarkerStage : PlaybackStage
 			// Only marker 0 exists, so it is always marked as an inlier.
 			calibrationFrame.IsInlier[0] = true;
 		}
-		this.context.Scene.Invalidate();
+		this.context.Scene.DrawAndPresent();
 		// The next frame must be inside the region of interest and inside the calibration frame
 		// array.
 		if (this.context.CurrentFrame + 1 <= this.context.Project.RegionOfInterest.EndFrame && this.context.CurrentFrame + 1 < this.context.Project.GetCalibrationFrames().Length)
@@ -105,7 +105,7 @@ internal sealed class MarkerStage : PlaybackStage
 	}
 	private void ReleaseResources()
 	{
-		this.context.Scene.Invalidate();
+		this.context.Scene.DrawAndPresent();
 		this.tracker.Dispose();
 		ScreenEffectRenderer[] renderers = this.markerRenderers;
 		for (int i = 0; i < renderers.Length; i++)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using velveMex;
 
@@ -7,20 +8,25 @@ using zalleLixMath;
 
 internal sealed class PlaneDetectionStep : CalibrationTask
 {
-    protected override void Process()
+    public PlaneDetectionStep(MotionCaptureSession session)
+        : base(session, Enumerable.Range(0, session.Project.GetCameras().Count).ToArray())
+    {
+    }
+
+    protected override void RunPlaneStep()
     {
         HoughTransformForPlaneDetection hough = CreateHoughTransform();
         Vector3d[] points = CollectFloorPoints();
-        FitPlane(hough, points, null);
+        DetectFloorPlane(hough, points, null);
         Post(NotifyHandlers);
     }
 
     private Vector3d[] CollectFloorPoints()
     {
         var points = new List<Vector3d>(10000);
-        foreach (int index in CameraIndices)
+        foreach (int index in cameraIndices)
         {
-            foreach (SharpDX.Vector4 p in GetCameraPoints(index))
+            foreach (SharpDX.Vector4 p in CaptureBackgroundTexture(index))
             {
                 // Keeps only valid points (W > 0) within 0.25 of height zero, so the floor must
                 // already sit roughly at Y = 0.

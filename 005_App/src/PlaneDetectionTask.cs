@@ -14,26 +14,26 @@ internal sealed partial class PlaneDetectionTask : CalibrationTask
         this.refine = refine;
     }
 
-    protected override void Execute()
+    protected override void RunPlaneStep()
     {
         zalleLixMath.Vector3d[] points = CollectPoints(cameraIndex);
         velveMex.HoughTransformForPlaneDetection detector = CreatePlaneDetector();
         if (refine)
         {
             // In refine mode no offset is fixed; otherwise the offset is given as 0.
-            DetectPlane(detector, points, default(System.Nullable<double>));
+            DetectFloorPlane(detector, points, default(System.Nullable<double>));
         }
         else
         {
-            DetectPlane(detector, points, new System.Nullable<double>(0d));
+            DetectFloorPlane(detector, points, new System.Nullable<double>(0d));
         }
 
-        InvokeOnUiThread(new System.Action(OnPlaneDetected));
+        Post(new System.Action(NotifyHandlers));
     }
 
     private zalleLixMath.Vector3d[] CollectPoints(int camera)
     {
-        SharpDX.Vector4[] source = GetCameraPoints(camera);
+        SharpDX.Vector4[] source = CaptureBackgroundTexture(camera);
         System.Collections.Generic.List<zalleLixMath.Vector3d> result = new System.Collections.Generic.List<zalleLixMath.Vector3d>(source.Length / 3);
         // Without refine, only the last third of the points is scanned, e.g. from index 200 of
         // 300; with refine, all points are scanned.
