@@ -58,10 +58,10 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         ConfigureCameras(info);
         evveTix.Optics.Camera camera = context.Scene.Cameras[context.Scene.CurrentCameraIndex];
         // The extended cost model uses 8 components per sample instead of 4.
-        int componentCount = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56() ? 8 : 4;
-        context.Scene.ClusteredDepthObjectsVisualizer.kjt(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
+        int componentCount = context.Scene.CostFunctionOptions.IsSelected() ? 8 : 4;
+        context.Scene.ClusteredDepthObjectsVisualizer.RenderCached(camera.ResolutionWidth, camera.ResolutionHeight, context.Scene.Cameras, componentCount);
         context.Project.InitializeLive(info);
-        sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.kjo(), info.GetFirstIndex(), componentCount);
+        sampleBuffer = new DepthTrackingSession.GpuSampleBuffer(context.Scene.ContentManagers[0], context.Scene.ClusteredDepthObjectsVisualizer.GetBoneCount(), info.GetFirstIndex(), componentCount);
     }
     protected override void OnStart() {
         CreateComponents(context);
@@ -103,7 +103,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                 }
             }
         }
-        context.Scene.fme(info.IsActive() ? info.GetBlocks().Select((block) => block.GetApproximation()).ToArray() : null, info.GetSegments().Select((segment) => segment.GetDepthTable()).ToArray(), null);
+        context.Scene.SetCalibrationTables(info.IsActive() ? info.GetBlocks().Select((block) => block.GetApproximation()).ToArray() : null, info.GetSegments().Select((segment) => segment.GetDepthTable()).ToArray(), null);
         // The acceptance window depends on the sensor model of the first project device. Azure
         // Kinect uses the narrower window [-0.2, -0.0025]; other models use [-1.0, -0.005].
         if (context.Project.GetCameras()[0].SpecDepthSensorModel == velveMex.SpecDepthSensorModel.AzureKinect) {
@@ -160,7 +160,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                     var radiusSquared = center.W * center.W;
                     sampleBuffer.CollectSamples(frame, sample => IsWithinRadius(ref center, radiusSquared, ref sample));
                 }
-                context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, (uint)sampleBuffer.GetSampleTotal(), sampleBuffer.GetIndices());
+                context.Scene.ClusteredDepthObjectsVisualizer.UpdateInstances(sampleBuffer.GetSampleStore().Vectors, (uint)sampleBuffer.GetSampleTotal(), sampleBuffer.GetIndices());
                 var skeletonFrame = frame.ReadFrame(0, frameSource.GetData().GetSegments()[0].GetSkeletonModel());
                 if (skeletonFrame != null && skeletonFrame.Bodies.Length > 0 && skeletonFrame.Bodies[0] != null) {
                     var tPoseData = zalleLixSkeletonModels.Kinect2.K2TrackingCalc.GetActorTPoseData(skeletonFrame.Bodies[0]);
@@ -223,9 +223,9 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void ApplyDetectedPose(evveTix.CharacterAnimation.Pose3D pose) {
         lastDetectedPose = pose;
         var characterIndex = context.SelectedCharacterIndex;
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose2 = pose.Clone();
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose1 = pose.Clone();
-        context.CharacterMocaps[characterIndex].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose3 = null;
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose2 = pose.Clone();
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose1 = pose.Clone();
+        context.CharacterMocaps[characterIndex].GetFrames()[context.CurrentFrame].KeyPose3 = null;
         previousSmoothedPose = null;
     }
     protected override int GetItemCount() {
@@ -247,11 +247,11 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         OnStarted();
     }
     private void ResetScene() {
-        context.Scene.ClusteredDepthObjectsVisualizer.kju(sampleBuffer.GetSampleStore().Vectors, 0, sampleBuffer.GetIndices());
+        context.Scene.ClusteredDepthObjectsVisualizer.UpdateInstances(sampleBuffer.GetSampleStore().Vectors, 0, sampleBuffer.GetIndices());
         for (var i = 0; i < context.CharacterCount; i++) {
-            var character = context.akap(i);
+            var character = context.GetCharacter3D(i);
             character.CurrentPose = context.Character3D.TPose.Clone();
-            context.CharacterMocaps[i].__n0d2ca29017704f34c2a15b82()[context.CurrentFrame].KeyPose1 = character.CurrentPose.Clone();
+            context.CharacterMocaps[i].GetFrames()[context.CurrentFrame].KeyPose1 = character.CurrentPose.Clone();
         }
         context.RefreshView();
         context.Scene.DrawAndPresent();
@@ -361,7 +361,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         }
     }
     protected void ApplyFilterResult() {
-        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].prq();
+        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].CurrentFrameData();
         var pose = ResolvePose(out float score);
         if (pose == null) {
             // When no pose is accepted, the previous KeyPose2 is kept, so the character holds
@@ -400,7 +400,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     /// frame after a reset has no previous pose and is stored unchanged.
     /// </summary>
     private void SmoothPose(float weight) {
-        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].prq();
+        var poseStore = context.CharacterMocaps[sceneBinder.SelectedCharacterIndex].CurrentFrameData();
         if (previousSmoothedPose != null) {
             var smoothed = previousSmoothedPose.Clone();
             var target = poseStore.KeyPose2;
@@ -464,13 +464,13 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void ResetFilter() {
         filterPipeline.Reset();
         ConfigureFilterPasses();
-        var useExtendedModel = context.Scene.CostFunctionOptions.__n59ecc6f1aa37cbd0c95b4d56();
+        var useExtendedModel = context.Scene.CostFunctionOptions.IsSelected();
         var outputCount = characterSetup.GetOutputCount();
         stageSwitch.DispatchToStage(useExtendedModel, context.Scene.Character3DVisualizer.GaussianModel, outputCount, false);
         context.CurrentFrame = 0;
         sceneBinder.LoadFromSession(context.Scene);
         characterSetup.SetGeneration(true, outputCount);
-        characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+        characterSetup.Initialize(context.Scene);
         stageSwitch.Prepare(sceneBinder, characterSetup, outputCount);
         stageSwitch.ConfigurePipeline();
         startFrame = context.CurrentFrame;
@@ -482,7 +482,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         for (int frame = startFrame - 1; frame >= context.Project.RegionOfInterest.BeginFrame; frame--) {
             bool missingPose = false;
             for (int character = 0; character < context.CharacterCount; character++) {
-                if (context.CharacterMocaps[character].__n0d2ca29017704f34c2a15b82()[frame].KeyPose2 == null) {
+                if (context.CharacterMocaps[character].GetFrames()[frame].KeyPose2 == null) {
                     missingPose = true;
                 }
             }
@@ -492,7 +492,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             firstContinuousFrame = frame;
             bool boundary = false;
             for (int character = 0; character < context.CharacterCount; character++) {
-                if (context.CharacterMocaps[character].__n0c0ffd99d0afc7d2ddc3aec0(frame)) {
+                if (context.CharacterMocaps[character].HasPoseGap(frame)) {
                     boundary = true;
                 }
             }
@@ -508,7 +508,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
     private void SubmitGeneration() {
         var action = new ActionWrapper(characterSetup, stageSwitch, () => {
             sceneBinder.LoadFromScene(context, 0);
-            characterSetup.__ndfe235c50c3380c096e67ea5(context.Scene);
+            characterSetup.Initialize(context.Scene);
             stageSwitch.Prepare(sceneBinder, characterSetup, characterSetup.GenerationSize);
         }) {
             GenerationSize = characterSetup.GenerationSize

@@ -13,9 +13,9 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         int count = base.GetFeatureCount();
 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
-            if (options.SpineTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 // The super flexible spine adds three solver features, and FillSample writes them
                 // right after the base features.
@@ -33,21 +33,21 @@ public class SpineTrackingSolver : RagdollPoseModifier
 
     protected override void ApplyOptions(CharacterViewport viewport)
     {
-        viewport.CostFunctionOptions.SetConstraintKind(CostFunctionKind.None);
-        viewport.CostFunctionOptions.SetHeadSticky(true);
-        viewport.CostFunctionOptions.SetFeetSticky(true);
-        viewport.CostFunctionOptions.SetStillnessBias(false);
-        var character = setup.GetCharacter();
+        viewport.CostFunctionOptions.SetToggleValue(CostFunctionKind.None);
+        viewport.CostFunctionOptions.SetActive(true);
+        viewport.CostFunctionOptions.SetVisible(true);
+        viewport.CostFunctionOptions.SetLocked(false);
+        var character = setup.GetSelectedCharacter();
         // The solver must exist before any joint constraint is added, ConfigureSpine included,
         // because all of them go through it.
-        Solver = new CharacterPoseApplier(character, setup.GetSkeleton(), limitWeight, limitWeight, limitWeight);
+        Solver = new CharacterPoseApplier(character, setup.GetSelectedPose(), limitWeight, limitWeight, limitWeight);
         // The root gets hipLimit on its second axis, while the other two axes and all three chest
         // axes use the tighter spineLimit.
         Solver.AddJointConstraint(character.Root, spineLimit, hipLimit, spineLimit, viewport.JointLimitsType);
         Solver.AddJointConstraint(character.Chest, spineLimit, spineLimit, spineLimit, viewport.JointLimitsType);
         ConfigureSpine();
 
-        if (options.ConstrainFeet)
+        if (options.UseDepth)
         {
             // Feet get no limit on the third axis, only on the first two.
             Solver.AddJointConstraint(character.LFoot, BlendWeight, BlendWeight, 0.0f, viewport.JointLimitsType);
@@ -72,13 +72,13 @@ public class SpineTrackingSolver : RagdollPoseModifier
             // neck by weight and limit the head through a joint constraint.
             if (viewport.IsDepthVideo)
             {
-                AddConstraint(setup.GetCharacter().Neck, headWeight);
-                AddConstraint(setup.GetCharacter().Head, headWeight);
+                AddConstraint(setup.GetSelectedCharacter().Neck, headWeight);
+                AddConstraint(setup.GetSelectedCharacter().Head, headWeight);
             }
             else
             {
-                AddConstraint(setup.GetCharacter().Neck, headWeight);
-                var character = setup.GetCharacter();
+                AddConstraint(setup.GetSelectedCharacter().Neck, headWeight);
+                var character = setup.GetSelectedCharacter();
 
                 Solver.AddJointConstraint(character.Head, headLimit, headLimit, headLimit, viewport.JointLimitsType);
             }
@@ -89,11 +89,11 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         var character = Solver.GetCharacter();
 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
             // In any spine mode but super flexible, the clavicles may turn on one axis only,
             // scaled by RotationScale.
-            if (options.SpineTrackingMode != SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions != SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 Solver.AddJointConstraint(character.RClavicle, 0.0f, 0.0f, RotationScale, scene.JointLimitsType);
                 Solver.AddJointConstraint(character.LClavicle, 0.0f, 0.0f, RotationScale, scene.JointLimitsType);
@@ -112,10 +112,10 @@ public class SpineTrackingSolver : RagdollPoseModifier
     {
         base.FillSample(resultPars, store);
         // parameters for super flexible spine 
-        if (options.SpineTrackingEnabled)
+        if (options.SmoothTrajectory)
         {
 
-            if (options.SpineTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 // Offset base.GetFeatureCount() sets where these values start, after the base
                 // parameters and matching the extra count in GetFeatureCount.
