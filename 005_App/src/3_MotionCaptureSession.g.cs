@@ -29,7 +29,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         List<TimeSpan[]> timestamps = new List<TimeSpan[]>();
         using (FileStream stream = File.OpenRead(path))
         using (AnimationFileReader reader = new AnimationFileReader(stream, false)) {
-            frameRate = reader.GetTrack().GetFrameRate();
+            frameRate = reader.GetTrack().GetOffset();
             int sourceId;
             int sourceCount;
             using (SoundPlayer player = clipLoader.Map(reader)) {
@@ -315,7 +315,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
     private void OnSelectedCharacterChanged(object sender, EventArgs e) {
         if (project != null) {
-            project.SelectedCharacterIndex = scene.SelectedCharacterIndex;
+            project.activeCharacterIndex = scene.SelectedCharacterIndex;
         }
         RaisePropertyChanged(ResourceStrings4.GetString(-194529921));
         RaisePropertyChanged(ResourceStrings4.GetString(-194567937));

@@ -64,15 +64,15 @@ public sealed class ActorScaleObjective : ObjectiveFunction
         parameterCount += adaptToe.HasValue ? 1 : 0;
 
         // The parameter vector starts at zero, which Clamp maps to a scale of 1.0.
-        irg(new double[parameterCount]);
+        SetParameters(new double[parameterCount]);
     }
 
-    public override int ParameterCount()
+    public override int GetParameterCount()
     {
         return parameterCount;
     }
 
-    public override bool HasConstraints()
+    public override bool IsValid()
     {
         return false;
     }
@@ -82,7 +82,7 @@ public sealed class ActorScaleObjective : ObjectiveFunction
     /// </summary>
     /// <param name="x">Parameter values in <see cref="ActorScaleObjective"/> parameter space.</param>
     /// <returns>Last fit residual norm.</returns>
-    public override double Evaluate(double[] x)
+    public override double ComputeError(double[] x)
     {
         ApplyParametersToEditableBones(x);
 
@@ -178,7 +178,7 @@ public sealed class ActorScaleObjective : ObjectiveFunction
     /// </summary>
     public void ApplyCurrentParameters()
     {
-        ApplyParametersToEditableBones(irf());
+        ApplyParametersToEditableBones(GetParameters());
     }
 
     /// <summary>

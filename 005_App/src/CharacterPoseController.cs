@@ -187,7 +187,7 @@ public sealed partial class CharacterPoseController : IMotionSource {
     }
 
     public static bool HasPoseGap(Pose3D pose, Pose3D prevPose) {
-        float epsilon = QuaternionMath.irx(2.3561945f);
+        float epsilon = QuaternionMath.AngleFromRotationX(2.3561945f);
         var delta = pose.Translation - prevPose.Translation;
         // A root move of more than 0.5 units between neighbouring frames breaks the steady
         // stretch, whatever the rotations are.
@@ -195,7 +195,7 @@ public sealed partial class CharacterPoseController : IMotionSource {
             return true;
         }
         for (int i = 0; i < pose.Rotations.Length; i++) {
-            if (QuaternionMath.irz(pose.Rotations[i], prevPose.Rotations[i]) > epsilon) {
+            if (QuaternionMath.ShortestAngleTo(pose.Rotations[i], prevPose.Rotations[i]) > epsilon) {
                 return true;
             }
         }
@@ -288,5 +288,21 @@ public sealed partial class CharacterPoseController : IMotionSource {
 
     public void Trim(SplineBase filter, int frameStart, int frameEnd) {
         Trim(GetFrames(), filter, frameStart, frameEnd);
+    }
+
+    /// <summary>
+    /// Filters the root translation of KeyPose1 over the range, padded and trimmed as the bone
+    /// rotations are.
+    /// </summary>
+    public static void Trim(IReadOnlyList<PoseStore> frames, SplineBase filter, int frameStart, int frameEnd) {
+        System.Numerics.Vector3[] series = new System.Numerics.Vector3[frameEnd - frameStart + 1];
+        for (int frame = frameStart; frame <= frameEnd; ++frame) {
+            series[frame - frameStart] = VectorConversions.ToNumericsVector3(frames[frame].KeyPose1.Translation);
+        }
+        int phase = 2;
+        series = SplineBase.Trim(filter.ComputeTangents(SplineBase.MirrorPad(series, phase)), phase);
+        for (int frame = frameStart; frame <= frameEnd; ++frame) {
+            frames[frame].KeyPose1.Translation = VectorConversions.ToSharpDXVector3(series[frame - frameStart]);
+        }
     }
 }

@@ -24,7 +24,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     protected CharacterPoseDriver.TrackingState Tracking;
     private bool isFirstArm;
 
-    public abstract void AttachViewport(CharacterViewport viewport);
+    public new abstract void Initialize(CharacterViewport viewport);
 
     protected float RootLimitYZ;
     protected float RootLimitX;

@@ -8,13 +8,13 @@ public sealed class CharacterSelectionState
     public void Enter(CharacterViewport viewport)
     {
         scene = viewport;
-        options = setup.skx();
-        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.jec(false);
-        viewport.CostFunctionOptions.__n36f0ff8e76c79de524971992(true);
-        SetInitialPose(setup.slq());
-        setup.slr().ajkt = setup.slp().ToAbsolutePose(setup.slq());
+        options = setup.GetTrackingOptions();
+        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(false);
+        viewport.CostFunctionOptions.SetActive(true);
+        SetInitialPose(setup.GetSelectedPose());
+        setup.GetSelectedCharacterFrame().BoneMatrices = setup.GetSelectedCharacter().ToAbsolutePose(setup.GetSelectedPose());
         ApplyOptions(viewport);
-        UploadPose(setup.slq());
+        UploadPose(setup.GetSelectedPose());
         // All parameters start at zero, sized to the feature count, so fitting begins from the
         // initial pose.
         SetParameters(new double[GetFeatureCount()]);

@@ -8,8 +8,8 @@ public class CharacterSetupState : CharacterPoseDriver
     {
         scene = viewport;
         options = setup.GetTrackingOptions();
-        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.ChangeVertexUploadWay(false);
-        viewport.CostFunctionOptions.TurnOnOffLeafJointPerturbation(true);
+        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(false);
+        viewport.CostFunctionOptions.SetActive(true);
         SetInitialPose(setup.GetSelectedPose());
         setup.GetSelectedCharacterFrame().BoneMatrices = setup.GetSelectedCharacter().ToAbsolutePose(setup.GetSelectedPose());
         ApplyOptions(viewport);

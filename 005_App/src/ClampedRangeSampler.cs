@@ -25,7 +25,7 @@ internal class ClampedRangeSampler : MocapEvaluatorBase
             bool hasMissingPose = false;
             for ( int characterIndex = 0; characterIndex < session.CharacterCount; characterIndex++ )
             {
-                if ( session.CharacterMocaps[ characterIndex ].GetFrameResults()[ frame ].Pose == null )
+                if ( session.CharacterMocaps[ characterIndex ].GetFrames()[ frame ].KeyPose2 == null )
                 {
                     hasMissingPose = true;
                 }
@@ -43,7 +43,7 @@ internal class ClampedRangeSampler : MocapEvaluatorBase
             bool isKeyFrame = false;
             for ( int characterIndex = 0; characterIndex < session.CharacterCount; characterIndex++ )
             {
-                if ( session.CharacterMocaps[ characterIndex ].IsKeyFrame( frame ) )
+                if ( session.CharacterMocaps[ characterIndex ].HasPoseGap( frame ) )
                 {
                     isKeyFrame = true;
                 }

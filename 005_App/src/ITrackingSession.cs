@@ -8,6 +8,7 @@ public interface ITrackingSession
     TrackingOptions TrackingOptions { get; }
     int CharacterCount { get; }
     App.Views.JointLimits.JointLimitsType JointLimitsTypeAsEnum { get; }
+    int GetCurrentFrameIndex();
     PoseStore CurrentMocapFrame { get; }
     int TrajectoryFilterPasses { get; }
     bool HasDepth { get; }

@@ -619,13 +619,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             loop.lastRangeLength = 0;
-            StatusWindow.ShowAndInvoke(loop.RunOnUiThread, TrackingJob.GetTaskTitle(loop.track), false, true);
+            StatusWindow.ShowAndInvoke(loop.RunOnUiThread, TrackingJob.GetCaption(loop.track), false, true);
             stopwatch.Stop();
             FramesPerSecondEventArgs args = new FramesPerSecondEventArgs();
             args.SetFrameCount(loop.lastRangeLength);
             args.SetElapsed(stopwatch.Elapsed);
             DelegateHelper.RaiseEvent(this, this.PassCompleted, args);
-            TrackingJob.ApplyTrackingResult(this, loop.track, false);
+            TrackingJob.RemoveMocapJitter(this, loop.track, false);
             this.UpdateCurrentFramePoses();
         }
         else

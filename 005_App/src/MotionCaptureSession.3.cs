@@ -61,7 +61,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             PoseStore store = Project.GetFrames()[frame];
             PoseStore.BodyPose pose;
             if (!store.GetPoseEntries().ContainsKey(PoseStore.DnnPoseKind.Raw) ||
-                !store.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetPose(c, out pose))
+                !store.GetPoseEntries()[PoseStore.DnnPoseKind.Raw].TryGetBodyPose(c, out pose))
                 return true;
         }
         return false;
@@ -699,7 +699,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         SharpDX.Vector3 firstRay = ToRayDirection(first.JointPositionsPx[j], firstCamera);
         SharpDX.Vector3 secondRay = ToRayDirection(second.JointPositionsPx[j], secondCamera);
 
-        return MathUtil2.Abs(SharpDX.Vector3.Dot(SharpDX.Vector3.Normalize(secondCamera.Position - firstCamera.Position), SharpDX.Vector3.Cross(firstRay, secondRay)));
+        return MathUtil2.Absolute(SharpDX.Vector3.Dot(SharpDX.Vector3.Normalize(secondCamera.Position - firstCamera.Position), SharpDX.Vector3.Cross(firstRay, secondRay)));
     }
 
     /// <summary>

@@ -429,7 +429,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             -194622584, -194622573, -194529134, -194529117, -194622535, -194622526,
             -194622487, -194622474, -194622947);
 
-        scene.CostFunctionOptions.SetLevelOfDetailEnabled(options.LevelOfDetail > 0);
+        scene.CostFunctionOptions.SetSelected(options.LevelOfDetail > 0);
         scene.CharacterArrayVisualizer.LevelOfDetail = options.LevelOfDetail;
 
         RaisePropertiesChanged(-194622941);
@@ -469,7 +469,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         scene.ViewportBackgroundColor = options.ViewportBackgroundColor;
 
-        KinectBoardCalibrationStatistics = CalibrationSummary.Default;
+        KinectBoardCalibrationStatistics = CalibrationSummary.Empty;
 
         ShowAboutDialog();
     }
@@ -549,7 +549,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             .ToArray());
 
         for (int i = 0; i < Project.GetCharacters().Length; i++)
-            Project.GetCharacters()[i].Appearance = scene.CharacterArrayVisualizer[i].Skin.CreateSkinCollection();
+            Project.GetCharacters()[i].Appearance = scene.CharacterArrayVisualizer[i].Skin.GetActiveAppearance().Clone();
 
         Project.GetOptions().ViewportBackgroundColor = scene.ViewportBackgroundColor;
 

@@ -69,18 +69,18 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	/// </summary>
 	private void ApplyCalibrationSettings(ProjectSettings data, bool isRequiredToLoad)
 	{
-		CalibrationSettings.AutoDetectInitialCamera = data.AutoDetectInitialCamera;
+		CalibrationSettings.AutoDetectInitialCamera = data.IsImported;
 
-		if (data.FOV.HasValue)
+		if (data.FrameRate.HasValue)
 			foreach (var camera in scene.Cameras)
-				camera.FieldOfViewInDegrees = (float)data.FOV.Value;
+				camera.FieldOfViewInDegrees = (float)data.FrameRate.Value;
 
 		CalibrationSettings.AutoAdjustFOV = data.IsLooping;
 
-		if (!String.IsNullOrEmpty(data.CameraChangeTimeCode))
+		if (!String.IsNullOrEmpty(data.FilePath))
 			try
 			{
-				LoadProjectFile2(data.CameraChangeTimeCode);
+				LoadProjectFile2(data.FilePath);
 			}
 			catch (Exception tex)
 			{
@@ -154,9 +154,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			}
 			else
 			{
-				// With a clip, the raw clip pose goes to BvhAnimation and both key poses start
+				// With a clip, the raw clip pose goes to KeyPose4 and both key poses start
 				// from the T-pose, so tracking edits begin from a neutral pose.
-				keyframe.BvhAnimation = data.GetPoses()[i].Clone();
+				keyframe.KeyPose4 = data.GetPoses()[i].Clone();
 				keyframe.KeyPose1 = scene.Character3D.TPose.Clone();
 				keyframe.KeyPose2 = scene.Character3D.TPose.Clone();
 			}
@@ -203,9 +203,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		scene.ShowPoseMismatch = false;
 		scene.LoadProject(640, 480, 1, SessionViewPolicy.CorrectProportions);
 		scene.SetCurrentCameraIndex(0);
-		UpdateViewCharacter();
-		scene.CalibratedKinectBoardVisualizer.Project = null;
-		scene.CalibratedKinect3DBoardVisualizer.Project = null;
+		OnVideoClosed();
+		scene.MarkerLayer.Project = null;
+		scene.SkeletonLayer.Project = null;
 		scene.Kinect3DBoardVisualizer.Project = null;
 		scene.SetTargetCharacter(null);
 		ActorProperties.Height = Character3D.DefaultHeight;
@@ -275,8 +275,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				new Func<PoseStore, bool>(DelegateCache.Instance.GetFrameFlag), new Action<PoseStore, bool>(DelegateCache.Instance.SetFrameFlag));
 			LHandKeyFrameHandler = new KeyFrameHandler(this, new Func<CharacterHeader, TimelineTrack>(header => header.LHandTrack), Character3D.LHand.Name,
 				new Func<PoseStore, bool>(DelegateCache.Instance.GetFrameState), new Action<PoseStore, bool>(DelegateCache.Instance.SetFrameState));
-			RHandKeyFrameHandler.Initialize();
-			LHandKeyFrameHandler.Initialize();
+			RHandKeyFrameHandler.RefreshAllCharacters();
+			LHandKeyFrameHandler.RefreshAllCharacters();
 		}
 		else
 		{
@@ -302,8 +302,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			QueueBoxTrackingWithHandler(new EventHandler(context.OnSceneChanged));
 		else
 			FinishLoading(this, new ChangeEventArgs() { ProjectOpened = context.source != null });
-		contentLoader.Update();
-		frameTimer.Update();
+		contentLoader.Initialize2();
+		frameTimer.Initialize2();
 	}
 	private void ApplyDisplayOptions()
 	{

@@ -72,11 +72,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	{
         get
 		{
-            return scene.CameraArrayVisualizer.ShowTrajectories;
+            return scene.CameraArrayVisualizer.ShowTrackedObjects;
 		}
         set
 		{
-            scene.CameraArrayVisualizer.ShowTrajectories = value;
+            scene.CameraArrayVisualizer.ShowTrackedObjects = value;
             RaisePropertyChanged(ResourceStrings4.GetString(-194622487));
 		}
 	}
@@ -664,7 +664,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             var optimizer = new SimplexOptimizer2(objective, 25);
             // The search starts from a zero vector sized by the objective's own parameter count,
             // so the start always matches whatever parameters the objective defines.
-            var start = new DoubleVector(objective.ParameterCount(), 0d);
+            var start = new DoubleVector(objective.GetParameterCount(), 0d);
             // Minimize only searches; nothing changes on the character until
             // ApplyCurrentParameters is called on the next line.
             optimizer.Minimize(start);
@@ -678,7 +678,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
             var coreObjective = ActorScaleObjective.CreateCore(this.Character3D, this.ActorProperties, coreFirst, coreSecond, coreThird);
             var coreOptimizer = new SimplexOptimizer2(coreObjective, 15);
-            var coreStart = new DoubleVector(coreObjective.ParameterCount(), 0d);
+            var coreStart = new DoubleVector(coreObjective.GetParameterCount(), 0d);
             coreOptimizer.Minimize(coreStart);
             coreObjective.ApplyCurrentParameters();
 		}

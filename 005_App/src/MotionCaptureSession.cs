@@ -78,7 +78,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 	private WeightedProgressTask activeOperation;
 
-	private CalibrationSummary boardStatistics = CalibrationSummary.abyd;
+	private CalibrationSummary boardStatistics = CalibrationSummary.Empty;
 
 	private CalibrationResult markerStatistics = CalibrationResult.Empty;
 
@@ -477,7 +477,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
 			// Requires at least one compatible GPU adapter and 64-bit Windows 10; the GPU check
 			// runs first.
-			if (GpuCatalog.GetCompatibleAdapters().Any((evveTix.SharpDXIntegration.GpuInfo a) => a.Compatible))
+			if (GpuCatalog.GetCompatibleAdapters().Any((evveTix.SharpDXIntegration.GpuInfo a) => a.IsCompatible))
 			{
 				return GpuSupport.Is64BitWindows10();
 			}
@@ -661,6 +661,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
 			StatusWindow.ShowAndInvoke(new Action(closure.RunRefreshOnDispatcher), ResourceStrings4.GetString(-194622258), false, true);
 		}
+	}
+
+	int ITrackingSession.GetCurrentFrameIndex()
+	{
+		return CurrentFrame;
 	}
 
 	public int[] HeadRelatedJoints => headBoneIndices;

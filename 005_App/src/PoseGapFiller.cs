@@ -324,9 +324,9 @@ internal sealed class PoseGapFiller
             }
         }
 
-        int ITrackingSession.ID()
+        int ITrackingSession.GetCurrentFrameIndex()
         {
-            return parent.ID();
+            return parent.GetCurrentFrameIndex();
         }
 
         PoseStore ITrackingSession.CurrentMocapFrame

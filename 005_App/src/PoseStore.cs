@@ -255,7 +255,7 @@ public sealed class PoseStore
     /// <summary>
     /// The ForAllKinds methods iterate every member, so a new member here is filled by them too.
     /// </summary>
-    public enum DnnPoseKind { Raw, Filtered }
+    public enum DnnPoseKind { Raw, Filtered, Pose2And3 }
     public sealed class BodyPose : System.ICloneable
     {
         private readonly int trackingId;

@@ -16,6 +16,10 @@ public sealed partial class SessionSnapshot : ICloneable
         LoadFromScene(recording, recordingIndex);
     }
 
+    private SessionSnapshot()
+    {
+    }
+
     /// <summary>
     /// Captures the live viewport state, using each character's current pose.
     /// </summary>
@@ -206,10 +210,10 @@ public sealed partial class SessionSnapshot : ICloneable
         SelectedCharacterIndex = recordingIndex;
         for (int k = 0; k < GetCharacters().Length; k++)
         {
-            GetCharacters()[k] = recording.CharacterMocaps[k].GetCurrentCharacter3D();
+            GetCharacters()[k] = recording.CharacterMocaps[k].GetCharacter();
             // CurrentFrame must index into each mocap's recorded states. The deep clone keeps the
             // snapshot apart from the recording.
-            GetCharacterFrames()[k] = recording.CharacterMocaps[k].GetRecordedCharacterStates()[recording.CurrentFrame].DeepClone();
+            GetCharacterFrames()[k] = recording.CharacterMocaps[k].GetFrames()[recording.CurrentFrame].DeepClone();
             GetCharacterFrames()[k].Appearance = recording.Scene.CharacterArrayVisualizer[k].ActorProperties.Appearance.Clone();
         }
     }

@@ -147,11 +147,11 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         LimitRadians = MathUtil.DegreesToRadians(LimitDegrees);
         if (options.Solver.UseLimbLength)
         {
-            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), LimbLength, LimbLength, LimbLength);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), LimbLength, LimbLength, LimbLength);
         }
         else
         {
-            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), 0.0, 0.0, 0.0);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), 0.0, 0.0, 0.0);
         }
         // Buffer slot allocation restarts at zero each time costs are configured.
         BufferOffset = 0u;
@@ -320,7 +320,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         }
         else
         {
-            pose = setup.GetRestPose().Clone();
+            pose = setup.GetSelectedPose().Clone();
         }
         OnPoseApplied(pose);
         return pose;

@@ -171,7 +171,7 @@ internal sealed class AnimationLoader : AnimationClipBase {
         // poses from sharing one object.
         GetRig().RefPose = poses[0].Clone();
         for (int i = 0; i < GetRig().Bones.Count; i++) {
-            GetRig().Bones[i].Joint.SetValue(GetRig().RefPose.Rotations[i]);
+            GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
         }
         GetRig().CurrentPose = poses[0].Clone();
         SetPoses(poses.ToArray());
