@@ -1,5 +1,6 @@
 using System;
 using NAudio.Wave;
+using zensaNix;
 
 /// <summary>
 /// Plays PCM from a ring buffer through a WaveOutEvent whose creation, playback, position queries
@@ -23,7 +24,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
         WaveOutEvent waveOutEventAudioOut = null;
          // InvokeAndWait blocks until the delegate has run, so the captured local is assigned
          // before it is returned.
-         dispatcher.InvokeAndWait(() =>
+         dispatcher.Invoke(() =>
          {
              // DesiredLatency is in milliseconds; the output device is picked by the index passed
              // to the constructor.
@@ -43,8 +44,8 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
         this.buffer.SetVolume((float)value);
     }
     public void Write(byte[] data, int offset, int length) => this.buffer.WriteToBuffer(data, offset, length);
-    public void Play() => this.dispatcher.InvokeAndWait(() => this.waveOut.Play());
-    public void Dispose() => this.dispatcher.InvokeAndWait(() => this.waveOut.Dispose());
+    public void Flush() => this.dispatcher.Invoke(() => this.waveOut.Play());
+    public void Dispose() => this.dispatcher.Invoke(() => this.waveOut.Dispose());
     public int GetChannels() => this.buffer.GetBufferLength();
     public double GetRate() => (double)this.buffer.GetBufferLength() / this.buffer.GetBytesPerSecond();
     public int GetBitDepth() => this.buffer.GetAvailableBytes();
@@ -58,11 +59,11 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
     {
         long position = default(long);
         // Reads the device position on the dispatcher thread, like every other call on waveOut.
-        dispatcher.InvokeAndWait(() => position = waveOut.GetPosition());
+        dispatcher.Invoke(() => position = waveOut.GetPosition());
         return position;
     }
 
-    public double GetPositionSeconds() => (double)GetPosition() / GetSampleCount();
+    public double GetDuration() => (double)GetPosition() / GetSampleCount();
     public long GetLength() => this.buffer.GetReadPosition();
     public double GetTime() => this.buffer.GetReadSeconds();
 

@@ -12,7 +12,6 @@ using evveTix;
 using evveTix.CharacterAnimation;
 using evveTix.CharacterAnimation.ImportExport;
 using evveTix.CharacterAnimation.ImportExport.ValveDMX;
-using evveTix.DepthCamera;
 using evveTix.Optics;
 
 internal sealed partial class PcmRingBuffer : NAudio.Wave.IWaveProvider {
@@ -169,5 +168,33 @@ internal sealed partial class PcmRingBuffer : NAudio.Wave.IWaveProvider {
 
     private void CopyToBuffer(byte[] data, int offset, int count, int position) {
         System.Buffer.BlockCopy(data, offset, ringBuffer, position, count);
+    }
+
+    /// <summary>
+    /// Stores the chunk with its sample frames in reverse order (backward playback); the channel
+    /// order inside each frame is kept.
+    /// </summary>
+    private void CopyConvertedToBuffer(byte[] data, int offset, int count, int position) {
+        int frameSize = waveFormat.BlockAlign;
+        int frames = count / frameSize;
+        for (int i = 0; i < frames; i++) {
+            System.Buffer.BlockCopy(data, offset + (frames - 1 - i) * frameSize, ringBuffer, position + i * frameSize, frameSize);
+        }
+    }
+
+    /// <summary>
+    /// Copies bytes out of the ring and applies the volume to 16-bit samples.
+    /// </summary>
+    private void CopyFromBuffer(int position, byte[] buffer, int offset, int count) {
+        System.Buffer.BlockCopy(ringBuffer, position, buffer, offset, count);
+        float gain = volume;
+        if (gain != 1f && waveFormat.BitsPerSample == 16) {
+            for (int i = offset; i + 1 < offset + count; i += 2) {
+                int sample = (int)(System.BitConverter.ToInt16(buffer, i) * gain);
+                sample = System.Math.Max(short.MinValue, System.Math.Min(short.MaxValue, sample));
+                buffer[i] = (byte)sample;
+                buffer[i + 1] = (byte)(sample >> 8);
+            }
+        }
     }
 }

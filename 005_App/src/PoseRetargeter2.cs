@@ -75,11 +75,11 @@ sealed class PoseRetargeter2 : IPoseMatcher
             RefPoint4 = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftHip, input, scale),
 
             RefPoint2 = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftShoulder, input, scale),
-            RefPoint6 = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftElbow, input, scale),
+            LeftArmBase = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftElbow, input, scale),
             LeftArmTip = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftWrist, input, scale),
             LeftLegBase = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftKnee, input, scale),
             LeftLegTip = ModifyForFeetPos(BodyNvar34.JointIndicies.LeftAnkle, input, scale),
-            RefPoint7 = input.JointPositionsM[BodyNvar34.JointIndicies.LeftBigToe],
+            RefPoint6 = input.JointPositionsM[BodyNvar34.JointIndicies.LeftBigToe],
             RefPoint8 = input.JointPositionsM[BodyNvar34.JointIndicies.LeftSmallToe],
 
             RefPoint5 = ModifyForFeetPos(BodyNvar34.JointIndicies.RightHip, input, scale),
@@ -88,8 +88,8 @@ sealed class PoseRetargeter2 : IPoseMatcher
             RightArmTip = ModifyForFeetPos(BodyNvar34.JointIndicies.RightWrist, input, scale),
             RightLegBase = ModifyForFeetPos(BodyNvar34.JointIndicies.RightKnee, input, scale),
             RightLegTip = ModifyForFeetPos(BodyNvar34.JointIndicies.RightAnkle, input, scale),
-            RefPoint9 = input.JointPositionsM[BodyNvar34.JointIndicies.RightBigToe],
-            RefPoint10 = input.JointPositionsM[BodyNvar34.JointIndicies.RightSmallToe],
+            RefPoint7 = input.JointPositionsM[BodyNvar34.JointIndicies.RightBigToe],
+            RefPoint9 = input.JointPositionsM[BodyNvar34.JointIndicies.RightSmallToe],
 
             RefPoint0 = ModifyForFeetPos(BodyNvar34.JointIndicies.Neck, input, scale),
 
@@ -122,7 +122,7 @@ sealed class PoseRetargeter2 : IPoseMatcher
     {
         var f = new CharacterPoseBuilder.SolverInput.ChainTargets()
         {
-            Root = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.Nose]),
+            Origin = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.Nose]),
             Direction = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.LeftEar]),
             Tip = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.RightEar]),
             Hinge = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.LeftEye]),
