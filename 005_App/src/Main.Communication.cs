@@ -22,7 +22,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
     private WaveOutEvent CreateWaveOut(int outputIdx)
     {
         WaveOutEvent waveOutEventAudioOut = null;
-         // InvokeAndWait blocks until the delegate has run, so the captured local is assigned
+         // Invoke blocks until the delegate has run, so the captured local is assigned
          // before it is returned.
          dispatcher.Invoke(() =>
          {
