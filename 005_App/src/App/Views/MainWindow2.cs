@@ -710,19 +710,19 @@ namespace App.Views {
         }
 
         private void SetSkeletonData(CharacterViewport.DnnSkeletonMode a) {
-            this.document.DnnSkeleton = a;
+            this.session.DnnSkeleton = a;
         }
 
         private void SetShowSkeletonData(CharacterViewport.SkeletonDisplayMode a) {
-            this.document.ShowSkeletonData = a;
+            this.session.ShowSkeletonData = a;
         }
 
         private void SetSkeletonColor(CharacterViewport.SkeletonColorScheme a) {
-            this.document.SkeletonColor = a;
+            this.session.SkeletonColor = a;
         }
 
         private void SetShowResiduals(CharacterViewport.ResidualsDisplayMode a) {
-            this.document.Scene.ShowResiduals = a;
+            this.session.Scene.ShowResiduals = a;
         }
 
         sealed partial class HandPoseDispatcher : IClipMenuSource {
