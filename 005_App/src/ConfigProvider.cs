@@ -6,7 +6,7 @@
 /// </summary>
 sealed class ConfigProvider : ISegmentFactory
 {
-    readonly zensaNix.DispatcherThread dispatcher = new zensaNix.DispatcherThread();
+    readonly DispatcherThread dispatcher = new DispatcherThread();
 
     public IAudioStream CreateBuffer(int first, int second, int third)
     {

@@ -114,7 +114,6 @@ public interface IAudioStream : IDisposable
     double GetDuration();
     long GetLength();
     double GetTime();
-    void Play();
 }
 
 public interface IArrayBuffer<T> : IDoubleArrayProvider, AnimationLayer

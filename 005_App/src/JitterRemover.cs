@@ -445,7 +445,7 @@ public sealed class JitterRemover {
 			// passes only read.
 			for (f = frame - 1; f >= beginFrame; f--) {
 				SharpDX.Quaternion q = source.GetFrames()[f].KeyPose1.Rotations[bone.GetDepth()];
-				if (!(QuaternionMath.RotationAngleBetween(fq, q) < degreeErrorMargin)) {
+				if (!(QuaternionMath.ShortestAngleTo(fq, q) < degreeErrorMargin)) {
 					break;
 				}
 				z++;
@@ -457,7 +457,7 @@ public sealed class JitterRemover {
 			int z2 = 0;
 			for (f = frame + 1; f <= endFrame; f++) {
 				SharpDX.Quaternion q = source.GetFrames()[f].KeyPose1.Rotations[bone.GetDepth()];
-				if (!(QuaternionMath.RotationAngleBetween(fq, q) < degreeErrorMargin)) {
+				if (!(QuaternionMath.ShortestAngleTo(fq, q) < degreeErrorMargin)) {
 					break;
 				}
 				z2++;

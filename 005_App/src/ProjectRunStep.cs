@@ -81,7 +81,4 @@ internal sealed class ProjectRunStep : MocapEvaluatorBase
         yield return new SolverSettings();
     }
 
-    public ProjectRunStep(MotionCaptureSession context) : base(context)
-    {
-    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using zensaNix;
 
 sealed class ResourcePool2 : IDisposable
 {

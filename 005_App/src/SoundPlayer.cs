@@ -800,7 +800,7 @@ public sealed class SoundPlayer : IDisposable
         {
             if (!started)
             {
-                stream.Play();
+                stream.Flush();
                 started = true;
             }
         }
