@@ -180,4 +180,12 @@ public sealed class ArmSolver
         Quaternion lowerRotation = twist * alignment * forearmTransform.GetBindRotation();
         pose.Rotations[forearm.GetDepth()] = lowerRotation;
     }
+
+    public BoneTransform GetUpperBone() => upperArmTransform;
+
+    public BoneTransform GetLowerBone() => forearmTransform;
+
+    public Vector3 GetArmAxis() => upperArmNormal;
+
+    public Vector3 GetShoulderAxis() => neckDirection;
 }

@@ -302,7 +302,7 @@ public abstract class PoseOptimizerBase : ParameterizedModel
       scene = viewport;
       options = setup.GetTrackingOptions();
       viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(false);
-      viewport.CostFunctionOptions.__n36f0ff8e76c79de524971992(true);
+      viewport.CostFunctionOptions.SetActive(true);
       costFunction = viewport.CostFunction;
       SetInitialPose(setup.GetSelectedPose());
       setup.GetSelectedCharacterFrame().BoneMatrices = setup.GetSelectedCharacter().ToAbsolutePose(setup.GetSelectedPose());

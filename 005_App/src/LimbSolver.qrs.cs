@@ -9,7 +9,7 @@ public sealed class LimbSolver : IkSolverBase
 	{
 		// Must run first: the base creates Solver, which the constraints below attach to.
 		base.ApplyOptions(options);
-		Character3D c = setup.slp();
+		Character3D c = setup.GetSelectedCharacter();
 		Solver.AddJointConstraint(c.LShoulder, AngleDegrees, AngleDegrees, AngleDegrees, options.JointLimitsType);
 		Solver.AddJointConstraint(c.RShoulder, AngleDegrees, AngleDegrees, AngleDegrees, options.JointLimitsType);
 		Solver.AddJointConstraint(c.LForearm, AngleDegrees, AngleDegrees, AngleDegrees, options.JointLimitsType);

@@ -10,7 +10,7 @@ using App.Views;
 /// </summary>
 internal sealed class PoseOptimizer : ObjectiveFunction
 {
-    private TwoBoneIkSolver mBone;
+    private ShinTracker mBone;
     private Character3D mCharacter;
     private Pose3D mActualPose;
     private Matrix[] mActualAbsoluteTransformations;
@@ -21,9 +21,9 @@ internal sealed class PoseOptimizer : ObjectiveFunction
 
     public PoseOptimizer(Bone3D root, Pose3D currentEstimation, float defaultLimitDegree, JointLimits.JointLimitsType jointLimitsType)
     {
-        // Four parameters, read by TwoBoneIkSolver.SolveFromBuffer from index 0.
+        // Four parameters, read by ShinTracker.ApplyValues from index 0.
         this.SetParameters(new double[GetParameterCount()]);
-        mBone = new TwoBoneIkSolver(root, 1f);
+        mBone = new ShinTracker(root, 1f);
         mCharacter = root.Character;
         DegreeWeight = defaultLimitDegree;
         // Separate clones: mActual stays as the reference, and mCurrent is overwritten on each
@@ -32,7 +32,7 @@ internal sealed class PoseOptimizer : ObjectiveFunction
         mActualAbsoluteTransformations = mCharacter.ToAbsolutePose(currentEstimation);
         mCurrentPose = currentEstimation.Clone();
         mCurrentAbsoluteTransformations = mCharacter.ToAbsolutePose(mCurrentPose);
-        mBone.ApplyPose(currentEstimation);
+        mBone.UpdateAngle(currentEstimation);
         mJointLimitsType = jointLimitsType;
     }
 
@@ -58,7 +58,7 @@ internal sealed class PoseOptimizer : ObjectiveFunction
     public void ApplyParameters(double[] p, Pose3D pose)
     {
         int index = 0;
-        mBone.SolveFromBuffer(p, ref index, pose);
+        mBone.ApplyValues(p, ref index, pose);
     }
 
     public void ApplyResult(Pose3D pose)

@@ -42,8 +42,8 @@ public abstract class RagdollPoseModifier : PoseSolverBase
 
     protected virtual void ComputeBoneTargets(JointLimits.JointLimitsType jointLimits)
     {
-        Pose3D target = this.setup.slq().Clone();
-        Matrix[] absBoneTransforms = this.setup.slp().ToAbsolutePose(target);
+        Pose3D target = this.setup.GetSelectedPose().Clone();
+        Matrix[] absBoneTransforms = this.setup.GetSelectedCharacter().ToAbsolutePose(target);
 
         // SolveSegments indexes these arrays by segment, so this must run before FillSample and
         // after any change to Segments.
@@ -52,7 +52,7 @@ public abstract class RagdollPoseModifier : PoseSolverBase
         for (int i = 0; i < segmentAngles.Length; i++)
         {
             segmentEndPositions[i] = Segments[i].GetEndPositionFrom(absBoneTransforms);
-            segmentAngles[i] = Segments[i].vbx(target, absBoneTransforms, jointLimits);
+            segmentAngles[i] = Segments[i].ComputeAsymmetryFactor(target, absBoneTransforms, jointLimits);
         }
     }
 
@@ -71,42 +71,42 @@ public abstract class RagdollPoseModifier : PoseSolverBase
         store.BoneMatrices = null;
         /// joint level constraint end
 
-        if (!this.options.wxc)
+        if (!this.options.SmoothTrajectory)
         {
             AlignClavicles(store);
         }
 
-        if (!this.options.wxd)
+        if (!this.options.TrackHands)
             return;
 
         // Constraint entries start right after the segment entries, in the same layout that
         // SolveSegments reads.
-        int iConstraintsNum = this.Solver.qik() + this.Segments.Count * 4;
+        int iConstraintsNum = this.Solver.GetConstraintCount() + this.Segments.Count * 4;
         ReadConstraintRotations(ref iConstraintsNum, sample, store);
     }
 
     Matrix[] ComputeTorsoTransforms(Pose3D pose)
     {
-        Matrix[] absBoneTransforms = new Matrix[Solver.qii().Bones.Count];
-        System.Collections.Generic.IReadOnlyList<Bone3D> bones = Solver.qii().Bones;
+        Matrix[] absBoneTransforms = new Matrix[Solver.GetCharacter().Bones.Count];
+        System.Collections.Generic.IReadOnlyList<Bone3D> bones = Solver.GetCharacter().Bones;
 
         // Copies bones from index 0 up to and including the chest depth.
-        for (int i = 0; i <= Solver.qii().Chest.GetDepth(); i++)
+        for (int i = 0; i <= Solver.GetCharacter().Chest.GetDepth(); i++)
         {
             Character3D.CopyAbsoluteBoneTransform(pose, absBoneTransforms, bones[i]);
         }
 
         // The shoulder parents are added so the arm segments have a parent transform to solve
         // against.
-        Character3D.CopyAbsoluteBoneTransform(pose, absBoneTransforms, Solver.qii().RShoulder.Parent);
-        Character3D.CopyAbsoluteBoneTransform(pose, absBoneTransforms, Solver.qii().LShoulder.Parent);
+        Character3D.CopyAbsoluteBoneTransform(pose, absBoneTransforms, Solver.GetCharacter().RShoulder.Parent);
+        Character3D.CopyAbsoluteBoneTransform(pose, absBoneTransforms, Solver.GetCharacter().LShoulder.Parent);
 
         return absBoneTransforms;
     }
 
     void SolveSegments(double[] sample, PoseStore store)
     {
-        int iIdx = this.Solver.qik();
+        int iIdx = this.Solver.GetConstraintCount();
 
         for (int i = 0; i < Segments.Count; i++)
         {
@@ -118,7 +118,7 @@ public abstract class RagdollPoseModifier : PoseSolverBase
         float posWeights = PositionStep;
 
         // This is a reference comparison, so only those exact leg instances use the leg step.
-        if ((object)segment == (object)setup.slp().LeftLeg || (object)segment == (object)setup.slp().RightLeg)
+        if ((object)segment == (object)setup.GetSelectedCharacter().LeftLeg || (object)segment == (object)setup.GetSelectedCharacter().RightLeg)
             posWeights = LegPositionStep;
 
         Vector3 nT = endPosition;
@@ -147,16 +147,16 @@ public abstract class RagdollPoseModifier : PoseSolverBase
         vwa.RYDegrees = w_clavicle;
         int ibone;
 
-        ibone = setup.slp().RClavicle.GetDepth();
+        ibone = setup.GetSelectedCharacter().RClavicle.GetDepth();
         // The offset is multiplied before the reference rotation of the same bone.
-        store.KeyPose1.Rotations[ibone] = vwa.ToQuaternion() * Solver.qij().Rotations[ibone];
+        store.KeyPose1.Rotations[ibone] = vwa.ToQuaternion() * Solver.GetPose().Rotations[ibone];
 
         EulerRotation4 vwb = default(EulerRotation4);
         vwb.RZDegrees = w_lcl_x;
         vwb.RYDegrees = w_clavicle2;
 
-        ibone = setup.slp().LClavicle.GetDepth();
-        store.KeyPose1.Rotations[ibone] = vwb.ToQuaternion() * Solver.qij().Rotations[ibone];
-        this.__n3b98bc2a5bdbe1daca3fc42c(store.KeyPose1);
+        ibone = setup.GetSelectedCharacter().LClavicle.GetDepth();
+        store.KeyPose1.Rotations[ibone] = vwb.ToQuaternion() * Solver.GetPose().Rotations[ibone];
+        this.RemoveClavicleTwists(store.KeyPose1);
     }
 }

@@ -184,4 +184,10 @@ public sealed class ShinTracker
 
     pose.Rotations[ChildBone.GetDepth()] = result;
   }
+
+  public BoneTransform GetParentFrame() => parentTransform;
+
+  public BoneTransform GetChildFrame() => childTransform;
+
+  public Vector3 GetBendAxis() => bindBinormal;
 }

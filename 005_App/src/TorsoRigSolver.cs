@@ -8,14 +8,14 @@ public sealed class TorsoRigSolver : PoseSolverBase
     {
         // Fits the torso from a T pose with the arms lowered, constraining root, shoulders and
         // thighs.
-        budWorkflow.CostFunctionOptions.__ne980b626835fd15884f2e759(false);
+        budWorkflow.CostFunctionOptions.SetLocked(false);
 
-        var budCharacter = this.setup.slp();
+        var budCharacter = this.setup.GetSelectedCharacter();
         // The start pose is set before the applier is built, so the applier starts from the
         // lowered-arm T pose.
         this.PrepareStartPose(budCharacter);
 
-        this.Solver = new CharacterPoseApplier(budCharacter, this.setup.slq(), 0.01, 0.01, 0.01);
+        this.Solver = new CharacterPoseApplier(budCharacter, this.setup.GetSelectedPose(), 0.01, 0.01, 0.01);
 
         // The three numbers give per-axis constraint values; here the root is limited on the
         // second axis only.
@@ -30,7 +30,7 @@ public sealed class TorsoRigSolver : PoseSolverBase
     {
         base.FillSample(budCode, budResult);
         // The appearance is cloned so later changes to the setup do not alter the stored sample.
-        budResult.Appearance = this.setup.sls().Clone();
+        budResult.Appearance = this.setup.GetSelectedAppearance().Clone();
     }
 
     /// <inheritdoc />
@@ -61,22 +61,22 @@ public sealed class TorsoRigSolver : PoseSolverBase
     {
         // The root rotation is undone and its offset from the T pose removed, so the fitted pose
         // and every setup item move back to the root frame.
-        Quaternion budInverse = Quaternion.Invert(budPose.Rotations[this.setup.slp().Root.GetDepth()]);
-        Vector3 budOffset = budPose.Translation - this.setup.slp().TPose.Translation;
+        Quaternion budInverse = Quaternion.Invert(budPose.Rotations[this.setup.GetSelectedCharacter().Root.GetDepth()]);
+        Vector3 budOffset = budPose.Translation - this.setup.GetSelectedCharacter().TPose.Translation;
 
-        for (int budIndex = 0; budIndex < this.setup.skz().Count; budIndex++)
+        for (int budIndex = 0; budIndex < this.setup.GetCameras().Count; budIndex++)
         {
-            this.setup.skz()[budIndex].Rotation = budInverse * this.setup.skz()[budIndex].Rotation;
+            this.setup.GetCameras()[budIndex].Rotation = budInverse * this.setup.GetCameras()[budIndex].Rotation;
             // Items are shifted by the offset before rotating, so they rotate about the T pose
             // root position.
-            this.setup.skz()[budIndex].Position -= budOffset;
-            this.setup.skz()[budIndex].Position = Vector3.Transform(this.setup.skz()[budIndex].Position, budInverse);
+            this.setup.GetCameras()[budIndex].Position -= budOffset;
+            this.setup.GetCameras()[budIndex].Position = Vector3.Transform(this.setup.GetCameras()[budIndex].Position, budInverse);
         }
 
         // The pose is changed after the loop, because the loop reads the inverse and offset built
         // from its original values.
         budPose.Translation -= budOffset;
-        budPose.Rotations[this.setup.slp().Root.GetDepth()] = budInverse * budPose.Rotations[this.setup.slp().Root.GetDepth()];
+        budPose.Rotations[this.setup.GetSelectedCharacter().Root.GetDepth()] = budInverse * budPose.Rotations[this.setup.GetSelectedCharacter().Root.GetDepth()];
 
         // The view returns to the default camera after the pose is recentred.
         this.scene.View = this.scene.DefaultCamera.View;

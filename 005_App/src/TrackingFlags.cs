@@ -28,4 +28,12 @@ public struct TrackingFlags
     {
         return Torso || Head || LeftArm || RightArm || LeftLeg || RightLeg;
     }
+
+    public bool IsAnyArmRotated() => LeftArm || RightArm;
+
+    public bool IsAnyLegRotated() => LeftLeg || RightLeg;
+
+    public bool AreBothArmsRotated() => LeftArm && RightArm;
+
+    public bool AreBothLegsRotated() => LeftLeg && RightLeg;
 }

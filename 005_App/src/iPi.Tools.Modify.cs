@@ -9,10 +9,10 @@ using SharpDX;
 public class CharacterPoseTracker : PoseSolverBase
 {
     protected float maxAngleRadians;
-    private ArmChain _leftWristController;
-    private ArmChain _rightWristController;
-    private TwoBoneIkSolver _leftShinController;
-    private TwoBoneIkSolver _rightShinController;
+    private ArmSolver _leftWristController;
+    private ArmSolver _rightWristController;
+    private ShinTracker _leftShinController;
+    private ShinTracker _rightShinController;
     private Quaternion _leftShinQuaternion;
     private Quaternion _rightShinQuaternion;
 
@@ -35,20 +35,20 @@ public class CharacterPoseTracker : PoseSolverBase
 
     public override int GetMaxIterations()
     {
-        var cc = options.PropertiesDefinition;
+        var cc = options.Calibration;
         // Base budget of 100 iterations; each enabled tracking group adds 50, so with forearm and
         // head tracking the count is 200 before ScaleToSpeed.
         int count = 100;
         if (scene.ShoulderTrackingEnabled == true)
         {
-            if (cc.TrackLeftForearm == true || cc.TrackRightForearm == true)
+            if (cc.LeftArm == true || cc.RightArm == true)
             {
                 count += 50;
             }
         }
         if (scene.HeadTrackingEnabled == true)
         {
-            if (cc.TrackHead == true)
+            if (cc.Head == true)
             {
                 count += 50;
             }
@@ -58,7 +58,7 @@ public class CharacterPoseTracker : PoseSolverBase
 
     public override int GetFeatureCount()
     {
-        var cc = options.PropertiesDefinition;
+        var cc = options.Calibration;
         int count = base.GetFeatureCount();
 
         // Each constraint contributes two features.
@@ -66,19 +66,19 @@ public class CharacterPoseTracker : PoseSolverBase
 
         // The counts added here must match, per limb and in the same order, the number of values
         // FillSample reads from the parameter array, or later blocks read the wrong slots.
-        if (options.ArmTrackingEnabled == true)
+        if (options.SmoothTrajectory == true)
         {
-            if (cc.TrackLeftForearm == true)
+            if (cc.LeftArm == true)
             {
-                count += _leftWristController.Parameters;
+                count += _leftWristController.ShoulderIndex;
             }
-            if (cc.TrackRightForearm == true)
+            if (cc.RightArm == true)
             {
-                count += _rightWristController.Parameters;
+                count += _rightWristController.ShoulderIndex;
             }
             // One shared flexibility value is added once when either forearm is tracked in
             // super-flexible mode; FillSample reads it before any forearm block.
-            if (options.ArmTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE && (cc.TrackLeftForearm == true || cc.TrackRightForearm == true))
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE && (cc.LeftArm == true || cc.RightArm == true))
             {
                 count += 1;
             }
@@ -86,26 +86,26 @@ public class CharacterPoseTracker : PoseSolverBase
         else
         {
             // Without arm tracking each forearm reads four values in FillSample, so
-            // SimplifiedParameters must equal four.
-            if (cc.TrackLeftForearm == true)
+            // ElbowIndex must equal four.
+            if (cc.LeftArm == true)
             {
-                count += _leftWristController.SimplifiedParameters;
+                count += _leftWristController.ElbowIndex;
             }
-            if (cc.TrackRightForearm == true)
+            if (cc.RightArm == true)
             {
-                count += _rightWristController.SimplifiedParameters;
+                count += _rightWristController.ElbowIndex;
             }
         }
 
-        // Shin blocks are counted by MaxIterations, and FillSample reads shins first, before the
+        // Shin blocks are counted by ValueCount, and FillSample reads shins first, before the
         // arm blocks.
-        if (cc.TrackLeftShin == true)
+        if (cc.LeftLeg == true)
         {
-            count += _leftShinController.MaxIterations;
+            count += _leftShinController.ValueCount;
         }
-        if (cc.TrackRightShin == true)
+        if (cc.RightLeg == true)
         {
-            count += _rightShinController.MaxIterations;
+            count += _rightShinController.ValueCount;
         }
 
         return count;
@@ -114,43 +114,43 @@ public class CharacterPoseTracker : PoseSolverBase
     protected override void ApplyOptions(CharacterViewport smoother)
     {
         base.ApplyOptions(smoother);
-        smoother.CostFunctionOptions.Algorithm = CostFunctionKind.FarrinMethod;
-        smoother.CostFunctionOptions.UseLineSearch = true;
-        smoother.CostFunctionOptions.EnforceZCorrectionSold = false;
-        smoother.CostFunctionOptions.UseAdaptiveConvergence = false;
-        var model = setup.GetSkeletonModel();
+        smoother.CostFunctionOptions.SetToggleValue(CostFunctionKind.FarrinMethod);
+        smoother.CostFunctionOptions.SetActive(true);
+        smoother.CostFunctionOptions.SetVisible(false);
+        smoother.CostFunctionOptions.SetLocked(false);
+        var model = setup.GetSelectedCharacter();
         // Stored once in radians; the controllers and constraints below still receive the degree
         // value.
         maxAngleRadians = SharpDX.MathUtil.DegreesToRadians(maxAngleDegrees);
-        var cc = options.PropertiesDefinition;
-        if (cc.ApplySkeletonModelJointLimits == true)
+        var cc = options.Calibration;
+        if (cc.Torso == true)
         {
             // With joint limits, every joint gets the minimum weight and root and chest get their
             // own limit weights; without them all weights are zero.
-            Solver = new CharacterPoseApplier(model, setup.GetTPose(), minJointWeight, minJointWeight, minJointWeight);
+            Solver = new CharacterPoseApplier(model, setup.GetSelectedPose(), minJointWeight, minJointWeight, minJointWeight);
             Solver.AddJointConstraint(model.Root, rootLimitWeight, rootLimitScale, rootLimitWeight, smoother.JointLimitsType);
             Solver.AddJointConstraint(model.Chest, chestLimitWeight, chestLimitWeight, chestLimitWeight, smoother.JointLimitsType);
         }
         else
         {
-            Solver = new CharacterPoseApplier(model, setup.GetTPose(), 0d, 0d, 0d);
+            Solver = new CharacterPoseApplier(model, setup.GetSelectedPose(), 0d, 0d, 0d);
         }
         // Controllers are rebuilt on each ApplyOptions call, so they must be created before
         // GetFeatureCount or FillSample dereference them.
-        _leftWristController = new ArmChain(model.LForearm, maxAngleDegrees);
-        _rightWristController = new ArmChain(model.RForearm, maxAngleDegrees);
+        _leftWristController = new ArmSolver(model.LForearm, maxAngleDegrees);
+        _rightWristController = new ArmSolver(model.RForearm, maxAngleDegrees);
 
-        _leftShinController = new TwoBoneIkSolver(model.LShin, maxAngleDegrees);
-        _rightShinController = new TwoBoneIkSolver(model.RShin, maxAngleDegrees);
+        _leftShinController = new ShinTracker(model.LShin, maxAngleDegrees);
+        _rightShinController = new ShinTracker(model.RShin, maxAngleDegrees);
 
-        if (options.FeetTrackingEnabled == true)
+        if (options.UseDepth == true)
         {
-            if (cc.TrackLeftShin == true)
+            if (cc.LeftLeg == true)
             {
                 // The last weight is zero, so foot constraints act on two axes only.
                 Solver.AddJointConstraint(model.LFoot, footLimitWeight, footLimitWeight, 0f, smoother.JointLimitsType);
             }
-            if (cc.TrackRightShin == true)
+            if (cc.RightLeg == true)
             {
                 Solver.AddJointConstraint(model.RFoot, footLimitWeight, footLimitWeight, 0f, smoother.JointLimitsType);
             }
@@ -159,35 +159,35 @@ public class CharacterPoseTracker : PoseSolverBase
         {
             // With feet tracking off, the foot world rotations from the T-pose are kept so
             // FillSample can hold each foot at that orientation.
-            _leftShinQuaternion = model.LFoot.GetAbsoluteRotation(setup.GetTPose());
-            _rightShinQuaternion = model.RFoot.GetAbsoluteRotation(setup.GetTPose());
+            _leftShinQuaternion = model.LFoot.GetAbsoluteRotation(setup.GetSelectedPose());
+            _rightShinQuaternion = model.RFoot.GetAbsoluteRotation(setup.GetSelectedPose());
         }
 
         // Head constraints are added after the limb setup, so their parameters come after the limb
         // blocks, matching the read order in FillSample.
         ApplyHeadTracking(smoother);
 
-        _leftWristController.Initialize(setup.GetTPose());
-        _rightWristController.Initialize(setup.GetTPose());
-        _leftShinController.ApplyPose(setup.GetTPose());
-        _rightShinController.ApplyPose(setup.GetTPose());
+        _leftWristController.SolveClavicle(setup.GetSelectedPose());
+        _rightWristController.SolveClavicle(setup.GetSelectedPose());
+        _leftShinController.UpdateAngle(setup.GetSelectedPose());
+        _rightShinController.UpdateAngle(setup.GetSelectedPose());
     }
 
     public virtual void ApplyHeadTracking(CharacterViewport smoother)
     {
-        if (smoother.HeadTrackingEnabled == true && options.PropertiesDefinition.TrackHead == true)
+        if (smoother.HeadTrackingEnabled == true && options.Calibration.Head == true)
         {
             if (smoother.IsDepthVideo == true)
             {
                 // Depth video constrains the head like the neck; other sources put a joint-limit
                 // constraint on the head instead.
-                AddConstraint(setup.GetSkeletonModel().Neck, maxAngleDegrees);
-                AddConstraint(setup.GetSkeletonModel().Head, maxAngleDegrees);
+                AddConstraint(setup.GetSelectedCharacter().Neck, maxAngleDegrees);
+                AddConstraint(setup.GetSelectedCharacter().Head, maxAngleDegrees);
             }
             else
             {
-                AddConstraint(setup.GetSkeletonModel().Neck, maxAngleDegrees);
-                Solver.AddJointConstraint(setup.GetSkeletonModel().Head, maxAngleDegrees, maxAngleDegrees, maxAngleDegrees, smoother.JointLimitsType);
+                AddConstraint(setup.GetSelectedCharacter().Neck, maxAngleDegrees);
+                Solver.AddJointConstraint(setup.GetSelectedCharacter().Head, maxAngleDegrees, maxAngleDegrees, maxAngleDegrees, smoother.JointLimitsType);
             }
         }
     }
@@ -196,9 +196,9 @@ public class CharacterPoseTracker : PoseSolverBase
     {
         base.FillSample(parameters, frame);
 
-        var cc = options.PropertiesDefinition;
+        var cc = options.Calibration;
 
-        if (cc.ApplySkeletonModelJointLimits == true)
+        if (cc.Torso == true)
         {
             SmoothSpine(frame);
         }
@@ -207,72 +207,72 @@ public class CharacterPoseTracker : PoseSolverBase
         // through each block in the same order used by GetFeatureCount.
         int start = Solver.GetConstraintCount();
 
-        if (cc.TrackLeftShin == true)
+        if (cc.LeftLeg == true)
         {
-            _leftShinController.SolveFromBuffer(parameters, ref start, frame.KeyPose1);
+            _leftShinController.ApplyValues(parameters, ref start, frame.KeyPose1);
         }
-        if (cc.TrackRightShin == true)
+        if (cc.RightLeg == true)
         {
-            _rightShinController.SolveFromBuffer(parameters, ref start, frame.KeyPose1);
+            _rightShinController.ApplyValues(parameters, ref start, frame.KeyPose1);
         }
-        if (options.ArmTrackingEnabled == true)
+        if (options.SmoothTrajectory == true)
         {
-            if (options.ArmTrackingMode == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
-                if (cc.HasTrackedLimbs())
+                if (cc.IsAnyArmRotated())
                 {
                     // Read before either forearm block, and only once for both arms.
                     float flexibility = (float)parameters[start++];
-                    if (cc.TrackLeftForearm == true)
+                    if (cc.LeftArm == true)
                     {
                         // Arguments are evaluated left to right, so the five values are consumed
                         // in array order.
-                        _leftWristController.ComputeSuperFlexibleWristResidual(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], flexibility);
+                        _leftWristController.ApplyArmTargetWithAngles(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], flexibility);
                     }
-                    if (cc.TrackRightForearm == true)
+                    if (cc.RightArm == true)
                     {
-                        _rightWristController.ComputeSuperFlexibleWristResidual(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], flexibility);
+                        _rightWristController.ApplyArmTargetWithAngles(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], flexibility);
                     }
                 }
             }
             else
             {
-                if (cc.TrackLeftForearm == true)
+                if (cc.LeftArm == true)
                 {
-                    _leftWristController.ComputeResidual(parameters, ref start, frame.KeyPose1);
+                    _leftWristController.ReadArmTarget(parameters, ref start, frame.KeyPose1);
                 }
-                if (cc.TrackRightForearm == true)
+                if (cc.RightArm == true)
                 {
-                    _rightWristController.ComputeResidual(parameters, ref start, frame.KeyPose1);
+                    _rightWristController.ReadArmTarget(parameters, ref start, frame.KeyPose1);
                 }
             }
         }
         else
         {
-            if (cc.TrackLeftForearm == true)
+            if (cc.LeftArm == true)
             {
-                _leftWristController.ComputeResidualInOrientedBoxCoordinateSystem(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++]);
+                _leftWristController.ApplyArmTarget(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++]);
             }
-            if (cc.TrackRightForearm == true)
+            if (cc.RightArm == true)
             {
-                _rightWristController.ComputeResidualInOrientedBoxCoordinateSystem(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++]);
+                _rightWristController.ApplyArmTarget(frame.KeyPose1, (float)parameters[start++], (float)parameters[start++], (float)parameters[start++], (float)parameters[start++]);
             }
         }
-        if (options.HeadTrackingEnabled == true && cc.TrackHead == true)
+        if (options.TrackHands == true && cc.Head == true)
         {
             ReadConstraintRotations(ref start, parameters, frame);
         }
 
         // Feet untracked: re-express the stored world foot rotation relative to the shin's current
         // pose, so the foot keeps its T-pose orientation as the leg moves.
-        if (options.FeetTrackingEnabled == false)
+        if (options.UseDepth == false)
         {
-            var model = setup.GetSkeletonModel();
-            if (cc.TrackLeftShin == true)
+            var model = setup.GetSelectedCharacter();
+            if (cc.LeftLeg == true)
             {
                 ApplyFootRotation(model.LFoot, frame.KeyPose1, _leftShinQuaternion);
             }
-            if (cc.TrackRightShin == true)
+            if (cc.RightLeg == true)
             {
                 ApplyFootRotation(model.RFoot, frame.KeyPose1, _rightShinQuaternion);
             }
@@ -304,21 +304,21 @@ public class CharacterPoseTracker : PoseSolverBase
 
     protected void ResetFootRotations(Pose3D pose)
     {
-        var cc = options.PropertiesDefinition;
-        if (options.FeetTrackingEnabled == false)
+        var cc = options.Calibration;
+        if (options.UseDepth == false)
         {
-            var model = setup.GetSkeletonModel();
-            if (cc.TrackLeftShin == true)
+            var model = setup.GetSelectedCharacter();
+            if (cc.LeftLeg == true)
             {
                 // Copies the T-pose local foot rotation, then re-solves the shin with zero weight
                 // to respect joint limits.
                 pose.Rotations[model.LFoot.GetDepth()] = model.TPose.Rotations[model.LFoot.GetDepth()];
-                PoseOptimizer.Optimize(setup.GetSkeletonModel().LShin, pose, 0f, setup.GetSettings().JointLimitsType);
+                PoseOptimizer.Optimize(setup.GetSelectedCharacter().LShin, pose, 0f, setup.GetTrackingOptions().JointLimitsMode);
             }
-            if (cc.TrackRightShin == true)
+            if (cc.RightLeg == true)
             {
                 pose.Rotations[model.RFoot.GetDepth()] = model.TPose.Rotations[model.RFoot.GetDepth()];
-                PoseOptimizer.Optimize(setup.GetSkeletonModel().RShin, pose, 0f, setup.GetSettings().JointLimitsType);
+                PoseOptimizer.Optimize(setup.GetSelectedCharacter().RShin, pose, 0f, setup.GetTrackingOptions().JointLimitsMode);
             }
         }
     }
