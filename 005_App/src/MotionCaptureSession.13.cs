@@ -52,7 +52,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				// 14 fill 5 frames and set lastRangeLength to 5.
 				for (int j = beginFrame; j <= endFrame; j++)
 				{
-					TrackingJob.AutofillActorHandsFromClip(owner, track, j);
+					TrackingJob.AdjustBasedOnMocapHint(owner, track, j);
 				}
 				lastRangeLength = endFrame - beginFrame + 1;
 			}
@@ -380,7 +380,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		{
 			player.RemoveTicked(new EventHandler<FramesPerSecondEventArgs>(OnTrackerCompleted));
 			player.RemoveCompleted(new EventHandler<FramesPerSecondEventArgs>(OnTrackerCompleted));
-			owner.Scene.ResetPreview();
+			owner.Scene.DrawAndPresent();
 			// Restores the pass count captured at construction, overwriting any change made while
 			// the preview ran.
 			owner.TrajectoryFilterPasses = originalPasses;
@@ -392,7 +392,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// Poses are detected before the tracked pose is read, so the preview starts from the
 			// current frame's detection.
 			owner.DetectPoses(owner.CurrentFrame, PoseRefreshMode.Default);
-			Pose3D pose = owner.CurrentMocapFrame?.GetTrackedPose();
+			Pose3D pose = owner.CurrentMocapFrame?.GetFilteredPose3D();
 			ApplyMocapPose(pose);
 			CreatePreview();
 			// The queue is registered with the session before it starts, so its completion can
@@ -416,12 +416,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			}
 			// Reads the last pose before jobQueue is cleared; a null queue or result leaves the
 			// frame poses unchanged.
-			Pose3D pose = jobQueue?.GetLastPose()?.Pose;
+			Pose3D pose = jobQueue?.GetLastPose()?.KeyPose1;
 			owner.SetJobQueue(null);
 			jobQueue = null;
 			ApplyMocapPose(pose);
 			owner.ApplyDnnTrackingToFrame(owner.CurrentFrame);
-			player.Update();
+			player.Execute();
 		}
 
 		private void ApplyMocapPose(Pose3D pose)
@@ -430,10 +430,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			// the other; RefinedPose is cleared because it was derived from the old pose.
 			if (!(pose == null))
 			{
-				owner.CurrentMocapFrame.Pose = pose.Clone();
-				owner.CurrentMocapFrame.SmoothedPose = pose.Clone();
-				owner.CurrentMocapFrame.RefinedPose = null;
-				owner.CurrentMocapFrame.AbsolutePose = owner.Character3D.ToAbsolutePose(pose);
+				owner.CurrentMocapFrame.KeyPose1 = pose.Clone();
+				owner.CurrentMocapFrame.KeyPose2 = pose.Clone();
+				owner.CurrentMocapFrame.KeyPose3 = null;
+				owner.CurrentMocapFrame.BoneMatrices = owner.Character3D.ToAbsolutePose(pose);
 				owner.UpdateCurrentFramePoses();
 			}
 		}
