@@ -1,14 +1,12 @@
 /// <summary>
 /// The CPU full-body constraint solver that CharacterPoseBuilder's LimbSolver derives from; the
 /// source did not hold it (src/ConstraintSolver.cs is a GPU joint-limit pass of another version).
-/// BuildRig sets the rig up on the character's bone transforms; Solve turns the chest and
+/// BuildRig sets the rig up on the character's bone transforms; SolveRig turns the chest and
 /// shoulders, reaches the limbs, then turns the neck and head and the hands toward the tracked
 /// points of a SolverState.
 /// </summary>
 internal abstract class ConstraintSolver
 {
-    private readonly BoneId anchor;
-
     private Bone chest;
     private IParentedNode leftArm;
     private IParentedNode rightArm;
@@ -24,10 +22,10 @@ internal abstract class ConstraintSolver
     /// </summary>
     protected Bone[][] BodyDefinition;
 
-    /// <summary>anchor: the bone the rig hangs from; Unknown hangs it from the root.</summary>
+    /// <summary>anchor: the bone the rig hangs from; the rig built from the connector slots hangs
+    /// from the root, which LimbSolver passes as Unknown.</summary>
     protected ConstraintSolver(BoneId anchor)
     {
-        this.anchor = anchor;
     }
 
     /// <summary>

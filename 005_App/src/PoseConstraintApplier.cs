@@ -26,16 +26,16 @@ internal sealed class PoseConstraintApplier
             fixBoneData[iCharacter] = dict;
 
             if (options.LeftArm)
-                AddCorrectionData(dict, iCharacter, poseCount, character.LeftArm, ArmChain.AlignmentTolerance);
+                AddCorrectionData(dict, iCharacter, poseCount, character.LeftArm, ArmSolver.MinimumBendAngle);
 
             if (options.RightArm)
-                AddCorrectionData(dict, iCharacter, poseCount, character.RightArm, ArmChain.AlignmentTolerance);
+                AddCorrectionData(dict, iCharacter, poseCount, character.RightArm, ArmSolver.MinimumBendAngle);
 
             if (options.LeftLeg)
-                AddCorrectionData(dict, iCharacter, poseCount, character.LeftLeg, TwoBoneIkSolver.AlignmentTolerance);
+                AddCorrectionData(dict, iCharacter, poseCount, character.LeftLeg, ShinTracker.MinAngle);
 
             if (options.RightLeg)
-                AddCorrectionData(dict, iCharacter, poseCount, character.RightLeg, TwoBoneIkSolver.AlignmentTolerance);
+                AddCorrectionData(dict, iCharacter, poseCount, character.RightLeg, ShinTracker.MinAngle);
         }
     }
 
