@@ -803,7 +803,7 @@ public sealed class CharacterPoseBuilder
 
             var node = BoneNode.CreateChestNode(chest);
             return AddTransform(node, id,
-                left ? BoneId.NeckToShoulderLeft : BoneId.NeckToShoulderRight, pose, null);
+                left ? BoneId.NeckToShoulderEndLeft : BoneId.NeckToShoulderEndRight, pose, null);
         }
 
         public void RefreshTransform(Bone transform, Pose3D pose)
