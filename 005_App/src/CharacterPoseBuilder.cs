@@ -1213,10 +1213,10 @@ public sealed class CharacterPoseBuilder
             state.RightShoulder = this.points[3];
             state.LeftHip = this.points[4];
             state.RightHip = this.points[5];
-            state.LeftToe = this.points[6];
-            state.RightToe = this.points[7];
-            state.LeftHandPoint = this.points[8];
-            state.RightHandPoint = this.points[9];
+            state.LeftBigToe = this.points[6];
+            state.RightBigToe = this.points[7];
+            state.LeftSmallToe = this.points[8];
+            state.RightSmallToe = this.points[9];
             // Velocity here holds the chain's middle (hinge) point, not a speed. ComputeStretch
             // reads it that way.
             state.LeftArm = new JointPose

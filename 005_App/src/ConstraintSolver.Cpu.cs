@@ -17,8 +17,9 @@ internal abstract class ConstraintSolver
     private TwistSettings rightHand;
 
     /// <summary>
-    /// The ten reference chains, each from the body toward the joint whose position is the
-    /// matching reference point (neck, head top, shoulders, hips, toes, hands).
+    /// The ten body parts of the reference points (neck, head top, shoulders with their arms,
+    /// hips, big toes with their legs, small toes): the joints each part moves, the last being the
+    /// one whose position is the point.
     /// </summary>
     protected Bone[][] BodyDefinition;
 
@@ -47,15 +48,15 @@ internal abstract class ConstraintSolver
         this.BodyDefinition = new Bone[][]
         {
             new[] { connectors.Slot01, connectors.Slot02, connectors.Slot03, connectors.Slot04, connectors.Slot05 },
-            new[] { connectors.Slot05, connectors.Slot06, connectors.Slot07 },
-            new[] { connectors.Slot08, connectors.Slot09 },
-            new[] { connectors.Slot10, connectors.Slot11 },
+            new[] { connectors.Slot06, connectors.Slot07 },
+            new[] { connectors.Slot16, connectors.Slot17, connectors.Slot18, connectors.Slot19, connectors.Slot08, connectors.Slot09 },
+            new[] { connectors.Slot20, connectors.Slot21, connectors.Slot22, connectors.Slot23, connectors.Slot10, connectors.Slot11 },
             new[] { connectors.Slot12, connectors.Slot13 },
             new[] { connectors.Slot14, connectors.Slot15 },
             new[] { connectors.Slot24, connectors.Slot25, connectors.Slot26, connectors.Slot27, connectors.Slot28 },
             new[] { connectors.Slot29, connectors.Slot30, connectors.Slot31, connectors.Slot32, connectors.Slot33 },
-            new[] { connectors.Slot16, connectors.Slot17, connectors.Slot18, connectors.Slot19 },
-            new[] { connectors.Slot20, connectors.Slot21, connectors.Slot22, connectors.Slot23 }
+            new[] { connectors.Slot28 },
+            new[] { connectors.Slot33 }
         };
     }
 
@@ -120,11 +121,11 @@ internal abstract class ConstraintSolver
         public JointPose LeftArm;
         public JointPose RightArm;
         public JointPose LeftLeg;
-        public System.Numerics.Vector3 LeftToe;
-        public System.Numerics.Vector3 LeftHandPoint;
+        public System.Numerics.Vector3 LeftBigToe;
+        public System.Numerics.Vector3 LeftSmallToe;
         public JointPose RightLeg;
-        public System.Numerics.Vector3 RightToe;
-        public System.Numerics.Vector3 RightHandPoint;
+        public System.Numerics.Vector3 RightBigToe;
+        public System.Numerics.Vector3 RightSmallToe;
         public double? UpperLength;
         public double? LowerLength;
         public TwoBoneIkSolver2.IkTargetGroup? HeadTargets;
