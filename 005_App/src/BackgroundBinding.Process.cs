@@ -9,7 +9,8 @@ internal sealed partial class BackgroundBinding
 {
     /// <summary>
     /// Replaces the 2x2 cells that match the background with the pattern's marker bytes; result
-    /// is the share of the frame's cells taken as background.
+    /// is the share of the frame's cells kept as they were (the foreground share, as
+    /// DepthSensorSource's Process gives it).
     /// </summary>
     public void Process(byte[] source, int stride, byte[] destination, out double result)
     {
@@ -24,7 +25,7 @@ internal sealed partial class BackgroundBinding
         byte bottom0 = grbg ? BayerBackgroundSubtractor.BACKGROUND_B : BayerBackgroundSubtractor.BACKGROUND_G2;
         byte bottom1 = grbg ? BayerBackgroundSubtractor.BACKGROUND_G2 : BayerBackgroundSubtractor.BACKGROUND_B;
         int cells = 0;
-        int background = 0;
+        int kept = 0;
         for (int y = 0; y + 1 < m_height; y += 2)
         {
             for (int x = 0; x + 1 < m_width; x += 2)
@@ -32,13 +33,13 @@ internal sealed partial class BackgroundBinding
                 int top = y * m_width + x;
                 int bottom = top + m_width;
                 cells++;
-                if (destination[top] == top0 && destination[top + 1] == top1
-                    && destination[bottom] == bottom0 && destination[bottom + 1] == bottom1)
+                if (destination[top] != top0 || destination[top + 1] != top1
+                    || destination[bottom] != bottom0 || destination[bottom + 1] != bottom1)
                 {
-                    background++;
+                    kept++;
                 }
             }
         }
-        result = cells == 0 ? 0d : (double)background / cells;
+        result = cells == 0 ? 0d : (double)kept / cells;
     }
 }
