@@ -256,6 +256,22 @@ public sealed class ActorShadowRenderer : IDisposable, IIndexSource
     }
 
     /// <summary>
+    /// The number of elements after the last rendering
+    /// </summary>
+    public int GetIndexCount()
+    {
+        return ResultSize;
+    }
+
+    /// <summary>
+    /// The indices start at the first element
+    /// </summary>
+    public int GetIndexOffset()
+    {
+        return 0;
+    }
+
+    /// <summary>
     /// Sets the indices array
     /// </summary>
     private void _MSetResultData(uint[] value)

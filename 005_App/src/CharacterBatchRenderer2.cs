@@ -238,7 +238,7 @@ public sealed partial class CharacterBatchRenderer2 : IDisposable {
 		skinningFilter.Transform(poses);
 		effectParams.PositionsTexture.Value = skinningFilter.GetTarget();
 		effectParams.NormalsTexture.Value = skinningFilter.GetTransformedNormals();
-		Texture2DBase texture = skinningFilter.AbsPoseBatch.obg();
+		Texture2DBase texture = skinningFilter.AbsPoseBatch.GetLayerTargetC();
 		Texture2DBase value = transformProcessor.SetTexture(texture, poses.Length);
 		effectParams.UVShiftTexture.Value = value;
 	}
@@ -328,6 +328,16 @@ public sealed partial class CharacterBatchRenderer2 : IDisposable {
 
 	public static SharpDX.Toolkit.Graphics.SamplerState CreatePointSampler(GraphicsDevice device) {
 		return GetOrCreateSampler(device, Filter.MinMagMipPoint, pointSamplerKey);
+	}
+
+	/// <summary>
+	/// One border-addressed sampler per device and key, made on first use.
+	/// </summary>
+	private static SharpDX.Toolkit.Graphics.SamplerState GetOrCreateSampler(GraphicsDevice device, Filter filter, object key) {
+		var factory = new SamplerFactory();
+		factory.samplerFilter = filter;
+		factory.device = device;
+		return device.GetSharedData(key, factory.CreateSampler);
 	}
 
 	private sealed class SamplerFactory {

@@ -223,14 +223,14 @@ public sealed class CharacterPreview : RenderableBase
     m_characterAppearance = new ActorAppearance();
     // Seeds the active appearance from the colors the renderer loaded, so the first render matches
     // the loaded model.
-    GetActiveAppearance().HandsColor = m_character.appearanceLoader.HandsColor.Value;
-    GetActiveAppearance().HeadColor = m_character.appearanceLoader.HeadColor.Value;
-    GetActiveAppearance().PantsColor = m_character.appearanceLoader.PantsColor.Value;
-    GetActiveAppearance().ShirtColor = m_character.appearanceLoader.ShirtColor.Value;
-    GetActiveAppearance().ShoesColor = m_character.appearanceLoader.ShoesColor.Value;
-    GetActiveAppearance().ShoeSolesColor = m_character.appearanceLoader.ShoeSolesColor.Value;
-    GetActiveAppearance().HairColor = m_character.appearanceLoader.HairColor.Value;
-    GetActiveAppearance().ArmsColor = m_character.appearanceLoader.ArmsColor.Value;
+    GetActiveAppearance().HandsColor = m_character.appearanceLoader.HandsColors.Value;
+    GetActiveAppearance().HeadColor = m_character.appearanceLoader.HeadColors.Value;
+    GetActiveAppearance().PantsColor = m_character.appearanceLoader.PantsColors.Value;
+    GetActiveAppearance().ShirtColor = m_character.appearanceLoader.ShirtColors.Value;
+    GetActiveAppearance().ShoesColor = m_character.appearanceLoader.ShoeColors.Value;
+    GetActiveAppearance().ShoeSolesColor = m_character.appearanceLoader.ShoeSoleColors.Value;
+    GetActiveAppearance().HairColor = m_character.appearanceLoader.HairColors.Value;
+    GetActiveAppearance().ArmsColor = m_character.appearanceLoader.ArmColors.Value;
     GetActiveAppearance().Height = GetPrimaryCharacter().Height;
     GetActiveAppearance().Weight = GetPrimaryCharacter().Mass;
     GetActiveAppearance().ClothingModel = ClothingModel.LongSleeveShirt;

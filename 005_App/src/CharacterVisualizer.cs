@@ -355,7 +355,7 @@ public sealed class CharacterVisualizer : RenderableBase, IResultSink {
 		var dPDTuple = Frames[FrameIndex];
 		// Every mode except BodyNet looks up the BodyNvar34 entry, including PoseFusion and
 		// MocapCharacter.
-		PoseStore.DnnPoseKind poseKindVar = (poseKind == CharacterViewport.DnnSkeletonMode.BodyNet) ? PoseStore.DnnPoseKind.BodyNet : PoseStore.DnnPoseKind.BodyNvar34;
+		PoseStore.DnnPoseKind poseKindVar = (poseKind == CharacterViewport.DnnSkeletonMode.BodyNet) ? PoseStore.DnnPoseKind.Raw : PoseStore.DnnPoseKind.Filtered;
 		if (dPDTuple.GetPoseEntries().ContainsKey(poseKindVar)) {
 			var dPD = dPDTuple.GetPoseEntries()[poseKindVar];
 			switch (poseKind) {
@@ -514,7 +514,7 @@ public sealed class BodyShapeModel : PoseSolverBase {
 	}
 
 	protected override void ApplyOptions(CharacterViewport dnc) {
-		this.Solver = new CharacterPoseApplier(setup.GetSamplePoints(), setup.GetSampleNormals(), 0.1, 0.1, 0.1);
+		this.Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), 0.1, 0.1, 0.1);
 		dnc.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(true);
 	}
 
@@ -524,7 +524,7 @@ public sealed class BodyShapeModel : PoseSolverBase {
 	/// </summary>
 	public override void FillSample(double[] initialGuess, PoseStore f) {
 		base.FillSample(initialGuess, f);
-		f.Appearance = setup.GetDefaultAppearance().Clone();
+		f.Appearance = setup.GetSelectedAppearance().Clone();
 		f.Appearance.ShirtLength = (float)initialGuess[base.GetFeatureCount()];
 		f.Appearance.HipsSize = (float)initialGuess[base.GetFeatureCount() + 1];
 		f.Appearance.BustSize = (float)initialGuess[base.GetFeatureCount() + 2];

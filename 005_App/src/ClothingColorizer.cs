@@ -3,7 +3,7 @@ using SharpDX;
 using evveTix.CharacterAnimation;
 
 /// <summary>
-/// Applies the colour to the shirt, and also to the arms for the seated-shirt model.
+/// Applies the colour to the shirt, and also to the arms for the long-sleeve shirt model.
 /// </summary>
 public sealed class ClothingColorizer : AppearanceCostModel
 {
@@ -11,7 +11,7 @@ public sealed class ClothingColorizer : AppearanceCostModel
     {
         appearance.ShirtColor = color;
 
-        if (appearance.ClothingModel == ActorModelType.Seated_Shirt)
+        if (appearance.ClothingModel == ClothingModel.LongSleeveShirt)
         {
             appearance.ArmsColor = color;
         }

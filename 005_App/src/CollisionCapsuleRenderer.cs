@@ -90,7 +90,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     {
         // Proportions must be copied before the capsules are built, since the capsule data is read
         // from the bones.
-        character.CopyProportionsFrom(ork().slp());
+        character.CopyProportionsFrom(ork().GetSelectedCharacter());
         UploadCapsules();
         SelectTechniques(passCount);
     }

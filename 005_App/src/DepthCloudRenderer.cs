@@ -63,7 +63,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
     protected override void RebuildBoneTable()
     {
         GetSource().Begin();
-        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194605445), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
+        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194605445), PixelFormats2.Rgba32Float, GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524943)].SetValue<float>(TextureShiftWriter.DefaultScale);
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource<SamplerState>(Device.SamplerStates.PointClamp);
     }

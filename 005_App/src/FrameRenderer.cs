@@ -43,7 +43,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // background renderer and the render target.
         _backgroundWidth = GetSession().GetCameras()[0].ResolutionWidth;
         _backgroundHeight = GetSession().GetCameras()[0].ResolutionHeight;
-        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.WorldSpacePosition, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
+        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.ShadowsAndBlending, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
 
         // This parameter holds the camera count here; ResetProportions later sets it to 1 when a
         // single character view is run.
@@ -54,7 +54,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // whole multiple of it.
         _quadRenderer.Initialize(Background.GetCount() / Reserved, shadowRenderer.GetVertexBuffer());
 
-        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
+        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), PixelFormats2.Rgba32Float, GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
 
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource(Device.SamplerStates.PointClamp);
     }
@@ -169,7 +169,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
     {
         // The bone renderer fills _frontColors, which has to reach the GPU buffer before the
         // appearance is applied, as that reads the same buffer.
-        _boneRenderer.Apply(GetSession(), Skinner.GetOutputBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, _frontColors, _runThroughCharacter);
+        _boneRenderer.Apply(GetSession(), Skinner.GetMatrixBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, _frontColors, _runThroughCharacter);
         _frontColorsBuffer.SetData(_frontColors, 0, 0, 0, SetDataOptions.Discard);
         ((ActorShadowRenderer)Background).ApplyAppearance(_boneRenderer.GetBoneCount(), GetSession().GetSelectedAppearance(), GetSession().GetLight());
     }
@@ -242,7 +242,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
             PoseStore[] poses = new PoseStore[1];
             poses[0] = new PoseStore();
             poses[0].KeyPose1 = pose;
-            Skinner.Skin(poses);
+            Skinner.UpdatePoses(poses);
             _boneRenderer.DrawWithTechnique(1);
         }
 
@@ -257,26 +257,26 @@ public sealed class FrameRenderer : SkinnedMeshBase
             shadowRenderer.RenderCascades(GetSession().Foreground, GetSession().Background, IsMirrored);
         }
 
-        ActiveEffect.Parameters[ResourceStrings4.GetString(-194606832)].SetValue((uint)Background.GetActiveCount());
+        ActiveEffect.Parameters[ResourceStrings4.GetString(-194606832)].SetValue((uint)Background.GetIndexCount());
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194606814)].SetValue(Background.GetIndices());
     }
 
     public override void Update()
     {
-        Skinner.Skin();
+        Skinner.ApplyPass();
         _boneRenderer.Draw();
         Device.Clear((SharpDX.Direct3D11.UnorderedAccessView)FloatBuffer, SharpDX.Vector4.Zero);
 
         // Dispatch and deform are skipped when nothing is active, so a zero-size dispatch is never
         // issued.
-        if (Background.GetActiveCount() > 0)
+        if (Background.GetIndexCount() > 0)
         {
-            GraphicsDeviceExtensions.ApplyComputeAndDispatch(ActiveEffect, Background.GetActiveCount());
+            GraphicsDeviceExtensions.ApplyComputeAndDispatch(ActiveEffect, Background.GetIndexCount());
         }
 
-        if (Background.GetActiveCount() > 0)
+        if (Background.GetIndexCount() > 0)
         {
-            Deformer.Deform(Background.GetActiveCount(), VertexCount);
+            Deformer.DispatchKernel(Background.GetIndexCount(), VertexCount);
         }
     }
 
@@ -291,7 +291,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // In single mode the whole active range starting at zero is drawn; otherwise only the
         // current camera's slice, from its start index for its offset delta.
         uint start = _runThroughCharacter ? 0u : shadowRenderer.GetIndices()[GetSession().GetCurrentCameraIndex()];
-        uint count = _runThroughCharacter ? (uint)shadowRenderer.GetActiveCount() : shadowRenderer.GetOffsetDelta(GetSession().GetCurrentCameraIndex());
+        uint count = _runThroughCharacter ? (uint)shadowRenderer.GetIndexCount() : shadowRenderer.GetOffsetDelta(GetSession().GetCurrentCameraIndex());
         quadRenderer.DrawQuads(start, count, true, (float)shadowRenderer.GetTextureWidth() / (float)shadowRenderer.GetScaledHeight());
     }
 }

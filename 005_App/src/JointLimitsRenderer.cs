@@ -90,12 +90,12 @@ internal sealed class JointLimitsRenderer : DeformerBase
             // Only SwingTwistJointLimits joints count, and one joint can carry both types and so
             // be counted in both totals.
             var limits = bone.Joint as SwingTwistJointLimits;
-            return limits != null && limits.HasType(JointLimits.JointLimitsType.OLD_IMPLEMENTATION);
+            return limits != null && limits.IsLimited(JointLimits.JointLimitsType.OLD_IMPLEMENTATION);
         });
         swingTwistJointCount = session.GetSelectedCharacter().Bones.Count(bone =>
         {
             var limits = bone.Joint as SwingTwistJointLimits;
-            return limits != null && limits.HasType(JointLimits.JointLimitsType.SWING_TWIST);
+            return limits != null && limits.IsLimited(JointLimits.JointLimitsType.SWING_TWIST);
         });
     }
 
@@ -113,15 +113,15 @@ internal sealed class JointLimitsRenderer : DeformerBase
                 continue;
             }
 
-            if (limits.HasType(JointLimits.JointLimitsType.OLD_IMPLEMENTATION))
+            if (limits.IsLimited(JointLimits.JointLimitsType.OLD_IMPLEMENTATION))
             {
                 // Both arrays use dense indices in bone order, so shader slot k is the k-th
                 // limited bone of that kind and these counts must match the count step.
                 oldJointDepths[oldIndex] = bone.GetDepth();
-                limits.FillBoneRecord(ref boneRecords[oldIndex]);
+                limits.GetCurrentDump(ref boneRecords[oldIndex]);
                 limits.FillEllipseState(ref ellipseStates[oldIndex++]);
             }
-            if (limits.HasType(JointLimits.JointLimitsType.SWING_TWIST))
+            if (limits.IsLimited(JointLimits.JointLimitsType.SWING_TWIST))
             {
                 swingTwistJointDepths[swingTwistIndex] = bone.GetDepth();
                 limits.FillConstantLimits(ref limitConstants[swingTwistIndex++]);

@@ -84,10 +84,10 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
     protected override void LoadNextJob()
     {
         base.LoadNextJob();
-        this.floatBufferProvider = this.GetFirst().zow() as IFloatBufferProvider;
-        this.actionTarget = this.GetFirst().zoy() as ActionTarget;
-        this.doubleArrayProvider = this.GetFirst().zow() as IDoubleArrayProvider;
-        this.renderSettings = this.GetFirst().zoy() as DisposableBase;
+        this.floatBufferProvider = this.GetFirst().GetRoot() as IFloatBufferProvider;
+        this.actionTarget = this.GetFirst().GetTimeline() as ActionTarget;
+        this.doubleArrayProvider = this.GetFirst().GetRoot() as IDoubleArrayProvider;
+        this.renderSettings = this.GetFirst().GetTimeline() as DisposableBase;
         // The joint and parameter buffers fall back to the default buffers when the job's
         // providers are not of the expected types.
         this.jointBuffer = ((this.actionTarget != null) ? this.actionTarget.GetOutputBuffer() : this.defaultJointBuffer);
@@ -165,12 +165,12 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
             }
         }
 
-        this.GetFirst().__nb2e12c03dbbb983dc978f83c();
+        this.GetFirst().Update();
     }
 
     private void EvaluateFirst()
     {
-        this.GetFirst().__n97a15d36eaa8a24037494097();
+        this.GetFirst().Refresh();
     }
 
     /// <summary>

@@ -694,7 +694,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
     public override void SetSource(
         IFloatBufferProvider provider ) {
 
-        this.GetAbsolutePoseBatch().BindPoseBuffer( provider.GetBuffer() );
+        this.GetAbsolutePoseBatch().BindPoseBuffer( ((IBuffered<SharpDX.Quaternion>)provider).GetBuffer() );
     }
 
     public override void Prepare(

@@ -85,7 +85,7 @@ public sealed class RenderBatch : DeformerBase
 				{
 					int width = cameras[q].ResolutionWidth;
 					int height = cameras[q].ResolutionHeight;
-					backgroundTextures[n][q] = new TextureBuffer(device, width, height, _pixelFormat);
+					backgroundTextures[n][q] = new TextureBuffer(device, width, height, _pixelFormat, null);
 					foregroundTextures[n][q] = GraphicsExtensions.CreateTextureArray(device, width, height, _pixelFormat, TextureFlags.ShaderResource, 1, SharpDX.Direct3D11.ResourceUsage.Dynamic);
 					int bytesPerPixel;
 					// Any other pixel format ends construction here with NotSupportedException.

@@ -708,7 +708,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                 {
                     color = ColorPalettes.RedTone;
                 }
-                else if (jointResult.Value.TrackingStates.Any(s => s == JointTrackingState.Unreliable))
+                else if (jointResult.Value.TrackingStates.Any(s => s == JointTrackingState.Inferred))
                 {
                     color = ColorPalettes.GreenYellowTone;
                     hasUnreliableCameras = true;
@@ -760,13 +760,13 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                         var jointColor = color;
                         // TrackingStates is indexed by camera index, so it must hold an entry for
                         // every camera in the range.
-                        if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.None)
+                        if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.NotTracked)
                         {
                             jointColor = UntrackedColor;
                         }
                         else if (hasUnreliableCameras)
                         {
-                            if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.Unreliable)
+                            if (jointResult.Value.TrackingStates[camIndex] == JointTrackingState.Inferred)
                                 jointColor = ColorPalettes.OrangeTone;
                             else
                                 jointColor = ColorPalettes.GreenYellowTone;

@@ -134,24 +134,24 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         ApplyTechniques();
         if (UseSimpleCost)
         {
-            viewport.CostFunctionOptions.IsSimplified = true;
+            viewport.CostFunctionOptions.SetSelected(true);
         }
         else
         {
-            viewport.CostFunctionOptions.Kind = CostFunctionKind.Default;
-            viewport.CostFunctionOptions.UsePrimaryTerm = true;
-            viewport.CostFunctionOptions.UseSecondaryTerm = false;
-            viewport.CostFunctionOptions.IsSimplified = false;
+            viewport.CostFunctionOptions.SetToggleValue(CostFunctionKind.Default);
+            viewport.CostFunctionOptions.SetActive(true);
+            viewport.CostFunctionOptions.SetVisible(false);
+            viewport.CostFunctionOptions.SetSelected(false);
         }
         // LimitRadians must be derived before SetupJoints and AddHeadLimits, which read it.
         LimitRadians = MathUtil.DegreesToRadians(LimitDegrees);
         if (options.Solver.UseLimbLength)
         {
-            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), LimbLength, LimbLength, LimbLength);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), LimbLength, LimbLength, LimbLength);
         }
         else
         {
-            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetRestPose(), 0.0, 0.0, 0.0);
+            Solver = new CharacterPoseApplier(setup.GetSelectedCharacter(), setup.GetSelectedPose(), 0.0, 0.0, 0.0);
         }
         // Buffer slot allocation restarts at zero each time costs are configured.
         BufferOffset = 0u;
@@ -248,7 +248,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         Vector3[] limits = new Vector3[] { new Vector3(LimitRadians, 3f * LimitRadians, LimitRadians), Vector3.Zero, Vector3.Zero, Vector3.Zero, Vector3.Zero };
         uint[] offsets = new uint[] { BufferOffset, 0u, 0u, 0u, 0u };
         var axes = new Vector3[15];
-        Quaternion rotation = character.Head.Orientation;
+        Quaternion rotation = character.Head.RotationInBindPose;
         // Three axes fill the first three of the fifteen entries, five chains times three axes.
         SkeletonJointLimit.ComputeAxes(rotation, ref axes[0], ref axes[1], ref axes[2]);
         ChainCount++;
@@ -320,7 +320,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         }
         else
         {
-            pose = setup.GetRestPose().Clone();
+            pose = setup.GetSelectedPose().Clone();
         }
         OnPoseApplied(pose);
         return pose;

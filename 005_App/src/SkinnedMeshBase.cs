@@ -78,7 +78,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
         ActiveEffect = UsesPrimaryEffect() ? PrimaryEffect : SecondaryEffect;
 
         Character = session.GetSelectedCharacter().Clone();
-        Skinner = new BoneSkinner(content, Character, maxWeightSettings);
+        Skinner = new BoneSkinner(Character, maxWeightSettings, content, Device);
         Deformer = new ComputeShaderRunner(content, GetBoneLimit());
     }
 
@@ -280,7 +280,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
 
         Skinner.UpdatePoses(poses);
         OnBeforeRender();
-        ComputeDispatch.ResetTargets();
+        Device.ResetTargets();
         return RenderTarget.GetTarget();
     }
 }

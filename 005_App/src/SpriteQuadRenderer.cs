@@ -25,6 +25,17 @@ internal sealed class SpriteQuadRenderer : System.IDisposable
 	}
 
 	/// <summary>
+	/// Makes the input binding for count quads (six vertices each) and binds the data buffer
+	/// </summary>
+	public void Initialize(int count, Buffer data)
+	{
+		pointCount = count;
+		points = Buffer.Vertex.New(device, new VertexPositionTexture[count * 6]);
+		layout = VertexInputLayout.New<VertexPositionTexture>(0);
+		BindBuffer(data);
+	}
+
+	/// <summary>
 	/// Sets the data buffer
 	/// </summary>
 	/// <param name="points"></param>

@@ -16,4 +16,5 @@ public struct TrackingOptions
     public App.Views.JointLimits.JointLimitsType JointLimitsMode;
     public PredictionType PredictionMode;
     public TrackingFlags Calibration;
+    public bool IsPlaybackMode;
 }

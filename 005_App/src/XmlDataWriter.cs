@@ -5,6 +5,17 @@ using System.Xml;
 /// </summary>
 internal sealed class XmlDataWriter : MatrixTransform
 {
+	public XmlDataWriter()
+	{
+	}
+
+	/// <summary>
+	/// Reads the transform from the element WriteXml writes.
+	/// </summary>
+	public XmlDataWriter(XmlReader reader) : base(reader, ResourceStrings4.GetString(-194556574))
+	{
+	}
+
 	/// <summary>
 	/// Serializes the data
 	/// </summary>

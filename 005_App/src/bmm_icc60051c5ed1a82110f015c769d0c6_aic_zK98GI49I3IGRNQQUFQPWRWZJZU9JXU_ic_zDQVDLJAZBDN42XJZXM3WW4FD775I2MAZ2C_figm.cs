@@ -129,7 +129,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		else
 		{
 			base.FlushRenderingFlags();
-			this.context.Scene.CostFunctionOptions.__ne980b626835fd15884f2e759(false);
+			this.context.Scene.CostFunctionOptions.SetSelected(false);
 		}
 	}
 

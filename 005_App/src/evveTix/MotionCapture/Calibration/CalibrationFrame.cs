@@ -132,6 +132,7 @@ namespace evveTix.MotionCapture.Calibration
 						NotTracked = 0,
 						Inferred = 1,
 						Tracked = 2,
+						Outlier = 3,
 					}
 				}
 			}
