@@ -50,4 +50,9 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
         // The effect runs as a single compute dispatch per buffer update.
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
     }
+
+    public ClavicleAngleBinder(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(ClavicleAngleBinder), 1, 1f)
+    {
+    }
 }

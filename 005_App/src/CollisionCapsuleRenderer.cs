@@ -25,6 +25,32 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     private readonly Buffer<float> weightBuffer;
 
     /// <summary>
+    /// Works on its own copy of the selected character: its capsules and the capsule pairs that
+    /// may collide are made into buffers, and capacity poses get one weight each. The effects are
+    /// named after their fields (the source holds no names for them).
+    /// </summary>
+    public CollisionCapsuleRenderer(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider boneIndexProvider, int capacity)
+        : base(session)
+    {
+        device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        character = session.GetSelectedCharacter().Clone();
+        this.boneIndexProvider = boneIndexProvider;
+        BuildPairs(character, out int capsuleCount, out PairIndices[] pairs);
+        capsules = new CapsuleEntry[capsuleCount];
+        capsuleBuffer = Buffer.Structured.New<CapsuleEntry>(device, capsuleCount);
+        secondCapsuleBuffer = Buffer.Structured.New<CapsuleEntry>(device, capsuleCount * capacity, true);
+        pairBuffer = Buffer.Structured.New(device, pairs);
+        valueBuffer = Buffer.Structured.New<float>(device, pairs.Length * capacity, true);
+        weightBuffer = Buffer.Structured.New<float>(device, capacity, true);
+        firstEffect = GraphicsExtensions.LoadEffect(content, nameof(firstEffect));
+        secondEffect = GraphicsExtensions.LoadEffect(content, nameof(secondEffect));
+        weightEffect = GraphicsExtensions.LoadEffect(content, nameof(weightEffect));
+        // One group per capsule for the first pass and one per pair for the second.
+        firstPassCount = capsuleCount;
+        secondPassCount = pairs.Length;
+    }
+
+    /// <summary>
     /// Gets the weight buffer.
     /// </summary>
     public Buffer<float> GetWeightBuffer()

@@ -10,4 +10,9 @@ internal sealed class DefaultStepHandler : ShaderEffectBase
         // Dispatches a single group; ProcessSamples leaves inputs untouched.
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
     }
+
+    public DefaultStepHandler(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(DefaultStepHandler), 1, 1f)
+    {
+    }
 }

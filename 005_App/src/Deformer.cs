@@ -18,6 +18,33 @@ public sealed partial class Deformer : DeformerBase
     public readonly Buffer<float> resultBuffer;
     private readonly Buffer<float> stagingBuffer;
     private readonly float[] errorValues;
+    private readonly JointLimitsRenderer urs;
+
+    /// <summary>
+    /// Works on its own copy of the selected character: one anchor point and weight per bone, one
+    /// error per pose of a batch of up to 128 (the render batch's size), and the joint limits on
+    /// the uploaded rotations between the deform and error passes. The effects are named after
+    /// their fields (the source holds no names for them).
+    /// </summary>
+    public Deformer(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content)
+        : base(session)
+    {
+        character = session.GetSelectedCharacter().Clone();
+        device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        anchorPoints = new Vector3[character.Bones.Count];
+        anchorBuffer = Buffer.Structured.New<Vector3>(device, anchorPoints.Length);
+        weightBuffer = Buffer.Structured.New<float>(device, anchorPoints.Length);
+        poseUploader = new PoseBufferUploader();
+        deformEffect = GraphicsExtensions.LoadEffect(content, nameof(deformEffect));
+        errorEffect = GraphicsExtensions.LoadEffect(content, nameof(errorEffect));
+        errorValues = new float[128];
+        deformedBuffer = Buffer.Structured.New<float>(device, anchorPoints.Length * errorValues.Length, true);
+        resultBuffer = Buffer.Structured.New<float>(device, errorValues.Length, true);
+        stagingBuffer = Buffer.Structured.New<float>(device, errorValues.Length);
+        deformGroupCount = 1;
+        errorGroupCount = 1;
+        urs = new JointLimitsRenderer(session, content, poseUploader, errorValues.Length, false);
+    }
 
     public override Texture2DBase __nd1cdee437f6d6205d121e7ba() => null;
 
@@ -66,7 +93,7 @@ public sealed partial class Deformer : DeformerBase
 
         var target = urs;
         target.__ndfe235c50c3380c096e67ea5(frameCount);
-        target.igg(poseUploader.GetRotationBuffer(), deformedBuffer);
+        target.SetTechnique(frameCount);
     }
 
     public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] errors)
@@ -103,7 +130,7 @@ public sealed partial class Deformer : DeformerBase
         device.Dispatch(deformGroupCount, 1, 1);
         deformEffect.CurrentTechnique.Passes[0].UnApply();
         // urs runs between the deform and error passes, so the error pass sees its output.
-        urs.igj();
+        urs.Apply();
         errorEffect.CurrentTechnique.Passes[0].Apply();
         device.Dispatch(errorGroupCount, 1, 1);
         errorEffect.CurrentTechnique.Passes[0].UnApply();

@@ -456,6 +456,10 @@ internal sealed class FrameProcessor : ShaderEffectBase {
     public override void UpdateBuffers() {
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
     }
+
+    public FrameProcessor(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(FrameProcessor), 1, 1f) {
+    }
 }
 
 internal sealed class FootHeightMapRenderer : DeformerBase {

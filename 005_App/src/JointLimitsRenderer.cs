@@ -31,6 +31,36 @@ internal sealed class JointLimitsRenderer : DeformerBase
     private int[] swingTwistJointDepths;
     private Buffer<uint> swingTwistJointDepthBuffer;
 
+    /// <summary>
+    /// Counts the limited joints of the selected character, makes the per-joint buffers and
+    /// uploads the limits once; the rotations come from rotationSource when a technique is set.
+    /// The effects are named after their fields (the source holds no names for them).
+    /// </summary>
+    public JointLimitsRenderer(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider rotationSource, int capacity, bool useAlternateTechniques)
+        : base(session)
+    {
+        this.rotationSource = rotationSource;
+        this.useAlternateTechniques = useAlternateTechniques;
+        graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        oldLimitsEffect = GraphicsExtensions.LoadEffect(content, nameof(oldLimitsEffect));
+        swingTwistEffect = GraphicsExtensions.LoadEffect(content, nameof(swingTwistEffect));
+        reductionEffect = GraphicsExtensions.LoadEffect(content, nameof(reductionEffect));
+        CountLimitedJoints(session);
+        boneRecords = new JointLimits.BoneRecord[oldJointCount];
+        ellipseStates = new SwingTwistJointLimits.EllipseState[oldJointCount];
+        oldJointDepths = new int[oldJointCount];
+        limitConstants = new SwingTwistJointLimits.LimitConstants[swingTwistJointCount];
+        swingTwistJointDepths = new int[swingTwistJointCount];
+        boneRecordBuffer = Buffer.Structured.New<JointLimits.BoneRecord>(graphicsDevice, oldJointCount);
+        ellipseStateBuffer = Buffer.Structured.New<SwingTwistJointLimits.EllipseState>(graphicsDevice, oldJointCount);
+        oldJointDepthBuffer = Buffer.Structured.New<uint>(graphicsDevice, oldJointCount);
+        limitConstantsBuffer = Buffer.Structured.New<SwingTwistJointLimits.LimitConstants>(graphicsDevice, swingTwistJointCount);
+        swingTwistJointDepthBuffer = Buffer.Structured.New<uint>(graphicsDevice, swingTwistJointCount);
+        SetBoneBuffer(Buffer.Structured.New<float>(graphicsDevice, capacity, true));
+        auxiliaryBuffer = Buffer.Structured.New<float>(graphicsDevice, capacity * System.Math.Max(oldJointCount, swingTwistJointCount), true);
+        UploadLimits();
+    }
+
     public Buffer<float> GetBoneBuffer()
     {
         return boneBuffer;

@@ -9,7 +9,11 @@ using SharpDX.Toolkit.Graphics;
 /// </summary>
 internal sealed class PoseCostEvaluator : DeformerBase
 {
-	public override Texture2DBase GetTexture()
+	public PoseCostEvaluator(SessionSnapshot snapshot) : base(snapshot)
+	{
+	}
+
+	public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
 	{
 		return null;
 	}
@@ -18,7 +22,7 @@ internal sealed class PoseCostEvaluator : DeformerBase
 	/// Accumulates into res rather than overwriting, so other terms may already have written there;
 	/// poses without KeyPose1 are left unchanged.
 	/// </summary>
-	public override void ComputeWeights(PoseStore[] animations, double[] res)
+	public override void __n97a15d36eaa8a24037494097(PoseStore[] animations, double[] res)
 	{
 		for (int i = 0; i < animations.Length; i++)
 		{
@@ -35,14 +39,14 @@ internal sealed class PoseCostEvaluator : DeformerBase
 	/// </summary>
 	private Matrix[] Positions(Pose3D figure)
 	{
-		Matrix[] array = new Matrix[GetOwner().GetSelectedCharacter().Bones.Count];
+		Matrix[] array = new Matrix[ork().GetSelectedCharacter().Bones.Count];
 		array[0] = Matrix.RotationQuaternion(figure.Rotations[0]);
-		array[0].TranslationVector = GetOwner().GetSelectedCharacter().Root.Offset;
+		array[0].TranslationVector = ork().GetSelectedCharacter().Root.Offset;
 		array[0].TranslationVector += figure.Translation;
 		// The chain is walked up from each toe's first child, which covers both the foot and toe
 		// bones read later.
-		ComputePosInImuSensorBoneSpace(figure, GetOwner().GetSelectedCharacter().LToe.Children[0], array);
-		ComputePosInImuSensorBoneSpace(figure, GetOwner().GetSelectedCharacter().RToe.Children[0], array);
+		ComputePosInImuSensorBoneSpace(figure, ork().GetSelectedCharacter().LToe.Children[0], array);
+		ComputePosInImuSensorBoneSpace(figure, ork().GetSelectedCharacter().RToe.Children[0], array);
 		return array;
 	}
 
@@ -63,14 +67,14 @@ internal sealed class PoseCostEvaluator : DeformerBase
 
 	private double CalculateImuSensorGroundError(Pose3D posePose, Matrix[] poses)
 	{
-		float ankleGap = GetOwner().GetSelectedCharacter().AnkleHeight;
-		float toeGap = GetOwner().GetSelectedCharacter().ToeHeight;
+		float ankleGap = ork().GetSelectedCharacter().AnkleHeight;
+		float toeGap = ork().GetSelectedCharacter().ToeHeight;
 		double num = 0.0;
 		// Ankles weigh 10 and toes 5. For example, an ankle 0.02 below its rest height adds 0.2
 		// before the common scale.
-		double num2 = num + 10.0 * CalculateImuSensorToePenetration(GetOwner().GetSelectedCharacter().RFoot, poses, ankleGap) + 10.0 * CalculateImuSensorToePenetration(GetOwner().GetSelectedCharacter().LFoot, poses, ankleGap) + 5.0 * CalculateImuSensorToePenetration(GetOwner().GetSelectedCharacter().RToe, poses, toeGap) + 5.0 * CalculateImuSensorToePenetration(GetOwner().GetSelectedCharacter().LToe, poses, toeGap);
-		// The sum is scaled by 20 times GroundPenaltyScaler.
-		return num2 * (20.0 * GroundPenaltyScaler);
+		double num2 = num + 10.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().RFoot, poses, ankleGap) + 10.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().LFoot, poses, ankleGap) + 5.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().RToe, poses, toeGap) + 5.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().LToe, poses, toeGap);
+		// The sum is scaled by 20 times the stage's Weight.
+		return num2 * (20.0 * Weight);
 	}
 
 	private double CalculateImuSensorToePenetration(Bone3D imuSensorBone, Matrix[] poses, float gap)

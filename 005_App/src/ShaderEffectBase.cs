@@ -11,6 +11,23 @@ internal abstract class ShaderEffectBase : DeformerBase
     private SharpDX.Toolkit.Graphics.Buffer<float> buffer;
     private float weight;
     private int index;
+
+    /// <summary>
+    /// Loads the named effect and makes the output buffer, valuesPerPose floats for each of
+    /// capacity poses; the effect's techniques are picked later by SetTechnique.
+    /// </summary>
+    protected ShaderEffectBase(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider parameterProvider, int capacity, bool isSkinned, string effectName, int valuesPerPose, float weight)
+        : base(session)
+    {
+        this.parameterProvider = parameterProvider;
+        this.isSkinned = isSkinned;
+        graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        effect = GraphicsExtensions.LoadEffect(content, effectName);
+        SetIndex(capacity);
+        SetWeight(weight);
+        SetBuffer(SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(graphicsDevice, capacity * valuesPerPose, true));
+    }
+
     public abstract void UpdateBuffers();
     public SharpDX.Toolkit.Graphics.Buffer<float> GetBuffer()
     {

@@ -23,4 +23,9 @@ internal sealed class SpineMotionFilter : ShaderEffectBase
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
         }
     }
+
+    public SpineMotionFilter(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(SpineMotionFilter), 1, 1f)
+    {
+    }
 }

@@ -42,6 +42,46 @@ public sealed class SpinePipeline : DeformerBase
 
     private ContentManager content;
 
+    /// <summary>
+    /// Builds every stage on the snapshot for count poses, with the bone data of buffers; the
+    /// pipeline writes one value per pose to its primary buffer and reads the given stage result
+    /// buffer, which stays its owner's. The spine effect is named after this class (the source
+    /// holds no name for it).
+    /// </summary>
+    public SpinePipeline(SessionSnapshot session, ContentManager content, int count, IBufferProvider buffers, SharpDX.Toolkit.Graphics.Buffer<float> stageResult)
+        : base(session)
+    {
+        this.content = content;
+        this.bufferProvider = buffers;
+        this.SpineEffect = GraphicsExtensions.LoadEffect(content, nameof(SpinePipeline));
+        this.jointLimits = new JointLimitsRenderer(session, content, buffers, count, false);
+        this.collisionCapsules = new CollisionCapsuleRenderer(session, content, buffers, count);
+        this.spineFilter = new SpineMotionFilter(session, content, buffers, count, false);
+        this.frameProcessor = new FrameProcessor(session, content, buffers, count, false);
+        this.footContact = new FootContactEffect(session, content, buffers, count, false);
+        this.stepHandler = new DefaultStepHandler(session, content, buffers, count, false);
+        this.spineRotation = new SpineRotationEffect(session, content, buffers, count, false);
+        this.clavicleBinder = new ClavicleAngleBinder(session, content, buffers, count, false);
+        this.SetPrimaryBuffer(SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(GraphicsDeviceExtensions.GetGraphicsDevice(content), count, true));
+        this.UpdateViewport(stageResult);
+    }
+
+    /// <summary>
+    /// Reads the stage result from buffer from now on; the buffer stays its owner's.
+    /// </summary>
+    public void UpdateViewport(SharpDX.Toolkit.Graphics.Buffer<float> buffer)
+    {
+        this.SetSecondaryBuffer(buffer);
+        this.secondaryBufferShared = true;
+    }
+
+    /// <summary>
+    /// Adds nothing: the owner runs the pipeline through ApplyStage, StopPipeline and ReadOutput.
+    /// </summary>
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    {
+    }
+
     /// <summary>Gets the primary buffer.</summary>
     /// <returns>The buffer.</returns>
     public SharpDX.Toolkit.Graphics.Buffer<float> GetPrimaryBuffer() => this.primaryBuffer;

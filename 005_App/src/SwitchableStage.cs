@@ -80,7 +80,7 @@ public sealed class SwitchableStage : ActionTarget
         }
         else
         {
-            this.pipeline.gnr(this.activeStage.GetOutputBuffer());
+            this.pipeline.UpdateViewport(this.activeStage.GetOutputBuffer());
         }
     }
 
