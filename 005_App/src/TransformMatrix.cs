@@ -27,6 +27,12 @@ public partial class TransformMatrix : Matrix3
         return new TransformMatrix((product * (Matrix3)right).ToArray());
     }
 
+    /// <summary>
+    /// A zero 3x4 matrix, filled in by the caller.
+    /// </summary>
+    public TransformMatrix() : base(3, 4)
+    {
+    }
     public TransformMatrix(Matrix3 matrix) : base(matrix.ToArray())
     {
     }
