@@ -3,8 +3,8 @@ internal sealed class ArmJointLimits : ScaledCostModel
 	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		base.ApplyOptions(viewport);
-		BodyLayout.qil(CharacterFactory.slp().RShoulder, 1f, 0f, 0f, viewport.JointLimitsType);
-		BodyLayout.qil(CharacterFactory.slp().RForearm, 0f, 1f, 0f, viewport.JointLimitsType);
+		BodyLayout.qil(CharacterFactory.DefaultSkelet().RShoulder, 1f, 0f, 0f, viewport.JointLimitsType);
+		BodyLayout.qil(CharacterFactory.DefaultSkelet().RForearm, 0f, 1f, 0f, viewport.JointLimitsType);
 	}
 }
 
@@ -39,7 +39,7 @@ internal sealed class JointTuning : ArmJointSetup
 	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		base.ApplyOptions(viewport);
-		zpi = 0.0001f;
-		zpj = 0.0001f;
+		PositionStep = 0.0001f;
+		LegPositionStep = 0.0001f;
 	}
 }

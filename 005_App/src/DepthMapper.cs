@@ -66,6 +66,18 @@ sealed partial class DepthMapper : IDepthSensorInfo
 
 	public SpecDepthSensorModel GetModel() => _depthSensorModel;
 
+	/// <summary>
+	/// The factory calibration, when the approximation carries valid Azure Kinect calibration data;
+	/// otherwise null.
+	/// </summary>
+	private static Calibration? ToCalibration(IDepthToColorApproximation approximation)
+	{
+		if (approximation.SpecCalibrationDataKind != SpecCalibrationDataKind.AzureKinect || !CalibrationBase.IsValidCalibrationData(approximation.SpecCalibrationData))
+			return null;
+		CalibrationBase.Convert(approximation.SpecCalibrationData, out Calibration calibration);
+		return calibration;
+	}
+
 	public int GetDepthWidth() => _depthImageWidth;
 
 	public int GetDepthHeight() => _depthImageHeight;
@@ -245,6 +257,22 @@ sealed partial class DepthMapper : IDepthSensorInfo
 		}
 
 		public IDepthSensorInfo GetTrackingSession() => _a;
+
+		/// <summary>
+		/// Depth16 holds whole millimetres; depths outside the valid range (see ReadDepth) are
+		/// written as 0, no reading.
+		/// </summary>
+		private void FillDepthImage()
+		{
+			var depthMm = new short[_depthPixels.Length];
+			for (int i = 0; i < depthMm.Length; i++)
+			{
+				var depth = _depthPixels[i];
+				if (depth > TextureShiftWriter.DefaultThreshold() && depth < TextureShiftWriter.DefaultScale)
+					depthMm[i] = (short)Math.Round(depth * 1000f);
+			}
+			_depthImage.CopyFrom(depthMm);
+		}
 
 		public Vector2? TrackPoint(Vector2 aPoint) =>
 			VectorConversions2.ToNullableVector2(_a._calibration.Value.ConvertColor2DToDepth2D(
@@ -432,7 +460,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 			// A NaN from the table marks a pixel with no valid mapping.
 			if (double.IsNaN(cameraSpaceFromTable.X) || double.IsNaN(cameraSpaceFromTable.Y) || double.IsNaN(cameraSpaceFromTable.Z))
 				return null;
-			return VectorConversions.ToSharpDXVector3(cameraSpaceFromTable);
+			return new Vector3((float)cameraSpaceFromTable.X, (float)cameraSpaceFromTable.Y, (float)cameraSpaceFromTable.Z);
 		}
 
 		public Vector3? TryUnprojectDepth(Vector2 aCoordsInColor, float aDepth) =>

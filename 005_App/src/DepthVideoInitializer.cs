@@ -18,7 +18,7 @@ internal sealed class DepthVideoInitializer : SequenceNode
             throw new InvalidOperationException(ResourceStrings4.GetString(-194639438));
         }
         // When this condition holds no detection tasks are added, so the node has no children.
-        if (session.Project.GetCameras().Count > 1 && session.Project.acsi() == ProjectSubKind.Action)
+        if (session.Project.GetCameras().Count > 1 && session.Project.GetSubKind() == ProjectSubKind.Action)
         {
             return;
         }
@@ -45,10 +45,10 @@ internal sealed class DepthVideoInitializer : SequenceNode
         // base handlers.
         session.Dispatcher.BeginInvoke(new Action(() =>
         {
-            session.Scene.SetCurrentCameraIndex(session.Project.acrx);
+            session.Scene.SetCurrentCameraIndex(session.Project.defaultIndex);
             if (session.AnimationEditor != null)
             {
-                session.AnimationEditor.__na89373cd382405025a46a473();
+                session.AnimationEditor.Refresh();
             }
         }), DispatcherPriority.ApplicationIdle);
     }

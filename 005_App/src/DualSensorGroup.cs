@@ -8,7 +8,7 @@ internal sealed class DualSensorGroup : WeightedProgressTask
 		: base(session, string.Concat(name, ResourceStrings4.GetString(-194633878)))
 	{
 		AddStep(new KinectSkeletonImporter(session, mapper), 1d, true);
-		AddStep(new SkeletonAlignmentTask(session), 1d, true);
+		AddStep(new KinectBodyCorrelationTask(session), 1d, true);
 	}
 
 	public static bool IsSupported(MotionProject project)

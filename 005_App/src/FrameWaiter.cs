@@ -121,10 +121,10 @@ internal sealed class FrameWaiter : ITaskRunner
                 return;
             }
             // The handler is subscribed before the frame is requested, so a change raised
-            // synchronously by OnFrameChanged is still seen.
+            // synchronously by the CurrentFrame setter is still seen.
             m_FrameHandlerAttached = true;
-            m_Session.CurrentFrameChanged += OnSessionFrameChanged;
-            m_Session.OnFrameChanged(m_TargetFrame);
+            m_Session.PropertyChanged += OnSessionFrameChanged;
+            m_Session.CurrentFrame = m_TargetFrame;
         }
     }
 
@@ -150,7 +150,7 @@ internal sealed class FrameWaiter : ITaskRunner
         if (m_FrameHandlerAttached)
         {
             m_FrameHandlerAttached = false;
-            m_Session.CurrentFrameChanged -= OnSessionFrameChanged;
+            m_Session.PropertyChanged -= OnSessionFrameChanged;
         }
         // The callback is taken and cleared first, so a second Complete call cannot invoke it
         // twice.

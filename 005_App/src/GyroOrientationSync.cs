@@ -121,9 +121,10 @@ internal sealed class GyroOrientationSync
             for (int i = framesCount; i-- > 0; reader.MoveNext())
             {
                 int x, y;
-                reader.CurrentFrame.GetEntry(camN, rootN, out x, out y);
-                handler.Load(reader.CurrentFrame.GetPayload(), y, x);
-                rots.Add(VectorConversions.ToSharpDXQuaternion(handler.GetRotation()));
+                reader.CurrentFrame.GetIndexRange(camN, rootN, out x, out y);
+                handler.Load(reader.CurrentFrame.GetData(), y, x);
+                var rotation = handler.GetRotation();
+                rots.Add(new Quaternion((float)rotation.X, (float)rotation.Y, (float)rotation.Z, (float)rotation.W));
             }
         }
 
@@ -158,7 +159,7 @@ internal sealed class GyroOrientationSync
     {
         gyroSensor.RawOrientation = rawOrientation;
 
-        var state = App.Project.GetPoseStores()[frame];
+        var state = App.Project.GetFrames()[frame];
 
         // Poses are applied in the order 2, 3, 1, so KeyPose1 is applied last. Missing poses are
         // skipped.

@@ -566,10 +566,6 @@ internal sealed class BoneSetBuilder : MotionRetargeter {
         ResourceStrings4.GetString(-194534011)
     };
 
-    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
-        : base(character, skeleton, BuildProfile(character, skeleton)) {
-    }
-
     private static MotionTransferProfile BuildProfile(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton) {
         MotionTransferProfile profile = new MotionTransferProfile();
         profile.AddItem(character.Root, ResourceStrings4.GetString(-194533999), 1f, 1f);

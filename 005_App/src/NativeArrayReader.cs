@@ -47,8 +47,31 @@ internal sealed partial class NativeArrayReader<T> where T : unmanaged
             return items;
             }
         int written;
-        FillBuffer(items, out written);
+        ReadBuffer(items, out written);
         return items;
+        }
+    /// <summary>
+    /// Reads the whole array through the native count function, which fills a given buffer.
+    /// </summary>
+    private unsafe void ReadBuffer(T[] items, out int read)
+        {
+        nuint count = (nuint)items.Length;
+        fixed (T* buffer = items)
+            {
+            ErrorChecker.Verify(countFunction(handle.GetNative(), buffer, ref count), countFunctionName);
+            }
+        read = (int)count;
+        }
+    /// <summary>
+    /// Writes the values back to the native channel; a negative count writes the whole array.
+    /// </summary>
+    public void WriteArray(T[] items, int count)
+        {
+        if (count >= 0)
+            {
+            Array.Resize(ref items, count);
+            }
+        FillBuffer(items, out _);
         }
     /// <summary>
     /// Fills the whole array through the native fill function; the count written is the array's

@@ -85,7 +85,7 @@ internal sealed class RecordList : XmlSerializable
 
 			var original = BoneInfo
 				.Load2(joints, current.GetLabel())
-				.GetLimitations()
+				.GetFloatArray()
 				.ToArray();
 
 			SegmentIndices = new int[lengths.Length][];

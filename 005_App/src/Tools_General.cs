@@ -38,7 +38,7 @@ public sealed class BoneChannelList : System.Collections.Generic.List<BoneChanne
 	}
 
 	/// <summary>
-	/// Counts the channels whose pvl().ajkj() is true, so it is always at most Count.
+	/// Counts the channels whose metric is a vector, so it is always at most Count.
 	/// </summary>
 	public int CountActive()
 	{
@@ -47,7 +47,7 @@ public sealed class BoneChannelList : System.Collections.Generic.List<BoneChanne
 		while (enumerator.MoveNext())
 		{
 			BoneChannel channel = enumerator.Current;
-			if (channel.pvl().ajkj())
+			if (channel.GetSource().IsCurrentVector())
 			{
 				count = count + 1;
 			}
@@ -217,7 +217,7 @@ public abstract class BatchScheduler : IMarkerSet
 			GetFirst().GetCompleted()();
 		}
 		GenerationSize = GetFirst().GenerationSize;
-		RemainingGenerations = GetFirst().GetRoot().__n958307c232d1fe49cab8d04f();
+		RemainingGenerations = GetFirst().GetRoot().ValueCount();
 		GenerationsDone = 0;
 	}
 

@@ -87,6 +87,17 @@ internal static class TransformExtensions
         return Matrix.Scaling(ToVector3(transform.JointInfoD)) * Matrix.RotationQuaternion(rotation) * Matrix.Translation(ToVector3(transform.JointInfoC));
     }
 
+    /// <summary>
+    /// The node's local matrix followed by its parents' up to the root.
+    /// </summary>
+    public static Matrix ComposeWorldMatrix(this SceneNode node)
+    {
+        using (SceneNode parent = node.Parent)
+        {
+            return parent != null ? ComposeLocalMatrix(node) * ComposeWorldMatrix(parent) : ComposeLocalMatrix(node);
+        }
+    }
+
     public static Quaternion ComposeWorldRotation(this SceneNode node)
     {
         PartRecord transform;

@@ -6,7 +6,7 @@ public abstract class ValueStack : ColumnVector
     /// <param name="n">n.</param>
     public void Push(double n)
     {
-        qum(n);
+        Scale(n);
     }
 
     /// <summary>
@@ -14,13 +14,13 @@ public abstract class ValueStack : ColumnVector
     /// </summary>
     public void ReduceTop()
     {
-        double x = this[qtw() - 1];
+        double x = this[GetLength() - 1];
 
         if (!IsNearlyEqual(x, 1))
         {
             if (!IsNearlyEqual(x, 0))
             {
-                qun(this[qtw() - 1]);
+                Divide(this[GetLength() - 1]);
             }
         }
     }

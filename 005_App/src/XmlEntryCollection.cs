@@ -66,7 +66,7 @@ internal sealed class XmlEntryCollection : XmlSerializable
             if (entry.GetName() == ResourceStrings4.GetString(-194544620))
             {
                 BoneInfo info = BoneInfo.Load2(bones, entry.GetValue());
-                Matrices = info.GetMatrixArray().ToMatrices();
+                Matrices = info.GetFloatArray().ToMatrices();
             }
         }
     }

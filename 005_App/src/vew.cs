@@ -43,12 +43,12 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             {
                 if (parent != null)
                 {
-                    SharpDX.Matrix worldMatrix = TransformExtensions.pca(parent);
+                    SharpDX.Matrix worldMatrix = TransformExtensions.ComposeWorldMatrix(parent);
                     parentMatrix = worldMatrix;
                     rootOffset = parentMatrix.TranslationVector;
                     rootRotation = TransformExtensions.ComposeWorldRotation(parent);
                     rootRotation.Normalize();
-                    rootScale = ExtractScale(TransformExtensions.pca(parent));
+                    rootScale = ExtractScale(TransformExtensions.ComposeWorldMatrix(parent));
                 }
             }
 
@@ -231,7 +231,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
         MotionRetargeter mapping = null;
         if (SkeletonHelper.HasSameStructure(character, GetRig()))
         {
-            if (GetRig().abvv == null)
+            if (GetRig().Textures == null)
                 return null;
             mapping = MappingFactory.CreateBoneMapping(character, GetRig());
         }
@@ -413,7 +413,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             if (rotations != null)
             {
                 NativeArrayReader<Bounds> channel = marker.MarkerChannel();
-                channel.abam(rotations, -1);
+                channel.WriteArray(rotations, -1);
             }
 
             marker.Dispose();
@@ -475,7 +475,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
                             pair =>
                             {
                                 TransformPair item = pair;
-                                SharpDX.Matrix link = TransformExtensions.ToMatrix(item.xrd);
+                                SharpDX.Matrix link = TransformExtensions.ToMatrix(item.Global);
                                 return link;
                             })));
                 System.Collections.Generic.IReadOnlyList<PoseHandle> inputs = mesh.GetInputs();
@@ -604,12 +604,12 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             // a single triangle is dropped.
             if (meshData.Vertices != null && meshData.Vertices.Length > 3)
             {
-                if (owner.GetRig().abvv == null)
+                if (owner.GetRig().Textures == null)
                 {
-                    owner.GetRig().abvv = new System.Collections.Generic.List<ImportedMeshData>();
+                    owner.GetRig().Textures = new System.Collections.Generic.List<ImportedMeshData>();
                 }
 
-                owner.GetRig().abvv.Add(meshData);
+                owner.GetRig().Textures.Add(meshData);
             }
         }
 
@@ -618,11 +618,11 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             int index = corner.Id;
             SharpDX.Vector3 normal = TransformExtensions.ToVector3(corner.Offset);
             evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex = CreateVertex(index, normal);
-            vertex.TextureCoordinate.X = (float)corner.Anchor.zxz;
+            vertex.TextureCoordinate.X = (float)corner.Anchor.X;
             // V is flipped, because the file's texture origin is at the bottom while Direct3D's is
             // at the top.
-            vertex.TextureCoordinate.Y = 1f - (float)corner.Anchor.zya;
-            owner.GetRig().abwm(ref vertex.Position);
+            vertex.TextureCoordinate.Y = 1f - (float)corner.Anchor.Y;
+            owner.GetRig().ExpandBounds(ref vertex.Position);
             return vertex;
         }
 
@@ -756,7 +756,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
                     // The bind matrix is the cluster matrix times the inverse of the link matrix,
                     // and it maps the mesh into bone-local space at bind time.
                     SharpDX.Matrix bindMatrix = clusterMatrices[indices[i]] * SharpDX.Matrix.Invert(linkMatrices[indices[i]]);
-                    SharpDX.Matrix boneMatrix = TransformExtensions.pca(boneNode);
+                    SharpDX.Matrix boneMatrix = TransformExtensions.ComposeWorldMatrix(boneNode);
                     SharpDX.Matrix skinMatrix = geometryMatrix * bindMatrix * boneMatrix;
                     position += weights[i] * SharpDX.Vector3.TransformCoordinate(vertex.Position, skinMatrix);
                     skinMatrix.TranslationVector = SharpDX.Vector3.Zero;
@@ -803,7 +803,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
             internal SharpDX.Matrix SelectMatrix(TransformPair pair)
             {
-                SharpDX.Matrix matrix = TransformExtensions.ToMatrix(pair.xrc);
+                SharpDX.Matrix matrix = TransformExtensions.ToMatrix(pair.Local);
                 return matrix;
             }
 
