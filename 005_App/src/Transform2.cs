@@ -19,4 +19,8 @@ internal sealed class Transform2 : MatrixTransform
     SetText(null);
     WriteXml(writer, ResourceStrings4.GetString(-194550352));
   }
+
+  public Transform2()
+  {
+  }
 }

@@ -155,10 +155,10 @@ internal sealed class GradientMap
 				// Horizontal Sobel response over the 3x3 neighbourhood around num6; the offsets
 				// rely on the start bounds of 1 and the exclusive end bounds of Size-1, so the
 				// edge rows and columns are never read out of range.
-				int num7 = -right.Buf[num6 - 1 - SizeX] - 2 * right.Buf[num6 - 1] - right.Buf[num6 - 1 + SizeX] + right.Buf[num6 + 1 - SizeX] + 2 * right.Buf[num6 + 1] + right.Buf[num6 + 1 + SizeX];
+				int num7 = -right.Heights[num6 - 1 - SizeX] - 2 * right.Heights[num6 - 1] - right.Heights[num6 - 1 + SizeX] + right.Heights[num6 + 1 - SizeX] + 2 * right.Heights[num6 + 1] + right.Heights[num6 + 1 + SizeX];
 				// Vertical Sobel response over the same neighbourhood. For example, a row of 10s
 				// above a row of 0s gives num5 = -40 and num7 = 0, so the magnitude is 40.
-				int num5 = -right.Buf[num6 - 1 - SizeX] - 2 * right.Buf[num6 - SizeX] - right.Buf[num6 + 1 - SizeX] + right.Buf[num6 - 1 + SizeX] + 2 * right.Buf[num6 + SizeX] + right.Buf[num6 + 1 + SizeX];
+				int num5 = -right.Heights[num6 - 1 - SizeX] - 2 * right.Heights[num6 - SizeX] - right.Heights[num6 + 1 - SizeX] + right.Heights[num6 - 1 + SizeX] + 2 * right.Heights[num6 + SizeX] + right.Heights[num6 + 1 + SizeX];
 				int num8 = (int)Math.Round(Math.Sqrt(num7 * num7 + num5 * num5));
 				_gradients[num6] = num8;
 				if (num8 > GetMaxGradient())
@@ -455,7 +455,7 @@ internal sealed class EndorphinCharacterBuilder : AnimationClipBase
 		GetRig().CurrentPose = GetRig().RefPose.Clone();
 		for (int i = 0; i < GetRig().Bones.Count; i++)
 		{
-			GetRig().Bones[i].Joint.CopyFrom(GetRig().RefPose.Rotations[i]);
+			GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
 		}
 	}
 

@@ -60,7 +60,7 @@ public sealed class SkeletonBuffer : ActionTarget
     public override void Prepare(SessionSnapshot scene, int count)
     {
         intervalTreeRenderer.Prepare(scene, count);
-        collisionRenderer.Prepare(count);
+        collisionRenderer.__ndfe235c50c3380c096e67ea5(count);
     }
 
     /// <inheritdoc />
@@ -138,6 +138,11 @@ public sealed class PoseSampler : DeformerBase
     private readonly EffectParameter thresholdParameter;
     protected readonly int SampleCount = 128;
 
+    /// <summary>
+    /// Collision values at or below this count as no collision, on the GPU and in AddCorrections.
+    /// </summary>
+    public double Threshold;
+
     public PoseSampler(SessionSnapshot snapshot, SharpDX.Toolkit.Content.ContentManager content)
         : base(snapshot)
     {
@@ -165,12 +170,12 @@ public sealed class PoseSampler : DeformerBase
         // One entry per ordered pair of collision objects between the two bones of each collision.
         // For example, 2 and 3 objects give 6 pairs. If the character has no collisions this is
         // zero, and so is the texture width.
-        int totalCollisionObjects = GetSnapshot().GetSelectedCharacter().Collisions.Sum(collision => collision.GetFirstBone().CollisionObjects.Count * collision.GetSecondBone().CollisionObjects.Count);
+        int totalCollisionObjects = ork().GetSelectedCharacter().Collisions.Sum(collision => collision.GetFirstBone().CollisionObjects.Count * collision.GetSecondBone().CollisionObjects.Count);
 
         {
             Vector2[] frame2D = new Vector2[totalCollisionObjects * SampleCount];
             int frame2DIndex = 0;
-            foreach (var collision in GetSnapshot().GetSelectedCharacter().Collisions)
+            foreach (var collision in ork().GetSelectedCharacter().Collisions)
             {
                 for (int firstColIndex = 0; firstColIndex < collision.GetFirstBone().CollisionObjects.Count; firstColIndex++)
                 {
@@ -218,7 +223,7 @@ public sealed class PoseSampler : DeformerBase
             collisionParameter = WeightEffect.GetEffect().Parameters["bvhCollision"];
             boneParameter = WeightEffect.GetEffect().Parameters["boneIndex"];
 
-            spriteBatch = new TexturePostProcessor(content, ResourceStrings4.GetString(-194631107), 1, SampleCount);
+            spriteBatch = new TexturePostProcessor(content, ResourceStrings4.GetString(-194631107), PixelFormats2.R32Float, 1, SampleCount);
             spriteBatch.GetEffect().Parameters[ResourceStrings4.GetString(-194631080)].SetResource(graphicsDevice.SamplerStates.PointClamp);
             thresholdParameter = spriteBatch.GetEffect().Parameters[ResourceStrings4.GetString(-194631062)];
             RenderPass.SetSamplers(spriteBatch.GetEffect(), graphicsDevice.SamplerStates.PointClamp);
@@ -230,12 +235,12 @@ public sealed class PoseSampler : DeformerBase
     }
 
     /// <inheritdoc />
-    public override Texture2DBase GetResult()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
 
-    protected override void ReleaseResources()
+    protected override void DisposeResources()
     {
         WeightTexture.Dispose();
         PoseEffect.Dispose();
@@ -244,7 +249,7 @@ public sealed class PoseSampler : DeformerBase
         BlendEffect.Dispose();
         skinningRenderer.Dispose();
         spriteBatch.Dispose();
-        base.ReleaseResources();
+        base.DisposeResources();
     }
 
     private void InitializePoses()
@@ -253,18 +258,18 @@ public sealed class PoseSampler : DeformerBase
         for (int i = 0; i < poses.Length; i++)
         {
             poses[i] = new PoseStore();
-            poses[i].KeyPose1 = GetSnapshot().GetSelectedCharacter().TPose.Clone();
+            poses[i].KeyPose1 = ork().GetSelectedCharacter().TPose.Clone();
         }
         skinningRenderer.UpdateFrames(poses);
     }
 
     /// <inheritdoc />
-    public override void Prepare(int count)
+    public override void __ndfe235c50c3380c096e67ea5(int count)
     {
-        base.Prepare(count);
+        base.__ndfe235c50c3380c096e67ea5(count);
         // Proportions may have changed since construction, so bone offsets and capsules are
         // re-uploaded before each batch.
-        character.CopyProportionsFrom(GetSnapshot().GetSelectedCharacter());
+        character.CopyProportionsFrom(ork().GetSelectedCharacter());
         skinningRenderer.UploadBoneOffsets();
         PoseEffect.UploadCapsules();
         // The same Threshold is used again on the CPU side in AddCorrections.
@@ -272,7 +277,7 @@ public sealed class PoseSampler : DeformerBase
     }
 
     /// <inheritdoc />
-    public override void Evaluate(PoseStore[] character, double[] result)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] character, double[] result)
     {
         ApplyPoses(character);
         AddCorrections(result);

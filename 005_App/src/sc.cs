@@ -28,8 +28,8 @@ public sealed class DmxReader2 : DmxReader
     }
     public override DmxValue[] ReadValues()
     {
-        if (header.Version != 5)
-            throw new FileFormatException(ResourceStrings4.GetString(-194539881) + header.Version.ToString() + ResourceStrings4.GetString(-194539837));
+        if (header.FormatVersion != 5)
+            throw new FileFormatException(ResourceStrings4.GetString(-194539881) + header.FormatVersion.ToString() + ResourceStrings4.GetString(-194539837));
 
         ReadBody();
         return elements;
@@ -538,7 +538,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
 
         nextFrame = null;
         // Indexed [frame - BeginFrame, camera, marker], sized to the region of interest.
-        markerCosines = new float[context.Project.RegionOfInterest.FramesCount, GetCameraCount(), context.Project.GetMarkerCount()];
+        markerCosines = new float[context.Project.RegionOfInterest.FramesCount, GetCameraCount(), context.Project.GetMarkersPerFrame()];
     }
     protected override string Caption
     {
@@ -565,8 +565,8 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         evveTix.MotionCapture.Calibration.CalibrationFrame val = context.Project.GetCalibrationFrames()[context.CurrentFrame];
         // Allocate fresh arrays rather than writing into the shared ones, which would also
         // overwrite the previous frame's samples.
-        val.MarkerPositions2D = new Vector2[context.Scene.Cameras.Count, context.Project.GetMarkerCount()];
-        val.CameraPositions3D = new Vector3[context.Scene.Cameras.Count, context.Project.GetMarkerCount()];
+        val.MarkerPositions2D = new Vector2[context.Scene.Cameras.Count, context.Project.GetMarkersPerFrame()];
+        val.CameraPositions3D = new Vector3[context.Scene.Cameras.Count, context.Project.GetMarkersPerFrame()];
         if (val.DnnPoses == null)
         {
             val.DnnPoses = new MotionCaptureSession.DnnPoseOutputContainer[GetCameraCount()];
@@ -582,7 +582,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             if (!(null == output) && !(null == output.BoundingBox)
             && !(null == output.Pose2) && !(null == output.Pose3) && context.IsValidOutput(output))
             {
-                for (int j = 0; j < context.Project.GetMarkerCount(); j++)
+                for (int j = 0; j < context.Project.GetMarkersPerFrame(); j++)
                 {
                     // A joint is accepted only at confidence 0.8 or higher and when its bone's
                     // elevation is below maxElevation.
@@ -651,7 +651,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
             }
             else
             {
-                for (int j = 0; j < context.Project.GetMarkerCount(); j++)
+                for (int j = 0; j < context.Project.GetMarkersPerFrame(); j++)
                 {
                     MotionCaptureSession.ClearMarkerSample(val, i, j);
                 }
@@ -660,7 +660,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         // A marker is an inlier only when at least two cameras see it unoccluded. For example,
         // with three cameras and the marker visible on cameras 0 and 2, it is an inlier; counting
         // stops at the second hit.
-        for (int j = 0; j < context.Project.GetMarkerCount(); j++)
+        for (int j = 0; j < context.Project.GetMarkersPerFrame(); j++)
         {
             val.IsInlier[j] = false;
             int num6 = 0;
@@ -677,7 +677,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
                 }
             }
         }
-        context.Scene.RefreshCameraMatrixAndFrustum();
+        context.Scene.SetCurrentCameraIndex(context.Scene.CurrentCameraIndex);
         // The frame after this one must be inside the region of interest and inside the frame
         // array.
         if (context.CurrentFrame + 1 <= context.Project.RegionOfInterest.EndFrame
@@ -722,7 +722,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         }
         context.AutoSaveProject();
         base.OnStarted();
-        context.Scene.RefreshCameraMatrixAndFrustum();
+        context.Scene.SetCurrentCameraIndex(context.Scene.CurrentCameraIndex);
         // The scale is the estimated height times 1.007, divided by 1.75 m. For example, 1.80 m
         // gives 1.80 * 1.007 / 1.75 ≈ 1.036. With no estimate the scale is 1.
         float num = heightEstimator.HeightEstimation.HasValue
@@ -733,7 +733,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         for (int j = BeginFrame; j <= context.Project.CurrentFrame; j++)
         {
             evveTix.MotionCapture.Calibration.CalibrationFrame val = context.Project.GetCalibrationFrames()[j];
-            for (int i = 0; i < context.Project.GetMarkerCount(); i++)
+            for (int i = 0; i < context.Project.GetMarkersPerFrame(); i++)
             {
                 float num2 = context.GetJointWeight(i) * num;
                 for (int k = 0; k < GetCameraCount(); k++)
