@@ -9,6 +9,10 @@ internal sealed class CalibrationPoseStep : PlaybackStage
 {
 	private CalibrationFrame nextFrame;
 
+	public CalibrationPoseStep(MotionCaptureSession session) : base(session, true)
+	{
+	}
+
 	protected override void OnStart()
 	{
 		ResetTimers();

@@ -2,6 +2,11 @@ internal sealed class CalibrationStage2 : PlaybackStage
 {
 	private readonly ProjectSession session;
 
+	public CalibrationStage2(MotionCaptureSession session) : base(session, true)
+	{
+		this.session = new ProjectSession(session);
+	}
+
 	protected override string Caption
 	{ get {
 		return ResourceStrings4.GetString(-194613897);

@@ -1,6 +1,5 @@
 using evveTix;
 using evveTix.CharacterAnimation;
-using evveTix.Model;
 using SharpDX;
 using System;
 

@@ -12,6 +12,12 @@ internal sealed class MarkerStage : PlaybackStage
 	private readonly ScreenEffectRenderer[] markerRenderers;
 	private readonly ImageTracker tracker;
 	private CalibrationFrame nextFrame;
+
+	public MarkerStage(MotionCaptureSession session) : base(session, true)
+	{
+		this.markerRenderers = Enumerable.Range(0, session.Scene.Cameras.Count).Select(i => new ScreenEffectRenderer()).ToArray();
+		this.tracker = new ImageTracker();
+	}
 	public SharpDX.Color MarkerColor
 	{
 		get

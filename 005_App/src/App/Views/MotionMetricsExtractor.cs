@@ -266,7 +266,7 @@ namespace App.Views
 			{
 				if (IsCenterOfMass(bone) || IsCenterOfMassProjection(bone) || IsEye(bone))
 				{
-					for (int j = 0; j < dataStorage.GetMetric().GetComponentCount(); j++)
+					for (int j = 0; j < dataStorage.GetSource().GetComponentCount(); j++)
 					{
 						dataStorage[j][i] = 0f;
 					}
@@ -470,7 +470,7 @@ namespace App.Views
 			{
 				return val;
 			}
-			Pose3D val2 = keyframeBase.PostPose;
+			Pose3D val2 = keyframeBase.KeyPose3;
 			if (val2 != null)
 			{
 				return val2;
