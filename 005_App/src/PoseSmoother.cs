@@ -30,7 +30,7 @@ internal sealed class PoseSmoother
 	private SecondOrderFilter fourthFilter = new SecondOrderFilter();
 	public PoseSmoother(MotionCaptureSession session)
 	{
-		Character3D character = session.GetCharacter(0);
+		Character3D character = session.GetCharacter3D(0);
 		// Keys are each bone's GetDepth() value, which is also used as the index into Rotations.
 		// The initializer calls Add, so two of these bones sharing a value would throw here.
 		blendWeights = new Dictionary<int, float> { { character.Root.GetDepth(), 0.5f }, { character.RShoulder.GetDepth(), 0.5f }, { character.LShoulder.GetDepth(), 0.5f }, { character.RForearm.GetDepth(), 0.5f }, { character.LForearm.GetDepth(), 0.5f }, { character.RThigh.GetDepth(), 0.5f }, { character.LThigh.GetDepth(), 0.5f }, { character.RShin.GetDepth(), 0.5f }, { character.LShin.GetDepth(), 0.5f } };
@@ -99,9 +99,9 @@ internal sealed class PoseSmoother
 		}
 		else
 		{
-			// Only LIMBS_IK and NEXT_BODY are handled. Any other prediction type throws rather
+			// Only LIMBS_IK and QUATERNION_DIFFS are handled. Any other prediction type throws rather
 			// than leaving the target frame untouched.
-			if (session.Scene.PredictionType != PredictionType.NEXT_BODY)
+			if (session.Scene.PredictionType != PredictionType.QUATERNION_DIFFS)
 			{
 				throw new ArgumentException();
 			}
@@ -125,24 +125,24 @@ internal sealed class PoseSmoother
 		flags = session.Scene.TrackingOptions.Calibration;
 		if (flags.RightArm)
 		{
-			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+			KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
 			{
-				rHandKeyFrameHandler.PrepareFrame(targetFrame);
+				rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		if (flags.LeftArm)
 		{
-			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+			KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
 			{
-				lHandKeyFrameHandler.PrepareFrame(targetFrame);
+				lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{
-			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter(i));
-			character = session.GetCharacter(i);
+			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter3D(i));
+			character = session.GetCharacter3D(i);
 			result = basePose.Clone();
 			if (usePrediction)
 			{
@@ -293,24 +293,24 @@ internal sealed class PoseSmoother
 		flags = session.Scene.TrackingOptions.Calibration;
 		if (flags.RightArm)
 		{
-			HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+			KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 			if (rHandKeyFrameHandler != null)
 			{
-				rHandKeyFrameHandler.PrepareFrame(targetFrame);
+				rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		if (flags.LeftArm)
 		{
-			HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+			KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 			if (lHandKeyFrameHandler != null)
 			{
-				lHandKeyFrameHandler.PrepareFrame(targetFrame);
+				lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 			}
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{
-			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter(i));
-			_ = session.GetCharacter(i);
+			basePose = BuildBasePose(session.CharacterMocaps[i].GetFrames()[frame], session.CharacterMocaps[i].GetFrames()[targetFrame], flags, session.GetCharacter3D(i));
+			_ = session.GetCharacter3D(i);
 			result = basePose.Clone();
 			if (usePrediction)
 			{
@@ -361,7 +361,7 @@ internal sealed class PoseSmoother
 	private void SolveLimb(BoneLimitSolver limb, Pose3D pose, Matrix[] poseAbsolute, Matrix[] currentAbsolute, Matrix[] olderAbsolute, float blend, MotionCaptureSession session)
 	{
 		// The weight is computed before the pose is changed by the solve.
-		float weight = limb.ComputeBlendWeight(pose, currentAbsolute, session.Scene.JointLimitsType);
+		float weight = limb.ComputeAsymmetryFactor(pose, currentAbsolute, session.Scene.JointLimitsType);
 		// The end bone's target is extrapolated from its current and two-steps-older world
 		// positions, using the same formula as the root.
 		Vector3 target = Extrapolate(currentAbsolute[limb.GetEndBone().GetDepth()].TranslationVector, olderAbsolute[limb.GetEndBone().GetDepth()].TranslationVector, blend, 2);
@@ -390,15 +390,15 @@ internal sealed class PoseSmoother
 		int targetFrame = currentFrame + step;
 		Pose3D result;
 		int previousFrame = currentFrame - step;
-		HandKeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
+		KeyFrameHandler rHandKeyFrameHandler = session.RHandKeyFrameHandler;
 		if (rHandKeyFrameHandler != null)
 		{
-			rHandKeyFrameHandler.PrepareFrame(targetFrame);
+			rHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 		}
-		HandKeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
+		KeyFrameHandler lHandKeyFrameHandler = session.LHandKeyFrameHandler;
 		if (lHandKeyFrameHandler != null)
 		{
-			lHandKeyFrameHandler.PrepareFrame(targetFrame);
+			lHandKeyFrameHandler.RefreshFrameOnAllCharacters(targetFrame);
 		}
 		for (i = 0; i < session.CharacterCount; i++)
 		{
