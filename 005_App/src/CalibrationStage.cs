@@ -84,7 +84,8 @@ internal sealed class CalibrationStage : WeightedProgressTask
                         // argument.
                         if (document.CalibrationSettings.AutoDetectInitialCamera) AddStep(new CameraSyncAligner(Project, Scene, CalibrationFrameSet, 8, BundleAdjustmentRange * 2, 10000), 1, false); else CalibrationFrameSet.AddGroup(new int[] { i, i + 1, i + 2 });
                         AddStep(new RelativeCalibration(Project, Scene, BundleAdjustmentRange * 2, CalibrationFrameSet, i), 1, true);
-                        // The first triple uses Main blending and later triples use Second.
+                        // The first triple copies its field of view to every camera (CopySelected) and later
+                        // triples average with it (Average).
                         AddStep(new CameraFovAverager(Project, Scene, BundleAdjustmentRange, CalibrationFrameSet, i, i == 0 ? CameraFovAverager.FovBlendMode.CopySelected : CameraFovAverager.FovBlendMode.Average), 1, true);
                     }
 
