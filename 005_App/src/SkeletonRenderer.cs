@@ -134,14 +134,14 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         ApplyTechniques();
         if (UseSimpleCost)
         {
-            viewport.CostFunctionOptions.IsSimplified = true;
+            viewport.CostFunctionOptions.SetSelected(true);
         }
         else
         {
-            viewport.CostFunctionOptions.Kind = CostFunctionKind.Default;
-            viewport.CostFunctionOptions.UsePrimaryTerm = true;
-            viewport.CostFunctionOptions.UseSecondaryTerm = false;
-            viewport.CostFunctionOptions.IsSimplified = false;
+            viewport.CostFunctionOptions.SetToggleValue(CostFunctionKind.Default);
+            viewport.CostFunctionOptions.SetActive(true);
+            viewport.CostFunctionOptions.SetVisible(false);
+            viewport.CostFunctionOptions.SetSelected(false);
         }
         // LimitRadians must be derived before SetupJoints and AddHeadLimits, which read it.
         LimitRadians = MathUtil.DegreesToRadians(LimitDegrees);
@@ -248,7 +248,7 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         Vector3[] limits = new Vector3[] { new Vector3(LimitRadians, 3f * LimitRadians, LimitRadians), Vector3.Zero, Vector3.Zero, Vector3.Zero, Vector3.Zero };
         uint[] offsets = new uint[] { BufferOffset, 0u, 0u, 0u, 0u };
         var axes = new Vector3[15];
-        Quaternion rotation = character.Head.Orientation;
+        Quaternion rotation = character.Head.RotationInBindPose;
         // Three axes fill the first three of the fifteen entries, five chains times three axes.
         SkeletonJointLimit.ComputeAxes(rotation, ref axes[0], ref axes[1], ref axes[2]);
         ChainCount++;

@@ -694,11 +694,11 @@ namespace App.Views {
         }
 
         private void ShowExceptionDialog(System.Exception a) {
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
         }
 
         private void ShowExceptionMessage(System.Exception a) {
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
         }
 
         private void ApplyHandPoseToClip(evveTix.CharacterAnimation.TimelineClip a, ixmeDex.MruList.HandPoseMruListEntry c) {
@@ -710,19 +710,19 @@ namespace App.Views {
         }
 
         private void SetSkeletonData(CharacterViewport.DnnSkeletonMode a) {
-            this.document.DnnSkeleton = a;
+            this.session.DnnSkeleton = a;
         }
 
         private void SetShowSkeletonData(CharacterViewport.SkeletonDisplayMode a) {
-            this.document.ShowSkeletonData = a;
+            this.session.ShowSkeletonData = a;
         }
 
         private void SetSkeletonColor(CharacterViewport.SkeletonColorScheme a) {
-            this.document.SkeletonColor = a;
+            this.session.SkeletonColor = a;
         }
 
         private void SetShowResiduals(CharacterViewport.ResidualsDisplayMode a) {
-            this.document.Scene.ShowResiduals = a;
+            this.session.Scene.ShowResiduals = a;
         }
 
         sealed partial class HandPoseDispatcher : IClipMenuSource {
