@@ -562,6 +562,10 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
 }
 
 internal sealed class BoneSetBuilder : MotionRetargeter {
+    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
+        : base(character, skeleton, BuildProfile(character, skeleton)) {
+    }
+
     private static readonly System.Collections.Generic.IReadOnlyList<string> FingerNames = new string[] {
         ResourceStrings4.GetString(-194534059),
         ResourceStrings4.GetString(-194534047),

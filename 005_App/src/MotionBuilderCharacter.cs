@@ -33,7 +33,7 @@ public sealed class MotionBuilderCharacter : MotionRetargeter
         {
             // Special joints are left out of the profile. All other bones are mapped with both
             // factors set to 1.
-            if (!character.Bones[i].SpecialJoint)
+            if (!character.Bones[i].IsVisible)
             {
                 profile.AddItem(character.Bones[i], skeleton.Bones[i].Name, 1f, 1f);
             }

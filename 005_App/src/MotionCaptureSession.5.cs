@@ -418,6 +418,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         } while (current != previous);
     }
 
+    /// <summary>
+    /// The main view starts on the project's representative camera, when it has one.
+    /// </summary>
+    private void SetupMainViewCamera()
+    {
+        if (project.defaultIndex >= 0 && project.defaultIndex < scene.Cameras.Count)
+            SelectCamera(project.defaultIndex);
+    }
+
     private void SyncSceneFromProject()
     {
         var options = Project.GetOptions();

@@ -222,6 +222,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		});
 		Dispatcher.BeginInvoke(new Action(DelegateCache.Instance.ReleaseMemory));
 	}
+	/// <summary>
+	/// The default animation source lets go of the old project's frames.
+	/// </summary>
+	private void ClearProjectsCache()
+	{
+		GetDefaultSource().SetFrames(new PoseStore[0], GetDefaultSource().TimePerFrame);
+	}
 	private void BindProject()
 	{
 		Project = ResolveProjectHost();
