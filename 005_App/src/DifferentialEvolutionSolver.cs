@@ -39,7 +39,7 @@ public sealed class DifferentialEvolutionSolver
 	public DifferentialEvolutionSolver(ObjectiveFunction 目的関数,SolverBase 戦略)
 	{
 		this.Objective=目的関数;
-		this.PopulationSize=this.Objective.__n926ec768bc572403cdfd7a03()*10;
+		this.PopulationSize=this.Objective.GetParameterCount()*10;
 		this.Strategy=戦略;
 		this.Strategy.SetFrameLookup(this.Random);
 		for(int o=0; o<this._firstBuffer.Length; o++)
@@ -83,7 +83,7 @@ public sealed class DifferentialEvolutionSolver
 	}
 	public double Optimize(ObjectiveFunction 評価)
 	{
-		this.Dimension=評価.__n926ec768bc572403cdfd7a03();
+		this.Dimension=評価.GetParameterCount();
 		double t;
 		// The first call only seeds and scores the population. Every later call runs
 		// GenerationsPerCall generations.
@@ -133,7 +133,7 @@ public sealed class DifferentialEvolutionSolver
 						this._donors[this._donorIndex]=this._population[this._donorIndices[this._donorIndex]];
 					}
 					this.Strategy.Integrate(this.DifferentialWeight,this.CrossoverProbability,this.Dimension,this._trial,this._bestCopy,this._donors);
-					t=評価.__n97a15d36eaa8a24037494097(this._trial);
+					t=評価.ComputeError(this._trial);
 					this.Evaluations++;
 					// Greedy selection: a trial that ties or beats the member's score takes its
 					// place in the next generation, otherwise the member carries over unchanged.
@@ -173,7 +173,7 @@ public sealed class DifferentialEvolutionSolver
 				{
 					x[j]=this.Random.Scatter(this.InitialValueRange);
 				}
-				this._fitness[this._index]=評価.__n97a15d36eaa8a24037494097(x);
+				this._fitness[this._index]=評価.ComputeError(x);
 				this.Evaluations++;
 			}
 			// The best member is found by a full scan after all scores exist, starting from member
@@ -194,15 +194,15 @@ public sealed class DifferentialEvolutionSolver
 			this._population=this._firstBuffer;
 			this._nextPopulation=this._secondBuffer;
 		}
-		// Every call writes the current best vector into the array the objective returns from irf.
-		this.CopyVector(評価.irf(),this.BestSolution);
+		// Every call writes the current best vector into the array the objective returns from GetParameters.
+		this.CopyVector(評価.GetParameters(),this.BestSolution);
 		return this.BestFitness;
 	}
 	public bool OptimizeAndReport()
 	{
 		this.Optimize(this.Objective);
-		this.Objective.ird=this.BestFitness;
-		return this.Objective.__nd113edb49372e2829420a026();
+		this.Objective.BestError=this.BestFitness;
+		return this.Objective.IsValid();
 	}
 	public int GetGeneration()
 	{

@@ -40,7 +40,7 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
         private LimbPoseOptimizer(BoneLimitSolver limb, Vector3 hingeTarget, Vector3 endTarget, Vector3 tipTarget, Pose3D pose, JointLimits.JointLimitsType limitsType)
         {
             // All-zero offsets start the search from the pose as given.
-            SetInitialGuess(new double[GetDimension()]);
+            SetParameters(new double[GetParameterCount()]);
             this.limb = limb;
             character = limb.GetRootBone().Character;
             initialPose = pose.Clone();
@@ -58,18 +58,18 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public override int GetDimension()
+        public override int GetParameterCount()
         {
             return 6;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsMaximizing()
+        public override bool IsValid()
         {
             return false;
         }
 
-        public override double Evaluate(double[] parameters)
+        public override double ComputeError(double[] parameters)
         {
             ApplyAngles(parameters, workPose);
             return Evaluate(workPose);
@@ -113,7 +113,7 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
 
         public void ApplyFromSolver(Pose3D pose)
         {
-            ApplyAngles(GetSolution(), pose);
+            ApplyAngles(GetParameters(), pose);
         }
 
         private double Evaluate(Pose3D pose)
@@ -168,7 +168,7 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             {
                 // The violation is scaled by 10 and then squared, so a violation of 0.1 adds 1.0,
                 // which is far larger than small position errors.
-                double violation = 10f * parent.Joint.ComputeViolation(workPose.Rotations[parent.GetDepth()], limitsType);
+                double violation = 10f * parent.Joint.ComputeAxisCost(workPose.Rotations[parent.GetDepth()], limitsType);
                 error += violation * violation;
             }
 
@@ -235,7 +235,7 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             // A simplex search of up to 1000 steps, starting from zero offsets, with a minimum
             // step of 1 degree.
             SimplexOptimizer2 solver = new SimplexOptimizer2(optimizer, 1000);
-            DoubleVector start = new DoubleVector(optimizer.GetDimension(), 0.0);
+            DoubleVector start = new DoubleVector(optimizer.GetParameterCount(), 0.0);
             solver.SetMinimumStep(1.0);
             solver.Minimize(start);
             optimizer.ApplyFromSolver(pose);
@@ -245,5 +245,15 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
         {
             UpperLimb,
             LowerLimb
+        }
+
+        /// <summary>
+        /// What a bone error measures: the child's position against the target, or only the
+        /// bone's direction toward it.
+        /// </summary>
+        private enum PoseMode
+        {
+            Position,
+            Direction
         }
     }
