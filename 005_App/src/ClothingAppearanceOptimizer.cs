@@ -107,8 +107,8 @@ public sealed partial class ClothingAppearanceOptimizer : PoseOptimizerBase
     /// <param name="context">Character viewport</param>
     protected override void ApplyOptions(CharacterViewport context)
     {
-        context.CostFunctionOptions.SetDataOnly(OptimizeFilmParameters());
-        options.Enabled = true;
+        context.CostFunctionOptions.SetActive(OptimizeFilmParameters());
+        options.UseColor = true;
         setup.ApplyTrackingOptions(options);
         _baseActorAppearance = setup.GetSelectedAppearance().Clone();
         _baseCameraLight = context.Light.Clone();
