@@ -373,7 +373,7 @@ namespace App.Views
                 return;
             }
 
-            session.StartPlaying(value);
+            session.Play(value);
         }
 
         private void ResetAnimationEditor(object sender, RoutedEventArgs e)

@@ -203,10 +203,10 @@ internal sealed partial class MainWindow2 : ExportWindow
         powerManagement = new PowerManagement(this, () =>
         {
             if (session == null)
-                return PowerManagement.Denies.Nothing;
+                return PowerManagement.Denies.None;
             if (!session.IsPlayingOrProcessing)
-                return PowerManagement.Denies.Nothing;
-            return PowerManagement.Denies.System | PowerManagement.Denies.Display;
+                return PowerManagement.Denies.None;
+            return PowerManagement.Denies.StandBy | PowerManagement.Denies.DisplayOff;
         });
 
         session = new MotionCaptureSession(controller, new ProjectWizardLauncher(this));
@@ -411,11 +411,11 @@ internal sealed partial class MainWindow2 : ExportWindow
 
     void OnPlaybackLoopOff(object sender, EventArgs e)
     {
-        session.SetLoopPlayback(false);
+        session.Play(false);
     }
 
     void OnPlaybackLoopOn(object sender, EventArgs e)
     {
-        session.SetLoopPlayback(true);
+        session.Play(true);
     }
 }

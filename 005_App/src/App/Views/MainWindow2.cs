@@ -264,7 +264,7 @@ namespace App.Views {
                     return;
                 
                 case 57:
-                    this.optionalMenuItem = ((System.Windows.Controls.MenuItem)(c));
+                    this.fileMenuItem = ((System.Windows.Controls.MenuItem)(c));
                     return;
                 
                 case 58:
@@ -277,7 +277,7 @@ namespace App.Views {
                     return;
                 
                 case 60:
-                    this.optionalMenuSeparator = ((System.Windows.Controls.Separator)(c));
+                    this.menuSeparator = ((System.Windows.Controls.Separator)(c));
                     return;
                 
                 case 61:
@@ -389,16 +389,16 @@ namespace App.Views {
                     return;
                 
                 case 88:
-                    this.openButton = ((System.Windows.Controls.Button)(c));
+                    this.menuButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 89:
-                    this.recentFilesContextMenu = ((System.Windows.Controls.ContextMenu)(c));
-                    this.recentFilesContextMenu.Opened += new System.Windows.RoutedEventHandler(this.BuildRecentFilesMenu);
+                    this._contextMenuRecentFiles = ((System.Windows.Controls.ContextMenu)(c));
+                    this._contextMenuRecentFiles.Opened += new System.Windows.RoutedEventHandler(this.BuildRecentFilesMenu);
                     return;
                 
                 case 90:
-                    this.saveButton = ((System.Windows.Controls.Button)(c));
+                    this.menuDropDownButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 91:
@@ -406,7 +406,7 @@ namespace App.Views {
                     return;
                 
                 case 92:
-                    this.actionButton = ((System.Windows.Controls.Button)(c));
+                    this.toolButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 93:
@@ -435,8 +435,8 @@ namespace App.Views {
                     return;
                 
                 case 98:
-                    this.resetCharacterButton = ((System.Windows.Controls.Button)(c));
-                    this.resetCharacterButton.Click += new System.Windows.RoutedEventHandler(this.OnResetCharacterClick);
+                    this.modeButton = ((System.Windows.Controls.Button)(c));
+                    this.modeButton.Click += new System.Windows.RoutedEventHandler(this.OnResetCharacterClick);
                     return;
                 
                 case 99:
@@ -448,7 +448,7 @@ namespace App.Views {
                     return;
                 
                 case 101:
-                    this.toolBarButton = ((System.Windows.Controls.Button)(c));
+                    this.backgroundButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 102:
@@ -460,10 +460,10 @@ namespace App.Views {
                     return;
                 
                 case 104:
-                    this.nameTextBox = ((System.Windows.Controls.TextBox)(c));
-                    this.nameTextBox.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.ResetAndSelectName);
-                    this.nameTextBox.LostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CommitNameIfEdited);
-                    this.nameTextBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnNameKeyDown);
+                    this.inputTextBox = ((System.Windows.Controls.TextBox)(c));
+                    this.inputTextBox.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.ResetAndSelectName);
+                    this.inputTextBox.LostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CommitNameIfEdited);
+                    this.inputTextBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnNameKeyDown);
                     return;
                 
                 case 105:
@@ -487,7 +487,7 @@ namespace App.Views {
                     return;
                 
                 case 110:
-                    this.optionsComboBox = ((System.Windows.Controls.ComboBox)(c));
+                    this.selectorComboBox = ((System.Windows.Controls.ComboBox)(c));
                     return;
                 
                 case 111:
@@ -504,11 +504,11 @@ namespace App.Views {
                     return;
                 
                 case 114:
-                    this.sideColumn = ((System.Windows.Controls.ColumnDefinition)(c));
+                    this.mainColumn = ((System.Windows.Controls.ColumnDefinition)(c));
                     return;
                 
                 case 115:
-                    this.bottomRow = ((System.Windows.Controls.RowDefinition)(c));
+                    this.mainRow = ((System.Windows.Controls.RowDefinition)(c));
                     return;
                 
                 case 116:
@@ -531,7 +531,7 @@ namespace App.Views {
                     return;
                 
                 case 120:
-                    this.sceneTabContent = ((TabContentHost)(c));
+                    this.sceneTabHost = ((TabContentHost)(c));
                     return;
                 
                 case 121:
@@ -543,7 +543,7 @@ namespace App.Views {
                     return;
                 
                 case 123:
-                    this.calibrationTab = ((System.Windows.Controls.TabItem)(c));
+                    this.controlTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 124:
@@ -551,11 +551,11 @@ namespace App.Views {
                     return;
                 
                 case 125:
-                    this.sceneControlTab = ((System.Windows.Controls.TabItem)(c));
+                    this.cameraTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 126:
-                    this.projectButtonsPanel = ((System.Windows.Controls.StackPanel)(c));
+                    this.cameraLabelPanel = ((System.Windows.Controls.StackPanel)(c));
                     return;
                 
                 case 127:
@@ -575,7 +575,7 @@ namespace App.Views {
                     return;
                 
                 case 131:
-                    this.cameraLabel = ((CameraLabel)(c));
+                    this.overlayLabel = ((SceneOverlayLabel)(c));
                     return;
                 
                 case 132:
@@ -603,8 +603,8 @@ namespace App.Views {
                     return;
                 
                 case 138:
-                    this.modeFiveToggle = ((System.Windows.Controls.Primitives.ToggleButton)(c));
-                    this.modeFiveToggle.Click += new System.Windows.RoutedEventHandler(this.SelectModeFive);
+                    this.viewToggleButton = ((System.Windows.Controls.Primitives.ToggleButton)(c));
+                    this.viewToggleButton.Click += new System.Windows.RoutedEventHandler(this.SelectModeFive);
                     return;
                 
                 case 139:
@@ -612,8 +612,8 @@ namespace App.Views {
                     return;
                 
                 case 140:
-                    this.modeSixToggle = ((System.Windows.Controls.Primitives.ToggleButton)(c));
-                    this.modeSixToggle.Click += new System.Windows.RoutedEventHandler(this.SelectModeSix);
+                    this.optionsToggleButton = ((System.Windows.Controls.Primitives.ToggleButton)(c));
+                    this.optionsToggleButton.Click += new System.Windows.RoutedEventHandler(this.SelectModeSix);
                     return;
                 
                 case 141:
@@ -637,7 +637,7 @@ namespace App.Views {
                     return;
                 
                 case 146:
-                    this.biomechTab = ((System.Windows.Controls.TabItem)(c));
+                    this.videoToolsTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 147:
@@ -653,7 +653,7 @@ namespace App.Views {
                     return;
                 
                 case 150:
-                    this.transferTab = ((System.Windows.Controls.TabItem)(c));
+                    this.motionTransferTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 151:
