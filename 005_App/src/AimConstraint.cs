@@ -53,17 +53,17 @@ sealed class AimConstraint
         if (Chain.Length == 0 || Chain[0] == null)
             throw new ArgumentException(ResourceStrings4.GetString(-194567998));
 
-        rightAxis = VectorExtensions2.Normalized(AimBone.qxd(Chain[0].Position-AimBone.Position));
+        rightAxis = VectorExtensions2.Normalized(AimBone.Transform(Chain[0].Position-AimBone.Position));
         // Cycling the components gives a vector perpendicular to rightAxis only when rightAxis
         // lies along a coordinate axis; (1,0,0) becomes (0,0,1).
         upAxis = new Vector3(rightAxis.Y, rightAxis.Z, rightAxis.X);
 
         // rotate upAxis to the spaces of the parent and the child
-        Vector3 v = VectorExtensions2.Rotate(AimBone.qww(), upAxis);
+        Vector3 v = VectorExtensions2.Rotate(AimBone.GetRotation(), upAxis);
         // Stored in parent and child space so that twisting AimBone itself leaves these references
         // unchanged.
-        parentLocalUp = VectorExtensions2.Rotate(Quaternion.Inverse(ParentBone.qww()), v);
-        childLocalUp = VectorExtensions2.Rotate(Quaternion.Inverse(Chain[0].qww()), v);
+        parentLocalUp = VectorExtensions2.Rotate(Quaternion.Inverse(ParentBone.GetRotation()), v);
+        childLocalUp = VectorExtensions2.Rotate(Quaternion.Inverse(Chain[0].GetRotation()), v);
 
         // for an efficient calculation in Solve.
         savedRotations = new Quaternion[Chain.Length];
@@ -80,7 +80,7 @@ sealed class AimConstraint
 
         // Read once before AimBone is written, so the correction is measured against the pose as
         // it stood.
-        Quaternion q0 = AimBone.qww();
+        Quaternion q0 = AimBone.GetRotation();
 
         // treat AimBone as allocentric (that is, independent of its parent), then find the direction its child (e.g. elbow) is pointing
         // q1 will be solely about allocentric twisting of the bone. This is necessary to calculate the twist of other bones in allocentric manner
@@ -89,8 +89,8 @@ sealed class AimConstraint
         // q0 must carry the extra TwistAngle before the basis below is built, or the measured
         // twist would count it as unwanted.
         q0 = q1 * q0;
-        Vector3 a = VectorExtensions2.Rotate(q1,VectorExtensions2.Rotate(ParentBone.qww(), parentLocalUp));
-        Vector3 b = VectorExtensions2.Rotate(q1, VectorExtensions2.Rotate(Chain[0].qww(), childLocalUp));
+        Vector3 a = VectorExtensions2.Rotate(q1,VectorExtensions2.Rotate(ParentBone.GetRotation(), parentLocalUp));
+        Vector3 b = VectorExtensions2.Rotate(q1, VectorExtensions2.Rotate(Chain[0].GetRotation(), childLocalUp));
 
         // on the plane defined by the parent's T-pose right at the child joint of AimBone, find the angle between a and b
         // this angle defines the desired rotation of AimBone
@@ -109,13 +109,13 @@ sealed class AimConstraint
 
         // calc motion tweaking
         for (int a0 = 0; a0 < Chain.Length; a0++)
-            savedRotations[a0] = Chain[a0].qww();
+            savedRotations[a0] = Chain[a0].GetRotation();
 
         // fix child joints; these are relative values, so change first
-        AimBone.qwx(Quaternion.CreateFromAxisAngle(VectorExtensions2.Rotate(q0,rightAxis), undesiredTwist * Weight) * q0);
+        AimBone.SetRotation(Quaternion.CreateFromAxisAngle(VectorExtensions2.Rotate(q0,rightAxis), undesiredTwist * Weight) * q0);
         // Setting AimBone moves its children along with it, so the rotations saved above are
         // written back to keep each Chain bone's orientation as it was.
         for (int a0 = 0; a0 < Chain.Length; a0++)
-            Chain[a0].qwx(savedRotations[a0]);
+            Chain[a0].SetRotation(savedRotations[a0]);
     }
 }

@@ -61,12 +61,12 @@ public sealed class DepthScaleModifier : DeformerBase
 public sealed class ActorModifierStack : DeformerBase
 {
     private readonly BonePoseSampler sampler;
-    private readonly LimbModifier limbModifier;
+    private readonly LegPostureError limbModifier;
     private readonly ArmLegPoseModifier armLegModifier;
     private readonly DepthScaleModifier depthScaleModifier;
     private readonly PoseCostEvaluator costEvaluator;
     private readonly HandModifier handModifier;
-    private readonly PoseDeviationScorer deviationScorer;
+    private readonly PoseCostTerm deviationScorer;
     private readonly ClavicleController clavicleController;
     public bool IsPaused;
     private bool active;
@@ -75,12 +75,12 @@ public sealed class ActorModifierStack : DeformerBase
     public ActorModifierStack(SessionSnapshot sourceState) : base(sourceState)
     {
         sampler = new BonePoseSampler(ork());
-        limbModifier = new LimbModifier(ork());
+        limbModifier = new LegPostureError(ork());
         armLegModifier = new ArmLegPoseModifier(ork());
         depthScaleModifier = new DepthScaleModifier(ork());
         costEvaluator = new PoseCostEvaluator(ork());
         handModifier = new HandModifier(ork());
-        deviationScorer = new PoseDeviationScorer(ork());
+        deviationScorer = new PoseCostTerm(ork());
         clavicleController = new ClavicleController(ork());
         SetActive(true);
     }
@@ -139,18 +139,18 @@ public sealed class ActorModifierStack : DeformerBase
             armLegModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
         handModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
-        if (ork().GetTrackingOptions().UseDeviationScoring)
+        if (ork().GetTrackingOptions().LimitJoints)
         {
             deviationScorer.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (ork().GetTrackingOptions().UseClavicleCorrection)
+        if (ork().GetTrackingOptions().SmoothTrajectory)
         {
             clavicleController.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (ork().GetTrackingOptions().UseFingerTipAndWristRotations)
+        if (ork().GetTrackingOptions().UseDepth)
         {
             depthScaleModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
-            if (ork().GetTrackingOptions().UseFingerElbowFix)
+            if (ork().GetTrackingOptions().UseColor)
             {
                 costEvaluator.__n97a15d36eaa8a24037494097(bodyFrames, scores);
             }
@@ -167,18 +167,18 @@ public sealed class ActorModifierStack : DeformerBase
         }
         armLegModifier.__ndfe235c50c3380c096e67ea5(frame);
         handModifier.__ndfe235c50c3380c096e67ea5(frame);
-        if (ork().GetTrackingOptions().UseDeviationScoring)
+        if (ork().GetTrackingOptions().LimitJoints)
         {
             deviationScorer.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (ork().GetTrackingOptions().UseClavicleCorrection)
+        if (ork().GetTrackingOptions().SmoothTrajectory)
         {
             clavicleController.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (ork().GetTrackingOptions().UseFingerTipAndWristRotations)
+        if (ork().GetTrackingOptions().UseDepth)
         {
             depthScaleModifier.__ndfe235c50c3380c096e67ea5(frame);
-            if (ork().GetTrackingOptions().UseFingerElbowFix)
+            if (ork().GetTrackingOptions().UseColor)
             {
                 costEvaluator.__ndfe235c50c3380c096e67ea5(frame);
             }

@@ -6,7 +6,7 @@ internal class ArmJointSetup : SkeletonSolverBase
 
         // Adds only the right arm segment on top of the base options before computing bone
         // targets.
-        Segments.Add(BodyLayout.GetDefault().RightArm);
+        Segments.Add(Solver.GetCharacter().RightArm);
         this.ComputeBoneTargets(viewport.JointLimitsType);
     }
 }

@@ -65,8 +65,8 @@ public sealed class ArmLegPoseModifier : DeformerBase
     private void ComputeFactorPair(Bone3D bone)
     {
         Vector3 vector;
-        Vector3 vector2 = bone.Joint.GetLocalOffset();
-        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetLocalOffset(), ork().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
+        Vector3 vector2 = bone.Joint.GetDir();
+        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetDir(), ork().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
         vector = v;
         float num = Math.Abs(VectorAngles.AngleBetweenDegrees(vector2, vector));
         float num2 = 10f;
@@ -115,7 +115,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         double result = 0.0;
         if (jointFactor[thighBone.GetDepth()] > 0f)
         {
-            float num = thighBone.Joint.GetFlexion(pose.Rotations[thighBone.GetDepth()], ork().GetTrackingOptions().FlexionReference);
+            float num = thighBone.Joint.GetTwistAngle(pose.Rotations[thighBone.GetDepth()], ork().GetTrackingOptions().JointLimitsMode);
             float num2 = 1f;
             if (IsDoubleCostBone(thighBone, num))
             {

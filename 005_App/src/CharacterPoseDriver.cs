@@ -15,10 +15,10 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     protected readonly SharpDX.Toolkit.Graphics.Buffer<Quaternion> BoneRotationBuffer;
     protected readonly SharpDX.Toolkit.Graphics.Buffer<Vector3> BonePositionBuffer;
     protected readonly Quaternion[] boneRotations;
-    protected ArmChain LeftArm;
-    protected ArmChain RightArm;
-    protected TwoBoneIkSolver LeftLeg;
-    protected TwoBoneIkSolver RightLeg;
+    protected ArmSolver LeftArm;
+    protected ArmSolver RightArm;
+    protected ShinTracker LeftLeg;
+    protected ShinTracker RightLeg;
     protected Quaternion LeftFootRotation;
     protected Quaternion RightFootRotation;
     protected CharacterPoseDriver.TrackingState Tracking;
@@ -31,9 +31,9 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     protected float ChestLimit;
     protected float FootLimit;
 
-    protected override void SetupCoreBeforeTchnique()
+    protected override void ApplyTechniques()
     {
-        base.SetupCoreBeforeTchnique();
+        base.ApplyTechniques();
         string tchq = GetTechniqueName(Generation);
         BodyEffect2.CurrentTechnique = BodyEffect2.Techniques[tchq];
         LimbEffect.CurrentTechnique = LimbEffect.Techniques[tchq];
@@ -42,7 +42,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         ShoulderEffect.CurrentTechnique = ShoulderEffect.Techniques[tchq];
         if (scene == null) return;
 
-        if (scene.TrackingOptions.SpineTracking == SpineTrackingOptions.MULTIPLE_VECTOR_ANGLE_3D)
+        if (scene.TrackingOptions.SpineOptions == SpineTrackingOptions.FLEXIBLE_SPINE)
             SpineEffect.CurrentTechnique = SpineEffect.Techniques[ResourceStrings4.GetString(-194626612) + (UseAlternate ? ResourceStrings4.GetString(-194627231) : string.Empty) + Generation.ToString()];
         else
             SpineEffect.CurrentTechnique = SpineEffect.Techniques[ResourceStrings4.GetString(-194626596) + (UseAlternate ? ResourceStrings4.GetString(-194627231) : string.Empty) + Generation.ToString()];
@@ -73,7 +73,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     /// </summary>
     public override int GetMaxIterations()
     {
-        TrackingFlags flags = options.TrackedBones;
+        TrackingFlags flags = options.Calibration;
         int iTCnt = 100;
         if (scene.ShoulderTrackingEnabled)
         {
@@ -89,25 +89,25 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
     public override int GetFeatureCount()
     {
-        TrackingFlags flags = options.TrackedBones;
+        TrackingFlags flags = options.Calibration;
         int hlt = base.GetFeatureCount();
-        if (options.DefineSpineOrientation)
+        if (options.SmoothTrajectory)
         {
-            if (flags.RotateLeftArm) hlt += LeftArm.ArrayLength;
-            if (flags.RotateRightArm) hlt += RightArm.ArrayLength;
+            if (flags.LeftArm) hlt += LeftArm.ShoulderIndex;
+            if (flags.RightArm) hlt += RightArm.ShoulderIndex;
 
             // One extra feature for the shared spine slot that the super-flexible layout reserves
             // when an arm is rotated.
-            if (options.SpineTracking == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE
                 && flags.IsAnyArmRotated()) hlt += 1;
         }
         else
         {
-            if (flags.RotateLeftArm) hlt += LeftArm.MovingJointCount;
-            if (flags.RotateRightArm) hlt += RightArm.MovingJointCount;
+            if (flags.LeftArm) hlt += LeftArm.ElbowIndex;
+            if (flags.RightArm) hlt += RightArm.ElbowIndex;
         }
-        if (flags.RotateLeftLeg) hlt += LeftLeg.MaxIterations;
-        if (flags.RotateRightLeg) hlt += RightLeg.MaxIterations;
+        if (flags.LeftLeg) hlt += LeftLeg.ValueCount;
+        if (flags.RightLeg) hlt += RightLeg.ValueCount;
 
         return hlt;
     }
@@ -115,12 +115,12 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     protected virtual void UpdateTrackingState(CharacterViewport viewport)
     {
         Tracking.Reserved = false;
-        bool trackHead = viewport.HeadTrackingEnabled && options.TrackedBones.RotateHead;
+        bool trackHead = viewport.HeadTrackingEnabled && options.Calibration.Head;
         Tracking.TrackHead = trackHead;
-        Tracking.ConstrainChest = options.TrackedBones.RotateRoot;
-        Tracking.TrackFeet = viewport.FootTrackingEnabled && options.TrackedBones.IsAnyLegRotated();
+        Tracking.ConstrainChest = options.Calibration.Torso;
+        Tracking.TrackFeet = viewport.FootTrackingEnabled && options.Calibration.IsAnyLegRotated();
         Tracking.LockFootOrientation = !viewport.FootTrackingEnabled;
-        Tracking.ConstrainSpine = options.TrackedBones.RotateRoot;
+        Tracking.ConstrainSpine = options.Calibration.Torso;
         Tracking.TrackShoulders = viewport.ShoulderTrackingEnabled;
         Tracking.AdjustShoulders = !viewport.ShoulderTrackingEnabled;
     }
@@ -129,11 +129,11 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     {
         ConfigureCost(viewport);
         UpdateTrackingState(viewport);
-        Character3D c = setup.GetSkeleton();
+        Character3D c = setup.GetSelectedCharacter();
         LimitRadians = MathUtil.DegreesToRadians(LimitDegrees);
 
-        TrackingFlags flags = options.TrackedBones;
-        if (flags.RotateRoot)
+        TrackingFlags flags = options.Calibration;
+        if (flags.Torso)
         {
             Solver.AddJointConstraint(c.Root, RootLimitYZ, RootLimitX, RootLimitYZ, viewport.JointLimitsType);
             if (Tracking.ConstrainChest)
@@ -143,32 +143,32 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         {
             // Without root rotation the solver is replaced by one with zero limits, so no earlier
             // joint constraints stay in place.
-            Solver = new CharacterPoseApplier(c, setup.GetReferencePose(), 0d, 0d, 0d);
+            Solver = new CharacterPoseApplier(c, setup.GetSelectedPose(), 0d, 0d, 0d);
         }
-        LeftArm = new ArmChain(c.LForearm, LimitDegrees);
-        RightArm = new ArmChain(c.RForearm, LimitDegrees);
-        LeftLeg = new TwoBoneIkSolver(c.LShin, LimitDegrees);
-        RightLeg = new TwoBoneIkSolver(c.RShin, LimitDegrees);
+        LeftArm = new ArmSolver(c.LForearm, LimitDegrees);
+        RightArm = new ArmSolver(c.RForearm, LimitDegrees);
+        LeftLeg = new ShinTracker(c.LShin, LimitDegrees);
+        RightLeg = new ShinTracker(c.RShin, LimitDegrees);
 
         if (Tracking.TrackFeet)
         {
-            if (flags.RotateLeftLeg)
+            if (flags.LeftLeg)
                 Solver.AddJointConstraint(c.LFoot, FootLimit, FootLimit, 0f, viewport.JointLimitsType);
-            if (flags.RotateRightLeg)
+            if (flags.RightLeg)
                 Solver.AddJointConstraint(c.RFoot, FootLimit, FootLimit, 0f, viewport.JointLimitsType);
         }
         else if (Tracking.LockFootOrientation)
         {
             // Feet not tracked: their reference-pose absolute rotations are stored and later sent
             // to the foot shader as the locked orientation.
-            LeftFootRotation = c.LFoot.GetAbsoluteRotation(setup.GetReferencePose());
-            RightFootRotation = c.RFoot.GetAbsoluteRotation(setup.GetReferencePose());
+            LeftFootRotation = c.LFoot.GetAbsoluteRotation(setup.GetSelectedPose());
+            RightFootRotation = c.RFoot.GetAbsoluteRotation(setup.GetSelectedPose());
         }
 
-        LeftArm.ApplyPose(setup.GetReferencePose());
-        RightArm.ApplyPose(setup.GetReferencePose());
-        LeftLeg.ApplyPose(setup.GetReferencePose());
-        RightLeg.ApplyPose(setup.GetReferencePose());
+        LeftArm.SolveClavicle(setup.GetSelectedPose());
+        RightArm.SolveClavicle(setup.GetSelectedPose());
+        LeftLeg.UpdateAngle(setup.GetSelectedPose());
+        RightLeg.UpdateAngle(setup.GetSelectedPose());
 
         // The shared offset is rebuilt from zero on every ApplyOptions; each constraint reserves
         // its slots in the order called below, and the shader offsets depend on that order.
@@ -176,38 +176,38 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         BodyEffect2.Parameters[ResourceStrings4.GetString(-194626577)].SetValue(new float[] { LimbLength, LimbLength, LimbLength, 0f });
         // Three slots for root rotation, before SetupBodyConstraints reserves its own three for
         // the root record.
-        if (flags.RotateRoot)
+        if (flags.Torso)
             BufferOffset += 3u;
         SetupBodyConstraints(c);
         if (Tracking.ConstrainSpine)
         {
             SetupSpineConstraints(c);
         }
-        BuildChainConstraints(c);
+        SetupJoints(c);
 
-        FootEffect.Parameters[ResourceStrings4.GetString(-194626569)].SetValue((uint)c.Root.GetIndex());
+        FootEffect.Parameters[ResourceStrings4.GetString(-194626569)].SetValue((uint)c.Root.GetDepth());
         FootEffect.Parameters[ResourceStrings4.GetString(-194627066)].SetValue(Tracking.LockFootOrientation);
-        if (flags.RotateLeftLeg)
+        if (flags.LeftLeg)
         {
             // The shader treats its first entry as the leg being solved when one foot is
             // dispatched, so the left leg comes first when it is rotated and the right leg first
             // otherwise.
             FootEffect.Parameters[ResourceStrings4.GetString(-194627037)].SetValue(new[] { LeftLeg.GetBendAxis(), RightLeg.GetBendAxis() });
-            FootEffect.Parameters[ResourceStrings4.GetString(-194626996)].SetValue(new[] { (uint)c.LFoot.GetIndex(), (uint)c.RFoot.GetIndex() });
+            FootEffect.Parameters[ResourceStrings4.GetString(-194626996)].SetValue(new[] { (uint)c.LFoot.GetDepth(), (uint)c.RFoot.GetDepth() });
             FootEffect.Parameters[ResourceStrings4.GetString(-194626978)].SetValue(new[] { LeftFootRotation, RightFootRotation });
         }
         else
         {
             FootEffect.Parameters[ResourceStrings4.GetString(-194627037)].SetValue(new[] { RightLeg.GetBendAxis(), LeftLeg.GetBendAxis() });
-            FootEffect.Parameters[ResourceStrings4.GetString(-194626996)].SetValue(new[] { (uint)c.RFoot.GetIndex(), (uint)c.LFoot.GetIndex() });
+            FootEffect.Parameters[ResourceStrings4.GetString(-194626996)].SetValue(new[] { (uint)c.RFoot.GetDepth(), (uint)c.LFoot.GetDepth() });
             FootEffect.Parameters[ResourceStrings4.GetString(-194626978)].SetValue(new[] { RightFootRotation, LeftFootRotation });
         }
         // Same ordering rule as the feet: with one arm dispatched the shader reads entry zero, so
         // the rotated arm's axes, clavicle ids and rest data go first.
-        if (flags.RotateLeftArm)
+        if (flags.LeftArm)
         {
             ArmEffect.Parameters[ResourceStrings4.GetString(-194626949)].SetValue(new[] { LeftArm.GetArmAxis(), RightArm.GetArmAxis() });
-            ArmEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.LClavicle.GetIndex(), (uint)c.RClavicle.GetIndex() });
+            ArmEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.LClavicle.GetDepth(), (uint)c.RClavicle.GetDepth() });
             ArmEffect.Parameters[ResourceStrings4.GetString(-194626901)].SetValue(new[]
                                                             {
                                                                 LeftArm.GetUpperBone().GetRestDirection(), LeftArm.GetLowerBone().GetRestDirection(),
@@ -219,7 +219,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
                                                                 RightArm.GetUpperBone().GetRestRotation(), RightArm.GetLowerBone().GetRestRotation()
                                                             });
             ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626874)].SetValue(new[] { LeftArm.GetShoulderAxis(), RightArm.GetShoulderAxis() });
-            ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.LClavicle.GetIndex(), (uint)c.RClavicle.GetIndex() });
+            ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.LClavicle.GetDepth(), (uint)c.RClavicle.GetDepth() });
             // Side sign per shoulder, in the same order as the axes above: -1 for left and 1 for
             // right.
             ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626842)].SetValue(new[] { -1f, 1f });
@@ -227,7 +227,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         else
         {
             ArmEffect.Parameters[ResourceStrings4.GetString(-194626949)].SetValue(new[] { RightArm.GetArmAxis(), LeftArm.GetArmAxis() });
-            ArmEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.RClavicle.GetIndex(), (uint)c.LClavicle.GetIndex() });
+            ArmEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.RClavicle.GetDepth(), (uint)c.LClavicle.GetDepth() });
             ArmEffect.Parameters[ResourceStrings4.GetString(-194626901)].SetValue(new[]
                                                             {
                                                                 RightArm.GetUpperBone().GetRestDirection(), RightArm.GetLowerBone().GetRestDirection(),
@@ -239,7 +239,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
                                                                 LeftArm.GetUpperBone().GetRestRotation(), LeftArm.GetLowerBone().GetRestRotation()
                                                             });
             ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626874)].SetValue(new[] { RightArm.GetShoulderAxis(), LeftArm.GetShoulderAxis() });
-            ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.RClavicle.GetIndex(), (uint)c.LClavicle.GetIndex() });
+            ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626939)].SetValue(new[] { (uint)c.RClavicle.GetDepth(), (uint)c.LClavicle.GetDepth() });
             ShoulderEffect.Parameters[ResourceStrings4.GetString(-194626842)].SetValue(new[] { 1f, -1f });
         }
         // Runs last because the feature count depends on the arm and leg objects created above.
@@ -252,16 +252,16 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         base.ApplyDepthParameter();
     }
 
-    protected override void BuildChainConstraints(Character3D ss)
+    protected override void SetupJoints(Character3D ss)
     {
         // Cursor and joint count restart at zero so a repeat call rebuilds the tables instead of
         // adding to them.
         JointCursor = 0;
         JointCount = 0;
-        TrackingFlags flags = options.TrackedBones;
-        if (flags.RotateLeftLeg)
+        TrackingFlags flags = options.Calibration;
+        if (flags.LeftLeg)
             AddLegConstraints(LeftLeg, ref JointCursor, ref BufferOffset);
-        if (flags.RotateRightLeg)
+        if (flags.RightLeg)
             AddLegConstraints(RightLeg, ref JointCursor, ref BufferOffset);
         // The arm and shoulder shaders get the cursor after the leg records, so their data starts
         // right after zero, two or four leg entries.
@@ -274,9 +274,9 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         // Reset before the arms so the first arm added gets the super-flexible layout's first-arm
         // offsets.
         isFirstArm = true;
-        if (flags.RotateLeftArm)
+        if (flags.LeftArm)
             AddArmConstraints(LeftArm, ref JointCursor, ref BufferOffset);
-        if (flags.RotateRightArm)
+        if (flags.RightArm)
             AddArmConstraints(RightArm, ref JointCursor, ref BufferOffset);
         if (Tracking.TrackHead)
             AddTrackedJoints(ss);
@@ -295,7 +295,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     /// Two records per leg, parent then child frame; each record writes its rotation at the same
     /// cursor index as its JointRecords entry.
     /// </summary>
-    private void AddLegConstraints(TwoBoneIkSolver leg, ref int cursor, ref uint offset)
+    private void AddLegConstraints(ShinTracker leg, ref int cursor, ref uint offset)
     {
         FillBoneRecord(leg.GetParentFrame(), ref JointRecords[cursor], ref offset);
         boneRotations[cursor++] = leg.GetParentFrame().GetParentRotation();
@@ -303,12 +303,12 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         boneRotations[cursor++] = leg.GetChildFrame().GetParentRotation();
     }
 
-    private void AddArmConstraints(ArmChain arm, ref int cursor, ref uint offset)
+    private void AddArmConstraints(ArmSolver arm, ref int cursor, ref uint offset)
     {
         // Only the first arm in super-flexible mode reserves one extra slot before its records;
         // AddArmConstraints clears isFirstArm at its end, so the right arm gets this slot only
         // when the left arm is not rotated.
-        if (Tracking.TrackShoulders && options.SpineTracking == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE && isFirstArm)
+        if (Tracking.TrackShoulders && options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE && isFirstArm)
             offset++;
 
         FillBoneRecord(arm.GetUpperBone(), ref JointRecords[cursor], ref offset);
@@ -317,7 +317,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         boneRotations[cursor++] = arm.GetLowerBone().GetParentRotation();
         if (Tracking.TrackShoulders)
         {
-            if (options.SpineTracking == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
+            if (options.SpineOptions == SpineTrackingOptions.SUPER_FLEXIBLE_SPINE)
             {
                 FillJointRecord(arm.GetTwistFrame(), ref JointRecords[cursor], ref offset, false);
                 // In the super-flexible spine mode the twist record's end offset is pulled back
@@ -333,7 +333,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
                 FillJointRecord(arm.GetTwistFrame(), ref JointRecords[cursor], ref offset, true);
             }
 
-            JointIds[JointCount] = (uint)arm.GetTwistFrame().Bone().GetIndex();
+            JointIds[JointCount] = (uint)arm.GetTwistFrame().Bone().GetDepth();
             JointIndices[JointCount] = (uint)cursor;
             JointCount++;
             // The twist record stores the lower bone's parent rotation, the same as the record
@@ -345,7 +345,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
     private void FillBoneRecord(BoneTransform bone, ref JointRecord record, ref uint offset)
     {
-        record.BoneId = (uint)bone.Bone().GetIndex();
+        record.BoneId = (uint)bone.Bone().GetDepth();
         record.Length = bone.LimitRadians();
         record.StartOffset = offset;
         record.EndOffset = offset + 1u;
@@ -361,10 +361,10 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
     private void SetupSpineConstraints(Character3D ss)
     {
-        SpineEffect.Parameters[ResourceStrings4.GetString(-194628334)].SetValue(ss.TPose.Rotations[ss.MiddleSpine.GetIndex()]);
-        SpineEffect.Parameters[ResourceStrings4.GetString(-194628303)].SetValue(ss.LowerSpine.GetIndex());
-        SpineEffect.Parameters[ResourceStrings4.GetString(-194626440)].SetValue(ss.MiddleSpine.GetIndex());
-        SpineEffect.Parameters[ResourceStrings4.GetString(-194628281)].SetValue(ss.Chest.GetIndex());
+        SpineEffect.Parameters[ResourceStrings4.GetString(-194628334)].SetValue(ss.TPose.Rotations[ss.MiddleSpine.GetDepth()]);
+        SpineEffect.Parameters[ResourceStrings4.GetString(-194628303)].SetValue(ss.LowerSpine.GetDepth());
+        SpineEffect.Parameters[ResourceStrings4.GetString(-194626440)].SetValue(ss.MiddleSpine.GetDepth());
+        SpineEffect.Parameters[ResourceStrings4.GetString(-194628281)].SetValue(ss.Chest.GetDepth());
     }
 
     /// <summary>
@@ -376,11 +376,11 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     {
         float rootX = MathUtil.DegreesToRadians(RootLimitX);
         float rootYZ = MathUtil.DegreesToRadians(RootLimitYZ);
-        uint[] boneIds = new uint[] { (uint)ss.Root.GetIndex(), 0u, 0u, 0u, 0u };
+        uint[] boneIds = new uint[] { (uint)ss.Root.GetDepth(), 0u, 0u, 0u, 0u };
         Vector3[] limits = new Vector3[] { new Vector3(rootX, rootYZ, rootYZ), Vector3.Zero, Vector3.Zero, Vector3.Zero, Vector3.Zero };
         uint[] offsets = new uint[] { BufferOffset, 0u, 0u, 0u, 0u };
-        TrackingFlags flags = options.TrackedBones;
-        if (flags.RotateRoot)
+        TrackingFlags flags = options.Calibration;
+        if (flags.Torso)
         {
             BufferOffset += 3u;
             ChainCount = 1;
@@ -396,41 +396,41 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
         Vector3[] axes = new Vector3[15];
         int axisIdx = 0;
-        if (flags.RotateRoot)
+        if (flags.Torso)
         {
             // Three axes per chain, so the 15-element array holds exactly five chains.
-            SkeletonJointLimit.ComputeAxes(ss.Root.BindOrientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Root.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
         }
         if (Tracking.ConstrainChest)
         {
             float chest = MathUtil.DegreesToRadians(ChestLimit);
-            boneIds[ChainCount] = (uint)ss.Chest.GetIndex();
+            boneIds[ChainCount] = (uint)ss.Chest.GetDepth();
             limits[ChainCount] = new Vector3(chest, chest, chest);
             offsets[ChainCount] = BufferOffset;
             BufferOffset += 3u;
             ChainCount++;
-            SkeletonJointLimit.ComputeAxes(ss.Chest.BindOrientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Chest.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
         }
         if (Tracking.TrackFeet)
         {
             float foot = MathUtil.DegreesToRadians(FootLimit);
-            if (flags.RotateLeftLeg)
+            if (flags.LeftLeg)
             {
-                boneIds[ChainCount] = (uint)ss.LFoot.GetIndex();
+                boneIds[ChainCount] = (uint)ss.LFoot.GetDepth();
                 offsets[ChainCount] = BufferOffset;
                 // Feet are limited only about X and Z; the zero middle limit keeps them from
                 // rotating about Y, and they use two slots instead of three.
                 limits[ChainCount] = new Vector3(foot, 0f, foot);
-                SkeletonJointLimit.ComputeAxes(ss.LFoot.BindOrientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+                SkeletonJointLimit.ComputeAxes(ss.LFoot.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
                 ChainCount++;
                 BufferOffset += 2u;
             }
-            if (flags.RotateRightLeg)
+            if (flags.RightLeg)
             {
-                boneIds[ChainCount] = (uint)ss.RFoot.GetIndex();
+                boneIds[ChainCount] = (uint)ss.RFoot.GetDepth();
                 offsets[ChainCount] = BufferOffset;
                 limits[ChainCount] = new Vector3(foot, 0f, foot);
-                SkeletonJointLimit.ComputeAxes(ss.RFoot.BindOrientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+                SkeletonJointLimit.ComputeAxes(ss.RFoot.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
                 ChainCount++;
                 BufferOffset += 2u;
             }
@@ -438,11 +438,11 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         // Head limits are used only for non-depth video; depth video skips this chain entirely.
         if (Tracking.TrackHead && !scene.IsDepthVideo)
         {
-            Solver.AddJointConstraint(setup.GetSkeleton().Head, LimitDegrees, LimitDegrees, LimitDegrees, scene.JointLimitsType);
-            boneIds[ChainCount] = (uint)ss.Head.GetIndex();
+            Solver.AddJointConstraint(setup.GetSelectedCharacter().Head, LimitDegrees, LimitDegrees, LimitDegrees, scene.JointLimitsType);
+            boneIds[ChainCount] = (uint)ss.Head.GetDepth();
             offsets[ChainCount] = BufferOffset;
             limits[ChainCount] = new Vector3(LimitRadians, LimitRadians, LimitRadians);
-            SkeletonJointLimit.ComputeAxes(ss.Head.BindOrientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Head.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
             ChainCount++;
             BufferOffset += 3u;
         }
@@ -458,9 +458,9 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
     /// </summary>
     public override void RenderPasses()
     {
-        TrackingFlags flags = options.TrackedBones;
+        TrackingFlags flags = options.Calibration;
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(CoreEffect, 1, 65);
-        if (flags.RotateRoot)
+        if (flags.Torso)
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(BodyEffect2, 1, 4);
         else
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(FrameEffect, 1, 1);
@@ -509,20 +509,20 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
     protected void ApplyFootLocks(Pose3D result)
     {
-        if (!options.FreeFootRotation)
+        if (!options.UseDepth)
         {
-            Character3D ss = setup.GetSkeleton();
-            if (options.TrackedBones.RotateLeftLeg)
+            Character3D ss = setup.GetSelectedCharacter();
+            if (options.Calibration.LeftLeg)
             {
                 // Restores the T-pose foot rotation, then re-solves the shin chain with zero
                 // tolerance so the leg still reaches with the fixed foot.
-                result.Rotations[ss.LFoot.GetIndex()] = ss.TPose.Rotations[ss.LFoot.GetIndex()];
-                PoseOptimizer.Optimize(setup.GetSkeleton().LShin, result, 0f, setup.GetSettings().JointLimitsType);
+                result.Rotations[ss.LFoot.GetDepth()] = ss.TPose.Rotations[ss.LFoot.GetDepth()];
+                PoseOptimizer.Optimize(setup.GetSelectedCharacter().LShin, result, 0f, setup.GetTrackingOptions().JointLimitsMode);
             }
-            if (options.TrackedBones.RotateRightLeg)
+            if (options.Calibration.RightLeg)
             {
-                result.Rotations[ss.RFoot.GetIndex()] = ss.TPose.Rotations[ss.RFoot.GetIndex()];
-                PoseOptimizer.Optimize(setup.GetSkeleton().RShin, result, 0f, setup.GetSettings().JointLimitsType);
+                result.Rotations[ss.RFoot.GetDepth()] = ss.TPose.Rotations[ss.RFoot.GetDepth()];
+                PoseOptimizer.Optimize(setup.GetSelectedCharacter().RShin, result, 0f, setup.GetTrackingOptions().JointLimitsMode);
             }
         }
     }

@@ -86,7 +86,7 @@ public sealed class LegPostureError : DeformerBase
     /// <summary>
     /// テクスチャーを取得する。このクラスでは使用しない。
     /// </summary>
-    public override Texture2DBase GetPreviewTexture()
+    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
     {
         return null;
     }
@@ -94,7 +94,7 @@ public sealed class LegPostureError : DeformerBase
     /// <summary>
     /// 各ポーズの誤差を加算する。
     /// </summary>
-    public override void AccumulateError(PoseStore[] poses, double[] errors)
+    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] errors)
     {
         for (int i = 0; i < poses.Length; i++)
         {
@@ -110,8 +110,8 @@ public sealed class LegPostureError : DeformerBase
     private double ComputeCost(Pose3D pose)
     {
         var current = pose;
-        // Both legs are scored the same way and summed before being scaled by ErrorScale.
-        double left = (ComputeCost(current, this.GetSnapshot().GetSelectedCharacter().RightLeg) + ComputeCost(pose, this.GetSnapshot().GetSelectedCharacter().LeftLeg)) * ErrorScale;
+        // Both legs are scored the same way and summed before being scaled by Weight.
+        double left = (ComputeCost(current, this.ork().GetSelectedCharacter().RightLeg) + ComputeCost(pose, this.ork().GetSelectedCharacter().LeftLeg)) * Weight;
         return left;
     }
 
@@ -124,25 +124,25 @@ public sealed class LegPostureError : DeformerBase
 
         // For each leg, the end bone is checked on X, Y and Z, the root and hinge bones on Y only,
         // and the end bone's first child on X. The end bone must have at least one child.
-        Quaternion q = pose.Rotations[leg.GetEndBone().GetIndex()];
+        Quaternion q = pose.Rotations[leg.GetEndBone().GetDepth()];
         EulerAngles123 euler = new EulerAngles123(q);
         RX = euler.RX;
         num = euler.RY;
         RZ = euler.RZ;
         double r = ComputeLimitCost(this.endLimitX, RX) + ComputeLimitCost(this.endLimitY, num) + ComputeLimitCost(this.endLimitZ, RZ);
 
-        q = pose.Rotations[leg.GetRootBone().GetIndex()];
+        q = pose.Rotations[leg.GetRootBone().GetDepth()];
         euler = new EulerAngles123(q);
         // Only the Y angle is used here, and RX is reused to hold it.
         RX = euler.RY;
         r += ComputeLimitCost(this.rootLimitY, RX);
 
-        q = pose.Rotations[leg.GetHingeBone().GetIndex()];
+        q = pose.Rotations[leg.GetHingeBone().GetDepth()];
         euler = new EulerAngles123(q);
         RX = euler.RY;
         r += ComputeLimitCost(this.hingeLimitY, RX);
 
-        q = pose.Rotations[leg.GetEndBone().Children[0].GetIndex()];
+        q = pose.Rotations[leg.GetEndBone().Children[0].GetDepth()];
         euler = new EulerAngles123(q);
         num = euler.RX;
         r += ComputeLimitCost(this.endChildLimitX, num);
@@ -168,9 +168,9 @@ public sealed class LegPostureError : DeformerBase
     {
         var child = leg.GetEndBone().Children[0];
         SharpDX.Vector3 v = child.Offset;
-        Quaternion r1 = pose.Rotations[leg.GetRootBone().GetIndex()];
-        Quaternion r2 = pose.Rotations[leg.GetHingeBone().GetIndex()];
-        Quaternion r3 = pose.Rotations[leg.GetEndBone().GetIndex()];
+        Quaternion r1 = pose.Rotations[leg.GetRootBone().GetDepth()];
+        Quaternion r2 = pose.Rotations[leg.GetHingeBone().GetDepth()];
+        Quaternion r3 = pose.Rotations[leg.GetEndBone().GetDepth()];
         SharpDX.Vector3 v2 = SharpDX.Vector3.Transform(v, r3 * r2 * r1);
 
         // 四肢の曲げ角度のうち 45 度を超えた分を評価する
@@ -180,7 +180,7 @@ public sealed class LegPostureError : DeformerBase
         SharpDX.Vector3 v3 = leg.GetEndBone().Children[0].Children[0].Offset;
 
         // 自ボーンの回転状態
-        Quaternion tq = pose.Rotations[leg.GetEndBone().Children[0].GetIndex()];
+        Quaternion tq = pose.Rotations[leg.GetEndBone().Children[0].GetDepth()];
 
         // 子の子の回転位置変化
         SharpDX.Vector3 v4 = SharpDX.Vector3.Transform(v3, tq);

@@ -2,6 +2,7 @@ using System.Numerics;
 
 sealed partial class LimbChain : IParentedNode
 {
+	private readonly IkChainSolver leg;
 	private readonly ChainMode chainMode;
 	private readonly AimConstraint[] SplitLegOrArm;
 
@@ -24,17 +25,17 @@ sealed partial class LimbChain : IParentedNode
 		Bone parent = cond.Parent;
 		leg.SetJoints(cond, joint, heel, parent);
 
-		if (cond.Identify() == BoneId.ThighRight)
+		if (cond.GetId() == BoneId.ThighRight)
 		{
 			leg.Axis = IkChainSolver.MirrorAxis.RightLeg;
 			Normalize(leg, Vector3.UnitX);
 		}
-		else if (cond.Identify() == BoneId.ThighLeft)
+		else if (cond.GetId() == BoneId.ThighLeft)
 		{
 			leg.Axis = IkChainSolver.MirrorAxis.LeftLeg;
 			Normalize(leg, Vector3.UnitX);
 		}
-		else if (cond.Identify() == BoneId.ShoulderRight)
+		else if (cond.GetId() == BoneId.ShoulderRight)
 		{
 			leg.Axis = IkChainSolver.MirrorAxis.RightArm;
 			Normalize(leg, Vector3.UnitY);
@@ -42,7 +43,7 @@ sealed partial class LimbChain : IParentedNode
 			if (!fit)
 				leg.Mode = IkChainSolver.IkSolveMode.Hinge;
 		}
-		else if (cond.Identify() == BoneId.ShoulderLeft)
+		else if (cond.GetId() == BoneId.ShoulderLeft)
 		{
 			leg.Axis = IkChainSolver.MirrorAxis.LeftArm;
 			Normalize(leg, -Vector3.UnitY);
@@ -50,7 +51,7 @@ sealed partial class LimbChain : IParentedNode
 				leg.Mode = IkChainSolver.IkSolveMode.Hinge;
 		}
 
-		leg.SetParent(parent);
+		leg.Attach(parent);
 
 		// Only Optimize mode gets aim constraints, for the first two bones. The third slot always
 		// stays null.
@@ -99,7 +100,7 @@ sealed partial class LimbChain : IParentedNode
 	{
 		for (int half = 0; half < leg.GetJointCount(); half++)
 		{
-			var transform = leg.GetJoint(half).GetNode().GetRotationTransform();
+			var transform = leg.GetJoint(half).GetNode().GetTransform();
 			transform?.ApplyFilter(target, null);
 		}
 	}
@@ -111,9 +112,9 @@ sealed partial class LimbChain : IParentedNode
 		DetachChild(target);
 		leg.SetPosition(pose.Position);
 		if (pose.Orientation.HasValue)
-			leg.TargetOrientation = pose.Orientation.Value;
+			leg.TargetRotation = pose.Orientation.Value;
 		else
-			leg.OrientationWeight = 0f;
+			leg.RotationWeight = 0f;
 
 		if (pose.Velocity.HasValue)
 			leg.SetPoleTarget(pose.Velocity.Value, 1f);
@@ -126,8 +127,8 @@ sealed partial class LimbChain : IParentedNode
 		{
 			SplitLegOrArm[j]?.Solve();
 			Bone bone = leg.GetJoint(j).GetNode();
-			bone.UpdateTransform(chainMode == ChainMode.Rigid);
-			target.SetRotation(bone.GetIndex(), bone.GetRotation());
+			bone.CalcMatrices(chainMode == ChainMode.Rigid);
+			target.SetRotation(bone.GetBoneIndex(), bone.GetRotation());
 		}
 	}
 

@@ -34,8 +34,8 @@ public sealed class ClavicleController : DeformerBase
     {
         base.__ndfe235c50c3380c096e67ea5(subjectIndex);
 
-        rClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().RClavicle, GetCharacter().GetCalibrationPose(), out rClavicleMul);
-        lClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().LClavicle, GetCharacter().GetCalibrationPose(), out lClavicleMul);
+        rClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().RClavicle, ork().GetSelectedPose(), out rClavicleMul);
+        lClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().LClavicle, ork().GetSelectedPose(), out lClavicleMul);
         
     }
 
@@ -77,7 +77,7 @@ public sealed class ClavicleController : DeformerBase
             ClavDev(ork().GetSelectedCharacter().RClavicle, pose) +
             ClavDev(ork().GetSelectedCharacter().LClavicle, pose);
 
-        return off * CLAVICLE_FACTOR;
+        return off * Weight;
     }
 
     private double ClavDev(evveTix.CharacterAnimation.Bone3D clavicle, evveTix.CharacterAnimation.Pose3D pose)

@@ -23,26 +23,26 @@ public sealed class NeckHeadConstraint : PoseSolverBase
     protected override void ApplyOptions(CharacterViewport opt)
     {
         base.ApplyOptions(opt);
-        opt.CostFunctionOptions.PoseFit = CostFunctionKind.WMA_Damp_Pose_Damp;
-        opt.CostFunctionOptions.UseOnlyRGBCameras = true;
-        opt.CostFunctionOptions.WithHipMidColorCamera = true;
-        opt.CostFunctionOptions.UseLegacy56Camera = false;
+        opt.CostFunctionOptions.SetToggleValue(CostFunctionKind.WMA_Damp_Pose_Damp);
+        opt.CostFunctionOptions.SetActive(true);
+        opt.CostFunctionOptions.SetVisible(true);
+        opt.CostFunctionOptions.SetLocked(false);
 
         // The solver is rebuilt on each ApplyOptions call, with zero translation ranges, so it
         // solves rotations only.
-        Character3D defaultSkelet = CharacterFactory.DefaultSkelet();
-        Pose3D def = CharacterFactory.CreateDefaultPose();
+        Character3D defaultSkelet = setup.GetSelectedCharacter();
+        Pose3D def = setup.GetSelectedPose();
         Solver = new CharacterPoseApplier(defaultSkelet, def, 0d, 0d, 0d);
         // Depth video constrains both neck and head through AddConstraint; otherwise only the neck
         // does, and the head gets a joint limit on the solver.
         if (opt.IsDepthVideo)
         {
-            AddConstraint(CharacterFactory.DefaultSkelet().Neck, HeadWeight);
-            AddConstraint(CharacterFactory.DefaultSkelet().Head, HeadWeight);
+            AddConstraint(setup.GetSelectedCharacter().Neck, HeadWeight);
+            AddConstraint(setup.GetSelectedCharacter().Head, HeadWeight);
         }
         else
         {
-            AddConstraint(CharacterFactory.DefaultSkelet().Neck, HeadWeight);
+            AddConstraint(setup.GetSelectedCharacter().Neck, HeadWeight);
             Solver.AddJointConstraint(defaultSkelet.Head, 1f, 3f, 1f, opt.JointLimitsType);
         }
     }

@@ -11,12 +11,12 @@ public sealed class PoseConstraintSetup : RagdollPoseModifier
 	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		// Only the primary cost term is kept, for speed.
-		viewport.CostFunctionOptions.SetCostFunctionKind(CostFunctionKind.Fast);
-		viewport.CostFunctionOptions.SetPrimaryTermEnabled(true);
-		viewport.CostFunctionOptions.SetSecondaryTermEnabled(false);
-		viewport.CostFunctionOptions.SetTertiaryTermEnabled(false);
-		evveTix.CharacterAnimation.Character3D character3D = setup.CreateCharacter();
-		Solver = new CharacterPoseApplier(character3D, setup.CreateBodyModel(), 0.001, 0.001, 0.001);
+		viewport.CostFunctionOptions.SetToggleValue(CostFunctionKind.Fast);
+		viewport.CostFunctionOptions.SetActive(true);
+		viewport.CostFunctionOptions.SetVisible(false);
+		viewport.CostFunctionOptions.SetLocked(false);
+		evveTix.CharacterAnimation.Character3D character3D = setup.GetSelectedCharacter();
+		Solver = new CharacterPoseApplier(character3D, setup.GetSelectedPose(), 0.001, 0.001, 0.001);
 		Solver.AddJointConstraint(character3D.Root, 0f, 0.1f, 0f, viewport.JointLimitsType);
 		Solver.AddJointConstraint(character3D.LThigh, 0f, 1f, 0f, viewport.JointLimitsType);
 		Solver.AddJointConstraint(character3D.RThigh, 0f, 1f, 0f, viewport.JointLimitsType);

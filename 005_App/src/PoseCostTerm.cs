@@ -4,22 +4,25 @@ using evveTix.CharacterAnimation;
 
 public sealed class PoseCostTerm : DeformerBase
 {
+	public PoseCostTerm(SessionSnapshot snapshot) : base(snapshot)
+	{
+	}
 
-	public override SharpDX.Toolkit.Graphics.Texture2DBase GetTexture()
+	public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
 	{
 		return null;
 	}
 
-	public override void SetValue(int value)
+	public override void __ndfe235c50c3380c096e67ea5(int value)
 	{
-		base.SetValue(value);
+		base.__ndfe235c50c3380c096e67ea5(value);
 	}
 
 	/// <summary>
 	/// Adds each pose's joint error onto the penalty at the same index. The penalties array must be
 	/// at least as long as poses.
 	/// </summary>
-	public override void AccumulatePenalty(
+	public override void __n97a15d36eaa8a24037494097(
 		PoseStore[] poses,
 		double[] penalties)
 	{
@@ -32,11 +35,11 @@ public sealed class PoseCostTerm : DeformerBase
 	private double ComputeJointError(Pose3D pose)
 	{
 		return  PoseCostTerm.ComputeJointError(
-			ork().slp(), 
+			ork().GetSelectedCharacter(), 
 			pose, 
-			ork().slr().JointWeights,
-			ork().slr().ajky, 
-			ork().skx().wxh);
+			ork().GetSelectedCharacterFrame().JointWeights,
+			ork().GetSelectedCharacterFrame().JointRotations, 
+			ork().GetTrackingOptions().JointLimitsMode);
 	}
 
 	/// <summary>
@@ -94,7 +97,7 @@ public sealed class PoseCostTerm : DeformerBase
 				targetRotations[character.Root.GetDepth()].Value;
 			
 			return 0.028799998712539687*
-				QuaternionMath.irz(rotation, target);
+				QuaternionMath.AngleTo(rotation, target);
 		}
 		return 0;
 	}

@@ -82,7 +82,7 @@ internal sealed class PoseOptimizer : ObjectiveFunction
         error += 4.0 * DistanceToParent(this.mBone.ChildBone.Children[0]);
         if (this.mBone.ParentBone.Joint != null)
         {
-            double ae = Math.Abs(this.mBone.ParentBone.Joint.GetLimitDeviation(mCurrentPose.Rotations[this.mBone.ParentBone.GetDepth()], mJointLimitsType) - DegreeWeight);
+            double ae = Math.Abs(this.mBone.ParentBone.Joint.ComputeAxisCost(mCurrentPose.Rotations[this.mBone.ParentBone.GetDepth()], mJointLimitsType) - DegreeWeight);
             // Squared distance of the limit deviation from its target, weighted by 0.1 (the float
             // value widened to double).
             error += 0.10000000149011612 * ae * ae;

@@ -51,7 +51,7 @@ public class PoseSequence : ArmAndShinJointConstraint, IArrayBuffer<Quaternion>,
     {
         double[] relativePoseData = new double[ValueCount()];
         PoseStore kinemetics = new PoseStore();
-        kinemetics.KeyPose1 = CharacterFactory.GetSelectedPose().Clone();
+        kinemetics.KeyPose1 = setup.GetSelectedPose().Clone();
 
         // Player p reads its parameters from offset p * ValueCount() and writes its rotations from
         // offset p * 66, so ValueCount() * 32 must not exceed the pose buffer length.
@@ -79,7 +79,7 @@ public class PoseSequence : ArmAndShinJointConstraint, IArrayBuffer<Quaternion>,
     public Pose3D ExtractPose()
     {
         Quaternion[] orientations = GetRange(0);
-        Pose3D pose = CharacterFactory.GetSelectedPose().Clone();
+        Pose3D pose = setup.GetSelectedPose().Clone();
         // The translation slot sits right after the rotations, so this assumes the template pose
         // has fewer than 66 rotations.
         Quaternion translation = orientations[pose.Rotations.Length];

@@ -8,7 +8,7 @@ internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
 		// refinement starts; the range includes EndFrame.
 		for (int i = dataset.Project.RegionOfInterest.BeginFrame; i <= dataset.Project.RegionOfInterest.EndFrame; i++) {
 			for (int j = 0; j < dataset.Project.GetCharacters().Length; j++) {
-				if (dataset.Project.GetCharacters()[j].Frames[i].ajkq == null) {
+				if (dataset.Project.GetCharacters()[j].Frames[i].KeyPose1 == null) {
 					throw new System.Exception(ResourceStrings4.GetString(-194620868));
 				}
 			}
@@ -35,6 +35,6 @@ internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
 	}
 
 	protected override void EvaluateRange(int sortKey) {
-		LoadNearbyFrames(filterPasses);
+		base.EvaluateRange(filterPasses);
 	}
 }
