@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 using System.Collections.Generic;
 
@@ -85,7 +86,7 @@ internal sealed class RecordList : XmlSerializable
 
 			var original = BoneInfo
 				.Load2(joints, current.GetLabel())
-				.GetLimitations()
+				.GetFloatArray()
 				.ToArray();
 
 			SegmentIndices = new int[lengths.Length][];
