@@ -37,18 +37,15 @@ internal sealed class ArmPoseConstraint : JointLimitCostFunction
         currentPose.Rotations[bone.GetDepth()] = character.TPose.Rotations[bone.GetDepth()];
     }
     
-    public override bool SupportsGradient
+    public override bool IsValid()
     {
         // A gradient is offered only when the yaw reference was not applied.
-        get { return !hipsAreDown; }
+        return !hipsAreDown;
     }
 
-    protected override double GetPenaltyWeight
+    protected override double GetPenaltyWeight()
     {
-        get
-        {
-            return 20;
-        }
+        return 20;
     }
     protected override Quaternion BuildRotation(float yawValue)
     {

@@ -188,4 +188,6 @@ public sealed class ArmSolver
     public Vector3 GetArmAxis() => upperArmNormal;
 
     public Vector3 GetShoulderAxis() => neckDirection;
+
+    public BoneAxisFrame GetTwistFrame() => clavicleFrame;
 }

@@ -399,7 +399,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
         if (flags.Torso)
         {
             // Three axes per chain, so the 15-element array holds exactly five chains.
-            SkeletonJointLimit.ComputeAxes(ss.Root.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Root.RotationInBindPose, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
         }
         if (Tracking.ConstrainChest)
         {
@@ -409,7 +409,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
             offsets[ChainCount] = BufferOffset;
             BufferOffset += 3u;
             ChainCount++;
-            SkeletonJointLimit.ComputeAxes(ss.Chest.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Chest.RotationInBindPose, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
         }
         if (Tracking.TrackFeet)
         {
@@ -421,7 +421,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
                 // Feet are limited only about X and Z; the zero middle limit keeps them from
                 // rotating about Y, and they use two slots instead of three.
                 limits[ChainCount] = new Vector3(foot, 0f, foot);
-                SkeletonJointLimit.ComputeAxes(ss.LFoot.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+                SkeletonJointLimit.ComputeAxes(ss.LFoot.RotationInBindPose, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
                 ChainCount++;
                 BufferOffset += 2u;
             }
@@ -430,7 +430,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
                 boneIds[ChainCount] = (uint)ss.RFoot.GetDepth();
                 offsets[ChainCount] = BufferOffset;
                 limits[ChainCount] = new Vector3(foot, 0f, foot);
-                SkeletonJointLimit.ComputeAxes(ss.RFoot.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+                SkeletonJointLimit.ComputeAxes(ss.RFoot.RotationInBindPose, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
                 ChainCount++;
                 BufferOffset += 2u;
             }
@@ -442,7 +442,7 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
             boneIds[ChainCount] = (uint)ss.Head.GetDepth();
             offsets[ChainCount] = BufferOffset;
             limits[ChainCount] = new Vector3(LimitRadians, LimitRadians, LimitRadians);
-            SkeletonJointLimit.ComputeAxes(ss.Head.Orientation, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
+            SkeletonJointLimit.ComputeAxes(ss.Head.RotationInBindPose, ref axes[axisIdx++], ref axes[axisIdx++], ref axes[axisIdx++]);
             ChainCount++;
             BufferOffset += 3u;
         }

@@ -11,9 +11,9 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
     /// </summary>
     public override void __ndfe235c50c3380c096e67ea5(int step)
     {
-        base.PrepareStep(step);
-        rightClavicleRotation = ComputeClavicleRotation(GetModel().GetSkeleton().RClavicle, GetModel().GetCurrentPose(), out rightClavicleBend);
-        leftClavicleRotation = ComputeClavicleRotation(GetModel().GetSkeleton().LClavicle, GetModel().GetCurrentPose(), out leftClavicleBend);
+        base.__ndfe235c50c3380c096e67ea5(step);
+        rightClavicleRotation = ComputeClavicleRotation(ork().GetSelectedCharacter().RClavicle, ork().GetSelectedPose(), out rightClavicleBend);
+        leftClavicleRotation = ComputeClavicleRotation(ork().GetSelectedCharacter().LClavicle, ork().GetSelectedPose(), out leftClavicleBend);
         effect.Parameters["LClavicleRotation"].SetValue(leftClavicleRotation);
         effect.Parameters["RClavicleRotation"].SetValue(rightClavicleRotation);
         effect.Parameters["LClavicleBend"].SetValue(leftClavicleBend);
@@ -30,7 +30,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
 
     private Vector3 ComputeClavicleRotation(Bone3D bone, Pose3D pose, out float bend)
     {
-        float preferedClavicleAngleInDegrees = GetModel().GetSkeleton().GetPreferedClavicleAngleInDegrees(GetModel().GetSkeleton().LClavicle, pose);
+        float preferedClavicleAngleInDegrees = ork().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(ork().GetSelectedCharacter().LClavicle, pose);
         // The bend is the preferred angle scaled by 38 degrees, so 19 degrees gives 0.5 and 38
         // gives 1.
         bend = preferedClavicleAngleInDegrees / 38f;

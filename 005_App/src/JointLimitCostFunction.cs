@@ -33,7 +33,7 @@ internal abstract class JointLimitCostFunction : ObjectiveFunction
         this.pose = pose;
         this.limitsType = limitsType;
         character = bone.Character;
-        irg(new double[GetParameterCount()]);
+        SetParameters(new double[GetParameterCount()]);
         // The reference pose is a snapshot; every trial angle is applied on top of it, not on the
         // previous trial.
         referencePose = pose.Clone();
@@ -50,7 +50,7 @@ internal abstract class JointLimitCostFunction : ObjectiveFunction
         return 1;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public override bool SupportsGradient()
+    public override bool IsValid()
     {
         return false;
     }
@@ -60,7 +60,7 @@ internal abstract class JointLimitCostFunction : ObjectiveFunction
         return 10.0;
     }
 
-    public override double Evaluate(double[] parameters)
+    public override double ComputeError(double[] parameters)
     {
         double result;
         float x = (float)parameters[0];
@@ -166,6 +166,6 @@ internal abstract class JointLimitCostFunction : ObjectiveFunction
         DoubleVector start = new DoubleVector(function.GetParameterCount(), 0.0);
         optimizer.SetMinimumStep(0.1);
         optimizer.Minimize(start);
-        function.ApplyRotation((float)function.irf()[0]);
+        function.ApplyRotation((float)function.GetParameters()[0]);
     }
 }
