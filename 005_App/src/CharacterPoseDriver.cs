@@ -26,6 +26,21 @@ public abstract class CharacterPoseDriver : SkeletonRenderer, IBuffered<Quaterni
 
     public abstract void AttachViewport(CharacterViewport viewport);
 
+    protected CharacterPoseDriver(SharpDX.Toolkit.Content.ContentManager content)
+        : base(content)
+    {
+        BodyEffect2 = content.LoadEffect(nameof(BodyEffect2));
+        SpineEffect = content.LoadEffect(nameof(SpineEffect));
+        FootEffect = content.LoadEffect(nameof(FootEffect));
+        ArmEffect = content.LoadEffect(nameof(ArmEffect));
+        ShoulderEffect = content.LoadEffect(nameof(ShoulderEffect));
+        LimbEffect = content.LoadEffect(nameof(LimbEffect));
+        // One rotation for each joint record, at the record's cursor index.
+        boneRotations = new Quaternion[JointRecords.Length];
+        BoneRotationBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Quaternion>(GraphicsDevice, boneRotations.Length, true);
+        BonePositionBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector3>(GraphicsDevice, SampleCount(), true);
+    }
+
     protected float RootLimitYZ;
     protected float RootLimitX;
     protected float ChestLimit;

@@ -16,4 +16,9 @@ public class CharacterSetupState : CharacterPoseDriver
         UploadPose(setup.GetSelectedPose());
         SetParameters(new double[GetFeatureCount()]);
     }
+
+    public CharacterSetupState(SharpDX.Toolkit.Content.ContentManager content)
+        : base(content)
+    {
+    }
 }

@@ -343,4 +343,33 @@ public class SkeletonRenderer : PoseSolverBase, IDisposable, IBuffered<Quaternio
         public float Length;
         public bool IsSingle;
     }
+
+    /// <summary>
+    /// Loads the effects and makes the buffers: one pose is 65 rotations plus the translation
+    /// (SampleCount slots), the result holds a pose for each of up to 128 samples (the largest
+    /// generation), and the joint tables hold the records the subclasses add (two per leg, three
+    /// per arm, neck and head).
+    /// </summary>
+    public SkeletonRenderer(SharpDX.Toolkit.Content.ContentManager content)
+    {
+        GraphicsDevice = content.GetGraphicsDevice();
+        CoreEffect = content.LoadEffect(nameof(CoreEffect));
+        FrameEffect = content.LoadEffect(nameof(FrameEffect));
+        ActiveEffect = content.LoadEffect(nameof(ActiveEffect));
+        BodyEffect = content.LoadEffect(nameof(BodyEffect));
+        SecondaryEffect = content.LoadEffect(nameof(SecondaryEffect));
+        SkinEffect = content.LoadEffect(nameof(SkinEffect));
+        Generation = GetOutputCount();
+        cachedRotations = new Quaternion[SampleCount()];
+        JointRecords = new JointRecord[12];
+        JointIds = new uint[4];
+        JointIndices = new uint[4];
+        PoseBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Quaternion>(GraphicsDevice, SampleCount(), true);
+        OutputBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Quaternion>(GraphicsDevice, SampleCount(), true);
+        ResultBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Quaternion>(GraphicsDevice, Generation * SampleCount(), true);
+        WeightBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(GraphicsDevice, Generation * SampleCount(), true);
+        TransformBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Quaternion>(GraphicsDevice, Generation * SampleCount(), true);
+        OffsetBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector3>(GraphicsDevice, SampleCount(), true);
+        JointBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<JointRecord>(GraphicsDevice, JointRecords.Length, true);
+    }
 }
