@@ -16,6 +16,18 @@ public sealed class ComputeShaderRunner : IDisposable
 	private readonly Buffer<float> outputBuffer;
 	private readonly Buffer<float> stagingBuffer;
 	private readonly float[] readbackData;
+	/// <summary>
+	/// One output value for each of count elements; the effect is named after this class (the
+	/// source holds no name for it).
+	/// </summary>
+	public ComputeShaderRunner(SharpDX.Toolkit.Content.ContentManager content, int count)
+	{
+		this.device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+		this.effect = GraphicsExtensions.LoadEffect(content, nameof(ComputeShaderRunner));
+		this.outputBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(this.device, count, true);
+		this.stagingBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(this.device, count);
+		this.readbackData = new float[count];
+	}
 	public Buffer<float> GetOutputBuffer()
 	{
 		return this.outputBuffer;

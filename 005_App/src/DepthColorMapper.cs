@@ -144,7 +144,7 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
 
         // Both inputs go through colorBuffer. The depth texture, rotated second, overwrites the
         // color data, and deepImage is never filled from it here.
-        PrepareTexture(color, rotation);
+        RotateTexture(color, rotation);
         RotateTexture(depth, rotation);
 
         adapter.ApplyColorToDepth(deepImage, colorImage, deepOnColorImage);
@@ -174,6 +174,15 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
         // The X channel in Bgrx is undefined, so alpha is forced to opaque.
         if (texture.Format == PixelFormats2.Bgrx8Unorm)
             SetAlphaToOne(colorBuffer);
+    }
+
+    /// <summary>
+    /// Sets the alpha byte of every 4-byte pixel to opaque.
+    /// </summary>
+    private static void SetAlphaToOne(byte[] buffer)
+    {
+        for (int i = 3; i < buffer.Length; i += 4)
+            buffer[i] = 255;
     }
 
     private void UploadTextureBack(VideoRotation rotation)

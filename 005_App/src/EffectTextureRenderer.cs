@@ -21,6 +21,19 @@ public sealed class EffectTextureRenderer : RenderPass
 
 	private readonly EffectParameter valueParameter;
 
+	/// <summary>
+	/// The target is tileColumns by tileRows texels, one instance per texel; the texture and value
+	/// parameters stay unbound (Render checks for them), as the source holds no names for them.
+	/// </summary>
+	public EffectTextureRenderer(SharpDX.Toolkit.Content.ContentManager content, string effectName, PixelFormat format, int tileColumns, int tileRows)
+		: base(content, effectName, format, tileColumns, tileRows)
+	{
+		this.tileColumns = tileColumns;
+		this.tileRows = tileRows;
+		layoutWidth = tileColumns;
+		layoutHeight = tileRows;
+	}
+
 	private int GetTileHeight()
 	{
 		return ((SharpDX.Toolkit.Graphics.Texture)GetTarget()).Height;

@@ -221,17 +221,17 @@ internal static class EnumTextConverter
         }
     }
 
-    public static ExportProfile ParseDeviceKind(string str, string argName)
+    public static DeviceKind ParseDeviceKind(string str, string argName)
     {
         var value = str.ToLowerInvariant();
-        if (value == ResourceStrings4.GetString(-194640846)) return ExportProfile.None;
+        if (value == ResourceStrings4.GetString(-194640846)) return DeviceKind.None;
         if (value == ResourceStrings4.GetString(-194593622) ||
             value == ResourceStrings4.GetString(-194593658))
-            return ExportProfile.Generic;
-        if (value == ResourceStrings4.GetString(-194593629)) return ExportProfile.Stereo;
-        if (value == ResourceStrings4.GetString(-194593587)) return ExportProfile.Depth;
-        if (value == ResourceStrings4.GetString(-194593593)) return ExportProfile.Wide;
-        if (value == ResourceStrings4.GetString(-194593616)) return ExportProfile.Inertial;
+            return DeviceKind.Generic;
+        if (value == ResourceStrings4.GetString(-194593629)) return DeviceKind.Stereo;
+        if (value == ResourceStrings4.GetString(-194593587)) return DeviceKind.Depth;
+        if (value == ResourceStrings4.GetString(-194593593)) return DeviceKind.Wide;
+        if (value == ResourceStrings4.GetString(-194593616)) return DeviceKind.Inertial;
         throw ExceptionMapper.CreateInvalidValueArgumentException(argName, null, false);
     }
 
@@ -341,6 +341,20 @@ internal static class EnumTextConverter
         }
     }
 
+}
+
+/// <summary>
+/// The capture device kinds that EnumTextConverter.ParseDeviceKind reads (the motion-transfer
+/// ExportProfile is another type).
+/// </summary>
+internal enum DeviceKind
+{
+    None,
+    Generic,
+    Stereo,
+    Depth,
+    Wide,
+    Inertial
 }
 
 public sealed class CameraOverlayRenderer2 : IDisposable

@@ -17,6 +17,28 @@ public sealed class SkinDeformPass : ActionTarget {
     public readonly SharpDX.Toolkit.Graphics.Buffer<float> output;
     private readonly SharpDX.Toolkit.Graphics.Buffer<float> stagingBuffer;
     private readonly float[] readback;
+    /// <summary>
+    /// Works on its own copy of the session's selected character: one joint position and weight
+    /// per bone, one value per pose for count poses. The effects are named after their fields (the
+    /// source holds no names for them).
+    /// </summary>
+    public SkinDeformPass(SharpDX.Toolkit.Content.ContentManager content, SessionSnapshot session, int count) : base(content) {
+        SetSession(session);
+        character = session.GetSelectedCharacter().Clone();
+        device = Device;
+        positions = new SharpDX.Vector3[character.Bones.Count];
+        positionsBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<SharpDX.Vector3>(device, positions.Length);
+        weightsBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(device, positions.Length);
+        deformer = new PoseBufferUploader();
+        skinEffect = GraphicsExtensions.LoadEffect(content, nameof(skinEffect));
+        normalizeEffect = GraphicsExtensions.LoadEffect(content, nameof(normalizeEffect));
+        skinResultBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(device, positions.Length * count, true);
+        output = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(device, count, true);
+        stagingBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(device, count);
+        readback = new float[count];
+        skinGroupCount = 1;
+        normalizeGroupCount = 1;
+    }
     public override SharpDX.Toolkit.Graphics.Texture2DBase GetResult() => null;
     [System.Runtime.CompilerServices.SpecialName]
     public override SharpDX.Toolkit.Graphics.Buffer<float> GetOutputBuffer() => output;

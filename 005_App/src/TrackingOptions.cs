@@ -17,4 +17,13 @@ public struct TrackingOptions
     public PredictionType PredictionMode;
     public TrackingFlags Calibration;
     public bool IsPlaybackMode;
+    public SolverOptions Solver;
+}
+
+/// <summary>
+/// The pose solver's options inside TrackingOptions, a plain value struct like it.
+/// </summary>
+public struct SolverOptions
+{
+    public bool UseLimbLength;
 }
