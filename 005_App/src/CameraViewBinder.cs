@@ -36,6 +36,27 @@ public sealed class CameraViewBinder : IDisposable
     // Output
     public readonly Buffer<Vector4> outputBuffer;
 
+    /// <summary>
+    /// One output entry per tracker (pose) and readouts for each camera. The effect is named after
+    /// this class and its parameters are bound by their field names (RenderPass.BindEffectParameters),
+    /// as the source holds no names for them.
+    /// </summary>
+    public CameraViewBinder(SharpDX.Toolkit.Content.ContentManager content, int trackersCount, Character3D avatar, List<Camera> cameras)
+    {
+        device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        m_avatar = avatar;
+        m_trackersCount = trackersCount;
+        m_camerasCache = cameras;
+        buffer_size = (uint)trackersCount;
+        HeatmapShaderComposite = GraphicsExtensions.LoadEffect(content, nameof(CameraViewBinder));
+        RenderPass.BindEffectParameters(this, HeatmapShaderComposite);
+        camerasViewProjectionsReadout = new Matrix[cameras.Count];
+        camerasPositionsReadout = new Vector3[cameras.Count];
+        camerasFovQuotientsReadout = new float[cameras.Count];
+        camerasAspectRatiosReadout = new float[cameras.Count];
+        outputBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector4>(device, trackersCount * cameras.Count, true);
+    }
+
     public void Dispose()
     {
         HeatmapShaderComposite.Dispose();

@@ -42,6 +42,21 @@ public sealed class CharacterRenderer3 : IDisposable
     private readonly PaletteEncoder paletteEncoder;
     private readonly int maxInstancesPerDraw;
 
+    /// <summary>
+    /// Draws up to maxInstancesPerDraw instances into targetWidth by targetHeight tiles, with an
+    /// optional second character. The skins, skinners and palette are not made here: their
+    /// classes have no constructors in the source (jointSet names the skin's joints).
+    /// </summary>
+    public CharacterRenderer3(int targetWidth, int targetHeight, SharpDX.Toolkit.Content.ContentManager content, int maxInstancesPerDraw, string[] jointSet, Character3D otherCharacter)
+    {
+        this.graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        this.targetWidth = targetWidth;
+        this.targetHeight = targetHeight;
+        this.tileCount = targetWidth * targetHeight;
+        this.maxInstancesPerDraw = maxInstancesPerDraw;
+        this.otherCharacter = otherCharacter;
+    }
+
     public float GetAlpha() =>
         this.effectParams.Alpha.Value;
 

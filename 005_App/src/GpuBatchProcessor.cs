@@ -59,6 +59,37 @@ public sealed class GpuBatchProcessor : IDisposable
 
     private readonly EffectParameter weightsParameter;
 
+    /// <summary>
+    /// Four poses per template over sampleCount camera slices of the input texture, one error per
+    /// pose. The effects are named after their fields and the weights parameter is bound by its
+    /// field name (RenderPass.BindEffectParameters), as the source holds no names for them; the
+    /// dispatch layout is one group per feature and block.
+    /// </summary>
+    public GpuBatchProcessor(SharpDX.Toolkit.Content.ContentManager content, int templateCount, int sampleCount, Texture2DBase inputTexture, int width, int height)
+    {
+        this.graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        this.distanceEffect = GraphicsExtensions.LoadEffect(content, nameof(distanceEffect));
+        this.reduceEffect = GraphicsExtensions.LoadEffect(content, nameof(reduceEffect));
+        this.templateCount = templateCount;
+        this.sampleCount = sampleCount;
+        this.inputTexture = inputTexture;
+        this.paddedWidth = width;
+        this.paddedHeight = height;
+        this.featureCount = templateCount * 4;
+        this.errorCount = this.featureCount;
+        this.groupsPerFeature = 1;
+        this.blocksX = 1;
+        this.blocksY = 1;
+        this.reduceGroupSize = 1;
+        this.weight = 1f;
+        this.weights = new float[this.featureCount];
+        this.errorData = new float[this.errorCount];
+        this.neighborBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector4>(this.graphicsDevice, this.featureCount * sampleCount, true);
+        this.errorBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(this.graphicsDevice, this.errorCount, true);
+        this.stagingBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(this.graphicsDevice, this.errorCount);
+        RenderPass.BindEffectParameters(this, this.reduceEffect);
+    }
+
     /// <summary>Gets the distance errors.</summary>
     /// <returns>The error buffer.</returns>
     public SharpDX.Toolkit.Graphics.Buffer<float> GetResultBuffer() => this.errorBuffer;

@@ -79,6 +79,34 @@ public sealed class PoseCaptureRenderer : ActionTarget {
 
     private PoseStore[] chainPoses;
 
+    /// <summary>
+    /// Poses of jointSet's skin drawn into size by size tiles, one tile and one write mask per
+    /// block, so each pass holds one pose and each camera one slice per pose. The blend effect and
+    /// the two filters are named after their fields (the source holds no names for them).
+    /// </summary>
+    public PoseCaptureRenderer(
+        SharpDX.Toolkit.Content.ContentManager content,
+        int size,
+        int poseCount,
+        string[] jointSet ) : base( content ) {
+
+        Device = GraphicsDeviceExtensions.GetGraphicsDevice( content );
+        TargetWidth = size;
+        TargetHeight = size;
+        TileWidth = 1;
+        TileHeight = 1;
+        PoseCount = poseCount;
+        colorWriteMasks = new[] { SharpDX.Direct3D11.ColorWriteMaskFlags.All };
+        blendStates = new[] { Device.BlendStates.Opaque };
+        blocksPerPass = TileWidth * TileHeight * colorWriteMasks.Length;
+        slicesPerCamera = (int)Math.Ceiling( (float)PoseCount / blocksPerPass );
+        SceneBinder = new CharacterRenderer3( size, size, content, poseCount, jointSet, null );
+        Effect = new TextureBlendEffect( content, nameof( Effect ), PixelFormats2.Rgba32Float, size, size );
+        ForegroundFilter = CreatePostProcessor( content, nameof( ForegroundFilter ), PixelFormats2.Rgba32Float, size, size );
+        BackgroundFilter = CreatePostProcessor( content, nameof( BackgroundFilter ), PixelFormats2.Rgba32Float, size, size );
+        DepthBuffer = GraphicsExtensions.CreateDepthStencilBuffer( Device, size, size, SharpDX.Toolkit.Graphics.DepthFormat.Depth16, false, 1 );
+    }
+
     public int GetTargetWidth() {
         return TargetWidth;
     }
