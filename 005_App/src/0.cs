@@ -200,6 +200,43 @@ public sealed class ActorShadowRenderer : IDisposable, IIndexSource
     private static int _MRenderTargetDim = 160;
 
     /// <summary>
+    /// Sets up cascadeCount cascades of camera frames width by height: the regular texture is 160
+    /// wide and the wide one twice that, both 3:4 high, in 16-wide blocks. The effects and filters
+    /// are named after their fields (the source holds no names for them); the instance and colour
+    /// buffers are the bone renderer's, which its owner binds.
+    /// </summary>
+    public ActorShadowRenderer(SharpDX.Toolkit.Content.ContentManager content, int width, int height, int cascadeCount,
+        RenderMode renderMode, DirectX.Buffer instanceBuffer, DirectX.Buffer<float> colorBuffer)
+    {
+        _MContext = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        CascadeCount = cascadeCount;
+        _MRenderMode = renderMode;
+        _MRegularWidth = _MRenderTargetDim;
+        _MWideWidth = 2 * _MRenderTargetDim;
+        _MHeightMultiplier = 3;
+        _MHeightDivisor = 4;
+        _MBlockSize = _MNumberOfBonesPerPart;
+        _MThreadGroupSize = _MNumberOfBonesPerPart;
+        _MStageGroupSize = _MNumberOfBonesPerPart;
+        _MSetCascadeTotal(_MWideWidth * _MScaleHeight(_MWideWidth));
+        mainEffect = GraphicsExtensions.LoadEffect(content, nameof(mainEffect));
+        stageOneEffect = GraphicsExtensions.LoadEffect(content, nameof(stageOneEffect));
+        stageTwoEffect = GraphicsExtensions.LoadEffect(content, nameof(stageTwoEffect));
+        stageThreeEffect = GraphicsExtensions.LoadEffect(content, nameof(stageThreeEffect));
+        horizontalFilter = new TexturePostProcessor(content, nameof(horizontalFilter), PixelFormats2.Rgba8Unorm, _MWideWidth, _MScaleHeight(_MWideWidth));
+        verticalFilter = new TexturePostProcessor(content, nameof(verticalFilter), PixelFormats2.Rgba8Unorm, _MRegularWidth, _MScaleHeight(_MRegularWidth));
+        if (_MUsesBlending())
+            _MBlendPass = new AlphaBlendPass(content, width, height);
+        _MVertexBuffer = DirectX.Buffer.Structured.New<Marker>(_MContext, RawDataSize, true);
+        _MSecondaryVertexBuffer = DirectX.Buffer.Structured.New<Marker>(_MContext, RawDataSize, true);
+        _MSetRegionOffsetsBuffer(DirectX.Buffer.Structured.New<VertexRange>(_MContext, CascadeCount, true));
+        _MResults = DirectX.Buffer.Structured.New<uint>(_MContext, CascadeCount + 1, true);
+        _MSetResultData(new uint[CascadeCount + 1]);
+        // Up to seven colour definitions per cascade (see _MPrepareAppearance).
+        _MDefinitions = new Vector4[7 * CascadeCount];
+    }
+
+    /// <summary>
     /// Gets the vertex buffer of the renderer
     /// </summary>
     public DirectX.Buffer<Marker> GetVertexBuffer()

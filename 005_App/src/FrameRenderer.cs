@@ -30,6 +30,19 @@ public sealed class FrameRenderer : SkinnedMeshBase
     private BodyMassSolver _massSolver;
     private SkinnedMeshBuilder2 _meshBuilder;
 
+    /// <summary>
+    /// Holds one colour weight for each of up to 128 bones per camera. The bone renderer and mass
+    /// solver are not made here: their classes have no constructors in the source.
+    /// </summary>
+    public FrameRenderer(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, int capacity = 128, bool usePrimaryEffect = false)
+        : base(session, content, capacity, usePrimaryEffect)
+    {
+        _quadRenderer = new SpriteQuadRenderer(content);
+        _frontColors = new float[128 * session.GetCameras().Count];
+        _wrappedColors = new float[_frontColors.Length];
+        _frontColorsBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(Device, _frontColors.Length);
+    }
+
     private IIndexSource Background => _background;
 
     private void SetBackgroundSkeletonTexture(IIndexSource value)
@@ -52,7 +65,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         ActorShadowRenderer shadowRenderer = Background as ActorShadowRenderer;
         // Quad count is the background index count divided by Reserved, so the count must be a
         // whole multiple of it.
-        _quadRenderer.Initialize(Background.GetCount() / Reserved, shadowRenderer.GetVertexBuffer());
+        _quadRenderer.Initialize(shadowRenderer.RawDataSize / Reserved, shadowRenderer.GetVertexBuffer());
 
         RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), PixelFormats2.Rgba32Float, GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
 
@@ -61,7 +74,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
 
     protected override int ComputeBoneCount()
     {
-        return Background.GetCount();
+        return ((ActorShadowRenderer)Background).RawDataSize;
     }
 
     protected override float GetBlendFactor()
