@@ -113,6 +113,25 @@ public sealed partial class CameraFusionRenderer : InstancedShapePrimitive
         this.Effect = GraphicsExtensions.LoadEffect(this._content, "Evaluation/EvaluateCollisions.fx");
     }
 
+    /// <summary>
+    /// Rebuilds the per-camera resources for frames of width by height from cameraCount cameras:
+    /// a depth mesh per camera, the evaluator, the point gatherer and room for one instance per
+    /// gathered point.
+    /// </summary>
+    private void ExtractInitialInformation(int width, int height, int cameraCount)
+    {
+        DisposeAllResources();
+        this.Meshes = new CameraTextureEffect[cameraCount];
+        this.DepthTextures = new Texture2DBase[cameraCount];
+        for (int i = 0; i < cameraCount; i++)
+        {
+            this.Meshes[i] = new CameraTextureEffect(this._content, PixelFormats2.R32Float, width, height);
+        }
+        this._evaluator = new MultiCameraRenderer2(this._content, this._cameras, this._dpTables);
+        this._colorRenderer = new CameraOverlayRenderer2(this._content, this._evaluator, width, height);
+        this.InstanceBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<InstanceData>(GraphicsDeviceExtensions.GetGraphicsDevice(this._content), width * height * cameraCount, true);
+    }
+
     private void DisposeAllResources()
     {
         int i = 0;

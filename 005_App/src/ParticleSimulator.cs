@@ -67,6 +67,42 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
     /// </summary>
     private int maxBatchLength;
 
+    /// <summary>
+    /// Buffers for generationSize samples over generations generations of one problem; the batch
+    /// length starts at batchLength (or 1) until a job's effect gives its own. The effects are
+    /// named after their fields (the source holds no names for them).
+    /// </summary>
+    public ParticleSimulator(SharpDX.Toolkit.Content.ContentManager content, int generationSize, int generations, int? batchLength)
+        : base(generationSize, generations)
+    {
+        this.graphicsDevice = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        this.solverEffect = GraphicsExtensions.LoadEffect(content, nameof(solverEffect));
+        this.updateEffect = GraphicsExtensions.LoadEffect(content, nameof(updateEffect));
+        this.applyEffect = GraphicsExtensions.LoadEffect(content, nameof(applyEffect));
+        this.prepareEffect = GraphicsExtensions.LoadEffect(content, nameof(prepareEffect));
+        this.finishEffect = GraphicsExtensions.LoadEffect(content, nameof(finishEffect));
+        this.composeEffect = GraphicsExtensions.LoadEffect(content, nameof(composeEffect));
+        int valueCount = generationSize * generations;
+        this.jointSnapshotBuffer = Buffer.Structured.New<float>(this.graphicsDevice, valueCount, true);
+        this.defaultJointBuffer = Buffer.Structured.New<float>(this.graphicsDevice, valueCount, true);
+        this.jointBuffer = this.defaultJointBuffer;
+        this.auxiliaryBuffer = Buffer.Structured.New<float>(this.graphicsDevice, valueCount, true);
+        this.resultBuffer = Buffer.Structured.New<float>(this.graphicsDevice, generationSize, true);
+        this.parameterSnapshotBuffer = Buffer.Structured.New<float>(this.graphicsDevice, valueCount, true);
+        this.defaultParameterBuffer = Buffer.Structured.New<float>(this.graphicsDevice, valueCount, true);
+        this.parameterBuffer = this.defaultParameterBuffer;
+        this.parameterData = new float[valueCount];
+        this.modelState = new double[valueCount];
+        this.modelStateData = new float[valueCount];
+        this.resultInitData = new float[generationSize];
+        this.resultData = new float[generationSize];
+        this.offsets = new int[1];
+        this.constants = new alx(Buffer.Structured.New<float>(this.graphicsDevice, generationSize * (generations + 3) * (this.offsets.Length + 1), true));
+        this.offsetBuffer = Buffer.Structured.New<int>(this.graphicsDevice, this.offsets.Length);
+        this.instructionBuffer = Buffer.Structured.New<uint>(this.graphicsDevice, 1, true);
+        this.maxBatchLength = batchLength ?? 1;
+    }
+
     /// <inheritdoc />
     public override GenerationCounter CreateBatch(int width, int height)
     {

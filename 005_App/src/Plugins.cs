@@ -389,6 +389,25 @@ public sealed class CameraOverlayRenderer2 : IDisposable
 
     public static readonly bool IsSupported = true;
 
+    /// <summary>
+    /// Gathers the points of up to four cameras' frames of width by height from the multi-camera
+    /// renderer's target, one point per pixel at most. The effect is named after this class and
+    /// its texture parameter is bound by its field name, as the source holds no names for them.
+    /// </summary>
+    public CameraOverlayRenderer2(SharpDX.Toolkit.Content.ContentManager content, MultiCameraRenderer2 renderer, int width, int height)
+    {
+        device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        multiCameraRenderer = renderer;
+        matericSkeletonEffect = GraphicsExtensions.LoadEffect(content, nameof(CameraOverlayRenderer2));
+        RenderPass.BindEffectParameters(this, matericSkeletonEffect);
+        MaxCameraCount = 4;
+        frameInfo = new uint[MaxCameraCount + 1];
+        groupCountX = width;
+        groupCountY = height;
+        SetVertexBuffer(SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector4>(device, width * height * MaxCameraCount, true));
+        pixelBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<uint>(device, 1);
+    }
+
 
     public void SetCameras(List<Camera> cameras, bool fishEye)
     {
