@@ -44,8 +44,10 @@ public sealed class CharacterRenderer3 : IDisposable
 
     /// <summary>
     /// Draws up to maxInstancesPerDraw instances into targetWidth by targetHeight tiles, with an
-    /// optional second character. The skins, skinners and palette are not made here: their
-    /// classes have no constructors in the source (jointSet names the skin's joints).
+    /// optional second character. The skin of the meshes jointSet names and its fixed-joint twin,
+    /// their skinner, palette and colours are made as CharacterSkinSampler makes them; the effect
+    /// is named after this class (the source holds no name for it). The compute skinner is not
+    /// made: its class has no constructor in the source.
     /// </summary>
     public CharacterRenderer3(int targetWidth, int targetHeight, SharpDX.Toolkit.Content.ContentManager content, int maxInstancesPerDraw, string[] jointSet, Character3D otherCharacter)
     {
@@ -55,6 +57,15 @@ public sealed class CharacterRenderer3 : IDisposable
         this.tileCount = targetWidth * targetHeight;
         this.maxInstancesPerDraw = maxInstancesPerDraw;
         this.otherCharacter = otherCharacter;
+        var texture = GraphicsExtensions.LoadTexture(content, @"tex/" + jointSet[0] + ".dds");
+        this.skinnedCharacter = SkinnedCharacter.Create(content, jointSet, texture);
+        this.otherSkinnedCharacter = SkinnedCharacter.CreateWithFixedJoints(content, jointSet, texture);
+        this.mainCharacter = this.skinnedCharacter.GetCharacter();
+        this.characterSkinner = new CharacterSkinner(content, this.skinnedCharacter, this.otherSkinnedCharacter);
+        this.paletteEncoder = new PaletteEncoder(content, GraphicsExtensions.LoadTexture(content, @"tex/ClothColorID.dds"));
+        this.appearanceLoader = new ActorColorScheme(this.paletteEncoder);
+        this.effect = GraphicsExtensions.LoadEffect(content, nameof(CharacterRenderer3));
+        this.effectParams = new BatchRenderingFromBuffersParams(this.effect);
     }
 
     public float GetAlpha() =>
