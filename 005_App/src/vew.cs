@@ -15,6 +15,128 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
     {
     }
 
+    private string scenePath;
+
+    public override void Load(string fileName, SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        scenePath = System.IO.Path.GetFullPath(fileName);
+        LoadScene(device);
+    }
+
+    /// <summary>
+    /// The native importer reads files only, so the stream is copied to a temporary file first.
+    /// </summary>
+    public override void Load(System.IO.Stream stream, SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        scenePath = System.IO.Path.GetTempFileName();
+        try
+        {
+            using (System.IO.Stream file = System.IO.File.Create(scenePath))
+            {
+                stream.CopyTo(file);
+            }
+            LoadScene(device);
+        }
+        finally
+        {
+            System.IO.File.Delete(scenePath);
+        }
+    }
+
+    /// <summary>
+    /// Builds the rig from the skeleton under the root node (its rest pose is the nodes' own
+    /// transforms), reads the last clip's frames, then the skinned meshes of all scene nodes. A
+    /// scene without a clip gets the rest pose as its only frame.
+    /// </summary>
+    private void LoadScene(SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        defaultTexture = ContentHelpers.CreateGrayTexture(device);
+        using (SceneDocument scene = new SceneDocument())
+        {
+            scene.LoadFile(scenePath);
+            SetRig(new Skeleton());
+            GetRig().Label = System.IO.Path.GetFileNameWithoutExtension(scenePath);
+            System.Collections.Generic.List<SharpDX.Quaternion> rotations = new System.Collections.Generic.List<SharpDX.Quaternion>();
+            using (SceneNode root = FindRootNode(scene))
+            {
+                AddBone(null, root, rotations);
+            }
+            GetRig().RootBone = GetRig().Bones[0];
+            evveTix.CharacterAnimation.Pose3D restPose = new evveTix.CharacterAnimation.Pose3D(GetRig().Bones.Count);
+            for (int i = 0; i < rotations.Count; i++)
+            {
+                restPose.Rotations[i] = rotations[i];
+            }
+            restPose.Translation = GetRig().RootBone.LocalTranslation;
+            LoadPoses(scene);
+            if (GetPoses() == null)
+            {
+                SetPoses(new[] { restPose.Clone() });
+            }
+            GetRig().RefPose = restPose.Clone();
+            GetRig().CurrentPose = restPose.Clone();
+            for (int i = 0; i < GetRig().Bones.Count; i++)
+            {
+                GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
+            }
+            BuildMeshes(scene.GetNodes(), device, scenePath);
+        }
+    }
+
+    /// <summary>
+    /// Adds the node as a joint and its active children under it, parents before children, so
+    /// bones[i] is rig bone i.
+    /// </summary>
+    private void AddBone(SkeletonJoint parent, SceneNode node, System.Collections.Generic.List<SharpDX.Quaternion> rotations)
+    {
+        NormalizeNodeTransform(node);
+        node.GetTransform(out PartRecord transform);
+        SkeletonJoint joint = new SkeletonJoint(GetRig(), node.Name);
+        joint.LocalTranslation = TransformExtensions.ToVector3(transform.JointInfoC) * unitScale;
+        SharpDX.Quaternion rotation = TransformExtensions.ToQuaternion(node.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.SelectTranslation));
+        rotation.Normalize();
+        rotations.Add(rotation);
+        GetRig().AddBone(joint);
+        parent?.AddChild(joint);
+        SceneNode bone = node.CloneSelf();
+        bones.Add(bone);
+        jointsByNode[bone] = joint;
+        foreach (SceneNode child in node.GetChildren())
+        {
+            using (child)
+            {
+                if (child.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.IsActive))
+                {
+                    AddBone(joint, child, rotations);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The first active node in depth-first order, as a node the caller owns; null when there is
+    /// none.
+    /// </summary>
+    private static SceneNode FindRootNode(SceneNode node)
+    {
+        if (node.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.IsActive))
+        {
+            return node.CloneSelf();
+        }
+        foreach (SceneNode child in node.GetChildren())
+        {
+            using (child)
+            {
+                SceneNode found = FindRootNode(child);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+        }
+        return null;
+    }
+
     private static readonly float RotationTolerance = SharpDX.MathUtil.DegreesToRadians(0.01f);
     private static readonly float ScaleTolerance = 0.0001f;
 
@@ -186,7 +308,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
     public static SharpDX.Quaternion NormalizeQuaternion(SharpDX.Quaternion value)
     {
-        if (QuaternionMath.irz(value, SharpDX.Quaternion.Identity) < RotationTolerance)
+        if (QuaternionMath.AngleTo(value, SharpDX.Quaternion.Identity) < RotationTolerance)
             value = SharpDX.Quaternion.Identity;
         return value;
     }
@@ -556,7 +678,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
             // The output handles were disposed in the counting loop above and are used again here;
             // the vertex array holds 3 entries per triangle.
-            meshData.Vertices = new evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex[triangleCount * 3];
+            meshData.Vertices = new evveTix.CharacterAnimation.ImportedSkinnedVertex[triangleCount * 3];
             for (int polygonIndex = 0; polygonIndex < outputs.Count; polygonIndex++)
             {
                 int second = 1, third = 2;
@@ -613,11 +735,11 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             }
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex CreateVertex(Pose corner)
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex CreateVertex(Pose corner)
         {
             int index = corner.Id;
             SharpDX.Vector3 normal = TransformExtensions.ToVector3(corner.Offset);
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex = CreateVertex(index, normal);
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex = CreateVertex(index, normal);
             vertex.TextureCoordinate.X = (float)corner.Anchor.X;
             // V is flipped, because the file's texture origin is at the bottom while Direct3D's is
             // at the top.
@@ -626,10 +748,10 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             return vertex;
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex CreateVertex(int index, SharpDX.Vector3 normal)
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex CreateVertex(int index, SharpDX.Vector3 normal)
         {
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex =
-                new evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex();
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex =
+                new evveTix.CharacterAnimation.ImportedSkinnedVertex();
             using (PoseHandle input = mesh.GetInputs()[index])
             {
                 SharpDX.Vector3 position = TransformExtensions.ToVector3(input.Position);
@@ -741,8 +863,8 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             return new SharpDX.Half4(normalized.X, normalized.Y, normalized.Z, normalized.W);
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex ApplySkinning(
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex,
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex ApplySkinning(
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex,
             int[] indices,
             float[] weights)
         {
