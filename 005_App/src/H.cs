@@ -457,6 +457,10 @@ internal sealed class FrameProcessor : ShaderEffectBase {
     public override void UpdateBuffers() {
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
     }
+
+    public FrameProcessor(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(FrameProcessor), 1, 1f) {
+    }
 }
 
 internal sealed class FootHeightMapRenderer : DeformerBase {
@@ -558,6 +562,10 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
 }
 
 internal sealed class BoneSetBuilder : MotionRetargeter {
+    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
+        : base(character, skeleton, BuildProfile(character, skeleton)) {
+    }
+
     private static readonly System.Collections.Generic.IReadOnlyList<string> FingerNames = new string[] {
         ResourceStrings4.GetString(-194534059),
         ResourceStrings4.GetString(-194534047),
