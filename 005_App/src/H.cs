@@ -27,7 +27,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
             GetScene().SelectedBone = GetCharacter().Root;
         }
         gizmo.IsVisible = true;
-        GetDocument().Invalidate();
+        GetDocument().End();
     }
 
     public override void Detach() {
@@ -35,7 +35,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         gizmo.ResetHandleColors();
         gizmo.IsVisible = false;
         GetScene().HighlightBone(null, false);
-        GetDocument().Invalidate();
+        GetDocument().End();
         base.Detach();
     }
 
@@ -43,7 +43,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         bool owned = IsSelectedBoneOwned();
         if (gizmo.IsVisible != owned) {
             gizmo.IsVisible = owned;
-            GetDocument().Invalidate();
+            GetDocument().End();
         }
     }
 
@@ -57,7 +57,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                 CaptureStrobeRotations();
                 initialTransform = bone.GetAbsoluteTransform();
                 dragRotation = SharpDX.Quaternion.Identity;
-                GetDocument().SetDragging(true);
+                GetDocument().SetVisible(true);
                 dragStartPosition = input.GetOffset();
                 isDragging = true;
                 dragAxis = gizmo.ActiveAxis;
@@ -65,7 +65,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                 if (dragger != null) {
                     dragger.BeginDrag(bone, gizmo.ActiveAxis, dragStartPosition);
                 }
-                GetDocument().Invalidate();
+                GetDocument().End();
                 return true;
             }
         }
@@ -345,7 +345,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                     GetScene().HighlightBone(null, false);
                 }
                 hoveredItem = hit;
-                GetDocument().Invalidate();
+                GetDocument().End();
             }
         }
     }
@@ -402,9 +402,9 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
             initialRotation = SharpDX.Quaternion.Identity;
             strobeRotations = null;
             dragRotation = SharpDX.Quaternion.Identity;
-            GetDocument().SetDragging(false);
+            GetDocument().SetVisible(false);
             gizmo.ResetHandleColors();
-            GetDocument().CommitChanges();
+            GetDocument().Close();
             isDragging = false;
             if (activeHandle is RotationDragger) {
                 ((RotationDragger)activeHandle).ClearDrag();
