@@ -3,8 +3,8 @@ internal sealed class ArmJointLimits : ScaledCostModel
 	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		base.ApplyOptions(viewport);
-		BodyLayout.qil(CharacterFactory.DefaultSkelet().RShoulder, 1f, 0f, 0f, viewport.JointLimitsType);
-		BodyLayout.qil(CharacterFactory.DefaultSkelet().RForearm, 0f, 1f, 0f, viewport.JointLimitsType);
+		Solver.AddJointConstraint(setup.GetSelectedCharacter().RShoulder, 1f, 0f, 0f, viewport.JointLimitsType);
+		Solver.AddJointConstraint(setup.GetSelectedCharacter().RForearm, 0f, 1f, 0f, viewport.JointLimitsType);
 	}
 }
 

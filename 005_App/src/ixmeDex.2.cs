@@ -16,7 +16,7 @@ internal class RagdollConfigurator : SkeletonSolverBase
 	protected override void ApplyOptions(CharacterViewport viewport)
 	{
 		base.ApplyOptions(viewport);
-		Segments.Add(BodyLayout.GetDefault().LeftArm);
+		Segments.Add(Solver.GetCharacter().LeftArm);
 		ComputeBoneTargets(viewport.JointLimitsType);
 	}
 }
