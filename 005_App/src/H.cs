@@ -303,7 +303,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         }
         result.Normalize();
         GetCharacter().CurrentPose.Rotations[bone.GetDepth()] = result;
-        // The ring tint reports the limit state: the normal handle color when the cost is
+        // The ring tint reports the limit state: the gizmo's guide color when the cost is
         // positive, and the orange accent otherwise.
         if (bone.Joint.ComputeAxisCost(result, GetScene().JointLimitsType) > 0d) {
             gizmo.RotationRing.Tint = gizmo.HandleColor;
