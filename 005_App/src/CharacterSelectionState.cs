@@ -19,4 +19,9 @@ public sealed class CharacterSelectionState
         // initial pose.
         SetParameters(new double[GetFeatureCount()]);
     }
+
+    public CharacterSelectionState(SharpDX.Toolkit.Content.ContentManager content)
+        : base(content)
+    {
+    }
 }
