@@ -14,27 +14,27 @@ namespace App.Views
 		{
 			private void CheckFirstOption(KeyEventArgs args)
 			{
-				if (editor.firstOptionButton.IsEnabled && editor.firstOptionButton.Visibility == Visibility.Visible)
+				if (editor.ModeRadioTwo.IsEnabled && editor.ModeRadioTwo.Visibility == Visibility.Visible)
 				{
-					editor.firstOptionButton.IsChecked = true;
+					editor.ModeRadioTwo.IsChecked = true;
 				}
 				args.Handled = true;
 			}
 
 			private void CheckSecondOption(KeyEventArgs args)
 			{
-				if (editor.secondOptionButton.IsEnabled && editor.secondOptionButton.Visibility == Visibility.Visible)
+				if (editor.ModeRadioOne.IsEnabled && editor.ModeRadioOne.Visibility == Visibility.Visible)
 				{
-					editor.secondOptionButton.IsChecked = true;
+					editor.ModeRadioOne.IsChecked = true;
 				}
 				args.Handled = true;
 			}
 
 			private void CheckThirdOption(KeyEventArgs args)
 			{
-				if (editor.thirdOptionButton.IsEnabled && editor.thirdOptionButton.Visibility == Visibility.Visible)
+				if (editor.ModeRadioZero.IsEnabled && editor.ModeRadioZero.Visibility == Visibility.Visible)
 				{
-					editor.thirdOptionButton.IsChecked = true;
+					editor.ModeRadioZero.IsChecked = true;
 				}
 				args.Handled = true;
 			}
@@ -135,7 +135,7 @@ namespace App.Views
 			internal void Execute()
 			{
 				VideoImportJob job = new VideoImportJob(Owner, FilePath);
-				Owner.jobManager.AddJob(FilePath, job);
+				Owner.session.NotifyCharacterEvent(FilePath, job);
 				FileDialogHelper.SaveLastDirectory(FilePath);
 				job.GetWaitHandle().WaitOne();
 			}

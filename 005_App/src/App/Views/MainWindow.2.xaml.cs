@@ -16,34 +16,34 @@ namespace App.Views
 
 		void StepForward(object sender, RoutedEventArgs e)
 		{
-			agmy.StopTracking();
-			++agmy.FixedCurrentFrame;
+			session.StopTracking();
+			++session.FixedCurrentFrame;
 		}
 
 		void SeekRegion(object sender, RoutedEventArgs e)
 		{
-			agmy.StopTracking();
+			session.StopTracking();
 			// Jumps to the region end only when the current frame lies inside [BeginFrame,
 			// EndFrame). At or past EndFrame, or before BeginFrame, it goes to the last frame
 			// instead. For example, with region 10..50, frame 20 moves to 50 and frame 50 moves to
 			// FramesCount - 1.
-			if (agmy.Project.RegionOfInterest.BeginFrame <= agmy.FixedCurrentFrame)
+			if (session.Project.RegionOfInterest.BeginFrame <= session.FixedCurrentFrame)
 			{
-				if (agmy.Project.RegionOfInterest.EndFrame > agmy.FixedCurrentFrame)
+				if (session.Project.RegionOfInterest.EndFrame > session.FixedCurrentFrame)
 				{
-					agmy.FixedCurrentFrame = agmy.Project.RegionOfInterest.EndFrame;
-					PosePanel.ScrollToFrame(agmy.Project.RegionOfInterest.EndFrame);
+					session.FixedCurrentFrame = session.Project.RegionOfInterest.EndFrame;
+					PosePanel.ScrollToFrame(session.Project.RegionOfInterest.EndFrame);
 					return;
 				}
 			}
 			// With FramesCount of zero this sets the frame to -1.
-			agmy.FixedCurrentFrame = agmy.FramesCount - 1;
+			session.FixedCurrentFrame = session.FramesCount - 1;
 			PosePanel.ScrollToRightEnd();
 		}
 
 		void ResetPlayback(object sender, RoutedEventArgs e)
 		{
-			agmy.StopTracking();
+			session.StopTracking();
 		}
 
 		/// <summary>
@@ -52,9 +52,9 @@ namespace App.Views
 		/// </summary>
 		bool IsIdle()
 		{
-			if (null != agmy)
+			if (null != session)
 			{
-				if (!agmy.IsProcessing)
+				if (!session.IsProcessing)
 				{
 					return true;
 				}
@@ -66,7 +66,7 @@ namespace App.Views
 		{
 			if (IsIdle())
 			{
-				if (false == agmy.IsVideoOpen)
+				if (false == session.IsVideoOpen)
 				{
 					return false;
 				}
@@ -82,11 +82,11 @@ namespace App.Views
 		{
 			if (IsIdle())
 			{
-				if (false == agmy.IsVideoOpen)
+				if (false == session.IsVideoOpen)
 				{
 					return false;
 				}
-				if (false == agmy.CanApplyNvAR)
+				if (false == session.CanApplyNvAR)
 				{
 					return false;
 				}
@@ -116,27 +116,27 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.TrackFramesForward();
+			session.TrackFramesForward();
 		}
 
 		void EnableFirstOption(object sender, RoutedEventArgs e)
 		{
-			agmy.TrackFrame(MotionCaptureSession.TrackingRequestKind.Primary, true);
+			session.TrackFrame(MotionCaptureSession.TrackingRequestKind.Primary, true);
 		}
 
 		void DisableFirstOption(object sender, RoutedEventArgs e)
 		{
-			agmy.TrackFrame(MotionCaptureSession.TrackingRequestKind.Primary, false);
+			session.TrackFrame(MotionCaptureSession.TrackingRequestKind.Primary, false);
 		}
 
 		void EnableSecondOption(object sender, RoutedEventArgs e)
 		{
-			agmy.TrackFrame(MotionCaptureSession.TrackingRequestKind.Secondary, true);
+			session.TrackFrame(MotionCaptureSession.TrackingRequestKind.Secondary, true);
 		}
 
 		void DisableSecondOption(object sender, RoutedEventArgs e)
 		{
-			agmy.TrackFrame(MotionCaptureSession.TrackingRequestKind.Secondary, false);
+			session.TrackFrame(MotionCaptureSession.TrackingRequestKind.Secondary, false);
 		}
 
 		void ProcessProject(object sender, RoutedEventArgs e)
@@ -145,15 +145,15 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.TrackFramesBackward();
+			session.TrackFramesBackward();
 		}
 
 		private void ResetAnimationMode(object sender, RoutedEventArgs e)
 		{
-			agmy.AnimationEditor.SetEditAvatarMode(AnimationMode.Avatar);
-			// Switching edit mode also clears both agou and agov.
-			agou.IsChecked = false;
-			agov.IsChecked = false;
+			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Avatar);
+			// Switching edit mode also clears both modeFiveToggle and modeSixToggle.
+			modeFiveToggle.IsChecked = false;
+			modeSixToggle.IsChecked = false;
 		}
 
 		public void SelectDefaultMode()
@@ -163,37 +163,37 @@ namespace App.Views
 			if (ModeRadioZero.IsEnabled)
 			{
 				ModeRadioZero.IsChecked = true;
-				agou.IsChecked = false;
-				agov.IsChecked = false;
+				modeFiveToggle.IsChecked = false;
+				modeSixToggle.IsChecked = false;
 			}
 		}
 
 		private void SelectAnimationOne(object sender, RoutedEventArgs e)
 		{
-			agmy.AnimationEditor.SetEditAvatarMode(AnimationMode.Skeleton);
-			agou.IsChecked = false;
-			agov.IsChecked = false;
+			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Skeleton);
+			modeFiveToggle.IsChecked = false;
+			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationTwo(object sender, RoutedEventArgs e)
 		{
-			agmy.AnimationEditor.SetEditAvatarMode(AnimationMode.Sensor);
-			agou.IsChecked = false;
-			agov.IsChecked = false;
+			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Sensor);
+			modeFiveToggle.IsChecked = false;
+			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationThree(object sender, RoutedEventArgs e)
 		{
-			agmy.AnimationEditor.SetEditAvatarMode(AnimationMode.Frames);
-			agou.IsChecked = false;
-			agov.IsChecked = false;
+			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Frames);
+			modeFiveToggle.IsChecked = false;
+			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationFour(object sender, RoutedEventArgs e)
 		{
-			agmy.AnimationEditor.SetEditAvatarMode(AnimationMode.Statistics);
-			agou.IsChecked = false;
-			agov.IsChecked = false;
+			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Statistics);
+			modeFiveToggle.IsChecked = false;
+			modeSixToggle.IsChecked = false;
 		}
 
 		void ExportMotion(object sender, RoutedEventArgs e)
@@ -202,7 +202,7 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.StartFullTracking();
+			session.StartFullTracking();
 		}
 
 		void RunCleanup(object sender, RoutedEventArgs e)
@@ -211,7 +211,7 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.StartClothingTracking();
+			session.StartClothingTracking();
 		}
 
 		void Reprocess(object sender, RoutedEventArgs e)
@@ -220,7 +220,7 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.UpdateTrackingForCurrentFrame();
+			session.UpdateTrackingForCurrentFrame();
 		}
 
 		/// <summary>
@@ -232,7 +232,7 @@ namespace App.Views
 			{
 				try
 				{
-					agmy.ajsf(false);
+					session.ajsf(false);
 				}
 				catch (Exception ex)
 				{
@@ -247,7 +247,7 @@ namespace App.Views
 			{
 				try
 				{
-					agmy.ajsf(true);
+					session.ajsf(true);
 				}
 				catch (Exception ex)
 				{
@@ -262,7 +262,7 @@ namespace App.Views
 			{
 				return;
 			}
-			agmy.ApplySkeletonFrames();
+			session.ApplySkeletonFrames();
 		}
 
 		private void ToggleSkeletonDisplay(object sender, RoutedEventArgs e)
@@ -270,29 +270,29 @@ namespace App.Views
 			// Calibration projects cycle None -> CurrentFrame -> PointsFromZones -> None. Any
 			// other mode goes back to None. Other project kinds only switch between None and
 			// CurrentFrame.
-			if (ProjectSubKind.Calibration == agmy.Project.GetSubKind())
+			if (ProjectSubKind.Calibration == session.Project.GetSubKind())
 			{
-				switch (agmy.ShowSkeletonData)
+				switch (session.ShowSkeletonData)
 				{
 					case CharacterViewport.SkeletonDisplayMode.None:
-						agmy.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.CurrentFrame;
+						session.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.CurrentFrame;
 						break;
 					case CharacterViewport.SkeletonDisplayMode.CurrentFrame:
-						agmy.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.PointsFromZones;
+						session.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.PointsFromZones;
 						break;
 					default:
-						agmy.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.None;
+						session.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.None;
 						break;
 				}
 				return;
 			}
-			if (CharacterViewport.SkeletonDisplayMode.None == agmy.ShowSkeletonData)
+			if (CharacterViewport.SkeletonDisplayMode.None == session.ShowSkeletonData)
 			{
-				agmy.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.CurrentFrame;
+				session.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.CurrentFrame;
 			}
 			else
 			{
-				agmy.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.None;
+				session.ShowSkeletonData = CharacterViewport.SkeletonDisplayMode.None;
 			}
 		}
 
@@ -325,12 +325,12 @@ namespace App.Views
 				return;
 			}
 			// A live session reloads. Other sessions go through DispatchFlag(false).
-			if (agmy.Scene.ProjectDescriptor.IsLiveSession)
+			if (session.Scene.ProjectDescriptor.IsLiveSession)
 			{
-				agmy.Reload(false);
+				session.Reload(false);
 				return;
 			}
-			agmy.DispatchFlag(false);
+			session.DispatchFlag(false);
 		}
 
 		private void OpenVideoFile(object sender, RoutedEventArgs e)
@@ -343,7 +343,7 @@ namespace App.Views
 			};
 			if (dialog.ShowDialog(this).GetValueOrDefault())
 			{
-				agmy.LoadProjectFile(dialog.FileName);
+				session.LoadProjectFile(dialog.FileName);
 			}
 		}
 
@@ -351,16 +351,16 @@ namespace App.Views
 		{
 			MainWindow3 dialog = new MainWindow3
 			{
-				Owner = agmy.MainWindow
+				Owner = session.MainWindow
 			};
-			ViewModelBase dataContext = agmy.CreateViewModel();
+			ViewModelBase dataContext = session.CreateViewModel();
 			dialog.DataContext = dataContext;
 			dialog.ShowDialog();
 		}
 
 		public RecentFileList<MruListEntry> GetRecentFiles()
 		{
-			return agnb;
+			return _mruList;
 		}
 
 		/// <summary>
@@ -371,7 +371,7 @@ namespace App.Views
 		{
 			var items = ((ItemsControl)sender).Items;
 			items.Clear();
-			agnb.AddMenuItems(items, OpenRecentEntry, 10);
+			_mruList.AddMenuItems(items, OpenRecentEntry, 10);
 			if (0 < items.Count)
 			{
 				var value = new Separator();
@@ -397,7 +397,7 @@ namespace App.Views
 				return;
 			}
 			MessageDialog.ShowError(this, ResourceStrings4.GetString(-194592071), ResourceStrings4.GetString(-194584845) + item.FilePath);
-			agnb.Remove(item.FilePath);
+			_mruList.Remove(item.FilePath);
 		}
 
 		private void BrowseProject(object sender, RoutedEventArgs e)
@@ -433,9 +433,9 @@ namespace App.Views
 
 		private void OpenLastRecording(object sender, EventArgs e)
 		{
-			if (agmy.LiveStatus.HasLastRecording)
+			if (session.LiveStatus.HasLastRecording)
 			{
-				string path = agmy.LiveStatus.LastRecordingResult.abdt();
+				string path = session.LiveStatus.LastRecordingResult.abdt();
 				if (ConfirmSaveChanges())
 				{
 					ConfirmAndRun(path);
@@ -451,14 +451,14 @@ namespace App.Views
 		{
 			var context = new CallbackContext();
 			context.Owner = this;
-			context.ahak = path;
-			agmy.StopTracking();
+			context.FilePath = path;
+			session.StopTracking();
 			StatusWindow.ShowAndInvoke(context.Execute, ResourceStrings4.GetString(-194586291), true, true);
 		}
 
 		private void SelectProjectTab()
 		{
-			string name = agmy.ProjectDescriptor.GetDefaultTabName();
+			string name = session.ProjectDescriptor.GetDefaultTabName();
 			SelectTabByName(name);
 		}
 
@@ -477,7 +477,7 @@ namespace App.Views
 		{
 			if (!string.IsNullOrEmpty(name))
 			{
-				foreach (TabItem item in agog.Items)
+				foreach (TabItem item in mainTabControl.Items)
 				{
 					if (null == item)
 					{
@@ -485,21 +485,21 @@ namespace App.Views
 					}
 					if (Visibility.Visible == item.Visibility && name.Equals(item.Name, StringComparison.InvariantCultureIgnoreCase))
 					{
-						agog.SelectedItem = item;
+						mainTabControl.SelectedItem = item;
 						return true;
 					}
 				}
 			}
 			// This is reached when name is null or empty, or when no visible tab matches. A
 			// visible current selection is kept untouched.
-			TabItem selected = agog.SelectedItem as TabItem;
+			TabItem selected = mainTabControl.SelectedItem as TabItem;
 			if (null == selected || Visibility.Visible != selected.Visibility)
 			{
-				foreach (TabItem item2 in agog.Items)
+				foreach (TabItem item2 in mainTabControl.Items)
 				{
 					if (null != item2 && Visibility.Visible == item2.Visibility)
 					{
-						agog.SelectedItem = item2;
+						mainTabControl.SelectedItem = item2;
 						return string.Equals(name, item2.Name, StringComparison.InvariantCultureIgnoreCase);
 					}
 				}
@@ -509,7 +509,7 @@ namespace App.Views
 
 		/// <summary>
 		/// Walks up the logical tree from element, not from element itself, and selects the first
-		/// ancestor that is an item of agog. If no ancestor is a tab item, the selection stays
+		/// ancestor that is an item of mainTabControl. If no ancestor is a tab item, the selection stays
 		/// unchanged.
 		/// </summary>
 		internal void SelectTabForElement(DependencyObject element)
@@ -518,7 +518,7 @@ namespace App.Views
 			while (null != current)
 			{
 				current = LogicalTreeHelper.GetParent(current);
-				if (agog.Items.Contains(current))
+				if (mainTabControl.Items.Contains(current))
 				{
 					SelectTab(current as TabItem);
 					return;
@@ -527,13 +527,13 @@ namespace App.Views
 		}
 
 		/// <summary>
-		/// In a live session only RecordingTab and agon are shown or hidden by
+		/// In a live session only RecordingTab and sceneControlTab are shown or hidden by
 		/// LiveStatus.InProgress, and enablement is left unchanged. Otherwise every tab is enabled
 		/// or disabled together by IsProcessing.
 		/// </summary>
 		private void UpdateTabStates()
 		{
-			MotionProject project = agmy.Project;
+			MotionProject project = session.Project;
 			bool isLiveSession;
 			if (null == project)
 			{
@@ -556,19 +556,19 @@ namespace App.Views
 			}
 			if (isLiveSession)
 			{
-				SetTabHidden(RecordingTab, agmy.LiveStatus.InProgress);
-				SetTabHidden(agon, agmy.LiveStatus.InProgress);
+				SetTabHidden(RecordingTab, session.LiveStatus.InProgress);
+				SetTabHidden(sceneControlTab, session.LiveStatus.InProgress);
 				return;
 			}
-			if (false == agmy.IsProcessing)
+			if (false == session.IsProcessing)
 			{
-				foreach (TabItem item in agog.Items)
+				foreach (TabItem item in mainTabControl.Items)
 				{
 					SetTabEnabled(item, true);
 				}
 				return;
 			}
-			foreach (TabItem item2 in agog.Items)
+			foreach (TabItem item2 in mainTabControl.Items)
 			{
 				SetTabEnabled(item2, false);
 			}
@@ -593,12 +593,12 @@ namespace App.Views
 		}
 
 		/// <summary>
-		/// Selects agow at load. If it is hidden, SelectTab falls back to the first visible tab
+		/// Selects clothingTab at load. If it is hidden, SelectTab falls back to the first visible tab
 		/// when the current selection is not visible.
 		/// </summary>
 		private void OnLoaded(object sender, EventArgs e)
 		{
-			_ = SelectTab(agow);
+			_ = SelectTab(clothingTab);
 		}
 		#endregion
 	}

@@ -18,17 +18,17 @@ namespace App.Views
     internal sealed partial class MainWindow2 : ExportWindow
     {
         /// <summary>
-        /// Scale changes can fire before the session exists; without agmy there is no scene to
+        /// Scale changes can fire before the session exists; without session there is no scene to
         /// update.
         /// </summary>
         private void OnSceneScaleChanged2(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (agmy == null)
+            if (session == null)
                 return;
 
-            agmy.Scene.UpdateScale();
-            agmy.Scene.UpdateGrid();
-            agmy.AnimationEditor.RequestRedraw();
+            session.Scene.UpdateScale();
+            session.Scene.UpdateGrid();
+            session.AnimationEditor.RequestRedraw();
         }
 
         /// <summary>
@@ -36,13 +36,13 @@ namespace App.Views
         /// </summary>
         private void OpenInImportPanel(string filePath)
         {
-            if (!SelectTab(agow))
+            if (!SelectTab(clothingTab))
             {
                 System.Console.Beep();
                 return;
             }
 
-            agox.LoadActor(filePath);
+            clothingView.LoadActor(filePath);
         }
 
         private void OpenInMotionPanel(string filePath)
@@ -95,42 +95,42 @@ namespace App.Views
 
         private void StopSession2(object sender, RoutedEventArgs e)
         {
-            agmy.UpdateAnimationPose();
+            session.UpdateAnimationPose();
         }
 
         /// <summary>
-        /// Toggles the floor-adjust mode. Entering it remembers the previous mode in agne and
+        /// Toggles the floor-adjust mode. Entering it remembers the previous mode in animationMode and
         /// unchecks that mode's button; clicking again while already in this mode only re-checks
         /// the remembered button and does not call SetMode.
         /// </summary>
         private void SelectModeFive(object sender, RoutedEventArgs e)
         {
-            if (agmy.AnimationEditor.GetMode() != AnimationMode.FloorAdjust)
+            if (session.AnimationEditor.GetMode() != AnimationMode.FloorAdjust)
             {
-                agne = agmy.AnimationEditor.GetMode();
-                agmy.AnimationEditor.SetMode(AnimationMode.FloorAdjust);
-                GetModeButton(agne).IsChecked = false;
+                animationMode = session.AnimationEditor.GetMode();
+                session.AnimationEditor.SetMode(AnimationMode.FloorAdjust);
+                GetModeButton(animationMode).IsChecked = false;
                 return;
             }
 
-            GetModeButton(agne).IsChecked = true;
+            GetModeButton(animationMode).IsChecked = true;
         }
 
         /// <summary>
-        /// Same toggle pattern as the floor-adjust handler, for jump mode; both share agne, so
+        /// Same toggle pattern as the floor-adjust handler, for jump mode; both share animationMode, so
         /// entering one from the other remembers the other as the previous mode.
         /// </summary>
         private void SelectModeSix(object sender, RoutedEventArgs e)
         {
-            if (agmy.AnimationEditor.GetMode() != AnimationMode.Jump)
+            if (session.AnimationEditor.GetMode() != AnimationMode.Jump)
             {
-                agne = agmy.AnimationEditor.GetMode();
-                agmy.AnimationEditor.SetMode(AnimationMode.Jump);
-                GetModeButton(agne).IsChecked = false;
+                animationMode = session.AnimationEditor.GetMode();
+                session.AnimationEditor.SetMode(AnimationMode.Jump);
+                GetModeButton(animationMode).IsChecked = false;
                 return;
             }
 
-            GetModeButton(agne).IsChecked = true;
+            GetModeButton(animationMode).IsChecked = true;
         }
 
         /// <summary>
@@ -144,17 +144,17 @@ namespace App.Views
                 case AnimationMode.Select:
                     return ModeRadioZero;
                 case AnimationMode.Move:
-                    return agnr;
+                    return ModeRadioOne;
                 case AnimationMode.Rotate:
-                    return agns;
+                    return ModeRadioTwo;
                 case AnimationMode.Scale:
-                    return agnt;
+                    return ModeRadioThree;
                 case AnimationMode.Pose:
                     return ModeRadioFour;
                 case AnimationMode.FloorAdjust:
-                    return agou;
+                    return modeFiveToggle;
                 case AnimationMode.Jump:
-                    return agov;
+                    return modeSixToggle;
             }
             return ModeRadioZero;
         }
@@ -164,32 +164,32 @@ namespace App.Views
         /// </summary>
         private void RunIdleActionOne(object sender, RoutedEventArgs e)
         {
-            if (agmy == null || agmy.IsProcessing)
+            if (session == null || session.IsProcessing)
             {
                 return;
             }
 
-            agmy.IncreaseFilterPasses();
+            session.IncreaseFilterPasses();
         }
 
         private void RunIdleActionTwo(object sender, RoutedEventArgs e)
         {
-            if (agmy == null || agmy.IsProcessing)
+            if (session == null || session.IsProcessing)
             {
                 return;
             }
 
-            agmy.ResetLightPosition();
+            session.ResetLightPosition();
         }
 
         private void RunIdleActionThree(object sender, RoutedEventArgs e)
         {
-            if (agmy == null || agmy.IsProcessing)
+            if (session == null || session.IsProcessing)
             {
                 return;
             }
 
-            agmy.DecreaseFilterPasses();
+            session.DecreaseFilterPasses();
         }
 
         /// <summary>
@@ -198,14 +198,14 @@ namespace App.Views
         /// </summary>
         private void RunActionWithErrorBox(object sender, RoutedEventArgs e)
         {
-            if (agmy == null || agmy.IsProcessing)
+            if (session == null || session.IsProcessing)
             {
                 return;
             }
 
             try
             {
-                agmy.StartTracking();
+                session.StartTracking();
             }
             catch (Exception ex)
             {
@@ -215,14 +215,14 @@ namespace App.Views
 
         private void RunSecondActionWithErrorBox(object sender, RoutedEventArgs e)
         {
-            if (agmy == null || agmy.IsProcessing)
+            if (session == null || session.IsProcessing)
             {
                 return;
             }
 
             try
             {
-                agmy.TrackAndReport();
+                session.TrackAndReport();
             }
             catch (Exception ex)
             {
@@ -232,25 +232,25 @@ namespace App.Views
 
         private void FocusNameBox(object sender, ExecutedRoutedEventArgs e)
         {
-            agob.Focus();
+            nameTextBox.Focus();
         }
 
         private void ResetAndSelectName(object sender, RoutedEventArgs e)
         {
-            agmy.StopTracking();
-            agob.SelectAll();
+            session.StopTracking();
+            nameTextBox.SelectAll();
         }
 
         /// <summary>
-        /// agnf is true while a key in the name box is being handled; the commit is skipped then,
+        /// modeLocked is true while a key in the name box is being handled; the commit is skipped then,
         /// so focus moving away during Return or Escape does not push the text a second time or
         /// overwrite a reverted value.
         /// </summary>
         private void CommitNameIfEdited(object sender, RoutedEventArgs e)
         {
-            if (!agnf)
+            if (!modeLocked)
             {
-                agob.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+                nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             }
         }
 
@@ -261,25 +261,25 @@ namespace App.Views
         /// </summary>
         private void OnNameKeyDown(object sender, KeyEventArgs e)
         {
-            bool wasHandlingKey = agnf;
-            agnf = true;
+            bool wasHandlingKey = modeLocked;
+            modeLocked = true;
             try
             {
                 switch (e.Key)
                 {
                     case Key.Return:
-                        agob.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-                        agob.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+                        nameTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         break;
                     case Key.Escape:
-                        agob.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
-                        agob.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+                        nameTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         break;
                 }
             }
             finally
             {
-                agnf = wasHandlingKey;
+                modeLocked = wasHandlingKey;
             }
         }
 
@@ -303,13 +303,13 @@ namespace App.Views
 
         private void CanSaveProject(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (agmy != null) && (agmy.Project != null) && (agmy.Project.CanSave);
+            e.CanExecute = (session != null) && (session.Project != null) && (session.Project.CanSave);
             e.Handled = true;
         }
 
         private void CanUseFrames(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (agmy != null) && (agmy.Project != null) && (agmy.Project.FramesCount > 0);
+            e.CanExecute = (session != null) && (session.Project != null) && (session.Project.FramesCount > 0);
             e.Handled = true;
         }
 
@@ -319,7 +319,7 @@ namespace App.Views
         /// </summary>
         private void CanRunOutsideLiveSession(object sender, CanExecuteRoutedEventArgs e)
         {
-            var projectDescriptor = agmy?.ProjectDescriptor;
+            var projectDescriptor = session?.ProjectDescriptor;
             if (projectDescriptor?.IsLiveSession == true)
             {
                 e.CanExecute = false;
@@ -331,17 +331,17 @@ namespace App.Views
         }
 
         /// <summary>
-        /// agmy.ProjectDescriptor is dereferenced without a null check once agmy is present.
+        /// session.ProjectDescriptor is dereferenced without a null check once session is present.
         /// </summary>
         private void CanRunWhenDescriptorValid(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (agmy != null) && agmy.ProjectDescriptor.IsAutoRefreshEnabled();
+            e.CanExecute = (session != null) && session.ProjectDescriptor.IsAutoRefreshEnabled();
             e.Handled = true;
         }
 
         private void CanUseCharacter(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (agmy != null) && agmy.ProjectDescriptor.IsAutoRefreshEnabled() && agmy.Character3D != null;
+            e.CanExecute = (session != null) && session.ProjectDescriptor.IsAutoRefreshEnabled() && session.Character3D != null;
             e.Handled = true;
         }
 
@@ -351,7 +351,7 @@ namespace App.Views
         /// </summary>
         private void CanUseTargetModel(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (agmy != null) && agmy.ProjectDescriptor.IsAutoRefreshEnabled()
+            e.CanExecute = (session != null) && session.ProjectDescriptor.IsAutoRefreshEnabled()
                 && (GetPoseFromClipboard() != null);
             e.Handled = true;
         }
@@ -367,19 +367,19 @@ namespace App.Views
         /// </summary>
         private void UpdatePlayingState(bool value)
         {
-            if (agmy.IsPlayingOrProcessing)
+            if (session.IsPlayingOrProcessing)
             {
-                agmy.StopTracking();
+                session.StopTracking();
                 return;
             }
 
-            agmy.StartPlaying(value);
+            session.StartPlaying(value);
         }
 
         private void ResetAnimationEditor(object sender, RoutedEventArgs e)
         {
-            agmy.ClearRegionFrames();
-            agmy.AnimationEditor.RequestRedraw();
+            session.ClearRegionFrames();
+            session.AnimationEditor.RequestRedraw();
         }
 
         /// <summary>
@@ -389,8 +389,8 @@ namespace App.Views
         private void OnBackgroundColorChanged(object sender, RoutedEventArgs e)
         {
             System.Windows.Media.Color color = ((ColorPickerButton)sender).Color;
-            agmy.Scene.ViewportBackgroundColor = new SharpDX.Color(color.R, color.G, color.B, color.A);
-            agmy.AnimationEditor.RequestRedraw();
+            session.Scene.ViewportBackgroundColor = new SharpDX.Color(color.R, color.G, color.B, color.A);
+            session.AnimationEditor.RequestRedraw();
         }
 
         private void OnReservedOne(object sender, RoutedEventArgs e)
@@ -407,7 +407,7 @@ namespace App.Views
 
         private void AttachView(object sender, RoutedEventArgs e)
         {
-            agmy.SaveFrameImage(this);
+            session.SaveFrameImage(this);
         }
 
         #endregion
@@ -445,7 +445,7 @@ namespace App.Views
 
             // Tracking is stopped before the deferred open is queued, so the opener never runs
             // against an active tracking pass.
-            agmy.StopTracking();
+            session.StopTracking();
 
             // BeginInvoke returns immediately; the opener runs later on the UI thread, after this
             // handler and the drop event have completed.
@@ -697,7 +697,7 @@ namespace App.Views
         {
             ItemCollection items = ((ItemsControl)sender).Items;
             items.Clear();
-            agng.AddMenuItems(items, new Action<MruListEntry>(OpenRecentFile), int.MaxValue);
+            _privateMruList.AddMenuItems(items, new Action<MruListEntry>(OpenRecentFile), int.MaxValue);
 
             if (sender is MenuItem)
             {
@@ -729,7 +729,7 @@ namespace App.Views
 
             MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586651), ResourceStrings4.GetString(-194584845) + entry.FilePath);
 
-            agng.Remove(entry.FilePath);
+            _privateMruList.Remove(entry.FilePath);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace App.Views
             if (!entry.FileExists)
             {
                 MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194584845) + entry.FilePath);
-                (isRightHand ? recentHandPoses : agni).Remove(entry.FilePath);
+                (isRightHand ? recentHandPoses : _leftHandMruList).Remove(entry.FilePath);
                 return;
             }
 
@@ -108,17 +108,17 @@ namespace App.Views
             // A right-hand pose is accepted only when it holds no bones outside the left-hand
             // test, and a left-hand pose only when the mirror test passes. Any other file is
             // rejected with an error below and is not added to a recent list.
-            if (isRightHand && BoneHierarchyExtensions.AllBonesExceptLeftHand(poseData, agmy.Character3D)
-                || !isRightHand && BoneHierarchyExtensions.AllBonesExceptRightHand(poseData, agmy.Character3D))
+            if (isRightHand && BoneHierarchyExtensions.AllBonesExceptLeftHand(poseData, session.Character3D)
+                || !isRightHand && BoneHierarchyExtensions.AllBonesExceptRightHand(poseData, session.Character3D))
             {
                 // With a clip, the pose is applied at the clip's last frame. Without one, it goes
                 // to whatever frame is current.
                 if (clip != null)
                 {
-                    agmy.CurrentFrame = clip.EndFrame;
+                    session.CurrentFrame = clip.EndFrame;
                 }
-                agmy.ApplyPoseData(poseData);
-                RememberHandPose(isRightHand ? recentHandPoses : agni, entry.FilePath);
+                session.ApplyPoseData(poseData);
+                RememberHandPose(isRightHand ? recentHandPoses : _leftHandMruList, entry.FilePath);
                 return;
             }
 
@@ -133,13 +133,13 @@ namespace App.Views
         /// </summary>
         private void RememberPose(string filePath, PoseData poseData)
         {
-            if (BoneHierarchyExtensions.AllBonesExceptLeftHand(poseData, agmy.Character3D))
+            if (BoneHierarchyExtensions.AllBonesExceptLeftHand(poseData, session.Character3D))
             {
                 RememberHandPose(recentHandPoses, filePath);
             }
-            else if (BoneHierarchyExtensions.AllBonesExceptRightHand(poseData, agmy.Character3D))
+            else if (BoneHierarchyExtensions.AllBonesExceptRightHand(poseData, session.Character3D))
             {
-                RememberHandPose(agni, filePath);
+                RememberHandPose(_leftHandMruList, filePath);
             }
             else
             {
@@ -155,8 +155,8 @@ namespace App.Views
                 };
 
             // Remove and then Add moves an existing path to the front instead of listing it twice.
-            agng.Remove(filePath);
-            agng.Add(MruListEntry_);
+            _privateMruList.Remove(filePath);
+            _privateMruList.Add(MruListEntry_);
         }
 
         private static void RememberHandPose(RecentFileList<MruList.HandPoseMruListEntry> handPosesList, string filePath)
@@ -178,7 +178,7 @@ namespace App.Views
         {
             // Add recently used poses to timeline context menus
             PosePanel.RHandCustomPosesSource = new HandPoseDispatcher(recentHandPoses, ApplyHandPoseToClip);
-            PosePanel.LHandCustomPosesSource = new HandPoseDispatcher(agni, RemoveHandPoseFromClip);
+            PosePanel.LHandCustomPosesSource = new HandPoseDispatcher(_leftHandMruList, RemoveHandPoseFromClip);
         }
 
         #region Create lists of predefined pose menu items
@@ -242,7 +242,7 @@ namespace App.Views
         #region Shortcuts
         private void OnUndoClick(object sender, RoutedEventArgs e)
         {
-            if (agmy != null && agmy.TryUndo())
+            if (session != null && session.TryUndo())
             {
                 UpdateViewChecks();
             }
@@ -254,7 +254,7 @@ namespace App.Views
 
         private void OnRedoClick(object sender, RoutedEventArgs e)
         {
-            if (agmy != null && agmy.TryRedo())
+            if (session != null && session.TryRedo())
             {
                 UpdateViewChecks();
             }
@@ -270,7 +270,7 @@ namespace App.Views
         /// </summary>
         private void UpdateViewChecks()
         {
-            if (agmy != null && agmy.Project != null && agmy.Project.acsr() != null)
+            if (session != null && session.Project != null && session.Project.acsr() != null)
             {
                 int idx = 0;
                 foreach (var item in cameraToolBar.Items)
@@ -281,28 +281,28 @@ namespace App.Views
 
                     // The counter only advances for radio buttons, so separators and other items
                     // do not shift the match.
-                    radioButton_.IsChecked = (idx++ == agmy.Project.acrx);
+                    radioButton_.IsChecked = (idx++ == session.Project.acrx);
                 }
             }
         }
 
         private void CanUndo(object sender, CanExecuteRoutedEventArgs e)
         {
-            // A missing agmy disables the command instead of throwing.
-            e.CanExecute = agmy != null ? agmy.IsUndoAvailable : false;
+            // A missing session disables the command instead of throwing.
+            e.CanExecute = session != null ? session.IsUndoAvailable : false;
             e.Handled = true;
         }
 
         private void CanRedo(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = agmy != null ? agmy.IsRedoAvailable : false;
+            e.CanExecute = session != null ? session.IsRedoAvailable : false;
             e.Handled = true;
         }
 
         private void ResetSelection()
         {
-            if (agmy != null)
-                agmy.ResetUndoHistory();
+            if (session != null)
+                session.ResetUndoHistory();
         }
 
         private void HandleNoOpClick(object sender, RoutedEventArgs e)
@@ -313,8 +313,8 @@ namespace App.Views
         #region Saving and Restoring of Layout
         private void RestoreColumnWidth()
         {
-            var column = agog.Parent as Grid;
-            int index = Grid.GetColumn(agog);
+            var column = mainTabControl.Parent as Grid;
+            int index = Grid.GetColumn(mainTabControl);
             // The current XAML width serves as the default when the registry holds no saved value.
             GridLength w = column.ColumnDefinitions[index].Width;
 
@@ -325,10 +325,10 @@ namespace App.Views
 
         private void SaveColumnWidth(object sender, EventArgs e)
         {
-            if (agog != null)
+            if (mainTabControl != null)
             {
-                var col = Grid.GetColumn(agog);
-                var column = agog.Parent as Grid;
+                var col = Grid.GetColumn(mainTabControl);
+                var column = mainTabControl.Parent as Grid;
 
                 if (column != null)
                 {
@@ -365,7 +365,7 @@ namespace App.Views
 
         private void SyncRecentFiles()
         {
-            zensaNix.WindowsRecentFilesList.Sync(agnb.GetFileNames());
+            zensaNix.WindowsRecentFilesList.Sync(_mruList.GetFileNames());
         }
 
         private void OnHelpClick(object sender, RoutedEventArgs e)
@@ -380,9 +380,9 @@ namespace App.Views
         /// </summary>
         private void ApplyCameraResolution(object sender, RoutedEventArgs e)
         {
-            Camera camera = agmy.Project.acst() != null && agmy.Project.acst()[0] != null
-                ? agmy.Project.acst()[0]
-                : agmy.Project.acsr()[0];
+            Camera camera = session.Project.acst() != null && session.Project.acst()[0] != null
+                ? session.Project.acst()[0]
+                : session.Project.acsr()[0];
             ResizeToResolution(camera.ResolutionWidth, camera.ResolutionHeight);
         }
 
@@ -406,8 +406,8 @@ namespace App.Views
         /// </summary>
         private void ResizeToResolution(int width, int height)
         {
-            ColumnDefinition column = agod;
-            RowDefinition row = agoe;
+            ColumnDefinition column = sideColumn;
+            RowDefinition row = bottomRow;
             if (WindowState == WindowState.Maximized)
             {
                 WindowState = WindowState.Normal;
@@ -485,14 +485,14 @@ namespace App.Views
             };
             // The three depth modes are each inserted at index 2, so after the inserts they read
             // Depth3D, Depth2D, DepthFused. They sit between Pose2D and Pose3D.
-            if (agmy.Scene.IsDepthVideo)
+            if (session.Scene.IsDepthVideo)
             {
                 skeletonModes.Insert(2, (CharacterViewport.DnnSkeletonMode.DepthFused, ResourceStrings4.GetString(-194588242)));
                 skeletonModes.Insert(2, (CharacterViewport.DnnSkeletonMode.Depth2D, ResourceStrings4.GetString(-194588225)));
                 skeletonModes.Insert(2, (CharacterViewport.DnnSkeletonMode.Depth3D, ResourceStrings4.GetString(-194588222)));
             }
             // inPlace is true here so the headers and separators added above are kept.
-            BuildValueMenu(item, skeletonModes, agmy.DnnSkeleton, SetSkeletonData, inPlace: true);
+            BuildValueMenu(item, skeletonModes, session.DnnSkeleton, SetSkeletonData, inPlace: true);
 
             item.Items.Add(new Separator());
             item.Items.Add(new TextBlock
@@ -509,7 +509,7 @@ namespace App.Views
                 (CharacterViewport.SkeletonDisplayMode.Skeleton, ResourceStrings4.GetString(-194588169)),
                 (CharacterViewport.SkeletonDisplayMode.SkeletonAndJoints, ResourceStrings4.GetString(-194588646))
             };
-            BuildValueMenu(item, displayModes, agmy.ShowSkeletonData, SetShowSkeletonData, inPlace: true);
+            BuildValueMenu(item, displayModes, session.ShowSkeletonData, SetShowSkeletonData, inPlace: true);
 
             item.Items.Add(new Separator());
 
@@ -518,7 +518,7 @@ namespace App.Views
                     (CharacterViewport.SkeletonColorScheme.Default, ResourceStrings4.GetString(-194588629)),
                     (CharacterViewport.SkeletonColorScheme.BySide, ResourceStrings4.GetString(-194588621))
                 };
-            BuildValueMenu(item, colorSchemes, agmy.SkeletonColor, SetSkeletonColor, inPlace: true);
+            BuildValueMenu(item, colorSchemes, session.SkeletonColor, SetSkeletonColor, inPlace: true);
         }
 
         private void BuildResidualsMenu(object sender, RoutedEventArgs e)
@@ -533,7 +533,7 @@ namespace App.Views
                     (CharacterViewport.ResidualsDisplayMode.Shown, ResourceStrings4.GetString(-194588583)),
                     (CharacterViewport.ResidualsDisplayMode.Colored, ResourceStrings4.GetString(-194639395))
                 },
-                agmy.Scene.ShowResiduals,
+                session.Scene.ShowResiduals,
                 SetShowResiduals,
                 inPlace: false
             );
@@ -547,9 +547,9 @@ namespace App.Views
         #region direction
         private void ClearMovementDirection(object sender, RoutedEventArgs e)
         {
-            if (agmy != null)
+            if (session != null)
             {
-                agmy.MovementDirectionValue = null;
+                session.MovementDirectionValue = null;
             }
         }
         #endregion

@@ -19,7 +19,7 @@ namespace App.Views
 				var menu = new ContextMenu();
 				// The handler finds the target clip from the item's DataContext or Tag, then falls
 				// back to its parent's. The clip may still be null when it is passed on.
-				agxs.AddMenuItems(menu.Items, new Action<MenuItem, ixmeDex.MruList.HandPoseMruListEntry>((item, entry) =>
+				handPoses.AddMenuItems(menu.Items, new Action<MenuItem, ixmeDex.MruList.HandPoseMruListEntry>((item, entry) =>
 				{
 					TimelineClip clip = item.DataContext as TimelineClip ?? item.Tag as TimelineClip;
 					if (clip == null)
@@ -30,7 +30,7 @@ namespace App.Views
 							clip = parent.DataContext as TimelineClip ?? parent.Tag as TimelineClip;
 						}
 					}
-					agxt(clip, entry);
+					applyPose(clip, entry);
 				}), int.MaxValue);
 				// The items are copied out and then removed from the temporary menu, because a WPF
 				// item can have only one logical parent and the caller will add these to another
@@ -219,7 +219,7 @@ namespace App.Views
 			/// <summary>
 			/// Shows a warning and always returns true, so the import continues.
 			/// </summary>
-			public bool ConfirmWithWarning(string name)
+			public bool Confirm(string name)
 			{
 				MessageDialog.ShowWarning(ResourceStrings4.GetString(-194592071), LocalizedStrings2.LocalizedText3());
 				return true;

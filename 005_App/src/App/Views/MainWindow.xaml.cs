@@ -23,7 +23,7 @@ internal sealed partial class MainWindow2 : ExportWindow
         new RecentFileList<ixmeDex.MruList.MruListEntry>(ResourceStrings4.GetString(-194584604), 20);
     private readonly RecentFileList<ixmeDex.MruList.HandPoseMruListEntry> recentHandPoses =
         new RecentFileList<ixmeDex.MruList.HandPoseMruListEntry>(ResourceStrings4.GetString(-194585080), 10);
-    private readonly RecentFileList<ixmeDex.MruList.HandPoseMruListEntry> _rightHandMruList =
+    private readonly RecentFileList<ixmeDex.MruList.HandPoseMruListEntry> _leftHandMruList =
         new RecentFileList<ixmeDex.MruList.HandPoseMruListEntry>(ResourceStrings4.GetString(-194585065), 10);
 
     private MotionCaptureSession session;
@@ -34,53 +34,53 @@ internal sealed partial class MainWindow2 : ExportWindow
     private bool initialized;
 
     internal Menu mainMenu;
-    internal MenuItem fileMenuItem;
-    private Separator menuSeparator;
-    private Button menuButton;
-    private ContextMenu _contextMenuRecentFiles;
-    private Button menuDropDownButton;
-    internal Button toolButton;
+    internal MenuItem optionalMenuItem;
+    private Separator optionalMenuSeparator;
+    private Button openButton;
+    private ContextMenu recentFilesContextMenu;
+    private Button saveButton;
+    internal Button actionButton;
     internal RadioButton ModeRadioZero;
     internal RadioButton ModeRadioOne;
     internal RadioButton ModeRadioTwo;
     internal RadioButton ModeRadioThree;
     internal RadioButton ModeRadioFour;
-    internal Button modeButton;
+    internal Button resetCharacterButton;
     internal ToolBar characterToolBar;
     internal ToolBar cameraToolBar;
-    internal Button backgroundButton;
+    internal Button toolBarButton;
     private TimelineView PosePanel;
     internal LabeledToolBarTray toolBarTray;
-    private TextBox inputTextBox;
-    internal ComboBox selectorComboBox;
-    internal ColumnDefinition mainColumn;
-    internal RowDefinition mainRow;
+    private TextBox nameTextBox;
+    internal ComboBox optionsComboBox;
+    internal ColumnDefinition sideColumn;
+    internal RowDefinition bottomRow;
     private SceneView2 sceneView;
     internal TabControl mainTabControl;
     internal TabItem sceneTab;
-    internal TabContentHost sceneTabHost;
+    internal TabContentHost sceneTabContent;
     internal TabItem trackingTab;
     internal SceneCalibrationPanel calibrationPanel;
-    internal TabItem controlTab;
+    internal TabItem calibrationTab;
     internal SceneControlPanel sceneControlPanel;
-    internal TabItem cameraTab;
-    internal StackPanel cameraLabelPanel;
+    internal TabItem sceneControlTab;
+    internal StackPanel projectButtonsPanel;
     internal CameraDragLabel cameraDragLabel;
     internal CameraRotateLabel backgroundPanel;
-    internal SceneOverlayLabel overlayLabel;
+    internal CameraFreeViewButton cameraLabel;
     internal CameraDragHandle cameraDragHandle;
     internal DraggableLightLabel lightLabel;
-    internal ToggleButton viewToggleButton;
-    private ToggleButton optionsToggleButton;
+    internal ToggleButton modeFiveToggle;
+    private ToggleButton modeSixToggle;
     internal TabItem clothingTab;
     internal ActorClothingView clothingView;
     internal TabItem analysisTab;
     internal AnalysisPanel analysisTabHost;
-    internal TabItem videoToolsTab;
+    internal TabItem biomechTab;
     internal VideoToolsPanel biomechTabHost;
     internal TabItem skeletonTab;
     internal TabItem RecordingTab;
-    internal TabItem motionTransferTab;
+    internal TabItem transferTab;
     internal MotionTransferPanel skeletonTabHost;
     internal TabItem MotionTab;
     internal BatchPanel MotionPanel;
@@ -90,6 +90,9 @@ internal sealed partial class MainWindow2 : ExportWindow
     public MainWindow2()
     {
         InitializeComponent();
+        // The markup has no events on the window itself, so loading and closing are hooked here.
+        Loaded += OnWindowLoaded;
+        Closed += OnWindowClosed;
 
         Width = 0.8 * SystemParameters.WorkArea.Width;
         Height = 0.8 * SystemParameters.WorkArea.Height;
@@ -99,7 +102,7 @@ internal sealed partial class MainWindow2 : ExportWindow
 
         // In WPF the name scope is attached only to the root of the visual tree,
         // so it is copied to the context menu.
-        NameScope.SetNameScope(_contextMenuRecentFiles, NameScope.GetNameScope(this));
+        NameScope.SetNameScope(recentFilesContextMenu, NameScope.GetNameScope(this));
 
         BindHandPoseSources();
 
@@ -171,10 +174,10 @@ internal sealed partial class MainWindow2 : ExportWindow
 
     private void WirePlayButtonState()
     {
-        ControlHelper.AddPropertyValueChangedHandler(backgroundButton, ButtonBase.IsPressedProperty, new EventHandler((sender, args) =>
+        ControlHelper.AddPropertyValueChangedHandler(toolBarButton, ButtonBase.IsPressedProperty, new EventHandler((sender, args) =>
         {
             CharacterViewport scene = session.Scene;
-            scene.ShowBackground = backgroundButton.IsPressed;
+            scene.ShowBackground = toolBarButton.IsPressed;
             session.AnimationEditor.End();
         }));
     }

@@ -3,6 +3,15 @@ using cytaRia;
 namespace App.Views {
     sealed partial class MainWindow2 : ExportWindow, System.Windows.Markup.IComponentConnector {
         [System.Diagnostics.DebuggerNonUserCode]
+        public void InitializeComponent() {
+            if (this.initialized) {
+                return;
+            }
+            this.initialized = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/App;component/src/app/views/mainwindow2.xaml", System.UriKind.Relative));
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
         void System.Windows.Markup.IComponentConnector.Connect(int a, object c) {
@@ -575,7 +584,7 @@ namespace App.Views {
                     return;
                 
                 case 131:
-                    this.cameraLabel = ((CameraLabel)(c));
+                    this.cameraLabel = ((CameraFreeViewButton)(c));
                     return;
                 
                 case 132:
@@ -710,19 +719,19 @@ namespace App.Views {
         }
 
         private void SetSkeletonData(CharacterViewport.DnnSkeletonMode a) {
-            this.document.DnnSkeleton = a;
+            this.session.DnnSkeleton = a;
         }
 
         private void SetShowSkeletonData(CharacterViewport.SkeletonDisplayMode a) {
-            this.document.ShowSkeletonData = a;
+            this.session.ShowSkeletonData = a;
         }
 
         private void SetSkeletonColor(CharacterViewport.SkeletonColorScheme a) {
-            this.document.SkeletonColor = a;
+            this.session.SkeletonColor = a;
         }
 
         private void SetShowResiduals(CharacterViewport.ResidualsDisplayMode a) {
-            this.document.Scene.ShowResiduals = a;
+            this.session.Scene.ShowResiduals = a;
         }
 
         sealed partial class HandPoseDispatcher : IClipMenuSource {

@@ -4,12 +4,12 @@ namespace App.Views
 	{
 		private void OnEditTabLoaded(object sender, System.EventArgs e)
 		{
-			this.SelectTab(this.agon);
+			this.SelectTab(this.sceneControlTab);
 		}
 
 		private void OnAnimationTabLoaded(object sender, System.EventArgs e)
 		{
-			this.SelectTab(this.agpe);
+			this.SelectTab(this.transferTab);
 		}
 
 		private void AddRecentFile(string path)
@@ -25,8 +25,8 @@ namespace App.Views
 			};
 			// Removing the path first keeps each path in the list only once, so reopening a file
 			// moves it rather than duplicating it.
-			this.agnb.Remove(path);
-			this.agnb.Add(mruListEntry);
+			this._mruList.Remove(path);
+			this._mruList.Add(mruListEntry);
 			zensaNix.WindowsRecentFilesList.Add(path);
 		}
 
@@ -34,11 +34,11 @@ namespace App.Views
 		{
 			// Tracking is stopped and undo history cleared before the unsaved check, so even a
 			// cancelled prompt leaves the undo history empty.
-			if (this.agmy != null)
+			if (this.session != null)
 			{
-				this.agmy.StopTracking();
-				this.agmy.ResetUndoHistory();
-				if (this.agmy.ProjectHasUnsavedChanges)
+				this.session.StopTracking();
+				this.session.ResetUndoHistory();
+				if (this.session.ProjectHasUnsavedChanges)
 				{
 					MessageDialog.DialogOptions options = new MessageDialog.DialogOptions();
 					options.SetOwner(this);
@@ -60,7 +60,7 @@ namespace App.Views
 					switch (choice.GetValueOrDefault())
 					{
 						case 0:
-							this.agmy.StopTracking();
+							this.session.StopTracking();
 							// Returns true after saving even if the save is declined or fails,
 							// since SaveProject reports nothing back.
 							this.SaveProject(this, new System.Windows.RoutedEventArgs());
@@ -77,10 +77,10 @@ namespace App.Views
 
 		private void OpenProjectFile(string path)
 		{
-			this.agmy.StopTracking();
+			this.session.StopTracking();
 			try
 			{
-				this.agmy.OpenAnimationFile(path);
+				this.session.OpenAnimationFile(path);
 				FileDialogHelper.SaveLastDirectory(path);
 			}
 			catch (System.IO.FileNotFoundException ex)
@@ -98,13 +98,13 @@ namespace App.Views
 
 		private void LoadProjectFile(string path)
 		{
-			this.agmy.StopTracking();
+			this.session.StopTracking();
 			try
 			{
 				// Any failure while switching state or resuming playback is shown to the user
 				// instead of propagating.
-				this.agmy.DispatchStateChange(path, false);
-				this.agmy.ResumePlayback(false);
+				this.session.DispatchStateChange(path, false);
+				this.session.ResumePlayback(false);
 			}
 			catch (System.Exception ex)
 			{
@@ -122,7 +122,7 @@ namespace App.Views
 			int num = 0;
 			// Each button stores its camera index in DataContext; OnCameraSelected casts it back
 			// to int, so it must stay a boxed int.
-			while (num < this.agmy.Scene.Cameras.Count)
+			while (num < this.session.Scene.Cameras.Count)
 			{
 				System.Windows.Controls.RadioButton radioButton = new System.Windows.Controls.RadioButton
 				{
@@ -135,33 +135,33 @@ namespace App.Views
 				this.cameraToolBar.Items.Add(radioButton);
 				num++;
 			}
-			this.agmy.SelectCamera(0);
-			this.agop.Viewport = this.agmy.Scene;
-			this.backgroundPanel.Viewport = this.agmy.Scene;
-			this.agos.Viewport = this.agmy.Scene;
-			this.agor.Viewport = this.agmy.Scene;
-			// The four-way mode and agnv are shown only for a single camera with a non-depth video
+			this.session.SelectCamera(0);
+			this.cameraDragLabel.Viewport = this.session.Scene;
+			this.backgroundPanel.Viewport = this.session.Scene;
+			this.cameraDragHandle.Viewport = this.session.Scene;
+			this.cameraLabel.Viewport = this.session.Scene;
+			// The four-way mode and resetCharacterButton are shown only for a single camera with a non-depth video
 			// texture.
-			if (this.agmy.Scene.Cameras.Count >= 2)
+			if (this.session.Scene.Cameras.Count >= 2)
 			{
 				this.ModeRadioFour.Visibility = System.Windows.Visibility.Collapsed;
-				this.agnv.Visibility = System.Windows.Visibility.Collapsed;
+				this.resetCharacterButton.Visibility = System.Windows.Visibility.Collapsed;
 			}
 			else
 			{
-				if (this.agmy.VideoTexture != null && !this.agmy.Scene.IsDepthVideo)
+				if (this.session.VideoTexture != null && !this.session.Scene.IsDepthVideo)
 				{
 					this.ModeRadioFour.Visibility = System.Windows.Visibility.Visible;
-					this.agnv.Visibility = System.Windows.Visibility.Visible;
+					this.resetCharacterButton.Visibility = System.Windows.Visibility.Visible;
 				}
 				else
 				{
 					this.ModeRadioFour.Visibility = System.Windows.Visibility.Collapsed;
-					this.agnv.Visibility = System.Windows.Visibility.Collapsed;
+					this.resetCharacterButton.Visibility = System.Windows.Visibility.Collapsed;
 				}
 			}
-			this.agmy.AnimationEditor.Refresh();
-			this.agom.UpdateCalibrationWarning();
+			this.session.AnimationEditor.Refresh();
+			this.sceneControlPanel.UpdateCalibrationWarning();
 			this.analysisTabHost.UpdateButtonStates();
 			this.biomechTabHost.UpdateVisibility();
 			this.poseControl.RefreshProjectState();
@@ -176,8 +176,8 @@ namespace App.Views
 				current.IsChecked = new bool?((object)current == sender);
 			}
 			int num = (int)((System.Windows.Controls.RadioButton)sender).DataContext;
-			this.agmy.SelectCamera(num);
-			this.agmy.AnimationEditor.Refresh();
+			this.session.SelectCamera(num);
+			this.session.AnimationEditor.Refresh();
 		}
 
 		private void RefreshCharacterList()
@@ -185,7 +185,7 @@ namespace App.Views
 			this.characterToolBar.Items.Clear();
 			System.Windows.Style style = (System.Windows.Style)base.Resources[MainWindow2.RadioStyleKey];
 			int num = 0;
-			while (num < this.agmy.CharacterCount)
+			while (num < this.session.CharacterCount)
 			{
 				System.Windows.Controls.RadioButton radioButton = new System.Windows.Controls.RadioButton
 				{
@@ -207,27 +207,27 @@ namespace App.Views
 				current.IsChecked = new bool?((object)current == sender);
 			}
 			int num = (int)((System.Windows.Controls.RadioButton)sender).DataContext;
-			this.agmy.SelectedCharacterIndex = num;
+			this.session.SelectedCharacterIndex = num;
 		}
 
 		private void SaveProject(object sender, System.Windows.RoutedEventArgs e)
 		{
 			// A project that has never been saved falls through to Save As to get a path.
-			if (!this.agmy.Project.HasProjectPath())
+			if (!this.session.Project.HasProjectPath())
 			{
 				this.SaveProjectAs(sender, e);
 				return;
 			}
 			// Playback is paused during saving and resumed only if it was running before.
-			bool isPlaying = this.agmy.IsPlaying;
-			this.agmy.PausePlayback();
-			if (this.agmy.QueryExternalState())
+			bool isPlaying = this.session.IsPlaying;
+			this.session.PausePlayback();
+			if (this.session.QueryExternalState())
 			{
-				StatusWindow.ShowAndInvoke(new System.Action(() => this.agmy.NotifyFlagChanged(false)), ResourceStrings4.GetString(-194596395), true, true);
+				StatusWindow.ShowAndInvoke(new System.Action(() => this.session.NotifyFlagChanged(false)), ResourceStrings4.GetString(-194596395), true, true);
 			}
 			if (isPlaying)
 			{
-				this.agmy.ResumePlayback(false);
+				this.session.ResumePlayback(false);
 			}
 		}
 
@@ -235,9 +235,9 @@ namespace App.Views
 		{
 			MainWindow2.ProjectPathHandler handler = new MainWindow2.ProjectPathHandler();
 			handler.Editor = this;
-			bool isPlaying = this.agmy.IsPlaying;
-			this.agmy.PausePlayback();
-			ProjectFileType fileType = this.agmy.Project.GetProjectFormat();
+			bool isPlaying = this.session.IsPlaying;
+			this.session.PausePlayback();
+			ProjectFileType fileType = this.session.Project.GetProjectFormat();
 			// With no known project format there is nothing to save to, so the user only hears a
 			// beep; playback is not resumed on this path.
 			if (fileType == null)
@@ -245,12 +245,12 @@ namespace App.Views
 				System.Console.Beep();
 				return;
 			}
-			if (this.agmy.QueryExternalState())
+			if (this.session.QueryExternalState())
 			{
 				bool? flag;
 				using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(fileType, ResourceStrings4.GetString(-194586469)))
 				{
-					dialog.SetInitialDirectory(this.agmy.Project.GetExpectedProjectPath());
+					dialog.SetInitialDirectory(this.session.Project.GetExpectedProjectPath());
 					flag = dialog.ShowDialog(this);
 					// The file name is read before the dialog is disposed, even when the dialog
 					// was cancelled.
@@ -261,12 +261,12 @@ namespace App.Views
 					StatusWindow.ShowAndInvoke(new System.Action(handler.RemoveProject), ResourceStrings4.GetString(-194596395), true, true);
 					// The recent list takes the project's path after the save, not the raw dialog
 					// name.
-					this.AddRecentFile(this.agmy.Project.ProjectPath);
+					this.AddRecentFile(this.session.Project.ProjectPath);
 				}
 			}
 			if (isPlaying)
 			{
-				this.agmy.ResumePlayback(false);
+				this.session.ResumePlayback(false);
 			}
 		}
 
@@ -276,7 +276,7 @@ namespace App.Views
 			{
 				return;
 			}
-			this.agmy.Reload(false);
+			this.session.Reload(false);
 		}
 
 		private void OpenProjectWithDialog(object sender, System.Windows.RoutedEventArgs e)
@@ -322,7 +322,7 @@ namespace App.Views
 		{
 			// Clip export is enabled only while a video is open; ExportVideo checks the same
 			// again.
-			e.CanExecute = this.agmy != null && this.agmy.IsVideoOpen;
+			e.CanExecute = this.session != null && this.session.IsVideoOpen;
 		}
 
 		private void ExportVideo(evveTix.CharacterAnimation.TimelineClip clip, bool clean)
@@ -330,8 +330,8 @@ namespace App.Views
 			// The state is created before the guard so the progress callback can carry the file
 			// name.
 			MainWindow2.UiDispatchState state = new MainWindow2.UiDispatchState();
-			state.Window = this;
-			if (this.agmy == null || !this.agmy.IsVideoOpen)
+			state.Owner = this;
+			if (this.session == null || !this.session.IsVideoOpen)
 			{
 				return;
 			}
@@ -342,10 +342,10 @@ namespace App.Views
 				string name;
 				using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(VideoFileTypes.Avi, ResourceStrings4.GetString(-194586388)))
 				{
-					name = this.agmy.GetClipDescription(clip);
+					name = this.session.GetClipDescription(clip);
 					dialog.SetInitialDirectory(VideoFileTypes.Avi.SetExtension(name + ResourceStrings4.GetString(-194555507)));
 					flag = dialog.ShowDialog(this);
-					state.FileName = dialog.GetFileName();
+					state.FilePath = dialog.GetFileName();
 				}
 				if (flag.GetValueOrDefault())
 				{
@@ -356,17 +356,17 @@ namespace App.Views
 						// The clean path gets no progress callback, unlike the normal export.
 						if (!clean)
 						{
-							this.agmy.ExportVideo(state.FileName, clip, aviEncodingSettings, new System.Action<bool>(state.Post));
+							this.session.ExportVideo(state.FilePath, clip, aviEncodingSettings, new System.Action<bool>(state.Post));
 						}
 						else
 						{
-							this.agmy.ExportCleanVideo(state.FileName, clip, aviEncodingSettings);
+							this.session.ExportCleanVideo(state.FilePath, clip, aviEncodingSettings);
 						}
 					}
 					catch (System.Exception ex)
 					{
 						this.QueueRefresh();
-						string mess = string.Format(ResourceStrings4.GetString(-194595960), state.FileName, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
+						string mess = string.Format(ResourceStrings4.GetString(-194595960), state.FilePath, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
 						MessageDialog.ShowError(this, ResourceStrings4.GetString(-194614244), mess);
 					}
 				}
@@ -468,7 +468,7 @@ namespace App.Views
 
 		private void OnCopyCurrentPose(object sender, System.Windows.RoutedEventArgs e)
 		{
-			evveTix.CharacterAnimation.PoseData pose = this.agmy.GetCurrentPoseData();
+			evveTix.CharacterAnimation.PoseData pose = this.session.GetCurrentPoseData();
 			this.CopyPoseToClipboard(pose);
 		}
 
@@ -476,26 +476,26 @@ namespace App.Views
 		{
 			// The two flags choose which parts go into the pose; the other copy handlers use the
 			// other combinations.
-			evveTix.CharacterAnimation.PoseData pose = this.agmy.GetSelectedBonePoseData(true, false);
+			evveTix.CharacterAnimation.PoseData pose = this.session.GetSelectedBonePoseData(true, false);
 			this.CopyPoseToClipboard(pose);
 		}
 
 		private void OnCopyPoseWithCamera(object sender, System.Windows.RoutedEventArgs e)
 		{
-			evveTix.CharacterAnimation.PoseData pose = this.agmy.GetSelectedBonePoseData(true, true);
+			evveTix.CharacterAnimation.PoseData pose = this.session.GetSelectedBonePoseData(true, true);
 			this.CopyPoseToClipboard(pose);
 		}
 
 		private void OnCopyCameraPose(object sender, System.Windows.RoutedEventArgs e)
 		{
-			evveTix.CharacterAnimation.PoseData pose = this.agmy.GetSelectedBonePoseData(false, true);
+			evveTix.CharacterAnimation.PoseData pose = this.session.GetSelectedBonePoseData(false, true);
 			this.CopyPoseToClipboard(pose);
 		}
 
 		private void OnPastePose(object sender, System.Windows.RoutedEventArgs e)
 		{
 			evveTix.CharacterAnimation.PoseData pose = this.GetPoseFromClipboard();
-			if (pose != null && this.agmy.ApplyPoseData(pose))
+			if (pose != null && this.session.ApplyPoseData(pose))
 			{
 				return;
 			}
@@ -505,7 +505,7 @@ namespace App.Views
 		private void OnPastePoseReplace(object sender, System.Windows.RoutedEventArgs e)
 		{
 			evveTix.CharacterAnimation.PoseData pose = this.GetPoseFromClipboard();
-			if (pose != null && this.agmy.ApplyPoseToRegion(pose))
+			if (pose != null && this.session.ApplyPoseToRegion(pose))
 			{
 				return;
 			}
@@ -514,41 +514,41 @@ namespace App.Views
 
 		private void OnUndoExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
-			this.agmy.CopyRightHandToLeft();
+			this.session.CopyRightHandToLeft();
 		}
 
 		private void OnRedoExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
-			this.agmy.CopyLeftHandToRight();
+			this.session.CopyLeftHandToRight();
 		}
 
 		private void OnResetViewClick(object sender, System.Windows.RoutedEventArgs e)
 		{
-			this.agmy.ResetCurrentFrame();
+			this.session.ResetCurrentFrame();
 		}
 
 		private void OnResetCharacterClick(object sender, System.Windows.RoutedEventArgs e)
 		{
-			this.agmy.ReflectSelectedBone();
+			this.session.ReflectSelectedBone();
 		}
 
 		public bool IsVideoOpen
 		{
 			get
 			{
-				// The getter reads agnd while the setter writes agnc; the two fields are used as
+				// The getter reads IsMenuBiomechEnableChecked while the setter writes IsMenuBiomechEnableCheckedKey; the two fields are used as
 				// they stand here.
-				return (bool)this.GetValue(MainWindow2.agnd);
+				return (bool)this.GetValue(MainWindow2.IsMenuBiomechEnableChecked);
 			}
 			private set
 			{
-				base.SetValue(MainWindow2.agnc, value);
+				base.SetValue(MainWindow2.IsMenuBiomechEnableCheckedKey, value);
 			}
 		}
 
 		private void OnCopyImageClick(object sender, System.Windows.RoutedEventArgs e)
 		{
-			System.Windows.Media.Imaging.BitmapSource bitmapSource = this.agmy.GetVideoFrameBitmap();
+			System.Windows.Media.Imaging.BitmapSource bitmapSource = this.session.GetVideoFrameBitmap();
 			if (bitmapSource == null || !zensaNix.ClipboardHelper.TrySetImage(bitmapSource))
 			{
 				System.Console.Beep();
@@ -559,8 +559,8 @@ namespace App.Views
 		{
 			// The background is taken only if an entry exists for the current camera index;
 			// otherwise the user hears a beep.
-			bool flag = this.agmy != null && this.agmy.Scene != null && this.agmy.Scene.PrimaryBackground != null && this.agmy.Scene.CurrentCameraIndex >= 0 && this.agmy.Scene.PrimaryBackground.Length > this.agmy.Scene.CurrentCameraIndex;
-			System.Windows.Media.Imaging.BitmapSource bitmapSource = flag ? evveTix.SharpDXIntegration.BitmapTextureConverter.Convert(this.agmy.Scene.PrimaryBackground[this.agmy.Scene.CurrentCameraIndex]) : null;
+			bool flag = this.session != null && this.session.Scene != null && this.session.Scene.PrimaryBackground != null && this.session.Scene.CurrentCameraIndex >= 0 && this.session.Scene.PrimaryBackground.Length > this.session.Scene.CurrentCameraIndex;
+			System.Windows.Media.Imaging.BitmapSource bitmapSource = flag ? evveTix.SharpDXIntegration.BitmapTextureConverter.Convert(this.session.Scene.PrimaryBackground[this.session.Scene.CurrentCameraIndex]) : null;
 			if (bitmapSource == null || !zensaNix.ClipboardHelper.TrySetImage(bitmapSource))
 			{
 				System.Console.Beep();
@@ -597,7 +597,7 @@ namespace App.Views
 			string fileName;
 			using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(FileTypes.TertiaryFileType, ResourceStrings4.GetString(-194586090)))
 			{
-				string name = this.agmy.GetClipDescription(null);
+				string name = this.session.GetClipDescription(null);
 				// The suggested file name comes from the whole-project description, as null is
 				// passed for the clip.
 				dialog.SetInitialDirectory(FileTypes.TertiaryFileType.SetExtension(name));
@@ -612,7 +612,7 @@ namespace App.Views
 			{
 				// Passing true here and false in ExportProjectFile is the only difference between
 				// the two saves.
-				this.agmy.Project.SaveProjectXml(fileName, true);
+				this.session.Project.SaveProjectXml(fileName, true);
 			}
 			catch (System.Exception ex)
 			{
@@ -627,7 +627,7 @@ namespace App.Views
 			string fileName;
 			using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(FileTypes.PrimaryFileGroup, ResourceStrings4.GetString(-194586012)))
 			{
-				string name = this.agmy.GetClipDescription(null);
+				string name = this.session.GetClipDescription(null);
 				dialog.SetInitialDirectory(FileTypes.PrimaryFileType.SetExtension(name));
 				flag = dialog.ShowDialog(this);
 				fileName = dialog.GetFileName();
@@ -638,7 +638,7 @@ namespace App.Views
 			}
 			try
 			{
-				this.agmy.Project.SaveProjectXml(fileName, false);
+				this.session.Project.SaveProjectXml(fileName, false);
 			}
 			catch (System.Exception ex)
 			{
@@ -665,16 +665,16 @@ namespace App.Views
 
 		private void OpenProjectPath(string path)
 		{
-			// Loading needs the tab named by agon; if it cannot be selected the open is refused
+			// Loading needs the tab named by sceneControlTab; if it cannot be selected the open is refused
 			// with a beep.
-			if (!this.SelectTab(this.agon))
+			if (!this.SelectTab(this.sceneControlTab))
 			{
 				System.Console.Beep();
 				return;
 			}
 			try
 			{
-				this.agmy.LoadProjectFile2(path);
+				this.session.LoadProjectFile2(path);
 				// The toolbars are rebuilt only after a successful load, so a failed load keeps
 				// the old lists.
 				this.RefreshCameraList();
@@ -690,8 +690,8 @@ namespace App.Views
 		{
 			// Scale is applied to the scene before the editor refreshes, so the editor reads the
 			// new scale.
-			this.agmy.Scene.ApplyScale();
-			this.agmy.AnimationEditor.RefreshScale();
+			this.session.Scene.ApplyScale();
+			this.session.AnimationEditor.RefreshScale();
 		}
 	}
 }
