@@ -236,7 +236,7 @@ namespace App.Views
 				}
 				catch (Exception ex)
 				{
-					MessageDialog.ShowError(this, ResourceStrings4.GetString(-194621619), ExceptionExtensions.UnwrapOne(ex).Message);
+					global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194621619), ExceptionExtensions.UnwrapOne(ex).Message);
 				}
 			}
 		}
@@ -251,7 +251,7 @@ namespace App.Views
 				}
 				catch (Exception ex)
 				{
-					MessageDialog.ShowError(this, ResourceStrings4.GetString(-194621619), ExceptionExtensions.UnwrapOne(ex).Message);
+					global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194621619), ExceptionExtensions.UnwrapOne(ex).Message);
 				}
 			}
 		}
@@ -396,7 +396,7 @@ namespace App.Views
 				OpenFile(item.FilePath);
 				return;
 			}
-			MessageDialog.ShowError(this, ResourceStrings4.GetString(-194592071), ResourceStrings4.GetString(-194584845) + item.FilePath);
+			global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194592071), ResourceStrings4.GetString(-194584845) + item.FilePath);
 			_mruList.Remove(item.FilePath);
 		}
 

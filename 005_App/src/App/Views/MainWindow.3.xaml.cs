@@ -209,7 +209,7 @@ namespace App.Views
             }
             catch (Exception ex)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
             }
         }
 
@@ -226,7 +226,7 @@ namespace App.Views
             }
             catch (Exception ex)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
             }
         }
 
@@ -727,7 +727,7 @@ namespace App.Views
                 return;
             }
 
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586651), ResourceStrings4.GetString(-194584845) + entry.FilePath);
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586651), ResourceStrings4.GetString(-194584845) + entry.FilePath);
 
             _privateMruList.Remove(entry.FilePath);
         }

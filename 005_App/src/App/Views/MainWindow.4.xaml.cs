@@ -35,14 +35,14 @@ namespace App.Views
             }
             catch (Exception exc)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586651),
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586651),
                     ResourceStrings4.GetString(-194587060) + fileName + ResourceStrings4.GetString(-194570251) + exc.UnwrapOne().Message);
                 return;
             }
 
             RememberPose(fileName, poseData);
 
-            MessageDialog.ShowInformation(this, ResourceStrings4.GetString(-194586651), ResourceStrings4.GetString(-194587027));
+            global::MessageDialog.ShowInformation(this, ResourceStrings4.GetString(-194586651), ResourceStrings4.GetString(-194587027));
         }
 
         private void SavePoseAs(object sender, RoutedEventArgs e)
@@ -76,7 +76,7 @@ namespace App.Views
             }
             catch (Exception exc)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586929), 
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586929), 
                     ResourceStrings4.GetString(-194586921) + fileName + Environment.NewLine + exc.UnwrapOne().Message);
                 return;
             }
@@ -88,7 +88,7 @@ namespace App.Views
         {
             if (!entry.FileExists)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194584845) + entry.FilePath);
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194584845) + entry.FilePath);
                 (isRightHand ? recentHandPoses : _leftHandMruList).Remove(entry.FilePath);
                 return;
             }
@@ -100,7 +100,7 @@ namespace App.Views
             }
             catch (Exception exc)
             {
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889),
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889),
                     ResourceStrings4.GetString(-194587060) + entry.FilePath + Environment.NewLine + exc.UnwrapOne().Message);
                 return;
             }
@@ -122,7 +122,7 @@ namespace App.Views
                 return;
             }
 
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194588398));
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194588398));
         }
 
         #region Add pose to MruList lists

@@ -140,15 +140,15 @@ namespace App.Views
 				// again with the same dialog.
 				while (!File.Exists(videoPath = project.VideoFilePath))
 				{
-					var dialog = new MessageDialog.DialogOptions();
+					var dialog = new global::MessageDialog.DialogOptions();
 					dialog.SetOwner(owner);
 					dialog.SetTitle(ResourceStrings4.GetString(-194592019));
 					dialog.SetMainInstruction(ResourceStrings4.GetString(-194592013));
 					dialog.SetContent(string.Format(ResourceStrings4.GetString(-194585322), videoPath));
-					dialog.SetMainIcon(MessageDialog.MessageIcon.Warning);
-					dialog.GetButtons().Add(MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194585220), ResourceStrings4.GetString(-194585212)));
-					dialog.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194585143), ResourceStrings4.GetString(-194585134)));
-					dialog.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194516717)));
+					dialog.SetMainIcon(global::MessageDialog.MessageIcon.Warning);
+					dialog.GetButtons().Add(global::MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194585220), ResourceStrings4.GetString(-194585212)));
+					dialog.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194585143), ResourceStrings4.GetString(-194585134)));
+					dialog.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194516717)));
 
 					// Looks for a file with the video's name next to the project file. When it
 					// exists, its button is inserted first and every other button index moves up
@@ -157,14 +157,14 @@ namespace App.Views
 					bool candidateExists = File.Exists(candidatePath);
 					if (candidateExists)
 					{
-						dialog.GetButtons().Insert(0, new MessageDialog.DialogButton(ResourceStrings4.GetString(-194585547), ResourceStrings4.GetString(-194585492) + candidatePath));
+						dialog.GetButtons().Insert(0, new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194585547), ResourceStrings4.GetString(-194585492) + candidatePath));
 					}
 					// Offset that maps the fixed buttons (browse, skip, cancel) to their indices
 					// whether or not the found-copy button was inserted. Example: with a found
 					// copy, browse is 1 and skip is 2; without one, browse is 0 and skip is 1.
 					int buttonOffset = candidateExists ? 1 : 0;
 
-					int? result = MessageDialog.ShowTaskDialog(dialog);
+					int? result = global::MessageDialog.ShowTaskDialog(dialog);
 					// Index 0 means the found copy only when it was inserted; otherwise 0 is the
 					// browse button and is handled below.
 					if (candidateExists && result == 0)
@@ -202,15 +202,15 @@ namespace App.Views
 
 			public bool CanProceed(string name)
 			{
-				var dialog = new MessageDialog.DialogOptions();
+				var dialog = new global::MessageDialog.DialogOptions();
 				dialog.SetOwner(owner);
 				dialog.SetTitle(ResourceStrings4.GetString(-194585429));
 				dialog.SetMainInstruction(ResourceStrings4.GetString(-194585420));
 				dialog.SetContent(string.Format(ResourceStrings4.GetString(-194585366), name));
-				dialog.SetMainIcon(MessageDialog.MessageIcon.Information);
-				dialog.GetButtons().Add(MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194584707), ResourceStrings4.GetString(-194584693)));
-				dialog.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194516717)));
-				int? result = MessageDialog.ShowTaskDialog(dialog);
+				dialog.SetMainIcon(global::MessageDialog.MessageIcon.Information);
+				dialog.GetButtons().Add(global::MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194584707), ResourceStrings4.GetString(-194584693)));
+				dialog.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194516717)));
+				int? result = global::MessageDialog.ShowTaskDialog(dialog);
 				// Only the first button, the command button, counts as consent; the second button
 				// or closing the dialog returns false.
 				return result == 0;
@@ -221,7 +221,7 @@ namespace App.Views
 			/// </summary>
 			public bool Confirm(string name)
 			{
-				MessageDialog.ShowWarning(ResourceStrings4.GetString(-194592071), LocalizedStrings2.LocalizedText3());
+				global::MessageDialog.ShowWarning(ResourceStrings4.GetString(-194592071), LocalizedStrings2.LocalizedText3());
 				return true;
 			}
 
@@ -249,7 +249,7 @@ namespace App.Views
 
 				internal void ShowErrorMessage()
 				{
-					MessageDialog.ShowError(Job.owner, ResourceStrings4.GetString(-194592071), ResourceStrings4.GetString(-194592052) + Job.filePath + ResourceStrings4.GetString(-194546833) + Environment.NewLine + cytaRia.ExceptionExtensions.UnwrapOne(Exception).Message);
+					global::MessageDialog.ShowError(Job.owner, ResourceStrings4.GetString(-194592071), ResourceStrings4.GetString(-194592052) + Job.filePath + ResourceStrings4.GetString(-194546833) + Environment.NewLine + cytaRia.ExceptionExtensions.UnwrapOne(Exception).Message);
 				}
 			}
 		}

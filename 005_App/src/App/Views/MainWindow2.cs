@@ -703,11 +703,11 @@ namespace App.Views {
         }
 
         private void ShowExceptionDialog(System.Exception a) {
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
         }
 
         private void ShowExceptionMessage(System.Exception a) {
-            MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
+            global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), a.UnwrapOne().Message);
         }
 
         private void ApplyHandPoseToClip(evveTix.CharacterAnimation.TimelineClip a, ixmeDex.MruList.HandPoseMruListEntry c) {

@@ -40,17 +40,17 @@ namespace App.Views
 				this.session.ResetUndoHistory();
 				if (this.session.ProjectHasUnsavedChanges)
 				{
-					MessageDialog.DialogOptions options = new MessageDialog.DialogOptions();
+					global::MessageDialog.DialogOptions options = new global::MessageDialog.DialogOptions();
 					options.SetOwner(this);
 					options.SetTitle(ResourceStrings4.GetString(-194586282));
 					options.SetMainInstruction(ResourceStrings4.GetString(-194586244));
 					options.SetContent(ResourceStrings4.GetString(-194586222));
-					options.GetButtons().Add(MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194586165), ResourceStrings4.GetString(-194586170)));
-					options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194586127), ResourceStrings4.GetString(-194586622)));
-					options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194586591)));
+					options.GetButtons().Add(global::MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194586165), ResourceStrings4.GetString(-194586170)));
+					options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194586127), ResourceStrings4.GetString(-194586622)));
+					options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194586591)));
 					// A null result means the dialog was dismissed without a button; that counts
 					// as cancel, so the caller aborts.
-					int? choice = MessageDialog.ShowTaskDialog(options);
+					int? choice = global::MessageDialog.ShowTaskDialog(options);
 					if (!choice.HasValue)
 					{
 						return false;
@@ -86,13 +86,13 @@ namespace App.Views
 			catch (System.IO.FileNotFoundException ex)
 			{
 				string mess = string.Format(ResourceStrings4.GetString(-194597786), ex.FileName, ex.Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
 			}
 			catch (System.Exception ex)
 			{
 				// UnwrapOne strips one wrapper layer so the message shown is the inner cause.
 				string mess2 = string.Format(ResourceStrings4.GetString(-194597786), path, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess2);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess2);
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace App.Views
 			catch (System.Exception ex)
 			{
 				string mess = string.Format(ResourceStrings4.GetString(-194597786), path, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
 			}
 		}
 
@@ -367,7 +367,7 @@ namespace App.Views
 					{
 						this.QueueRefresh();
 						string mess = string.Format(ResourceStrings4.GetString(-194595960), state.FilePath, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-						MessageDialog.ShowError(this, ResourceStrings4.GetString(-194614244), mess);
+						global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194614244), mess);
 					}
 				}
 			}
@@ -384,28 +384,28 @@ namespace App.Views
 			// The open-with-OS button is shown disabled when no program is registered for the
 			// extension.
 			bool flag = cytaRia.RegistryHelper.GetExtensionOpenCommand(extension) != null;
-			MessageDialog.DialogOptions options = new MessageDialog.DialogOptions();
+			global::MessageDialog.DialogOptions options = new global::MessageDialog.DialogOptions();
 			options.SetTitle(ResourceStrings4.GetString(-194585852));
 			options.SetMainInstruction(ResourceStrings4.GetString(-194585833));
 			options.SetContent(string.Format(ResourceStrings4.GetString(-194585803), path));
-			System.Collections.Generic.IList<MessageDialog.DialogButton> buttons = options.GetButtons();
-			MessageDialog.DialogButton value;
+			System.Collections.Generic.IList<global::MessageDialog.DialogButton> buttons = options.GetButtons();
+			global::MessageDialog.DialogButton value;
 			if (!flag)
 			{
-				value = new MessageDialog.DialogButton();
+				value = new global::MessageDialog.DialogButton();
 				value.SetDescription(ResourceStrings4.GetString(-194592414));
 				value.SetText(string.Format(ResourceStrings4.GetString(-194592387), extension));
 				value.IsEnabled = false;
 			}
 			else
 			{
-				value = new MessageDialog.DialogButton(ResourceStrings4.GetString(-194592414), ResourceStrings4.GetString(-194585741));
+				value = new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194592414), ResourceStrings4.GetString(-194585741));
 			}
 			buttons.Add(value);
-			options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194592280), ResourceStrings4.GetString(-194585690)));
-			options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194592723), ResourceStrings4.GetString(-194585643)));
-			options.GetButtons().Add(MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194592654), ResourceStrings4.GetString(-194592640)));
-			int? choice = MessageDialog.ShowTaskDialog(options);
+			options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194592280), ResourceStrings4.GetString(-194585690)));
+			options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194592723), ResourceStrings4.GetString(-194585643)));
+			options.GetButtons().Add(global::MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194592654), ResourceStrings4.GetString(-194592640)));
+			int? choice = global::MessageDialog.ShowTaskDialog(options);
 			if (!choice.HasValue)
 			{
 				return;
@@ -617,7 +617,7 @@ namespace App.Views
 			catch (System.Exception ex)
 			{
 				string mess = string.Format(ResourceStrings4.GetString(-194597786), fileName, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586032), mess);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586032), mess);
 			}
 		}
 
@@ -643,7 +643,7 @@ namespace App.Views
 			catch (System.Exception ex)
 			{
 				string mess = string.Format(ResourceStrings4.GetString(-194597786), fileName, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194585956), mess);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194585956), mess);
 			}
 		}
 
@@ -682,7 +682,7 @@ namespace App.Views
 			catch (System.Exception ex)
 			{
 				string mess = string.Format(ResourceStrings4.GetString(-194597786), path, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-				MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
+				global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194597736), mess);
 			}
 		}
 
