@@ -219,7 +219,7 @@ namespace App.Views
 			/// <summary>
 			/// Shows a warning and always returns true, so the import continues.
 			/// </summary>
-			public bool ConfirmWithWarning(string name)
+			public bool Confirm(string name)
 			{
 				global::MessageDialog.ShowWarning(ResourceStrings4.GetString(-194592071), LocalizedStrings2.LocalizedText3());
 				return true;

@@ -3,6 +3,15 @@ using cytaRia;
 namespace App.Views {
     sealed partial class MainWindow2 : ExportWindow, System.Windows.Markup.IComponentConnector {
         [System.Diagnostics.DebuggerNonUserCode]
+        public void InitializeComponent() {
+            if (this.initialized) {
+                return;
+            }
+            this.initialized = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/App;component/src/app/views/mainwindow2.xaml", System.UriKind.Relative));
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
         void System.Windows.Markup.IComponentConnector.Connect(int a, object c) {
@@ -575,7 +584,11 @@ namespace App.Views {
                     return;
                 
                 case 131:
+<<<<<<< HEAD
                     this.overlayLabel = ((SceneOverlayLabel)(c));
+=======
+                    this.cameraLabel = ((CameraFreeViewButton)(c));
+>>>>>>> c-W
                     return;
                 
                 case 132:
