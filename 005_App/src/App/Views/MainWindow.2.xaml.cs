@@ -151,15 +151,9 @@ namespace App.Views
 		private void ResetAnimationMode(object sender, RoutedEventArgs e)
 		{
 			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Avatar);
-<<<<<<< HEAD
-			// Switching edit mode also clears both viewToggleButton and optionsToggleButton.
-			viewToggleButton.IsChecked = false;
-			optionsToggleButton.IsChecked = false;
-=======
 			// Switching edit mode also clears both modeFiveToggle and modeSixToggle.
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
->>>>>>> c-W
 		}
 
 		public void SelectDefaultMode()
@@ -169,62 +163,37 @@ namespace App.Views
 			if (ModeRadioZero.IsEnabled)
 			{
 				ModeRadioZero.IsChecked = true;
-<<<<<<< HEAD
-				viewToggleButton.IsChecked = false;
-				optionsToggleButton.IsChecked = false;
-=======
 				modeFiveToggle.IsChecked = false;
 				modeSixToggle.IsChecked = false;
->>>>>>> c-W
 			}
 		}
 
 		private void SelectAnimationOne(object sender, RoutedEventArgs e)
 		{
 			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Skeleton);
-<<<<<<< HEAD
-			viewToggleButton.IsChecked = false;
-			optionsToggleButton.IsChecked = false;
-=======
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
->>>>>>> c-W
 		}
 
 		private void SelectAnimationTwo(object sender, RoutedEventArgs e)
 		{
 			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Sensor);
-<<<<<<< HEAD
-			viewToggleButton.IsChecked = false;
-			optionsToggleButton.IsChecked = false;
-=======
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
->>>>>>> c-W
 		}
 
 		private void SelectAnimationThree(object sender, RoutedEventArgs e)
 		{
 			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Frames);
-<<<<<<< HEAD
-			viewToggleButton.IsChecked = false;
-			optionsToggleButton.IsChecked = false;
-=======
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
->>>>>>> c-W
 		}
 
 		private void SelectAnimationFour(object sender, RoutedEventArgs e)
 		{
 			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Statistics);
-<<<<<<< HEAD
-			viewToggleButton.IsChecked = false;
-			optionsToggleButton.IsChecked = false;
-=======
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
->>>>>>> c-W
 		}
 
 		void ExportMotion(object sender, RoutedEventArgs e)
@@ -482,11 +451,7 @@ namespace App.Views
 		{
 			var context = new CallbackContext();
 			context.Owner = this;
-<<<<<<< HEAD
-			context.ahak = path;
-=======
 			context.FilePath = path;
->>>>>>> c-W
 			session.StopTracking();
 			StatusWindow.ShowAndInvoke(context.Execute, ResourceStrings4.GetString(-194586291), true, true);
 		}
@@ -562,11 +527,7 @@ namespace App.Views
 		}
 
 		/// <summary>
-<<<<<<< HEAD
-		/// In a live session only RecordingTab and cameraTab are shown or hidden by
-=======
 		/// In a live session only RecordingTab and sceneControlTab are shown or hidden by
->>>>>>> c-W
 		/// LiveStatus.InProgress, and enablement is left unchanged. Otherwise every tab is enabled
 		/// or disabled together by IsProcessing.
 		/// </summary>
@@ -596,11 +557,7 @@ namespace App.Views
 			if (isLiveSession)
 			{
 				SetTabHidden(RecordingTab, session.LiveStatus.InProgress);
-<<<<<<< HEAD
-				SetTabHidden(cameraTab, session.LiveStatus.InProgress);
-=======
 				SetTabHidden(sceneControlTab, session.LiveStatus.InProgress);
->>>>>>> c-W
 				return;
 			}
 			if (false == session.IsProcessing)

@@ -28,11 +28,7 @@ namespace App.Views
 
             session.Scene.UpdateScale();
             session.Scene.UpdateGrid();
-<<<<<<< HEAD
-            session.AnimationEditor.Refresh();
-=======
             session.AnimationEditor.RequestRedraw();
->>>>>>> c-W
         }
 
         /// <summary>
@@ -109,17 +105,10 @@ namespace App.Views
         /// </summary>
         private void SelectModeFive(object sender, RoutedEventArgs e)
         {
-<<<<<<< HEAD
-            if (session.AnimationEditor.GetSelection() != AnimationMode.FloorAdjust)
-            {
-                animationMode = session.AnimationEditor.GetSelection();
-                session.AnimationEditor.SetSelection(AnimationMode.FloorAdjust);
-=======
             if (session.AnimationEditor.GetMode() != AnimationMode.FloorAdjust)
             {
                 animationMode = session.AnimationEditor.GetMode();
                 session.AnimationEditor.SetMode(AnimationMode.FloorAdjust);
->>>>>>> c-W
                 GetModeButton(animationMode).IsChecked = false;
                 return;
             }
@@ -133,17 +122,10 @@ namespace App.Views
         /// </summary>
         private void SelectModeSix(object sender, RoutedEventArgs e)
         {
-<<<<<<< HEAD
-            if (session.AnimationEditor.GetSelection() != AnimationMode.Jump)
-            {
-                animationMode = session.AnimationEditor.GetSelection();
-                session.AnimationEditor.SetSelection(AnimationMode.Jump);
-=======
             if (session.AnimationEditor.GetMode() != AnimationMode.Jump)
             {
                 animationMode = session.AnimationEditor.GetMode();
                 session.AnimationEditor.SetMode(AnimationMode.Jump);
->>>>>>> c-W
                 GetModeButton(animationMode).IsChecked = false;
                 return;
             }
@@ -170,15 +152,9 @@ namespace App.Views
                 case AnimationMode.Pose:
                     return ModeRadioFour;
                 case AnimationMode.FloorAdjust:
-<<<<<<< HEAD
-                    return viewToggleButton;
-                case AnimationMode.Jump:
-                    return optionsToggleButton;
-=======
                     return modeFiveToggle;
                 case AnimationMode.Jump:
                     return modeSixToggle;
->>>>>>> c-W
             }
             return ModeRadioZero;
         }
@@ -256,21 +232,13 @@ namespace App.Views
 
         private void FocusNameBox(object sender, ExecutedRoutedEventArgs e)
         {
-<<<<<<< HEAD
-            inputTextBox.Focus();
-=======
             nameTextBox.Focus();
->>>>>>> c-W
         }
 
         private void ResetAndSelectName(object sender, RoutedEventArgs e)
         {
             session.StopTracking();
-<<<<<<< HEAD
-            inputTextBox.SelectAll();
-=======
             nameTextBox.SelectAll();
->>>>>>> c-W
         }
 
         /// <summary>
@@ -282,11 +250,7 @@ namespace App.Views
         {
             if (!modeLocked)
             {
-<<<<<<< HEAD
-                inputTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-=======
                 nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
->>>>>>> c-W
             }
         }
 
@@ -304,21 +268,12 @@ namespace App.Views
                 switch (e.Key)
                 {
                     case Key.Return:
-<<<<<<< HEAD
-                        inputTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-                        inputTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-                        break;
-                    case Key.Escape:
-                        inputTextBox.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
-                        inputTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-=======
                         nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
                         nameTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         break;
                     case Key.Escape:
                         nameTextBox.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
                         nameTextBox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
->>>>>>> c-W
                         break;
                 }
             }
@@ -418,21 +373,13 @@ namespace App.Views
                 return;
             }
 
-<<<<<<< HEAD
-            session.Play(value);
-=======
             session.StartPlaying(value);
->>>>>>> c-W
         }
 
         private void ResetAnimationEditor(object sender, RoutedEventArgs e)
         {
             session.ClearRegionFrames();
-<<<<<<< HEAD
-            session.AnimationEditor.Refresh();
-=======
             session.AnimationEditor.RequestRedraw();
->>>>>>> c-W
         }
 
         /// <summary>
@@ -443,11 +390,7 @@ namespace App.Views
         {
             System.Windows.Media.Color color = ((ColorPickerButton)sender).Color;
             session.Scene.ViewportBackgroundColor = new SharpDX.Color(color.R, color.G, color.B, color.A);
-<<<<<<< HEAD
-            session.AnimationEditor.Refresh();
-=======
             session.AnimationEditor.RequestRedraw();
->>>>>>> c-W
         }
 
         private void OnReservedOne(object sender, RoutedEventArgs e)

@@ -89,11 +89,7 @@ namespace App.Views
             if (!entry.FileExists)
             {
                 global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194586889), ResourceStrings4.GetString(-194584845) + entry.FilePath);
-<<<<<<< HEAD
-                (isRightHand ? recentHandPoses : _rightHandMruList).Remove(entry.FilePath);
-=======
                 (isRightHand ? recentHandPoses : _leftHandMruList).Remove(entry.FilePath);
->>>>>>> c-W
                 return;
             }
 
@@ -122,11 +118,7 @@ namespace App.Views
                     session.CurrentFrame = clip.EndFrame;
                 }
                 session.ApplyPoseData(poseData);
-<<<<<<< HEAD
-                RememberHandPose(isRightHand ? recentHandPoses : _rightHandMruList, entry.FilePath);
-=======
                 RememberHandPose(isRightHand ? recentHandPoses : _leftHandMruList, entry.FilePath);
->>>>>>> c-W
                 return;
             }
 
@@ -147,11 +139,7 @@ namespace App.Views
             }
             else if (BoneHierarchyExtensions.AllBonesExceptRightHand(poseData, session.Character3D))
             {
-<<<<<<< HEAD
-                RememberHandPose(_rightHandMruList, filePath);
-=======
                 RememberHandPose(_leftHandMruList, filePath);
->>>>>>> c-W
             }
             else
             {
@@ -190,11 +178,7 @@ namespace App.Views
         {
             // Add recently used poses to timeline context menus
             PosePanel.RHandCustomPosesSource = new HandPoseDispatcher(recentHandPoses, ApplyHandPoseToClip);
-<<<<<<< HEAD
-            PosePanel.LHandCustomPosesSource = new HandPoseDispatcher(_rightHandMruList, RemoveHandPoseFromClip);
-=======
             PosePanel.LHandCustomPosesSource = new HandPoseDispatcher(_leftHandMruList, RemoveHandPoseFromClip);
->>>>>>> c-W
         }
 
         #region Create lists of predefined pose menu items
@@ -422,13 +406,8 @@ namespace App.Views
         /// </summary>
         private void ResizeToResolution(int width, int height)
         {
-<<<<<<< HEAD
-            ColumnDefinition column = mainColumn;
-            RowDefinition row = mainRow;
-=======
             ColumnDefinition column = sideColumn;
             RowDefinition row = bottomRow;
->>>>>>> c-W
             if (WindowState == WindowState.Maximized)
             {
                 WindowState = WindowState.Normal;

@@ -584,11 +584,7 @@ namespace App.Views {
                     return;
                 
                 case 131:
-<<<<<<< HEAD
-                    this.overlayLabel = ((SceneOverlayLabel)(c));
-=======
                     this.cameraLabel = ((CameraFreeViewButton)(c));
->>>>>>> c-W
                     return;
                 
                 case 132:

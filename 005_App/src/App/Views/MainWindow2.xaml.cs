@@ -4,20 +4,12 @@ namespace App.Views
 	{
 		private void OnEditTabLoaded(object sender, System.EventArgs e)
 		{
-<<<<<<< HEAD
-			this.SelectTab(this.cameraTab);
-=======
 			this.SelectTab(this.sceneControlTab);
->>>>>>> c-W
 		}
 
 		private void OnAnimationTabLoaded(object sender, System.EventArgs e)
 		{
-<<<<<<< HEAD
-			this.SelectTab(this.motionTransferTab);
-=======
 			this.SelectTab(this.transferTab);
->>>>>>> c-W
 		}
 
 		private void AddRecentFile(string path)
@@ -112,11 +104,7 @@ namespace App.Views
 				// Any failure while switching state or resuming playback is shown to the user
 				// instead of propagating.
 				this.session.DispatchStateChange(path, false);
-<<<<<<< HEAD
-				this.session.Play(false);
-=======
 				this.session.ResumePlayback(false);
->>>>>>> c-W
 			}
 			catch (System.Exception ex)
 			{
@@ -151,42 +139,25 @@ namespace App.Views
 			this.cameraDragLabel.Viewport = this.session.Scene;
 			this.backgroundPanel.Viewport = this.session.Scene;
 			this.cameraDragHandle.Viewport = this.session.Scene;
-<<<<<<< HEAD
-			this.overlayLabel.Viewport = this.session.Scene;
-			// The four-way mode and modeButton are shown only for a single camera with a non-depth video
-=======
 			this.cameraLabel.Viewport = this.session.Scene;
 			// The four-way mode and resetCharacterButton are shown only for a single camera with a non-depth video
->>>>>>> c-W
 			// texture.
 			if (this.session.Scene.Cameras.Count >= 2)
 			{
 				this.ModeRadioFour.Visibility = System.Windows.Visibility.Collapsed;
-<<<<<<< HEAD
-				this.modeButton.Visibility = System.Windows.Visibility.Collapsed;
-=======
 				this.resetCharacterButton.Visibility = System.Windows.Visibility.Collapsed;
->>>>>>> c-W
 			}
 			else
 			{
 				if (this.session.VideoTexture != null && !this.session.Scene.IsDepthVideo)
 				{
 					this.ModeRadioFour.Visibility = System.Windows.Visibility.Visible;
-<<<<<<< HEAD
-					this.modeButton.Visibility = System.Windows.Visibility.Visible;
-=======
 					this.resetCharacterButton.Visibility = System.Windows.Visibility.Visible;
->>>>>>> c-W
 				}
 				else
 				{
 					this.ModeRadioFour.Visibility = System.Windows.Visibility.Collapsed;
-<<<<<<< HEAD
-					this.modeButton.Visibility = System.Windows.Visibility.Collapsed;
-=======
 					this.resetCharacterButton.Visibility = System.Windows.Visibility.Collapsed;
->>>>>>> c-W
 				}
 			}
 			this.session.AnimationEditor.Refresh();
@@ -249,22 +220,14 @@ namespace App.Views
 			}
 			// Playback is paused during saving and resumed only if it was running before.
 			bool isPlaying = this.session.IsPlaying;
-<<<<<<< HEAD
-			this.session.Pause();
-=======
 			this.session.PausePlayback();
->>>>>>> c-W
 			if (this.session.QueryExternalState())
 			{
 				StatusWindow.ShowAndInvoke(new System.Action(() => this.session.NotifyFlagChanged(false)), ResourceStrings4.GetString(-194596395), true, true);
 			}
 			if (isPlaying)
 			{
-<<<<<<< HEAD
-				this.session.Play(false);
-=======
 				this.session.ResumePlayback(false);
->>>>>>> c-W
 			}
 		}
 
@@ -273,11 +236,7 @@ namespace App.Views
 			MainWindow2.ProjectPathHandler handler = new MainWindow2.ProjectPathHandler();
 			handler.Editor = this;
 			bool isPlaying = this.session.IsPlaying;
-<<<<<<< HEAD
-			this.session.Pause();
-=======
 			this.session.PausePlayback();
->>>>>>> c-W
 			ProjectFileType fileType = this.session.Project.GetProjectFormat();
 			// With no known project format there is nothing to save to, so the user only hears a
 			// beep; playback is not resumed on this path.
@@ -307,11 +266,7 @@ namespace App.Views
 			}
 			if (isPlaying)
 			{
-<<<<<<< HEAD
-				this.session.Play(false);
-=======
 				this.session.ResumePlayback(false);
->>>>>>> c-W
 			}
 		}
 
@@ -375,11 +330,7 @@ namespace App.Views
 			// The state is created before the guard so the progress callback can carry the file
 			// name.
 			MainWindow2.UiDispatchState state = new MainWindow2.UiDispatchState();
-<<<<<<< HEAD
-			state.Window = this;
-=======
 			state.Owner = this;
->>>>>>> c-W
 			if (this.session == null || !this.session.IsVideoOpen)
 			{
 				return;
@@ -405,29 +356,17 @@ namespace App.Views
 						// The clean path gets no progress callback, unlike the normal export.
 						if (!clean)
 						{
-<<<<<<< HEAD
-							this.session.ExportVideo(state.FileName, clip, aviEncodingSettings, new System.Action<bool>(state.Post));
-						}
-						else
-						{
-							this.session.ExportCleanVideo(state.FileName, clip, aviEncodingSettings);
-=======
 							this.session.ExportVideo(state.FilePath, clip, aviEncodingSettings, new System.Action<bool>(state.Post));
 						}
 						else
 						{
 							this.session.ExportCleanVideo(state.FilePath, clip, aviEncodingSettings);
->>>>>>> c-W
 						}
 					}
 					catch (System.Exception ex)
 					{
 						this.QueueRefresh();
-<<<<<<< HEAD
-						string mess = string.Format(ResourceStrings4.GetString(-194595960), state.FileName, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
-=======
 						string mess = string.Format(ResourceStrings4.GetString(-194595960), state.FilePath, cytaRia.ExceptionExtensions.UnwrapOne(ex).Message);
->>>>>>> c-W
 						global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194614244), mess);
 					}
 				}
@@ -726,15 +665,9 @@ namespace App.Views
 
 		private void OpenProjectPath(string path)
 		{
-<<<<<<< HEAD
-			// Loading needs the tab named by cameraTab; if it cannot be selected the open is refused
-			// with a beep.
-			if (!this.SelectTab(this.cameraTab))
-=======
 			// Loading needs the tab named by sceneControlTab; if it cannot be selected the open is refused
 			// with a beep.
 			if (!this.SelectTab(this.sceneControlTab))
->>>>>>> c-W
 			{
 				System.Console.Beep();
 				return;
