@@ -10,10 +10,27 @@ public class SkeletonRetargeter : RetargeterBase
     private RetargetFlags flags;
     private ConnectorSet connectors;
     private ChainSolver chainSolver;
-    private LimbSolver leftShoulderSolver;
-    private LimbSolver rightShoulderSolver;
+    private PoseSolver leftShoulderSolver;
+    private PoseSolver rightShoulderSolver;
     private PoseSolver leftArmSolver;
     private PoseSolver rightArmSolver;
+
+    /// <summary>
+    /// The limb solvers' factory. The source holds one PoseSolver, the IK chain, whose tip is
+    /// optional as the shoulder solves pass none; the smoothing arm solver is that chain too.
+    /// </summary>
+    private static class LimbSolver
+    {
+        public static PoseSolver CreateShoulderSolver()
+        {
+            return new IkChainSolver2();
+        }
+
+        public static PoseSolver CreateArmSolver( bool smoothing )
+        {
+            return new IkChainSolver2();
+        }
+    }
 
     public SkeletonRetargeter( RetargetFlags flags )
     {
