@@ -55,13 +55,13 @@ internal sealed class SkeletonHistory
     }
 
     /// <summary>
-    /// Drops every entry and takes the session's present state as the new start.
+    /// Drops every entry; the session's state at the next record is the new start.
     /// </summary>
     public void Clear(MotionCaptureSession session)
     {
         undoEntries.Clear();
         redoEntries.Clear();
-        pending = BoneCursor.Create(session);
+        pending = null;
         OnStatusChanged();
     }
 
@@ -70,11 +70,8 @@ internal sealed class SkeletonHistory
     /// </summary>
     public void Reset()
     {
-        undoEntries.Clear();
-        redoEntries.Clear();
-        pending = null;
         hasChanges = false;
-        OnStatusChanged();
+        Clear(null);
     }
 
     /// <summary>
@@ -109,6 +106,11 @@ internal sealed class SkeletonHistory
 
     private void Commit(MotionCaptureSession session)
     {
+        // Without a project there is no state to take.
+        if (session.Project == null)
+        {
+            return;
+        }
         if (pending == null)
         {
             pending = BoneCursor.Create(session);
