@@ -150,7 +150,7 @@ namespace App.Views
 
 		private void ResetAnimationMode(object sender, RoutedEventArgs e)
 		{
-			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Avatar);
+			session.AnimationEditor.SetSelection(AnimationMode.Select);
 			// Switching edit mode also clears both modeFiveToggle and modeSixToggle.
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
@@ -170,28 +170,28 @@ namespace App.Views
 
 		private void SelectAnimationOne(object sender, RoutedEventArgs e)
 		{
-			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Skeleton);
+			session.AnimationEditor.SetSelection(AnimationMode.Move);
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationTwo(object sender, RoutedEventArgs e)
 		{
-			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Sensor);
+			session.AnimationEditor.SetSelection(AnimationMode.Rotate);
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationThree(object sender, RoutedEventArgs e)
 		{
-			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Frames);
+			session.AnimationEditor.SetSelection(AnimationMode.Scale);
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
 		}
 
 		private void SelectAnimationFour(object sender, RoutedEventArgs e)
 		{
-			session.AnimationEditor.SetEditAvatarMode(AnimationMode.Statistics);
+			session.AnimationEditor.SetSelection(AnimationMode.Pose);
 			modeFiveToggle.IsChecked = false;
 			modeSixToggle.IsChecked = false;
 		}

@@ -28,7 +28,7 @@ namespace App.Views
 
             session.Scene.UpdateScale();
             session.Scene.UpdateGrid();
-            session.AnimationEditor.RequestRedraw();
+            session.AnimationEditor.End();
         }
 
         /// <summary>
@@ -105,10 +105,10 @@ namespace App.Views
         /// </summary>
         private void SelectModeFive(object sender, RoutedEventArgs e)
         {
-            if (session.AnimationEditor.GetMode() != AnimationMode.FloorAdjust)
+            if (session.AnimationEditor.GetSelection() != AnimationMode.FloorAdjust)
             {
-                animationMode = session.AnimationEditor.GetMode();
-                session.AnimationEditor.SetMode(AnimationMode.FloorAdjust);
+                animationMode = session.AnimationEditor.GetSelection();
+                session.AnimationEditor.SetSelection(AnimationMode.FloorAdjust);
                 GetModeButton(animationMode).IsChecked = false;
                 return;
             }
@@ -122,10 +122,10 @@ namespace App.Views
         /// </summary>
         private void SelectModeSix(object sender, RoutedEventArgs e)
         {
-            if (session.AnimationEditor.GetMode() != AnimationMode.Jump)
+            if (session.AnimationEditor.GetSelection() != AnimationMode.Jump)
             {
-                animationMode = session.AnimationEditor.GetMode();
-                session.AnimationEditor.SetMode(AnimationMode.Jump);
+                animationMode = session.AnimationEditor.GetSelection();
+                session.AnimationEditor.SetSelection(AnimationMode.Jump);
                 GetModeButton(animationMode).IsChecked = false;
                 return;
             }
@@ -373,13 +373,13 @@ namespace App.Views
                 return;
             }
 
-            session.StartPlaying(value);
+            session.Play(value);
         }
 
         private void ResetAnimationEditor(object sender, RoutedEventArgs e)
         {
             session.ClearRegionFrames();
-            session.AnimationEditor.RequestRedraw();
+            session.AnimationEditor.End();
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace App.Views
         {
             System.Windows.Media.Color color = ((ColorPickerButton)sender).Color;
             session.Scene.ViewportBackgroundColor = new SharpDX.Color(color.R, color.G, color.B, color.A);
-            session.AnimationEditor.RequestRedraw();
+            session.AnimationEditor.End();
         }
 
         private void OnReservedOne(object sender, RoutedEventArgs e)

@@ -75,7 +75,7 @@ internal sealed partial class MainWindow2 : ExportWindow
     internal TabItem clothingTab;
     internal ActorClothingView clothingView;
     internal TabItem analysisTab;
-    internal AnalysisPanel analysisTabHost;
+    internal TrackingPanel analysisTabHost;
     internal TabItem biomechTab;
     internal VideoToolsPanel biomechTabHost;
     internal TabItem skeletonTab;
@@ -206,10 +206,10 @@ internal sealed partial class MainWindow2 : ExportWindow
         powerManagement = new PowerManagement(this, () =>
         {
             if (session == null)
-                return PowerManagement.Denies.Nothing;
+                return PowerManagement.Denies.None;
             if (!session.IsPlayingOrProcessing)
-                return PowerManagement.Denies.Nothing;
-            return PowerManagement.Denies.System | PowerManagement.Denies.Display;
+                return PowerManagement.Denies.None;
+            return PowerManagement.Denies.StandBy | PowerManagement.Denies.DisplayOff;
         });
 
         session = new MotionCaptureSession(controller, new ProjectWizardLauncher(this));
@@ -239,7 +239,7 @@ internal sealed partial class MainWindow2 : ExportWindow
 
         session.AddNvArStatusChanged(new EventHandler<VersionCheckEventArgs>(ShowAiFeaturePrompt));
 
-        controller.SetFrameSeekCallback(new Action<int, int>(session.SeekFrameAndMarker));
+        controller.SetResizeCallback(new Action<int, int>(session.SeekFrameAndMarker));
 
         session.Scene.PropertyChanged += (o, args) =>
         {
@@ -316,6 +316,16 @@ internal sealed partial class MainWindow2 : ExportWindow
         }
         if (manager.IsFirstRunOfNewerVersion)
             RunDefaultOperation();
+    }
+
+    /// <summary>
+    /// Runs once the window has loaded: the first-run documents, then the file the program was
+    /// started with.
+    /// </summary>
+    private void RunStartupScript()
+    {
+        HandleFirstRun();
+        RunPendingAction();
     }
 
     private void RunPendingAction()
@@ -414,11 +424,11 @@ internal sealed partial class MainWindow2 : ExportWindow
 
     void OnPlaybackLoopOff(object sender, EventArgs e)
     {
-        session.SetLoopPlayback(false);
+        session.Play(false);
     }
 
     void OnPlaybackLoopOn(object sender, EventArgs e)
     {
-        session.SetLoopPlayback(true);
+        session.Play(true);
     }
 }

@@ -642,7 +642,7 @@ namespace App.Views {
                     return;
                 
                 case 145:
-                    this.analysisTabHost = ((AnalysisPanel)(c));
+                    this.analysisTabHost = ((TrackingPanel)(c));
                     return;
                 
                 case 146:

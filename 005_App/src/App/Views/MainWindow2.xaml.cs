@@ -104,7 +104,7 @@ namespace App.Views
 				// Any failure while switching state or resuming playback is shown to the user
 				// instead of propagating.
 				this.session.DispatchStateChange(path, false);
-				this.session.ResumePlayback(false);
+				this.session.Play(false);
 			}
 			catch (System.Exception ex)
 			{
@@ -220,14 +220,14 @@ namespace App.Views
 			}
 			// Playback is paused during saving and resumed only if it was running before.
 			bool isPlaying = this.session.IsPlaying;
-			this.session.PausePlayback();
+			this.session.Pause();
 			if (this.session.QueryExternalState())
 			{
 				StatusWindow.ShowAndInvoke(new System.Action(() => this.session.NotifyFlagChanged(false)), ResourceStrings4.GetString(-194596395), true, true);
 			}
 			if (isPlaying)
 			{
-				this.session.ResumePlayback(false);
+				this.session.Play(false);
 			}
 		}
 
@@ -236,7 +236,7 @@ namespace App.Views
 			MainWindow2.ProjectPathHandler handler = new MainWindow2.ProjectPathHandler();
 			handler.Editor = this;
 			bool isPlaying = this.session.IsPlaying;
-			this.session.PausePlayback();
+			this.session.Pause();
 			ProjectFileType fileType = this.session.Project.GetProjectFormat();
 			// With no known project format there is nothing to save to, so the user only hears a
 			// beep; playback is not resumed on this path.
@@ -266,7 +266,7 @@ namespace App.Views
 			}
 			if (isPlaying)
 			{
-				this.session.ResumePlayback(false);
+				this.session.Play(false);
 			}
 		}
 
@@ -340,10 +340,10 @@ namespace App.Views
 			{
 				bool? flag;
 				string name;
-				using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(VideoFileTypes.Avi, ResourceStrings4.GetString(-194586388)))
+				using (FileSaveDialogWrapper dialog = FileSaveDialogWrapper.Create(FileDialogDefaults.avi, ResourceStrings4.GetString(-194586388)))
 				{
 					name = this.session.GetClipDescription(clip);
-					dialog.SetInitialDirectory(VideoFileTypes.Avi.SetExtension(name + ResourceStrings4.GetString(-194555507)));
+					dialog.SetInitialDirectory(FileDialogDefaults.avi.SetExtension(name + ResourceStrings4.GetString(-194555507)));
 					flag = dialog.ShowDialog(this);
 					state.FilePath = dialog.GetFileName();
 				}
@@ -691,7 +691,7 @@ namespace App.Views
 			// Scale is applied to the scene before the editor refreshes, so the editor reads the
 			// new scale.
 			this.session.Scene.ApplyScale();
-			this.session.AnimationEditor.RefreshScale();
+			this.session.AnimationEditor.End();
 		}
 	}
 }
