@@ -5,8 +5,8 @@ using System.Windows.Shapes;
 
 namespace App.Views {
     public sealed class ColorMenuItem : MenuItem {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(StringTable.pxg(1111051050), typeof (Color), typeof (ColorMenuItem));
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(StringTable.pxg(1110992031), typeof (string), typeof (ColorMenuItem));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(1111051050), typeof (Color), typeof (ColorMenuItem));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(1110992031), typeof (string), typeof (ColorMenuItem));
 
         readonly Rectangle colorRectangle;
         readonly AccessText accessText;

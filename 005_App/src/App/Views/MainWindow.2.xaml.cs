@@ -435,7 +435,7 @@ namespace App.Views
 		{
 			if (session.LiveStatus.HasLastRecording)
 			{
-				string path = session.LiveStatus.LastRecordingResult.abdt();
+				string path = session.LiveStatus.LastRecordingResult.GetProjectFilePath();
 				if (ConfirmSaveChanges())
 				{
 					ConfirmAndRun(path);
@@ -458,7 +458,7 @@ namespace App.Views
 
 		private void SelectProjectTab()
 		{
-			string name = session.ProjectDescriptor.GetDefaultTabName();
+			string name = session.ProjectDescriptor.GetSessionTitle();
 			SelectTabByName(name);
 		}
 

@@ -26,8 +26,8 @@ namespace App.Views
             if (session == null)
                 return;
 
-            session.Scene.UpdateScale();
-            session.Scene.UpdateGrid();
+            session.Scene.UpdateProjection();
+            session.Scene.NotifyStateChanged();
             session.AnimationEditor.End();
         }
 
@@ -388,7 +388,7 @@ namespace App.Views
         /// </summary>
         private void OnBackgroundColorChanged(object sender, RoutedEventArgs e)
         {
-            System.Windows.Media.Color color = ((ColorPickerButton)sender).Color;
+            System.Windows.Media.Color color = ((ColorMenuItem)sender).Color;
             session.Scene.ViewportBackgroundColor = new SharpDX.Color(color.R, color.G, color.B, color.A);
             session.AnimationEditor.End();
         }

@@ -270,7 +270,7 @@ namespace App.Views
         /// </summary>
         private void UpdateViewChecks()
         {
-            if (session != null && session.Project != null && session.Project.acsr() != null)
+            if (session != null && session.Project != null && session.Project.GetCameras() != null)
             {
                 int idx = 0;
                 foreach (var item in cameraToolBar.Items)
@@ -281,7 +281,7 @@ namespace App.Views
 
                     // The counter only advances for radio buttons, so separators and other items
                     // do not shift the match.
-                    radioButton_.IsChecked = (idx++ == session.Project.acrx);
+                    radioButton_.IsChecked = (idx++ == session.Project.defaultIndex);
                 }
             }
         }
@@ -380,9 +380,9 @@ namespace App.Views
         /// </summary>
         private void ApplyCameraResolution(object sender, RoutedEventArgs e)
         {
-            Camera camera = session.Project.acst() != null && session.Project.acst()[0] != null
-                ? session.Project.acst()[0]
-                : session.Project.acsr()[0];
+            Camera camera = session.Project.GetCameraList() != null && session.Project.GetCameraList()[0] != null
+                ? session.Project.GetCameraList()[0]
+                : session.Project.GetCameras()[0];
             ResizeToResolution(camera.ResolutionWidth, camera.ResolutionHeight);
         }
 

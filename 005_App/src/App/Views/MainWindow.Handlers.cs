@@ -337,20 +337,20 @@ namespace App.Views
 				{
 					// Frame stepping is ignored when the scene is not editable; the key is then
 					// left unhandled and goes on to other handlers.
-					if (!editor.session.ProjectDescriptor.IsSceneEditable())
+					if (!editor.session.ProjectDescriptor.IsAutoRefreshEnabled())
 					{
 						return;
 					}
-					editor.session.Scene.StepBackward();
+					editor.session.Scene.SelectPreviousSibling();
 					e.Handled = true;
 				});
 				bindings.Add(Key.Oem6, e =>
 				{
-					if (!editor.session.ProjectDescriptor.IsSceneEditable())
+					if (!editor.session.ProjectDescriptor.IsAutoRefreshEnabled())
 					{
 						return;
 					}
-					editor.session.Scene.StepForward();
+					editor.session.Scene.SelectNextSibling();
 					e.Handled = true;
 				});
 				bindings.Add(Key.D1, SelectRadioOne);
@@ -382,21 +382,21 @@ namespace App.Views
 
 			private void RunSceneFmlAction(KeyEventArgs e)
 			{
-				if (!editor.session.ProjectDescriptor.IsSceneEditable())
+				if (!editor.session.ProjectDescriptor.IsAutoRefreshEnabled())
 				{
 					return;
 				}
-				editor.session.Scene.JumpForward();
+				editor.session.Scene.SelectNextBone();
 				e.Handled = true;
 			}
 
 			private void RunSceneFmmAction(KeyEventArgs e)
 			{
-				if (!editor.session.ProjectDescriptor.IsSceneEditable())
+				if (!editor.session.ProjectDescriptor.IsAutoRefreshEnabled())
 				{
 					return;
 				}
-				editor.session.Scene.JumpBackward();
+				editor.session.Scene.SelectParentBone();
 				e.Handled = true;
 			}
 

@@ -354,7 +354,7 @@ internal sealed partial class MainWindow2 : ExportWindow
         {
             if (propertyName == ResourceStrings4.GetString(-194529921))
             {
-                if (session != null && session.Project != null && session.Project.GetActors() != null)
+                if (session != null && session.Project != null && session.Project.GetCharacters() != null)
                 {
                     int index = 0;
                     foreach (object item in characterToolBar.Items)
@@ -366,8 +366,8 @@ internal sealed partial class MainWindow2 : ExportWindow
             }
             else if (propertyName == ResourceStrings4.GetString(-194637849))
             {
-                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.Plot != null)
-                    poseControl.OpenPlotWindow.Plot.ShowFrameTracker(session.CurrentFrame);
+                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.ViewModel != null)
+                    poseControl.OpenPlotWindow.ViewModel.ShowFrameTracker(session.CurrentFrame);
             }
             else if (propertyName == ResourceStrings4.GetString(-194620291))
             {

@@ -690,7 +690,7 @@ namespace App.Views
 		{
 			// Scale is applied to the scene before the editor refreshes, so the editor reads the
 			// new scale.
-			this.session.Scene.ApplyScale();
+			this.session.Scene.UpdateProjection();
 			this.session.AnimationEditor.End();
 		}
 	}
