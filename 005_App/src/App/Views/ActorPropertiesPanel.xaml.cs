@@ -199,7 +199,7 @@ namespace App.Views
                 // The message shows the file name and the message of the unwrapped inner
                 // exception.
                 var message = string.Format(ResourceStrings4.GetString(-194597786), fileName, ex.UnwrapOne().Message);
-                MessageDialog.ShowError(Window.GetWindow(this), ResourceStrings4.GetString(-194597736), message);
+                global::MessageDialog.ShowError(Window.GetWindow(this), ResourceStrings4.GetString(-194597736), message);
             }
         }
 

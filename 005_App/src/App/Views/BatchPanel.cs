@@ -106,7 +106,7 @@ namespace App.Views
             }
             catch (Exception exc)
             {
-                MessageDialog.ShowError(ResourceStrings4.GetString(-194552319), ResourceStrings4.GetString(-194594871) + directory + ResourceStrings4.GetString(-194570738) + exc.Message);
+                global::MessageDialog.ShowError(ResourceStrings4.GetString(-194552319), ResourceStrings4.GetString(-194594871) + directory + ResourceStrings4.GetString(-194570738) + exc.Message);
             }
         }
 
@@ -146,7 +146,7 @@ namespace App.Views
             }
             catch (Exception exc)
             {
-                MessageDialog.ShowError(ResourceStrings4.GetString(-194552319), ResourceStrings4.GetString(-194594829) + directory + ResourceStrings4.GetString(-194570738) + exc.Message);
+                global::MessageDialog.ShowError(ResourceStrings4.GetString(-194552319), ResourceStrings4.GetString(-194594829) + directory + ResourceStrings4.GetString(-194570738) + exc.Message);
             }
         }
 
@@ -191,25 +191,25 @@ namespace App.Views
 
             bool canSolve = model.Project.Project != null && model.Project.Project.acso();
 
-            MessageDialog.DialogOptions options = new();
+            global::MessageDialog.DialogOptions options = new();
             options.SetOwner(GetMainWindow());
             options.SetTitle(ResourceStrings4.GetString(-194595304));
             options.SetMainInstruction(string.Format(ResourceStrings4.GetString(-194595282), projectName));
             options.SetContent(ResourceStrings4.GetString(-194595266));
-            options.GetButtons().Add(MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194595173), ResourceStrings4.GetString(-194595154)));
-            options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194595080), ResourceStrings4.GetString(-194595082)));
-            options.GetButtons().Add(new MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194520968)));
+            options.GetButtons().Add(global::MessageDialog.DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194595173), ResourceStrings4.GetString(-194595154)));
+            options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194595080), ResourceStrings4.GetString(-194595082)));
+            options.GetButtons().Add(new global::MessageDialog.DialogButton(ResourceStrings4.GetString(-194520981), ResourceStrings4.GetString(-194520968)));
             if (!canSolve)
             {
                 // Without a solvable project the first button stays visible but disabled, and the
                 // footer warning gives the reason.
                 options.GetButtons()[0].IsEnabled = false;
                 options.SetFooterText(ResourceStrings4.GetString(-194596532));
-                options.SetFooterIcon(MessageDialog.MessageIcon.Warning);
+                options.SetFooterIcon(global::MessageDialog.MessageIcon.Warning);
             }
             // Button order sets the result: index 0 (solve) gives true, index 1 gives false, and
             // any other result, such as closing the dialog, gives null.
-            switch (MessageDialog.ShowTaskDialog(options))
+            switch (global::MessageDialog.ShowTaskDialog(options))
             {
                 case 0:
                     {

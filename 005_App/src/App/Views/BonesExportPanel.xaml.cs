@@ -292,7 +292,7 @@ namespace App.Views
                     // shows a warning and leaves the window open.
                     if (!OpenPlotWindow.Reload(functions))
                     {
-                        MessageDialog.ShowWarning(Application.Current.MainWindow, ResourceStrings4.GetString(-194595858), ResourceStrings4.GetString(-194595850));
+                        global::MessageDialog.ShowWarning(Application.Current.MainWindow, ResourceStrings4.GetString(-194595858), ResourceStrings4.GetString(-194595850));
                     }
                 }
                 else
@@ -310,7 +310,7 @@ namespace App.Views
                     }
                     else
                     {
-                        MessageDialog.ShowWarning(Application.Current.MainWindow, ResourceStrings4.GetString(-194595858), ResourceStrings4.GetString(-194595850));
+                        global::MessageDialog.ShowWarning(Application.Current.MainWindow, ResourceStrings4.GetString(-194595858), ResourceStrings4.GetString(-194595850));
                         // Returning here skips the frame tracker call below, which would
                         // dereference the null window.
                         return;

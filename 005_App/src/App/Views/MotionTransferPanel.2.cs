@@ -100,7 +100,7 @@ namespace App.Views
                             catch (Exception exception)
                             {
                                 var message = string.Format(ResourceStrings4.GetString(-194591678), path, exception.UnwrapOne().Message);
-                                MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194552319), message);
+                                global::MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194552319), message);
                             }
                         }
                     });

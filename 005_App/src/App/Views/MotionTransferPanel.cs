@@ -261,7 +261,7 @@ namespace App.Views
                 // Inner exception messages are unwrapped one level so the user sees the underlying
                 // cause.
                 var message = string.Format(ResourceStrings4.GetString(-194597786), fileName, exception.UnwrapOne().Message);
-                MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194597736), message);
+                global::MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194597736), message);
                 return;
             }
 
@@ -334,7 +334,7 @@ namespace App.Views
                 LoadMotion(entry.FilePath, entry.MotionProfileData);
             else
             {
-                MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194591517), string.Format(ResourceStrings4.GetString(-194590966), entry.FilePath));
+                global::MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194591517), string.Format(ResourceStrings4.GetString(-194590966), entry.FilePath));
                 // A recent entry whose file no longer exists is removed after the error is shown.
                 recentTargets.Remove(entry.FilePath);
             }
@@ -398,7 +398,7 @@ namespace App.Views
                 // offered again.
                 recentTargets.Remove(fileName);
                 var message = string.Format(ResourceStrings4.GetString(-194597786), fileName, exception.UnwrapOne().Message);
-                MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194597736), message);
+                global::MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194597736), message);
                 return;
             }
 
@@ -504,7 +504,7 @@ namespace App.Views
                     options.SetContent(ResourceStrings4.GetString(-194591205));
                     foreach (var item in profiles)
                         options.GetButtons().Add(item.Button);
-                    var choice = MessageDialog.ShowTaskDialog(options);
+                    var choice = global::MessageDialog.ShowTaskDialog(options);
                     // A dismissed dialog has no value and falls back to index 0, the
                     // current-profile entry, which leaves the active profile untouched.
                     chosen = choice.HasValue ? profiles[choice.Value] : profiles[0];
@@ -606,7 +606,7 @@ namespace App.Views
             catch (Exception exception)
             {
                 var message = string.Format(ResourceStrings4.GetString(-194595960), dialog.GetFileName(), exception.UnwrapOne().Message);
-                MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194591116), message);
+                global::MessageDialog.ShowError(GetOwnerWindow(), ResourceStrings4.GetString(-194591116), message);
                 return;
             }
 
@@ -719,7 +719,7 @@ namespace App.Views
             buttons.Add(new DialogButton(ResourceStrings4.GetString(-194592280), ResourceStrings4.GetString(-194592262)));
             buttons.Add(new DialogButton(ResourceStrings4.GetString(-194592723), ResourceStrings4.GetString(-194592707)));
             buttons.Add(DialogButton.CreateCommandButton(ResourceStrings4.GetString(-194592654), ResourceStrings4.GetString(-194592640)));
-            var choice = MessageDialog.ShowTaskDialog(options);
+            var choice = global::MessageDialog.ShowTaskDialog(options);
             // Indexes follow the button order above; the command button and a dismissed dialog do
             // nothing.
             switch (choice)

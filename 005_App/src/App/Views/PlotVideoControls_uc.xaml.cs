@@ -19,7 +19,7 @@ namespace App.Views
 		public void UpdateVisibility()
 		{
             this.Visibility = this.GetSession().Scene.IsDepthVideo &&
-                this.GetSession().Project.acst() != null ||
+                this.GetSession().Project.GetCameraList() != null ||
         !this.GetSession().Scene.IsDepthVideo ? Visibility.Visible : Visibility
             .Collapsed;
         }
@@ -96,7 +96,7 @@ namespace App.Views
                 string message;
                 window = Window.GetWindow(this);
                 message = ex.Message;
-                MessageDialog.ShowError(
+                global::MessageDialog.ShowError(
                     window, ResourceStrings4.GetString(-194589540),
                                               message);
             }

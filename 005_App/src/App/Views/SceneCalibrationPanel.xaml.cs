@@ -42,7 +42,7 @@ namespace App.Views
 			ResetCameraPositionsMode resetCameraPositionsMode = (ResetCameraPositionsMode)e.Parameter;
 			GetSession().ResetCameraPositions(resetCameraPositionsMode);
 			GetSession().QueueBoxTracking(resetCameraPositionsMode == ResetCameraPositionsMode.Random);
-			GetSession().Scene.Invalidate();
+			GetSession().Scene.DrawAndPresent();
 		}
 
 		private void OnCalibrationCommandExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -68,7 +68,7 @@ namespace App.Views
 				}
 				catch (ApplicationException ex)
 				{
-					MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
+					global::MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
 				}
 			}
 		}
@@ -83,7 +83,7 @@ namespace App.Views
 				}
 				catch (ApplicationException ex)
 				{
-					MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
+					global::MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
 				}
 			}
 		}
@@ -98,7 +98,7 @@ namespace App.Views
 				}
 				catch (ApplicationException ex)
 				{
-					MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
+					global::MessageDialog.ShowError(Window.GetWindow(this), LocalizedStrings2.LocalizedText1(), ex.Message);
 				}
 			}
 		}
@@ -106,13 +106,13 @@ namespace App.Views
 		private void OnClearMarkersAndZoomOutClick(object sender, RoutedEventArgs e)
 		{
 			GetSession().ClearCameraMarkers(true);
-			GetSession().Scene.Invalidate();
+			GetSession().Scene.DrawAndPresent();
 		}
 
 		private void OnClearMarkersClick(object sender, RoutedEventArgs e)
 		{
 			GetSession().ClearCameraMarkers(false);
-			GetSession().Scene.Invalidate();
+			GetSession().Scene.DrawAndPresent();
 		}
 	}
 }

@@ -10,6 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using evveTix.SceneGraph;
+using evveTix.Video;
 
 namespace App.Views
 {
@@ -112,7 +113,7 @@ namespace App.Views
                 string caption = LocalizedStrings2.LocalizedText1();
                 string message = ex.Message;
 
-                MessageDialog.ShowError(window, caption, message);
+                global::MessageDialog.ShowError(window, caption, message);
             }
         }
 
@@ -129,25 +130,25 @@ namespace App.Views
                 this.GetSession().MarkGroundAtCurrentMarker();
             }
             // The scene is redrawn after each change so the ground display matches the session.
-            this.GetSession().Scene.Invalidate();
+            this.GetSession().Scene.DrawAndPresent();
         }
 
         private void OnClearGroundClick(object sender, RoutedEventArgs args)
         {
             this.GetSession().ClearGroundPlanes();
-            this.GetSession().Scene.Invalidate();
+            this.GetSession().Scene.DrawAndPresent();
         }
 
         private void OnStartCalibrationClick(object sender, RoutedEventArgs args)
         {
             this.GetSession().StartCalibration();
-            this.GetSession().Scene.Invalidate();
+            this.GetSession().Scene.DrawAndPresent();
         }
 
         private void OnClearAllCameraMarkersClick(object sender, RoutedEventArgs args)
         {
             this.GetSession().ClearCameraMarkers(true);
-            this.GetSession().Scene.Invalidate();
+            this.GetSession().Scene.DrawAndPresent();
         }
 
         private void OnIncreaseScaleClick(object sender, RoutedEventArgs args)
@@ -215,7 +216,7 @@ namespace App.Views
                         // The command parameter must be a ResetCameraPositionsMode value, because
                         // it is cast directly.
                         this.GetSession().ResetCameraPositions((ResetCameraPositionsMode)e.Parameter);
-                        this.GetSession().Scene.Invalidate();
+                        this.GetSession().Scene.DrawAndPresent();
                     };
                     return;
                 case 3:
@@ -249,7 +250,7 @@ namespace App.Views
                             Window window = Window.GetWindow(this);
                             string caption = LocalizedStrings2.LocalizedText1();
                             string message = ex.Message;
-                            MessageDialog.ShowError(window, caption, message);
+                            global::MessageDialog.ShowError(window, caption, message);
                         }
                     };
                     return;
@@ -289,7 +290,7 @@ namespace App.Views
                     {
                         // Passes false, unlike the clear-all menu item, which passes true.
                         this.GetSession().ClearCameraMarkers(false);
-                        this.GetSession().Scene.Invalidate();
+                        this.GetSession().Scene.DrawAndPresent();
                     };
                     return;
                 case 19:

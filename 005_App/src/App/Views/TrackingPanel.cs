@@ -10,6 +10,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using cytaRia;
+using Viewer;
 
 namespace App.Views
 {
@@ -162,7 +163,7 @@ namespace App.Views
                     string caption = ResourceStrings4.GetString(-194552319);
                     string message = ex.UnwrapOne().Message;
 
-                    MessageDialog.ShowError(window, caption, message);
+                    global::MessageDialog.ShowError(window, caption, message);
                 }
             }
         }
@@ -171,12 +172,12 @@ namespace App.Views
         {
             JitterRemovalDialog dialog = new JitterRemovalDialog();
             // The dialog edits a clone, so cancelling leaves the stored options untouched.
-            dialog.SetOptions(this.GetSession().Project.GetTrackingSettings().JitterRemovalOptions.Clone());
+            dialog.SetOptions(this.GetSession().Project.GetOptions().JitterRemovalOptions.Clone());
             dialog.Owner = Window.GetWindow(this);
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 // Cloned again on accept, so the stored options share no instance with the dialog.
-                this.GetSession().Project.GetTrackingSettings().JitterRemovalOptions = dialog.GetOptions().Clone();
+                this.GetSession().Project.GetOptions().JitterRemovalOptions = dialog.GetOptions().Clone();
             }
         }
 
@@ -286,7 +287,7 @@ namespace App.Views
                                 Window window = Window.GetWindow(this);
                                 string caption = ResourceStrings4.GetString(-194552319);
                                 string message = ex.UnwrapOne().Message;
-                                MessageDialog.ShowError(window, caption, message);
+                                global::MessageDialog.ShowError(window, caption, message);
                             }
                         }
                     };
