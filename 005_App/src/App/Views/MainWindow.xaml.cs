@@ -75,7 +75,7 @@ internal sealed partial class MainWindow2 : ExportWindow
     internal TabItem clothingTab;
     internal ActorClothingView clothingView;
     internal TabItem analysisTab;
-    internal AnalysisPanel analysisTabHost;
+    internal TrackingPanel analysisTabHost;
     internal TabItem biomechTab;
     internal VideoToolsPanel biomechTabHost;
     internal TabItem skeletonTab;
@@ -239,7 +239,7 @@ internal sealed partial class MainWindow2 : ExportWindow
 
         session.AddNvArStatusChanged(new EventHandler<VersionCheckEventArgs>(ShowAiFeaturePrompt));
 
-        controller.SetFrameSeekCallback(new Action<int, int>(session.SeekFrameAndMarker));
+        controller.SetResizeCallback(new Action<int, int>(session.SeekFrameAndMarker));
 
         session.Scene.PropertyChanged += (o, args) =>
         {
@@ -318,6 +318,16 @@ internal sealed partial class MainWindow2 : ExportWindow
             RunDefaultOperation();
     }
 
+    /// <summary>
+    /// Runs once the window has loaded: the first-run documents, then the file the program was
+    /// started with.
+    /// </summary>
+    private void RunStartupScript()
+    {
+        HandleFirstRun();
+        RunPendingAction();
+    }
+
     private void RunPendingAction()
     {
         if (!string.IsNullOrEmpty(GetBaseName()))
@@ -344,7 +354,7 @@ internal sealed partial class MainWindow2 : ExportWindow
         {
             if (propertyName == ResourceStrings4.GetString(-194529921))
             {
-                if (session != null && session.Project != null && session.Project.GetActors() != null)
+                if (session != null && session.Project != null && session.Project.GetCharacters() != null)
                 {
                     int index = 0;
                     foreach (object item in characterToolBar.Items)
@@ -356,8 +366,8 @@ internal sealed partial class MainWindow2 : ExportWindow
             }
             else if (propertyName == ResourceStrings4.GetString(-194637849))
             {
-                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.Plot != null)
-                    poseControl.OpenPlotWindow.Plot.ShowFrameTracker(session.CurrentFrame);
+                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.ViewModel != null)
+                    poseControl.OpenPlotWindow.ViewModel.ShowFrameTracker(session.CurrentFrame);
             }
             else if (propertyName == ResourceStrings4.GetString(-194620291))
             {
