@@ -118,4 +118,8 @@ internal sealed class AxisRotation : TextElement3
 	{
 		return !(left == right);
 	}
+
+	public AxisRotation()
+	{
+	}
 }

@@ -72,4 +72,14 @@ internal sealed class BoneInfo : XmlSerializable
     }
 
     public override int GetHashCode() => (GetId() ?? string.Empty).GetHashCode();
+
+    private SequenceList accessor;
+
+    /// <summary>
+    /// How the array is read: entries per key, the stride and the parameters. Kept in memory
+    /// like the float array.
+    /// </summary>
+    public SequenceList GetAccessor() => accessor;
+
+    public void SetAccessor(SequenceList value) => accessor = value;
 }

@@ -17,9 +17,9 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
 {
     #region COLLADA
 
-    public override bool IsDynamic
+    public override bool IsDynamic()
     {
-        get { return true; }
+        return true;
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
         ExportContext context,
         SkeletonJoint bone,
         IReadOnlyList<Pose3D> poses,
-        IReadOnlyList<Vector3> rootTranslationRelativeTo1stFrame,
+        IList<Vector3> rootTranslationRelativeTo1stFrame,
         TimeSpan framesStateDeltaT)
     {
         var output = new ElementNode();
@@ -159,7 +159,7 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
         source.SetNameArray(interpolation_array);
 
         var accessor = new SequenceList(interpolation_array);
-        accessor.GetEntries().Add(new NamedReference(ResourceStrings4.GetString(-194571811)));
+        accessor.GetEntries().Add(new NamedReference(ResourceStrings4.GetString(-194571811), null));
         source.SetAccessor(accessor);
         return source;
     }
@@ -180,7 +180,7 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
         ExportContext context,
         SkeletonJoint bone,
         IReadOnlyList<Pose3D> poses,
-        IReadOnlyList<Vector3> rootTranslationRelativeTo1stFrame)
+        IList<Vector3> rootTranslationRelativeTo1stFrame)
     {
         var matrix_id = string.Format(ResourceStrings4.GetString(-194546397), bone.Name, context.Sid);
         IEnumerable<float> matrixValues = null;
@@ -216,7 +216,7 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
         source.SetId(timing_parameter_array_id);
         source.SetFloatArray(timing_array);
 
-        var timing_parameter = new SequenceList(timing_array);
+        var timing_parameter = new SequenceList(timing_array, 1);
         timing_parameter.GetEntries().Add(new NamedReference(ResourceStrings4.GetString(-194549151), ResourceStrings4.GetString(-194546283)));
         source.SetAccessor(timing_parameter);
         return source;

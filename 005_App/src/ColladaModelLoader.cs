@@ -172,7 +172,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
             // Joints are left in the rest pose whatever the current pose is.
             for (int i = 0; i < GetRig().Bones.Count; i++)
             {
-                GetRig().Bones[i].Joint.SetRotation(GetRig().RefPose.Rotations[i]);
+                GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
             }
 
             if (GetRig().Textures != null)
@@ -243,14 +243,14 @@ internal sealed class ColladaModelLoader : AnimationClipBase
                 string outputId = null;
                 foreach (ColladaParameter parameter in sampler.GetItems())
                 {
-                    string semantic = parameter.GetSemantic();
+                    string semantic = parameter.GetName();
                     if (semantic == ResourceStrings4.GetString(-194544900))
                     {
-                        inputId = parameter.GetSource();
+                        inputId = parameter.GetValue();
                     }
                     else if (semantic == ResourceStrings4.GetString(-194546410))
                     {
-                        outputId = parameter.GetSource();
+                        outputId = parameter.GetValue();
                     }
                 }
 
@@ -267,19 +267,19 @@ internal sealed class ColladaModelLoader : AnimationClipBase
                 BoneInfo input = sources[inputId];
                 // The input must be one scalar value per key, with at least two keys, because the
                 // frame step is taken from the first two times.
-                if (input.GetAccessor() == null || input.GetValues() == null
+                if (input.GetAccessor() == null || input.GetFloatArray() == null
                     || input.GetAccessor().GetStep() != 1
                     || input.GetAccessor().GetEntries().Count != 1
-                    || input.GetAccessor().GetEntries()[0].GetValueType() != ResourceStrings4.GetString(-194549151)
+                    || input.GetAccessor().GetEntries()[0].GetLocation() != ResourceStrings4.GetString(-194549151)
                     || input.GetAccessor().Count < 2
-                    || input.GetValues().Count != input.GetAccessor().Count)
+                    || input.GetFloatArray().Count != input.GetAccessor().Count)
                 {
                     throw new NotSupportedException(ResourceStrings4.GetString(-194545709) + inputId);
                 }
                 if (GetPoses() == null)
                 {
                     SetPoses(new Pose3D[input.GetAccessor().Count]);
-                    float[] times = input.GetValues().ToFloatArray();
+                    float[] times = input.GetFloatArray().ToFloatArray();
                     // A uniform frame rate is assumed. For example, times 0 and 0.0333 give a
                     // frame duration of about 33 ms.
                     SetFrameDuration(cytaRia.TimeSpanHelper.FromSecondsPrecise(times[1] - times[0]));
@@ -302,11 +302,11 @@ internal sealed class ColladaModelLoader : AnimationClipBase
                 BoneInfo output = sources[outputId];
                 // The output must be one 4x4 matrix per key, with a stride of 16 floats, so the
                 // value count is count × 16.
-                if (output.GetAccessor() == null || output.GetValues() == null
+                if (output.GetAccessor() == null || output.GetFloatArray() == null
                     || output.GetAccessor().GetStep() != 16
                     || output.GetAccessor().GetEntries().Count != 1
-                    || output.GetAccessor().GetEntries()[0].GetValueType() != ResourceStrings4.GetString(-194549123)
-                    || output.GetValues().Count != output.GetAccessor().Count * output.GetAccessor().GetStep())
+                    || output.GetAccessor().GetEntries()[0].GetLocation() != ResourceStrings4.GetString(-194549123)
+                    || output.GetFloatArray().Count != output.GetAccessor().Count * output.GetAccessor().GetStep())
                 {
                     throw new NotSupportedException(ResourceStrings4.GetString(-194546071) + outputId);
                 }
@@ -329,7 +329,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         int offset = 0;
         for (int i = 0; i < entryIndex && i < accessor.GetEntries().Count; i++)
         {
-            offset += accessor.GetEntries()[i].GetSize();
+            offset += accessor.GetEntries()[i].GetComponentSize();
         }
         return offset;
     }
@@ -341,11 +341,11 @@ internal sealed class ColladaModelLoader : AnimationClipBase
     /// </summary>
     private void ApplyTransformSource(BoneInfo source, int entryIndex, SkeletonJoint joint)
     {
-        if (source.GetAccessor() == null || source.GetValues() == null
+        if (source.GetAccessor() == null || source.GetFloatArray() == null
             || source.GetAccessor().GetStep() < 16
             || source.GetAccessor().GetEntries().Count < 1
-            || source.GetAccessor().GetEntries()[entryIndex].GetValueType() != ResourceStrings4.GetString(-194549123)
-            || source.GetValues().Count != source.GetAccessor().Count * source.GetAccessor().GetStep())
+            || source.GetAccessor().GetEntries()[entryIndex].GetLocation() != ResourceStrings4.GetString(-194549123)
+            || source.GetFloatArray().Count != source.GetAccessor().Count * source.GetAccessor().GetStep())
         {
             throw new NotSupportedException(ResourceStrings4.GetString(-194545976));
         }
@@ -358,7 +358,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
 
         for (int frame = 0; frame < GetPoses().Length; frame++)
         {
-            Matrix matrix = VectorExtensions.ReadMatrix(source.GetValues(), frame * source.GetAccessor().GetStep() + offset);
+            Matrix matrix = VectorExtensions.ReadMatrix(source.GetFloatArray(), frame * source.GetAccessor().GetStep() + offset);
             if (GetPoses()[frame] == null)
             {
                 GetPoses()[frame] = new Pose3D(GetRig().Bones.Count);
@@ -400,7 +400,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         {
             // Image paths may be escaped and relative. Relative paths are resolved against the
             // document file, so Load(string) must have set filePath. Non-file URIs are skipped.
-            Uri uri = new Uri(Uri.UnescapeDataString(image.GetSettings().GetPath()), UriKind.RelativeOrAbsolute);
+            Uri uri = new Uri(Uri.UnescapeDataString(image.GetSettings().GetText()), UriKind.RelativeOrAbsolute);
             if (!uri.IsAbsoluteUri)
             {
                 uri = new Uri(new Uri(filePath), uri);
@@ -461,7 +461,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         // The skin's joint slots are mapped to bone indices. A node that is not a joint inherits
         // the index of its nearest joint ancestor, or 0.
         int[] jointIndices = GetJointIndices(instance.Data.geometry);
-        foreach (XmlMeshBase part in controller.Child.GetMeshes())
+        foreach (XmlMeshBase part in controller.Child.GetHandlers())
         {
             ImportedMeshData mesh = new ImportedMeshData();
             mesh.Culling = CullMode.None;
@@ -524,7 +524,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         // world space by the node transform.
         int jointIndex = node == null ? 0 : GetJointIndex(node);
         geometry.ApplyTransform(node.ComputeWorldMatrix());
-        foreach (XmlMeshBase part in geometry.Child.GetMeshes())
+        foreach (XmlMeshBase part in geometry.Child.GetHandlers())
         {
             ImportedMeshData mesh = new ImportedMeshData();
             mesh.Culling = CullMode.None;
@@ -711,7 +711,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         if (result == null)
         {
             result = MappingFactory.CreateSpineMapping(character, GetRig());
-            if (result != null && document.GetOptions().GetContributor().GetAuthoringTool().Contains(ResourceStrings4.GetString(-194547328)))
+            if (result != null && document.GetOptions().GetContributor().GetLabel().Contains(ResourceStrings4.GetString(-194547328)))
             {
                 result.Label = ResourceStrings4.GetString(-194547311);
             }

@@ -230,4 +230,8 @@ internal sealed class FloatRange : XmlSerializable
 	{
 		return !(left == right);
 	}
+
+	public FloatRange()
+	{
+	}
 }

@@ -37,4 +37,31 @@ internal sealed class ListItem : XmlSerializable
 	{
 		return SequenceHashCode(attributes);
 	}
+
+	/// <summary>
+	/// The material symbol that meshes name: the item's attribute other than the target (its name is
+	/// a hidden string that no file holds).
+	/// </summary>
+	public string GetLabel()
+	{
+		foreach (KeyValuePair<string, string> attribute in attributes)
+		{
+			if (attribute.Key != ResourceStrings4.GetString(-194550743))
+				return attribute.Value;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The target: the "#id" of the material bound to the symbol.
+	/// </summary>
+	public string GetSourceName()
+	{
+		foreach (KeyValuePair<string, string> attribute in attributes)
+		{
+			if (attribute.Key == ResourceStrings4.GetString(-194550743))
+				return attribute.Value;
+		}
+		return null;
+	}
 }

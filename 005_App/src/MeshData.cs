@@ -62,20 +62,20 @@ internal sealed class MeshData : XmlSerializable
     {
         foreach (ColladaParameter item in this.GetItems())
         {
-            if (item.GetSemantic() == ResourceStrings4.GetString(-194545226))
+            if (item.GetName() == ResourceStrings4.GetString(-194545226))
             {
-                BoneInfo source = BoneInfo.Load2(sources, item.GetSource());
-                this.Positions = source.GetData().ToVector3Array();
+                BoneInfo source = BoneInfo.Load2(sources, item.GetValue());
+                this.Positions = source.GetFloatArray().ToVector3Array();
             }
-            if (item.GetSemantic() == ResourceStrings4.GetString(-194545211))
+            if (item.GetName() == ResourceStrings4.GetString(-194545211))
             {
-                BoneInfo source = BoneInfo.Load2(sources, item.GetSource());
-                this.Normals = source.GetData().ToVector3Array();
+                BoneInfo source = BoneInfo.Load2(sources, item.GetValue());
+                this.Normals = source.GetFloatArray().ToVector3Array();
             }
-            if (item.GetSemantic() == ResourceStrings4.GetString(-194545198))
+            if (item.GetName() == ResourceStrings4.GetString(-194545198))
             {
-                BoneInfo source = BoneInfo.Load2(sources, item.GetSource());
-                this.TexCoords = source.GetData().ToVector2Array();
+                BoneInfo source = BoneInfo.Load2(sources, item.GetValue());
+                this.TexCoords = source.GetFloatArray().ToVector2Array();
             }
         }
     }

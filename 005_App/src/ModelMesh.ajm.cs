@@ -19,7 +19,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 	{
 		// The index list is laid out source-major: all corners for source 0, then for source 1,
 		// and so on.
-		return weights[0].rfp;
+		return weights[0].Items;
 	}
 
 	protected override int GetInfluenceCount()
@@ -29,7 +29,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 
 	int LookupIndex(int vertex, int corner)
 	{
-		var ind = weights[0].rfp;
+		var ind = weights[0].Items;
 		// With 3 sources, corner 5 of source 1 reads entry 5*3+1 = 16.
 		var index = ind[corner * GetNodes().Count + vertex];
 		return index;
@@ -51,7 +51,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 
 	public override void Bind(SceneNode3 a)
 	{
-		BindWeights(a.shading.rmo, a.shading.rmp);
+		BindWeights(a.shading.SegmentIndices, a.shading.SegmentWeights);
 
 		for (int i = 0; i < Vertices.Length; i++)
 		{
@@ -77,7 +77,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 		}
 	}
 
-	public override void __nd3b3f78efab2550cb6b332a8()
+	public override void Prepare()
 	{
 		EnsureDefaultWeights();
 	}
@@ -116,7 +116,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 			{
 				p = pa;
 				var r = BoneInfo.Load2(bones, p.GetLabel());
-				Positions = r.gok().mat();
+				Positions = r.GetFloatArray().ToVector3Array();
 				for (int i = 0; i < Count * 3; i++)
 				{
 					var index = LookupIndex(p.GetIndex(), i);
@@ -127,7 +127,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 			{
 				p = pa;
 				var r = BoneInfo.Load2(bones, p.GetLabel());
-				Normals = r.gok().mat();
+				Normals = r.GetFloatArray().ToVector3Array();
 				for (int i = 0; i < Count * 3; i++)
 				{
 					var index = LookupIndex(p.GetIndex(), i);
@@ -138,7 +138,7 @@ internal sealed class MeshBuilder : XmlMeshBase
 			{
 				p = pa;
 				var r = BoneInfo.Load2(bones, p.GetLabel());
-				TexCoords = r.gok().mau();
+				TexCoords = r.GetFloatArray().ToVector2Array();
 				for (int i = 0; i < Count * 3; i++)
 				{
 					var index = LookupIndex(p.GetIndex(), i);
@@ -146,5 +146,10 @@ internal sealed class MeshBuilder : XmlMeshBase
 				}
 			}
 		}
+	}
+
+	public MeshBuilder(System.Xml.XmlReader reader)
+		: base(reader)
+	{
 	}
 }

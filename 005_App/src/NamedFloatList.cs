@@ -32,4 +32,13 @@ internal sealed class NamedFloatList : IReadOnlyList<float>
     public IEnumerator<float> GetEnumerator() => items.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    public float[] ToFloatArray() => items.ToArray();
+
+    /// <summary>
+    /// Reads the values as points, 3 (or 2) floats each.
+    /// </summary>
+    public SharpDX.Vector3[] ToVector3Array() => Enumerable.Range(0, Count / 3).Select(i => new SharpDX.Vector3(items[i * 3], items[i * 3 + 1], items[i * 3 + 2])).ToArray();
+
+    public SharpDX.Vector2[] ToVector2Array() => Enumerable.Range(0, Count / 2).Select(i => new SharpDX.Vector2(items[i * 2], items[i * 2 + 1])).ToArray();
 }

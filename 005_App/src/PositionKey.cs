@@ -154,4 +154,8 @@ internal sealed class PositionKey : TextElement3
     {
         return !(left == right);
     }
+
+    public PositionKey()
+    {
+    }
 }

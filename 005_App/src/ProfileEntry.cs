@@ -199,4 +199,8 @@ internal sealed class ProfileEntry : XmlSerializable
             owner.SetNotes(ProfileEntry.ReadTrimmedContent(reader));
         }
     }
+
+    public ProfileEntry()
+    {
+    }
 }

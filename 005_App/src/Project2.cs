@@ -173,20 +173,20 @@ internal sealed class Project2 : XmlSerializable
 			{
 				// Node keys take precedence over node ids; the Nodes array is filled in place and
 				// must be at least as long as whichever list is used.
-				if (binding.Data.geometry.NodeKeys != null)
+				if (binding.Data.geometry.Prefixes != null)
 				{
-					for (int i = 0; i < binding.Data.geometry.NodeKeys.Length; i++)
-						binding.Data.geometry.Nodes[i] = this.nodesByKey[binding.Data.geometry.NodeKeys[i]];
+					for (int i = 0; i < binding.Data.geometry.Prefixes.Length; i++)
+						binding.Data.geometry.Slots[i] = this.nodesByKey[binding.Data.geometry.Prefixes[i]];
 				}
-				else if (binding.Data.geometry.NodeIds != null)
+				else if (binding.Data.geometry.Names != null)
 				{
-					for (int i = 0; i < binding.Data.geometry.NodeIds.Length; i++)
-						binding.Data.geometry.Nodes[i] = this.nodesById[binding.Data.geometry.NodeIds[i]];
+					for (int i = 0; i < binding.Data.geometry.Names.Length; i++)
+						binding.Data.geometry.Slots[i] = this.nodesById[binding.Data.geometry.Names[i]];
 				}
 				// The transform is applied after the node references are resolved, then every mesh
 				// of the sheet is bound to the same data.
 				binding.Data.ApplyTransform(node);
-				foreach (XmlMeshBase mesh in sheet.Child.GetMeshes())
+				foreach (XmlMeshBase mesh in sheet.Child.GetHandlers())
 					mesh.Bind(binding.Data);
 			}
 		}
@@ -204,7 +204,7 @@ internal sealed class Project2 : XmlSerializable
 	{
 		if (sheet != null)
 		{
-			foreach (var mesh in sheet.Child.GetMeshes())
+			foreach (var mesh in sheet.Child.GetHandlers())
 				this.ApplyChannelValue(mesh, part);
 		}
 	}
@@ -216,7 +216,7 @@ internal sealed class Project2 : XmlSerializable
 	{
 		if (part != null)
 		{
-			foreach (SourceMapping mapping in part.Mappings)
+			foreach (ListItem mapping in part.Items)
 			{
 				if (mesh.GetLabel() == mapping.GetLabel())
 				{
@@ -352,8 +352,8 @@ internal sealed class Project2 : XmlSerializable
 	{
 		if (sheet != null)
 		{
-			foreach (XmlMeshBase mesh in sheet.Child.GetMeshes())
-				mesh.Reset();
+			foreach (XmlMeshBase mesh in sheet.Child.GetHandlers())
+				mesh.Prepare();
 		}
 	}
 

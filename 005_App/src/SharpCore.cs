@@ -418,6 +418,10 @@ internal sealed class PairedElementReader : XmlSerializable
             Owner.ReadPair(Reader);
             }
         }
+
+        public PairedElementReader()
+        {
+        }
     }
 public sealed partial class StatisticsModel
     {

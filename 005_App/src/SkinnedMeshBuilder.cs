@@ -19,12 +19,12 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
 
     public IList<int> GetPolygonCounts()
     {
-        return channels[0].Counts;
+        return channels[0].Values;
     }
 
     public IList<int> GetSubsetCounts()
     {
-        return weights[0].Indices;
+        return weights[0].Items;
     }
 
     protected override int GetInfluenceCount()
@@ -41,7 +41,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
 
     private int GetVertexIndex(int element, int vertex)
     {
-        IList<int> vertexIndices = weights[0].Indices;
+        IList<int> vertexIndices = weights[0].Items;
         // Indices are interleaved per corner: one slot per node entry, so corner 2 of entry 1 with
         // 3 entries reads slot 7.
         int index = vertex * GetNodes().Count + element;
@@ -95,7 +95,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
             else if (entry.GetName() == ResourceStrings4.GetString(-194545226))
             {
                 BoneInfo info = BoneInfo.Load2(bones, entry.GetLabel());
-                Positions = info.GetData().ToVector3Array();
+                Positions = info.GetFloatArray().ToVector3Array();
 
                 int vertex = 0;
                 for (int f = 0; f < Count; f++)
@@ -111,7 +111,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
             else if (entry.GetName() == ResourceStrings4.GetString(-194545211))
             {
                 BoneInfo info = BoneInfo.Load2(bones, entry.GetLabel());
-                Normals = info.GetData().ToVector3Array();
+                Normals = info.GetFloatArray().ToVector3Array();
 
                 int vertex = 0;
                 for (int f = 0; f < Count; f++)
@@ -127,7 +127,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
             else if (entry.GetName() == ResourceStrings4.GetString(-194545198))
             {
                 BoneInfo info = BoneInfo.Load2(bones, entry.GetLabel());
-                TexCoords = info.GetData().ToVector2Array();
+                TexCoords = info.GetFloatArray().ToVector2Array();
 
                 int vertex = 0;
                 for (int f = 0; f < Count; f++)
@@ -203,7 +203,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
     public override void Bind(SceneNode3 node)
     {
         // Binding always rebuilds the influence tables before blending, replacing any fallback.
-        SetVertexInfluences(node.shading.BoneIndices, node.shading.BoneWeights);
+        SetVertexInfluences(node.shading.SegmentIndices, node.shading.SegmentWeights);
 
         for (int i = 0; i < polygonVertices.Length; i++)
         {
@@ -217,7 +217,7 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
         }
     }
 
-    public override void PreInit()
+    public override void Prepare()
     {
         EnsureVertexInfluences();
 
@@ -256,5 +256,10 @@ internal sealed class SkinnedMeshBuilder : XmlMeshBase
                 Vertices[count++] = polygonVertices[i][tEnd++];
             }
         }
+    }
+
+    public SkinnedMeshBuilder(System.Xml.XmlReader reader)
+        : base(reader)
+    {
     }
 }

@@ -74,4 +74,8 @@ internal sealed class StringElement : XmlSerializable
 	{
 		return !(left == right);
 	}
+
+	public StringElement()
+	{
+	}
 }

@@ -180,7 +180,7 @@ internal sealed class ConfigurationSection : XmlSerializable
 
         internal void ReadHandlerThree()
         {
-            this.owner.GetHandlers().Add(new nn(reader));
+            this.owner.GetHandlers().Add(new XmlPolygonMesh(reader));
         }
     }
 }

@@ -107,4 +107,8 @@ internal sealed class XmlItem : XmlSerializable
     {
         return !(left == right);
     }
+
+    public XmlItem()
+    {
+    }
 }

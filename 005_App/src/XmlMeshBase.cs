@@ -93,9 +93,9 @@ internal abstract class XmlMeshBase : XmlSerializable
 
         for (int i = 0; i < boneIndices.Length; i++)
         {
-            Matrix local = node.localTransform.ToMatrix();
-            Matrix bind = node.geometry.BindMatrices[boneIndices[i]];
-            Matrix bone = node.geometry.BoneTransforms[boneIndices[i]].ToMatrix();
+            Matrix local = node.localTransform.GetMatrix2();
+            Matrix bind = node.geometry.Matrices[boneIndices[i]];
+            Matrix bone = node.geometry.Slots[boneIndices[i]].GetWorldTransform().GetMatrix2();
             // The node's local transform comes first, then the bind matrix, then the bone
             // transform, under SharpDX row-vector order.
             Matrix combined = local * bind * bone;

@@ -79,7 +79,7 @@ sealed class XmlPolygonMesh : XmlMeshBase
                 BoneInfo source = BoneInfo.Load2(bones, node.GetLabel());
                 // A standalone position source overwrites Positions and whatever a combined node
                 // wrote earlier; the node order in GetNodes decides which source wins.
-                Positions = source.gok().mat();
+                Positions = source.GetFloatArray().ToVector3Array();
                 for (int frameIndex = 0; frameIndex < Count; frameIndex++)
                 {
                     for (int vertexIndex = 0; vertexIndex < _UnitVertices[frameIndex].Length; vertexIndex++)
@@ -92,7 +92,7 @@ sealed class XmlPolygonMesh : XmlMeshBase
             else if (node.GetName() == ResourceStrings4.GetString(-194545211))
             {
                 BoneInfo source = BoneInfo.Load2(bones, node.GetLabel());
-                Normals = source.gok().mat();
+                Normals = source.GetFloatArray().ToVector3Array();
                 for (int frameIndex = 0; frameIndex < Count; frameIndex++)
                 {
                     for (int vertexIndex = 0; vertexIndex < _UnitVertices[frameIndex].Length; vertexIndex++)
@@ -105,7 +105,7 @@ sealed class XmlPolygonMesh : XmlMeshBase
             else if (node.GetName() == ResourceStrings4.GetString(-194545198))
             {
                 BoneInfo source = BoneInfo.Load2(bones, node.GetLabel());
-                TexCoords = source.gok().mau();
+                TexCoords = source.GetFloatArray().ToVector2Array();
                 for (int frameIndex = 0; frameIndex < Count; frameIndex++)
                 {
                     for (int vertexIndex = 0; vertexIndex < _UnitVertices[frameIndex].Length; vertexIndex++)
@@ -166,7 +166,7 @@ sealed class XmlPolygonMesh : XmlMeshBase
     {
         // Binding rewrites vertex data in place, so calling Bind twice blends already blended
         // vertices.
-        SetSkeletonIndicesAndWeights(node.shading.rmo, node.shading.rmp);
+        SetSkeletonIndicesAndWeights(node.shading.SegmentIndices, node.shading.SegmentWeights);
         for (int i = 0; i < _UnitVertices.Length; i++)
         {
             for (int j = 0; j < _UnitVertices[i].Length; j++)
@@ -177,7 +177,7 @@ sealed class XmlPolygonMesh : XmlMeshBase
     }
 
     // 以扇形方式把每个多边形拆分为三角形
-    public override void __nd3b3f78efab2550cb6b332a8()
+    public override void Prepare()
     {
         // Triangulation reads skin arrays for every vertex, so they must exist before the copy.
         EnsureDefaultSkinning();
@@ -216,5 +216,10 @@ sealed class XmlPolygonMesh : XmlMeshBase
                 Vertices[target++] = _UnitVertices[i][third++];
             }
         }
+    }
+
+    public XmlPolygonMesh(System.Xml.XmlReader reader)
+        : base(reader)
+    {
     }
 }

@@ -1146,4 +1146,8 @@ internal sealed class XmlNamedElement : XmlSerializable
     }
 
     #endregion
+
+    public XmlNamedElement()
+    {
+    }
 }
