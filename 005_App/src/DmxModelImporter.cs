@@ -56,7 +56,7 @@ internal sealed class DmxModelImporter : AnimationClipBase
         // rest pose unchanged.
         GetRig().RefPose = poses[0].Clone();
         for (int i = 0; i < GetRig().Bones.Count; i++) {
-            GetRig().Bones[i].Joint.SetRestRotation(GetRig().RefPose.Rotations[i]);
+            GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
         }
         GetRig().CurrentPose = poses[0].Clone();
         SetPoses(poses.ToArray());

@@ -32,6 +32,14 @@ internal sealed class MarkerHandle : IDisposable, ISelfCopyable<MarkerHandle>, I
 		globalTransforms = new NativeArrayReader<Matrix4Data>(this, new NativeArrayReader<Matrix4Data>.CountDelegate(FbxNative.StbtFbxNodeAnimationGetGlobalTransforms), ResourceStrings4.GetString(-194564836), new NativeArrayReader<Matrix4Data>.FillDelegate(FbxNative.StbtFbxNodeAnimationSetGlobalTransforms), ResourceStrings4.GetString(-194564813));
 	}
 
+	/// <summary>
+	/// A new node animation bound to the node.
+	/// </summary>
+	public MarkerHandle(SceneNode node)
+		: this(CreateAnimation(node))
+	{
+	}
+
 	internal static MarkerHandle Wrap(SafeNativeHandle2 nativeHandle)
 	{
 		return new MarkerHandle(nativeHandle);
