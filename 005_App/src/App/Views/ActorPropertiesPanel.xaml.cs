@@ -102,9 +102,9 @@ namespace App.Views
         private void OnClothingModelChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // Sleeves can be adjusted for every model except TShirt, and the clothing slider for
-            // every model except None.
+            // every model except LongSleeveShirt.
             sleeveSlider.IsEnabled = GetSession().ActorProperties.ClothingModel != ClothingModel.TShirt;
-            clothingSlider.IsEnabled = GetSession().ActorProperties.ClothingModel != ClothingModel.None;
+            clothingSlider.IsEnabled = GetSession().ActorProperties.ClothingModel != ClothingModel.LongSleeveShirt;
 
             // The undershirt colour only applies when a T-shirt is worn over a long-sleeve shirt.
             underShirtColorPicker.IsEnabled = GetSession().ActorProperties.ClothingModel == ClothingModel.TShirtOverLongSleeveShirt;
