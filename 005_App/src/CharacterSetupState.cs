@@ -8,12 +8,17 @@ public class CharacterSetupState : CharacterPoseDriver
     {
         scene = viewport;
         options = setup.GetTrackingOptions();
-        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.ChangeVertexUploadWay(false);
-        viewport.CostFunctionOptions.TurnOnOffLeafJointPerturbation(true);
+        viewport.CharacterArrayVisualizer[setup.SelectedCharacterIndex].Skin.SetFlagOne(false);
+        viewport.CostFunctionOptions.SetActive(true);
         SetInitialPose(setup.GetSelectedPose());
         setup.GetSelectedCharacterFrame().BoneMatrices = setup.GetSelectedCharacter().ToAbsolutePose(setup.GetSelectedPose());
         ApplyOptions(viewport);
         UploadPose(setup.GetSelectedPose());
         SetParameters(new double[GetFeatureCount()]);
+    }
+
+    public CharacterSetupState(SharpDX.Toolkit.Content.ContentManager content)
+        : base(content)
+    {
     }
 }

@@ -30,6 +30,19 @@ public sealed class FrameRenderer : SkinnedMeshBase
     private BodyMassSolver _massSolver;
     private SkinnedMeshBuilder2 _meshBuilder;
 
+    /// <summary>
+    /// Holds one colour weight for each of up to 128 bones per camera. The bone renderer and mass
+    /// solver are not made here: their classes have no constructors in the source.
+    /// </summary>
+    public FrameRenderer(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, int capacity = 128, bool usePrimaryEffect = false)
+        : base(session, content, capacity, usePrimaryEffect)
+    {
+        _quadRenderer = new SpriteQuadRenderer(content);
+        _frontColors = new float[128 * session.GetCameras().Count];
+        _wrappedColors = new float[_frontColors.Length];
+        _frontColorsBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<float>(Device, _frontColors.Length);
+    }
+
     private IIndexSource Background => _background;
 
     private void SetBackgroundSkeletonTexture(IIndexSource value)
@@ -43,7 +56,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // background renderer and the render target.
         _backgroundWidth = GetSession().GetCameras()[0].ResolutionWidth;
         _backgroundHeight = GetSession().GetCameras()[0].ResolutionHeight;
-        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.WorldSpacePosition, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
+        SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.ShadowsAndBlending, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
 
         // This parameter holds the camera count here; ResetProportions later sets it to 1 when a
         // single character view is run.
@@ -52,16 +65,16 @@ public sealed class FrameRenderer : SkinnedMeshBase
         ActorShadowRenderer shadowRenderer = Background as ActorShadowRenderer;
         // Quad count is the background index count divided by Reserved, so the count must be a
         // whole multiple of it.
-        _quadRenderer.Initialize(Background.GetCount() / Reserved, shadowRenderer.GetVertexBuffer());
+        _quadRenderer.Initialize(shadowRenderer.RawDataSize / Reserved, shadowRenderer.GetVertexBuffer());
 
-        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
+        RenderTarget = new TexturePostProcessor(Content, ResourceStrings4.GetString(-194606660), PixelFormats2.Rgba32Float, GetSession().GetCameras()[0].ResolutionWidth, GetSession().GetCameras()[0].ResolutionHeight);
 
         RenderTarget.GetEffect().Parameters[ResourceStrings4.GetString(-194524245)].SetResource(Device.SamplerStates.PointClamp);
     }
 
     protected override int ComputeBoneCount()
     {
-        return Background.GetCount();
+        return ((ActorShadowRenderer)Background).RawDataSize;
     }
 
     protected override float GetBlendFactor()
@@ -169,7 +182,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
     {
         // The bone renderer fills _frontColors, which has to reach the GPU buffer before the
         // appearance is applied, as that reads the same buffer.
-        _boneRenderer.Apply(GetSession(), Skinner.GetOutputBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, _frontColors, _runThroughCharacter);
+        _boneRenderer.Apply(GetSession(), Skinner.GetMatrixBuffer(), CurrentPose, UsesPrimaryEffect(), VertexCount, _frontColors, _runThroughCharacter);
         _frontColorsBuffer.SetData(_frontColors, 0, 0, 0, SetDataOptions.Discard);
         ((ActorShadowRenderer)Background).ApplyAppearance(_boneRenderer.GetBoneCount(), GetSession().GetSelectedAppearance(), GetSession().GetLight());
     }
@@ -242,7 +255,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
             PoseStore[] poses = new PoseStore[1];
             poses[0] = new PoseStore();
             poses[0].KeyPose1 = pose;
-            Skinner.Skin(poses);
+            Skinner.UpdatePoses(poses);
             _boneRenderer.DrawWithTechnique(1);
         }
 
@@ -257,26 +270,26 @@ public sealed class FrameRenderer : SkinnedMeshBase
             shadowRenderer.RenderCascades(GetSession().Foreground, GetSession().Background, IsMirrored);
         }
 
-        ActiveEffect.Parameters[ResourceStrings4.GetString(-194606832)].SetValue((uint)Background.GetActiveCount());
+        ActiveEffect.Parameters[ResourceStrings4.GetString(-194606832)].SetValue((uint)Background.GetIndexCount());
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194606814)].SetValue(Background.GetIndices());
     }
 
     public override void Update()
     {
-        Skinner.Skin();
+        Skinner.ApplyPass();
         _boneRenderer.Draw();
         Device.Clear((SharpDX.Direct3D11.UnorderedAccessView)FloatBuffer, SharpDX.Vector4.Zero);
 
         // Dispatch and deform are skipped when nothing is active, so a zero-size dispatch is never
         // issued.
-        if (Background.GetActiveCount() > 0)
+        if (Background.GetIndexCount() > 0)
         {
-            GraphicsDeviceExtensions.ApplyComputeAndDispatch(ActiveEffect, Background.GetActiveCount());
+            GraphicsDeviceExtensions.ApplyComputeAndDispatch(ActiveEffect, Background.GetIndexCount());
         }
 
-        if (Background.GetActiveCount() > 0)
+        if (Background.GetIndexCount() > 0)
         {
-            Deformer.Deform(Background.GetActiveCount(), VertexCount);
+            Deformer.DispatchKernel(Background.GetIndexCount(), VertexCount);
         }
     }
 
@@ -291,7 +304,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // In single mode the whole active range starting at zero is drawn; otherwise only the
         // current camera's slice, from its start index for its offset delta.
         uint start = _runThroughCharacter ? 0u : shadowRenderer.GetIndices()[GetSession().GetCurrentCameraIndex()];
-        uint count = _runThroughCharacter ? (uint)shadowRenderer.GetActiveCount() : shadowRenderer.GetOffsetDelta(GetSession().GetCurrentCameraIndex());
+        uint count = _runThroughCharacter ? (uint)shadowRenderer.GetIndexCount() : shadowRenderer.GetOffsetDelta(GetSession().GetCurrentCameraIndex());
         quadRenderer.DrawQuads(start, count, true, (float)shadowRenderer.GetTextureWidth() / (float)shadowRenderer.GetScaledHeight());
     }
 }

@@ -27,7 +27,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
             GetScene().SelectedBone = GetCharacter().Root;
         }
         gizmo.IsVisible = true;
-        GetDocument().Invalidate();
+        GetDocument().End();
     }
 
     public override void Detach() {
@@ -35,7 +35,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         gizmo.ResetHandleColors();
         gizmo.IsVisible = false;
         GetScene().HighlightBone(null, false);
-        GetDocument().Invalidate();
+        GetDocument().End();
         base.Detach();
     }
 
@@ -43,7 +43,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         bool owned = IsSelectedBoneOwned();
         if (gizmo.IsVisible != owned) {
             gizmo.IsVisible = owned;
-            GetDocument().Invalidate();
+            GetDocument().End();
         }
     }
 
@@ -57,7 +57,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                 CaptureStrobeRotations();
                 initialTransform = bone.GetAbsoluteTransform();
                 dragRotation = SharpDX.Quaternion.Identity;
-                GetDocument().SetDragging(true);
+                GetDocument().SetVisible(true);
                 dragStartPosition = input.GetOffset();
                 isDragging = true;
                 dragAxis = gizmo.ActiveAxis;
@@ -65,7 +65,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                 if (dragger != null) {
                     dragger.BeginDrag(bone, gizmo.ActiveAxis, dragStartPosition);
                 }
-                GetDocument().Invalidate();
+                GetDocument().End();
                 return true;
             }
         }
@@ -303,7 +303,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
         }
         result.Normalize();
         GetCharacter().CurrentPose.Rotations[bone.GetDepth()] = result;
-        // The ring tint reports the limit state: the normal handle color when the cost is
+        // The ring tint reports the limit state: the gizmo's guide color when the cost is
         // positive, and the orange accent otherwise.
         if (bone.Joint.ComputeAxisCost(result, GetScene().JointLimitsType) > 0d) {
             gizmo.RotationRing.Tint = gizmo.HandleColor;
@@ -345,7 +345,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
                     GetScene().HighlightBone(null, false);
                 }
                 hoveredItem = hit;
-                GetDocument().Invalidate();
+                GetDocument().End();
             }
         }
     }
@@ -402,9 +402,9 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
             initialRotation = SharpDX.Quaternion.Identity;
             strobeRotations = null;
             dragRotation = SharpDX.Quaternion.Identity;
-            GetDocument().SetDragging(false);
+            GetDocument().SetVisible(false);
             gizmo.ResetHandleColors();
-            GetDocument().CommitChanges();
+            GetDocument().Close();
             isDragging = false;
             if (activeHandle is RotationDragger) {
                 ((RotationDragger)activeHandle).ClearDrag();
@@ -456,6 +456,10 @@ internal sealed class FrameProcessor : ShaderEffectBase {
 
     public override void UpdateBuffers() {
         GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, 1);
+    }
+
+    public FrameProcessor(SessionSnapshot session, SharpDX.Toolkit.Content.ContentManager content, IBufferProvider buffers, int capacity, bool isSkinned)
+        : base(session, content, buffers, capacity, isSkinned, nameof(FrameProcessor), 1, 1f) {
     }
 }
 
@@ -558,6 +562,10 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
 }
 
 internal sealed class BoneSetBuilder : MotionRetargeter {
+    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
+        : base(character, skeleton, BuildProfile(character, skeleton)) {
+    }
+
     private static readonly System.Collections.Generic.IReadOnlyList<string> FingerNames = new string[] {
         ResourceStrings4.GetString(-194534059),
         ResourceStrings4.GetString(-194534047),
@@ -565,10 +573,6 @@ internal sealed class BoneSetBuilder : MotionRetargeter {
         ResourceStrings4.GetString(-194534006),
         ResourceStrings4.GetString(-194534011)
     };
-
-    public BoneSetBuilder(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton)
-        : base(character, skeleton, BuildProfile(character, skeleton)) {
-    }
 
     private static MotionTransferProfile BuildProfile(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton) {
         MotionTransferProfile profile = new MotionTransferProfile();

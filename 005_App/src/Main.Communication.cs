@@ -43,7 +43,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
         this.buffer.SetVolume((float)value);
     }
     public void Write(byte[] data, int offset, int length) => this.buffer.WriteToBuffer(data, offset, length);
-    public void Play() => this.dispatcher.InvokeAndWait(() => this.waveOut.Play());
+    public void Flush() => this.dispatcher.InvokeAndWait(() => this.waveOut.Play());
     public void Dispose() => this.dispatcher.InvokeAndWait(() => this.waveOut.Dispose());
     public int GetChannels() => this.buffer.GetBufferLength();
     public double GetRate() => (double)this.buffer.GetBufferLength() / this.buffer.GetBytesPerSecond();
@@ -62,7 +62,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
         return position;
     }
 
-    public double GetPositionSeconds() => (double)GetPosition() / GetSampleCount();
+    public double GetDuration() => (double)GetPosition() / GetSampleCount();
     public long GetLength() => this.buffer.GetReadPosition();
     public double GetTime() => this.buffer.GetReadSeconds();
 

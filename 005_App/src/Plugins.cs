@@ -221,17 +221,17 @@ internal static class EnumTextConverter
         }
     }
 
-    public static ExportProfile ParseDeviceKind(string str, string argName)
+    public static DeviceKind ParseDeviceKind(string str, string argName)
     {
         var value = str.ToLowerInvariant();
-        if (value == ResourceStrings4.GetString(-194640846)) return ExportProfile.None;
+        if (value == ResourceStrings4.GetString(-194640846)) return DeviceKind.None;
         if (value == ResourceStrings4.GetString(-194593622) ||
             value == ResourceStrings4.GetString(-194593658))
-            return ExportProfile.Generic;
-        if (value == ResourceStrings4.GetString(-194593629)) return ExportProfile.Stereo;
-        if (value == ResourceStrings4.GetString(-194593587)) return ExportProfile.Depth;
-        if (value == ResourceStrings4.GetString(-194593593)) return ExportProfile.Wide;
-        if (value == ResourceStrings4.GetString(-194593616)) return ExportProfile.Inertial;
+            return DeviceKind.Generic;
+        if (value == ResourceStrings4.GetString(-194593629)) return DeviceKind.Stereo;
+        if (value == ResourceStrings4.GetString(-194593587)) return DeviceKind.Depth;
+        if (value == ResourceStrings4.GetString(-194593593)) return DeviceKind.Wide;
+        if (value == ResourceStrings4.GetString(-194593616)) return DeviceKind.Inertial;
         throw ExceptionMapper.CreateInvalidValueArgumentException(argName, null, false);
     }
 
@@ -343,6 +343,20 @@ internal static class EnumTextConverter
 
 }
 
+/// <summary>
+/// The capture device kinds that EnumTextConverter.ParseDeviceKind reads (the motion-transfer
+/// ExportProfile is another type).
+/// </summary>
+internal enum DeviceKind
+{
+    None,
+    Generic,
+    Stereo,
+    Depth,
+    Wide,
+    Inertial
+}
+
 public sealed class CameraOverlayRenderer2 : IDisposable
 {
     private readonly Effect matericSkeletonEffect;
@@ -374,6 +388,25 @@ public sealed class CameraOverlayRenderer2 : IDisposable
     private bool dirtyDevText;
 
     public static readonly bool IsSupported = true;
+
+    /// <summary>
+    /// Gathers the points of up to four cameras' frames of width by height from the multi-camera
+    /// renderer's target, one point per pixel at most. The effect is named after this class and
+    /// its texture parameter is bound by its field name, as the source holds no names for them.
+    /// </summary>
+    public CameraOverlayRenderer2(SharpDX.Toolkit.Content.ContentManager content, MultiCameraRenderer2 renderer, int width, int height)
+    {
+        device = GraphicsDeviceExtensions.GetGraphicsDevice(content);
+        multiCameraRenderer = renderer;
+        matericSkeletonEffect = GraphicsExtensions.LoadEffect(content, nameof(CameraOverlayRenderer2));
+        RenderPass.BindEffectParameters(this, matericSkeletonEffect);
+        MaxCameraCount = 4;
+        frameInfo = new uint[MaxCameraCount + 1];
+        groupCountX = width;
+        groupCountY = height;
+        SetVertexBuffer(SharpDX.Toolkit.Graphics.Buffer.Structured.New<Vector4>(device, width * height * MaxCameraCount, true));
+        pixelBuffer = SharpDX.Toolkit.Graphics.Buffer.Structured.New<uint>(device, 1);
+    }
 
 
     public void SetCameras(List<Camera> cameras, bool fishEye)

@@ -171,7 +171,7 @@ internal sealed class AnimationLoader : AnimationClipBase {
         // poses from sharing one object.
         GetRig().RefPose = poses[0].Clone();
         for (int i = 0; i < GetRig().Bones.Count; i++) {
-            GetRig().Bones[i].Joint.SetValue(GetRig().RefPose.Rotations[i]);
+            GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
         }
         GetRig().CurrentPose = poses[0].Clone();
         SetPoses(poses.ToArray());
@@ -332,6 +332,16 @@ internal sealed class AnimationLoader : AnimationClipBase {
 
 public partial class ColumnVector : Matrix3
 {
+    public ColumnVector(int length)
+        : base(length, 1)
+    {
+    }
+
+    public ColumnVector(double[,] values)
+        : base(values)
+    {
+    }
+
     public ColumnVector(double[] initializer)
         : base(initializer.Length, 1)
     {

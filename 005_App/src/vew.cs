@@ -15,6 +15,128 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
     {
     }
 
+    private string scenePath;
+
+    public override void Load(string fileName, SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        scenePath = System.IO.Path.GetFullPath(fileName);
+        LoadScene(device);
+    }
+
+    /// <summary>
+    /// The native importer reads files only, so the stream is copied to a temporary file first.
+    /// </summary>
+    public override void Load(System.IO.Stream stream, SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        scenePath = System.IO.Path.GetTempFileName();
+        try
+        {
+            using (System.IO.Stream file = System.IO.File.Create(scenePath))
+            {
+                stream.CopyTo(file);
+            }
+            LoadScene(device);
+        }
+        finally
+        {
+            System.IO.File.Delete(scenePath);
+        }
+    }
+
+    /// <summary>
+    /// Builds the rig from the skeleton under the root node (its rest pose is the nodes' own
+    /// transforms), reads the last clip's frames, then the skinned meshes of all scene nodes. A
+    /// scene without a clip gets the rest pose as its only frame.
+    /// </summary>
+    private void LoadScene(SharpDX.Toolkit.Graphics.GraphicsDevice device)
+    {
+        defaultTexture = ContentHelpers.CreateGrayTexture(device);
+        using (SceneDocument scene = new SceneDocument())
+        {
+            scene.LoadFile(scenePath);
+            SetRig(new Skeleton());
+            GetRig().Label = System.IO.Path.GetFileNameWithoutExtension(scenePath);
+            System.Collections.Generic.List<SharpDX.Quaternion> rotations = new System.Collections.Generic.List<SharpDX.Quaternion>();
+            using (SceneNode root = FindRootNode(scene))
+            {
+                AddBone(null, root, rotations);
+            }
+            GetRig().RootBone = GetRig().Bones[0];
+            evveTix.CharacterAnimation.Pose3D restPose = new evveTix.CharacterAnimation.Pose3D(GetRig().Bones.Count);
+            for (int i = 0; i < rotations.Count; i++)
+            {
+                restPose.Rotations[i] = rotations[i];
+            }
+            restPose.Translation = GetRig().RootBone.LocalTranslation;
+            LoadPoses(scene);
+            if (GetPoses() == null)
+            {
+                SetPoses(new[] { restPose.Clone() });
+            }
+            GetRig().RefPose = restPose.Clone();
+            GetRig().CurrentPose = restPose.Clone();
+            for (int i = 0; i < GetRig().Bones.Count; i++)
+            {
+                GetRig().Bones[i].Joint.SetAxisRotation(GetRig().RefPose.Rotations[i]);
+            }
+            BuildMeshes(scene.GetNodes(), device, scenePath);
+        }
+    }
+
+    /// <summary>
+    /// Adds the node as a joint and its active children under it, parents before children, so
+    /// bones[i] is rig bone i.
+    /// </summary>
+    private void AddBone(SkeletonJoint parent, SceneNode node, System.Collections.Generic.List<SharpDX.Quaternion> rotations)
+    {
+        NormalizeNodeTransform(node);
+        node.GetTransform(out PartRecord transform);
+        SkeletonJoint joint = new SkeletonJoint(GetRig(), node.Name);
+        joint.LocalTranslation = TransformExtensions.ToVector3(transform.JointInfoC) * unitScale;
+        SharpDX.Quaternion rotation = TransformExtensions.ToQuaternion(node.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.SelectTranslation));
+        rotation.Normalize();
+        rotations.Add(rotation);
+        GetRig().AddBone(joint);
+        parent?.AddChild(joint);
+        SceneNode bone = node.CloneSelf();
+        bones.Add(bone);
+        jointsByNode[bone] = joint;
+        foreach (SceneNode child in node.GetChildren())
+        {
+            using (child)
+            {
+                if (child.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.IsActive))
+                {
+                    AddBone(joint, child, rotations);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The first active node in depth-first order, as a node the caller owns; null when there is
+    /// none.
+    /// </summary>
+    private static SceneNode FindRootNode(SceneNode node)
+    {
+        if (node.ProjectTransform(SkinnedClipImporter.BoneSelectors.Instance.IsActive))
+        {
+            return node.CloneSelf();
+        }
+        foreach (SceneNode child in node.GetChildren())
+        {
+            using (child)
+            {
+                SceneNode found = FindRootNode(child);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+        }
+        return null;
+    }
+
     private static readonly float RotationTolerance = SharpDX.MathUtil.DegreesToRadians(0.01f);
     private static readonly float ScaleTolerance = 0.0001f;
 
@@ -43,12 +165,12 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             {
                 if (parent != null)
                 {
-                    SharpDX.Matrix worldMatrix = TransformExtensions.pca(parent);
+                    SharpDX.Matrix worldMatrix = TransformExtensions.ComposeWorldMatrix(parent);
                     parentMatrix = worldMatrix;
                     rootOffset = parentMatrix.TranslationVector;
                     rootRotation = TransformExtensions.ComposeWorldRotation(parent);
                     rootRotation.Normalize();
-                    rootScale = ExtractScale(TransformExtensions.pca(parent));
+                    rootScale = ExtractScale(TransformExtensions.ComposeWorldMatrix(parent));
                 }
             }
 
@@ -186,7 +308,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
     public static SharpDX.Quaternion NormalizeQuaternion(SharpDX.Quaternion value)
     {
-        if (QuaternionMath.irz(value, SharpDX.Quaternion.Identity) < RotationTolerance)
+        if (QuaternionMath.AngleTo(value, SharpDX.Quaternion.Identity) < RotationTolerance)
             value = SharpDX.Quaternion.Identity;
         return value;
     }
@@ -231,7 +353,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
         MotionRetargeter mapping = null;
         if (SkeletonHelper.HasSameStructure(character, GetRig()))
         {
-            if (GetRig().abvv == null)
+            if (GetRig().Textures == null)
                 return null;
             mapping = MappingFactory.CreateBoneMapping(character, GetRig());
         }
@@ -413,7 +535,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             if (rotations != null)
             {
                 NativeArrayReader<Bounds> channel = marker.MarkerChannel();
-                channel.abam(rotations, -1);
+                channel.WriteArray(rotations, -1);
             }
 
             marker.Dispose();
@@ -475,7 +597,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
                             pair =>
                             {
                                 TransformPair item = pair;
-                                SharpDX.Matrix link = TransformExtensions.ToMatrix(item.xrd);
+                                SharpDX.Matrix link = TransformExtensions.ToMatrix(item.Global);
                                 return link;
                             })));
                 System.Collections.Generic.IReadOnlyList<PoseHandle> inputs = mesh.GetInputs();
@@ -556,7 +678,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
             // The output handles were disposed in the counting loop above and are used again here;
             // the vertex array holds 3 entries per triangle.
-            meshData.Vertices = new evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex[triangleCount * 3];
+            meshData.Vertices = new evveTix.CharacterAnimation.ImportedSkinnedVertex[triangleCount * 3];
             for (int polygonIndex = 0; polygonIndex < outputs.Count; polygonIndex++)
             {
                 int second = 1, third = 2;
@@ -604,32 +726,32 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             // a single triangle is dropped.
             if (meshData.Vertices != null && meshData.Vertices.Length > 3)
             {
-                if (owner.GetRig().abvv == null)
+                if (owner.GetRig().Textures == null)
                 {
-                    owner.GetRig().abvv = new System.Collections.Generic.List<ImportedMeshData>();
+                    owner.GetRig().Textures = new System.Collections.Generic.List<ImportedMeshData>();
                 }
 
-                owner.GetRig().abvv.Add(meshData);
+                owner.GetRig().Textures.Add(meshData);
             }
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex CreateVertex(Pose corner)
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex CreateVertex(Pose corner)
         {
             int index = corner.Id;
             SharpDX.Vector3 normal = TransformExtensions.ToVector3(corner.Offset);
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex = CreateVertex(index, normal);
-            vertex.TextureCoordinate.X = (float)corner.Anchor.zxz;
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex = CreateVertex(index, normal);
+            vertex.TextureCoordinate.X = (float)corner.Anchor.X;
             // V is flipped, because the file's texture origin is at the bottom while Direct3D's is
             // at the top.
-            vertex.TextureCoordinate.Y = 1f - (float)corner.Anchor.zya;
-            owner.GetRig().abwm(ref vertex.Position);
+            vertex.TextureCoordinate.Y = 1f - (float)corner.Anchor.Y;
+            owner.GetRig().ExpandBounds(ref vertex.Position);
             return vertex;
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex CreateVertex(int index, SharpDX.Vector3 normal)
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex CreateVertex(int index, SharpDX.Vector3 normal)
         {
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex =
-                new evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex();
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex =
+                new evveTix.CharacterAnimation.ImportedSkinnedVertex();
             using (PoseHandle input = mesh.GetInputs()[index])
             {
                 SharpDX.Vector3 position = TransformExtensions.ToVector3(input.Position);
@@ -741,8 +863,8 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
             return new SharpDX.Half4(normalized.X, normalized.Y, normalized.Z, normalized.W);
         }
 
-        private evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex ApplySkinning(
-            evveTix.CharacterAnimation.MotionTransfer.ImportedSkinnedVertex vertex,
+        private evveTix.CharacterAnimation.ImportedSkinnedVertex ApplySkinning(
+            evveTix.CharacterAnimation.ImportedSkinnedVertex vertex,
             int[] indices,
             float[] weights)
         {
@@ -756,7 +878,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
                     // The bind matrix is the cluster matrix times the inverse of the link matrix,
                     // and it maps the mesh into bone-local space at bind time.
                     SharpDX.Matrix bindMatrix = clusterMatrices[indices[i]] * SharpDX.Matrix.Invert(linkMatrices[indices[i]]);
-                    SharpDX.Matrix boneMatrix = TransformExtensions.pca(boneNode);
+                    SharpDX.Matrix boneMatrix = TransformExtensions.ComposeWorldMatrix(boneNode);
                     SharpDX.Matrix skinMatrix = geometryMatrix * bindMatrix * boneMatrix;
                     position += weights[i] * SharpDX.Vector3.TransformCoordinate(vertex.Position, skinMatrix);
                     skinMatrix.TranslationVector = SharpDX.Vector3.Zero;
@@ -803,7 +925,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
             internal SharpDX.Matrix SelectMatrix(TransformPair pair)
             {
-                SharpDX.Matrix matrix = TransformExtensions.ToMatrix(pair.xrc);
+                SharpDX.Matrix matrix = TransformExtensions.ToMatrix(pair.Local);
                 return matrix;
             }
 
