@@ -70,10 +70,10 @@ internal sealed class ProjectWizardLauncher : IActorFactory
 	    }
 		return new ProjectSettings
 		{
-			CameraFov = num,
+			FrameRate = num,
 			IsLooping = value,
-			AutoAdjustFov = autoAdjustFov,
-			ScenePath = newProjectWindow.CalibrationData.ScenePath,
+			IsImported = autoAdjustFov,
+			FilePath = newProjectWindow.CalibrationData.ScenePath,
 			Appearances = newProjectWindow.CalibrationData.GetActiveActors(),
 			SubKind = newProjectWindow.CalibrationData.ProjectSubKind,
 			IsCompressed = newProjectWindow.CalibrationData.GetIsCompressed()

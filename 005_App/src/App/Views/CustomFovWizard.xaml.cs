@@ -186,7 +186,7 @@ namespace App.Views
                 Mouse.OverrideCursor = null;
                 // Only the outermost wrapper is removed from the exception, so its inner message
                 // is shown.
-                MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
+                global::MessageDialog.ShowError(this, ResourceStrings4.GetString(-194552319), ExceptionExtensions.UnwrapOne(ex).Message);
             }
         }
 
