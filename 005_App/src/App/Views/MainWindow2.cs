@@ -273,7 +273,7 @@ namespace App.Views {
                     return;
                 
                 case 57:
-                    this.fileMenuItem = ((System.Windows.Controls.MenuItem)(c));
+                    this.optionalMenuItem = ((System.Windows.Controls.MenuItem)(c));
                     return;
                 
                 case 58:
@@ -286,7 +286,7 @@ namespace App.Views {
                     return;
                 
                 case 60:
-                    this.menuSeparator = ((System.Windows.Controls.Separator)(c));
+                    this.optionalMenuSeparator = ((System.Windows.Controls.Separator)(c));
                     return;
                 
                 case 61:
@@ -398,16 +398,16 @@ namespace App.Views {
                     return;
                 
                 case 88:
-                    this.menuButton = ((System.Windows.Controls.Button)(c));
+                    this.openButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 89:
-                    this._contextMenuRecentFiles = ((System.Windows.Controls.ContextMenu)(c));
-                    this._contextMenuRecentFiles.Opened += new System.Windows.RoutedEventHandler(this.BuildRecentFilesMenu);
+                    this.recentFilesContextMenu = ((System.Windows.Controls.ContextMenu)(c));
+                    this.recentFilesContextMenu.Opened += new System.Windows.RoutedEventHandler(this.BuildRecentFilesMenu);
                     return;
                 
                 case 90:
-                    this.menuDropDownButton = ((System.Windows.Controls.Button)(c));
+                    this.saveButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 91:
@@ -415,7 +415,7 @@ namespace App.Views {
                     return;
                 
                 case 92:
-                    this.toolButton = ((System.Windows.Controls.Button)(c));
+                    this.actionButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 93:
@@ -444,8 +444,8 @@ namespace App.Views {
                     return;
                 
                 case 98:
-                    this.modeButton = ((System.Windows.Controls.Button)(c));
-                    this.modeButton.Click += new System.Windows.RoutedEventHandler(this.OnResetCharacterClick);
+                    this.resetCharacterButton = ((System.Windows.Controls.Button)(c));
+                    this.resetCharacterButton.Click += new System.Windows.RoutedEventHandler(this.OnResetCharacterClick);
                     return;
                 
                 case 99:
@@ -457,7 +457,7 @@ namespace App.Views {
                     return;
                 
                 case 101:
-                    this.backgroundButton = ((System.Windows.Controls.Button)(c));
+                    this.toolBarButton = ((System.Windows.Controls.Button)(c));
                     return;
                 
                 case 102:
@@ -469,10 +469,10 @@ namespace App.Views {
                     return;
                 
                 case 104:
-                    this.inputTextBox = ((System.Windows.Controls.TextBox)(c));
-                    this.inputTextBox.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.ResetAndSelectName);
-                    this.inputTextBox.LostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CommitNameIfEdited);
-                    this.inputTextBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnNameKeyDown);
+                    this.nameTextBox = ((System.Windows.Controls.TextBox)(c));
+                    this.nameTextBox.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.ResetAndSelectName);
+                    this.nameTextBox.LostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CommitNameIfEdited);
+                    this.nameTextBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnNameKeyDown);
                     return;
                 
                 case 105:
@@ -496,7 +496,7 @@ namespace App.Views {
                     return;
                 
                 case 110:
-                    this.selectorComboBox = ((System.Windows.Controls.ComboBox)(c));
+                    this.optionsComboBox = ((System.Windows.Controls.ComboBox)(c));
                     return;
                 
                 case 111:
@@ -513,11 +513,11 @@ namespace App.Views {
                     return;
                 
                 case 114:
-                    this.mainColumn = ((System.Windows.Controls.ColumnDefinition)(c));
+                    this.sideColumn = ((System.Windows.Controls.ColumnDefinition)(c));
                     return;
                 
                 case 115:
-                    this.mainRow = ((System.Windows.Controls.RowDefinition)(c));
+                    this.bottomRow = ((System.Windows.Controls.RowDefinition)(c));
                     return;
                 
                 case 116:
@@ -540,7 +540,7 @@ namespace App.Views {
                     return;
                 
                 case 120:
-                    this.sceneTabHost = ((TabContentHost)(c));
+                    this.sceneTabContent = ((TabContentHost)(c));
                     return;
                 
                 case 121:
@@ -552,7 +552,7 @@ namespace App.Views {
                     return;
                 
                 case 123:
-                    this.controlTab = ((System.Windows.Controls.TabItem)(c));
+                    this.calibrationTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 124:
@@ -560,11 +560,11 @@ namespace App.Views {
                     return;
                 
                 case 125:
-                    this.cameraTab = ((System.Windows.Controls.TabItem)(c));
+                    this.sceneControlTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 126:
-                    this.cameraLabelPanel = ((System.Windows.Controls.StackPanel)(c));
+                    this.projectButtonsPanel = ((System.Windows.Controls.StackPanel)(c));
                     return;
                 
                 case 127:
@@ -612,8 +612,8 @@ namespace App.Views {
                     return;
                 
                 case 138:
-                    this.viewToggleButton = ((System.Windows.Controls.Primitives.ToggleButton)(c));
-                    this.viewToggleButton.Click += new System.Windows.RoutedEventHandler(this.SelectModeFive);
+                    this.modeFiveToggle = ((System.Windows.Controls.Primitives.ToggleButton)(c));
+                    this.modeFiveToggle.Click += new System.Windows.RoutedEventHandler(this.SelectModeFive);
                     return;
                 
                 case 139:
@@ -621,8 +621,8 @@ namespace App.Views {
                     return;
                 
                 case 140:
-                    this.optionsToggleButton = ((System.Windows.Controls.Primitives.ToggleButton)(c));
-                    this.optionsToggleButton.Click += new System.Windows.RoutedEventHandler(this.SelectModeSix);
+                    this.modeSixToggle = ((System.Windows.Controls.Primitives.ToggleButton)(c));
+                    this.modeSixToggle.Click += new System.Windows.RoutedEventHandler(this.SelectModeSix);
                     return;
                 
                 case 141:
@@ -646,7 +646,7 @@ namespace App.Views {
                     return;
                 
                 case 146:
-                    this.videoToolsTab = ((System.Windows.Controls.TabItem)(c));
+                    this.biomechTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 147:
@@ -662,7 +662,7 @@ namespace App.Views {
                     return;
                 
                 case 150:
-                    this.motionTransferTab = ((System.Windows.Controls.TabItem)(c));
+                    this.transferTab = ((System.Windows.Controls.TabItem)(c));
                     return;
                 
                 case 151:
