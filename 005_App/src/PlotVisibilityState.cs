@@ -34,7 +34,7 @@ internal sealed class PlotVisibilityState
 
     public string Title
     {
-        get { return (GetSession().Title + " " + GetSession().GetRecord().akyp()); }
+        get { return (GetSession().Title + " " + GetSession().GetRecord().GetSymbol()); }
     }
 
     public BoneMetric GetSession()

@@ -72,9 +72,9 @@ namespace App.Views
             // the user cancels.
             SaveSettings();
 
-            using (var dlg = FileSaveDialogWrapper.Create<FileType>(FileDialogDefaults.acma, ResourceStrings4.GetString(-194596723)))
+            using (var dlg = FileSaveDialogWrapper.Create<FileType>(FileDialogDefaults.AllBiomechProjects, ResourceStrings4.GetString(-194596723)))
             {
-                dlg.SetInitialDirectory(FileDialogDefaults.acly.SetExtension(fileName + ResourceStrings4.GetString(-194555507)));
+                dlg.SetInitialDirectory(FileDialogDefaults.BiomechProfile.SetExtension(fileName + ResourceStrings4.GetString(-194555507)));
                 result = dlg.ShowDialog(mWindow);
                 path = dlg.GetFileName();
             }
@@ -92,7 +92,7 @@ namespace App.Views
             bool? result = null;
             string path = null;
 
-            using (var dlg = FileOpenDialogWrapper.Create<FileType>(FileDialogDefaults.acma, ResourceStrings4.GetString(-194596682)))
+            using (var dlg = FileOpenDialogWrapper.Create<FileType>(FileDialogDefaults.AllBiomechProjects, ResourceStrings4.GetString(-194596682)))
             {
                 result = dlg.ShowDialog(mWindow);
                 path = dlg.GetFileName();
@@ -153,13 +153,13 @@ namespace App.Views
         {
             mProcessingStartTime = DateTime.Now;
             document.ProcessingProgress.Show(false, string.Empty);
-            document.Scene.abov();
+            document.Scene.DrawAndPresent();
         }
 
         protected void EndProcessing(MotionCaptureSession document)
         {
             document.ProcessingProgress.Hide(false);
-            document.Scene.abov();
+            document.Scene.DrawAndPresent();
         }
 
         private void UpdateProcessingProgress(MotionCaptureSession document, float progress)
@@ -169,7 +169,7 @@ namespace App.Views
             // every report.
             if ((int)progress % 3 == 0)
             {
-                document.Scene.abov();
+                document.Scene.DrawAndPresent();
             }
 
             // Processing runs on the UI thread, so pumping messages here is what lets the progress
@@ -319,7 +319,7 @@ namespace App.Views
 
                 // Both branches reach this line with OpenPlotWindow set, so the tracker starts at
                 // the current frame.
-                OpenPlotWindow.aior.ShowFrameTracker(Editor.MocapContext.CurrentFrame);
+                OpenPlotWindow.viewModel.ShowFrameTracker(Editor.MocapContext.CurrentFrame);
             }
         }
 

@@ -366,8 +366,8 @@ internal sealed partial class MainWindow2 : ExportWindow
             }
             else if (propertyName == ResourceStrings4.GetString(-194637849))
             {
-                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.ViewModel != null)
-                    poseControl.OpenPlotWindow.ViewModel.ShowFrameTracker(session.CurrentFrame);
+                if (poseControl.OpenPlotWindow != null && poseControl.OpenPlotWindow.viewModel != null)
+                    poseControl.OpenPlotWindow.viewModel.ShowFrameTracker(session.CurrentFrame);
             }
             else if (propertyName == ResourceStrings4.GetString(-194620291))
             {

@@ -231,7 +231,7 @@ namespace App.Views
                         = this.viewModel.ColumnOptions[columnIndex];
 
                     FrameFlags settings = this.editor.PlotWinSettings.GetMetrics()[
-                        options.GetSession().ajkg()];
+                        options.GetSession().GetMetricType()];
 
                     options.SetPlotIndex(settings.GetFrame());
                     // The stored frame value is used as both the plot index and the column
@@ -285,7 +285,7 @@ namespace App.Views
                     = this.viewModel.ColumnOptions[index++];
 
                 FrameFlags settings = this.editor.PlotWinSettings.GetMetrics()[
-                    options.GetSession().ajkg()];
+                    options.GetSession().GetMetricType()];
                 settings.SetFrame(column.DisplayIndex);
 
                 bool[] opts = settings.Flags;

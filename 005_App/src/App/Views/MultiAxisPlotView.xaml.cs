@@ -124,7 +124,7 @@ namespace App.Views
         {
             // Wraps the hit result with the model's series so the tracker can show them;
             // ActualModel is dereferenced without a null check.
-            base.ShowTracker(new SeriesTrackerHitResult(trackerHitResult, ActualModel.Series));
+            base.ShowTracker(new SeriesTrackerHitResult(trackerHitResult, new System.Collections.ObjectModel.Collection<OxyPlot.Series.Series>(ActualModel.Series)));
         }
         protected override void UpdateVisuals()
         {

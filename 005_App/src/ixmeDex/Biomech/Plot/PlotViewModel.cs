@@ -78,17 +78,17 @@ namespace ixmeDex.Biomech.Plot
 
                 foreach (var metricValues in boneData)
                 {
-                    if (metricValues.GetMetric().IsCurrentVector())
+                    if (metricValues.GetSource().IsCurrentVector())
                     {
                         if (string.IsNullOrEmpty(metricValues.BoneName))
                             throw new ArgumentNullException(nameof(metricValues.BoneName));
 
-                        if (metricValues.GetValue1Step() != 3)
+                        if (metricValues.GetTrackCount() != 3)
                             throw new ArgumentException(@"Only XYZ data needed");
 
                         var model = new PlotModel();
                         model.PlotMargins = new OxyThickness(20, 4, 4, 20);
-                        row.AddPlotModel(metricValues.GetMetric(), model);
+                        row.AddPlotModel(metricValues.GetSource(), model);
 
                         // Each vector metric gets its own plot with three series, one per
                         // component at indices 0, 1 and 2, coloured red, green and blue, which is
@@ -106,7 +106,7 @@ namespace ixmeDex.Biomech.Plot
                         // treated as a template for every row.
                         if (addOption)
                         {
-                            this.ColumnOptions.Add(new PlotVisibilityState(this, metricValues.GetMetric(), boneData.IndexOf(metricValues)));
+                            this.ColumnOptions.Add(new PlotVisibilityState(this, metricValues.GetSource(), boneData.IndexOf(metricValues)));
                         }
                     }
                 }
@@ -176,8 +176,8 @@ namespace ixmeDex.Biomech.Plot
         {
             // Series values are indexed relative to the start frame, so frame numbers on the X
             // axis map to array index frame - start.
-            AddSeriesToPlotModel(PlotModel, values.GetDimentionName(dimentionIndex), values.GetStartFrame(),
-                values.EndFrame, frameNumber => values[values.GetDimentionName(dimentionIndex)][frameNumber - values.GetStartFrame()], color);
+            AddSeriesToPlotModel(PlotModel, values.GetTrackName(dimentionIndex), values.GetStartFrame(),
+                values.EndFrame, frameNumber => values[values.GetTrackName(dimentionIndex)][frameNumber - values.GetStartFrame()], color);
         }
 
         private void AddSeriesToPlotModel(PlotModel PlotModel, string name, int startFrame, int endFrame,
