@@ -132,7 +132,7 @@ namespace App.Views
             {
                 // Clip edge snapping is installed on the project only when frames exist, because
                 // SnapTime reads session state.
-                session.Project.GetByCharacterHeader = SnapTime;
+                session.Project.SnappingCallback = SnapTime;
             }
             SubscribeToHandTracks();
             UpdateTrackVisibility();
@@ -157,7 +157,7 @@ namespace App.Views
         {
             if (hasFrames)
             {
-                foreach (var ch in session.Project.EnumerateCharacterHeaders())
+                foreach (var ch in session.Project.GetCharacters())
                 {
                     if (ch.RHandTrack != null)
                     {
@@ -190,7 +190,7 @@ namespace App.Views
                     rHandClipControl.Title = "R-palm";
                     lHandClipControl.Title = "L-palm";
                 }
-                ShowStrobeTrack = session.ProjectDescriptor.IsStrobeTrackEnabled();
+                ShowStrobeTrack = session.ProjectDescriptor.EnableStrobeTrack;
                 ShowTakesTrack = session.ProjectDescriptor.EnableOtherTracks;
                 var showHandsTrack = session.ProjectDescriptor.EnableOtherTracks
                     && (session.RHandKeyFrames.Any() || session.LHandKeyFrames.Any());
@@ -897,7 +897,7 @@ namespace App.Views
             {
                 if (hasFrames && session.RHandKeyFrameHandler != null && SelectedRHandKeyFrame != null)
                 {
-                    foreach (var pn in session.RHandKeyFrameHandler.GetPoseNames())
+                    foreach (var pn in session.RHandKeyFrameHandler.GetSectionNames())
                     {
                         var item = new MenuItem { Header = pn, DataContext = pn };
                         item.Click += OnRHandPoseMenuItemClick;
@@ -930,7 +930,7 @@ namespace App.Views
             {
                 if (hasFrames && session.LHandKeyFrameHandler != null && SelectedLHandKeyFrame != null)
                 {
-                    foreach (var pn in session.LHandKeyFrameHandler.GetPoseNames())
+                    foreach (var pn in session.LHandKeyFrameHandler.GetSectionNames())
                     {
                         var item = new MenuItem { Header = pn, DataContext = pn };
                         item.Click += OnLHandPoseMenuItemClick;
@@ -995,7 +995,7 @@ namespace App.Views
 
         bool CanInsertRHandKeyFrame()
         {
-            return hasFrames && session.RHandKeyFrameHandler != null && session.RHandKeyFrameHandler.CanInsertKeyFrame();
+            return hasFrames && session.RHandKeyFrameHandler != null && session.RHandKeyFrameHandler.CanCreateClipAtCurrentFrame();
         }
 
         void InsertLHandKeyFrame()
@@ -1008,14 +1008,14 @@ namespace App.Views
 
         bool CanInsertLHandKeyFrame()
         {
-            return hasFrames && session.LHandKeyFrameHandler != null && session.LHandKeyFrameHandler.CanInsertKeyFrame();
+            return hasFrames && session.LHandKeyFrameHandler != null && session.LHandKeyFrameHandler.CanCreateClipAtCurrentFrame();
         }
 
         void InsertHandKeyFrame(KeyFrameHandler handler, Action followUp)
         {
-            if (session.ProjectDescriptor.EnableOtherTracks && handler.CanInsertKeyFrame())
+            if (session.ProjectDescriptor.EnableOtherTracks && handler.CanCreateClipAtCurrentFrame())
             {
-                var keyFrame = handler.InsertKeyFrame();
+                var keyFrame = handler.CreateClipAtCurrentFrame();
                 EnsureFrameVisible(keyFrame.EndFrame);
                 followUp.Invoke();
             }
@@ -1051,7 +1051,7 @@ namespace App.Views
             {
                 // Each hand clip control carries its key frame handler in Tag.
                 var handler = (KeyFrameHandler)((TimelineClipControl)sender).Tag;
-                handler.ApplyPose(e.GetClip(), e.GetName());
+                handler.LoadPoseFromFile(e.GetClip(), e.GetName());
                 session.CurrentFrame = e.GetClip().EndFrame;
             }
         }
@@ -1059,7 +1059,7 @@ namespace App.Views
         void ApplyPredefinedPose(MenuItem sender, TimelineClip kf, KeyFrameHandler handler)
         {
             string srcName = (string)sender.DataContext;
-            handler.ApplyPose(kf, srcName);
+            handler.LoadPoseFromFile(kf, srcName);
         }
 
         void InvalidateKeyFrameCommands()
@@ -1126,7 +1126,7 @@ namespace App.Views
                 return;
             }
             contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ixmeDex;component/b/dje_zje7W6Z56X8wfzBoN69ESCW2zTF96_ejd.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/App;component/src/app/views/timelineview.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 
