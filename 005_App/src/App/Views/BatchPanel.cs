@@ -290,7 +290,7 @@ namespace App.Views
                 return;
             }
 
-			AnimateItemMove(sender, -1, x => x is not null && x.CanMoveUp, model.MoveItemUp);
+			AnimateItemMove(sender, -1, x => x is not null && x.HasPrevious, model.MoveItemUp);
         }
         void OnRemoveClick(object sender, RoutedEventArgs e)
         {

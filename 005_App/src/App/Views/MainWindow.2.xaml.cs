@@ -349,7 +349,7 @@ namespace App.Views
 
 		private void ShowProjectDialog(object sender, RoutedEventArgs e)
 		{
-			MainWindow3 dialog = new MainWindow3
+			ObservableDialog dialog = new ObservableDialog
 			{
 				Owner = session.MainWindow
 			};
