@@ -107,4 +107,9 @@ public sealed class ExportProfile
 		}
 		return clip.BuildClip(character);
 	}
+
+	public bool HasFilePath()
+	{
+		return fileName != null;
+	}
 }

@@ -137,14 +137,14 @@ sealed class StreamingViewModel:ViewModelBase
 	{
 		if(this._session!=null)
 		{
-			this._session.akag(false);
+			this._session.SetStreamingEnabled(false);
 		}
 	}
 	void StopStreaming()
 	{
 		if(this._session!=null)
 		{
-			this._session.akah();
+			this._session.RefreshStreaming();
 		}
 	}
 

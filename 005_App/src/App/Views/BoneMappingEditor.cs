@@ -156,7 +156,7 @@ namespace App.Views
                 // Adding is allowed only when no target of the entry holds the special name, so at
                 // most one blank slot exists per entry, and only when the entry itself allows
                 // another target.
-                e.CanExecute = (entry.Targets.All((BoneMapTarget target) => target.BoneName != ResourceStrings4.GetString(-194536323)) && entry.CanAddTarget());
+                e.CanExecute = (entry.Targets.All((BoneMapTarget target) => target.BoneName != ResourceStrings4.GetString(-194536323)) && entry.Enabled);
                 e.Handled = true;
             }
         }
@@ -192,14 +192,14 @@ namespace App.Views
                         target.PropertyChanged -= new PropertyChangedEventHandler(this.OnTargetPropertyChanged);
                     }
                     
-                    item.RemoveTargetsChangedHandler(new NotifyCollectionChangedEventHandler(this.OnTargetsCollectionChanged));
+                    item.RemoveChangedListener(new NotifyCollectionChangedEventHandler(this.OnTargetsCollectionChanged));
                 }
             }
             if (newMap != null)
             {
                 foreach (BoneMapEntry item in newMap)
                 {
-                    item.AddTargetsChangedHandler(new NotifyCollectionChangedEventHandler(this.OnTargetsCollectionChanged));
+                    item.AddChangedListener(new NotifyCollectionChangedEventHandler(this.OnTargetsCollectionChanged));
                     foreach (BoneMapTarget target in item.Targets)
                     {
                         target.PropertyChanged += new PropertyChangedEventHandler(this.OnTargetPropertyChanged);
@@ -408,9 +408,9 @@ namespace App.Views
         
         private void AssignSymmetricBones(BoneMapEntry changedEntry)
         {
-            if (!string.IsNullOrEmpty(changedEntry.GetSymmetricSourceBone()))
+            if (!string.IsNullOrEmpty(changedEntry.GetTargetBoneName()))
             {
-                BoneMapEntry symmetricEntry = this.GetBoneMap().FirstOrDefault((BoneMapEntry entry) => entry.SourceBone == changedEntry.GetSymmetricSourceBone());
+                BoneMapEntry symmetricEntry = this.GetBoneMap().FirstOrDefault((BoneMapEntry entry) => entry.SourceBone == changedEntry.GetTargetBoneName());
                 if (symmetricEntry != null)
                 {
                     // Every mirrored name is checked before anything is changed, so a conflict

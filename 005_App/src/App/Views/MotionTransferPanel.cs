@@ -12,6 +12,7 @@ using evveTix.CharacterAnimation.MotionTransfer;
 using ixmeDex.MruList;
 using cytaRia;
 using zensaNix;
+using static global::MessageDialog;
 
 namespace App.Views
 {
@@ -104,7 +105,7 @@ namespace App.Views
                     SelectSourceBone(character, boneName);
                 });
             ControlHelper.AddPropertyValueChangedHandler(boneMappingEditor,
-                BoneMappingEditor.aiqu,
+                BoneMappingEditor.HighlightedTargetBoneNameProperty,
                 delegate
                 {
                     SkeletonJoint joint = null;
@@ -117,7 +118,7 @@ namespace App.Views
                             joint = GetSession().Scene.TargetCharacter3D[boneName];
                     }
 
-                    GetSession().Scene.fmp(joint, false);
+                    GetSession().Scene.HighlightImportedBone(joint, false);
                 });
             ControlHelper.AddPropertyValueChangedHandler(boneMappingEditor,
                 BoneMappingEditor.CanChangeTargetBoneProperty,
@@ -390,7 +391,7 @@ namespace App.Views
                 if (completeTransfer)
                     GetSession().TryCompleteTransfer();
                 if (!GetSession().SupressAutoPlay)
-                    GetSession().akec(false);
+                    GetSession().Play(false);
             }
             catch (Exception exception)
             {
@@ -542,14 +543,14 @@ namespace App.Views
                 return;
             // A target that is the same file as the opened animation is not added to the recent
             // list.
-            if (!string.IsNullOrEmpty(GetSession().OpenedAnimationFilePathName) && descriptor.GetFilePath() == GetSession().OpenedAnimationFilePathName)
+            if (!string.IsNullOrEmpty(GetSession().OpenedAnimationFilePathName) && descriptor.GetFileName() == GetSession().OpenedAnimationFilePathName)
                 return;
 
             var writer = new StringWriter();
             var written = GetSession().WriteTransferProfile(writer);
             var entry = new TargetCharacterMruListEntry
             {
-                FilePath = descriptor.GetFilePath(),
+                FilePath = descriptor.GetFileName(),
                 MotionProfileData = written ? writer.ToString() : null
             };
             recentTargets.Add(entry);
@@ -589,7 +590,7 @@ namespace App.Views
         {
             // A missing session or a descriptor that rejects export gives an audible beep and
             // nothing else.
-            if (GetSession() == null || !GetSession().ProjectDescriptor.__n97aa55b1b7df8d023221716d())
+            if (GetSession() == null || !GetSession().ProjectDescriptor.CanExportBvh())
             {
                 Console.Beep();
                 return;
@@ -656,7 +657,7 @@ namespace App.Views
         /// <returns> True if the options were confirmed, otherwise false. </returns>
         private bool ShowExportOptions(IHostedView view, bool exportCamerasEnabled)
         {
-            var element = view == null ? null : view.__nf403afab405177c34714533f();
+            var element = view == null ? null : view.GetElement();
             var frameRate = (float) GetSession().Project.FrameRate;
             var exportFrameRate = GetSession().Project.GetOptions().ExportFramesPerSecond;
             // A stored export rate of zero or less means unset, so the project frame rate is shown
