@@ -5,7 +5,7 @@ namespace ellaZa.Tools {
 	/// and its low 5 bits, with the next byte, the distance back minus 1 (up to 8192). Both methods
 	/// write at output index 0 and return 0 when the output is too small or the input is corrupt.
 	/// </summary>
-	internal sealed class LZF : IDataCompressor {
+	public sealed class LZF : IDataCompressor {
 		private const int HASH_LOG = 14;
 		private const int MAX_LITERAL = 32;
 		private const int MAX_OFFSET = 1 << 13;
