@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Xml;
 
 /// <summary>
-/// One "Dimension" XML element with optional Unit and Name attributes and nested Property, Filter,
-/// Annotation and Dimension children.
+/// One XML element with optional id and name attributes and nested BoneInfo, NamedItemList,
+/// KeyValueEntry and ElementNode children, each under the element name that its own class reads.
 /// </summary>
 internal sealed class ElementNode : XmlSerializable
 {
@@ -20,7 +20,7 @@ internal sealed class ElementNode : XmlSerializable
     }
 
     /// <summary>
-    /// Reads a Dimension element and recurses into nested Dimension elements, so nesting depth is
+    /// Reads the element and recurses into nested ones, so nesting depth is
     /// bounded only by the input.
     /// </summary>
     public ElementNode(XmlReader xmlReader)
@@ -33,29 +33,29 @@ internal sealed class ElementNode : XmlSerializable
         {
             throw new ArgumentNullException("xmlReader");
         }
-        ExpectElement(xmlReader, "Dimension");
-        SetTagName(ReadOptionalAttribute(xmlReader, "Unit", false));
-        Name = ReadOptionalAttribute(xmlReader, "Name", false);
+        ExpectElement(xmlReader, ResourceStrings4.GetString(-194549059));
+        SetTagName(ReadOptionalAttribute(xmlReader, ResourceStrings4.GetString(-194549043), false));
+        Name = ReadOptionalAttribute(xmlReader, ResourceStrings4.GetString(-194549184), false);
         // Child elements are dispatched by tag name to the matching list; each list keeps document
         // order.
         ReadElements(xmlReader, new Dictionary<string, Action>
         {
-            { "Property", delegate
+            { ResourceStrings4.GetString(-194548740), delegate
                 {
                     GetRules().Add(new BoneInfo(xmlReader));
                 }
             },
-            { "Filter", delegate
+            { ResourceStrings4.GetString(-194549050), delegate
                 {
                     GetBlocks().Add(new NamedItemList(xmlReader));
                 }
             },
-            { "Annotation", delegate
+            { ResourceStrings4.GetString(-194549036), delegate
                 {
                     GetOptions().Add(new KeyValueEntry(xmlReader));
                 }
             },
-            { "Dimension", delegate
+            { ResourceStrings4.GetString(-194549059), delegate
                 {
                     GetChildren().Add(new ElementNode(xmlReader));
                 }
@@ -71,9 +71,9 @@ internal sealed class ElementNode : XmlSerializable
         }
         // Children are written grouped by kind, so a file with interleaved kinds reads back equal
         // but does not round-trip byte for byte.
-        xmlWriter.WriteStartElement("Dimension");
-        WriteAttribute(xmlWriter, "Unit", GetTagName());
-        WriteAttribute(xmlWriter, "Name", Name);
+        xmlWriter.WriteStartElement(ResourceStrings4.GetString(-194549059));
+        WriteAttribute(xmlWriter, ResourceStrings4.GetString(-194549043), GetTagName());
+        WriteAttribute(xmlWriter, ResourceStrings4.GetString(-194549184), Name);
         WriteXmlList(xmlWriter, GetRules(), null);
         WriteXmlList(xmlWriter, GetBlocks(), null);
         WriteXmlList(xmlWriter, GetOptions(), null);

@@ -31,13 +31,13 @@ internal sealed class NamedRecord : XmlSerializable
 		if (xmlReader == null)
 			throw new System.ArgumentNullException("xmlReader");
 
-		// The root element must be "t-pose"; the key and name come from its "avatarId" and
-		// "avatarName" attributes.
-		ExpectElement(xmlReader, "t-pose");
+		// The element must be the one Project2 reads records under; the key and name come from its
+		// id and name attributes.
+		ExpectElement(xmlReader, ResourceStrings4.GetString(-194551473));
 
-		SetKey(ReadOptionalAttribute(xmlReader, "avatarId", false));
+		SetKey(ReadOptionalAttribute(xmlReader, ResourceStrings4.GetString(-194549043), false));
 
-		Name = ReadOptionalAttribute(xmlReader, "avatarName", false);
+		Name = ReadOptionalAttribute(xmlReader, ResourceStrings4.GetString(-194549184), false);
 
 		// Only "ignore" elements become children, one Catalog per element, kept in document order.
 		ReadElements(xmlReader, new System.Collections.Generic.Dictionary<string, System.Action>
@@ -45,7 +45,7 @@ internal sealed class NamedRecord : XmlSerializable
 			{ "ignore", () => Children.Add(new Catalog(xmlReader)) }
 		});
 
-		// Moves the reader past the "t-pose" element so the caller continues at the next sibling.
+		// Moves the reader past the record element so the caller continues at the next sibling.
 		xmlReader.Skip();
 	}
 
@@ -91,9 +91,9 @@ internal sealed class NamedRecord : XmlSerializable
 	{
 		foreach (NamedRecord TPose in avatars)
 		{
-			// Stored keys carry no prefix, so a key "7" matches only the id "Global.Avatar7". A
-			// null key concatenates as empty and matches "Global.Avatar".
-			if ("Global.Avatar" + TPose.GetKey() != id)
+			// Stored keys carry no prefix, so the id must be the key with the "#" prefix. A null key
+			// concatenates as empty and matches the prefix alone.
+			if (ResourceStrings4.GetString(-194566019) + TPose.GetKey() != id)
 				continue;
 
 			return TPose;
@@ -112,10 +112,10 @@ internal sealed class NamedRecord : XmlSerializable
 		if (xmlWriter == null)
 			throw new System.ArgumentNullException("xmlWriter");
 
-		xmlWriter.WriteStartElement("t-pose");
+		xmlWriter.WriteStartElement(ResourceStrings4.GetString(-194551473));
 
-		WriteAttribute(xmlWriter, "avatarId", GetKey());
-		WriteAttribute(xmlWriter, "avatarName", Name);
+		WriteAttribute(xmlWriter, ResourceStrings4.GetString(-194549043), GetKey());
+		WriteAttribute(xmlWriter, ResourceStrings4.GetString(-194549184), Name);
 
 		// Children are written in list order, which is the order Equals compares.
 		WriteXmlList(xmlWriter, Children, null);

@@ -39,16 +39,16 @@ internal sealed class ConfigurationSection : XmlSerializable
             throw new ArgumentNullException(nameof(reader));
         }
 
-        ExpectElement(context.reader, nameof(ConfigurationSection));
-        // Child elements are matched by name and may come in any order; Calibration and
-        // IntensityCalibration elements become different handler types.
+        ExpectElement(context.reader, ResourceStrings4.GetString(-194550809));
+        // Child elements are matched by the names their classes read and may come in any order;
+        // the three mesh element kinds become different handler types.
         ReadElements(context.reader, new Dictionary<string, Action>
         {
-            { "SerializedJoint", context.ReadEntry },
-            { nameof(MeshData), context.ReadRule },
-            { nameof(XmlMeshBase), context.ReadHandlerOne },
-            { "Calibration", context.ReadHandlerTwo },
-            { "IntensityCalibration", context.ReadHandlerThree },
+            { ResourceStrings4.GetString(-194548740), context.ReadEntry },
+            { ResourceStrings4.GetString(-194544429), context.ReadRule },
+            { ResourceStrings4.GetString(-194544414), context.ReadHandlerOne },
+            { ResourceStrings4.GetString(-194544398), context.ReadHandlerTwo },
+            { ResourceStrings4.GetString(-194543871), context.ReadHandlerThree },
         });
 
         // Linking runs only after all children are read, so joints may follow the mesh data.
@@ -75,7 +75,7 @@ internal sealed class ConfigurationSection : XmlSerializable
             throw new ArgumentNullException(nameof(writer));
         }
 
-        writer.WriteStartElement(nameof(ConfigurationSection));
+        writer.WriteStartElement(ResourceStrings4.GetString(-194550809));
 
         WriteXmlList(writer, GetEntries(), null);
         WriteXmlList(writer, GetRules(), null);
