@@ -418,8 +418,7 @@ internal sealed class PairedElementReader : XmlSerializable
             Owner.ReadPair(Reader);
             }
         }
-
-        public PairedElementReader()
+    public PairedElementReader()
         {
         }
     }
