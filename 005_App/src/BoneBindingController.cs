@@ -30,7 +30,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         // Attach starts bound to the scene's current character and selects its root, so the gizmo
         // appears right away.
         GetScene().SelectedBone = GetScene().Character3D.Root;
-        GetDocument().InvalidateScene();
+        GetDocument().End();
     }
 
     public override void Detach()
@@ -48,7 +48,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         GetScene().GyroVisualizer.ClearSelectedGyro();
         m_VisualNodeGroup.ResetHandles();
         m_VisualNodeGroup.SetVisible(false);
-        GetDocument().InvalidateScene();
+        GetDocument().End();
         base.Detach();
     }
 
@@ -126,7 +126,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
             m_WorkObject3DSetter.Detach(m_VisualNodeGroup);
             m_WorkObject3DSetter = workObj;
             m_WorkObject3DSetter.Attach(m_VisualNodeGroup, GetScene());
-            GetDocument().InvalidateScene();
+            GetDocument().End();
             return true;
         }
         else
@@ -145,9 +145,9 @@ internal sealed class BoneBindingController : SceneBoundBehavior
                 // Captures the starting orientation into m_Qtn. Each later drag composes the
                 // dragger's delta onto it instead of accumulating per-frame deltas.
                 m_WorkObject3DSetter.ComputeRotation(m_VisualNodeGroup.GetRenderer(), m_MouseLeftDownPoint, out m_Qtn);
-                GetDocument().SetMouseCaptured(true);
+                GetDocument().SetVisible(true);
                 m_IsRotatingSelectedObj = true;
-                GetDocument().InvalidateScene();
+                GetDocument().End();
                 return true;
             }
             if (handle != null)
@@ -158,9 +158,9 @@ internal sealed class BoneBindingController : SceneBoundBehavior
                 m_InitOffset = m_VisualNodeGroup.axis;
                 m_WorkObject3DSetter.GetOffset(out m_InitTranslation);
                 m_DragOffset = Vector3.Zero;
-                GetDocument().SetMouseCaptured(true);
+                GetDocument().SetVisible(true);
                 m_IsMovingSelectedObj = true;
-                GetDocument().InvalidateScene();
+                GetDocument().End();
                 return true;
             }
         }
@@ -196,14 +196,14 @@ internal sealed class BoneBindingController : SceneBoundBehavior
             // SetTranslation and SetRotation return true only when the scene needs an explicit
             // redraw. The character bindings raise OnCurrentPoseChanged and return false instead.
             if (m_WorkObject3DSetter.SetTranslation(m_InitTranslation + translationOffset))
-                GetDocument().InvalidateScene();
+                GetDocument().End();
         }
         if (m_IsRotatingSelectedObj)
         {
             Quaternion qtn = m_VisualNodeGroup.GetRenderer().UpdateRotation(args.GetOffset()) * m_Qtn;
 
             if (m_WorkObject3DSetter.SetRotation(qtn))
-                GetDocument().InvalidateScene();
+                GetDocument().End();
         }
         // Hover feedback runs only while idle, not blocked, and in edit mode. Handle hits take
         // precedence over characters, and characters over gyros.
@@ -228,7 +228,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
                 if (m_HitObj3d is GyroSensor && gyro == null)
                     GetScene().GyroVisualizer.ClearSelectedGyro();
                 m_HitObj3d = obj3d;
-                GetDocument().InvalidateScene();
+                GetDocument().End();
             }
         }
     }
@@ -242,9 +242,9 @@ internal sealed class BoneBindingController : SceneBoundBehavior
             m_Qtn = Quaternion.Identity;
             m_InitTranslation = Vector3.Zero;
             m_DragOffset = Vector3.Zero;
-            GetDocument().SetMouseCaptured(false);
+            GetDocument().SetVisible(false);
             m_VisualNodeGroup.ResetHandles();
-            GetDocument().EndInteraction();
+            GetDocument().End();
             m_IsMovingSelectedObj = false;
             m_IsRotatingSelectedObj = false;
         }

@@ -58,7 +58,7 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 		if (visible != this.gizmo.GetVisible())
 		{
 			this.gizmo.SetVisible(visible);
-			this.GetDocument().__n223a8936c301c5cd4a3fc14e();
+			this.GetDocument().End();
 		}
 	}
 	/// <summary>
@@ -126,12 +126,12 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 	{
 		this.dragStartPoint = point;
 		this.dragAxis = axis;
-		this.GetDocument().__nd12bef00916707a4c64dd0ae(true);
+		this.GetDocument().SetVisible(true);
 		this.isDragging = true;
 		this.dragStartPosition = this.activeLimb.GetCurrentEndPosition();
 		this.dragStartParameter = this.activeLimb.vbx(this.GetScene().JointLimitsType);
 		this.GetCharacter().OnCurrentPoseChanged();
-		this.GetDocument().__n223a8936c301c5cd4a3fc14e();
+		this.GetDocument().End();
 	}
 	public override bool CanAcceptItem(OverlayRules a)
 	{
@@ -216,7 +216,7 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 			this.GetScene().HighlightBone(null, false);
 		}
 		this.hoveredObject = obj;
-		this.GetDocument().__n223a8936c301c5cd4a3fc14e();
+		this.GetDocument().End();
 	}
 	/// <summary>
 	/// Ends the drag and resets the stored start values so the next drag starts from fresh ones.
@@ -228,13 +228,13 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 			this.dragStartPosition = Vector3.Zero;
 			this.dragStartParameter = 0f;
 			this.screenOffset = Vector3.Zero;
-			this.GetDocument().__nd12bef00916707a4c64dd0ae(false);
+			this.GetDocument().SetVisible(false);
 			this.gizmo.ResetHandles();
-			this.GetDocument().__n9cff8e743e56d46255e5c109();
+			this.GetDocument().End();
 			this.isDragging = false;
 		}
 	}
-	public override bool __nf6dcd82b8ebccce0027b3ce0(OverlayRules a)
+	public override bool HandleMouseWheel(OverlayRules a)
 	{
 		return false;
 	}

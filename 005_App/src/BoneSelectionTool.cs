@@ -41,7 +41,7 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
             }
             else if (crossingMarkerIndices != null)
             {
-                GetDocument().__n51ce00799da30524d77a48b6(crossingMarkerIndices.Item1, crossingMarkerIndices.Item2);
+                GetDocument().Resize(crossingMarkerIndices.Item1, crossingMarkerIndices.Item2);
             }
             else if (schemaWidget is BoneRenderer)
             {
@@ -89,12 +89,12 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
                 if (crossingMarkerIndices != null)
                 {
                     GetScene().fka.SetHighlightedMarker(crossingMarkerIndices);
-                    GetDocument().__n223a8936c301c5cd4a3fc14e();
+                    GetDocument().End();
                 }
                 else if (_HighlightedObject is Tuple<int, int>)
                 {
                     GetScene().fka.SetHighlightedMarker(null);
-                    GetDocument().__n223a8936c301c5cd4a3fc14e();
+                    GetDocument().End();
                 }
 
                 _HighlightedObject = objUnderCursor;
@@ -106,7 +106,7 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
     {
     }
 
-    public override bool __nf6dcd82b8ebccce0027b3ce0(OverlayRules pe)
+    public override bool HandleMouseWheel(OverlayRules pe)
     {
         return false;
     }

@@ -30,7 +30,7 @@ internal sealed class CameraController : SceneBoundBehavior
 		this.dragProjection = base.GetScene().Projection;
 		this.rotationDelta = Quaternion.Identity;
 		this.panOffset = Vector3.Zero;
-		base.GetDocument().__n223a8936c301c5cd4a3fc14e();
+		base.GetDocument().End();
 	}
 
 	public object SaveState()
@@ -64,7 +64,7 @@ internal sealed class CameraController : SceneBoundBehavior
 		rotation.Normalize();
 		this.camera.Position = Vector3.TransformCoordinate(this.camera.Position, transform);
 		this.camera.Rotation = rotation * this.camera.Rotation;
-		base.GetDocument().__n223a8936c301c5cd4a3fc14e();
+		base.GetDocument().End();
 	}
 
 	public override bool CanAcceptItem(OverlayRules rules)
@@ -87,11 +87,11 @@ internal sealed class CameraController : SceneBoundBehavior
 		else if ((rules.CanDeactivate() || rules.CanSelect()) && this.dragMode == CameraController.DragMode.None)
 		{
 			this.dragStart = rules.GetOffset();
-			base.GetDocument().__nd12bef00916707a4c64dd0ae(true);
+			base.GetDocument().SetVisible(true);
 			if (rules.GetSelected())
 			{
 				this.dragMode = CameraController.DragMode.Pan;
-				base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ScrollAll);
+				base.GetDocument().Attach(CursorKind.ScrollAll);
 			}
 			else if (rules.GetLocked())
 			{
@@ -110,7 +110,7 @@ internal sealed class CameraController : SceneBoundBehavior
 				}
 				if (this.dragMode != CameraController.DragMode.None)
 				{
-					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.SizeAll);
+					base.GetDocument().Attach(CursorKind.SizeAll);
 				}
 			}
 			// Every drag starts from zero deltas against the current view so deltas are relative
@@ -134,7 +134,7 @@ internal sealed class CameraController : SceneBoundBehavior
 			{
 				// A click on the thumbnail strip toggles it instead of starting a drag.
 				base.GetScene().Thumbnails.vlj = !base.GetScene().Thumbnails.vlj;
-				base.GetDocument().__n223a8936c301c5cd4a3fc14e();
+				base.GetDocument().End();
 				return true;
 			}
 		}
@@ -156,8 +156,8 @@ internal sealed class CameraController : SceneBoundBehavior
 			// by the mode.
 			this.CommitCamera();
 			this.dragMode = CameraController.DragMode.None;
-			base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.Arrow);
-			base.GetDocument().__nd12bef00916707a4c64dd0ae(false);
+			base.GetDocument().Attach(CursorKind.Arrow);
+			base.GetDocument().SetVisible(false);
 		}
 	}
 
@@ -172,11 +172,11 @@ internal sealed class CameraController : SceneBoundBehavior
 				this.panOffset = this.ComputePan(rules.GetOffset());
 				break;
 			case CameraController.DragMode.PanPending:
-				if (base.GetDocument().__na992654c51ccc828d84253a8(rules.GetOffset() - this.dragStart))
+				if (base.GetDocument().HitTest(rules.GetOffset() - this.dragStart))
 				{
 					this.dragMode = CameraController.DragMode.Pan;
-					base.GetDocument().__nbca0713f53286377fcb7531f(CursorKind.ScrollAll);
-					base.GetDocument().__nd12bef00916707a4c64dd0ae(true);
+					base.GetDocument().Attach(CursorKind.ScrollAll);
+					base.GetDocument().SetVisible(true);
 					this.rotationDelta = Quaternion.Identity;
 					this.panOffset = this.ComputePan(rules.GetOffset());
 					this.dragView = base.GetScene().View;
@@ -249,7 +249,7 @@ internal sealed class CameraController : SceneBoundBehavior
 		return 2000f * Vector3.Cross(a, vector2);
 	}
 
-	public override bool __nf6dcd82b8ebccce0027b3ce0(OverlayRules rules)
+	public override bool HandleMouseWheel(OverlayRules rules)
 	{
 		if (this.dragMode == CameraController.DragMode.None)
 		{
@@ -298,7 +298,7 @@ internal sealed class CameraController : SceneBoundBehavior
 			float amount = Math.Min(num / 30f, 1f);
 			Vector3 up = Vector3.SmoothStep(base.GetScene().DefaultCamera.Up, Vector3.Up, amount);
 			base.GetScene().View = Matrix.LookAtRH(vector, vector + v2, up);
-			base.GetDocument().__n223a8936c301c5cd4a3fc14e();
+			base.GetDocument().End();
 		}
 	}
 

@@ -37,14 +37,14 @@ internal sealed class BoneDragTool : SceneBoundBehavior
 
             _pivotAnimator.SetWorldMatrix(GetScene().SelectedBone.Children[0].GetAbsoluteTransform());
             _pivotAnimator.CommandsToVisualizeAxes = true;
-            GetDocument().RaiseAllPropertyChanged();
+            GetDocument().End();
         }
     }
 
     public override void Detach()
     {
         _pivotAnimator.CommandsToVisualizeAxes = false;
-        GetDocument().RaiseAllPropertyChanged();
+        GetDocument().End();
         base.Detach();
     }
 
@@ -60,9 +60,9 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                 _pivotAnimator.Visual.Tint = ColorPalettes.OrangeAccent;
                 GetOriginalWristPosition();
                 _originalBasePosition = GetScene().SelectedBone.Children[0].GetAbsoluteTransform().TranslationVector;
-                GetDocument().CommandsToMouseSelection(true);
+                GetDocument().SetVisible(true);
                 _performingCircularTracking = true;
-                GetDocument().RaiseAllPropertyChanged();
+                GetDocument().End();
                 return true;
             }
         }
@@ -80,7 +80,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                 // Clicking empty space clears the selection and removes the gizmo from the scene.
                 GetScene().SelectedBone = null;
                 GetScene().RemoveComponent(_pivotAnimator);
-                GetDocument().RaiseAllPropertyChanged();
+                GetDocument().End();
                 return true;
             }
             if (forManipulation is BoneVisual)
@@ -99,7 +99,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                         _pivotAnimator.SetWorldMatrix(GetScene().SelectedBone.Children[0].GetAbsoluteTransform());
                         _pivotAnimator.CommandsToVisualizeAxes = true;
 
-                        GetDocument().RaiseAllPropertyChanged();
+                        GetDocument().End();
                         return true;
                     }
                 }
@@ -199,15 +199,15 @@ internal sealed class BoneDragTool : SceneBoundBehavior
             // Mouse release ends the drag and discards the captured state.
             _originalWristQuaternion = null;
             _originalBasePosition = Vector3.Zero;
-            GetDocument().CommandsToMouseSelection(false);
+            GetDocument().SetVisible(false);
             _lastMousePosition = Vector2.Zero;
             _pivotAnimator.ResetState();
-            GetDocument().Refresh();
+            GetDocument().End();
             _performingCircularTracking = false;
         }
     }
 
-    public override bool MouseWheelChanged(OverlayRules mouseState)
+    public override bool HandleMouseWheel(OverlayRules mouseState)
     {
         return false;
     }
