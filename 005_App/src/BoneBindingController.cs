@@ -45,7 +45,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         }
         m_HitObj3d = null;
         GetScene().HighlightBone(null, false);
-        GetScene().GyroVisualizer.ClearSelectedGyro();
+        GetScene().GyroVisualizer.ResetSelection();
         m_VisualNodeGroup.ResetHandles();
         m_VisualNodeGroup.SetVisible(false);
         GetDocument().End();
@@ -226,7 +226,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
                     GetScene().HighlightBone(c3d.Root, false);
 
                 if (m_HitObj3d is GyroSensor && gyro == null)
-                    GetScene().GyroVisualizer.ClearSelectedGyro();
+                    GetScene().GyroVisualizer.ResetSelection();
                 m_HitObj3d = obj3d;
                 GetDocument().End();
             }
@@ -276,11 +276,11 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         gyro = null;
         // Character visualizers are disabled during the first pick so their geometry cannot hide
         // the gizmo handles. They are re-enabled immediately afterwards.
-        GetScene().CharacterArrayVisualizer.Enabled = false;
-        GetScene().TargetCharacterArrayVisualizer.SetTransformRenderingEnabled(false);
+        GetScene().CharacterArrayVisualizer.Visible = false;
+        GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(false);
         RenderableBase mpObj = GetScene().Pick(args.GetOffset());
-        GetScene().CharacterArrayVisualizer.Enabled = true;
-        GetScene().TargetCharacterArrayVisualizer.SetTransformRenderingEnabled(true);
+        GetScene().CharacterArrayVisualizer.Visible = true;
+        GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(true);
 
         if (m_VisualNodeGroup.TrySelectHandle(mpObj))
         {
@@ -290,10 +290,10 @@ internal sealed class BoneBindingController : SceneBoundBehavior
 
         // Gyro geometry is enabled only for the second pick, so gyros are hit-tested separately
         // from handles and bones.
-        GetScene().GyroVisualizer.SetGyroEnabled(true);
+        GetScene().GyroVisualizer.SetVisible(true);
         mpObj = GetScene().Pick(args.GetOffset());
-        GetScene().GyroVisualizer.SetGyroEnabled(false);
-        gyro = GetScene().GyroVisualizer.HitTest(mpObj);
+        GetScene().GyroVisualizer.SetVisible(false);
+        gyro = GetScene().GyroVisualizer.FindSensor(mpObj);
         if (gyro == null)
         {
             BoneVisual hitObj3D = mpObj as BoneVisual;

@@ -129,7 +129,7 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 		this.GetDocument().SetVisible(true);
 		this.isDragging = true;
 		this.dragStartPosition = this.activeLimb.GetCurrentEndPosition();
-		this.dragStartParameter = this.activeLimb.vbx(this.GetScene().JointLimitsType);
+		this.dragStartParameter = this.activeLimb.ComputeAsymmetryFactor(this.GetScene().JointLimitsType);
 		this.GetCharacter().OnCurrentPoseChanged();
 		this.GetDocument().End();
 	}
@@ -181,7 +181,7 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 			if (this.useDirectSolver)
 			{
 				this.activeLimb.SolvePose(this.dragStartPosition + vector2, this.dragStartParameter, this.GetCharacter().CurrentPose, bonesAbsolutePose);
-				this.activeLimb.vbv(this.GetCharacter().CurrentPose, this.GetScene().JointLimitsType);
+				this.activeLimb.ApplyJointLimits(this.GetCharacter().CurrentPose, this.GetScene().JointLimitsType);
 			}
 			else
 			{
@@ -260,11 +260,11 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 	{
 		handle = null;
 		limb = null;
-		base.GetScene().CharacterArrayVisualizer.rek(false);
-		base.GetScene().TargetCharacterArrayVisualizer.afcz(false);
+		base.GetScene().CharacterArrayVisualizer.Visible = false;
+		base.GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(false);
 		RenderableBase picked = base.GetScene().Pick(a.GetOffset());
-		base.GetScene().CharacterArrayVisualizer.rek(true);
-		base.GetScene().TargetCharacterArrayVisualizer.afcz(true);
+		base.GetScene().CharacterArrayVisualizer.Visible = true;
+		base.GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(true);
 		if (this.gizmo.TrySelectHandle(picked))
 		{
 			handle = picked;

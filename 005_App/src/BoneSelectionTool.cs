@@ -12,8 +12,8 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
     public override void Detach()
     {
         _HighlightedObject = null;
-        GetScene().fmo(null, false);
-        GetScene().fka.SetHighlightedMarker(null);
+        GetScene().HighlightBone(null, false);
+        GetScene().MarkerLayer.SetHighlightedMarker(null);
         base.Detach();
     }
 
@@ -76,24 +76,24 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
             if (objUnderCursor != _HighlightedObject)
             {
                 if (schemaElement != null)
-                    GetScene().fmo(schemaElement.GetBone(), false);
+                    GetScene().HighlightBone(schemaElement.GetBone(), false);
                 else if (schemaWidget is BoneRenderer)
-                    GetScene().fmp((schemaWidget as BoneRenderer).GetRootBone(), false);
+                    GetScene().HighlightImportedBone((schemaWidget as BoneRenderer).GetRootBone(), false);
                 else if (_HighlightedObject is BoneVisual)
-                    GetScene().fmo(null, false);
+                    GetScene().HighlightBone(null, false);
                 else if (_HighlightedObject is BoneRenderer)
-                    GetScene().fmp(null, false);
+                    GetScene().HighlightImportedBone(null, false);
 
                 // Marker highlight is handled apart from bone highlight, because a marker overlay
                 // hit yields no bone.
                 if (crossingMarkerIndices != null)
                 {
-                    GetScene().fka.SetHighlightedMarker(crossingMarkerIndices);
+                    GetScene().MarkerLayer.SetHighlightedMarker(crossingMarkerIndices);
                     GetDocument().End();
                 }
                 else if (_HighlightedObject is Tuple<int, int>)
                 {
-                    GetScene().fka.SetHighlightedMarker(null);
+                    GetScene().MarkerLayer.SetHighlightedMarker(null);
                     GetDocument().End();
                 }
 

@@ -74,7 +74,7 @@ internal sealed class CameraController : SceneBoundBehavior
 			if (this.dragMode == CameraController.DragMode.None)
 			{
 				this.dragStart = rules.GetOffset();
-				if (!(base.GetScene().abop(this.dragStart) is ThumbnailStrip))
+				if (!(base.GetScene().Pick(this.dragStart) is ThumbnailStrip))
 				{
 					// A left press only arms a pan; RemoveItem promotes it once the motion passes
 					// the document's drag threshold, and returning false lets the click reach
@@ -130,10 +130,10 @@ internal sealed class CameraController : SceneBoundBehavior
 		if (rules.CanActivate())
 		{
 			this.dragStart = rules.GetOffset();
-			if (base.GetScene().abop(this.dragStart) is ThumbnailStrip)
+			if (base.GetScene().Pick(this.dragStart) is ThumbnailStrip)
 			{
 				// A click on the thumbnail strip toggles it instead of starting a drag.
-				base.GetScene().Thumbnails.vlj = !base.GetScene().Thumbnails.vlj;
+				base.GetScene().Thumbnails.UseLargeLayout = !base.GetScene().Thumbnails.UseLargeLayout;
 				base.GetDocument().End();
 				return true;
 			}
