@@ -370,7 +370,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
 
         public void ComputeRotation(RotationDragger dragger, Vector2 point, out Quaternion rotation)
         {
-            rotation = m_Character.CurrentPose.Rotations[m_Character.Root.GetIndex()];
+            rotation = m_Character.CurrentPose.Rotations[m_Character.Root.GetDepth()];
             // The dragger offset cancels the T-pose translation so the rotation pivots where the
             // gizmo is drawn.
             dragger.offset = -m_Character.TPose.Translation;
@@ -380,7 +380,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
 
         public bool SetRotation(Quaternion rotation)
         {
-            m_Character.CurrentPose.Rotations[m_Character.Root.GetIndex()] = rotation;
+            m_Character.CurrentPose.Rotations[m_Character.Root.GetDepth()] = rotation;
             m_Character.OnCurrentPoseChanged();
             return false;
         }

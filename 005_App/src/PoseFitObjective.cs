@@ -32,7 +32,7 @@ internal sealed class PoseFitObjective : ObjectiveFunction
     public PoseFitObjective(BoneLimitSolver limb, Vector3 rotAxisP, float gtAngle, Pose3D tPose, JointLimits.JointLimitsType jointLimitType)
     {
         // The start point is all zeros, meaning no change from the input pose.
-        SetStartPoint(new double[GetParameterCount()]);
+        SetParameters(new double[GetParameterCount()]);
         this._limb = limb;
         this._rotAxisP = limb.GetSecondaryAxis();
 
@@ -57,12 +57,12 @@ internal sealed class PoseFitObjective : ObjectiveFunction
         return 4;
     }
 
-    public override bool UsesBounds()
+    public override bool IsValid()
     {
         return false;
     }
 
-    public override double Evaluate(double[] x)
+    public override double ComputeError(double[] x)
     {
         // modify
         ApplyRotations(x, _initialPose);
@@ -94,7 +94,7 @@ internal sealed class PoseFitObjective : ObjectiveFunction
 
     public void ApplyParameters(Pose3D pose)
     {
-        ApplyRotations(GetSolution(), pose);
+        ApplyRotations(GetParameters(), pose);
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ internal sealed class PoseFitObjective : ObjectiveFunction
 
         if (_limb.GetRootBone().Joint != null)
         {
-            double angleError = Math.Abs(_limb.GetRootBone().Joint.ComputeAngle(_initialPose.Rotations[_limb.GetRootBone().GetDepth()], _jointLimitType) - _gtAngle);
+            double angleError = Math.Abs(_limb.GetRootBone().Joint.GetTwistAngle(_initialPose.Rotations[_limb.GetRootBone().GetDepth()], _jointLimitType) - _gtAngle);
             cost += 0.1 * angleError * angleError;
 
             double limitCost = _limb.GetRootBone().Joint.ComputeAxisCost(_initialPose.Rotations[_limb.GetRootBone().GetDepth()], _jointLimitType);

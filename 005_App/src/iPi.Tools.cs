@@ -187,7 +187,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
             for (int j = clip.BeginFrame + 1; j <= clip.EndFrame; j++)
             {
                 if (j >= frames.Count) break;
-                frames[j].KeyPose1.Rotations[hand.GetDepth()] = hand.Joint.EnforceJointLimits(deltaQ * _originalWristQuaternion[j], GetScene().JointLimitsType);
+                frames[j].KeyPose1.Rotations[hand.GetDepth()] = hand.Joint.ConstrainRotation(deltaQ * _originalWristQuaternion[j], GetScene().JointLimitsType);
             }
         }
     }
