@@ -442,7 +442,7 @@ namespace App.Views
 				{
 					SubscribeTargetCharacter(changedViewport.TargetCharacter3D);
 				}
-				else if (propertyName == nameof(CharacterViewport.CurrentFrame) || propertyName == nameof(CharacterViewport.FrameCount) || propertyName == nameof(CharacterViewport.LoopRange))
+				else if (propertyName == nameof(MotionCaptureSession.CurrentFrame) || propertyName == nameof(MotionCaptureSession.FramesCount) || propertyName == nameof(MotionCaptureSession.RegionOfPlaying))
 				{
 					End();
 				}
