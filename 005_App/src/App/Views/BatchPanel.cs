@@ -189,7 +189,7 @@ namespace App.Views
                 return false;
             }
 
-            bool canSolve = model.Project.Project != null && model.Project.Project.acso();
+            bool canSolve = model.Project.Project != null && model.Project.Project.HasProjectPath();
 
             global::MessageDialog.DialogOptions options = new();
             options.SetOwner(GetMainWindow());
@@ -249,7 +249,7 @@ namespace App.Views
             {
                 // The wait cursor covers the whole solve, because ShowAndInvoke is called
                 // synchronously here.
-                StatusWindow.ShowAndInvoke(new Action(model.Project.ajvq), ResourceStrings4.GetString(-194596395), true, false);
+                StatusWindow.ShowAndInvoke(new Action(model.Project.AutoSaveProject), ResourceStrings4.GetString(-194596395), true, false);
             }
 
             ContinueRecording();
