@@ -12,8 +12,8 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
     public override void Detach()
     {
         _HighlightedObject = null;
-        GetScene().fmo(null, false);
-        GetScene().fka.SetHighlightedMarker(null);
+        GetScene().HighlightBone(null, false);
+        GetScene().MarkerLayer.SetHighlightedMarker(null);
         base.Detach();
     }
 
@@ -41,7 +41,7 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
             }
             else if (crossingMarkerIndices != null)
             {
-                GetDocument().__n51ce00799da30524d77a48b6(crossingMarkerIndices.Item1, crossingMarkerIndices.Item2);
+                GetDocument().Resize(crossingMarkerIndices.Item1, crossingMarkerIndices.Item2);
             }
             else if (schemaWidget is BoneRenderer)
             {
@@ -76,25 +76,25 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
             if (objUnderCursor != _HighlightedObject)
             {
                 if (schemaElement != null)
-                    GetScene().fmo(schemaElement.GetBone(), false);
+                    GetScene().HighlightBone(schemaElement.GetBone(), false);
                 else if (schemaWidget is BoneRenderer)
-                    GetScene().fmp((schemaWidget as BoneRenderer).GetRootBone(), false);
+                    GetScene().HighlightImportedBone((schemaWidget as BoneRenderer).GetRootBone(), false);
                 else if (_HighlightedObject is BoneVisual)
-                    GetScene().fmo(null, false);
+                    GetScene().HighlightBone(null, false);
                 else if (_HighlightedObject is BoneRenderer)
-                    GetScene().fmp(null, false);
+                    GetScene().HighlightImportedBone(null, false);
 
                 // Marker highlight is handled apart from bone highlight, because a marker overlay
                 // hit yields no bone.
                 if (crossingMarkerIndices != null)
                 {
-                    GetScene().fka.SetHighlightedMarker(crossingMarkerIndices);
-                    GetDocument().__n223a8936c301c5cd4a3fc14e();
+                    GetScene().MarkerLayer.SetHighlightedMarker(crossingMarkerIndices);
+                    GetDocument().End();
                 }
                 else if (_HighlightedObject is Tuple<int, int>)
                 {
-                    GetScene().fka.SetHighlightedMarker(null);
-                    GetDocument().__n223a8936c301c5cd4a3fc14e();
+                    GetScene().MarkerLayer.SetHighlightedMarker(null);
+                    GetDocument().End();
                 }
 
                 _HighlightedObject = objUnderCursor;
@@ -106,7 +106,7 @@ internal sealed class BoneSelectionTool : SceneBoundBehavior
     {
     }
 
-    public override bool __nf6dcd82b8ebccce0027b3ce0(OverlayRules pe)
+    public override bool HandleMouseWheel(OverlayRules pe)
     {
         return false;
     }
