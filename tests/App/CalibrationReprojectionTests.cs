@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using evveTix.MotionCapture.Calibration;
+using evveTix.MotionCapture.Persistence;
+using evveTix.Optics;
+using SharpDX;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// Issue #10, calibration: a marker seen by three cameras is triangulated back from its 2D
+    /// views and its reprojection error measured (ReprojectionAnalyzer on a project's frames).
+    /// </summary>
+    public class CalibrationReprojectionTests
+    {
+        private static readonly Vector3[] Path = { new Vector3(0, 1, 0), new Vector3(0.2f, 1.1f, -0.1f), new Vector3(0.4f, 1.2f, 0.1f) };
+
+        private static MotionProject Project()
+        {
+            var project = new MotionProject(new ProjectHeader());
+            var cameras = new List<Camera>();
+            foreach (var position in new[] { new Vector3(-3, 1.5f, 4), new Vector3(3, 1.5f, 4), new Vector3(0, 2, -5) })
+                cameras.Add(new Camera { Position = position, Target = new Vector3(0, 1, 0), ResolutionWidth = 640, ResolutionHeight = 480 });
+            project.SetCameras(cameras);
+            project.SetMarkersPerFrame(1);
+            project.FramesCount = Path.Length;
+            var frames = new CalibrationFrame[Path.Length];
+            for (int f = 0; f < frames.Length; f++)
+            {
+                frames[f] = new CalibrationFrame(cameras.Count);
+                for (int c = 0; c < cameras.Count; c++)
+                {
+                    Vector3 seen = cameras[c].Project(Path[f]);
+                    frames[f].MarkerPositions2D[c, 0] = new Vector2(seen.X, seen.Y);
+                }
+            }
+            project.SetCalibrationFrames(frames);
+            return project;
+        }
+
+        [Fact]
+        public void MarkerIsTriangulatedWhereTheCamerasSawIt()
+        {
+            var project = Project();
+
+            new ReprojectionAnalyzer(project).TriangulateFrames();
+
+            for (int f = 0; f < Path.Length; f++)
+            {
+                var frame = project.GetCalibrationFrames()[f];
+                Assert.True(frame.MarkerPosition3DValid[0]);
+                Assert.True((frame.MarkerPosition3D[0] - Path[f]).Length() < 1e-3f);
+                for (int c = 0; c < 3; c++)
+                    Assert.True(ReprojectionAnalyzer.ReprojectionErrorOf(f, project, c, 0) < 0.05);
+            }
+        }
+
+        [Fact]
+        public void CameraWithAWrongViewIsFlaggedOccluded()
+        {
+            var project = Project();
+            project.GetCalibrationFrames()[1].MarkerPositions2D[2, 0] += new Vector2(80, 0);
+
+            new ReprojectionAnalyzer(project).UpdateOcclusionFlags(0.01f);
+
+            var occlusion = project.GetCalibrationFrames()[1].Occlusion;
+            Assert.Equal(new[] { false, false, true }, new[] { occlusion[0, 0], occlusion[1, 0], occlusion[2, 0] });
+            Assert.False(project.GetCalibrationFrames()[0].Occlusion[2, 0]);
+        }
+    }
+}
