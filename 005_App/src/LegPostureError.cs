@@ -268,4 +268,12 @@ public sealed class LegPostureError : DeformerBase
             }
         }
     }
+
+    /// <summary>
+    /// A cost at or below the threshold counts as none (PoseSampler applies it to its GPU results).
+    /// </summary>
+    public static double ApplyThreshold(float value, double threshold)
+    {
+        return value > threshold ? value : 0d;
+    }
 }

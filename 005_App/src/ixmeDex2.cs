@@ -340,7 +340,7 @@ public sealed class PoseSampler : DeformerBase
         // differ in size.
         for (int i = 0; i < result.Length && i < textureData.Length; i++)
         {
-            double val = LimbModifier.ApplyThreshold(textureData[i], Threshold);
+            double val = LegPostureError.ApplyThreshold(textureData[i], Threshold);
             result[i] += val;
         }
     }
