@@ -102,9 +102,9 @@ internal sealed class GroundPlaneFitter
      {
        for (i = 0; i < project.GetCharacters().Length; i++)
        {
-         // Any character frame with KeyPose1 set in the range stops the centering entirely, leaving
+         // Any character frame with KeyPose2 set in the range stops the centering entirely, leaving
          // the horizontal offset at zero.
-         if (project.GetCharacters()[i].Frames[j].KeyPose1 != null)
+         if (project.GetCharacters()[i].Frames[j].KeyPose2 != null)
            return;
        }
 

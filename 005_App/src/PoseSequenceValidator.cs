@@ -8,7 +8,7 @@ internal sealed class PoseSequenceValidator : RegionOfInterestEvaluation {
 		// refinement starts; the range includes EndFrame.
 		for (int i = dataset.Project.RegionOfInterest.BeginFrame; i <= dataset.Project.RegionOfInterest.EndFrame; i++) {
 			for (int j = 0; j < dataset.Project.GetCharacters().Length; j++) {
-				if (dataset.Project.GetCharacters()[j].Frames[i].KeyPose1 == null) {
+				if (dataset.Project.GetCharacters()[j].Frames[i].KeyPose2 == null) {
 					throw new System.Exception(ResourceStrings4.GetString(-194620868));
 				}
 			}
