@@ -97,7 +97,7 @@ public sealed class PoseCostTerm : DeformerBase
 				targetRotations[character.Root.GetDepth()].Value;
 			
 			return 0.028799998712539687*
-				QuaternionMath.AngleTo(rotation, target);
+				QuaternionMath.ShortestAngleTo(rotation, target);
 		}
 		return 0;
 	}

@@ -308,7 +308,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
 
     public static SharpDX.Quaternion NormalizeQuaternion(SharpDX.Quaternion value)
     {
-        if (QuaternionMath.AngleTo(value, SharpDX.Quaternion.Identity) < RotationTolerance)
+        if (QuaternionMath.ShortestAngleTo(value, SharpDX.Quaternion.Identity) < RotationTolerance)
             value = SharpDX.Quaternion.Identity;
         return value;
     }
