@@ -129,7 +129,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 		else
 		{
 			base.FlushRenderingFlags();
-			this.context.Scene.CostFunctionOptions.SetSelected(false);
+			this.context.Scene.CostFunctionOptions.SetLocked(false);
 		}
 	}
 
