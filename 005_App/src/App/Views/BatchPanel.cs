@@ -256,6 +256,33 @@ namespace App.Views
         }
 
         /// <summary>
+        /// Runs after a recorded item was added (or with no model): the list scrolls to its end and
+        /// the newest item fades in, as the session assistant of the other version does after
+        /// recording.
+        /// </summary>
+        void ContinueRecording()
+        {
+            scrollViewer.ScrollToBottom();
+            var model = GetModel();
+            if (model is null)
+            {
+                return;
+            }
+
+            Border border = GetItemBorder(model.Items.Count - 1);
+            if (border != null)
+            {
+                border.BeginAnimation(OpacityProperty, new DoubleAnimation
+                {
+                    From = 0,
+                    To = 1,
+                    Duration = new Duration(TimeSpan.FromSeconds(0.5)),
+                    AccelerationRatio = 0.5
+                });
+            }
+        }
+
+        /// <summary>
         /// Returns the first visual child of the item's container, or null for an index out of
         /// range, an ungenerated container or a child that is not a Border.
         /// </summary>
