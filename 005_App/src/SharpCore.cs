@@ -418,6 +418,9 @@ internal sealed class PairedElementReader : XmlSerializable
             Owner.ReadPair(Reader);
             }
         }
+    public PairedElementReader()
+        {
+        }
     }
 public sealed partial class StatisticsModel
     {
