@@ -215,7 +215,7 @@ internal sealed partial class MainWindow2 : ExportWindow
         session = new MotionCaptureSession(controller, new ProjectWizardLauncher(this));
         session.PropertyChanged += OnSessionPropertyChanged;
 
-        session.Scene.CharacterArrayVisualizer.GetVisualizer().PropertyChanged += (o, t) =>
+        session.Scene.CharacterArrayVisualizer.GetStrobeRange().PropertyChanged += (o, t) =>
         {
             if (t.PropertyName == ResourceStrings4.GetString(-194533804))
                 session.AnimationEditor.End();
