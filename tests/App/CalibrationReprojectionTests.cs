@@ -67,5 +67,29 @@ namespace Tests.App
             Assert.Equal(new[] { false, false, true }, new[] { occlusion[0, 0], occlusion[1, 0], occlusion[2, 0] });
             Assert.False(project.GetCalibrationFrames()[0].Occlusion[2, 0]);
         }
+
+        [Fact]
+        public void ErrorStatisticsSummariseOneCamerasResiduals()
+        {
+            var project = Project();
+            float[] offsets = { 1, 2, 6 };
+            for (int f = 0; f < Path.Length; f++)
+            {
+                var frame = project.GetCalibrationFrames()[f];
+                frame.MarkerPosition3D[0] = Path[f];
+                frame.MarkerPosition3DValid[0] = true;
+                frame.IsInlier[0] = true;
+                frame.MarkerPositions2D[1, 0] += new Vector2(0, offsets[f]);
+            }
+
+            var stats = new ReprojectionAnalyzer(project).ComputeErrorStatistics(1, out int samples, ReprojectionAnalyzer.GetSyncedPosition2D);
+
+            Assert.Equal(3, samples);
+            Assert.Equal(3, stats.validCount);
+            Assert.Equal(1, stats.minError, 2);
+            Assert.Equal(6, stats.maxError, 2);
+            Assert.Equal(3, stats.meanError, 2);
+            Assert.Equal((1 + 4 + 36) / 3.0, stats.meanSquaredError, 1);
+        }
     }
 }
