@@ -1,6 +1,8 @@
 using System.IO;
 using evveTix.MotionCapture.Calibration;
+using evveTix.CharacterAnimation;
 using SharpDX;
+using Quaternion = SharpDX.Quaternion;
 using Xunit;
 using zalleLixMath;
 using zalleLixSkeletonModels;
@@ -83,6 +85,34 @@ namespace Tests.App
             Assert.Equal(new Vector2(5, 6), read.MarkerPositions2D[2, 0]);
             Assert.Equal(3, read.Occlusion.GetLength(0));
             Assert.True(read.Occlusion[2, 0]);
+        }
+
+        [Fact]
+        public void PoseTracksReadBackTheirPosesAndTheMissingOne()
+        {
+            var turn = Quaternion.RotationAxis(Vector3.UnitY, 0.5f);
+            var frame = new PoseStore
+            {
+                KeyPose1 = new Pose3D(new Vector3(1, 2, 3), new[] { Quaternion.Identity, turn }),
+                KeyPose2 = new Pose3D(new Vector3(4, 5, 6), new[] { turn }),
+            };
+
+            var read = new PoseStore { KeyPose3 = new Pose3D(1) };
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            foreach (var code in new[] { 1, 2, 3 })
+                MotionCaptureSerializer.FindMocapTrack(code).WriteCallback(writer, frame);
+            stream.Position = 0;
+            var reader = new BinaryReader(stream);
+            foreach (var code in new[] { 1, 2, 3 })
+                MotionCaptureSerializer.FindMocapTrack(code).ReadCallback(reader, read);
+
+            Assert.Equal(stream.Length, stream.Position);
+            Assert.Equal(new Vector3(1, 2, 3), read.KeyPose1.Translation);
+            Assert.Equal(new[] { Quaternion.Identity, turn }, read.KeyPose1.Rotations);
+            Assert.Equal(new Vector3(4, 5, 6), read.KeyPose2.Translation);
+            Assert.Equal(new[] { turn }, read.KeyPose2.Rotations);
+            Assert.Null(read.KeyPose3);
         }
     }
 }
