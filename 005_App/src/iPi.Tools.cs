@@ -37,14 +37,14 @@ internal sealed class BoneDragTool : SceneBoundBehavior
 
             _pivotAnimator.SetWorldMatrix(GetScene().SelectedBone.Children[0].GetAbsoluteTransform());
             _pivotAnimator.CommandsToVisualizeAxes = true;
-            GetDocument().RaiseAllPropertyChanged();
+            GetDocument().End();
         }
     }
 
     public override void Detach()
     {
         _pivotAnimator.CommandsToVisualizeAxes = false;
-        GetDocument().RaiseAllPropertyChanged();
+        GetDocument().End();
         base.Detach();
     }
 
@@ -60,9 +60,9 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                 _pivotAnimator.Visual.Tint = ColorPalettes.OrangeAccent;
                 GetOriginalWristPosition();
                 _originalBasePosition = GetScene().SelectedBone.Children[0].GetAbsoluteTransform().TranslationVector;
-                GetDocument().CommandsToMouseSelection(true);
+                GetDocument().SetVisible(true);
                 _performingCircularTracking = true;
-                GetDocument().RaiseAllPropertyChanged();
+                GetDocument().End();
                 return true;
             }
         }
@@ -80,7 +80,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                 // Clicking empty space clears the selection and removes the gizmo from the scene.
                 GetScene().SelectedBone = null;
                 GetScene().RemoveComponent(_pivotAnimator);
-                GetDocument().RaiseAllPropertyChanged();
+                GetDocument().End();
                 return true;
             }
             if (forManipulation is BoneVisual)
@@ -99,7 +99,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                         _pivotAnimator.SetWorldMatrix(GetScene().SelectedBone.Children[0].GetAbsoluteTransform());
                         _pivotAnimator.CommandsToVisualizeAxes = true;
 
-                        GetDocument().RaiseAllPropertyChanged();
+                        GetDocument().End();
                         return true;
                     }
                 }
@@ -187,7 +187,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
             for (int j = clip.BeginFrame + 1; j <= clip.EndFrame; j++)
             {
                 if (j >= frames.Count) break;
-                frames[j].KeyPose1.Rotations[hand.GetDepth()] = hand.Joint.EnforceJointLimits(deltaQ * _originalWristQuaternion[j], GetScene().JointLimitsType);
+                frames[j].KeyPose1.Rotations[hand.GetDepth()] = hand.Joint.ConstrainRotation(deltaQ * _originalWristQuaternion[j], GetScene().JointLimitsType);
             }
         }
     }
@@ -199,104 +199,16 @@ internal sealed class BoneDragTool : SceneBoundBehavior
             // Mouse release ends the drag and discards the captured state.
             _originalWristQuaternion = null;
             _originalBasePosition = Vector3.Zero;
-            GetDocument().CommandsToMouseSelection(false);
+            GetDocument().SetVisible(false);
             _lastMousePosition = Vector2.Zero;
             _pivotAnimator.ResetState();
-            GetDocument().Refresh();
+            GetDocument().End();
             _performingCircularTracking = false;
         }
     }
 
-    public override bool MouseWheelChanged(OverlayRules mouseState)
+    public override bool HandleMouseWheel(OverlayRules mouseState)
     {
         return false;
-    }
-}
-
-internal sealed partial class BiomechCommandHandler : CommandHandlerBase
-{
-    public override ApiResponse ResolveRequest(CommandRequest request)
-    {
-        // Commands are accepted only for Action projects.
-        if (GetCurrentProject().Project.GetKind() != ProjectSubKind.Action)
-            return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
-
-        string command = request.GetCommandSignature();
-        // Command names are resolved from resource strings; unmatched commands fall through to the
-        // base handler.
-        if (command == ResourceStrings4.GetString(-194600452))
-        {
-            return HandleJsonInput(() => LoadProfileCommand(request));
-        }
-        else if (command == ResourceStrings4.GetString(-194600883))
-        {
-            return HandleJsonInput(() => ExportPointcloudCommand(request));
-        }
-        else if (command == ResourceStrings4.GetString(-194599320))
-        {
-            return HandleJsonInput(() => ExportBonesDataCommand(request));
-        }
-        else if (command == ResourceStrings4.GetString(-194600492))
-        {
-            return HandleJsonInput(() =>
-            {
-                try
-                {
-                    GetCurrentProject().BiomechEditor.PlotData();
-                    return ApiResponse.OkResponse;
-                }
-                catch (System.Exception exception)
-                {
-                    return ApiResponse.CreateError(exception.Message, Array.Empty<object>());
-                }
-            });
-        }
-
-        return base.ResolveRequest(request);
-    }
-
-    private class LoadProfileArgs
-    {
-        [JsonProperty("profilePath")]
-        public string ProfilePath { get; set; }
-    }
-
-    private class ExportPointcloudArgs
-    {
-        [JsonProperty("format")]
-        public string Format { get; set; }
-
-        [JsonProperty("folderPath")]
-        public string FolderPath { get; set; }
-
-        [JsonProperty("fileName")]
-        public string FileName { get; set; }
-
-        /// <summary>
-        /// Nullable options distinguish a missing JSON field from an explicit false or zero.
-        /// </summary>
-        [JsonProperty("subtractBackground")]
-        public bool? SubtractBackground { get; set; }
-
-        [JsonProperty("exportRGB")]
-        public bool? ExportRGB { get; set; }
-
-        [JsonProperty("subtractBackgroundThreshold")]
-        public double? SubtractBackgroundThreshold { get; set; }
-
-        [JsonProperty("currentFrameOnly")]
-        public bool? CurrentFrameOnly { get; set; }
-
-        [JsonProperty("cameraIndices")]
-        public int[] CameraIndices { get; set; }
-    }
-
-    private class ExportBonesDataArgs
-    {
-        [JsonProperty("format")]
-        public string Format { get; set; }
-
-        [JsonProperty("filePath")]
-        public string FilePath { get; set; }
     }
 }

@@ -189,7 +189,7 @@ namespace App.Views
                 return false;
             }
 
-            bool canSolve = model.Project.Project != null && model.Project.Project.acso();
+            bool canSolve = model.Project.Project != null && model.Project.Project.HasProjectPath();
 
             global::MessageDialog.DialogOptions options = new();
             options.SetOwner(GetMainWindow());
@@ -249,10 +249,37 @@ namespace App.Views
             {
                 // The wait cursor covers the whole solve, because ShowAndInvoke is called
                 // synchronously here.
-                StatusWindow.ShowAndInvoke(new Action(model.Project.ajvq), ResourceStrings4.GetString(-194596395), true, false);
+                StatusWindow.ShowAndInvoke(new Action(model.Project.AutoSaveProject), ResourceStrings4.GetString(-194596395), true, false);
             }
 
             ContinueRecording();
+        }
+
+        /// <summary>
+        /// Runs after a recorded item was added (or with no model): the list scrolls to its end and
+        /// the newest item fades in, as the session assistant of the other version does after
+        /// recording.
+        /// </summary>
+        void ContinueRecording()
+        {
+            scrollViewer.ScrollToBottom();
+            var model = GetModel();
+            if (model is null)
+            {
+                return;
+            }
+
+            Border border = GetItemBorder(model.Items.Count - 1);
+            if (border != null)
+            {
+                border.BeginAnimation(OpacityProperty, new DoubleAnimation
+                {
+                    From = 0,
+                    To = 1,
+                    Duration = new Duration(TimeSpan.FromSeconds(0.5)),
+                    AccelerationRatio = 0.5
+                });
+            }
         }
 
         /// <summary>
