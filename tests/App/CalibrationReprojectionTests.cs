@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using evveTix.MotionCapture.Calibration;
+using evveTix.MotionCapture;
 using evveTix.MotionCapture.Persistence;
 using evveTix.Optics;
 using SharpDX;
@@ -17,7 +18,7 @@ namespace Tests.App
 
         private static MotionProject Project()
         {
-            var project = new MotionProject(new ProjectHeader());
+            var project = new MotionProject(new ProjectHeader { SubKind = ProjectSubKind.Calibration });
             var cameras = new List<Camera>();
             foreach (var position in new[] { new Vector3(-3, 1.5f, 4), new Vector3(3, 1.5f, 4), new Vector3(0, 2, -5) })
                 cameras.Add(new Camera { Position = position, Target = new Vector3(0, 1, 0), ResolutionWidth = 640, ResolutionHeight = 480 });
@@ -90,6 +91,25 @@ namespace Tests.App
             Assert.Equal(6, stats.maxError, 2);
             Assert.Equal(3, stats.meanError, 2);
             Assert.Equal((1 + 4 + 36) / 3.0, stats.meanSquaredError, 1);
+        }
+
+        [Fact]
+        public void ScalingToASpanMovesCamerasAndMarkersTogether()
+        {
+            var project = Project();
+            new ReprojectionAnalyzer(project).TriangulateFrames();
+            foreach (var frame in project.GetCalibrationFrames())
+                frame.IsInlier[0] = true;
+            float span = ReprojectionAnalyzer.ComputeSpanAlongAxis(project);
+            Vector3 camera = project.GetCameras()[2].Position;
+
+            ReprojectionAnalyzer.ScaleToSpan(project, 2 * span);
+
+            Assert.Equal(2 * span, ReprojectionAnalyzer.ComputeSpanAlongAxis(project), 3);
+            Assert.True((project.GetCameras()[2].Position - 2 * camera).Length() < 1e-4f);
+            Assert.True((project.GetCalibrationFrames()[1].MarkerPosition3D[0] - 2 * Path[1]).Length() < 1e-3f);
+            // The views still agree with the scaled scene.
+            Assert.True(ReprojectionAnalyzer.ReprojectionErrorOf(1, project, 0, 0) < 0.05);
         }
     }
 }
