@@ -14,6 +14,16 @@ namespace Tests.App
     /// </summary>
     public class PoseJitterRemovalTests
     {
+        private static MotionProject Project(Character3D body, List<PoseStore> frames)
+        {
+            var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
+            header.Characters[0].SetFrames(frames);
+            var project = new MotionProject(header);
+            project.FramesCount = frames.Count;
+            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
+            return project;
+        }
+
         [Fact]
         public void ShakingRootIsAveragedToItsSteadyPosition()
         {
@@ -24,11 +34,7 @@ namespace Tests.App
                 KeyPose2 = new Pose3D(new Vector3(0, 1, 0) + 0.004f * new Vector3((float)random.NextDouble() - 0.5f, (float)random.NextDouble() - 0.5f, 0),
                     Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray()),
             }).ToList();
-            var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
-            header.Characters[0].SetFrames(frames);
-            var project = new MotionProject(header);
-            project.FramesCount = frames.Count;
-            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
+            var project = Project(body, frames);
             var options = project.GetOptions().JitterRemovalOptions;
             options.Torso = 1;
             options.Head = options.LeftArm = options.RightArm = options.LeftLeg = options.RightLeg = 0;
@@ -41,6 +47,24 @@ namespace Tests.App
             Vector3 raw = frames[20].KeyPose2.Translation;
             Vector3 smoothed = frames[20].JointPositions[root];
             Assert.True((smoothed - new Vector3(0, 1, 0)).Length() < (raw - new Vector3(0, 1, 0)).Length() / 2);
+        }
+
+        [Fact]
+        public void RangeWidensByThreeFramesUpToAMissingPose()
+        {
+            Character3D body = AnimCharacterModelTests.Body();
+            var frames = Enumerable.Range(0, 20).Select(f => new PoseStore
+            {
+                KeyPose2 = f == 3 ? null : new Pose3D(Vector3.Zero, Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray()),
+            }).ToList();
+            var project = Project(body, frames);
+            project.RegionOfInterest.BeginTime = TimeSpan.FromTicks(5 * project.GetTimePerFrame().Ticks);
+            project.RegionOfInterest.Duration = TimeSpan.FromTicks(5 * project.GetTimePerFrame().Ticks);
+
+            JitterRemover.FindExtendedRange(new CharacterPoseController(project, body, 0), out int begin, out int end);
+
+            Assert.Equal(4, begin);
+            Assert.Equal(13, end);
         }
     }
 }
