@@ -111,5 +111,26 @@ namespace Tests.App
             // The views still agree with the scaled scene.
             Assert.True(ReprojectionAnalyzer.ReprojectionErrorOf(1, project, 0, 0) < 0.05);
         }
+
+        [Fact]
+        public void EarlyCameraIsReadBetweenItsFrames()
+        {
+            var project = Project();
+            // Camera 1 runs half a frame ahead: its image k shows the marker at time k - 0.5, and
+            // its sync delay says so. The marker moves along a line.
+            var camera = project.GetCameras()[1];
+            camera.SyncDelay = 0.5f;
+            for (int f = 0; f < Path.Length; f++)
+            {
+                Vector3 seen = camera.Project(new Vector3(0.2f * (f - 0.5f), 1, 0));
+                project.GetCalibrationFrames()[f].MarkerPositions2D[1, 0] = new Vector2(seen.X, seen.Y);
+            }
+
+            Vector2 synced = ReprojectionAnalyzer.GetSyncedPosition2D(1, project, 1, 0);
+
+            Vector3 atFrame = camera.Project(new Vector3(0.2f, 1, 0));
+            Assert.True((synced - new Vector2(atFrame.X, atFrame.Y)).Length() < 0.5f);
+            Assert.True((project.GetCalibrationFrames()[1].MarkerPositions2D[1, 0] - new Vector2(atFrame.X, atFrame.Y)).Length() > 5);
+        }
     }
 }
