@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using evveTix.MotionCapture.Calibration;
 using evveTix.CharacterAnimation;
@@ -11,8 +12,8 @@ using zalleLixSkeletonModels.Kinect2;
 namespace Tests.App
 {
     /// <summary>
-    /// The project's binary calibration tracks (issue #10), written
-    /// and read back through the serializer.
+    /// Issue #10: the project's binary format, its calibration and pose tracks written and read
+    /// back through the serializer, and the file formats ReadProject refuses.
     /// </summary>
     public class ProjectPersistenceTests
     {
@@ -113,6 +114,15 @@ namespace Tests.App
             Assert.Equal(new Vector3(4, 5, 6), read.KeyPose2.Translation);
             Assert.Equal(new[] { turn }, read.KeyPose2.Rotations);
             Assert.Null(read.KeyPose3);
+        }
+
+        [Fact]
+        public void OldAndUnknownProjectFormatsAreRefused()
+        {
+            foreach (int signature in new[] { 828985449, 879317097, 12345 })
+                Assert.Throws<InvalidDataException>(() => new MemoryStream(BitConverter.GetBytes(signature)).ReadProject(true));
+            // The second format is read only when compatibility checks are asked for.
+            Assert.Throws<InvalidDataException>(() => new MemoryStream(BitConverter.GetBytes(845762665)).ReadProject(false));
         }
     }
 }
