@@ -10,7 +10,8 @@ namespace Tests.App
 {
     /// <summary>
     /// Issue #10, calibration: a marker seen by three cameras is triangulated back from its 2D
-    /// views and its reprojection error measured (ReprojectionAnalyzer on a project's frames).
+    /// views (ReprojectionAnalyzer on a project's frames); then the rules the calibration passes
+    /// rest on: wrong views, error statistics, scaling the camera system, camera sync delay.
     /// </summary>
     public class CalibrationReprojectionTests
     {
@@ -131,6 +132,20 @@ namespace Tests.App
             Vector3 atFrame = camera.Project(new Vector3(0.2f, 1, 0));
             Assert.True((synced - new Vector2(atFrame.X, atFrame.Y)).Length() < 0.5f);
             Assert.True((project.GetCalibrationFrames()[1].MarkerPositions2D[1, 0] - new Vector2(atFrame.X, atFrame.Y)).Length() > 5);
+        }
+
+        [Fact]
+        public void FrameWithAWrongViewIsNoInlier()
+        {
+            var project = Project();
+            project.GetCalibrationFrames()[1].MarkerPositions2D[2, 0] += new Vector2(80, 0);
+            var analyzer = new ReprojectionAnalyzer(project);
+            analyzer.TriangulateFrames();
+
+            analyzer.FlagInlierMarkers(0.01f);
+
+            Assert.Equal(new[] { true, false, true }, System.Array.ConvertAll(project.GetCalibrationFrames(), f => f.IsInlier[0]));
+            Assert.Equal(2, analyzer.CountInliers(false));
         }
     }
 }
