@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using evveTix.MotionCapture.Calibration;
+using evveTix.MotionCapture;
 using evveTix.MotionCapture.Persistence;
 using evveTix.Optics;
 using SharpDX;
@@ -9,7 +10,8 @@ namespace Tests.App
 {
     /// <summary>
     /// Issue #10, calibration: a marker seen by three cameras is triangulated back from its 2D
-    /// views and its reprojection error measured (ReprojectionAnalyzer on a project's frames).
+    /// views (ReprojectionAnalyzer on a project's frames); then the rules the calibration passes
+    /// rest on: wrong views, error statistics, scaling the camera system, camera sync delay.
     /// </summary>
     public class CalibrationReprojectionTests
     {
@@ -17,7 +19,7 @@ namespace Tests.App
 
         private static MotionProject Project()
         {
-            var project = new MotionProject(new ProjectHeader());
+            var project = new MotionProject(new ProjectHeader { SubKind = ProjectSubKind.Calibration });
             var cameras = new List<Camera>();
             foreach (var position in new[] { new Vector3(-3, 1.5f, 4), new Vector3(3, 1.5f, 4), new Vector3(0, 2, -5) })
                 cameras.Add(new Camera { Position = position, Target = new Vector3(0, 1, 0), ResolutionWidth = 640, ResolutionHeight = 480 });
@@ -66,6 +68,84 @@ namespace Tests.App
             var occlusion = project.GetCalibrationFrames()[1].Occlusion;
             Assert.Equal(new[] { false, false, true }, new[] { occlusion[0, 0], occlusion[1, 0], occlusion[2, 0] });
             Assert.False(project.GetCalibrationFrames()[0].Occlusion[2, 0]);
+        }
+
+        [Fact]
+        public void ErrorStatisticsSummariseOneCamerasResiduals()
+        {
+            var project = Project();
+            float[] offsets = { 1, 2, 6 };
+            for (int f = 0; f < Path.Length; f++)
+            {
+                var frame = project.GetCalibrationFrames()[f];
+                frame.MarkerPosition3D[0] = Path[f];
+                frame.MarkerPosition3DValid[0] = true;
+                frame.IsInlier[0] = true;
+                frame.MarkerPositions2D[1, 0] += new Vector2(0, offsets[f]);
+            }
+
+            var stats = new ReprojectionAnalyzer(project).ComputeErrorStatistics(1, out int samples, ReprojectionAnalyzer.GetSyncedPosition2D);
+
+            Assert.Equal(3, samples);
+            Assert.Equal(3, stats.validCount);
+            Assert.Equal(1, stats.minError, 2);
+            Assert.Equal(6, stats.maxError, 2);
+            Assert.Equal(3, stats.meanError, 2);
+            Assert.Equal((1 + 4 + 36) / 3.0, stats.meanSquaredError, 1);
+        }
+
+        [Fact]
+        public void ScalingToASpanMovesCamerasAndMarkersTogether()
+        {
+            var project = Project();
+            new ReprojectionAnalyzer(project).TriangulateFrames();
+            foreach (var frame in project.GetCalibrationFrames())
+                frame.IsInlier[0] = true;
+            float span = ReprojectionAnalyzer.ComputeSpanAlongAxis(project);
+            Vector3 camera = project.GetCameras()[2].Position;
+
+            ReprojectionAnalyzer.ScaleToSpan(project, 2 * span);
+
+            Assert.Equal(2 * span, ReprojectionAnalyzer.ComputeSpanAlongAxis(project), 3);
+            Assert.True((project.GetCameras()[2].Position - 2 * camera).Length() < 1e-4f);
+            Assert.True((project.GetCalibrationFrames()[1].MarkerPosition3D[0] - 2 * Path[1]).Length() < 1e-3f);
+            // The views still agree with the scaled scene.
+            Assert.True(ReprojectionAnalyzer.ReprojectionErrorOf(1, project, 0, 0) < 0.05);
+        }
+
+        [Fact]
+        public void EarlyCameraIsReadBetweenItsFrames()
+        {
+            var project = Project();
+            // Camera 1 runs half a frame ahead: its image k shows the marker at time k - 0.5, and
+            // its sync delay says so. The marker moves along a line.
+            var camera = project.GetCameras()[1];
+            camera.SyncDelay = 0.5f;
+            for (int f = 0; f < Path.Length; f++)
+            {
+                Vector3 seen = camera.Project(new Vector3(0.2f * (f - 0.5f), 1, 0));
+                project.GetCalibrationFrames()[f].MarkerPositions2D[1, 0] = new Vector2(seen.X, seen.Y);
+            }
+
+            Vector2 synced = ReprojectionAnalyzer.GetSyncedPosition2D(1, project, 1, 0);
+
+            Vector3 atFrame = camera.Project(new Vector3(0.2f, 1, 0));
+            Assert.True((synced - new Vector2(atFrame.X, atFrame.Y)).Length() < 0.5f);
+            Assert.True((project.GetCalibrationFrames()[1].MarkerPositions2D[1, 0] - new Vector2(atFrame.X, atFrame.Y)).Length() > 5);
+        }
+
+        [Fact]
+        public void FrameWithAWrongViewIsNoInlier()
+        {
+            var project = Project();
+            project.GetCalibrationFrames()[1].MarkerPositions2D[2, 0] += new Vector2(80, 0);
+            var analyzer = new ReprojectionAnalyzer(project);
+            analyzer.TriangulateFrames();
+
+            analyzer.FlagInlierMarkers(0.01f);
+
+            Assert.Equal(new[] { true, false, true }, System.Array.ConvertAll(project.GetCalibrationFrames(), f => f.IsInlier[0]));
+            Assert.Equal(2, analyzer.CountInliers(false));
         }
     }
 }
