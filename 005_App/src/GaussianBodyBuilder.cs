@@ -41,7 +41,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         root[3] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.02f), Scale = 1f };
         root[4] = new ShapeDelta { Offset = new Vector3(0.05f, 0f, 0.02f), Scale = 1f };
         root[5] = new ShapeDelta { Offset = new Vector3(-0.05f, 0f, 0.02f), Scale = 1f };
-        _matching.Add(BoneNames.Root, root);
+        _matching.Add(BoneNames.LookupKey01, root);
 
         var lowerSpine = new Dictionary<int, ShapeDelta>();
         lowerSpine[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.04f), Scale = 1f };
@@ -50,7 +50,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         lowerSpine[3] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.02f), Scale = 1f };
         lowerSpine[4] = new ShapeDelta { Offset = new Vector3(0.05f, 0f, 0.03f), Scale = 1f };
         lowerSpine[5] = new ShapeDelta { Offset = new Vector3(-0.05f, 0f, 0.03f), Scale = 1f };
-        _matching.Add(BoneNames.LowerSpine, lowerSpine);
+        _matching.Add(BoneNames.LookupKey02, lowerSpine);
 
         var middleSpine = new Dictionary<int, ShapeDelta>();
         middleSpine[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.04f), Scale = 1f };
@@ -59,7 +59,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         middleSpine[3] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.02f), Scale = 1f };
         middleSpine[4] = new ShapeDelta { Offset = new Vector3(0.05f, 0f, 0.03f), Scale = 1f };
         middleSpine[5] = new ShapeDelta { Offset = new Vector3(-0.05f, 0f, 0.03f), Scale = 1f };
-        _matching.Add(BoneNames.MiddleSpine, middleSpine);
+        _matching.Add(BoneNames.LookupKey03, middleSpine);
 
         var chest = new Dictionary<int, ShapeDelta>();
         chest[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.035f), Scale = 1f };
@@ -80,7 +80,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         chest[15] = new ShapeDelta { Offset = new Vector3(-0.04f, 0f, 0.047f), Scale = 1f };
         chest[16] = new ShapeDelta { Offset = new Vector3(-0.055f, 0f, 0.02f), Scale = 1f };
         chest[17] = new ShapeDelta { Offset = new Vector3(-0.045f, 0f, 0.025f), Scale = 1f };
-        _matching.Add(BoneNames.Chest, chest);
+        _matching.Add(BoneNames.LookupKey04, chest);
 
         var rightThigh = new Dictionary<int, ShapeDelta>();
         // Left and right tables mirror each other by flipping the sign of X.
@@ -90,7 +90,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         rightThigh[3] = new ShapeDelta { Offset = new Vector3(-0.006f, -0.05f, 0.006f), Scale = 1.4f, Weight = LongSleeveCloth };
         rightThigh[4] = new ShapeDelta { Offset = new Vector3(-0.004f, -0.065f, 0.004f), Scale = 1.3f, Weight = LongSleeveCloth };
         rightThigh[5] = new ShapeDelta { Offset = new Vector3(-0.002f, -0.08f, 0f), Scale = 1.2f, Weight = LongSleeveCloth };
-        _matching.Add(BoneNames.RThigh, rightThigh);
+        _matching.Add(BoneNames.LookupKey19, rightThigh);
 
         var rightShin = new Dictionary<int, ShapeDelta>();
         rightShin[0] = new ShapeDelta { Offset = new Vector3(-0.004f, -0.08f, -0.01f), Scale = 1.02f, Weight = LongSleeveCloth };
@@ -98,20 +98,20 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         rightShin[2] = new ShapeDelta { Offset = new Vector3(-0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
         rightShin[3] = new ShapeDelta { Offset = new Vector3(-0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
         rightShin[4] = new ShapeDelta { Offset = new Vector3(-0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
-        _matching.Add(BoneNames.RShin, rightShin);
+        _matching.Add(BoneNames.LookupKey20, rightShin);
 
         var rightFoot = new Dictionary<int, ShapeDelta>();
         rightFoot[0] = new ShapeDelta { Offset = new Vector3(0.01f, -0.002f, -0.007f), Scale = 0.8f, Weight = UpperCloth };
         rightFoot[1] = new ShapeDelta { Offset = new Vector3(0.01f, 0.005f, 0f), Scale = 1.1f, Weight = UpperCloth };
         rightFoot[2] = new ShapeDelta { Offset = new Vector3(-0.01f, -0.002f, -0.007f), Scale = 0.8f, Weight = UpperCloth };
         rightFoot[3] = new ShapeDelta { Offset = new Vector3(-0.01f, 0.005f, 0f), Scale = 1.1f, Weight = UpperCloth };
-        _matching.Add(BoneNames.RFoot, rightFoot);
+        _matching.Add(BoneNames.LookupKey21, rightFoot);
 
         var rightToe = new Dictionary<int, ShapeDelta>();
         rightToe[0] = new ShapeDelta { Offset = new Vector3(-0.02f, 0.0055f, 0.03f), Scale = 1.3f, Weight = UpperCloth };
         rightToe[1] = new ShapeDelta { Offset = new Vector3(0f, 0.0035f, -0.01f), Scale = 1.1f, Weight = UpperCloth };
         rightToe[2] = new ShapeDelta { Offset = new Vector3(0.02f, 0.0055f, -0.00175f), Scale = 1.3f, Weight = UpperCloth };
-        _matching.Add(BoneNames.RToe, rightToe);
+        _matching.Add(BoneNames.LookupKey22, rightToe);
 
         var leftThigh = new Dictionary<int, ShapeDelta>();
         leftThigh[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, -0.01f), Scale = 1.2f, Weight = LongSleeveCloth };
@@ -120,7 +120,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         leftThigh[3] = new ShapeDelta { Offset = new Vector3(0.006f, -0.05f, 0.006f), Scale = 1.4f, Weight = LongSleeveCloth };
         leftThigh[4] = new ShapeDelta { Offset = new Vector3(0.004f, -0.065f, 0.004f), Scale = 1.3f, Weight = LongSleeveCloth };
         leftThigh[5] = new ShapeDelta { Offset = new Vector3(0.002f, -0.08f, 0f), Scale = 1.2f, Weight = LongSleeveCloth };
-        _matching.Add(BoneNames.LThigh, leftThigh);
+        _matching.Add(BoneNames.LookupKey15, leftThigh);
 
         var leftShin = new Dictionary<int, ShapeDelta>();
         leftShin[0] = new ShapeDelta { Offset = new Vector3(0.004f, -0.08f, -0.01f), Scale = 1.02f, Weight = LongSleeveCloth };
@@ -128,24 +128,24 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         leftShin[2] = new ShapeDelta { Offset = new Vector3(0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
         leftShin[3] = new ShapeDelta { Offset = new Vector3(0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
         leftShin[4] = new ShapeDelta { Offset = new Vector3(0.004f, -0.08f, -0.01f), Scale = 1f, Weight = LongSleeveCloth };
-        _matching.Add(BoneNames.LShin, leftShin);
+        _matching.Add(BoneNames.LookupKey16, leftShin);
 
         var leftFoot = new Dictionary<int, ShapeDelta>();
         leftFoot[0] = new ShapeDelta { Offset = new Vector3(0.01f, -0.002f, -0.007f), Scale = 0.8f, Weight = UpperCloth };
         leftFoot[1] = new ShapeDelta { Offset = new Vector3(0.01f, 0.005f, 0f), Scale = 1.1f, Weight = UpperCloth };
         leftFoot[2] = new ShapeDelta { Offset = new Vector3(-0.01f, -0.002f, -0.007f), Scale = 0.8f, Weight = UpperCloth };
         leftFoot[3] = new ShapeDelta { Offset = new Vector3(-0.01f, 0.005f, 0f), Scale = 1.1f, Weight = UpperCloth };
-        _matching.Add(BoneNames.LFoot, leftFoot);
+        _matching.Add(BoneNames.LookupKey17, leftFoot);
 
         var leftToe = new Dictionary<int, ShapeDelta>();
         leftToe[0] = new ShapeDelta { Offset = new Vector3(0.02f, 0.0055f, 0.03f), Scale = 1.3f, Weight = UpperCloth };
         leftToe[1] = new ShapeDelta { Offset = new Vector3(0f, 0.0035f, -0.01f), Scale = 1.1f, Weight = UpperCloth };
         leftToe[2] = new ShapeDelta { Offset = new Vector3(-0.02f, 0.0055f, -0.00175f), Scale = 1.3f, Weight = UpperCloth };
-        _matching.Add(BoneNames.LToe, leftToe);
+        _matching.Add(BoneNames.LookupKey18, leftToe);
 
         var rightClavicle = new Dictionary<int, ShapeDelta>();
         rightClavicle[0] = new ShapeDelta { Offset = new Vector3(0f, 0.01f, -0.03f), Scale = 1.8f };
-        _matching.Add(BoneNames.RClavicle, rightClavicle);
+        _matching.Add(BoneNames.LookupKey11, rightClavicle);
 
         var rightShoulder = new Dictionary<int, ShapeDelta>();
         rightShoulder[0] = new ShapeDelta { Offset = new Vector3(0f, -0.015f, 0.005f), Scale = 1.8f, Weight = ShirtCloth };
@@ -153,7 +153,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         rightShoulder[2] = new ShapeDelta { Offset = new Vector3(0f, -0.007f, 0.005f), Scale = 1.25f, Weight = ShirtCloth };
         rightShoulder[3] = new ShapeDelta { Offset = new Vector3(0f, -0.005f, 0.005f), Scale = 1.2f, Weight = ShirtCloth };
         rightShoulder[4] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0.005f), Scale = 1.15f, Weight = ShirtCloth };
-        _matching.Add(BoneNames.RShoulder, rightShoulder);
+        _matching.Add(BoneNames.LookupKey12, rightShoulder);
 
         var rightForearm = new Dictionary<int, ShapeDelta>();
         rightForearm[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.005f), Scale = 1.3f, Weight = ShirtCloth };
@@ -161,17 +161,17 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         rightForearm[2] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.003f), Scale = 1.15f, Weight = ShirtCloth };
         rightForearm[3] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0f), Scale = 1.1f, Weight = ShirtCloth };
         rightForearm[4] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0f), Scale = 1f, Weight = ShirtCloth };
-        _matching.Add(BoneNames.RForearm, rightForearm);
+        _matching.Add(BoneNames.LookupKey13, rightForearm);
 
         var rightHand = new Dictionary<int, ShapeDelta>();
         rightHand[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
         rightHand[1] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
         rightHand[2] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
-        _matching.Add(BoneNames.RHand, rightHand);
+        _matching.Add(BoneNames.LookupKey14, rightHand);
 
         var leftClavicle = new Dictionary<int, ShapeDelta>();
         leftClavicle[0] = new ShapeDelta { Offset = new Vector3(0f, 0.01f, -0.03f), Scale = 1.8f };
-        _matching.Add(BoneNames.LClavicle, leftClavicle);
+        _matching.Add(BoneNames.LookupKey07, leftClavicle);
 
         var leftShoulder = new Dictionary<int, ShapeDelta>();
         leftShoulder[0] = new ShapeDelta { Offset = new Vector3(0f, -0.015f, 0f), Scale = 1.8f, Weight = ShirtCloth };
@@ -179,7 +179,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         leftShoulder[2] = new ShapeDelta { Offset = new Vector3(0f, -0.007f, 0f), Scale = 1.25f, Weight = ShirtCloth };
         leftShoulder[3] = new ShapeDelta { Offset = new Vector3(0f, -0.005f, 0f), Scale = 1.2f, Weight = ShirtCloth };
         leftShoulder[4] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0f), Scale = 1.15f, Weight = ShirtCloth };
-        _matching.Add(BoneNames.LShoulder, leftShoulder);
+        _matching.Add(BoneNames.LookupKey08, leftShoulder);
 
         var leftForearm = new Dictionary<int, ShapeDelta>();
         leftForearm[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.005f), Scale = 1.3f, Weight = ShirtCloth };
@@ -187,22 +187,22 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
         leftForearm[2] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0.003f), Scale = 1.15f, Weight = ShirtCloth };
         leftForearm[3] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0f), Scale = 1.1f, Weight = ShirtCloth };
         leftForearm[4] = new ShapeDelta { Offset = new Vector3(0f, -0.003f, 0f), Scale = 1f, Weight = ShirtCloth };
-        _matching.Add(BoneNames.LForearm, leftForearm);
+        _matching.Add(BoneNames.LookupKey09, leftForearm);
 
         var leftHand = new Dictionary<int, ShapeDelta>();
         leftHand[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
         leftHand[1] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
         leftHand[2] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1f, Weight = PantsCloth };
-        _matching.Add(BoneNames.LHand, leftHand);
+        _matching.Add(BoneNames.LookupKey10, leftHand);
 
         var neck = new Dictionary<int, ShapeDelta>();
         neck[0] = new ShapeDelta { Offset = new Vector3(0f, 0.015f, 0.005f), Scale = 1.35f, Weight = ShoesCloth };
-        _matching.Add(BoneNames.Neck, neck);
+        _matching.Add(BoneNames.LookupKey05, neck);
 
         var head = new Dictionary<int, ShapeDelta>();
         head[0] = new ShapeDelta { Offset = new Vector3(0f, 0f, 0f), Scale = 1.2f, Weight = ShoesCloth };
         head[1] = new ShapeDelta { Offset = new Vector3(0f, -0.02f, -0.01f), Scale = 1.2f, Weight = ShoesCloth };
-        _matching.Add(BoneNames.Head, head);
+        _matching.Add(BoneNames.LookupKey06, head);
     }
 
     public bool IsFullBody() {
@@ -556,7 +556,7 @@ internal sealed partial class GaussianBodyBuilder : ICharacterBuilder {
             // Thighs get an extra sphere at index 0, set behind the bone. It shifts the five
             // along-bone spheres to indices 1 to 5, and both the matching table and the leg code
             // count on that shift.
-            var hasBackGaussian = bone.Name == BoneNames.RThigh || bone.Name == BoneNames.LThigh;
+            var hasBackGaussian = bone.Name == BoneNames.LookupKey19 || bone.Name == BoneNames.LookupKey15;
             var shift = hasBackGaussian ? 1 : 0;
             var data = new GaussianObject[count + shift];
             if (hasBackGaussian) {

@@ -41,7 +41,7 @@ public sealed class JointLimitsCone : ShapePrimitive
         // about Y.
         Matrix transform = Matrix.RotationY(MathUtil.Pi*0.25f) * Matrix.Scaling(1, -length, 1);
         transform.TranslationVector = new Vector3(0, length * DiamondPrimitive.GetCenterOffset().Y, 0);
-        diamond.kzk(transform);
+        diamond.SetWorldMatrix(transform);
         diamond.Visible = false;
         diamond.Tint = Color.Coral;
 

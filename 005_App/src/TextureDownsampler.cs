@@ -72,7 +72,7 @@ public sealed class TextureDownsampler : RenderPass {
 		if (null != this.ThirdInputParameter) {
 			this.ThirdInputParameter.SetResource<Texture2DBase>(thirdInput);
 		}
-		base.device.SetBlendState(base.ryp());
+		base.device.SetBlendState(base.GetBlendState());
 		base.depthBuffer.Draw(base.effect);
 		return base.target;
 	}

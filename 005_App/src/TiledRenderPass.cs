@@ -43,7 +43,7 @@ public class TiledRenderPass : RenderPass {
 			maskParameter.SetResource(mask);
 		}
 
-		device.SetBlendState(ryp());
+		device.SetBlendState(GetBlendState());
 		effect.CurrentTechnique.Passes[0].Apply();
 		// Issues one instance per cell in every tile; for example 2 tiles with 4 by 3 cells gives
 		// 24 instances.
