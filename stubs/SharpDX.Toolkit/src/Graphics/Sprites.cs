@@ -7,6 +7,11 @@ namespace SharpDX.Toolkit.Graphics
         Immediate,
     }
 
+    public enum SpriteEffects
+    {
+        None,
+    }
+
     public sealed class SpriteFont : GraphicsResource
     {
         internal SpriteFont(GraphicsDevice device) : base(device)
@@ -38,6 +43,18 @@ namespace SharpDX.Toolkit.Graphics
         }
 
         public void Draw(Texture texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color)
+        {
+        }
+
+        public void Draw(Texture texture, Vector2 position, Color color)
+        {
+        }
+
+        public void Draw(Texture texture, Vector2 position, Rectangle? sourceRectangle, Color color)
+        {
+        }
+
+        public void Draw(Texture texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth)
         {
         }
 
