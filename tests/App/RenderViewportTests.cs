@@ -1,0 +1,77 @@
+using System;
+using System.Reflection;
+using evveTix.Optics;
+using SharpDX;
+using Xunit;
+
+namespace Tests.App
+{
+    public class RenderViewportTests
+    {
+        // Scene2.Initialize takes the viewport from the device's presenter; the same setter is
+        // used here without a device.
+        private static Scene2 NewScene(float width, float height)
+        {
+            var scene = new Scene2();
+            scene.DefaultCamera = Scene2.CreateDefaultCamera();
+            scene.View = scene.DefaultCamera.View;
+            typeof(Scene2).GetProperty("DefaultViewport").SetValue(scene, new ViewportF(0, 0, width, height));
+            return scene;
+        }
+
+        // A point on the camera's view axis turned by the given angles (degrees) up and right.
+        private static Vector3 PointAt(Camera camera, float up, float right)
+        {
+            var forward = Vector3.Normalize(camera.Target - camera.Position);
+            var side = Vector3.Normalize(Vector3.Cross(forward, Vector3.UnitY));
+            var top = Vector3.Cross(side, forward);
+            var dir = forward + top * (float)Math.Tan(MathUtil.DegreesToRadians(up)) + side * (float)Math.Tan(MathUtil.DegreesToRadians(right));
+            return camera.Position + 2f * dir;
+        }
+
+        [Fact]
+        public void WideViewport_KeepsTheVerticalFieldOfView_TallOneTheHorizontal()
+        {
+            var wide = NewScene(1600, 600);
+            var camera = wide.DefaultCamera;
+
+            var top = wide.Project(PointAt(camera, camera.VerticalFieldOfViewInDegrees / 2, 0));
+            Assert.Equal(800f, top.X, 2);
+            Assert.Equal(0f, top.Y, 2);
+
+            var tall = NewScene(600, 1600);
+            var right = tall.Project(PointAt(camera, 0, camera.HorizontalFieldOfViewInDegrees / 2));
+            Assert.Equal(600f, right.X, 2);
+            Assert.Equal(800f, right.Y, 2);
+        }
+
+        private sealed class FixedSource : RotationDragger.IRotationSource
+        {
+            public Vector3 Pivot;
+            public Quaternion GetBaseRotation() { return Quaternion.Identity; }
+            public Quaternion GetParentRotation() { return Quaternion.Identity; }
+            public Vector3 GetPivotPosition() { return Pivot; }
+        }
+
+        [Theory]
+        [InlineData(1f)]
+        [InlineData(-1f)]
+        public void DraggingARingAQuarterTurnOnScreen_TurnsTheSameWayInTheScene(float axisSign)
+        {
+            var scene = NewScene(800, 600);
+            var source = new FixedSource { Pivot = scene.DefaultCamera.Target };
+            var centre = scene.Project(source.Pivot);
+            var dragger = new RotationDragger(scene);
+
+            // From right of the pivot to above it: a counter-clockwise quarter turn as seen by the
+            // camera, which looks along -Z; the ring's axis may point either way.
+            dragger.BeginDrag(source, axisSign * Vector3.UnitZ, new Vector2(centre.X + 100, centre.Y));
+            var rotation = dragger.UpdateRotation(new Vector2(centre.X, centre.Y - 100));
+
+            Assert.True(Vector3.Distance(Vector3.UnitY, Vector3.Transform(Vector3.UnitX, rotation)) < 1e-4f);
+
+            dragger.ClearDrag();
+            Assert.Equal(Quaternion.Identity, dragger.UpdateRotation(new Vector2(0, 0)));
+        }
+    }
+}
