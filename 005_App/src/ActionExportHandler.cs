@@ -5,11 +5,13 @@ using evveTix.MotionCapture;
 
 internal sealed partial class ActionExportHandler : CommandHandlerBase
 {
+    public ActionExportHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
     /// <summary>
     /// The closure holds the request so each deferred Run method can reach it when RunCommand
     /// invokes it.
     /// </summary>
-    public override ApiResponse HandleCommand(CommandRequest request)
+    public override ApiResponse Process(CommandRequest request)
     {
         var closure = new ExportClosure();
         closure.owner = this;
@@ -17,32 +19,32 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
 
         // Every command here, the fallback to the base class included, is refused unless the open
         // project is an action project.
-        if (GetController().Project.GetSubKind() != ProjectSubKind.Action)
+        if (GetContext().Project.GetSubKind() != ProjectSubKind.Action)
         {
             return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
         }
 
         // A null or unrecognised name falls through to the base handler.
-        string name = closure.args.GetCommandName();
+        string name = closure.args.__nb712796893078924d836826d();
         if (name != null)
         {
             if (name == ResourceStrings4.GetString(-194600778))
-                return RunCommand(closure.RunImport);
+                return RunOnDispatcher(closure.RunImport);
             if (name == ResourceStrings4.GetString(-194599222))
-                return RunCommand(GetProjectSettings);
+                return RunOnDispatcher(GetProjectSettings);
             if (name == ResourceStrings4.GetString(-194599215))
-                return RunCommand(closure.RunExport);
+                return RunOnDispatcher(closure.RunExport);
             if (name == ResourceStrings4.GetString(-194600180))
-                return RunCommand(closure.RunLoad);
+                return RunOnDispatcher(closure.RunLoad);
             if (name == ResourceStrings4.GetString(-194599176))
-                return RunCommand(closure.RunSave);
+                return RunOnDispatcher(closure.RunSave);
             if (name == ResourceStrings4.GetString(-194600140))
-                return RunCommand(closure.RunClose);
+                return RunOnDispatcher(closure.RunClose);
             if (name == ResourceStrings4.GetString(-194600108))
-                return RunCommand(StopStreaming);
+                return RunOnDispatcher(StopStreaming);
         }
 
-        return base.HandleCommand(closure.args);
+        return base.Process(closure.args);
     }
 
     /// <summary>
@@ -51,9 +53,9 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
     private ApiResponse GetProjectSettings()
     {
         ExportProps res = new ExportProps();
-        res.AdvancedMotionTransfer = GetController().AdvancedMotionTransferEnabled;
-        res.RecenterCoordinateSystemOnCharacter = GetController().Project.GetExportSettings().RecenterOnExportEnabled;
-        res.ExportTPoseInFirstFrame = GetController().Project.GetExportSettings().ExportTPoseEnabled;
+        res.AdvancedMotionTransfer = GetContext().AdvancedMotionTransferEnabled;
+        res.RecenterCoordinateSystemOnCharacter = GetContext().Project.GetExportSettings().RecenterOnExportEnabled;
+        res.ExportTPoseInFirstFrame = GetContext().Project.GetExportSettings().ExportTPoseEnabled;
         return ApiResponse.CreateSuccess(res);
     }
 
@@ -61,11 +63,11 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
     {
         // Stopping when nothing streams still succeeds, only with a message instead of the plain
         // OK response.
-        if (!GetController().IsStreamingAnimation)
+        if (!GetContext().IsStreamingAnimation)
         {
             return ApiResponse.CreateSuccess(ResourceStrings4.GetString(-194594384));
         }
-        GetController().StopStreamingAnimation();
+        GetContext().StopStreamingAnimation();
         return ApiResponse.OkResponse;
     }
 

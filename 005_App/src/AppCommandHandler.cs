@@ -1,6 +1,5 @@
 using System;
 using cytaRia;
-using cytaRia.Settings;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -9,7 +8,9 @@ using Newtonsoft.Json;
 /// </summary>
 internal sealed class AppCommandHandler : CommandHandlerBase
 {
-    public override ApiResponse HandleCommand(CommandRequest request)
+    public AppCommandHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
+    public override ApiResponse Process(CommandRequest request)
     {
         string operationName = request.__nb712796893078924d836826d();
         if (!(operationName == ResourceStrings4.GetString(-194599619)))
@@ -17,7 +18,7 @@ internal sealed class AppCommandHandler : CommandHandlerBase
             if (!(operationName == ResourceStrings4.GetString(-194599608)))
             {
                 {
-                    return base.HandleCommand(request);
+                    return base.Process(request);
                 }
             }
             {
@@ -26,7 +27,7 @@ internal sealed class AppCommandHandler : CommandHandlerBase
         }
         // Closing the window is passed to oky as a delegate rather than being called directly
         // here.
-        return oky(new Func<ApiResponse>(CloseMainWindow));
+        return RunOnDispatcher(new Func<ApiResponse>(CloseMainWindow));
     }
 
     /// <summary>
@@ -34,7 +35,7 @@ internal sealed class AppCommandHandler : CommandHandlerBase
     /// </summary>
     ApiResponse CloseMainWindow()
     {
-        System.Windows.Window window = ihy().MainWindow;
+        System.Windows.Window window = GetContext().MainWindow;
         if (window != null)
         {
             window.Close();
@@ -50,11 +51,11 @@ internal sealed class AppCommandHandler : CommandHandlerBase
         System.Version version = cytaRia.ServiceLocator.GetRequiredService<cytaRia.AppVersionManager>().ExecutingVersion;
         AppCommandHandler.AppInfo info = new AppCommandHandler.AppInfo
         {
-            AppName = bhf.uqj,
+            AppName = DataContextFactory.AssemblyTitle,
             AppVersion = version.ToString()
         };
         // The window handle is truncated to 32 bits for the JSON field.
-        info.MainWindowHandle = ihy().GetWindowHandle().ToInt32();
+        info.MainWindowHandle = GetContext().GetWindowHandle().ToInt32();
         info.ProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
         return ApiResponse.CreateSuccess(info);
     }

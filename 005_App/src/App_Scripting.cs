@@ -8,23 +8,25 @@ using evveTix.MotionCapture;
 
 sealed partial class ActionTrackingSettings : CommandHandlerBase
 {
+    public ActionTrackingSettings(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
 
 
-    public override ApiResponse Execute(CommandRequest request)
+
+    public override ApiResponse Process(CommandRequest request)
     {
         // The command only applies to action projects. Other project kinds get an error before the
         // action name is read.
-        if (GetProjectService().Project.GetProjectKind() != evveTix.MotionCapture.ProjectSubKind.Action)
+        if (GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Action)
             return ApiResponse.CreateError(Messages.GetString34(), Array.Empty<object>());
 
-        string action = request.GetActionName();
+        string action = request.__nb712796893078924d836826d();
         if (action == "Get")
-            return Dispatch(new Func<ApiResponse>(GetTracking));
+            return RunOnDispatcher(new Func<ApiResponse>(GetTracking));
         if (action == ResourceStrings4.GetString(-194599395))
-            return Dispatch(new Action(() => ApplyTracking(request)));
+            return RunOnDispatcher(new Action(() => ApplyTracking(request)));
 
         // Unrecognised actions fall through to the base handler instead of being rejected here.
-        return base.Execute(request);
+        return base.Process(request);
 
     }
     private ApiResponse GetTracking()
@@ -42,22 +44,22 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         // Fast tracking is only reported when every condition that ValidateOfflineSettings checks
         // on a set also holds: offline, one character and one GPU. Otherwise the field stays null
         // and the key is left out of the reply.
-        if (GetProjectService().ProjectDescriptor.CanUseFastTracking() && GetProjectService().ProjectDescriptor.IsLiveSession == false && GetProjectService().CharacterCount == 1 && GetProjectService().Scene.GpusInUse.Count == 1)
+        if (GetContext().ProjectDescriptor.CanUseFastTracking() && GetContext().ProjectDescriptor.IsLiveSession == false && GetContext().CharacterCount == 1 && GetContext().Scene.GpusInUse.Count == 1)
         {
-            p.UseFastTrackingAlgorithm = GetProjectService().UseGaussianCostForTracking;
+            p.UseFastTrackingAlgorithm = GetContext().UseGaussianCostForTracking;
         }
 
-        p.FeetTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().FootTrackingMode);
+        p.FeetTrackingMode = EnumTextConverter.TrackingModeToInt(GetContext().FootTrackingMode);
 
-        p.EnableGroundCollisions= GetProjectService().GroundCollisionsEnabled;
+        p.EnableGroundCollisions= GetContext().GroundCollisionsEnabled;
 
-        p.HeadTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().HeadTrackingMode);
-        p.HandsTrackingMode = EnumTextConverter.TrackingModeToInt(GetProjectService().HandTrackingMode);
+        p.HeadTrackingMode = EnumTextConverter.TrackingModeToInt(GetContext().HeadTrackingMode);
+        p.HandsTrackingMode = EnumTextConverter.TrackingModeToInt(GetContext().HandTrackingMode);
         // Shoulders are stored as a flag but exposed as an int mode, 1 for on and 0 for off, to
         // match the other mode fields.
-        p.ShouldersTrackingMode = GetProjectService().ShoulderTrackingEnabled?1:0;
-        p.SpineTrackingMode = GetProjectService().SpineFlexibility;
-        p.TrackingResolution = GetProjectService().LevelOfDetail;
+        p.ShouldersTrackingMode = GetContext().ShoulderTrackingEnabled?1:0;
+        p.SpineTrackingMode = GetContext().SpineFlexibility;
+        p.TrackingResolution = GetContext().LevelOfDetail;
 
       
 
@@ -65,10 +67,10 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         // Live and offline replies carry disjoint filter fields: a live session reports only the
         // smoothing coefficient, an offline one only jitter removal and trajectory passes,
         // matching ValidateLiveSettings and ValidateOfflineSettings.
-        if (GetProjectService().ProjectDescriptor.IsLiveSession)
+        if (GetContext().ProjectDescriptor.IsLiveSession)
         {
            
-            p.LiveSmoothingFilter = GetProjectService().LiveFilterSmoothingCoeff;
+            p.LiveSmoothingFilter = GetContext().LiveFilterSmoothingCoeff;
         }
         else
         {
@@ -76,13 +78,13 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
             // leg, right leg, head, and Set reads them back by the same index. Reordering either
             // side silently swaps body parts between a get and a later set.
             p.JitterRemovalOptions = new int[6] {
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Torso,
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftArm,
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightArm,
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftLeg,
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightLeg,
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Head };
-            p.TrajectoryFilter = GetProjectService().TrajectoryFilterPasses;
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.Torso,
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftArm,
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightArm,
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftLeg,
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightLeg,
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.Head };
+            p.TrajectoryFilter = GetContext().TrajectoryFilterPasses;
         }
 
     }
@@ -119,15 +121,15 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
 
         if (p.UseFastTrackingAlgorithm == true)
         {
-            if (GetProjectService().ProjectDescriptor.CanUseFastTracking() == false)
+            if (GetContext().ProjectDescriptor.CanUseFastTracking() == false)
             {
                 throw new ApplicationException("Offline Fast Tracking is not valid for this project. ");
             }
-            if (GetProjectService().CharacterCount > 1)
+            if (GetContext().CharacterCount > 1)
             {
                 throw new ApplicationException("Offline Fast Tracking is not compatible with multiple actors. ");
             }
-            if (GetProjectService().Scene.GpusInUse.Count>1)
+            if (GetContext().Scene.GpusInUse.Count>1)
             {
                 throw new ApplicationException("Offline Fast Tracking is not compatible with multiple GPU's.");
             }
@@ -165,32 +167,32 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
             // Each setting is written only when the request supplied it. Absent JSON keys
             // deserialize to null and leave the project value unchanged, so a request may change
             // one field at a time.
-            Assign(p.UseFastTrackingAlgorithm, v => GetProjectService().UseGaussianCostForTracking = v.Value);
-            Assign(p.EnableFootTracking, v => GetProjectService().FootTrackingEnabled = v.Value);
-            Assign(p.FeetTrackingMode, v => GetProjectService().FootTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
-            Assign(p.EnableGroundCollisions, v => GetProjectService().GroundCollisionsEnabled = v.Value);
-            Assign(p.EnableHeadTracking, v => GetProjectService().HeadTrackingEnabled = v.Value);
-            Assign(p.HeadTrackingMode, v => GetProjectService().HeadTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
-            Assign(p.HandsTrackingMode, v => GetProjectService().HandTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            Assign(p.UseFastTrackingAlgorithm, v => GetContext().UseGaussianCostForTracking = v.Value);
+            Assign(p.EnableFootTracking, v => GetContext().FootTrackingEnabled = v.Value);
+            Assign(p.FeetTrackingMode, v => GetContext().FootTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            Assign(p.EnableGroundCollisions, v => GetContext().GroundCollisionsEnabled = v.Value);
+            Assign(p.EnableHeadTracking, v => GetContext().HeadTrackingEnabled = v.Value);
+            Assign(p.HeadTrackingMode, v => GetContext().HeadTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
+            Assign(p.HandsTrackingMode, v => GetContext().HandTrackingMode = EnumTextConverter.IntToTrackingMode(v.Value, ResourceStrings4.GetString(-194595365)));
             // Any nonzero value turns shoulder tracking on, so 2 behaves like 1. Get always
             // reports it back as 0 or 1.
-            Assign(p.ShouldersTrackingMode, v => GetProjectService().ShoulderTrackingEnabled = v.Value!=0);
-            Assign(p.SpineTrackingMode, v => GetProjectService().SpineFlexibility = v.Value);
-            Assign(p.TrackingResolution, v => GetProjectService().LevelOfDetail = v.Value);
-            Assign(p.TrajectoryFilter, v => GetProjectService().TrajectoryFilterPasses = v.Value);
+            Assign(p.ShouldersTrackingMode, v => GetContext().ShoulderTrackingEnabled = v.Value!=0);
+            Assign(p.SpineTrackingMode, v => GetContext().SpineFlexibility = v.Value);
+            Assign(p.TrackingResolution, v => GetContext().LevelOfDetail = v.Value);
+            Assign(p.TrajectoryFilter, v => GetContext().TrajectoryFilterPasses = v.Value);
             // Only null is skipped here, so the array must hold at least six entries: [1,2,3,4,5]
             // throws IndexOutOfRangeException at v[5], which the ArgumentException handler below
             // does not catch. Entries past the sixth are ignored.
             Assign(p.JitterRemovalOptions, v =>
             {
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Torso = v[0];
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftArm = v[1];
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightArm = v[2];
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.LeftLeg = v[3];
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.RightLeg = v[4];
-                GetProjectService().Project.GetLabPanel().JitterRemovalOptions.Head = v[5];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.Torso = v[0];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftArm = v[1];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightArm = v[2];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftLeg = v[3];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightLeg = v[4];
+                GetContext().Project.GetLabPanel().JitterRemovalOptions.Head = v[5];
             });
-            Assign(p.LiveSmoothingFilter, v => GetProjectService().LiveFilterSmoothingCoeff = v.Value);
+            Assign(p.LiveSmoothingFilter, v => GetContext().LiveFilterSmoothingCoeff = v.Value);
         }
         catch (ArgumentException e)
         {

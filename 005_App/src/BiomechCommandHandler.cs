@@ -6,34 +6,36 @@ using System;
 
 internal sealed partial class BiomechCommandHandler : CommandHandlerBase
 {
-    public override ApiResponse ResolveRequest(CommandRequest request)
+    public BiomechCommandHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
+    public override ApiResponse Process(CommandRequest request)
     {
         // Commands are accepted only for Action projects.
-        if (GetCurrentProject().Project.GetKind() != ProjectSubKind.Action)
+        if (GetContext().Project.GetSubKind() != ProjectSubKind.Action)
             return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 
-        string command = request.GetCommandSignature();
+        string command = request.__nb712796893078924d836826d();
         // Command names are resolved from resource strings; unmatched commands fall through to the
         // base handler.
         if (command == ResourceStrings4.GetString(-194600452))
         {
-            return HandleJsonInput(() => LoadProfileCommand(request));
+            return RunOnDispatcher(() => LoadProfileCommand(request));
         }
         else if (command == ResourceStrings4.GetString(-194600883))
         {
-            return HandleJsonInput(() => ExportPointcloudCommand(request));
+            return RunOnDispatcher(() => ExportPointcloudCommand(request));
         }
         else if (command == ResourceStrings4.GetString(-194599320))
         {
-            return HandleJsonInput(() => ExportBonesDataCommand(request));
+            return RunOnDispatcher(() => ExportBonesDataCommand(request));
         }
         else if (command == ResourceStrings4.GetString(-194600492))
         {
-            return HandleJsonInput(() =>
+            return RunOnDispatcher(() =>
             {
                 try
                 {
-                    GetCurrentProject().BiomechEditor.PlotData();
+                    GetContext().BiomechEditor.PlotData();
                     return ApiResponse.OkResponse;
                 }
                 catch (System.Exception exception)
@@ -43,7 +45,7 @@ internal sealed partial class BiomechCommandHandler : CommandHandlerBase
             });
         }
 
-        return base.ResolveRequest(request);
+        return base.Process(request);
     }
 
     private class LoadProfileArgs

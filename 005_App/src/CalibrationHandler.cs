@@ -3,15 +3,17 @@
 /// </summary>
 internal sealed partial class CalibrationHandler : CommandHandlerBase
 {
+    public CalibrationHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
 	/// <summary>
 	/// Execute a command.
 	/// </summary>
 	/// <param name="request">Command request</param>
-	public override ApiResponse Execute(CommandRequest request)
+	public override ApiResponse Process(CommandRequest request)
 	{
 		// Every command, including those passed to the base handler, is refused unless the project
 		// is a calibration project.
-		if (ihy().Project.acsi() != evveTix.MotionCapture.ProjectSubKind.Calibration)
+		if (GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Calibration)
 			return ApiResponse.CreateError(Messages.GetString5(), System.Array.Empty<object>());
 
 		string command = request.__nb712796893078924d836826d();
@@ -19,23 +21,23 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 		if (command == "digit2")
 		{
 			// The result of each handler is passed through oky.
-			return oky(() => xwi(request));
+			return RunOnDispatcher(() => xwi(request));
 		}
 
 		if (command == "digit8")
 		{
 			// "digit8" and "digit9" run the same handler, differing only in the flag passed to
 			// xwj.
-			return oky(() => xwj(request, false));
+			return RunOnDispatcher(() => xwj(request, false));
 		}
 
 		if (command == "digit9")
 		{
-			return oky(() => xwj(request, true));
+			return RunOnDispatcher(() => xwj(request, true));
 		}
 
 		// Commands not matched here fall through to the base handler.
-		return base.Execute(request);
+		return base.Process(request);
 	}
 
 	/// <summary>
@@ -47,7 +49,7 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 	{
 		// Frame indices are zero based, so an index equal to FramesCount is already past the last
 		// frame.
-		return frames >= ihy().Project.FramesCount;
+		return frames >= GetContext().Project.FramesCount;
 	}
 
 	/// <summary>

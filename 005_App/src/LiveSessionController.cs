@@ -2,51 +2,53 @@ using Newtonsoft.Json;
 using System;
 
 internal sealed partial class LiveSessionController : CommandHandlerBase {
+    public LiveSessionController(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
     private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(5d);
 
     /// <summary>
     /// Command names are matched exactly and case-sensitively; any name not listed here falls
     /// through to the base handler.
     /// </summary>
-    public override ApiResponse ExecuteCommand(CommandRequest command) {
-        string name = command.GetName();
+    public override ApiResponse Process(CommandRequest command) {
+        string name = command.__nb712796893078924d836826d();
         if (name == "connect-source") {
-            return Schedule(() => ConnectStudioSource());
+            return RunOnDispatcher(() => ConnectStudioSource());
         } else if (name == "disconnect-sources") {
-            return Schedule(() => DisconnectStudioSources());
+            return RunOnDispatcher(() => DisconnectStudioSources());
         } else if (name == "connect-sources") {
             // Blocks the calling thread until the scheduled async work completes; if that work
             // needs this same thread to finish, the call never returns.
-            return ScheduleAsync(() => ConnectStudioSources(command)).Result;
+            return RunTaskOnDispatcher(() => ConnectStudioSources(command)).Result;
         } else if (name == "start-live-session") {
-            return ScheduleAsync(() => DiscoverSources(command)).Result;
+            return RunTaskOnDispatcher(() => DiscoverSources(command)).Result;
         } else if (name == "stop-live-session") {
-            return Schedule(() => StopLiveSource());
+            return RunOnDispatcher(() => StopLiveSource());
         } else if (name == "start-recording") {
-            return Schedule(() => StartRecording(command));
+            return RunOnDispatcher(() => StartRecording(command));
         } else if (name == "stop-recording") {
-            return Schedule(() => StopRecording());
+            return RunOnDispatcher(() => StopRecording());
         }
-        return base.ExecuteCommand(command);
+        return base.Process(command);
     }
 
     private ApiResponse ConnectStudioSource() {
         // Connecting is refused while the project is already a live session, so a second connect
         // reports an error instead of reconnecting.
-        if (GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+        if (GetContext().Scene.ProjectDescriptor.IsLiveSession) {
             return ApiResponse.CreateError(ResourceStrings4.GetString(-194594660), Array.Empty<object>());
         }
-        GetStudio().ConnectSources(true);
+        GetContext().ConnectSources(true);
         return ApiResponse.OkResponse;
     }
 
     private ApiResponse DisconnectStudioSources() {
         // Disconnecting when not in a live session is reported as success with a message, so
         // repeated disconnect calls are harmless.
-        if (!GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+        if (!GetContext().Scene.ProjectDescriptor.IsLiveSession) {
             return ApiResponse.CreateSuccess(ResourceStrings4.GetString(-194594629));
         }
-        GetStudio().DisconnectSources(true);
+        GetContext().DisconnectSources(true);
         return ApiResponse.OkResponse;
     }
 
@@ -55,11 +57,11 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
         // count as a successful no-op.
         RequireLiveSession();
 
-        if (!GetStudio().LiveStatus.InProgress) {
+        if (!GetContext().LiveStatus.InProgress) {
             return ApiResponse.CreateSuccess("live session is not started");
         }
 
-        GetStudio().LiveStatus.Disconnect();
+        GetContext().LiveStatus.Disconnect();
         return ApiResponse.OkResponse;
     }
 
@@ -67,16 +69,16 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
         RequireLiveSession();
         // Unlike stopping the session, stopping a recording that is not running throws instead of
         // reporting success.
-        if (!GetStudio().LiveStatus.IsRecording) {
+        if (!GetContext().LiveStatus.IsRecording) {
             throw new ApplicationException("Not recording");
         }
-        GetStudio().LiveStatus.StopRecording(true);
+        GetContext().LiveStatus.StopRecording(true);
         // The recording may stop without producing a result, in which case the response carries a
         // null payload instead of a result object.
-        if (GetStudio().LiveStatus.LastRecordingResult == null) {
+        if (GetContext().LiveStatus.LastRecordingResult == null) {
             return ApiResponse.CreateSuccess(null);
         }
-        return ApiResponse.CreateSuccess(StopRecordingResult.FromRecordingResult(GetStudio().LiveStatus.LastRecordingResult));
+        return ApiResponse.CreateSuccess(StopRecordingResult.FromRecordingResult(GetContext().LiveStatus.LastRecordingResult));
     }
 
     /// <summary>
@@ -84,7 +86,7 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
     /// decides how the failure reaches the caller.
     /// </summary>
     private void RequireLiveSession() {
-        if (!GetStudio().Scene.ProjectDescriptor.IsLiveSession) {
+        if (!GetContext().Scene.ProjectDescriptor.IsLiveSession) {
             throw new ApplicationException("Not a live session");
         }
     }

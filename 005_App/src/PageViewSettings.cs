@@ -4,23 +4,25 @@ using System;
 
 internal sealed partial class PageViewSettings : CommandHandlerBase
 {
+    public PageViewSettings(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
     /// <summary>
     /// Dispatches the get and set view-settings methods. Both run through ExecuteAsync, so the work
     /// happens inside its wrapper rather than directly on the calling thread.
     /// </summary>
-    public override ApiResponse HandleRequest(CommandRequest request)
+    public override ApiResponse Process(CommandRequest request)
     {
-        string method = request.Method;
+        string method = request.__nb712796893078924d836826d();
 
         // Method names are compared by exact string equality. Any method that matches neither name
         // is passed to the base handler.
         if (method == ResourceStrings4.GetString(-194599150))
-            return ExecuteAsync(() => GetViewParams());
+            return RunOnDispatcher(() => GetViewParams());
 
         if (method == ResourceStrings4.GetString(-194599129))
-            return ExecuteAsync(() => SetViewParams(request));
+            return RunOnDispatcher(() => SetViewParams(request));
 
-        return base.HandleRequest(request);
+        return base.Process(request);
     }
 
     /// <summary>
@@ -31,60 +33,60 @@ internal sealed partial class PageViewSettings : CommandHandlerBase
     {
         ViewProps viewParams = new ViewProps();
 
-        _ = ListenerData.Project.CurrentProject.ViewportBackgroundColor;
+        _ = GetContext().Project.CurrentProject.ViewportBackgroundColor;
 
-        viewParams.Bones = ListenerData.ShowBones;
-        viewParams.Skin = ListenerData.ShowSkin;
-        viewParams.SkinOpacity = ListenerData.SkinOpacity;
+        viewParams.Bones = GetContext().ShowBones;
+        viewParams.Skin = GetContext().ShowSkin;
+        viewParams.SkinOpacity = GetContext().SkinOpacity;
         // The color is sent as formatted text rather than as the raw color value.
-        viewParams.ViewportBackgroundColor = EnumTextConverter.FormatHtmlColor(ListenerData.Scene.ViewportBackgroundColor);
-        viewParams.Cameras = ListenerData.Scene.ShowCameras;
-        viewParams.CurrentCamera = ListenerData.Scene.CurrentCameraIndex;
-        viewParams.GroundPlane = ListenerData.Scene.ShowGround;
-        viewParams.ViewBackground = ListenerData.Scene.ShowBackground;
+        viewParams.ViewportBackgroundColor = EnumTextConverter.FormatHtmlColor(GetContext().Scene.ViewportBackgroundColor);
+        viewParams.Cameras = GetContext().Scene.ShowCameras;
+        viewParams.CurrentCamera = GetContext().Scene.CurrentCameraIndex;
+        viewParams.GroundPlane = GetContext().Scene.ShowGround;
+        viewParams.ViewBackground = GetContext().Scene.ShowBackground;
 
         // Actor selection, trajectories, strobes, collision, mass and pose-mismatch options are
         // reported only for Action projects; for any other kind these fields stay null and are
         // left out of the reply.
-        if (ListenerData.Project.ProjectKind == ProjectSubKind.Action)
+        if (GetContext().Project.ProjectKind == ProjectSubKind.Action)
         {
-            viewParams.CurrentActor = ListenerData.Scene.SelectedCharacterIndex;
-            viewParams.Trajectories = ListenerData.ShowTrajectories;
-            viewParams.SkeletonStrobe = ListenerData.ShowStrobe;
-            viewParams.ExtraSkeletonStrobe = ListenerData.ShowExtraStrobe;
-            viewParams.CollisionObjects = ListenerData.ShowCollisionObjects;
-            viewParams.MassObjects = ListenerData.ShowMassObjects;
-            viewParams.PoseMismatch = ListenerData.ShowPoseMismatch;
+            viewParams.CurrentActor = GetContext().Scene.SelectedCharacterIndex;
+            viewParams.Trajectories = GetContext().ShowTrajectories;
+            viewParams.SkeletonStrobe = GetContext().ShowStrobe;
+            viewParams.ExtraSkeletonStrobe = GetContext().ShowExtraStrobe;
+            viewParams.CollisionObjects = GetContext().ShowCollisionObjects;
+            viewParams.MassObjects = GetContext().ShowMassObjects;
+            viewParams.PoseMismatch = GetContext().ShowPoseMismatch;
         }
 
         // Video options are reported only when the layout has color footage. Within that, the
         // depth-alignment and point-cloud coloring options need depth footage as well, and the
         // light-source option is reported only when there is color footage but no depth footage.
-        if (ListenerData.VideoLayout.HasColor)
+        if (GetContext().VideoLayout.HasColor)
         {
-            viewParams.Video = ListenerData.ShowVideo;
-            viewParams.VideoOpacity = ListenerData.VideoOpacity;
-            viewParams.VideoThumbnails = ListenerData.Scene.ShowThumbnails;
+            viewParams.Video = GetContext().ShowVideo;
+            viewParams.VideoOpacity = GetContext().VideoOpacity;
+            viewParams.VideoThumbnails = GetContext().Scene.ShowThumbnails;
 
-            if (ListenerData.VideoLayout.HasDepth)
+            if (GetContext().VideoLayout.HasDepth)
             {
-                viewParams.AlignColorVideoToDepth = ListenerData.Scene.AlignColorVideoToDepth;
-                viewParams.ColorPointCloudWithRgbData = ListenerData.Scene.ShowColoredPointCloudForDepth;
+                viewParams.AlignColorVideoToDepth = GetContext().Scene.AlignColorVideoToDepth;
+                viewParams.ColorPointCloudWithRgbData = GetContext().Scene.ShowColoredPointCloudForDepth;
             }
             else
             {
-                viewParams.LightSource = ListenerData.Scene.ShowSourceOfLight;
+                viewParams.LightSource = GetContext().Scene.ShowSourceOfLight;
             }
         }
 
         // This check is separate from the color block, so a depth-only layout still reports depth
         // options while leaving every video field null.
-        if (ListenerData.VideoLayout.HasDepth)
+        if (GetContext().VideoLayout.HasDepth)
         {
-            viewParams.Depth = ListenerData.ShowDepth;
-            viewParams.DepthOpacity = ListenerData.DepthOpacity;
-            viewParams.DepthFromAllSensors = ListenerData.Scene.ShowDepthFromAllSensors;
-            viewParams.HideBackground = ListenerData.Scene.HideBackground;
+            viewParams.Depth = GetContext().ShowDepth;
+            viewParams.DepthOpacity = GetContext().DepthOpacity;
+            viewParams.DepthFromAllSensors = GetContext().Scene.ShowDepthFromAllSensors;
+            viewParams.HideBackground = GetContext().Scene.HideBackground;
         }
 
         return ApiResponse.CreateSuccess(viewParams);

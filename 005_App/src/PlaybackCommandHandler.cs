@@ -3,50 +3,52 @@ using Newtonsoft.Json;
 
 internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
 {
-    public override ApiResponse ResolveCommand(CommandRequest request)
+    public PlaybackCommandHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
+    public override ApiResponse Process(CommandRequest request)
     {
         // Every operation below applies only to an action or calibration project, so the sub-kind
         // is checked once before the operation name is matched.
-        if (GetStudio().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Action &&
-            GetStudio().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Calibration
+        if (GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Action &&
+            GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Calibration
             )
         {
             // These commands are only possible for an action or calibration project
             return ApiResponse.CreateError(Messages.GetString3());
         }
 
-        string operationName = request.OperationName;
+        string operationName = request.__nb712796893078924d836826d();
 
         // Operation names are compared with ordinal string equality, so only an exact match
         // selects a branch; the first match wins.
         if (operationName == ResourceStrings4.GetString(-194599721))
-            return base.ExecuteContextCommand(
-                new Action(() => GetStudio().SetPlaybackEnabled(false)));
+            return RunOnDispatcher(
+                new Action(() => GetContext().SetPlaybackEnabled(false)));
         if (operationName == ResourceStrings4.GetString(-194599004))
-            return base.ExecuteContextCommand(
-                new Action(() => GetStudio().SetPlaybackEnabled(true)));
+            return RunOnDispatcher(
+                new Action(() => GetContext().SetPlaybackEnabled(true)));
         // Stepping past the last frame or before the first throws from SetFrame rather than
         // wrapping or clamping.
         if (operationName == ResourceStrings4.GetString(-194598968))
-            return base.ExecuteContextCommand(
-                new Action(() => SetFrame(GetStudio().CurrentFrame + 1)));
+            return RunOnDispatcher(
+                new Action(() => SetFrame(GetContext().CurrentFrame + 1)));
         if (operationName == ResourceStrings4.GetString(-194599092))
-            return base.ExecuteContextCommand(
-                new Action(() => SetFrame(GetStudio().CurrentFrame - 1)));
+            return RunOnDispatcher(
+                new Action(() => SetFrame(GetContext().CurrentFrame - 1)));
         if (operationName == ResourceStrings4.GetString(-194600682))
-            return base.ExecuteContextCommand(
-                new Action(() => GetStudio().ResetTimeline()));
+            return RunOnDispatcher(
+                new Action(() => GetContext().ResetTimeline()));
         // Frame selection and video export take the request and produce their own response, so
         // they go through the Func overload instead of Action.
         if (operationName == ResourceStrings4.GetString(-194600598))
-            return base.ExecuteContextCommand(
+            return RunOnDispatcher(
                 new Func<ApiResponse>(() => SelectFrame(request)));
         if (operationName == ResourceStrings4.GetString(-194599686))
-            return base.ExecuteContextCommand(
+            return RunOnDispatcher(
                 new Func<ApiResponse>(() => ExportVideo(request)));
 
         // Names that match none of the branches fall through to the base handler.
-        return base.ResolveCommand(request);
+        return base.Process(request);
     }
 
     /// <summary>
@@ -59,12 +61,12 @@ internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
             throw new ApplicationException(Messages.GetString13());
         }
 
-        if (frame >= GetStudio().Project.FramesCount)
+        if (frame >= GetContext().Project.FramesCount)
         {
             throw new ApplicationException(Messages.GetString14());
         }
 
-        GetStudio().CurrentFrame = frame;
+        GetContext().CurrentFrame = frame;
     }
 
     private class ExportVideoArguments

@@ -6,10 +6,12 @@ using Newtonsoft.Json;
 
 internal sealed partial class ProjectCommandHandler : CommandHandlerBase
 {
+    public ProjectCommandHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
     /// <summary>
     /// Routes the project commands by name; any other command falls through to the base handler.
     /// </summary>
-    public override ApiResponse __n4fef9742bec695960d8f6106(CommandRequest request)
+    public override ApiResponse Process(CommandRequest request)
     {
         string? command = request.__nb712796893078924d836826d();
         if (command == "saveProject")
@@ -22,14 +24,14 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
         }
         if (command == "cameraPlaybackRequest")
         {
-            return oky(ReloadSession);
+            return RunOnDispatcher(ReloadSession);
         }
-        return base.__n4fef9742bec695960d8f6106(request);
+        return base.Process(request);
     }
 
     private void ReloadSession()
     {
-        ihy().Reload(true);
+        GetContext().Reload(true);
     }
 
     private void OnProjectSaved(SaveProjectArgs? args)
@@ -37,10 +39,10 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
         // A missing or empty path clears the flag instead of reporting a named change.
         if (args == null || string.IsNullOrEmpty(args.FilePath))
         {
-            ihy().NotifyFlagChanged(false);
+            GetContext().NotifyFlagChanged(false);
             return;
         }
-        ihy().NotifyNamedChange(args.FilePath);
+        GetContext().NotifyNamedChange(args.FilePath);
     }
 
     /// <summary>
@@ -106,7 +108,7 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
             return true;
         }
 
-        public bool __nfde683fcfb37e73cc70dc0f9(string path)
+        public bool Confirm(string path)
         {
             error = new IOException(ResourceStrings4.GetString(-194593855));
             return false;

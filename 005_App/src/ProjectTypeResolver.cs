@@ -4,24 +4,26 @@ using Newtonsoft.Json;
 
 internal sealed class ProjectTypeResolver : CommandHandlerBase
 {
-  public override ApiResponse CreateProjectProps(CommandRequest request)
-  {
-    if (request.GetCommand() == ResourceStrings4.GetString(-194599261))
-      return Execute(new Func<ApiResponse>(GetProjectType));
+    public ProjectTypeResolver(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
 
-    return base.CreateProjectProps(request);
+  public override ApiResponse Process(CommandRequest request)
+  {
+    if (request.__nb712796893078924d836826d() == ResourceStrings4.GetString(-194599261))
+      return RunOnDispatcher(new Func<ApiResponse>(GetProjectType));
+
+    return base.Process(request);
   }
 
   private ApiResponse GetProjectType()
   {
     ProjectTypeProps props = new ProjectTypeProps();
 
-    props.ProjectType = EnumTextConverter.FormatProjectSubKind(GetHost().Project.GetSubKind());
+    props.ProjectType = EnumTextConverter.FormatProjectSubKind(GetContext().Project.GetSubKind());
 
-    bool hasDepth = GetHost().Project.GetCameraSetup() != null && GetHost().Project.GetCameraSetup().HasDepth;
+    bool hasDepth = GetContext().Project.GetVideoLayout() != null && GetContext().Project.GetVideoLayout().HasDepth;
     props.CamerasType = EnumTextConverter.FormatBool(hasDepth);
 
-    props.CamerasCount = GetHost().Project.GetCameraSetup() != null ? GetHost().Project.GetCameraSetup().CamerasCount : 0;
+    props.CamerasCount = GetContext().Project.GetVideoLayout() != null ? GetContext().Project.GetVideoLayout().CamerasCount : 0;
 
     return ApiResponse.CreateSuccess(props);
   }

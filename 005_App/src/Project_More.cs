@@ -37,6 +37,8 @@ internal sealed class AliasAttribute : Attribute
 
 internal sealed partial class ActorActionHandler : CommandHandlerBase
 {
+    public ActorActionHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
     /// <summary>
     /// JSON shape for the load and save commands; a missing actorIndex stays null rather than zero.
     /// </summary>
@@ -66,26 +68,26 @@ internal sealed partial class ActorActionHandler : CommandHandlerBase
     /// Only action projects answer these commands; any other project kind gets an error before the
     /// command name is even read.
     /// </summary>
-    public override ApiResponse Execute(CommandRequest request)
+    public override ApiResponse Process(CommandRequest request)
     {
         if (this.GetContext().Project.GetSubKind() != ProjectSubKind.Action)
             return ApiResponse.CreateError(Messages.GetString4());
 
         // Names are tried in order and the first match wins; anything unmatched falls through to
         // the base handler.
-        string command = request.GetCommandName();
+        string command = request.__nb712796893078924d836826d();
         if (command == ResourceStrings4.GetString(-194598388))
-            return this.RunGuarded(() => this.LoadProperties(request));
+            return this.RunOnDispatcher(() => this.LoadProperties(request));
         if (command == ResourceStrings4.GetString(-194598371))
-            return this.RunGuarded(() => this.SaveProperties(request));
+            return this.RunOnDispatcher(() => this.SaveProperties(request));
         if (command == ResourceStrings4.GetString(-194598354))
-            return this.RunGuarded(() => this.OperationThree(request));
+            return this.RunOnDispatcher(() => this.OperationThree(request));
         if (command == ResourceStrings4.GetString(-194598328))
-            return this.RunGuarded(() => this.OperationFour(request));
+            return this.RunOnDispatcher(() => this.OperationFour(request));
         if (command == ResourceStrings4.GetString(-194598306))
-            return this.RunGuarded(() => this.GetActorDescription());
+            return this.RunOnDispatcher(() => this.GetActorDescription());
 
-        return base.Execute(request);
+        return base.Process(request);
     }
 
     private ApiResponse LoadProperties(CommandRequest request)

@@ -4,17 +4,19 @@ using evveTix.MotionCapture;
 
 internal sealed partial class SceneCommandFactory : CommandHandlerBase
 {
-	public override ApiResponse CreateCommand(CommandRequest request)
+    public SceneCommandFactory(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
+	public override ApiResponse Process(CommandRequest request)
 	{
 		// Projects of other kinds get an error, except calibration projects, which are let
 		// through. One command is refused outright in that branch.
-		if (ihy().Project.GetSubKind() != ProjectSubKind.Action)
+		if (GetContext().Project.GetSubKind() != ProjectSubKind.Action)
 		{
 			if (request.__nb712796893078924d836826d().Equals(ResourceStrings4.GetString(-194600802)))
 			{
 				return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 			}
-			if (ihy().Project.GetSubKind() != ProjectSubKind.Calibration)
+			if (GetContext().Project.GetSubKind() != ProjectSubKind.Calibration)
 			{
 				return ApiResponse.CreateError(Messages.GetString3(), Array.Empty<object>());
 			}
@@ -23,26 +25,26 @@ internal sealed partial class SceneCommandFactory : CommandHandlerBase
 		if (commandName == ResourceStrings4.GetString(-194600632))
 		{
 			// Each handler runs inside the shared wrapper, which builds the response.
-			return oky(() => LoadScene(request));
+			return RunOnDispatcher(() => LoadScene(request));
 		}
 		if (commandName == ResourceStrings4.GetString(-194600615))
 		{
-			return oky(() => SaveScene(request));
+			return RunOnDispatcher(() => SaveScene(request));
 		}
 		if (commandName == ResourceStrings4.GetString(-194600802))
 		{
-			return oky(() =>
+			return RunOnDispatcher(() =>
 			{
-				ihy().UpdateAnimationPose();
+				GetContext().UpdateAnimationPose();
 				return ApiResponse.OkResponse;
 			});
 		}
 		if (commandName == ResourceStrings4.GetString(-194600847))
 		{
-			return oky(() => MoveCoordinateSystem(request));
+			return RunOnDispatcher(() => MoveCoordinateSystem(request));
 		}
 		// Any command name not matched here falls through to the base handler.
-		return base.CreateCommand(request);
+		return base.Process(request);
 	}
 
 	private ApiResponse LoadScene(CommandRequest request)
@@ -57,12 +59,12 @@ internal sealed partial class SceneCommandFactory : CommandHandlerBase
 
 	private void LoadProjectFile(string filePath)
 	{
-		ihy().LoadProjectFile2(filePath);
+		GetContext().LoadProjectFile2(filePath);
 	}
 
 	private void SaveProjectFile(string filePath)
 	{
-		ihy().Project.SaveProjectXml(filePath, false);
+		GetContext().Project.SaveProjectXml(filePath, false);
 	}
 
 	/// <summary>

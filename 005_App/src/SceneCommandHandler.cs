@@ -90,7 +90,7 @@ internal sealed partial class SceneCommandHandler : CommandHandlerBase
 	private ActorAppearance GetDefaultAppearance()
 	{
 		// Cloned so that later edits do not change the scene's default.
-		return GetSession().Scene.DefaultAppearance.Clone();
+		return GetContext().Scene.DefaultAppearance.Clone();
 	}
 
 	private sealed class VideoCommandContext
@@ -103,8 +103,8 @@ internal sealed partial class SceneCommandHandler : CommandHandlerBase
 
 		internal ApiResponse ExecuteVideo()
 		{
-			VideoValidator validator = new VideoValidator(request, owner.GetSession().Scene.GpusInUse.Count);
-			if (!owner.GetSession().TryOpenFile(args.VideoFilePath, validator, true))
+			VideoValidator validator = new VideoValidator(request, owner.GetContext().Scene.GpusInUse.Count);
+			if (!owner.GetContext().TryOpenFile(args.VideoFilePath, validator, true))
 			{
 				return ApiResponse.CreateError(validator.GetErrorMessage(), Array.Empty<object>());
 			}

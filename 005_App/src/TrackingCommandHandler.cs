@@ -4,14 +4,16 @@ using System;
 
 internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 {
-	public override ApiResponse CreateCommand(CommandRequest request)
+    public TrackingCommandHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
+
+	public override ApiResponse Process(CommandRequest request)
 	{
 		// Every command is refused unless the project is of the Action sub-kind.
-		if (this.GetSession().Project.GetSubKind() != ProjectSubKind.Action)
+		if (this.GetContext().Project.GetSubKind() != ProjectSubKind.Action)
 		{
 			return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 		}
-		string command = request.GetCommandName();
+		string command = request.__nb712796893078924d836826d();
 		switch (command)
 		{
 		// The names sent by clients do not match the handler names; for example "TrackStart"
@@ -29,13 +31,13 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 		case "RequestTracking":
 			return this.WrapAction(new Action(this.TrackForward));
 		case "ClearProcessing":
-			return this.WrapAction(new Action(() => this.GetSession().TrackCurrentFrameBackward()));
+			return this.WrapAction(new Action(() => this.GetContext().TrackCurrentFrameBackward()));
 		case "PauseTracking":
-			return this.WrapAction(new Action(() => this.GetSession().ResetTrackingJobs()));
+			return this.WrapAction(new Action(() => this.GetContext().ResetTrackingJobs()));
 		case "ReTrackingStart":
-			return this.WrapAction(new Action(() => this.GetSession().TrackAndReport()));
+			return this.WrapAction(new Action(() => this.GetContext().TrackAndReport()));
 		case "QueryPoseMismatch":
-			return this.Execute(new Func<ApiResponse>(this.QueryPoseMismatch));
+			return this.RunOnDispatcher(new Func<ApiResponse>(this.QueryPoseMismatch));
 		}
 		// Unknown command names throw instead of returning an error response.
 		throw new ArgumentOutOfRangeException("Invalid command kind");
@@ -46,7 +48,7 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 	/// </summary>
 	public ApiResponse WrapAction(Action action)
 	{
-		return this.Execute(new Func<ApiResponse>(() =>
+		return this.RunOnDispatcher(new Func<ApiResponse>(() =>
 		{
 			try
 			{
@@ -59,9 +61,18 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 			}
 		}));
 	}
+	/// <summary>
+	/// Runs the tracking pass that the request's trackingKind names (the session's mode numbers)
+	/// over the current frame or the region.
+	/// </summary>
+	private ApiResponse RunTrackingCommand(CommandRequest request, bool trackCurrentFrame)
+	{
+		TrackingCommandArgs args = ExceptionMapper.ToObjectOrThrow<TrackingCommandArgs>(((CommandMessage)request).Arguments, true, null);
+		return this.WrapAction(() => this.GetContext().TrackFrame((MotionCaptureSession.TrackingRequestKind)args.TrackingKind.Value, trackCurrentFrame));
+	}
 	private ApiResponse GetPoseMismatch()
 	{
-		double? currentPoseMismatch = this.GetSession().CurrentPoseMismatch;
+		double? currentPoseMismatch = this.GetContext().CurrentPoseMismatch;
 		if (!currentPoseMismatch.HasValue)
 		{
 			return ApiResponse.CreateError(Messages.GetString33(), Array.Empty<object>());
@@ -69,25 +80,25 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 		TrackingCommandHandler.PoseMismatchResponse poseMismatchResponse = new TrackingCommandHandler.PoseMismatchResponse();
 		// Reads the mismatch again rather than reusing the checked value, so it must still be set
 		// at this point.
-		currentPoseMismatch = this.GetSession().CurrentPoseMismatch;
+		currentPoseMismatch = this.GetContext().CurrentPoseMismatch;
 		poseMismatchResponse.Mismatch = currentPoseMismatch.Value;
 		return ApiResponse.CreateSuccess(poseMismatchResponse);
 	}
 	private void StartTracking()
 	{
-		this.GetSession().StartTracking(false);
+		this.GetContext().StartTracking();
 	}
 	private void UpdateTracking()
 	{
-		this.GetSession().UpdateTrackingForCurrentFrame();
+		this.GetContext().UpdateTrackingForCurrentFrame();
 	}
 	private void ResetFrame()
 	{
-		this.GetSession().ResetCurrentFrame();
+		this.GetContext().ResetCurrentFrame();
 	}
 	private void TrackForward()
 	{
-		this.GetSession().TrackCurrentFrameForward();
+		this.GetContext().TrackCurrentFrameForward();
 	}
 	private ApiResponse QueryPoseMismatch()
 	{
