@@ -29,6 +29,34 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
         return base.Process(request);
     }
 
+    /// <summary>
+    /// Saves the project (under the given path, if any) on the dispatcher.
+    /// </summary>
+    private ApiResponse plx(CommandRequest request)
+    {
+        SaveProjectArgs args = ExceptionMapper.ToObjectOrThrow<SaveProjectArgs>(((CommandMessage)request).Arguments, false, null);
+        return RunOnDispatcher(() => OnProjectSaved(args));
+    }
+
+    /// <summary>
+    /// Opens the project as the main window does: the session is handed the callbacks on the
+    /// dispatcher, and this thread waits until the open completes.
+    /// </summary>
+    private ApiResponse plw(CommandRequest request)
+    {
+        OpenProjectArgs args = ExceptionMapper.ToObjectOrThrow<OpenProjectArgs>(((CommandMessage)request).Arguments, true, null);
+        using (PendingOpenResult pending = new PendingOpenResult(args.VideoFilePath))
+        {
+            ApiResponse started = RunOnDispatcher(() => GetContext().NotifyCharacterEvent(args.FilePath, pending));
+            if (!started.Succeeded)
+            {
+                return started;
+            }
+            pending.WaitForCompletion(Timeout.Infinite);
+            return pending.GetResult();
+        }
+    }
+
     private void ReloadSession()
     {
         GetContext().Reload(true);
