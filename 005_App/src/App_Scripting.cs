@@ -29,6 +29,20 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         return base.Process(request);
 
     }
+    /// <summary>
+    /// Reads the settings from the request, checks them against the session's kind (live or
+    /// offline) and applies them.
+    /// </summary>
+    private void ApplyTracking(CommandRequest request)
+    {
+        Props p = ExceptionMapper.ToObjectOrThrow<Props>(((CommandMessage)request).Arguments, true, null);
+        if (GetContext().ProjectDescriptor.IsLiveSession)
+            ValidateLiveSettings(p);
+        else
+            ValidateOfflineSettings(p);
+        Set(p);
+    }
+
     private ApiResponse GetTracking()
     {
         Props props=new Props();
@@ -44,7 +58,7 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         // Fast tracking is only reported when every condition that ValidateOfflineSettings checks
         // on a set also holds: offline, one character and one GPU. Otherwise the field stays null
         // and the key is left out of the reply.
-        if (GetContext().ProjectDescriptor.CanUseFastTracking() && GetContext().ProjectDescriptor.IsLiveSession == false && GetContext().CharacterCount == 1 && GetContext().Scene.GpusInUse.Count == 1)
+        if (GetContext().ProjectDescriptor.IsCalibrationAllowed() && GetContext().ProjectDescriptor.IsLiveSession == false && GetContext().CharacterCount == 1 && GetContext().Scene.GpusInUse.Count == 1)
         {
             p.UseFastTrackingAlgorithm = GetContext().UseGaussianCostForTracking;
         }
@@ -78,12 +92,12 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
             // leg, right leg, head, and Set reads them back by the same index. Reordering either
             // side silently swaps body parts between a get and a later set.
             p.JitterRemovalOptions = new int[6] {
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.Torso,
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftArm,
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightArm,
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftLeg,
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightLeg,
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.Head };
+                GetContext().Project.GetOptions().JitterRemovalOptions.Torso,
+                GetContext().Project.GetOptions().JitterRemovalOptions.LeftArm,
+                GetContext().Project.GetOptions().JitterRemovalOptions.RightArm,
+                GetContext().Project.GetOptions().JitterRemovalOptions.LeftLeg,
+                GetContext().Project.GetOptions().JitterRemovalOptions.RightLeg,
+                GetContext().Project.GetOptions().JitterRemovalOptions.Head };
             p.TrajectoryFilter = GetContext().TrajectoryFilterPasses;
         }
 
@@ -121,7 +135,7 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
 
         if (p.UseFastTrackingAlgorithm == true)
         {
-            if (GetContext().ProjectDescriptor.CanUseFastTracking() == false)
+            if (GetContext().ProjectDescriptor.IsCalibrationAllowed() == false)
             {
                 throw new ApplicationException("Offline Fast Tracking is not valid for this project. ");
             }
@@ -136,7 +150,7 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         }
         if (p.LiveSmoothingFilter!=null)
         {
-            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.LiveSmoothingFilter) + ResourceStrings4.GetString(-194595486));
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyPath(p, x => x.LiveSmoothingFilter) + ResourceStrings4.GetString(-194595486));
         }
     }
 
@@ -148,15 +162,15 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
     {
         if (p.UseFastTrackingAlgorithm != null)
         {
-            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.UseFastTrackingAlgorithm) + ResourceStrings4.GetString(-194595416));
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyPath(p, x => x.UseFastTrackingAlgorithm) + ResourceStrings4.GetString(-194595416));
         }
         if (p.JitterRemovalOptions != null)
         {
-            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.JitterRemovalOptions) + ResourceStrings4.GetString(-194595416));
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyPath(p, x => x.JitterRemovalOptions) + ResourceStrings4.GetString(-194595416));
         }
         if (p.TrajectoryFilter != null)
         {
-            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyName(p, x => x.TrajectoryFilter) + ResourceStrings4.GetString(-194595416));
+            throw new ApplicationException(ResourceStrings4.GetString(-194572725) + ExceptionMapper.GetPropertyPath(p, x => x.TrajectoryFilter) + ResourceStrings4.GetString(-194595416));
         }
     }
 
@@ -185,18 +199,18 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
             // does not catch. Entries past the sixth are ignored.
             Assign(p.JitterRemovalOptions, v =>
             {
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.Torso = v[0];
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftArm = v[1];
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightArm = v[2];
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.LeftLeg = v[3];
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.RightLeg = v[4];
-                GetContext().Project.GetLabPanel().JitterRemovalOptions.Head = v[5];
+                GetContext().Project.GetOptions().JitterRemovalOptions.Torso = v[0];
+                GetContext().Project.GetOptions().JitterRemovalOptions.LeftArm = v[1];
+                GetContext().Project.GetOptions().JitterRemovalOptions.RightArm = v[2];
+                GetContext().Project.GetOptions().JitterRemovalOptions.LeftLeg = v[3];
+                GetContext().Project.GetOptions().JitterRemovalOptions.RightLeg = v[4];
+                GetContext().Project.GetOptions().JitterRemovalOptions.Head = v[5];
             });
             Assign(p.LiveSmoothingFilter, v => GetContext().LiveFilterSmoothingCoeff = v.Value);
         }
         catch (ArgumentException e)
         {
-            ExceptionMapper.ShowErrorMessage(null, e, false);
+            ExceptionMapper.ThrowWrapped(null, e, false);
         }
     }
 

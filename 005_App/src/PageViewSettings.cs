@@ -33,7 +33,7 @@ internal sealed partial class PageViewSettings : CommandHandlerBase
     {
         ViewProps viewParams = new ViewProps();
 
-        _ = GetContext().Project.CurrentProject.ViewportBackgroundColor;
+        _ = GetContext().Project.GetOptions().ViewportBackgroundColor;
 
         viewParams.Bones = GetContext().ShowBones;
         viewParams.Skin = GetContext().ShowSkin;
@@ -48,7 +48,7 @@ internal sealed partial class PageViewSettings : CommandHandlerBase
         // Actor selection, trajectories, strobes, collision, mass and pose-mismatch options are
         // reported only for Action projects; for any other kind these fields stay null and are
         // left out of the reply.
-        if (GetContext().Project.ProjectKind == ProjectSubKind.Action)
+        if (GetContext().Project.GetSubKind() == ProjectSubKind.Action)
         {
             viewParams.CurrentActor = GetContext().Scene.SelectedCharacterIndex;
             viewParams.Trajectories = GetContext().ShowTrajectories;
