@@ -1,3 +1,5 @@
+using zensaNix;
+
 /// <summary>
 /// The players' sound output: each stream is a WaveOut player on the default output device over
 /// a ring buffer of the track's format (sample rate, bytes per sample, channels). Forward

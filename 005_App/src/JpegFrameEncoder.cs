@@ -1,3 +1,4 @@
+using zensaNix;
 using System;
 using System.IO;
 using System.Windows;
@@ -8,7 +9,7 @@ internal sealed class JpegFrameEncoder : IBitmapCodec
 {
     /// <summary>
     /// Null when built with pUseDispatcher false; every public call then runs on the caller's
-    /// thread instead of through InvokeAndWait.
+    /// thread instead of through Invoke.
     /// </summary>
     private readonly DispatcherThread pool;
     private WriteableBitmap palette;
@@ -28,10 +29,10 @@ internal sealed class JpegFrameEncoder : IBitmapCodec
     public IntPtr GetMaxSize(BitmapInfo pWrapper) {
         if (pool != null) {
             IntPtr buffer = IntPtr.Zero;
-            // The buffer is assigned inside the lambda and read after InvokeAndWait returns, so
+            // The buffer is assigned inside the lambda and read after Invoke returns, so
             // the value comes back from the dispatcher thread.
             Action actGetPaletteBuffer = (() => { buffer = _LockPaletteStep(pWrapper); });
-            pool.InvokeAndWait(actGetPaletteBuffer);
+            pool.Invoke(actGetPaletteBuffer);
             return buffer;
         } else {
             return _LockPaletteStep(pWrapper);
@@ -50,7 +51,7 @@ internal sealed class JpegFrameEncoder : IBitmapCodec
         if (pool != null) {
             pixelCount = 0;
             Action actUnlockPaletteAndFetchPixelCount = (() => { pixelCount = _UnlockPaletteAndFetchPixelsCountStep(pCompressLevel, pOutBuffer); });
-            pool.InvokeAndWait(actUnlockPaletteAndFetchPixelCount);
+            pool.Invoke(actUnlockPaletteAndFetchPixelCount);
             return pixelCount;
         } else {
             return _UnlockPaletteAndFetchPixelsCountStep(pCompressLevel, pOutBuffer);
@@ -82,7 +83,7 @@ internal sealed class JpegFrameEncoder : IBitmapCodec
         if (pool != null) {
             byteCount = 0;
             Action actWritePixelsAndEncode = (() => { byteCount = _WritePixelsAndEncodeStep(pInBuffer, pInOffset, pBitmapInfo, pCompressLevel, pOutBuffer); });
-            pool.InvokeAndWait(actWritePixelsAndEncode);
+            pool.Invoke(actWritePixelsAndEncode);
             return byteCount;
         } else {
             return _WritePixelsAndEncodeStep(pInBuffer, pInOffset, pBitmapInfo, pCompressLevel, pOutBuffer);

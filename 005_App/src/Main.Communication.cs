@@ -1,3 +1,4 @@
+using zensaNix;
 using System;
 using NAudio.Wave;
 
@@ -21,9 +22,9 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
     private WaveOutEvent CreateWaveOut(int outputIdx)
     {
         WaveOutEvent waveOutEventAudioOut = null;
-         // InvokeAndWait blocks until the delegate has run, so the captured local is assigned
+         // Invoke blocks until the delegate has run, so the captured local is assigned
          // before it is returned.
-         dispatcher.InvokeAndWait(() =>
+         dispatcher.Invoke(() =>
          {
              // DesiredLatency is in milliseconds; the output device is picked by the index passed
              // to the constructor.
@@ -43,8 +44,8 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
         this.buffer.SetVolume((float)value);
     }
     public void Write(byte[] data, int offset, int length) => this.buffer.WriteToBuffer(data, offset, length);
-    public void Flush() => this.dispatcher.InvokeAndWait(() => this.waveOut.Play());
-    public void Dispose() => this.dispatcher.InvokeAndWait(() => this.waveOut.Dispose());
+    public void Flush() => this.dispatcher.Invoke(() => this.waveOut.Play());
+    public void Dispose() => this.dispatcher.Invoke(() => this.waveOut.Dispose());
     public int GetChannels() => this.buffer.GetBufferLength();
     public double GetRate() => (double)this.buffer.GetBufferLength() / this.buffer.GetBytesPerSecond();
     public int GetBitDepth() => this.buffer.GetAvailableBytes();
@@ -58,7 +59,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
     {
         long position = default(long);
         // Reads the device position on the dispatcher thread, like every other call on waveOut.
-        dispatcher.InvokeAndWait(() => position = waveOut.GetPosition());
+        dispatcher.Invoke(() => position = waveOut.GetPosition());
         return position;
     }
 

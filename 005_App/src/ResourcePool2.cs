@@ -1,3 +1,4 @@
+using zensaNix;
 using System;
 using System.Collections.Concurrent;
 
