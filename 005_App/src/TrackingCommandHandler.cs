@@ -68,7 +68,7 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 	private ApiResponse RunTrackingCommand(CommandRequest request, bool trackCurrentFrame)
 	{
 		TrackingCommandArgs args = ExceptionMapper.ToObjectOrThrow<TrackingCommandArgs>(((CommandMessage)request).Arguments, true, null);
-		return this.WrapAction(() => this.GetContext().TrackFrame((MotionCaptureSession.TrackingRequestKind)args.TrackingKind.Value, trackCurrentFrame));
+		return this.WrapAction(() => this.GetContext().TrackFrame(EnumTextConverter.ParseModeFlag(args.TrackingKind.Value, ExceptionMapper.GetPropertyPath(args, x => x.TrackingKind)), trackCurrentFrame));
 	}
 	private ApiResponse GetPoseMismatch()
 	{
