@@ -25,7 +25,7 @@ internal sealed class AppCommandHandler : CommandHandlerBase
                 return GetAppInfo();
             }
         }
-        // Closing the window is passed to oky as a delegate rather than being called directly
+        // Closing the window is passed to RunOnDispatcher as a delegate rather than being called directly
         // here.
         return RunOnDispatcher(new Func<ApiResponse>(CloseMainWindow));
     }
