@@ -25,8 +25,8 @@ internal sealed class AppCommandHandler : CommandHandlerBase
                 return GetAppInfo();
             }
         }
-        // Closing the window is passed to RunOnDispatcher as a delegate rather than being called directly
-        // here.
+        // Closing the window is passed to RunOnDispatcher as a delegate rather than being called
+        // directly here.
         return RunOnDispatcher(new Func<ApiResponse>(CloseMainWindow));
     }
 
