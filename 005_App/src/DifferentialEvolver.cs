@@ -14,6 +14,6 @@ public sealed class DifferentialEvolver : SolverBase
             trial[frameStart] = basePoint[frameStart] + weight * (donors[0][frameStart] - donors[1][frameStart]);
             frameStart = (frameStart + 1) % dimension;
         }
-        while (lookup.jzu() < crossoverRate && ++sampleIndex < dimension);
+        while (lookup.NextFraction() < crossoverRate && ++sampleIndex < dimension);
     }
 }

@@ -16,7 +16,7 @@ public sealed class DifferentialStepSolver : SolverBase
         {
             // The final step always takes the mutated value, so at least one component differs
             // from the current vector.
-            if (lookup.jzu() < crossoverRate || sampleIndex == dimension)
+            if (lookup.NextFraction() < crossoverRate || sampleIndex == dimension)
             {
                 // Mutation uses a base donor plus two difference pairs: d0 + F * (d1 + d2 - d3 -
                 // d4).

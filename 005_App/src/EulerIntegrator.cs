@@ -21,6 +21,6 @@ public sealed class EulerIntegrator : SolverBase
             output[frameStart] = input[frameStart] + step * (derivatives[0][frameStart] + derivatives[1][frameStart] - derivatives[2][frameStart] - derivatives[3][frameStart]);
             frameStart = (frameStart + 1) % count;
         }
-        while (lookup.jzu() < threshold && ++sampleIndex < count);
+        while (lookup.NextFraction() < threshold && ++sampleIndex < count);
     }
 }

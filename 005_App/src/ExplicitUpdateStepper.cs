@@ -24,7 +24,7 @@ public sealed class ExplicitUpdateStepper : SolverBase
             this.frameStart = (this.frameStart + 1) % numSteps;
             // A draw equal to or above h ends the loop, so h of zero or less stops after one
             // write.
-            if (!(this.lookup.jzu() < h))
+            if (!(this.lookup.NextFraction() < h))
             {
                 break;
             }

@@ -5,12 +5,12 @@ public sealed class GaussianJitterModel : SolverBase
     public override void Integrate(double prob, double err, int Count, double[] Camera_Positions, double[] Camera_Rotations, double[][] Center_Positions)
     {
         SeekFrame(Count);
-        // Sums 12 uniform samples and subtracts 6. If MultipleRandom is uniform on [0,1), this
+        // Sums 12 uniform samples and subtracts 6. If NextFraction is uniform on [0,1), this
         // gives an approximately normal value with mean 0 and variance 1.
         noiseSum = 0; sampleIndex2 = 0;
         while (sampleIndex2 < 12)
         {
-            noiseSum += lookup.MultipleRandom();
+            noiseSum += lookup.NextFraction();
             sampleIndex2++;
         }
         noiseSum -= 6;
@@ -18,7 +18,7 @@ public sealed class GaussianJitterModel : SolverBase
         while (sampleIndex < Count)
         {
             // err is used as the chance of replacing an entry.
-            if (lookup.MultipleRandom() < err)
+            if (lookup.NextFraction() < err)
             {
                 // The one noise value computed above is shared by every replaced entry in this
                 // call.

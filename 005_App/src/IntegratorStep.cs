@@ -14,7 +14,7 @@ public sealed class IntegratorStep : SolverBase
             frameStart = (frameStart + 1) % dimension;
             // At least one coordinate is always mutated; each further one continues with
             // crossoverProbability.
-            if (!(lookup.NextDouble() < crossoverProbability))
+            if (!(lookup.NextFraction() < crossoverProbability))
             {
                 break;
             }

@@ -19,7 +19,7 @@ public sealed class MetropolisSweeper:SolverBase
         }
         // Keeps going while a random draw stays below rate, and stops after count steps at most; a
         // rate of 0 or less still updates a single element.
-        while(lookup.jzu()<rate
+        while(lookup.NextFraction()<rate
             && ++sampleIndex<count);
     }
 }

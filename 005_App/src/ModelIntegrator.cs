@@ -6,7 +6,7 @@ public sealed class ModelIntegrator : SolverBase {
     public override void Integrate(double step, double crossoverRate, int count, double[] result, double[] current, double[][] samples) {
         SeekFrame(count);
         while (sampleIndex++ < count) {
-            if (lookup.jzu() < crossoverRate || sampleIndex == count) {
+            if (lookup.NextFraction() < crossoverRate || sampleIndex == count) {
                 result[frameStart] = current[frameStart] + step * (samples[0][frameStart] + samples[1][frameStart] + samples[2][frameStart] - samples[3][frameStart] - samples[4][frameStart] - samples[5][frameStart]);
             }
             // The index wraps with modulo count, so frameStart must lie in 0..count-1.

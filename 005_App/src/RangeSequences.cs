@@ -72,6 +72,12 @@ static partial class RangeSequences {
         }
 
         [System.Diagnostics.DebuggerHidden]
+        void IResettable.Reset() {
+            if (state == -3 || state == 1)
+                ReleaseInner();
+        }
+
+        [System.Diagnostics.DebuggerHidden]
         int IValueSlot<int>.PeekValue() {
             return current;
         }
@@ -177,6 +183,12 @@ static partial class RangeSequences {
         void ReleaseInner() {
             state = -1;
             inner?.Reset();
+        }
+
+        [System.Diagnostics.DebuggerHidden]
+        void IResettable.Reset() {
+            if (state == -3 || state == 1)
+                ReleaseInner();
         }
 
         [System.Diagnostics.DebuggerHidden]
