@@ -107,7 +107,7 @@ public sealed class PeakLocator : TexturePostProcessor
 
         // The result has a resolution of 1/5 pixel. A hit at (27, 30) in the 55x55 target becomes
         // (5.4, 6) added to the window's top-left corner.
-        Vector2 result = GetPeak(DrawInRect(inputTextures, mRect5x, mRect), mRect5x) / 5 + (Vector2)mRect.TopLeft;
+        Vector2 result = GetPeak(DrawInRect(inputTextures, mRect5x, mRect), mRect5x) / 5 + new Vector2(mRect.X, mRect.Y);
         return result;
     }
 

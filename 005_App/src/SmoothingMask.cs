@@ -40,7 +40,7 @@ internal sealed class SmoothingMask
         {
             for (int x = 1; x < this.width - 1; x++)
             {
-                short level = grid.adky[x + y * this.width];
+                short level = grid.Heights[x + y * this.width];
                 bool isvoid = grid.IsOutOfBounds(x, y);
 
                 // Find amount of similar deep in cell
@@ -49,7 +49,7 @@ internal sealed class SmoothingMask
                 {
                     for (int xx = -1; xx <= 1; xx++)
                     {
-                        short levelOther = grid.adky[x + xx + (y + yy) * this.width];
+                        short levelOther = grid.Heights[x + xx + (y + yy) * this.width];
                         bool isvoidOther = grid.IsOutOfBounds(x + xx, y + yy);
                         // A neighbour counts as similar when its level differs by less than 100
                         // and its out-of-bounds state matches; the centre cell always counts
