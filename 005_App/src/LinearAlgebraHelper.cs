@@ -50,13 +50,13 @@ public sealed class LinearAlgebraHelper
                 // Dividing by the largest element before squaring keeps the tail norm finite even
                 // for huge entries.
                 ComplexNumber scaled = x[i] / (ComplexNumber)maxAbs;
-                tailNorm += (scaled * RandomSource.ComplexConjugate(scaled)).Re;
+                tailNorm += (scaled * RandomSource.ComplexConjugate(scaled)).hym;
             }
             tailNorm = System.Math.Sqrt(tailNorm) * maxAbs;
         }
 
-        double alphaRe = alpha.Re;
-        double alphaIm = alpha.Im;
+        double alphaRe = alpha.hym;
+        double alphaIm = alpha.hyn;
         // A real alpha with a zero tail needs no reflection; tau stays 0 and only the scaling is
         // undone.
         if (tailNorm == 0.0 && alphaIm == 0.0)
@@ -76,8 +76,8 @@ public sealed class LinearAlgebraHelper
             beta = -beta;
         }
 
-        tau.Re = (beta - alphaRe) / beta;
-        tau.Im = -(alphaIm / beta);
+        tau.hym = (beta - alphaRe) / beta;
+        tau.hyn = -(alphaIm / beta);
         alpha = (ComplexNumber)1.0 / (alpha - (ComplexNumber)beta);
         if (n > 1)
         {
