@@ -85,7 +85,7 @@ internal sealed class CheckpointWriter : System.IDisposable {
 		timing.Write(writer);
 		// Records where this block ends so GetPosition and GetEntryCount reflect completed blocks
 		// only.
-		chunkIndex.Append(indexTable.GetValueWithPrefix() + indexTable.GetOffset() + timing.whe());
+		chunkIndex.Append(indexTable.GetValueWithPrefix() + indexTable.GetOffset() + timing.GetByteCount());
 		currentEntry = -1;
 		// After a block closes, nextBlock is one past the finished version; currentEntry of -1
 		// means no block is open.
@@ -131,10 +131,10 @@ internal sealed class CheckpointWriter : System.IDisposable {
 		if (currentChunk < 0) {
 			throw new System.InvalidOperationException(ResourceStrings4.GetString(-194704667));
 		}
-		if (index < 0 || index >= timing.whh(currentEntry)) {
-			throw new System.ArgumentException(string.Format(ResourceStrings4.GetString(-194706126), currentEntry, timing.whh(currentEntry), index), ResourceStrings4.GetString(-194706038));
+		if (index < 0 || index >= timing.GetColumnCount(currentEntry)) {
+			throw new System.ArgumentException(string.Format(ResourceStrings4.GetString(-194706126), currentEntry, timing.GetColumnCount(currentEntry), index), ResourceStrings4.GetString(-194706038));
 		}
-		timing.whi(currentEntry, index, timestamp);
+		timing.SetCell(currentEntry, index, timestamp);
 		// Timestamps feed the rate estimate used to refine the stored header.
 		flusher.RecordTimestamp(timestamp);
 	}
@@ -210,7 +210,7 @@ internal sealed class CheckpointWriter : System.IDisposable {
 				buffer.Position = 0L;
 				using (System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(buffer, cytaRia.MemoryStreamBag.DefaultEncoding, true)) {
 					ProfileRecord copy = new ProfileRecord();
-					copy.__nadb01cb45ba5374609038d33(binaryReader);
+					copy.Read(binaryReader);
 					return copy;
 				}
 			}

@@ -87,7 +87,7 @@ public sealed class VideoRecorder
 		byte[] source = new byte[frameSize];
 		byte[] source2 = new byte[frameSize];
 		DepthSensorSource sensorSource = new DepthSensorSource(calibration.Background, null);
-		sensorSource.ProcessFrame(source, source.Length, source2);
+		sensorSource.Process(source, source.Length, source2);
 		Frame obj = new Frame
 		{
 			Encoder = new DepthFrameCompressor(true, calibration, null),
@@ -117,7 +117,7 @@ public sealed class VideoRecorder
 		byte[] source = new byte[frameSize];
 		byte[] source2 = new byte[frameSize];
 		ImageConverter converter = new ImageConverter(descriptor.Background, descriptor.GetFormat(), descriptor.GetWidth(), descriptor.GetHeight());
-		converter.Convert(source, source.Length, source2);
+		converter.Process(source, source.Length, source2);
 		Frame obj = new Frame
 		{
 			Encoder = new FrameCodec(true, descriptor, null),
@@ -172,7 +172,7 @@ public sealed class VideoRecorder
 		header.SetWeight(frameTime);
 		foreach (Stream2 videoStream in streams)
 		{
-			header.StreamHeaders.Add(videoStream.ToHeaderEntry());
+			header.Keyframes.Add(videoStream.ToHeaderEntry());
 		}
 		return header;
 	}
