@@ -2,7 +2,7 @@ using SharpDX;
 
 /// <summary>
 /// Plain stand-in (a renderer: it draws nothing) for the pivot gizmo of the bone drag tool, written
-/// from its caller BoneDragTool (src/iPi.Tools.cs); the first commit's BoneGizmo files are other
+/// from its caller BoneDragTool; the first commit's BoneGizmo files are other
 /// versions (RenderContext, GizmoBase). It keeps its world matrix, whether its axes show, the view
 /// direction and the visual whose tint marks a drag.
 /// </summary>
