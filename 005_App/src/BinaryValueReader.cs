@@ -217,7 +217,7 @@ public sealed class BinaryValueReader
 		else
 		{
 			// Otherwise each value is read through the typed readers and stored with WriteDouble.
-			var type = to.__nc4a7ac40461cef8967998609();
+			var type = to.ElementType();
 			while (arr.Remaining() > 0)
 			{
 				if (type.Equals(typeof(double)))
