@@ -43,16 +43,16 @@ sealed class BoneAimConstraint : IParentedNode {
         var boneOffset = GetRootNode().Position - Parent.Position;
         var aimDirection = System.Numerics.Vector3.Normalize(pose.Velocity.Value - Parent.Position);
         var parentDelta = VectorExtensions2.FromToRotation(System.Numerics.Vector3.Normalize(boneOffset), aimDirection);
-        var parentRotation = parentDelta * Parent.qww();
+        var parentRotation = parentDelta * Parent.GetRotation();
         // Where the root joint lands after the parent turn: same bone length, new direction.
         var jointPosition = Parent.Position + aimDirection * boneOffset.Length();
         // Child direction is turned by the parent delta so the second rotation starts from the
         // moved pose.
         var childDirection = System.Numerics.Vector3.Transform(System.Numerics.Vector3.Normalize(GetChildNode().Position - GetRootNode().Position), parentDelta);
         var targetDirection = System.Numerics.Vector3.Normalize(pose.Position - jointPosition);
-        var rootRotation = VectorExtensions2.FromToRotation(childDirection, targetDirection) * GetRootNode().qwv() * parentRotation;
-        target.SetRotation(Parent.qwy(), parentRotation);
-        target.SetRotation(GetRootNode().qwy(), rootRotation);
+        var rootRotation = VectorExtensions2.FromToRotation(childDirection, targetDirection) * GetRootNode().GetPoseAbsoluteRotation() * parentRotation;
+        target.SetRotation(Parent.GetBoneIndex(), parentRotation);
+        target.SetRotation(GetRootNode().GetBoneIndex(), rootRotation);
     }
 
     public void DetachChild(IPoseTarget target) {
