@@ -8,7 +8,7 @@ internal static class PoseSmoothing
 {
 	private static Vector3 AngularVelocity(Quaternion current, Quaternion previous, float fInv)
 	{
-		Vector3 vector = QuaternionMath.ise(QuaternionMath.isf(current * QuaternionMath.isg(previous)));
+		Vector3 vector = QuaternionMath.ToScaledRotationVector(QuaternionMath.ToShortestQuaternion(current * QuaternionMath.InvertedCopy(previous)));
 		return vector / fInv;
 	}
 
@@ -84,7 +84,7 @@ internal static class PoseSmoothing
 		{
 			for (int j = 0; j < length2; j++)
 			{
-				Quaternion quaternion = QuaternionMath.isd(averageDelta[i, j]);
+				Quaternion quaternion = QuaternionMath.ToHalfRotationQuaternion(averageDelta[i, j]);
 				rotationDelta[i, j] = quaternion * poses[i].Rotations[j];
 			}
 		}
@@ -94,7 +94,7 @@ internal static class PoseSmoothing
 	{
 		// Normalised time is clamped to [0,1]; the epsilon keeps a zero duration from dividing by
 		// zero.
-		float num = MathUtil2.aein(time / (duration + epsilon), 0f, 1f);
+		float num = MathUtil2.Clamp(time / (duration + epsilon), 0f, 1f);
 		Vector3 vector = target * duration;
 		Vector3 left = -2f * vector;
 		// Cubic d*(t^3 - 2t^2 + t) with d = target*duration is zero at both t=0 and t=1 and has
@@ -104,7 +104,7 @@ internal static class PoseSmoothing
 
 	private static float SigmoidSlope(float x)
 	{
-		return -2f * MathUtil2.aeio(x) / (1f + MathUtil2.aeio(x));
+		return -2f * MathUtil2.Exponential(x) / (1f + MathUtil2.Exponential(x));
 	}
 
 	private static Vector3 ScaleBySigmoid(Vector3 target, float span, float sharpness)
@@ -114,7 +114,7 @@ internal static class PoseSmoothing
 
 	private static float SmoothStepFactor(float x, float amount)
 	{
-		return MathUtil2.aeip(1f + MathUtil2.aeio(amount - 2f * amount * x)) / amount;
+		return MathUtil2.NaturalLog(1f + MathUtil2.Exponential(amount - 2f * amount * x)) / amount;
 	}
 
 	private static Vector3 ScaleBySmoothStep(Vector3 target, float span, float sharpness, float time)
@@ -138,7 +138,7 @@ internal static class PoseSmoothing
 		{
 			// Per-joint rotation change from the first to the last frame, in the same vector form
 			// the offsets are built in.
-			change[i] = QuaternionMath.ise(QuaternionMath.isf(poses[poses.Length - 1].Rotations[i] * QuaternionMath.isg(poses[0].Rotations[i])));
+			change[i] = QuaternionMath.ToScaledRotationVector(QuaternionMath.ToShortestQuaternion(poses[poses.Length - 1].Rotations[i] * QuaternionMath.InvertedCopy(poses[0].Rotations[i])));
 			Vector3 left = AngularVelocity(poses[poses.Length - 1].Rotations[i], poses[poses.Length - 2].Rotations[i], fInv) + ScaleBySigmoid(blend * change[i], spanHead, sharpnessHead) * fInv;
 			Vector3 right = AngularVelocity(poses[1].Rotations[i], poses[0].Rotations[i], fInv) + ScaleBySigmoid((1f - blend) * change[i], spanTail, sharpnessTail) * fInv;
 			mismatch[i] = left - right;
@@ -175,8 +175,8 @@ internal static class PoseSmoothing
 	{
 		// Foot velocities at each end are brought into the frame of qEnd and qStart before taking
 		// their mismatch.
-		Vector3 vector = RotateVector(QuaternionMath.isg(qEnd), (footPoints[footPoints.Length - 1] - footPoints[footPoints.Length - 2]) / fInv);
-		Vector3 right = RotateVector(QuaternionMath.isg(qStart), (footPoints[1] - footPoints[0]) / fInv);
+		Vector3 vector = RotateVector(QuaternionMath.InvertedCopy(qEnd), (footPoints[footPoints.Length - 1] - footPoints[footPoints.Length - 2]) / fInv);
+		Vector3 right = RotateVector(QuaternionMath.InvertedCopy(qStart), (footPoints[1] - footPoints[0]) / fInv);
 		Vector3 vector3 = vector - right;
 		for (int i = 0; i < poses.Length; i++)
 		{
