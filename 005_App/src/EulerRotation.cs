@@ -1,5 +1,6 @@
 using evveTix;
 using SharpDX;
+using EulerAngles = evveTix.EulerAngles;
 
 public struct EulerRotation : IOrientation
 {
