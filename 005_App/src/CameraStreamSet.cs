@@ -16,8 +16,8 @@ internal sealed class CameraStreamSet
         viewIndex = TimingExtensions.FindTrackIndex(sequence.GetTrack(), ellaZa.Format.TrackKind.Color);
         if (ViewIndex() >= 0)
         {
-            ISkeletonPackage package = sequence.GetTrack().__nb49901fe49ed3be0a039d132()[ViewIndex()];
-            IGroupNode group = sequence.GetGroup().__n27b41373891b503a5f9272ac()[ViewIndex()];
+            ISkeletonPackage package = sequence.GetTrack().GetKeyframes()[ViewIndex()];
+            IGroupNode group = sequence.GetGroup().GetGroups()[ViewIndex()];
             streamCount = package.GetStreams().Count;
             ModelLoader loader = new ModelLoader(converter);
             sources = new FrameSource[StreamCount()];
@@ -26,7 +26,7 @@ internal sealed class CameraStreamSet
                 IShortReader reader = package.GetStreams()[i];
                 IPayloadSource payload = group.GetChildren()[i];
                 FrameSource source;
-                source = loader.aegw(ViewIndex(), i, reader, payload, false) as FrameSource;
+                source = loader.Create(ViewIndex(), i, reader, payload, false) as FrameSource;
                 // Each source writes into its own sink, which ReadFrame later points at the
                 // caller's buffer.
                 source.SetCurrentFrame(new FrameBufferSink());

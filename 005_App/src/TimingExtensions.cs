@@ -29,7 +29,7 @@ internal static class TimingExtensions
     {
         for (int i = 0; i < track.GetKeyframes().Count; i++)
         {
-            if (track.GetKeyframes()[i].GetSettings() == layer)
+            if (track.GetKeyframes()[i].GetHeader() == layer)
             {
                 return i;
             }
@@ -48,7 +48,7 @@ internal static class TimingExtensions
         {
             return 0;
         }
-        return track.GetKeyframes()[index].GetTimestamps().Count;
+        return track.GetKeyframes()[index].GetStreams().Count;
     }
 
     /// <summary>
@@ -84,7 +84,7 @@ internal static class TimingExtensions
         }
         // The sequence is moved while reading, so the frame that was current is restored in the
         // finally block, including on cancel or exception.
-        int savedFrame = sequence.CurrentFrame.GetFrameIndex();
+        int savedFrame = sequence.CurrentFrame.GetCount();
         TimeSpan?[,] result;
         try
         {
@@ -95,7 +95,7 @@ internal static class TimingExtensions
                 {
                     for (int j = 0; j < count; j++)
                     {
-                        array[frame, j] = sequence.CurrentFrame.GetTimestamp(trackIndex, j);
+                        array[frame, j] = sequence.CurrentFrame.GetDelay(trackIndex, j);
                     }
                 }
                 // The callback runs even for frames that failed to seek; returning false abandons

@@ -12,7 +12,7 @@ internal sealed class TransformingStream : ISessionHost, ISessionSource
         _original = original;
         _frameInfo = frameInfo;
         // Scratch buffer sized once from the captured image; frames must not exceed this length.
-        _head = new byte[frameInfo.Background.CapturedImage.Length];
+        _head = new byte[frameInfo.Background.primaryKey.Length];
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ internal sealed class TransformingStream : ISessionHost, ISessionSource
     {
         // The caller's buffer is left unchanged; the transformed frame lands in the shared scratch
         // buffer, so concurrent Decode calls would overwrite each other.
-        _frameInfo.UpdateFrame(buffer, offset, _head);
+        _frameInfo.Process(buffer, offset, _head);
         int frame = _original.Decode(_head, offset, backbuffer);
         return frame;
     }

@@ -48,8 +48,8 @@ internal sealed class VideoAudioProvider : IWaveProvider
 		{
 			throw new InvalidOperationException(ResourceStrings4.GetString(-194706368));
 		}
-		IShortReader reader = sequence.GetTrack().GetStreams()[audioTrackIndex].GetReaders()[0];
-		IPayloadSource source = sequence.GetGroup().GetChannels()[audioTrackIndex].GetSources()[0];
+		IShortReader reader = sequence.GetTrack().GetKeyframes()[audioTrackIndex].GetStreams()[0];
+		IPayloadSource source = sequence.GetGroup().GetGroups()[audioTrackIndex].GetChildren()[0];
 		decoder = new AudioDecoder(reader, source);
 		IStatisticsCounter format = decoder.GetFormat();
 		// The sample-size argument is multiplied by 8, which turns a byte count into the bit depth
@@ -57,7 +57,7 @@ internal sealed class VideoAudioProvider : IWaveProvider
 		waveFormat = new WaveFormat(format.GetDroppedFrames(), format.GetErrorCount() * 8, format.GetTotalFrames());
 		// Each decoded frame must fit in this buffer, because Read decodes straight into it.
 		decodeBuffer = new byte[format.GetByteSize()];
-		duration = TimeSpanHelper.FromSecondsPrecise(sequence.GetFrameCount() / sequence.GetTrack().GetFrameRate());
+		duration = TimeSpanHelper.FromSecondsPrecise(sequence.GetFrameCount() / sequence.GetTrack().GetOffset());
 		// There is one slot per frame. Read fills these slots in order as decoding reaches each
 		// frame.
 		framePositions = new TimeSpan[sequence.GetFrameCount()];
