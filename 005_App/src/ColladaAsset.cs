@@ -58,11 +58,7 @@ internal sealed class ColladaAsset : XmlSerializable
 
     public void SetContributor(ProfileEntry value) => contributor = value;
 
-    public DateTime GetCreated() => created;
-
     public void SetCreated(DateTime value) => created = value;
-
-    public DateTime GetModified() => modified;
 
     public void SetModified(DateTime value) => modified = value;
 

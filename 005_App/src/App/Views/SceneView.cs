@@ -5,26 +5,24 @@ namespace App.Views
 {
     /// <summary>
     /// Written from its callers (SceneCalibrationPanel and SceneControlPanel, which place it in
-    /// their markup): the panel's host of the window's scene element and of the session it shows.
+    /// their markup): the panel's host of the window's scene element, shown as its content, with the
+    /// session it shows as its data context.
     /// </summary>
     public sealed class SceneView : ContentControl
     {
-        private FrameworkElement contentElement;
-        private MotionCaptureSession sceneState;
-
         public FrameworkElement GetContentElement()
         {
-            return contentElement;
+            return Content as FrameworkElement;
         }
 
         public void SetContentElement(FrameworkElement element)
         {
-            contentElement = element;
+            Content = element;
         }
 
         public void SetSceneState(MotionCaptureSession session)
         {
-            sceneState = session;
+            DataContext = session;
         }
     }
 }
