@@ -55,22 +55,25 @@ internal sealed class SkeletonHistory
     }
 
     /// <summary>
-    /// Drops every entry; the session's state at the next record is the new start.
+    /// Drops every entry. The pending cursor stays the start, so a scene move that ApplyTransform
+    /// recorded just before (the session records the move, then clears the older entries) can
+    /// still be undone.
     /// </summary>
     public void Clear(MotionCaptureSession session)
     {
         undoEntries.Clear();
         redoEntries.Clear();
-        pending = null;
         OnStatusChanged();
     }
 
     /// <summary>
-    /// Drops every entry for a new project; the start is taken at the next record.
+    /// Drops every entry and the pending cursor for a new project; the start is taken at the next
+    /// record.
     /// </summary>
     public void Reset()
     {
         hasChanges = false;
+        pending = null;
         Clear(null);
     }
 
