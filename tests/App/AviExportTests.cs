@@ -7,6 +7,10 @@ using Xunit;
 
 namespace Tests.App
 {
+    /// <summary>
+    /// Issue #10, exporting frames to an AVI file: AviFrameWriter writes the frames as AviExportJob
+    /// hands them over, through SharpAvi's stand-in, and the file is read back as RIFF AVI.
+    /// </summary>
     public class AviExportTests
     {
         private static string Tag(byte[] b, int at) => Encoding.ASCII.GetString(b, at, 4);
@@ -23,14 +27,18 @@ namespace Tests.App
                 var settings = new AviEncodingSettings { VideoCodec = CodecIds.Uncompressed };
                 using (var writer = new AviFrameWriter(path, width, height, 25, frames, settings))
                 {
+                    Assert.Throws<ArgumentOutOfRangeException>(() => writer.WriteFrame(new byte[width * height * 4 - 1]));
                     for (int f = 0; f < frames; f++)
                     {
                         // BGRA, top-down; the first pixel of the top row carries the frame number.
                         var pixels = new byte[width * height * 4];
                         pixels[0] = (byte)(10 + f);
                         pixels[(width * (height - 1)) * 4 + 2] = 200;
+                        // As AviExportJob does: each later frame waits for the write before it,
+                        // and the writer is closed without waiting for the last one.
+                        if (f != 0)
+                            writer.WaitForPendingWrite();
                         writer.WriteFrame(pixels);
-                        writer.WaitForPendingWrite();
                     }
                 }
 
@@ -77,21 +85,6 @@ namespace Tests.App
                 Assert.Equal(0x10, Int(b, chunk + 8 + 4));   // key frame
                 Assert.Equal(4, Int(b, chunk + 8 + 8));      // offset from the 'movi' tag
                 Assert.Equal(chunk + 8 + frames * 16, b.Length);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
-        public void AviFrameWriter_RefusesFramesShorterThanTheImage()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi");
-            try
-            {
-                using (var writer = new AviFrameWriter(path, 4, 4, 30, 1, new AviEncodingSettings { VideoCodec = CodecIds.Uncompressed }))
-                    Assert.Throws<ArgumentOutOfRangeException>(() => writer.WriteFrame(new byte[4 * 4 * 4 - 1]));
             }
             finally
             {

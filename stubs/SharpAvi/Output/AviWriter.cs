@@ -50,6 +50,8 @@ namespace SharpAvi.Output
 
         public void Close()
         {
+            // A frame still being written asynchronously is finished first, so closing keeps it.
+            stream?.FinishWriting();
             lock (sync)
             {
                 if (closed) return;
@@ -199,6 +201,7 @@ namespace SharpAvi.Output
             private readonly bool ownsEncoder;
             private readonly object encodeSync = new object();
             private byte[] buffer;
+            private Task pendingWrite;
 
             public EncodingVideoStream(AviWriter owner, IVideoEncoder encoder, bool ownsEncoder)
             {
@@ -232,7 +235,23 @@ namespace SharpAvi.Output
 
             public Task WriteFrameAsync(bool isKeyFrame, byte[] frameData, int startIndex, int count)
             {
-                return Task.Run(() => WriteFrame(isKeyFrame, frameData, startIndex, count));
+                Task write = Task.Run(() => WriteFrame(isKeyFrame, frameData, startIndex, count));
+                pendingWrite = write;
+                return write;
+            }
+
+            public void FinishWriting()
+            {
+                Task write = pendingWrite;
+                if (write == null) return;
+                try
+                {
+                    write.Wait();
+                }
+                catch (AggregateException)
+                {
+                    // The failed frame is left out; the file is still closed.
+                }
             }
 
             public void ReleaseEncoder()
