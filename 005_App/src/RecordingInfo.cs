@@ -10,11 +10,6 @@ public sealed class RecordingInfo
 
     public TimeSpan Duration { get; set; }
 
-    public string GetProjectPath()
-    {
-        return projectPath;
-    }
-
     public string GetProjectFilePath()
     {
         return projectPath;
@@ -23,11 +18,6 @@ public sealed class RecordingInfo
     public void abdu(string value)
     {
         projectPath = value;
-    }
-
-    public int GetFrameCount()
-    {
-        return frameCount;
     }
 
     public int GetFramesSaved()
