@@ -1,4 +1,3 @@
-using cytaRia.Imaging;
 using ellaZa.Codecs;
 using zalleLixSkeletonModels;
 using Xunit;
@@ -7,7 +6,7 @@ namespace Tests.App
 {
     /// <summary>
     /// A recorded skeleton track as SkeletonCodec writes it (stream info and footer) and as
-    /// ArchiveEntry opens it again; and a depth layer shown through HeatmapPalette.
+    /// ArchiveEntry opens it again.
     /// </summary>
     public class RecordingSkeletonTrackTests
     {
