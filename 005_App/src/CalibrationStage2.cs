@@ -5,6 +5,9 @@ internal sealed class CalibrationStage2 : PlaybackStage
 	public CalibrationStage2(MotionCaptureSession session) : base(session, true)
 	{
 		this.session = new ProjectSession(session);
+		// The session's frame chain (depth lookups, blob detection) ends in its handlers; the next
+		// frame starts from there.
+		this.session.AddHandler((sender, e) => AdvanceFrame());
 	}
 
 	protected override string Caption
