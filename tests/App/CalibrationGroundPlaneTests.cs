@@ -50,17 +50,11 @@ namespace Tests.App
             foreach (var point in floor)
                 Assert.True(System.Math.Abs(Vector3.Dot(plane.Normal, point) + plane.D) < 1e-4f);
             Assert.True(Vector3.Dot(plane.Normal, FloorUp) > 0.9999f);
-        }
 
-        [Fact]
-        public void WandBelowTheFloorTurnsTheNormalDown()
-        {
-            var floor = Floor();
-
-            Plane plane = GroundPlaneFitter.FitPlane(ProjectWithWandAt(-2), floor);
-
-            Assert.True(Vector3.Dot(plane.Normal, FloorUp) < -0.9999f);
-            Assert.True(System.Math.Abs(Vector3.Dot(plane.Normal, floor[0]) + plane.D) < 1e-4f);
+            // A wand moving below the floor turns the normal down.
+            Plane below = GroundPlaneFitter.FitPlane(ProjectWithWandAt(-2), floor);
+            Assert.True(Vector3.Dot(below.Normal, FloorUp) < -0.9999f);
+            Assert.True(System.Math.Abs(Vector3.Dot(below.Normal, floor[0]) + below.D) < 1e-4f);
         }
     }
 }
