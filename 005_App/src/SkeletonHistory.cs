@@ -16,6 +16,8 @@ internal sealed class SkeletonHistory
 
     private BoneCursor pending;
 
+    private bool pendingHoldsMove;
+
     private bool hasChanges;
 
     private EventHandler statusChanged;
@@ -55,25 +57,28 @@ internal sealed class SkeletonHistory
     }
 
     /// <summary>
-    /// Drops every entry. The pending cursor stays the start, so a scene move that ApplyTransform
-    /// recorded just before (the session records the move, then clears the older entries) can
-    /// still be undone.
+    /// Drops every entry; the session's state at the next record is the new start. A pending cursor
+    /// holding a scene move stays: the session records the move, then clears the older entries, and
+    /// the move itself is to be undone.
     /// </summary>
     public void Clear(MotionCaptureSession session)
     {
         undoEntries.Clear();
         redoEntries.Clear();
+        if (!pendingHoldsMove)
+        {
+            pending = null;
+        }
         OnStatusChanged();
     }
 
     /// <summary>
-    /// Drops every entry and the pending cursor for a new project; the start is taken at the next
-    /// record.
+    /// Drops every entry for a new project; the start is taken at the next record.
     /// </summary>
     public void Reset()
     {
         hasChanges = false;
-        pending = null;
+        pendingHoldsMove = false;
         Clear(null);
     }
 
@@ -98,6 +103,7 @@ internal sealed class SkeletonHistory
     {
         Commit(session);
         pending.SetTransform(translation, rotation);
+        pendingHoldsMove = true;
     }
 
     public void RegisterSaved(MotionCaptureSession session)
@@ -126,6 +132,7 @@ internal sealed class SkeletonHistory
         }
         undoEntries.Add(pending);
         pending = next;
+        pendingHoldsMove = false;
         redoEntries.Clear();
         hasChanges = true;
         OnStatusChanged();
@@ -145,6 +152,7 @@ internal sealed class SkeletonHistory
         to.Add(entry.Descend(session));
         bool changed = entry.TryBind(session);
         pending = BoneCursor.Create(session);
+        pendingHoldsMove = false;
         hasChanges = true;
         OnStatusChanged();
         return changed;
