@@ -35,14 +35,14 @@ public sealed class CalibrationOverlay : ModelNode
             return;
 
         bool partiallyVisible=CalibrationSummary.IsPartiallyVisible(GetCurrentFrame());
-        // Either every camera is drawn, or only the camera at Project.defaultIndex.
+        // Either every camera is drawn, or only the camera at Project.currentMarkerIndex.
         if(GetShowAllCameras())
         {
             for(int i=0; i<Project.GetCameras().Count; i++)
                 PrepareCamera(scene, i, partiallyVisible);
             return;
         }
-        PrepareCamera(scene, Project.defaultIndex, partiallyVisible);
+        PrepareCamera(scene, Project.currentMarkerIndex, partiallyVisible);
     }
 
     private void PrepareCamera(Scene2 scene, int cameraIndex, bool partiallyVisible)

@@ -45,7 +45,7 @@ internal sealed class DepthVideoInitializer : SequenceNode
         // base handlers.
         session.Dispatcher.BeginInvoke(new Action(() =>
         {
-            session.Scene.SetCurrentCameraIndex(session.Project.defaultIndex);
+            session.Scene.SetCurrentCameraIndex(session.Project.currentMarkerIndex);
             if (session.AnimationEditor != null)
             {
                 session.AnimationEditor.Refresh();

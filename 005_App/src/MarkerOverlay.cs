@@ -242,7 +242,7 @@ public sealed class MarkerOverlay:RenderableBase
 								// camera. The marker fades to 0.3 when two or fewer cameras see
 								// it, unless the rig itself has two or fewer cameras.
 								int 可視カメラ数=mf.Occlusion!=null?ReprojectionAnalyzer.CountFalse(mf.Occlusion):this.Project.GetCameras().Count;
-								色=可視カメラ数<this.Project.GetCameras().Count?(mf.IsOccluded(this._project.defaultIndex,マーカー番号)?ColorPalettes.OrangeTone:ColorPalettes.GreenYellowTone):ColorPalettes.GreenShade;
+								色=可視カメラ数<this.Project.GetCameras().Count?(mf.IsOccluded(this._project.currentMarkerIndex,マーカー番号)?ColorPalettes.OrangeTone:ColorPalettes.GreenYellowTone):ColorPalettes.GreenShade;
 								透明度=可視カメラ数>2||this.Project.GetCameras().Count<=2?1f:0.3f;
 								if(mf.IsGroundPlane[マーカー番号])
 								{
@@ -315,7 +315,7 @@ public sealed class MarkerOverlay:RenderableBase
 		}
 		// Only the current camera is drawn unless all frames are shown, in which case every camera
 		// contributes.
-		int 先頭カメラ=this.IsShowingAllFrames()?0:this.Project.defaultIndex;
+		int 先頭カメラ=this.IsShowingAllFrames()?0:this.Project.currentMarkerIndex;
 		int 末尾カメラ=this.IsShowingAllFrames()?this.Project.GetCameras().Count:先頭カメラ+1;
 		int 総数=this.Project.GetCalibrationFrames().Length*(末尾カメラ-先頭カメラ)*this.Project.GetMarkersPerFrame();
 		if(this._instances==null||this._instances.Length!=総数)
@@ -389,7 +389,7 @@ public sealed class MarkerOverlay:RenderableBase
 	private void DrawOutlines(Scene2 a)
 	{
 		int i;
-		var カメラ番号=this.Project.defaultIndex;
+		var カメラ番号=this.Project.currentMarkerIndex;
 		evveTix.Optics.Camera 補助対象=this.Project.GetCameras()[カメラ番号];
 		Vector2 送信範囲;
 		evveTix.Optics.Camera 対象=this.Project.ProjectDescriptor.HasBackgroundAndSkeleton()&&this.Project.ProjectDescriptor.HasSecondaryVideo()&&this.Project.GetCameraList()!=null ?
@@ -436,7 +436,7 @@ public sealed class MarkerOverlay:RenderableBase
 				this._outline.SetWorldMatrix(this.GetWorldMatrix());
 				// Inliers visible in the current camera get one tint; the others get a tint that
 				// depends on the projection type.
-				this._outline.Tint=this.Project.GetCalibrationFrames()[this.Project.CurrentFrame].IsInlier[i]&&!this.Project.GetCalibrationFrames()[this.Project.CurrentFrame].IsOccluded(this.Project.defaultIndex,i)?ColorPalettes.LightGreenTone:this.Project.ProjectDescriptor.HasBackgroundAndSkeleton() ? ColorPalettes.LightGrayTone : ColorPalettes.RedAlt;
+				this._outline.Tint=this.Project.GetCalibrationFrames()[this.Project.CurrentFrame].IsInlier[i]&&!this.Project.GetCalibrationFrames()[this.Project.CurrentFrame].IsOccluded(this.Project.currentMarkerIndex,i)?ColorPalettes.LightGreenTone:this.Project.ProjectDescriptor.HasBackgroundAndSkeleton() ? ColorPalettes.LightGrayTone : ColorPalettes.RedAlt;
 				this._outline.Prepare(a);
 			}
 		}

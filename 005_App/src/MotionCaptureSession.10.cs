@@ -34,7 +34,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (this.Project != null)
         {
             this.Project.CurrentFrame = this.CurrentFrame;
-            this.Project.defaultIndex = this.scene.CurrentCameraIndex;
+            this.Project.currentMarkerIndex = this.scene.CurrentCameraIndex;
             if (this.GetVideoPlayer() != null)
             {
                 if (this.Project.GetSubKind() == ProjectSubKind.Action)
@@ -133,7 +133,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     public void SelectCamera(int cameraIndex)
     {
         Scene.SetCurrentCameraIndex(cameraIndex);
-        project.defaultIndex = cameraIndex;
+        project.currentMarkerIndex = cameraIndex;
     }
     public void StartClothingTracking()
     {

@@ -404,11 +404,11 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             fileName = sfd.GetFileName();
         }
 
-        Camera camera = Project.GetCameras()[Project.defaultIndex];
-        Texture2DBase foreground = Scene.PrimaryForeground[Project.defaultIndex];
-        TextureBuffer background = Scene.PrimaryBackground[Project.defaultIndex];
+        Camera camera = Project.GetCameras()[Project.currentMarkerIndex];
+        Texture2DBase foreground = Scene.PrimaryForeground[Project.currentMarkerIndex];
+        TextureBuffer background = Scene.PrimaryBackground[Project.currentMarkerIndex];
 
-        using (var builder = new DepthLookupBuilder(camera, Scene.GetDepthCorrectionShifts(Project.defaultIndex)))
+        using (var builder = new DepthLookupBuilder(camera, Scene.GetDepthCorrectionShifts(Project.currentMarkerIndex)))
         {
             builder.BuildCorrectionTables(foreground, (Texture2D)background, scene.Content);
             // File.OpenWrite does not truncate, so if the existing file is longer than the new

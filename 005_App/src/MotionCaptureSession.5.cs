@@ -423,8 +423,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// </summary>
     private void SetupMainViewCamera()
     {
-        if (project.defaultIndex >= 0 && project.defaultIndex < scene.Cameras.Count)
-            SelectCamera(project.defaultIndex);
+        if (project.currentMarkerIndex >= 0 && project.currentMarkerIndex < scene.Cameras.Count)
+            SelectCamera(project.currentMarkerIndex);
     }
 
     private void SyncSceneFromProject()

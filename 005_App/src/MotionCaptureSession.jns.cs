@@ -96,7 +96,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         int num=-1;
         if (!includeGroundPlaneCalibration)
         {
-            num=project.defaultIndex;
+            num=project.currentMarkerIndex;
             // An out-of-range index would make the per-camera clears throw, so nothing is touched.
             if (num < 0 || num >= project.GetCameras().Count)
             {
@@ -218,7 +218,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     }
     private void RefreshCameraView()
     {
-        Matrix view=Project.GetCameras()[project.defaultIndex].View;
+        Matrix view=Project.GetCameras()[project.currentMarkerIndex].View;
         Matrix view1=Scene.View;
         // The camera is reselected afterwards only if the scene was viewing exactly through the
         // representative camera before the transform. Otherwise a free view chosen by the user is
@@ -228,7 +228,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         RaisePropertyChanged(ResourceStrings4.GetString(-194623243));
         if (num)
         {
-            SelectCamera(project.defaultIndex);
+            SelectCamera(project.currentMarkerIndex);
         }
     }
     private void RaiseStateChanged()
@@ -319,7 +319,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         if (updateStatistics)
         {
             // updateStatistics reselects the representative camera, which also refreshes the view.
-            SelectCamera(project.defaultIndex);
+            SelectCamera(project.currentMarkerIndex);
         }
     }
     public bool RequireScaleSetting

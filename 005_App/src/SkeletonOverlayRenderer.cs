@@ -192,7 +192,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
         }
         else
         {
-            beginCamera = Project.defaultIndex;
+            beginCamera = Project.currentMarkerIndex;
             endCamera = beginCamera + 1;
         }
 
@@ -326,7 +326,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
         {
             // Line width is set from the selected camera's resolution, not the one that observed
             // the body.
-            var currentCam = Project.GetCameras()[Project.defaultIndex];
+            var currentCam = Project.GetCameras()[Project.currentMarkerIndex];
             _ResidualLines.SetEndpoints(start, end, currentCam.ResolutionWidth, currentCam.ResolutionHeight);
             _ResidualLines.Tint = color;
             _ResidualLines.Prepare(scene);
@@ -400,7 +400,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
             // observation; with scale 1 it reaches the observation exactly, with scale 5 a 2 cm
             // error is drawn 10 cm long.
             var joint3 = joint1 + residualLinesScale * (joint2 - joint1);
-            var currentCam = Project.GetCameras()[Project.defaultIndex];
+            var currentCam = Project.GetCameras()[Project.currentMarkerIndex];
             _ResidualTriangles.Configure(joint1, joint3, currentCam.ResolutionWidth, currentCam.ResolutionHeight);
             _ResidualTriangles.Tint = color;
             _ResidualTriangles.Prepare(scene);
@@ -420,7 +420,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
         {
             Action<Vector3, Vector3> addTrajectory = (start, end) =>
             {
-                var currentCam = Project.GetCameras()[Project.defaultIndex];
+                var currentCam = Project.GetCameras()[Project.currentMarkerIndex];
                 _ResidualLines.SetEndpoints(start, end, currentCam.ResolutionWidth, currentCam.ResolutionHeight);
                 Color color;
                 if (skeletonColor == CharacterViewport.SkeletonColorScheme.JointClasses)
@@ -555,7 +555,7 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
             if (frame == null)
                 continue;
             // The selected camera's skeleton is drawn with joints twice the size.
-            var isCurrentCamera = i == Project.defaultIndex;
+            var isCurrentCamera = i == Project.currentMarkerIndex;
             var bodyIds = (calibFrame.KinectSkeletonBodyIds != null) ? calibFrame.KinectSkeletonBodyIds[i] : null;
             for (int j = 0; j < frame.Bodies.Length; ++j)
             {

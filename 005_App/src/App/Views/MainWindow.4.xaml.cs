@@ -281,7 +281,7 @@ namespace App.Views
 
                     // The counter only advances for radio buttons, so separators and other items
                     // do not shift the match.
-                    radioButton_.IsChecked = (idx++ == session.Project.defaultIndex);
+                    radioButton_.IsChecked = (idx++ == session.Project.currentMarkerIndex);
                 }
             }
         }
