@@ -265,6 +265,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		batchModel = CreateTimelineHelper();
 		biomechEditor = CreateBiomechEditor();
 		InitializeLiveStatus();
+		CreateLiveStatusHelper();
 		RequireFloorSetting = false;
 		RequireScaleSetting = false;
 		// The constructor subscribes OnFrameChanged to TrackingFinished itself, so completion
