@@ -10,7 +10,8 @@ namespace Tests.App
 {
     /// <summary>
     /// Issue #10, pose filtering: a character standing still whose root shakes by a few millimetres
-    /// has the shake averaged out (JitterRemover over the character's CharacterPoseController).
+    /// and whose chest shakes by a fraction of a degree has both shakes averaged out (JitterRemover
+    /// over the character's CharacterPoseController).
     /// </summary>
     public class PoseJitterRemovalTests
     {
@@ -25,14 +26,15 @@ namespace Tests.App
         }
 
         [Fact]
-        public void ShakingRootIsAveragedToItsSteadyPosition()
+        public void ShakingRootAndChestAreAveragedToTheirSteadyPose()
         {
             Character3D body = AnimCharacterModelTests.Body();
+            int chest = body.Chest.GetDepth();
             var random = new Random(3);
             var frames = Enumerable.Range(0, 40).Select(f => new PoseStore
             {
                 KeyPose2 = new Pose3D(new Vector3(0, 1, 0) + 0.004f * new Vector3((float)random.NextDouble() - 0.5f, (float)random.NextDouble() - 0.5f, 0),
-                    Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray()),
+                    Enumerable.Range(0, body.Bones.Count).Select(b => b == chest ? Quaternion.RotationAxis(Vector3.UnitZ, 0.02f * ((float)random.NextDouble() - 0.5f)) : Quaternion.Identity).ToArray()),
             }).ToList();
             var project = Project(body, frames);
             var options = project.GetOptions().JitterRemovalOptions;
@@ -47,6 +49,10 @@ namespace Tests.App
             Vector3 raw = frames[20].KeyPose2.Translation;
             Vector3 smoothed = frames[20].JointPositions[root];
             Assert.True((smoothed - new Vector3(0, 1, 0)).Length() < (raw - new Vector3(0, 1, 0)).Length() / 2);
+            // The chest turns about Z only, so the quaternions' Z parts measure the turn.
+            float rawTurn = Enumerable.Range(10, 20).Max(f => Math.Abs(frames[f].KeyPose2.Rotations[chest].Z));
+            float smoothedTurn = Enumerable.Range(10, 20).Max(f => Math.Abs(frames[f].JointRotations[chest].Value.Z));
+            Assert.True(smoothedTurn < rawTurn / 2);
         }
 
         [Fact]
