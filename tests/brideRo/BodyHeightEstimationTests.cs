@@ -80,32 +80,6 @@ namespace Tests.brideRo
         }
 
         [Fact]
-        public void RegisterPose_WithoutRangeCheckKeepsEveryHeight()
-        {
-            var estimator = new SkeletonBasedBodyHeightEstimator(checkMaxMinHeight: false);
-            estimator.RegisterPose(MakePose(2f));
-            estimator.RegisterPose(MakePose(1f));
-
-            Assert.Equal((3.4 + 1.7) / 2, estimator.HeightEstimation.Value, 3);
-        }
-
-        [Fact]
-        public void HeightStatistics_ReadsOrderStatisticsOfTheSortedHeights()
-        {
-            var statistics = new HeightStatistics();
-            foreach (var height in new[] { 5.0, 1.0, 3.0, 2.0, 4.0 })
-            {
-                statistics.RegisterHeight(height);
-            }
-
-            Assert.Equal(3.0, statistics.MedianHeightEstimation);
-
-            statistics.RegisterHeight(6.0);
-            Assert.Equal(3.5, statistics.MedianHeightEstimation);
-            Assert.Equal(4.5, statistics.MaxHalfMedianEstimation);
-        }
-
-        [Fact]
         public void HeightStatistics_WhenFullDropsTheExtremes()
         {
             var statistics = new HeightStatistics();

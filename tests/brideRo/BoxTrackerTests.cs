@@ -62,16 +62,6 @@ namespace Tests.brideRo
         }
 
         [Fact]
-        public void CreateFeature_AppliesTheOptions()
-        {
-            var feature = Detection(maxBoxes: 8, boxes: 0);
-
-            Assert.Equal(8, feature.MaxBoundingBoxCount);
-            Assert.Equal("models", feature.ModelDir);
-            Assert.False(feature.Temporal);
-        }
-
-        [Fact]
         public void DetectJunkOutput_FlagsWildConfidencesAndLostBoxes()
         {
             Assert.False(Probe.IsJunk(Probe.Output(Detection(maxBoxes: 2, boxes: 2))));

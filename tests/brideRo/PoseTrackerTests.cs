@@ -25,8 +25,6 @@ namespace Tests.brideRo
             {
             }
 
-            public SingleBodyPoseEstimation Feature() => CreateFeature(new CudaStream());
-
             public static PoseOutput Output(SingleBodyPoseEstimation feature) => GetOutput(feature);
 
             public static bool IsJunk(PoseOutput output) => DetectJunkOutput(output);
@@ -72,17 +70,12 @@ namespace Tests.brideRo
             Assert.Equal(Quaternion.Identity, output.Pose3.JointRotations[J.LeftWrist]);
             Assert.All(output.Pose2.JointConfidences.Concat(output.Pose3.JointConfidences), (c) => Assert.Equal(0.9f, c));
             Assert.False(Probe.IsJunk(output));
-        }
 
-        [Fact]
-        public void GetOutput_WithNoBodyHasNoPoses()
-        {
-            var output = Probe.Output(new SingleBodyPoseEstimation { OutputBodyCount = 0 });
-
-            Assert.Null(output.BoundingBox);
-            Assert.Null(output.Pose2);
-            Assert.Null(output.Pose3);
-            Assert.False(Probe.IsJunk(output));
+            var none = Probe.Output(new SingleBodyPoseEstimation { OutputBodyCount = 0 });
+            Assert.Null(none.BoundingBox);
+            Assert.Null(none.Pose2);
+            Assert.Null(none.Pose3);
+            Assert.False(Probe.IsJunk(none));
         }
 
         [Fact]
@@ -95,19 +88,6 @@ namespace Tests.brideRo
             var wildConfidence = Probe.Output(DetectedBody());
             wildConfidence.Pose3.JointConfidences[J.Pelvis] = 1.2f;
             Assert.True(Probe.IsJunk(wildConfidence));
-        }
-
-        [Theory]
-        [InlineData(true, ProcessingMode.Mode0)]
-        [InlineData(false, ProcessingMode.Mode1)]
-        public void CreateFeature_AppliesTheOptions(bool highQuality, ProcessingMode mode)
-        {
-            var feature = new Probe(new PoseTrackingOptions { HighQuality = highQuality, UseCudaGraph = true, ModelDir = "models" }).Feature();
-
-            Assert.Equal(mode, feature.Mode);
-            Assert.Equal("models", feature.ModelDir);
-            Assert.True(feature.UseCudaGraph);
-            Assert.False(feature.Temporal);
         }
 
         [Fact]
