@@ -16,7 +16,6 @@ namespace K4AdotNet.Sensor
         {
             if (widthPixels <= 0) throw new ArgumentOutOfRangeException(nameof(widthPixels));
             if (heightPixels <= 0) throw new ArgumentOutOfRangeException(nameof(heightPixels));
-            Format = format;
             WidthPixels = widthPixels;
             HeightPixels = heightPixels;
             StrideBytes = widthPixels * BytesPerPixel(format);
@@ -32,8 +31,6 @@ namespace K4AdotNet.Sensor
             if (array == null) throw new ArgumentNullException(nameof(array));
             return new Image(format, widthPixels, heightPixels, array);
         }
-
-        public ImageFormat Format { get; }
 
         public int WidthPixels { get; }
 
