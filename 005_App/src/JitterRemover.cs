@@ -280,7 +280,7 @@ public sealed class JitterRemover {
 		for (int d = beginFrame; d <= endFrame; d += 1000) {
 			// Chunks of at most 1001 frames are processed in turn; within a chunk frames run in
 			// parallel, and each SmoothFrame call writes only to its own frame's JointPositions,
-			// JointWeights and SmoothedAbsoluteRotations2 slots.
+			// JointWeights and JointRotations slots.
 			int toFrame = Math.Min(d + 1000, endFrame); // endFrame is included.
 			Parallel.For(d, toFrame + 1, parallelOptions, (f) => {
 				SmoothFrame(source, f, stdDeviationPositionInMeter, maxSlopePositionInMeter, beginFrame, endFrame, jointLimitsType);
