@@ -244,7 +244,7 @@ internal sealed class BoneBindingController : SceneBoundBehavior
             m_DragOffset = Vector3.Zero;
             GetDocument().SetVisible(false);
             m_VisualNodeGroup.ResetHandles();
-            GetDocument().End();
+            GetDocument().Close();
             m_IsMovingSelectedObj = false;
             m_IsRotatingSelectedObj = false;
         }

@@ -230,7 +230,7 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 			this.screenOffset = Vector3.Zero;
 			this.GetDocument().SetVisible(false);
 			this.gizmo.ResetHandles();
-			this.GetDocument().End();
+			this.GetDocument().Close();
 			this.isDragging = false;
 		}
 	}

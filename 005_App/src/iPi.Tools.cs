@@ -202,7 +202,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
             GetDocument().SetVisible(false);
             _lastMousePosition = Vector2.Zero;
             _pivotAnimator.ResetState();
-            GetDocument().End();
+            GetDocument().Close();
             _performingCircularTracking = false;
         }
     }
