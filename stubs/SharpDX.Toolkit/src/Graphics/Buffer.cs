@@ -32,15 +32,12 @@ namespace SharpDX.Toolkit.Graphics
         {
             Description = description;
             BufferFlags = bufferFlags;
-            ViewFormat = viewFormat;
             data = new byte[Math.Max(0, description.SizeInBytes)];
         }
 
         public BufferDescription Description { get; }
 
         public BufferFlags BufferFlags { get; }
-
-        public Format ViewFormat { get; }
 
         public int SizeInBytes => Description.SizeInBytes;
 

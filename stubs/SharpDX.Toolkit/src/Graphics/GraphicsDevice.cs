@@ -19,15 +19,12 @@ namespace SharpDX.Toolkit.Graphics
 
     public enum PrimitiveType
     {
-        PointList = 1,
-        LineList = 2,
         LineStrip = 3,
         TriangleList = 4,
     }
 
     public enum SharedDataType
     {
-        PerDevice,
         PerContext,
     }
 

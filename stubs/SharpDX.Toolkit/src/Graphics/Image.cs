@@ -11,9 +11,7 @@ namespace SharpDX.Toolkit.Graphics
 {
     public enum ImageFileType
     {
-        Png,
         Jpg,
-        Bmp,
     }
 
     public sealed class Image : IDisposable
@@ -101,8 +99,6 @@ namespace SharpDX.Toolkit.Graphics
         {
             switch (fileType)
             {
-                case ImageFileType.Bmp: return ImageFormat.Bmp;
-                case ImageFileType.Png: return ImageFormat.Png;
                 case ImageFileType.Jpg: return ImageFormat.Jpeg;
                 default: throw new NotSupportedException("Saving " + fileType + " files");
             }

@@ -17,11 +17,6 @@ namespace SharpDX.Toolkit.Graphics
 
         public static readonly PixelFormat Unknown = new PixelFormat(Format.Unknown);
 
-        public static class R8
-        {
-            public static readonly PixelFormat SNorm = new PixelFormat(Format.R8_SNorm);
-        }
-
         public static class R16
         {
             public static readonly PixelFormat Float = new PixelFormat(Format.R16_Float);

@@ -7,7 +7,6 @@ namespace SharpDX.Toolkit.Graphics
 {
     public enum ViewType
     {
-        Full,
         Single,
     }
 
@@ -266,8 +265,6 @@ namespace SharpDX.Toolkit.Graphics
         public static readonly DepthFormat None = new DepthFormat(SharpDX.DXGI.Format.Unknown);
         public static readonly DepthFormat Depth16 = new DepthFormat(SharpDX.DXGI.Format.D16_UNorm);
         public static readonly DepthFormat Depth32 = new DepthFormat(SharpDX.DXGI.Format.D32_Float);
-        public static readonly DepthFormat Depth24Stencil8 = new DepthFormat(SharpDX.DXGI.Format.D24_UNorm_S8_UInt);
-        public static readonly DepthFormat Depth32Stencil8X24 = new DepthFormat(SharpDX.DXGI.Format.D32_Float_S8X24_UInt);
 
         public readonly SharpDX.DXGI.Format Value;
 

@@ -1,6 +1,5 @@
 // Stand-in for the SharpDX Toolkit renderer: vertex layouts and the toolkit's vertex types; no input layout is created on a device.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using SharpDX.DXGI;
 
@@ -10,16 +9,7 @@ namespace SharpDX.Toolkit.Graphics
     {
         public VertexElement(string semanticName, int semanticIndex, Format format, int alignedByteOffset = -1)
         {
-            SemanticName = semanticName;
-            SemanticIndex = semanticIndex;
-            Format = format;
-            AlignedByteOffset = alignedByteOffset;
         }
-
-        public string SemanticName { get; }
-        public int SemanticIndex { get; }
-        public Format Format { get; }
-        public int AlignedByteOffset { get; }
 
         public static VertexElement Position<T>(int semanticIndex, int alignedByteOffset = -1) where T : struct
         {
@@ -72,31 +62,21 @@ namespace SharpDX.Toolkit.Graphics
 
     public sealed class VertexBufferLayout
     {
-        private VertexBufferLayout(int slot, VertexElement[] elements, int instanceCount)
+        private VertexBufferLayout()
         {
-            Slot = slot;
-            VertexElements = elements;
-            InstanceCount = instanceCount;
         }
-
-        public int Slot { get; }
-        public IReadOnlyList<VertexElement> VertexElements { get; }
-        public int InstanceCount { get; }
 
         public static VertexBufferLayout New(int slot, VertexElement[] elements, int instanceCount = 0)
         {
-            return new VertexBufferLayout(slot, elements, instanceCount);
+            return new VertexBufferLayout();
         }
     }
 
     public sealed class VertexInputLayout
     {
-        private VertexInputLayout(VertexBufferLayout[] layouts)
+        private VertexInputLayout()
         {
-            BufferLayouts = layouts;
         }
-
-        public IReadOnlyList<VertexBufferLayout> BufferLayouts { get; }
 
         public static VertexInputLayout New(int slot, params VertexElement[] elements)
         {
@@ -105,7 +85,7 @@ namespace SharpDX.Toolkit.Graphics
 
         public static VertexInputLayout New(params VertexBufferLayout[] layouts)
         {
-            return new VertexInputLayout(layouts);
+            return new VertexInputLayout();
         }
 
         /// <summary>
