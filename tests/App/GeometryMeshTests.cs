@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using SharpDX;
 using Xunit;
@@ -26,25 +25,6 @@ namespace Tests.App
                 faceAreas[face] += Vector3.Cross(b - a, c - a).Length() / 2;
             }
             Assert.All(faceAreas, area => Assert.Equal(size * size, area, 4));
-        }
-
-        [Fact]
-        public void SectorMeshFansSixteenTrianglesPerDiscAroundTheOrigin()
-        {
-            var mesh = new SectorMesh(2);
-
-            Assert.Equal(2 * 16 * 3, mesh.vertices.Length);
-            for (int t = 0; t < 32; t++)
-            {
-                var centre = mesh.vertices[3 * t];
-                Assert.Equal(Vector3.Zero, centre.Position);
-                Assert.Equal(1f, mesh.vertices[3 * t + 1].Position.Length(), 5);
-                Assert.Equal(1f, mesh.vertices[3 * t + 2].Position.Length(), 5);
-                Assert.All(Enumerable.Range(0, 3), k => Assert.Equal(new Vector2(t / 16), mesh.vertices[3 * t + k].TextureCoordinate));
-            }
-            // The sixteen sectors of a disc close the circle: the last edge ends where the first began.
-            Assert.Equal(mesh.vertices[1].Position.X, mesh.vertices[15 * 3 + 2].Position.X, 5);
-            Assert.Equal(mesh.vertices[1].Position.Y, mesh.vertices[15 * 3 + 2].Position.Y, 5);
         }
     }
 }

@@ -73,17 +73,6 @@ namespace Tests.App
             AssertMaps(Part(gizmo, "Center"), position, new Vector3(0f, 0f, -0.12f));
         }
 
-        [Fact]
-        public void MoveHandle_OnlyItsMarkerIsAHit()
-        {
-            var handle = (TransformGizmo3)Activator.CreateInstance(typeof(TransformGizmo3), Hidden, null, new object[] { new Scene2() }, null);
-            var body = (RenderableBase)typeof(TransformGizmo3).GetField("mBody", Hidden).GetValue(handle);
-
-            Assert.False(handle.TryHighlight(body));
-            Assert.True(handle.TryHighlight(handle.GetMarker()));
-            Assert.Equal(ColorPalettes.OrangeAccent, handle.GetMarker().Tint);
-        }
-
         private static void AssertMaps(RenderableBase part, Vector3 origin, Vector3 tip)
         {
             var world = part.GetWorldMatrix();

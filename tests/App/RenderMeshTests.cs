@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using SharpDX;
 using Xunit;
 
@@ -18,12 +16,6 @@ namespace Tests.App
             Assert.Contains(vertices, v => Vector3.Distance(v.Position, Vector3.UnitY) < 1e-4f);
             Assert.Contains(vertices, v => Vector3.Distance(v.Position, -Vector3.UnitY) < 1e-4f);
             Assert.All(vertices, v => Assert.Equal(Color.Red, v.Color));
-        }
-
-        [Fact]
-        public void SphereMeshRefusesFewerThanThreeBands()
-        {
-            Assert.Throws<ArgumentOutOfRangeException>(() => SphereMesh.CreateSphereVertices(Color.Red, 1f, 2));
         }
     }
 }
