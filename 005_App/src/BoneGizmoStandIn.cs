@@ -8,8 +8,6 @@ using SharpDX;
 /// </summary>
 internal sealed class BoneGizmo : RenderableBase
 {
-    private Matrix worldMatrix = Matrix.Identity;
-
     public bool CommandsToVisualizeAxes;
 
     public Vector3 Directions;
@@ -21,11 +19,6 @@ internal sealed class BoneGizmo : RenderableBase
         var gizmo = new BoneGizmo();
         gizmo.Visual = gizmo;
         return gizmo;
-    }
-
-    public void SetWorldMatrix(Matrix value)
-    {
-        worldMatrix = value;
     }
 
     /// <summary>
