@@ -276,10 +276,10 @@ internal sealed class BoneBindingController : SceneBoundBehavior
         gyro = null;
         // Character visualizers are disabled during the first pick so their geometry cannot hide
         // the gizmo handles. They are re-enabled immediately afterwards.
-        GetScene().CharacterArrayVisualizer.Visible = false;
+        GetScene().CharacterArrayVisualizer.SetAllFlagged(false);
         GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(false);
         RenderableBase mpObj = GetScene().Pick(args.GetOffset());
-        GetScene().CharacterArrayVisualizer.Visible = true;
+        GetScene().CharacterArrayVisualizer.SetAllFlagged(true);
         GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(true);
 
         if (m_VisualNodeGroup.TrySelectHandle(mpObj))

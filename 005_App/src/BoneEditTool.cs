@@ -260,10 +260,10 @@ internal sealed class BoneEditTool : SceneBoundBehavior
 	{
 		handle = null;
 		limb = null;
-		base.GetScene().CharacterArrayVisualizer.Visible = false;
+		base.GetScene().CharacterArrayVisualizer.SetAllFlagged(false);
 		base.GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(false);
 		RenderableBase picked = base.GetScene().Pick(a.GetOffset());
-		base.GetScene().CharacterArrayVisualizer.Visible = true;
+		base.GetScene().CharacterArrayVisualizer.SetAllFlagged(true);
 		base.GetScene().TargetCharacterArrayVisualizer.SetAllEnabled(true);
 		if (this.gizmo.TrySelectHandle(picked))
 		{
