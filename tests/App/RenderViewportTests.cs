@@ -73,5 +73,50 @@ namespace Tests.App
             dragger.ClearDrag();
             Assert.Equal(Quaternion.Identity, dragger.UpdateRotation(new Vector2(0, 0)));
         }
+
+        private sealed class ViewStub : ISceneView
+        {
+            public CharacterViewport Scene { get; set; }
+            public void End() { }
+            public void Close() { }
+            public void Resize(int width, int height) { }
+            public bool IsActive() { return false; }
+            public void SetVisible(bool visible) { }
+            public void Attach(CursorKind cursor) { }
+            public bool HitTest(Vector2 point) { return true; }
+        }
+
+        private static OverlayRules RightButton(Vector2 position)
+        {
+            return new OverlayRules(false, true, false, 0, 0, position, false, false, false);
+        }
+
+        [Fact]
+        public void RightDragOrbitsTheCameraAroundItsTarget()
+        {
+            var scene = new CharacterViewport();
+            scene.DefaultCamera = Scene2.CreateDefaultCamera();
+            scene.View = scene.DefaultCamera.View;
+            typeof(Scene2).GetProperty("DefaultViewport").SetValue(scene, new ViewportF(0, 0, 800, 600));
+            var target = scene.DefaultCamera.Target;
+            var distance = Vector3.Distance(scene.DefaultCamera.Position, target);
+            var tool = new CameraController();
+            tool.AttachDocument(new ViewStub { Scene = scene });
+
+            var centre = new Vector2(400, 300);
+            Assert.True(tool.CanAcceptItem(RightButton(centre)));
+            tool.RemoveItem(RightButton(centre + new Vector2(100, 0)));
+            tool.AddItem(RightButton(centre + new Vector2(100, 0)));
+
+            // The camera has moved and still faces the target, at the screen centre and the same
+            // distance.
+            var eye = Matrix.Invert(scene.View).TranslationVector;
+            Assert.True(Vector3.Distance(eye, scene.DefaultCamera.Position) > 0.1f);
+            Assert.Equal(distance, Vector3.Distance(eye, target), 3);
+            var projected = scene.Project(target);
+            Assert.Equal(400f, projected.X, 1);
+            Assert.Equal(300f, projected.Y, 1);
+            Assert.InRange(projected.Z, 0f, 1f);
+        }
     }
 }
