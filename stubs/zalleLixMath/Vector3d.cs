@@ -15,9 +15,7 @@ namespace zalleLixMath
         public double Z;
 
         public static readonly Vector3d Zero = new Vector3d(0, 0, 0);
-        public static readonly Vector3d UnitX = new Vector3d(1, 0, 0);
         public static readonly Vector3d UnitY = new Vector3d(0, 1, 0);
-        public static readonly Vector3d UnitZ = new Vector3d(0, 0, 1);
 
         public Vector3d(double x, double y, double z)
         {
