@@ -40,7 +40,7 @@ namespace K4AdotNet.Sensor
     [StructLayout(LayoutKind.Sequential)]
     public struct Calibration
     {
-        private const int GeometryCount = 4;
+        private const int GeometryCount = 4; // depth, colour and the two motion sensors
 
         public CameraCalibration DepthCameraCalibration;
         public CameraCalibration ColorCameraCalibration;

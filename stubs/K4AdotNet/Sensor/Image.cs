@@ -74,13 +74,8 @@ namespace K4AdotNet.Sensor
             {
                 case ImageFormat.ColorBgra32:
                     return 4;
-                case ImageFormat.Depth16:
-                case ImageFormat.IR16:
-                case ImageFormat.Custom16:
-                case ImageFormat.ColorYUY2:
-                    return 2;
                 default:
-                    return 1;
+                    return 2;
             }
         }
     }
