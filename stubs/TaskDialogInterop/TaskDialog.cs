@@ -6,12 +6,7 @@ namespace TaskDialogInterop
 {
     public enum TaskDialogCommonButtons
     {
-        None,
-        Close,
-        YesNo,
-        YesNoCancel,
-        OKCancel,
-        RetryCancel
+        None
     }
 
     public enum VistaTaskDialogIcon
@@ -25,17 +20,8 @@ namespace TaskDialogInterop
 
     public enum VistaTaskDialogNotification
     {
-        Created,
-        Navigated,
-        ButtonClicked,
         HyperlinkClicked,
-        Timer,
-        Destroyed,
-        RadioButtonClicked,
-        DialogConstructed,
-        VerificationClicked,
-        Help,
-        ExpandoButtonClicked
+        DialogConstructed
     }
 
     public sealed class VistaTaskDialogNotificationArgs
