@@ -56,23 +56,15 @@ namespace NvARdotNet
         public Image(int width, int height, ImagePixelFormat pixelFormat, ImageComponentType componentType,
             ImageLayout layout = ImageLayout.Interleaved, ImageMemorySpace memorySpace = ImageMemorySpace.CPU, int alignment = 0)
         {
-            Width = width;
-            Height = height;
             PixelFormat = pixelFormat;
             ComponentType = componentType;
-            Layout = layout;
-            MemorySpace = memorySpace;
 
             pixels = new byte[width * height * ChannelCount(pixelFormat)];
             handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
         }
 
-        public int Width { get; }
-        public int Height { get; }
         public ImagePixelFormat PixelFormat { get; }
         public ImageComponentType ComponentType { get; }
-        public ImageLayout Layout { get; }
-        public ImageMemorySpace MemorySpace { get; }
 
         public PixelsData PixelsData
         {
