@@ -11,10 +11,5 @@ namespace cytaRia
         {
             return TimeSpan.FromTicks((long)Math.Round(seconds * TimeSpan.TicksPerSecond));
         }
-
-        public static TimeSpan FromMillisecondsPrecise(double milliseconds)
-        {
-            return TimeSpan.FromTicks((long)Math.Round(milliseconds * TimeSpan.TicksPerMillisecond));
-        }
     }
 }
