@@ -31,8 +31,6 @@ namespace OxyPlot.Wpf
 
         Model IView.ActualModel => model;
 
-        public IController ActualController => null;
-
         IController IView.ActualController => null;
 
         public OxyRect ClientArea => new OxyRect(0, 0, ActualWidth, ActualHeight);
