@@ -335,13 +335,13 @@ namespace App.Views
 				bindings.Add(Key.O, SetClipEndFrame);
 				bindings.Add(Key.Oem4, e =>
 				{
-					// Frame stepping is ignored when the scene is not editable; the key is then
+					// Bone navigation is ignored when the scene is not editable; the key is then
 					// left unhandled and goes on to other handlers.
 					if (!editor.session.ProjectDescriptor.IsAutoRefreshEnabled())
 					{
 						return;
 					}
-					editor.session.Scene.SelectPreviousSibling();
+					editor.session.Scene.SelectParentBone();
 					e.Handled = true;
 				});
 				bindings.Add(Key.Oem6, e =>
@@ -350,7 +350,7 @@ namespace App.Views
 					{
 						return;
 					}
-					editor.session.Scene.SelectNextSibling();
+					editor.session.Scene.SelectNextBone();
 					e.Handled = true;
 				});
 				bindings.Add(Key.D1, SelectRadioOne);
@@ -386,7 +386,7 @@ namespace App.Views
 				{
 					return;
 				}
-				editor.session.Scene.SelectNextBone();
+				editor.session.Scene.SelectNextSibling();
 				e.Handled = true;
 			}
 
@@ -396,7 +396,7 @@ namespace App.Views
 				{
 					return;
 				}
-				editor.session.Scene.SelectParentBone();
+				editor.session.Scene.SelectPreviousSibling();
 				e.Handled = true;
 			}
 
