@@ -222,6 +222,8 @@ internal sealed partial class MainWindow2 : ExportWindow
         };
 
         DataContext = session;
+        // MainApplication hands the window's session to the pipe's event forwarder on this change.
+        OnChanged();
         lightLabel.scene = session.Scene;
 
         RefreshCameraList();
