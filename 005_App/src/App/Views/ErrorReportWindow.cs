@@ -16,8 +16,14 @@ using SharpDX.DXGI;
 
 namespace App.Views;
 
-public sealed partial class ErrorReportWindow : Window
+public sealed class ErrorReportWindow : Window, IComponentConnector
 {
+    private TextBlock textReportToMail;
+
+    private TextBox textInfo;
+
+    private bool _contentLoaded;
+
     private ErrorReportWindow()
     {
         InitializeComponent();
@@ -130,5 +136,39 @@ public sealed partial class ErrorReportWindow : Window
     private void CloseEvent(object sender, RoutedEventArgs e)
     {
         Close();
+    }
+
+    [DebuggerNonUserCode]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent()
+    {
+        if (!_contentLoaded)
+        {
+            _contentLoaded = true;
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(-194590262), UriKind.Relative);
+            Application.LoadComponent(this, resourceLocator);
+        }
+    }
+
+    [DebuggerNonUserCode]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+    {
+        switch (connectionId)
+        {
+            case 1:
+                textReportToMail = (TextBlock)target;
+                break;
+            case 2:
+                ((Button)target).Click += CloseEvent;
+                break;
+            case 3:
+                textInfo = (TextBox)target;
+                break;
+            default:
+                _contentLoaded = true;
+                break;
+        }
     }
 }
