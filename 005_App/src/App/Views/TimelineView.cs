@@ -1231,13 +1231,14 @@ namespace App.Views
 
                 case 11:
                     this.groundMarkersMenu = ((SelectionMenu)(target));
-
+                    this.groundMarkersMenu.ItemSelected += OnGroundMarkerSelected;
+                    this.groundMarkersMenu.ItemRequested += OnGroundMarkerDeleteRequested;
                     return;
 
 
                 case 12:
                     this.clipMenu = ((TimelineClipMenu)(target));
-
+                    this.clipMenu.SetAsROI += OnTakeActivated;
                     return;
 
 
