@@ -120,6 +120,7 @@ namespace App.Views
 
                 case 13:
                     boneMappingEditor = ((BoneMappingEditor)(target));
+                    boneMappingEditor.MappingChanged += OnFinishMotionTransfer;
                     return;
             }
 
