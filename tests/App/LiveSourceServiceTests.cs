@@ -17,6 +17,7 @@ namespace Tests.App
             public LiveSourceStatus Status => LiveSourceStatus.Broadcasting;
             public float GetLatency() => 29.5f;
             public IPEndPoint GetEndPoint(string hostName, Guid advertisingId) => StreamEndPoint;
+            // The host's Disconnect calls the source's Connect (the names the source gives them).
             public void Connect() => Disconnects++;
             public void Disconnect() { }
             public bool TryPrepareBroadcast(bool lowResolution, TimeSpan? suggestedTimeShift, out TimeSpan resultTimeShift, out string errorMessage)
@@ -65,6 +66,7 @@ namespace Tests.App
                 Assert.Equal("rec-1", source.PreparedId);
 
                 Assert.True(service.Disconnect(connectionId));
+                Assert.Equal(1, source.Disconnects);
                 Assert.False(service.Ping(connectionId, out _));
                 Assert.True(service.Connect("other studio", Guid.NewGuid(), out _, out _));
             }
