@@ -72,6 +72,28 @@ namespace Tests.ellaZa
             Assert.Equal(expected, restored);
         }
 
+        [Fact]
+        public void JpegAccumulation_GivesJpegEncodedMeanAndMax()
+        {
+            var compressor = new JpegCompressor();
+            var info = new BitmapInfo { Width = 32, Height = 32, Format = BitmapFormat.Bgr24 };
+            var accumulator = new JpegBackgroundAccumulator(info.ImageSizeInBytes, new JpegDecompressor(BitmapFormat.Bgr24), compressor);
+            foreach (var level in new byte[] { 100, 120 })
+            {
+                var image = Enumerable.Repeat(level, info.ImageSizeInBytes).ToArray();
+                var jpeg = new byte[info.ImageSizeInBytes];
+                var length = compressor.Compress(image, image.Length, info, 90, jpeg);
+                accumulator.Add(jpeg.Take(length).ToArray());
+            }
+
+            var background = accumulator.GetResult();
+            BitmapInfo decodedInfo;
+            var mean = new byte[info.ImageSizeInBytes];
+            new JpegDecompressor(BitmapFormat.Bgr24).Decompress(background.Mean, 0, background.Mean.Length, mean, out decodedInfo);
+            Assert.Equal(info, decodedInfo);
+            Assert.All(mean, v => Assert.InRange(v, 108, 112));
+        }
+
         static ushort[] ToUShorts(byte[] bytes)
         {
             var result = new ushort[bytes.Length / 2];

@@ -6,7 +6,9 @@ using ellaZa.Codecs.Gyro;
 using ellaZa.Codecs.ImageLike;
 using ellaZa.Codecs.ImageLike.Color;
 using ellaZa.Codecs.ImageLike.Color.Bayer;
+using ellaZa.Codecs.ImageLike.Color.BayerJpeg;
 using ellaZa.Codecs.ImageLike.Color.Bitmap;
+using ellaZa.Codecs.ImageLike.Color.Jpeg;
 using ellaZa.Codecs.ImageLike.Color.Yuv;
 using ellaZa.Codecs.ImageLike.Depth;
 using ellaZa.Codecs.Sound;
@@ -171,6 +173,48 @@ namespace Tests.ellaZa
         }
 
         [Fact]
+        public void Jpeg_ItemAndBackground_RoundTripWithinJpegLoss()
+        {
+            var frame = Enumerable.Range(0, 16 * 8).SelectMany(i => new byte[] { 40, (byte)(100 + i % 16), 200 }).ToArray();
+            var header = new JpegItemHeader { Width = 16, Height = 8, CompressionQualityFrom1To100 = 95, Background = new BackgroundData(frame, frame) };
+            var encoder = new JpegItemEncoder(header, BitmapFormat.Bgr24, new JpegCompressorFactory().Create());
+            var decoder = new JpegItemDecoder(encoder.EncodedHeader, encoder.EncodedTail, new JpegDecompressorFactory().Create(BitmapFormat.Bgr24));
+
+            Assert.Equal(95, decoder.Header.CompressionQualityFrom1To100);
+            AssertClose(frame, decoder.Background.Mean, 8);
+            var encoded = Encode(encoder, frame);
+            Assert.Equal(0xFF, encoded[0]);
+            Assert.Equal(0xD8, encoded[1]);
+            AssertClose(frame, Decode(decoder, encoded, frame.Length), 8);
+        }
+
+        [Fact]
+        public void BayerJpeg_ItemRoundTripsWithinJpegLoss()
+        {
+            var mosaic = Enumerable.Range(0, 16 * 16).Select(i => (byte)((i / 16) % 2 == 0 ? (i % 2 == 0 ? 200 : 100) : (i % 2 == 0 ? 100 : 50))).ToArray();
+            var header = new BayerJpegItemHeader { Width = 16, Height = 16, BayerPattern = BayerPattern.Rggb, CompressionQualityFrom1To100 = 90 };
+            var encoder = new BayerJpegItemEncoder(header, new JpegCompressor());
+            var decoder = new BayerJpegItemDecoder(encoder.EncodedHeader, encoder.EncodedTail, new JpegDecompressor(BitmapFormat.Gray8));
+
+            Assert.Equal(BayerPattern.Rggb, decoder.Header.BayerPattern);
+            AssertClose(mosaic, Decode(decoder, Encode(encoder, mosaic), mosaic.Length), 3);
+        }
+
+        [Fact]
+        public void JpegAfterImageProducer_StoresTheProducedImageAsJpeg()
+        {
+            // A uniform RGGB mosaic (red 200, green 100, blue 50) is demosaiced, then stored as JPEG.
+            var mosaic = Enumerable.Range(0, 16 * 16).Select(i => (byte)((i / 16) % 2 == 0 ? (i % 2 == 0 ? 200 : 100) : (i % 2 == 0 ? 100 : 50))).ToArray();
+            var header = new BayerItemHeader { Width = 16, Height = 16, BayerPattern = BayerPattern.Rggb, Background = new BackgroundData(mosaic, mosaic) };
+            var encoder = new global::ellaZa.Compression.JpegAfterImageProducerItemEncoder(header, 95, new BayerImageProducer(header), new JpegCompressor());
+            var decoder = new JpegItemDecoder(encoder.EncodedHeader, encoder.EncodedTail, new JpegDecompressor(BitmapFormat.Bgr24));
+
+            var expected = Enumerable.Repeat(new byte[] { 50, 100, 200 }, 16 * 16).SelectMany(p => p).ToArray();
+            AssertClose(expected, decoder.Background.Mean, 4);
+            AssertClose(expected, Decode(decoder, Encode(encoder, mosaic), expected.Length), 4);
+        }
+
+        [Fact]
         public void Gyro_ItemCarriesRotationTimeStampAndRawPackets()
         {
             var writer = new GyroBinaryWriter(3, 10);
@@ -205,6 +249,13 @@ namespace Tests.ellaZa
             Assert.Equal(8000 * 2 * 2 * 3, decoder.Header.MaxItemSizeInBytes);
             var samples = Pattern(40, 3);
             Assert.Equal(samples, Decode(decoder, Encode(encoder, samples), samples.Length));
+        }
+
+        static void AssertClose(byte[] expected, byte[] actual, int tolerance)
+        {
+            Assert.Equal(expected.Length, actual.Length);
+            for (int i = 0; i < expected.Length; i++)
+                Assert.InRange(actual[i], expected[i] - tolerance, expected[i] + tolerance);
         }
     }
 }
