@@ -21,7 +21,7 @@ namespace velveMex
                 var houghTransform = CreateRoughHoughTransform();
                 // Coarse pass over a wide angle grid; its best plane centers the finer second
                 // pass.
-                houghTransform.Vote(pointsCloud, pointsCloudCount, pointsStep: 2);
+                houghTransform.Vote(pointsCloud, pointsCloudCount, voteWeight: 2);
                 var roughPlane = houghTransform.BestPlane;
 
                 houghTransform = CreateFineHoughTransform(roughPlane);

@@ -52,9 +52,9 @@ namespace velveMex
         /// <summary>
         /// Each parallel iteration owns one bank slice of the accumulator, so no two threads write
         /// the same cell and no locking is needed. pointsStep subsamples the cloud; with step 3 and
-        /// 10 points, points 0, 3, 6 and 9 vote.
+        /// 10 points, points 0, 3, 6 and 9 vote. Each vote adds voteWeight to its cell.
         /// </summary>
-        public void Vote(Vector3d[] pointsCloud, int pointsCloudCount, int pointsStep = 1)
+        public void Vote(Vector3d[] pointsCloud, int pointsCloudCount, int pointsStep = 1, int voteWeight = 1)
         {
             // Uses about half the cores, e.g. 8 cores give (8 + 1) / 2 = 4 workers.
             Parallel.For(0, BankAngleRange.Count, new ParallelOptions { MaxDegreeOfParallelism = (Environment.ProcessorCount + 1) / 2 }, bankIndex =>
@@ -87,7 +87,7 @@ namespace velveMex
                                     if (DistanceRange.IsIndexIn(distanceIndex))
                                     {
                                         int* voteCell = vote + distanceIndex;
-                                        *voteCell = *voteCell + 1;
+                                        *voteCell = *voteCell + voteWeight;
                                     }
                                     point += pointsStep;
                                 }

@@ -36,5 +36,19 @@ namespace Tests.velveMex
 
             Assert.Equal(0, floorPointsCount);
         }
+
+        [Fact]
+        public void WeightedVotesOutweighMorePoints()
+        {
+            var range = new DiscreteRange(start: -0.1, end: 0.1, step: 0.05);
+            var hough = new HoughTransformForPlaneDetection(range, range, new DiscreteRange(start: 0.5, end: 2.5, step: 0.1));
+            Vector3d[] near = { new Vector3d(0, -1, 0), new Vector3d(0.5, -1, -1) };
+            Vector3d[] far = { new Vector3d(0, -2, 0), new Vector3d(0.5, -2, -1), new Vector3d(-0.5, -2, -2) };
+
+            hough.Vote(near, near.Length, voteWeight: 2);
+            hough.Vote(far, far.Length);
+
+            Assert.Equal(1, hough.BestPlane.D, 1);
+        }
     }
 }
