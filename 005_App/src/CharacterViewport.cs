@@ -253,7 +253,7 @@ public sealed partial class CharacterViewport : Scene2
 	public bool ShowViewportDimensions { get; set; }
 	public bool AlignColorVideoToDepth { get { return videoRenderer.IsEnabled(); } set { videoRenderer.SetEnabled(value); MarkerLayer.SetDepthApproximations(value ? depthToColorApproximations : null); DrawAndPresent(); } }
 	public bool ShowColoredPointCloudForDepth { get { return depthRenderer.IsBlendEnabled(); } set { depthRenderer.SetBlendEnabled(value); DrawAndPresent(); } }
-	public bool ShowThumbnails { get { return Thumbnails.Visible; } set { Thumbnails.Visible = value; DrawAndPresent(); } }
+	public bool ShowThumbnails { get { return Thumbnails.IsVisible; } set { Thumbnails.IsVisible = value; DrawAndPresent(); } }
 	public bool ShowGround { get { return GroundPlaneVisualizer.Enabled; } set { GroundPlaneVisualizer.Enabled = value;  DrawAndPresent(); } }
 	public bool ShowCameras { get { return CameraArrayVisualizer.IsActive(); } set { CameraArrayVisualizer.SetActive(value); DrawAndPresent(); } }
 	public bool ShowSourceOfLight { get { return LightVisualizer != null && LightVisualizer.IsEnabled(); } set { if (LightVisualizer != null) { LightVisualizer.SetEnabled(value); DrawAndPresent(); } } }
