@@ -393,7 +393,7 @@ public sealed class CharacterCollection : RenderableBase, IReadOnlyList<Characte
     {
         for (int i = 0; i < Count; i++)
         {
-            _actorList[i].BoundingRectVisualizer.Visible = show;
+            _actorList[i].BoundingRectVisualizer.ShowOverlay = show;
             _actorList[i].BoundingRectVisualizer.SetMarkerSize(height);
         }
     }
