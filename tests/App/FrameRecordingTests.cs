@@ -9,6 +9,7 @@ namespace Tests.App
 {
     /// <summary>
     /// Depth recordings written by FrameWriter and read back through the program's frame readers.
+    /// Colour frames through their block codec (FrameCodec: as they are, or LZ4).
     /// </summary>
     public class FrameRecordingTests
     {
@@ -131,6 +132,26 @@ namespace Tests.App
                 Assert.IsType<CalibrationFormatException>(reader.GetError());
                 Assert.False(reader.CurrentFrame.IsValid);
             }
+        }
+    
+
+        [Fact]
+        public void ColourFramesAreStoredAsTheirBytesOrLz4()
+        {
+            var pixels = new byte[64];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = (byte)(i % 7);
+            var stored = new byte[100];
+
+            // The uncompressed codec writes the frame at the start of the record's buffer.
+            Assert.Equal(pixels.Length, new FrameCodec(false, null).Decode(pixels, pixels.Length, stored));
+            Assert.Equal(pixels, new ArraySegment<byte>(stored, 0, pixels.Length));
+
+            int packed = new FrameCodec(true, null).Decode(pixels, pixels.Length, stored);
+            var unpacked = new byte[pixels.Length];
+            new Lz4Codec().Decode(stored, 0, pixels.Length, unpacked, unpacked.Length);
+            Assert.True(packed < pixels.Length);
+            Assert.Equal(pixels, unpacked);
         }
     }
 }
