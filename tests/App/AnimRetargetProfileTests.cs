@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// A retarget profile is imported into a retargeter, edited and cleared.
+    /// A retarget profile is imported into a retargeter, edited and cleared; poses are retargeted.
     /// </summary>
     public class AnimRetargetProfileTests
     {
@@ -87,6 +87,28 @@ namespace Tests.App
             new AsyncPoseSolver(body.LeftLeg, retargeter).Solve(tracked, pose);
 
             Assert.True(Miss(pose) < 0.5f * before, $"{Miss(pose)} vs {before}");
+        }
+
+        // The session's retarget: a source pose with a bent knee and elbow, put onto a target that
+        // copies the body, gives the target the same joint positions.
+        [Fact]
+        public void RetargetedPosePutsTheTargetJointsWhereTheSourceJointsAre()
+        {
+            var retargeter = Retargeter(1, out var body, out var target);
+            var pose = body.TPose.Clone();
+            pose.Rotations[body.LShin.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitX, MathUtil.DegreesToRadians(60));
+            pose.Rotations[body.LForearm.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitY, MathUtil.DegreesToRadians(45));
+
+            Pose3D result = retargeter.RetargetPose(pose);
+
+            Matrix[] source = body.ToAbsolutePose(pose);
+            foreach (var bone in new[] { body.LFoot, body.LHand, body.RFoot, body.Head })
+            {
+                var expected = source[bone.GetDepth()].TranslationVector - source[body.Root.GetDepth()].TranslationVector;
+                var joint = target.Bones[bone.GetDepth()];
+                var actual = joint.GetWorldMatrix(result).TranslationVector - target.Bones[body.Root.GetDepth()].GetWorldMatrix(result).TranslationVector;
+                Assert.True((expected - actual).Length() < 1e-3f, $"{bone.Name}: {actual} vs {expected}");
+            }
         }
     }
 }
