@@ -10,13 +10,13 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Point-cloud export: the writers that the export job picks per format, fed as the frame
-    /// renderer feeds them (begin with the point total, a Render per frame, end).
+    /// Point-cloud export: the writers that the export job (ExportJob.CreateWriter) picks per
+    /// format, fed as the frame renderer feeds them (begin with the point total, a Render per
+    /// frame, end).
     /// </summary>
     public class ExportPointCloudTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "anim-export-" + Guid.NewGuid().ToString("N"));
-        private static readonly global::cytaRia.FileType Type = new global::cytaRia.FileType("points", ".dat");
 
         public ExportPointCloudTests()
         {
@@ -34,6 +34,12 @@ namespace Tests.App
             { 0, new[] { new Vector4(1, 2, 3, 1), new Vector4(9, 9, 9, -1) } },
             { 1, new[] { new Vector4(-1.5f, 0.25f, 4, 1) } },
         };
+
+        // The writer the export job makes for a text (not binary) export of frames 0 to lastFrame.
+        private ISkeletonRenderer Writer(global::App.Views.ExportJob.ExportFormat format, string fileName, int lastFrame = 0)
+        {
+            return new global::App.Views.ExportJob(format, 0, false, false, 0, false, dir, fileName).CreateWriter(0, lastFrame);
+        }
 
         private static void Export(ISkeletonRenderer writer, params Dictionary<int, Vector4[]>[] frames)
         {
@@ -55,7 +61,7 @@ namespace Tests.App
         [Fact]
         public void PlyWritesValidPointsAsFloatsAfterTheHeader()
         {
-            Export(new PlyWriter(dir, "cloud.ply", Type, false, 0), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.PointCloud, "cloud.ply"), Points());
 
             byte[] bytes = File.ReadAllBytes(Path.Combine(dir, "cloud.ply"));
             // The body is the two valid points only; the header text comes before it.
@@ -65,7 +71,7 @@ namespace Tests.App
         [Fact]
         public void PolygonWriterWritesTheSameBinaryBody()
         {
-            Export(new MeshFileWriter(dir, "mesh.ply", Type, false, 0), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Polygon, "mesh.ply"), Points());
 
             byte[] bytes = File.ReadAllBytes(Path.Combine(dir, "mesh.ply"));
             Assert.Equal(new float[] { 1, 2, 3, -1.5f, 0.25f, 4 }, Floats(bytes, bytes.Length - 24, 6));
@@ -74,7 +80,7 @@ namespace Tests.App
         [Fact]
         public void PointsTextStartsWithTheCountOfAllPoints()
         {
-            Export(new VectorTextWriter(dir, "points.txt", Type, false, 0), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Points, "points.txt"), Points());
 
             string[] lines = File.ReadAllLines(Path.Combine(dir, "points.txt"));
             // The count line holds the valid points; each valid point gets one line after it.
@@ -87,7 +93,7 @@ namespace Tests.App
         [Fact]
         public void XyzTextHasALinePerValidPoint()
         {
-            Export(new VectorSerializer(dir, "points.xyz", Type, false, 0), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Xyz, "points.xyz"), Points());
 
             string[] lines = File.ReadAllLines(Path.Combine(dir, "points.xyz"));
             Assert.Equal(2, lines.Length);
@@ -99,7 +105,7 @@ namespace Tests.App
         [Fact]
         public void CompressedFrameHoldsCountAndDeflatedPoints()
         {
-            Export(new CompressedFrameWriter(dir, "frame.part", Type, false, 0), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Part, "frame.part"), Points());
 
             using (var reader = new BinaryReader(File.OpenRead(Path.Combine(dir, "frame.part"))))
             {
@@ -117,7 +123,7 @@ namespace Tests.App
         [Fact]
         public void ObjHasAVertexLinePerValidPoint()
         {
-            Export(new PoseCsvWriter(dir, "cloud.obj"), Points());
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Obj, "cloud.obj"), Points());
 
             string[] lines = File.ReadAllLines(Path.Combine(dir, "cloud.obj"));
             Assert.Equal(new[] { "v 1 2 3", "v -1.5 0.25 4" }, lines);
@@ -128,7 +134,7 @@ namespace Tests.App
         {
             var second = Points();
             second[1][0] = new Vector4(7, 8, 9, 1);
-            Export(new TemporaryPoseWriter(dir, "cloud.pc2", 2), Points(), second);
+            Export(Writer(global::App.Views.ExportJob.ExportFormat.Material, "cloud.pc2", 1), Points(), second);
 
             byte[] bytes = File.ReadAllBytes(Path.Combine(dir, "cloud.pc2"));
             Assert.Equal("POINTCACHE2\0", System.Text.Encoding.ASCII.GetString(bytes, 0, 12));
