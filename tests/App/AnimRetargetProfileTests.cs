@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using evveTix.CharacterAnimation;
+using evveTix.CharacterAnimation.MotionTransfer;
 using SharpDX;
 using Xunit;
 
@@ -63,6 +64,20 @@ namespace Tests.App
 
             retargeter.ClearProfile();
             Assert.True(retargeter.IsEmpty());
+        }
+
+        // The bone map's entries name their mirror source bone, onto whose entry the bone map
+        // editor copies a changed entry's targets mirrored (its automatic symmetric assignment).
+        [Fact]
+        public void BoneMapEntryNamesTheMirrorSourceBone()
+        {
+            var body = AnimCharacterModelTests.Body("Left Index", "Right Index");
+            var noItems = new MotionTransferProfileItem[0].ToLookup(item => body.Root);
+
+            var map = EditableBoneMap.Create(body, TargetOf(body), noItems);
+
+            Assert.Equal("Right Index", map.Single(entry => entry.SourceBone.Trim() == "Left Index").GetTargetBoneName().Trim());
+            Assert.Null(map.Single(entry => entry.SourceBone.Trim() == body.Root.Name).GetTargetBoneName());
         }
 
         // The leg fit of the retargeter's pose solver, over the simplex optimizer: from the rest

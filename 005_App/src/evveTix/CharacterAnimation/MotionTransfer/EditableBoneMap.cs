@@ -38,13 +38,15 @@ namespace evveTix.CharacterAnimation.MotionTransfer
 
         /// <summary>
         /// Source bones starting with "LCS_" are marked non-primary. The root bone is left out when
-        /// it has no targets.
+        /// it has no targets. The second name is the bone's mirror on the other side (null on the
+        /// centre line): the bone map editor copies a changed entry's targets, mirrored, onto the
+        /// entry of that source bone.
         /// </summary>
         private static BoneMapEntry CreateEditableBoneMapItem(Bone3D bone, Skeleton targetCharacter, ILookup<Bone3D, MotionTransferProfileItem> mtpItems)
         {
             var item = new BoneMapEntry(
                 GetIndentedName(bone),
-                GetIndentedName(bone.Parent),
+                GetIndentedName(BoneHierarchyExtensions.GetMirrorBone(bone)),
                 !bone.Name.StartsWith("LCS_"),
                 bone != bone.Character.Root
             );
