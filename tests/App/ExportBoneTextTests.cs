@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// A clip of a two-bone skeleton written through the exporters the format factory hands out.
+    /// A clip of a two-bone skeleton written through the exporters the format factory hands out,
+    /// and a motion file read by the importer of the same format (AnimationLoader).
     /// </summary>
     public class ExportBoneTextTests : IDisposable
     {
@@ -62,6 +63,31 @@ namespace Tests.App
             Assert.Equal(2, CountOf(text, "DmeDag"));
             // One rotation channel per bone and one position channel for the end effector.
             Assert.Equal(3, CountOf(text, "DmeChannel") - CountOf(text, "DmeChannelsClip"));
+        }
+
+        [Fact]
+        public void MotionTextIsReadIntoARigAndOnePosePerFrame()
+        {
+            var loader = new AnimationLoader();
+            loader.Load(new StringReader(string.Join("\n",
+                "mode", "mocap3d",
+                "0 Hip -1", "1 Knee 0 # the shin", "end",
+                "mocap",
+                "frame 0", "0 0 1 0 0 0 0", "1 0 -0.5 0 0.5 0 0",
+                "frame 1", "0 0.2 1 0 0 0.3 0", "1 0 -0.5 0 0.25 0 0",
+                "end")));
+
+            Skeleton rig = loader.GetRig();
+            Assert.Equal(new[] { "Hip", "Knee" }, rig.Bones.Select(b => b.Name));
+            Assert.Same(rig.Bones[0], rig.Bones[1].Parent);
+            Assert.Same(rig.Bones[0], rig.RootBone);
+            // The first frame's translations are the rest offsets; later frames move only the root.
+            Assert.Equal(new Vector3(0, -0.5f, 0), rig.Bones[1].LocalTranslation);
+            Pose3D[] poses = loader.GetPoses();
+            Assert.Equal(2, poses.Length);
+            Assert.Equal(new Vector3(0.2f, 1, 0), poses[1].Translation);
+            Assert.Equal(Quaternion.RotationAxis(Vector3.UnitX, 0.25f), poses[1].Rotations[1]);
+            Assert.Equal(Quaternion.RotationAxis(Vector3.UnitY, 0.3f), poses[1].Rotations[0]);
         }
 
         private static int CountOf(string text, string word)
