@@ -1,63 +1,54 @@
 using System;
-using System.Numerics;
+using System.Linq;
+using evveTix.CharacterAnimation;
+using evveTix.MotionCapture.Persistence;
+using SharpDX;
 using Xunit;
 
 namespace Tests.App
 {
     /// <summary>
-    /// The Catmull-Rom pose filter that smooths a bone's keys over a frame range.
+    /// The trajectory filter run after tracking (CharacterPoseController.FilterTrajectory: the
+    /// five-tap SplineInterpolator over each steady stretch, its ends mirror-padded).
     /// </summary>
     public class AnimPoseFilterTests
     {
         [Fact]
-        public void SmoothingKeepsAParabolaAndSpreadsASpike()
+        public void TrajectoryFilterFlattensAOneFrameBumpAndKeepsAUniformMotion()
         {
-            var filter = new CatmullRomSpline(1f);
-            var keys = new Vector3[9];
-            for (int i = 0; i < keys.Length; i++)
-                keys[i] = new Vector3(i * i, i, 0);
-            keys[4].Z = 24;
-
-            Vector3[] smoothed = filter.ComputeTangents(keys);
-
-            for (int i = 2; i < 7; i++)
+            Character3D body = AnimCharacterModelTests.Body();
+            int thigh = body.LThigh.GetDepth(), shin = body.LShin.GetDepth();
+            var frames = Enumerable.Range(0, 20).Select(f =>
             {
-                Assert.Equal(i * i, smoothed[i].X, 3);
-                Assert.Equal(i, smoothed[i].Y, 3);
-            }
-            Assert.Equal(18f, smoothed[4].Z, 3);
-            Assert.Equal(4f, smoothed[3].Z, 3);
-            Assert.Equal(-1f, smoothed[2].Z, 3);
-            // The two keys at each end take the nearest filtered key.
-            Assert.Equal(smoothed[2], smoothed[0]);
-            Assert.Equal(smoothed[6], smoothed[8]);
+                var rotations = Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray();
+                rotations[thigh] = Quaternion.RotationAxis(Vector3.UnitX, 0.02f * f);
+                rotations[shin] = Quaternion.RotationAxis(Vector3.UnitX, f == 10 ? 0.3f : 0f);
+                var pose = new Pose3D(new Vector3(0.01f * f, f == 10 ? 1.1f : 1f, 0), rotations);
+                return new PoseStore { KeyPose1 = pose.Clone(), KeyPose2 = pose };
+            }).ToList();
+            var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
+            header.Characters[0].SetFrames(frames);
+            var project = new MotionProject(header) { FramesCount = frames.Count };
+            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
+            project.GetOptions().TrajectoryFilterPasses = 1;
+
+            new CharacterPoseController(project, body, 0).FilterTrajectory();
+
+            // The bump keeps its 6/16 share; the walk along X is kept, the ends included.
+            Assert.Equal(1.0375f, frames[10].KeyPose1.Translation.Y, 4);
+            Assert.Equal(0.1f, frames[10].KeyPose1.Translation.X, 4);
+            Assert.Equal(0f, frames[0].KeyPose1.Translation.X, 4);
+            Assert.Equal(0.19f, frames[19].KeyPose1.Translation.X, 4);
+            // The shin's twitch keeps its 6/16 share too; the thigh's uniform turn stays, the ends
+            // included.
+            Assert.Equal(0.1125f, Angle(frames[10].KeyPose1.Rotations[shin]), 4);
+            foreach (int f in new[] { 0, 10, 19 })
+                Assert.Equal(0.02f * f, Angle(frames[f].KeyPose1.Rotations[thigh]), 3);
+            // The source poses are left as tracked.
+            Assert.Equal(1.1f, frames[10].KeyPose2.Translation.Y, 4);
         }
 
-        [Fact]
-        public void UniformTurnKeepsItsRotationKeys()
-        {
-            var filter = new CatmullRomSpline(1f);
-            var keys = new Quaternion[8];
-            for (int i = 0; i < keys.Length; i++)
-                keys[i] = Quaternion.CreateFromAxisAngle(Vector3.UnitY, 0.2f * i);
-            // A key stored with the opposite sign is the same rotation.
-            keys[5] = Quaternion.Negate(keys[5]);
-            var expected = (Quaternion[])keys.Clone();
-
-            Quaternion[] controls = filter.ComputeSquadControls(keys);
-
-            for (int i = 2; i < keys.Length - 1; i++)
-                Assert.Equal(1f, Math.Abs(Quaternion.Dot(expected[i], controls[i])), 4);
-        }
-
-        [Fact]
-        public void MirrorPadExtendsPositionsByTheirEndSteps()
-        {
-            var keys = new[] { new Vector3(0), new Vector3(1), new Vector3(3) };
-
-            Vector3[] padded = SplineBase.MirrorPad(keys, 2);
-
-            Assert.Equal(new float[] { -3, -1, 0, 1, 3, 5, 6 }, Array.ConvertAll(padded, v => v.X));
-        }
+        // The turn about X of a rotation about X, signed.
+        private static float Angle(Quaternion q) => 2f * (float)Math.Atan2(q.X, q.W);
     }
 }
