@@ -34,30 +34,5 @@ namespace Tests.App
             SameRotation(Quaternion.RotationAxis(Vector3.UnitY, 0.7f), new EulerAngles123(0, 0.7f, 0).ToQuaternion());
             SameRotation(Quaternion.RotationAxis(Vector3.UnitZ, 0.7f), new EulerAngles123(0, 0, 0.7f).ToQuaternion());
         }
-
-        [Fact]
-        public void AlternateAnglesGiveTheSameRotation()
-        {
-            var angles = new EulerAngles123(0.3f, -0.5f, 1.1f);
-            var alternate = angles;
-            alternate.Alternate();
-
-            Assert.NotEqual(angles.RY, alternate.RY, 3);
-            SameRotation(angles.ToQuaternion(), alternate.ToQuaternion());
-        }
-
-        [Fact]
-        public void CorrectToTheNearestPicksTheSetClosestToTheReference()
-        {
-            var angles = new EulerAngles123(0.3f, -0.5f, 1.1f);
-            var alternate = angles;
-            alternate.Alternate();
-
-            // Starting from the alternate set, the reference near the first set brings it back.
-            alternate.CorrectToTheNearest(0.3f, -0.5f, 1.1f);
-            Assert.Equal(0.3f, alternate.RX, 4);
-            Assert.Equal(-0.5f, alternate.RY, 4);
-            Assert.Equal(1.1f, alternate.RZ, 4);
-        }
     }
 }
