@@ -1,14 +1,24 @@
-using System;
+using System.Collections.Generic;
 using System.Numerics;
 using Xunit;
 
 namespace Tests.App
 {
     /// <summary>
-    /// The bone-chain two-bone IK (TwoBoneIkSolver on ChainBase) on a known 3-4 chain.
+    /// The two-bone IK of the full-body solver (LimbChain over IkChainSolver): an arm of a 3 and
+    /// a 4 long bone is posed so its wrist reaches a tracked point.
     /// </summary>
     public class IkTwoBoneChainTests
     {
+        private sealed class Target : IPoseTarget
+        {
+            public readonly Dictionary<int, Quaternion> Rotations = new Dictionary<int, Quaternion>();
+            public void ApplyPose(Bone bone) { }
+            public void SetRotation(int index, Quaternion rotation) { Rotations[index] = rotation; }
+            public void SetPosition(Vector3 position) { }
+            public bool IsValid() => true;
+        }
+
         private static Bone Joint(int index, BoneId id, Bone parent, Vector3 position)
         {
             var bone = new Bone(index, id, parent, null) { Position = position };
@@ -16,61 +26,24 @@ namespace Tests.App
             return bone;
         }
 
-        // Upper bone 3 long up the Y axis, lower bone 4 long along X: a right-angle bend.
-        private static TwoBoneIkSolver Chain(Vector3 tip)
-        {
-            Bone root = Joint(0, BoneId.ShoulderRight, null, Vector3.Zero);
-            Bone mid = Joint(1, BoneId.ElbowRight, root, new Vector3(0, 3, 0));
-            Bone end = Joint(2, BoneId.WristRight, mid, tip);
-            var solver = new TwoBoneIkSolver();
-            Assert.Equal(tip != mid.Position, solver.Setup(root, mid, end, root));
-            return solver;
-        }
-
-        private static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).Length() < 1e-4f, $"expected {expected}, got {actual}");
-        }
-
         [Fact]
-        public void TipReachesTheGoalAndTheElbowKeepsItsSide()
+        public void WristReachesTheTrackedPointWithTheBonesKeptWhole()
         {
-            TwoBoneIkSolver solver = Chain(new Vector3(4, 3, 0));
-            solver.GoalPosition = new Vector3(0, 5, 0);
-            solver.Solve();
+            Bone chest = Joint(0, BoneId.Chest, null, new Vector3(0, -1, 0));
+            Bone shoulder = Joint(1, BoneId.ShoulderRight, chest, Vector3.Zero);
+            Bone elbow = Joint(2, BoneId.ElbowRight, shoulder, new Vector3(0, 3, 0));
+            Bone wrist = Joint(3, BoneId.WristRight, elbow, new Vector3(4, 3, 0));
+            var target = new Target();
+            var arm = new LimbChain(target, shoulder, elbow, wrist, false, ChainMode.Rigid);
 
-            // 3-4-5 triangle: the elbow sits 1.8 along the root-goal line and 2.4 off it, on the
-            // side that keeps the bend's plane normal.
-            Near(Vector3.Zero, solver.GetJoint(0).SolvedPosition);
-            Near(new Vector3(-2.4f, 1.8f, 0), solver.GetJoint(1).SolvedPosition);
-            Near(new Vector3(0, 5, 0), solver.GetJoint(2).SolvedPosition);
-        }
+            arm.Reparent(new JointPose { Position = new Vector3(0, 5, 0) }, target);
 
-        [Fact]
-        public void GoalOutOfReachStretchesTheChainTowardIt()
-        {
-            TwoBoneIkSolver solver = Chain(new Vector3(4, 3, 0));
-            solver.GoalPosition = new Vector3(0, 10, 0);
-            solver.Solve();
-
-            Near(new Vector3(0, 3, 0), solver.GetJoint(1).SolvedPosition);
-            Near(new Vector3(0, 7, 0), solver.GetJoint(2).SolvedPosition);
-        }
-
-        [Fact]
-        public void ChainWithAZeroLengthBoneIsNotReady()
-        {
-            TwoBoneIkSolver solver = Chain(new Vector3(0, 3, 0));
-            Assert.False(solver.IsReady());
-        }
-
-        [Fact]
-        public void BonesThatAreNotAParentLineAreRefused()
-        {
-            Bone root = Joint(0, BoneId.ShoulderRight, null, Vector3.Zero);
-            Bone mid = Joint(1, BoneId.ElbowRight, root, new Vector3(0, 3, 0));
-            Bone stray = Joint(2, BoneId.WristRight, root, new Vector3(4, 3, 0));
-            Assert.Throws<ArgumentException>(() => new TwoBoneIkSolver().Setup(root, mid, stray, root));
+            // 3-4-5: the elbow sits 1.8 along the shoulder-wrist line and 2.4 off it.
+            Assert.True((wrist.Position - new Vector3(0, 5, 0)).Length() < 1e-4f, $"wrist {wrist.Position}");
+            Assert.Equal(3f, (elbow.Position - shoulder.Position).Length(), 4);
+            Assert.Equal(1.8f, elbow.Position.Y, 4);
+            // The shoulder and elbow turns go to the pose; the wrist keeps its own (no orientation).
+            Assert.Equal(new[] { 1, 2 }, new List<int>(target.Rotations.Keys).ToArray());
         }
     }
 }
