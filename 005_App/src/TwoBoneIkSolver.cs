@@ -11,23 +11,23 @@ internal partial class TwoBoneIkSolver : ChainBase
 		/// </summary>
 		public void CaptureRestPose(Vector3 childPosition, Vector3 up)
 		{
-			Quaternion restFrame = MathUtil.LookRotation(childPosition - GetBone().Position, up);
+			Quaternion restFrame = VectorExtensions2.LookRotation(childPosition - GetBone().Position, up);
 			boneOffset = childPosition - GetBone().Position;
-			restOffset = MathUtil.RelativeRotation(GetBone().GetRotation(), restFrame);
+			restOffset = VectorExtensions2.RelativeRotation(GetBone().GetRotation(), restFrame);
 			inverseRestRotation = Quaternion.Inverse(GetBone().GetRotation());
-			localUp = MathUtil.Rotate(inverseRestRotation, up);
+			localUp = VectorExtensions2.Rotate(inverseRestRotation, up);
 		}
 
 		public Quaternion ComputeDeltaRotation(Vector3 direction, Vector3 up)
 		{
 			// Applies the stored rest offset, so the rest rotation maps back onto the look frame
 			// built from the same direction and up.
-			return MathUtil.LookRotation(direction, up) * restOffset;
+			return VectorExtensions2.LookRotation(direction, up) * restOffset;
 		}
 
 		public Vector3 GetUpVector()
 		{
-			return MathUtil.Rotate(GetBone().GetRotation(), localUp);
+			return VectorExtensions2.Rotate(GetBone().GetRotation(), localUp);
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ internal partial class TwoBoneIkSolver : ChainBase
 		/// </summary>
 		public Vector3 RotateOffset(Quaternion rotation)
 		{
-			return MathUtil.Rotate(rotation * inverseRestRotation, boneOffset);
+			return VectorExtensions2.Rotate(rotation * inverseRestRotation, boneOffset);
 		}
 	}
 
@@ -58,7 +58,7 @@ internal partial class TwoBoneIkSolver : ChainBase
 		case 2:
 			return tipJoint;
 		default:
-			throw new ArgumentException(StringTable.Get(-271440549));
+			throw new ArgumentException(ResourceStrings4.GetString(-271440549));
 		}
 	}
 
@@ -84,13 +84,13 @@ internal partial class TwoBoneIkSolver : ChainBase
 			{
 				if (weight >= 1f)
 				{
-					planeNormal = MathUtil.NormalizeSafe(normal);
+					planeNormal = VectorExtensions2.NormalizeSafe(normal);
 				}
 				else
 				{
 					// Lerps toward the new normal without renormalizing, so partial weights can
 					// shorten planeNormal.
-					planeNormal = Vector3.Lerp(planeNormal, MathUtil.NormalizeSafe(normal), weight);
+					planeNormal = Vector3.Lerp(planeNormal, VectorExtensions2.NormalizeSafe(normal), weight);
 				}
 			}
 		}
@@ -103,7 +103,7 @@ internal partial class TwoBoneIkSolver : ChainBase
 		Vector3 normal = Vector3.Cross(midJoint.GetBone().Position - rootJoint.GetBone().Position, tipJoint.GetBone().Position - midJoint.GetBone().Position);
 		if (normal.LengthSquared() >= 8E-05f)
 		{
-			planeNormal = MathUtil.NormalizeSafe(normal);
+			planeNormal = VectorExtensions2.NormalizeSafe(normal);
 		}
 	}
 
@@ -111,26 +111,25 @@ internal partial class TwoBoneIkSolver : ChainBase
 	{
 		if (rootJoint.GetBone() == null || midJoint.GetBone() == null || tipJoint.GetBone() == null)
 		{
-			error = StringTable.Get(-271440590);
+			error = ResourceStrings4.GetString(-271440590);
 			return false;
 		}
 		Bone sharedBone = FindSharedBone();
 		if (sharedBone != null)
 		{
-			JointPose pose = sharedBone.GetPose();
-			error = pose.ToString() + StringTable.Get(-271443543);
+			error = sharedBone.GetId().ToString() + ResourceStrings4.GetString(-271443543);
 			return false;
 		}
 		// Coincident joint positions give a zero-length segment, and the look rotations cannot be
 		// built from it.
 		if (rootJoint.GetBone().Position == midJoint.GetBone().Position)
 		{
-			error = StringTable.Get(-271440414);
+			error = ResourceStrings4.GetString(-271440414);
 			return false;
 		}
 		if (midJoint.GetBone().Position == tipJoint.GetBone().Position)
 		{
-			error = StringTable.Get(-271440477);
+			error = ResourceStrings4.GetString(-271440477);
 			return false;
 		}
 		return true;
@@ -163,11 +162,11 @@ internal partial class TwoBoneIkSolver : ChainBase
 		// instead of returning false.
 		if (tipJoint.GetBone().Parent != midJoint.GetBone())
 		{
-			throw new ArgumentException(StringTable.Get(-271440800));
+			throw new ArgumentException(ResourceStrings4.GetString(-271440800));
 		}
 		if (midJoint.GetBone().Parent != rootJoint.GetBone())
 		{
-			throw new ArgumentException(StringTable.Get(-271440811));
+			throw new ArgumentException(ResourceStrings4.GetString(-271440811));
 		}
 		SetRoot(chainRoot);
 		return IsReady();
@@ -187,8 +186,8 @@ internal partial class TwoBoneIkSolver : ChainBase
 
 	public override void Solve()
 	{
-		Weight = MathUtil.Clamp(Weight, 0f, 1f);
-		blendWeight = MathUtil.Clamp(blendWeight, 0f, 1f);
+		Weight = VectorExtensions2.Clamp(Weight, 0f, 1f);
+		blendWeight = VectorExtensions2.Clamp(blendWeight, 0f, 1f);
 		OnSolveStart();
 		if (Weight > 0f)
 		{
@@ -200,7 +199,7 @@ internal partial class TwoBoneIkSolver : ChainBase
 			lower.SquaredLength = lowerSegment.LengthSquared();
 			if (planeNormal.LengthSquared() <= 8E-05f)
 			{
-				ReportError(StringTable.Get(-271440892));
+				ReportError(ResourceStrings4.GetString(-271440892));
 			}
 			// Weight 0 keeps the current tip and weight 1 reaches the goal, e.g. 0.5 aims halfway
 			// between them.
@@ -254,9 +253,9 @@ internal partial class TwoBoneIkSolver : ChainBase
 		float along = (lengthSquared + rootJoint.SquaredLength - midJoint.SquaredLength) / 2f / length;
 		// Height of the elbow off the axis, sqrt(9-3.24) = 2.4 in that example; it is clamped at
 		// zero when the target is out of reach.
-		float across = (float)Math.Sqrt(MathUtil.Clamp(rootJoint.SquaredLength - along * along, 0f, float.MaxValue));
+		float across = (float)Math.Sqrt(VectorExtensions2.Clamp(rootJoint.SquaredLength - along * along, 0f, float.MaxValue));
 		Vector3 side = Vector3.Cross(toTarget / length, up);
-		Vector3 result = MathUtil.Rotate(MathUtil.LookRotation(toTarget, side), new Vector3(0f, across, along));
+		Vector3 result = VectorExtensions2.Rotate(VectorExtensions2.LookRotation(toTarget, side), new Vector3(0f, across, along));
 		return result;
 	}
 }

@@ -86,6 +86,28 @@ internal static class VectorExtensions2
         return result;
     }
 
+    /// <summary>
+    /// The rotation taking +Z to forward and +Y toward up. An up that is zero or along forward
+    /// gives no plane, so any axis across forward stands in for it.
+    /// </summary>
+    public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+    {
+        if (Vector3.Cross(up, forward).LengthSquared() < 1E-12f)
+        {
+            up = Math.Abs(forward.Y) < Math.Abs(forward.X) ? Vector3.UnitY : Vector3.UnitX;
+        }
+        return QuaternionFromBasis(forward, up);
+    }
+
+    /// <summary>
+    /// Normalizes v; a zero vector stays zero instead of turning into NaN.
+    /// </summary>
+    public static Vector3 NormalizeSafe(Vector3 v)
+    {
+        float length = v.Length();
+        return length > 0f ? v / length : Vector3.Zero;
+    }
+
     public static Quaternion RelativeRotation(Quaternion src1, Quaternion src2)
     {
         return Quaternion.Inverse(Quaternion.Inverse(src1) * src2);
