@@ -10,9 +10,8 @@ namespace Tests.App
     {
         // Scene2.Initialize takes the viewport from the device's presenter; the same setter is
         // used here without a device.
-        private static Scene2 NewScene(float width, float height)
+        private static T NewScene<T>(T scene, float width, float height) where T : Scene2
         {
-            var scene = new Scene2();
             scene.DefaultCamera = Scene2.CreateDefaultCamera();
             scene.View = scene.DefaultCamera.View;
             typeof(Scene2).GetProperty("DefaultViewport").SetValue(scene, new ViewportF(0, 0, width, height));
@@ -32,14 +31,14 @@ namespace Tests.App
         [Fact]
         public void WideViewport_KeepsTheVerticalFieldOfView_TallOneTheHorizontal()
         {
-            var wide = NewScene(1600, 600);
+            var wide = NewScene(new Scene2(), 1600, 600);
             var camera = wide.DefaultCamera;
 
             var top = wide.Project(PointAt(camera, camera.VerticalFieldOfViewInDegrees / 2, 0));
             Assert.Equal(800f, top.X, 2);
             Assert.Equal(0f, top.Y, 2);
 
-            var tall = NewScene(600, 1600);
+            var tall = NewScene(new Scene2(), 600, 1600);
             var right = tall.Project(PointAt(camera, 0, camera.HorizontalFieldOfViewInDegrees / 2));
             Assert.Equal(600f, right.X, 2);
             Assert.Equal(800f, right.Y, 2);
@@ -58,7 +57,7 @@ namespace Tests.App
         [InlineData(-1f)]
         public void DraggingARingAQuarterTurnOnScreen_TurnsTheSameWayInTheScene(float axisSign)
         {
-            var scene = NewScene(800, 600);
+            var scene = NewScene(new Scene2(), 800, 600);
             var source = new FixedSource { Pivot = scene.DefaultCamera.Target };
             var centre = scene.Project(source.Pivot);
             var dragger = new RotationDragger(scene);
@@ -94,10 +93,7 @@ namespace Tests.App
         [Fact]
         public void RightDragOrbitsTheCameraAroundItsTarget()
         {
-            var scene = new CharacterViewport();
-            scene.DefaultCamera = Scene2.CreateDefaultCamera();
-            scene.View = scene.DefaultCamera.View;
-            typeof(Scene2).GetProperty("DefaultViewport").SetValue(scene, new ViewportF(0, 0, 800, 600));
+            var scene = NewScene(new CharacterViewport(), 800, 600);
             var target = scene.DefaultCamera.Target;
             var distance = Vector3.Distance(scene.DefaultCamera.Position, target);
             var tool = new CameraController();
