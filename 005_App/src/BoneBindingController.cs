@@ -290,9 +290,9 @@ internal sealed class BoneBindingController : SceneBoundBehavior
 
         // Gyro geometry is enabled only for the second pick, so gyros are hit-tested separately
         // from handles and bones.
-        GetScene().GyroVisualizer.SetVisible(true);
+        GetScene().GyroVisualizer.SetAnimated(true);
         mpObj = GetScene().Pick(args.GetOffset());
-        GetScene().GyroVisualizer.SetVisible(false);
+        GetScene().GyroVisualizer.SetAnimated(false);
         gyro = GetScene().GyroVisualizer.FindSensor(mpObj);
         if (gyro == null)
         {

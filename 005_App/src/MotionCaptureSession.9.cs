@@ -468,7 +468,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
             scene.GyroSensors = new evveTix.MotionCapture.GyroSensor[0];
         }
 
-        scene.GyroVisualizer.SetAnimated(IsVideoOpen);
+        scene.GyroVisualizer.SetVisible(IsVideoOpen);
     }
 
     /// <summary>
