@@ -30,10 +30,14 @@ public sealed class SimplexOptimizer2
     public void Minimize(DoubleVector start)
     {
         int n = start.Length();
-        double[][] vertices = new double[n + 1][];
-        for (int i = 0; i <= n; i++)
+        // NelderMeadOptimizer needs two coordinates at least: a one-parameter search (a joint
+        // angle, a single body measure) runs with a second coordinate the function never sees.
+        int m = Math.Max(n, 2);
+        double[][] vertices = new double[m + 1][];
+        for (int i = 0; i <= m; i++)
         {
             vertices[i] = start.CopyToArray();
+            Array.Resize(ref vertices[i], m);
             if (i > 0)
             {
                 vertices[i][i - 1] += 10.0 * this.minimumStep;
@@ -43,10 +47,11 @@ public sealed class SimplexOptimizer2
         NelderMeadOptimizer.NelderMeadOptions options = NelderMeadOptimizer.NelderMeadOptions.Default;
         options.maxIterations = this.maximumIterations;
         double[] best = NelderMeadOptimizer.Minimize(
-            values => (float)this.function.ComputeError(values), vertices, simplex => Spread(simplex) < this.minimumStep, n,
+            values => (float)this.function.ComputeError(values.Take(n).ToArray()), vertices, simplex => Spread(simplex) < this.minimumStep, m,
             (left, right) => left.Select((value, i) => value + right[i]).ToArray(),
             (values, factor) => values.Select(value => factor * value).ToArray(),
             options);
+        Array.Resize(ref best, n);
 
         double[] parameters = this.function.GetParameters();
         if (parameters != null && parameters.Length == n)
