@@ -710,9 +710,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			return duration.Ticks;
 		}
 
+		/// <summary>
+		/// A deep clone of the first frame, as FrameTiming.GetLastFrame gives of the last one, so
+		/// the frames put in front do not share the original first frame.
+		/// </summary>
 		internal PoseStore GetFirstFrame(CharacterHeader header)
 		{
-			return header.Frames[0];
+			return header.Frames[0].DeepClone();
 		}
 
 		/// <summary>
