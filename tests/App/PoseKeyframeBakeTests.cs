@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using evveTix.CharacterAnimation;
 using evveTix.MotionCapture.Persistence;
@@ -11,7 +12,8 @@ namespace Tests.App
     /// The bake that ends each tracking pass (KeyframeBaker.InvokeWithDispatcher, as
     /// MotionCaptureProcessor.ProcessMotionChunks runs it over a character's CharacterPoseController):
     /// the asked range widens to its steady stretch, whose tracked poses are copied to KeyPose1 and
-    /// smoothed; frames beyond a jump are left alone.
+    /// smoothed; frames beyond a jump are left alone; a straight tracked limb takes the twist of
+    /// its last bent frame (PoseConstraintApplier).
     /// </summary>
     public class PoseKeyframeBakeTests
     {
@@ -19,13 +21,26 @@ namespace Tests.App
         private sealed class Session : ITrackingSession
         {
             public IMotionSource[] ICharacterMocaps { get; set; }
-            public TrackingOptions TrackingOptions => default(TrackingOptions);
+            public TrackingOptions TrackingOptions { get; set; }
             public int CharacterCount => ICharacterMocaps.Length;
             public JointLimits.JointLimitsType JointLimitsTypeAsEnum => JointLimits.JointLimitsType.SWING_TWIST;
             public int GetCurrentFrameIndex() => 10;
             public PoseStore CurrentMocapFrame => ICharacterMocaps[0].GetFrames()[10];
             public int TrajectoryFilterPasses => 1;
             public bool HasDepth => false;
+        }
+
+        private static Session Bake(Character3D body, List<PoseStore> frames, TrackingFlags tracked)
+        {
+            var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
+            header.Characters[0].SetFrames(frames);
+            var project = new MotionProject(header) { FramesCount = frames.Count };
+            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
+            return new Session
+            {
+                ICharacterMocaps = new IMotionSource[] { new CharacterPoseController(project, body, 0) },
+                TrackingOptions = new TrackingOptions { Calibration = tracked },
+            };
         }
 
         [Fact]
@@ -49,13 +64,8 @@ namespace Tests.App
                 }
                 return store;
             }).ToList();
-            var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
-            header.Characters[0].SetFrames(frames);
-            var project = new MotionProject(header) { FramesCount = frames.Count };
-            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
-            var session = new Session { ICharacterMocaps = new IMotionSource[] { new CharacterPoseController(project, body, 0) } };
 
-            new KeyframeBaker(session).InvokeWithDispatcher(8, 14, 1, null);
+            new KeyframeBaker(Bake(body, frames, default(TrackingFlags))).InvokeWithDispatcher(8, 14, 1, null);
 
             // The stretch is 3..19: every frame of it is baked, none before the jump.
             Assert.All(Enumerable.Range(0, 3), f => Assert.Null(frames[f].KeyPose1));
@@ -72,6 +82,28 @@ namespace Tests.App
             // The tracked poses stay as tracked; the character shows the current frame's bake.
             Assert.Equal(1.1f, frames[10].KeyPose2.Translation.Y, 4);
             Assert.Same(frames[10].KeyPose1, body.CurrentPose);
+        }
+
+        [Fact]
+        public void StraightTrackedLegTakesTheThighTwistOfItsLastBentFrame()
+        {
+            Character3D body = AnimCharacterModelTests.Body();
+            int thigh = body.LThigh.GetDepth(), shin = body.LShin.GetDepth();
+            // The knee is bent in frames 0..4 and straight after, where the thigh's turn about its
+            // own axis (a twist a straight leg doesn't show) jumps from 0.2 to 0.6: the bake keeps
+            // the bent frames' 0.2 throughout.
+            var frames = Enumerable.Range(0, 20).Select(f =>
+            {
+                var rotations = Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray();
+                rotations[shin] = Quaternion.RotationAxis(Vector3.UnitX, f < 5 ? 0.8f : 0f);
+                rotations[thigh] = Quaternion.RotationAxis(Vector3.UnitY, f < 5 ? 0.2f : 0.6f);
+                return new PoseStore { KeyPose2 = new Pose3D(new Vector3(0, 1, 0), rotations) };
+            }).ToList();
+
+            new KeyframeBaker(Bake(body, frames, new TrackingFlags { LeftLeg = true })).InvokeWithDispatcher(0, 19, 1, null);
+
+            foreach (int f in new[] { 0, 4, 5, 19 })
+                Assert.Equal(0.2f, 2f * (float)Math.Atan2(frames[f].KeyPose1.Rotations[thigh].Y, frames[f].KeyPose1.Rotations[thigh].W), 3);
         }
     }
 }
