@@ -37,7 +37,8 @@ internal sealed class BoneExporter : ResourceDescriptorBase
             streamWriter.WriteLine("POSE FOR FRAME {0}", value);
             for (int i = 0; i < skeleton.Bones.Count; i++)
             {
-                streamWriter.Write("BONE", skeleton.Bones[i].GetDepth());
+                // Each pose line starts with the bone's id, as the "BONE ID" header announces.
+                streamWriter.Write("BONE {0} ", skeleton.Bones[i].GetDepth());
                 Vector3 vector;
                 // The end-effector bone takes the pose translation; the root takes the per-frame
                 // point when points exist; other bones keep their rest translation.

@@ -46,11 +46,11 @@ namespace Tests.App
             Assert.Equal("ISPB 6", lines[0]);
             Assert.Equal(new[] { "0 Hip -1", "1 Knee 0" }, lines.Skip(2).Take(2));
             Assert.Equal(3, lines.Count(l => l.StartsWith("POSE FOR FRAME")));
-            // The end effector takes the pose translation; the knee keeps its offset and turns 30
-            // degrees (in radians) per frame about X.
+            // Each pose line names its bone; the end effector takes the pose translation, the knee
+            // keeps its offset and turns 30 degrees (in radians) per frame about X.
             int frame2 = Array.IndexOf(lines, "POSE FOR FRAME 2");
-            Assert.Equal("BONEX2.000 Y1.000 Z0.000X0.000 Y0.000 Z0.000", lines[frame2 + 1]);
-            Assert.Equal("BONEX0.000 Y-0.500 Z0.000X1.047 Y0.000 Z0.000", lines[frame2 + 2]);
+            Assert.Equal("BONE 0 X2.000 Y1.000 Z0.000X0.000 Y0.000 Z0.000", lines[frame2 + 1]);
+            Assert.Equal("BONE 1 X0.000 Y-0.500 Z0.000X1.047 Y0.000 Z0.000", lines[frame2 + 2]);
         }
 
         [Fact]
