@@ -97,6 +97,10 @@ namespace Tests.App
             Assert.StartsWith(Constants.Profile.Header, lines[0]);
             string columns = lines.Single(l => l.StartsWith("____\t") && l.Contains(".Left_Knee"));
             Assert.Equal(6, columns.Split('\t').Length - 1);
+            // Each bone's name stands above its first component column.
+            string[] bones = lines[Array.IndexOf(lines, columns) - 2].Split('\t');
+            Assert.Equal(1, Array.IndexOf(bones, "Left Knee"));
+            Assert.Equal(Array.FindIndex(columns.Split('\t'), c => c.EndsWith(".Hip")), Array.IndexOf(bones, "Hip"));
             string[] rows = lines.Where(l => l.Length > 0 && char.IsDigit(l[0])).ToArray();
             Assert.Equal(new[] { "4", "0.000", "10.000", "20.000", "100.000", "110.000", "120.000", "" }, rows[0].Split('\t'));
             Assert.Equal(3, rows.Length);

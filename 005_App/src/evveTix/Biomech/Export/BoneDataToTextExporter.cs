@@ -166,7 +166,7 @@ namespace evveTix.Biomech.Export
                         
                             firstFlag = false;
                         else
-                            line += "\t\t";
+                            line += "\t";
                     }
                 }
             }
