@@ -1661,15 +1661,17 @@ public sealed partial class CharacterViewport : Scene2
 		}
 	}
 
-	/// <summary>   Which skeletons the viewport draws. </summary>
+	/// <summary>   Which skeletons the viewport draws: none, the sensors' skeletons, or (the third
+	/// state, which the toggle reaches only in calibration projects) the fused skeleton. The
+	/// toggle, the menu and the renderer name the same three states differently. </summary>
 	public enum SkeletonDisplayMode
 	{
 		None,
 		CurrentFrame,
-		Skeleton,
-		SkeletonAndJoints,
-		FusedBody,
-		PointsFromZones
+		PointsFromZones,
+		Skeleton = CurrentFrame,
+		SkeletonAndJoints = PointsFromZones,
+		FusedBody = PointsFromZones
 	}
 
 	/// <summary>   How drawn skeletons are coloured. </summary>
