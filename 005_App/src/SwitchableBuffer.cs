@@ -52,6 +52,10 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
     {
         switch (value)
         {
+            // Default is the options' default kind (default(CostFunctionKind), which the viewport's
+            // option cache and the solvers set); the written enum gave it a value apart from
+            // Standard, so copying the cache onto a new buffer threw.
+            case CostFunctionKind.Default:
             case CostFunctionKind.Standard:
                 preferredRenderer = largeRenderer;
                 break;
