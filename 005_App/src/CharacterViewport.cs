@@ -1683,22 +1683,25 @@ public sealed partial class CharacterViewport : Scene2
 		JointClasses
 	}
 
-	/// <summary>   Which network body estimate the viewport draws. </summary>
+	/// <summary>   Which network body estimate the viewport draws. The display menu and the
+	/// drawer (CharacterVisualizer) name the same modes differently: in the drawer's case order,
+	/// one for every project, three that only depth projects hold (the menu's depth entries, which
+	/// it lists between its first and second), then two more for every project. </summary>
 	public enum DnnSkeletonMode
 	{
 		None,
 		BodyNet,
-		BodyNetNvar34,
 		BodyNvar34,
+		BodyNetNvar34,
 		BodyFusion,
-		Combined,
-		Depth2D,
-		Depth3D,
-		DepthFused,
-		Pose2D,
-		Pose3D,
 		PoseFusion,
 		MocapCharacter,
+		Pose2D = BodyNet,
+		Depth3D = BodyNvar34,
+		Depth2D = BodyNetNvar34,
+		DepthFused = BodyFusion,
+		Pose3D = PoseFusion,
+		Combined = MocapCharacter,
 		ftp,
 		ftq
 	}
