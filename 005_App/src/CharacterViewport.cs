@@ -1674,13 +1674,15 @@ public sealed partial class CharacterViewport : Scene2
 		FusedBody = PointsFromZones
 	}
 
-	/// <summary>   How drawn skeletons are coloured. </summary>
+	/// <summary>   How drawn skeletons are coloured. The menu offers two schemes; the skeleton
+	/// renderer names them JointClasses (a colour per body, its scheme when it has no viewport,
+	/// so the default) and JointCamera (a colour per camera), in its case order. </summary>
 	public enum SkeletonColorScheme
 	{
 		Default,
 		BySide,
-		JointCamera,
-		JointClasses
+		JointClasses = Default,
+		JointCamera = BySide
 	}
 
 	/// <summary>   Which network body estimate the viewport draws. The display menu and the
