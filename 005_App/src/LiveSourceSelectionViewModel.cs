@@ -317,7 +317,7 @@ internal sealed class LiveSourceSelectionViewModel : ViewModelBase, IDisposable
             }
 
             if (width != realWidth || height != realHeight) {
-                WarningMessage = string.Format("Resolution {0}x{1} doesn't match the current loaded project {2}x{3}.", width, height, realWidth, realHeight) +
+                WarningMessage = string.Format("Resolution {0}x{1} doesn't match the current loaded project {2}x{3}.", realWidth, realHeight, width, height) +
                     "\r\n" +
                     "To fix this, you can:\r\n" +
                     "-Calibrate the live cameras and replicate the calibration data in the project file.\r\n" +
