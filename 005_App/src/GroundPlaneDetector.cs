@@ -285,17 +285,17 @@ internal sealed class GroundPlaneDetector
 		// middle of start..end-1, the lower one first.
 		int sum = end + start - 1;
 		int length = end - start - 1;
+		int marker = markerIndices[slot];
 		for (int offset = length & 1; offset <= length; offset += 2)
 		{
 			int lower = (sum - offset) / 2;
-			// slot indexes the marker arrays directly, not markerIndices[slot].
-			if (project.GetCalibrationFrames()[lower].MarkerPosition3DValid[slot] && project.GetCalibrationFrames()[lower].IsInlier[slot])
+			if (project.GetCalibrationFrames()[lower].MarkerPosition3DValid[marker] && project.GetCalibrationFrames()[lower].IsInlier[marker])
 			{
 				frame = lower;
 				return true;
 			}
 			int upper = (sum + offset) / 2;
-			if (project.GetCalibrationFrames()[upper].MarkerPosition3DValid[slot] && project.GetCalibrationFrames()[upper].IsInlier[slot])
+			if (project.GetCalibrationFrames()[upper].MarkerPosition3DValid[marker] && project.GetCalibrationFrames()[upper].IsInlier[marker])
 			{
 				frame = upper;
 				return true;
