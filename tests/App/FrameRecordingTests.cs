@@ -9,7 +9,7 @@ namespace Tests.App
 {
     /// <summary>
     /// Depth recordings written by FrameWriter and read back through the program's frame readers.
-    /// Colour frames through their block codec (FrameCodec: as they are, or LZ4).
+    /// Colour frames through their block codec (FrameCodec: as they are, or LZ4) and the codec registry.
     /// </summary>
     public class FrameRecordingTests
     {
@@ -135,23 +135,31 @@ namespace Tests.App
         }
     
 
-        [Fact]
-        public void ColourFramesAreStoredAsTheirBytesOrLz4()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ColourFramesAreReadBackThroughTheCodecRegistry(bool compress)
         {
-            var pixels = new byte[64];
+            // A 4x2 Bgr24 colour stream as FrameCodec writes it (stream info, footer, one frame),
+            // opened as the player opens it: CodecRegistry picks FrameDecoderPipeline by codec id.
+            var descriptor = new ImageDescriptor();
+            descriptor.SetOffsetX(4);
+            descriptor.SetOffsetY(2);
+            descriptor.SetFormat(global::cytaRia.Imaging.BitmapFormat.Bgr24);
+            var writer = new FrameCodec(compress, descriptor);
+            var pixels = new byte[24];
             for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = (byte)(i % 7);
+                pixels[i] = (byte)(i % 5);
             var stored = new byte[100];
+            int length = writer.Decode(pixels, pixels.Length, stored);
 
-            // The uncompressed codec writes the frame at the start of the record's buffer.
-            Assert.Equal(pixels.Length, new FrameCodec(false, null).Decode(pixels, pixels.Length, stored));
-            Assert.Equal(pixels, new ArraySegment<byte>(stored, 0, pixels.Length));
+            var codec = (FrameDecoderPipeline)new CodecRegistry().Create(writer.GetStreamInfo(), writer.GetFooter());
+            var decoded = new byte[codec.GetFrameCount()];
 
-            int packed = new FrameCodec(true, null).Decode(pixels, pixels.Length, stored);
-            var unpacked = new byte[pixels.Length];
-            new Lz4Codec().Decode(stored, 0, pixels.Length, unpacked, unpacked.Length);
-            Assert.True(packed < pixels.Length);
-            Assert.Equal(pixels, unpacked);
+            Assert.Equal(4, codec.GetWidth());
+            Assert.Equal(2, codec.GetHeight());
+            Assert.Equal(pixels.Length, codec.Decode(stored, 0, length, decoded));
+            Assert.Equal(pixels, decoded);
         }
     }
 }
