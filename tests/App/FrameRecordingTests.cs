@@ -161,5 +161,34 @@ namespace Tests.App
             Assert.Equal(pixels.Length, codec.Decode(stored, 0, length, decoded));
             Assert.Equal(pixels, decoded);
         }
+
+        [Fact]
+        public void DepthFramesAreReadBackThroughTheCodecRegistry()
+        {
+            // A 4x2 background-subtracted depth stream as DepthFrameCompressor writes it (LZ4 frame
+            // and LZ4 backgrounds in the stream info), opened through CodecRegistry's FrameDecoder.
+            var calibration = new DepthCalibrationData();
+            calibration.SetOffsetX(4);
+            calibration.SetOffsetY(2);
+            var background = new byte[16];
+            for (int i = 0; i < background.Length; i++)
+                background[i] = (byte)(i * 3);
+            calibration.Background = new BytePairKey(background, null);
+            var writer = new DepthFrameCompressor(true, calibration);
+            var depth = new byte[16];
+            for (int i = 0; i < depth.Length; i++)
+                depth[i] = (byte)(i % 3);
+            var stored = new byte[64];
+            int length = writer.Decode(depth, depth.Length, stored);
+
+            var codec = (FrameDecoder)new CodecRegistry().Create(writer.GetStreamInfo(), writer.GetFooter());
+            var decoded = new byte[codec.GetFrameCount()];
+
+            Assert.True(codec.IsReady());
+            Assert.Equal(background, codec.Background.primaryKey);
+            Assert.Null(codec.Background.secondaryKey);
+            Assert.Equal(depth.Length, codec.Decode(stored, 0, length, decoded));
+            Assert.Equal(depth, decoded);
+        }
     }
 }
