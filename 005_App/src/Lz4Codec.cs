@@ -41,7 +41,7 @@ sealed class Lz4Codec : IBlockTransform
     /// <param name="outputStart">Номер байта на который зхаписывается первый архивированный.</param>
     public int Decode(byte[] input, int inputStart, int outputCount, byte[] output, int outputStart)
     {
-        // outputCount is the expected decompressed size, passed to the decompressor.
+        // The callers pass the packed block's length here; the decompressor takes it as the compressed size.
         return LZ4Decompressor.Decompress(input, inputStart, output, 0, outputCount);
     }
     /// <summary>
