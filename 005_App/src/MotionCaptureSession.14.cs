@@ -649,9 +649,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 			return source.IsSpecialized();
 		}
 
+		/// <summary>
+		/// World to camera: the inverse of the camera's Transform, which turns the stored world poses
+		/// back into the view's own space.
+		/// </summary>
 		internal SharpDX.Matrix GetInverseTransform(evveTix.Optics.Camera camera)
 		{
-			return SharpDX.Matrix.Invert(camera.View);
+			return SharpDX.Matrix.Invert(camera.Transform);
 		}
 
 		internal CameraParameters ToCameraParameters(evveTix.Optics.Camera camera)
