@@ -19,7 +19,8 @@ namespace Tests.App
         {
             var handler = new AppCommandHandler(null, null);
 
-            Assert.Throws<InvalidOperationException>(() => handler.Process(Request("noSuchCommand")));
+            var refusal = Assert.Throws<InvalidOperationException>(() => handler.Process(Request("noSuchCommand")));
+            Assert.Equal(typeof(CommandHandlerBase), refusal.TargetSite.DeclaringType);
         }
     }
 }
