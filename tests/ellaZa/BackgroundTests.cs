@@ -4,12 +4,16 @@ using cytaRia.Imaging;
 using ellaZa.Background;
 using ellaZa.Codecs.ImageLike;
 using ellaZa.Codecs.ImageLike.Color;
+using ellaZa.Codecs.ImageLike.Color.Bayer;
 using ellaZa.Codecs.ImageLike.Color.Bitmap;
 using ellaZa.Compression;
 using Xunit;
 
 namespace Tests.ellaZa
 {
+    // The App holds a BayerPattern of its own in the global namespace.
+    using BayerPattern = global::ellaZa.Codecs.ImageLike.Color.Bayer.BayerPattern;
+
     public class BackgroundTests
     {
         [Fact]
@@ -70,6 +74,32 @@ namespace Tests.ellaZa
             foreach (var i in new[] { 0, 1, 12, 13 })
                 expected[i] -= 3;
             Assert.Equal(expected, restored);
+        }
+
+        [Fact]
+        public void BayerSubtraction_MarksBackgroundCellsAndRestoreBringsThemBack()
+        {
+            // 4x2 GRBG mosaic: the left 2x2 cell is background with a little noise, the right one not.
+            var mean = new byte[] { 100, 150, 100, 150, 50, 100, 50, 100 };
+            var frame = new byte[] { 105, 145, 200, 20, 55, 96, 30, 210 };
+            var header = new BayerItemHeader { Width = 4, Height = 2, BayerPattern = BayerPattern.Grbg, Background = new BackgroundData(mean, mean) };
+
+            var encoder = new BackgroundSubtractingItemEncoder(new BayerItemEncoder(true, header),
+                new BayerBackgroundSubtractor(header.Background, 4, 2, BayerPattern.Grbg));
+            var encoded = new byte[200];
+            var length = encoder.EncodeItem(frame, frame.Length, encoded);
+            var decoder = new BayerItemDecoder(encoder.EncodedHeader, encoder.EncodedTail);
+            Assert.True(decoder.IsBackgroundSubtracted);
+            var decoded = new byte[frame.Length];
+            decoder.DecodeItem(encoded, 0, length, decoded);
+
+            // GRBG cell: G1 R on the top row, B G2 below; the foreground cell is kept.
+            Assert.Equal(new byte[] { BayerBackgroundSubtractor.BACKGROUND_G1, BayerBackgroundSubtractor.BACKGROUND_R, 200, 20,
+                BayerBackgroundSubtractor.BACKGROUND_B, BayerBackgroundSubtractor.BACKGROUND_G2, 30, 210 }, decoded);
+
+            var restored = new byte[frame.Length];
+            new BayerBackgroundRestorer(decoder.Background, 4, 2, decoder.Header.BayerPattern).Restore(decoded, restored);
+            Assert.Equal(new byte[] { 100, 150, 200, 20, 50, 100, 30, 210 }, restored);
         }
 
         [Fact]
