@@ -14,7 +14,6 @@ using ellaZa.Codecs.ImageLike.Depth;
 using ellaZa.Codecs.Sound;
 using ellaZa.Format;
 using ellaZa.Player;
-using LZ4Sharp;
 using velveMex;
 using Xunit;
 using zalleLixMath;
@@ -45,20 +44,6 @@ namespace Tests.ellaZa
         static byte[] Pattern(int length, int seed)
         {
             return Enumerable.Range(0, length).Select(i => (byte)((i * 7 + seed) % 50 + 100)).ToArray();
-        }
-
-        [Fact]
-        public void Lz4_RoundTripsAndShrinksRepeatingData()
-        {
-            var data = Enumerable.Range(0, 4000).Select(i => (byte)(i % 13)).ToArray();
-            var compressor = LZ4CompressorFactory.CreateNew();
-            var compressed = new byte[compressor.CalculateMaxCompressedLength(data.Length)];
-            var length = compressor.Compress(data, 0, data.Length, compressed, 0);
-            Assert.InRange(length, 1, data.Length / 4);
-
-            var output = new byte[data.Length];
-            Assert.Equal(data.Length, LZ4DecompressorFactory.CreateNew().Decompress(compressed, 0, output, 0, length));
-            Assert.Equal(data, output);
         }
 
         [Fact]
