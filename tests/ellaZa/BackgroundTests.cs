@@ -6,6 +6,7 @@ using ellaZa.Codecs.ImageLike;
 using ellaZa.Codecs.ImageLike.Color;
 using ellaZa.Codecs.ImageLike.Color.Bayer;
 using ellaZa.Codecs.ImageLike.Color.Bitmap;
+using ellaZa.Codecs.ImageLike.Color.Yuv;
 using ellaZa.Compression;
 using Xunit;
 
@@ -100,6 +101,31 @@ namespace Tests.ellaZa
             var restored = new byte[frame.Length];
             new BayerBackgroundRestorer(decoder.Background, 4, 2, decoder.Header.BayerPattern).Restore(decoded, restored);
             Assert.Equal(new byte[] { 100, 150, 200, 20, 50, 100, 30, 210 }, restored);
+        }
+
+        [Fact]
+        public void YuvI420Subtraction_MarksBackgroundBlocksAndRestoreBringsThemBack()
+        {
+            // 4x2 I420 (Y plane, then U and V of one sample per 2x2 block): the left block is
+            // background with a little noise, the right one not.
+            var mean = new byte[] { 100, 100, 100, 100, 100, 100, 100, 100, 120, 120, 130, 130 };
+            var frame = new byte[] { 110, 95, 200, 200, 104, 100, 200, 200, 125, 60, 124, 60 };
+            var header = new YuvItemHeader { Width = 4, Height = 2, YuvSampling = YuvSampling.I420, Background = new BackgroundData(mean, mean) };
+
+            var encoder = new BackgroundSubtractingItemEncoder(new YuvItemEncoder(true, header),
+                new YuvBackgroundSubtractor(header.Background, 4, 2, YuvSampling.I420));
+            var encoded = new byte[200];
+            var length = encoder.EncodeItem(frame, frame.Length, encoded);
+            var decoder = new YuvItemDecoder(encoder.EncodedHeader, encoder.EncodedTail);
+            var decoded = new byte[frame.Length];
+            decoder.DecodeItem(encoded, 0, length, decoded);
+
+            byte y1 = YuvBackgroundSubtractor.BACKGROUND_Y1, y2 = YuvBackgroundSubtractor.BACKGROUND_Y2;
+            Assert.Equal(new byte[] { y1, y2, 200, 200, y1, y2, 200, 200, YuvBackgroundSubtractor.BACKGROUND_U, 60, YuvBackgroundSubtractor.BACKGROUND_V, 60 }, decoded);
+
+            var restored = new byte[frame.Length];
+            new YuvBackgroundRestorer(decoder.Background, 4, 2, decoder.Header.YuvSampling).Restore(decoded, restored);
+            Assert.Equal(new byte[] { 100, 100, 200, 200, 100, 100, 200, 200, 120, 60, 130, 60 }, restored);
         }
 
         [Fact]
