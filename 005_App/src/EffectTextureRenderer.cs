@@ -22,8 +22,9 @@ public sealed class EffectTextureRenderer : RenderPass
 	private readonly EffectParameter valueParameter;
 
 	/// <summary>
-	/// The target is tileColumns by tileRows texels, one instance per texel; the texture and value
-	/// parameters stay unbound (Render checks for them), as the source holds no names for them.
+	/// The target is tileColumns by tileRows texels; the sprite batch holds one sprite per tile
+	/// (laid out by TileLayout), which Render draws. The texture and value parameters stay unbound
+	/// (Render checks for them), as the source holds no names for them.
 	/// </summary>
 	public EffectTextureRenderer(SharpDX.Toolkit.Content.ContentManager content, string effectName, PixelFormat format, int tileColumns, int tileRows)
 		: base(content, effectName, format, tileColumns, tileRows)
@@ -32,6 +33,12 @@ public sealed class EffectTextureRenderer : RenderPass
 		this.tileRows = tileRows;
 		layoutWidth = tileColumns;
 		layoutHeight = tileRows;
+		TileLayout tileLayout = new TileLayout();
+		tileLayout.Width = layoutWidth;
+		tileLayout.Height = layoutHeight;
+		tileLayout.Owner = this;
+		depthBuffer.Dispose();
+		depthBuffer = RenderContext.DepthStencilBuffer2.Create(device, target.Width, target.Height, tileColumns * tileRows, tileLayout.Dispatch);
 	}
 
 	private int GetTileHeight()
