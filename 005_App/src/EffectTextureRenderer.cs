@@ -22,12 +22,13 @@ public sealed class EffectTextureRenderer : RenderPass
 	private readonly EffectParameter valueParameter;
 
 	/// <summary>
-	/// The target is tileColumns by tileRows texels; the sprite batch holds one sprite per tile
-	/// (laid out by TileLayout), which Render draws. The texture and value parameters stay unbound
-	/// (Render checks for them), as the source holds no names for them.
+	/// The source is tileColumns by tileRows texels; the target is one texel per row (the callers
+	/// read one value per row), into which TileLayout's sprites, one per source column and row, add
+	/// up. The texture and value parameters stay unbound (Render checks for them), as the source
+	/// holds no names for them.
 	/// </summary>
 	public EffectTextureRenderer(SharpDX.Toolkit.Content.ContentManager content, string effectName, PixelFormat format, int tileColumns, int tileRows)
-		: base(content, effectName, format, tileColumns, tileRows)
+		: base(content, effectName, format, 1, tileRows)
 	{
 		this.tileColumns = tileColumns;
 		this.tileRows = tileRows;
