@@ -22,16 +22,24 @@ public sealed class EffectTextureRenderer : RenderPass
 	private readonly EffectParameter valueParameter;
 
 	/// <summary>
-	/// The target is tileColumns by tileRows texels, one instance per texel; the texture and value
-	/// parameters stay unbound (Render checks for them), as the source holds no names for them.
+	/// The source is tileColumns by tileRows texels; the target is one texel per row (the callers
+	/// read one value per row), into which TileLayout's sprites, one per source column and row, add
+	/// up. The texture and value parameters stay unbound (Render checks for them), as the source
+	/// holds no names for them.
 	/// </summary>
 	public EffectTextureRenderer(SharpDX.Toolkit.Content.ContentManager content, string effectName, PixelFormat format, int tileColumns, int tileRows)
-		: base(content, effectName, format, tileColumns, tileRows)
+		: base(content, effectName, format, 1, tileRows)
 	{
 		this.tileColumns = tileColumns;
 		this.tileRows = tileRows;
 		layoutWidth = tileColumns;
 		layoutHeight = tileRows;
+		TileLayout tileLayout = new TileLayout();
+		tileLayout.Width = layoutWidth;
+		tileLayout.Height = layoutHeight;
+		tileLayout.Owner = this;
+		depthBuffer.Dispose();
+		depthBuffer = RenderContext.DepthStencilBuffer2.Create(device, target.Width, target.Height, tileColumns * tileRows, tileLayout.Dispatch);
 	}
 
 	private int GetTileHeight()
