@@ -63,14 +63,14 @@ namespace velveMex
                 {
                     double deltaX = colorCamera.NormalizeX(mapX_d) - colorCamera.NormalizeX(x0d);
                     double depthM = depthMm / MM_IN_METER;
-                    // Fits deltaX·depth = Const + Coeff·depth, which is deltaX = Coeff +
-                    // Const/depth. So Const is the parallax coefficient, and Coeff is folded into
+                    // Fits deltaX·depth = Const·depth + Coeff, which is deltaX = Const +
+                    // Coeff/depth. So Coeff is the parallax coefficient, and Const is folded into
                     // the offset.
                     srcForDepthCoeffs[ind++] = new Vector2d(depthM, deltaX * depthM);
                 }
             }
             var lsrDepthCoeffHor = LeastSquareRoot.ApplyFor2dY(srcForDepthCoeffs, count: ind);
-            // HorizontalOffset absorbs the depth fit's Coeff term. That term is a shift relative
+            // HorizontalOffset absorbs the depth fit's Const term. That term is a shift relative
             // to the base-depth reference that is independent of depth.
             return new DepthToColorApproximation
             {

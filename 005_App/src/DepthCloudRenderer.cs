@@ -25,7 +25,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         // setup buffers
         capsuleRenderer = new CapsuleSkinRenderer(content, Character, Skinner, 2048);
         // The bone buffer binds to one of two shader parameters, depending on its layout; the
-        // technique picked in ConfigurePipeline follows the same test.
+        // technique picked in ResetProportions follows the same test.
         if (capsuleRenderer.HasCompactBoneBuffer())
         {
             ActiveEffect.Parameters[ResourceStrings4.GetString(-194605567)].SetResource<Buffer>(capsuleRenderer.BoneBuffer);

@@ -264,7 +264,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
             var transform = cameras[i].Transform;
             // The result of this expression is discarded, so it has no effect on the data.
             chunk.Data.Skip(chunk.Start).Take(chunk.Length()).Select(sample => System.Math.Abs(sample.Z)).Min();
-            // Points are transformed in place over [Start, End). Each index is independent, so
+            // Points are transformed in place over [ifk, ifl). Each index is independent, so
             // parallel execution is order-free.
             System.Threading.Tasks.Parallel.For(chunk.Start, chunk.End, index => TransformPoint(ref chunk.Data[index], ref transform));
         }

@@ -4,8 +4,8 @@ using SharpDX.Toolkit.Graphics;
 using System;
 
 /// <summary>
-/// Renders posed characters over per-camera background frames. Configure, ConfigurePipeline,
-/// OnSizeChanged and Update all cast Background to ActorShadowRenderer, so it must be one, and
+/// Renders posed characters over per-camera background frames. Configure, ResetProportions,
+/// OnSizeChanged and OnClear all cast Background to ActorShadowRenderer, so it must be one, and
 /// RebuildBoneTable must run first so it exists.
 /// </summary>
 public sealed class FrameRenderer : SkinnedMeshBase
@@ -58,7 +58,7 @@ public sealed class FrameRenderer : SkinnedMeshBase
         _backgroundHeight = GetSession().GetCameras()[0].ResolutionHeight;
         SetBackgroundSkeletonTexture(new ActorShadowRenderer(Content, _backgroundWidth, _backgroundHeight, GetSession().GetCameras().Count, ActorShadowRenderer.RenderMode.ShadowsAndBlending, _boneRenderer.InstanceBuffer, _frontColorsBuffer));
 
-        // This parameter holds the camera count here; ConfigurePipeline later sets it to 1 when a
+        // This parameter holds the camera count here; ResetProportions later sets it to 1 when a
         // single character view is run.
         ActiveEffect.Parameters[ResourceStrings4.GetString(-194551851)].SetValue((uint)GetSession().GetCameras().Count);
 

@@ -394,7 +394,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
     }
 
     /// <summary>
-    /// Ends the drag. Resetting the captured state before Close keeps a stale initial
+    /// Ends the drag. Resetting the captured state before CommitChanges keeps a stale initial
     /// rotation from carrying into the next drag.
     /// </summary>
     public override void AddItem(OverlayRules input) {

@@ -280,7 +280,7 @@ public sealed class JitterRemover {
 		for (int d = beginFrame; d <= endFrame; d += 1000) {
 			// Chunks of at most 1001 frames are processed in turn; within a chunk frames run in
 			// parallel, and each SmoothFrame call writes only to its own frame's JointPositions,
-			// JointWeights and JointRotations slots.
+			// JointWeights and SmoothedAbsoluteRotations2 slots.
 			int toFrame = Math.Min(d + 1000, endFrame); // endFrame is included.
 			Parallel.For(d, toFrame + 1, parallelOptions, (f) => {
 				SmoothFrame(source, f, stdDeviationPositionInMeter, maxSlopePositionInMeter, beginFrame, endFrame, jointLimitsType);
@@ -343,9 +343,9 @@ public sealed class JitterRemover {
 					for (int g = f - z; g <= f + z2; g++) {
 						SharpDX.Vector3 xyz = source.GetFrames()[g].BoneMatrices[i].TranslationVector;
 						float diff = g - f;
-						// GetFrameRate gives the time per frame in seconds, so the Gaussian is half
-						// a second wide in frames: the weight for offset k is exp(-(k/w)^2) with
-						// w = 0.5 / frame time, 15 frames at 30 fps.
+						// Gaussian width is half a second in seconds per frame... the weight for
+						// offset k is exp(-(k/(0.5/fps))^2); at 30 fps the divisor is 1/60, so
+						// even k = 1 gives exp(-3600), which is zero in float.
 						float weight = (float)(0.5 / source.GetFrameRate());
 						diff = diff / weight;
 						float wt = (float)Math.Exp(-diff * diff);

@@ -987,7 +987,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         // per block fixed state
         SceneBinder.SetLightPosition( GetSession().GetLight().Position );
         SceneBinder.SetAmbientLight( GetSession().GetLight().AmbientLightIntensity );
-        // Light and cameras are synced here because preview can run without ConfigurePipeline.
+        // Light and cameras are synced here because preview can run without UpdateLighting.
         SyncCameras();
 
         // sparse array in store; assigned per block

@@ -254,7 +254,7 @@ public abstract class SkinnedMeshBase : ActionTarget, IBoneAssigner
     public override void SetPoses(PoseStore[] poses)
     {
         Skinner.UpdatePoses(poses);
-        // VertexCount here becomes the pose count, which GetResult later uses as the array
+        // VertexCount here becomes the pose count, which RenderRestPose later uses as the array
         // length.
         VertexCount = poses.Length;
     }

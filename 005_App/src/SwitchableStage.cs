@@ -41,7 +41,7 @@ public sealed class SwitchableStage : ActionTarget
             flag,
             target);
         this.frameRenderer = null;
-        // The output array is sized once to count, so ApplyValues can copy at most count values.
+        // The output array is sized once to count, so CopyOutputTo can copy at most count values.
         this.output = new float[count];
         this.workCount = count;
     }

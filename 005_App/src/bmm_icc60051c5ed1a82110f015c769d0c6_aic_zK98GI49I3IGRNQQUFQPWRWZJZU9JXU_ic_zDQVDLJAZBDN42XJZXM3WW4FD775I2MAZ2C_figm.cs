@@ -264,7 +264,7 @@ public sealed class BoneDirectionLayer : InstanceBufferRenderer
 			evveTix.CharacterAnimation.Bone3D activeBone = bone3d ?? this.Character.Root;
 
 			int beginFrame = this.Animation.RegionOfInterest.BeginFrame;
-			// The range end is clamped to the last stored frame so GetFrames()[frame] stays inside the
+			// The range end is clamped to the last stored frame so acto()[frame] stays inside the
 			// animation. The end frame is inclusive, so the range gives endFrame - beginFrame
 			// direction segments.
 			int endFrame = Math.Min(this.Animation.RegionOfInterest.EndFrame, this.Animation.FramesCount - 1);

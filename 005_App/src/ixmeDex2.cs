@@ -39,8 +39,8 @@ public sealed class SkeletonBuffer : ActionTarget
     {
         intervalTreeRenderer.Attach(scene);
         // The pipeline is created on the first Attach. Later attaches only rebind it to the pose
-        // renderer's current output buffer. ConfigurePipeline, Prepare and Update rely on Attach
-        // having run first.
+        // renderer's current output buffer. Advance, Prepare and Commit rely on Attach having run
+        // first.
         if (collisionRenderer == null)
         {
             collisionRenderer = new SpinePipeline(scene, Content, 128, intervalTreeRenderer.GetAbsolutePoseBatch(),

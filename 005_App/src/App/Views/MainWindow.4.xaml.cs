@@ -266,7 +266,7 @@ namespace App.Views
 
         /// <summary>
         /// Re-checks the camera toolbar radio button whose position among the RadioButtons matches
-        /// currentMarkerIndex. Non-radio items are skipped and do not advance the index.
+        /// acrx. Non-radio items are skipped and do not advance the index.
         /// </summary>
         private void UpdateViewChecks()
         {
@@ -374,8 +374,8 @@ namespace App.Views
         #endregion
         #region View resolution
         /// <summary>
-        /// Takes the resolution from the first camera of GetCameraList() when that list exists and its first
-        /// entry is non-null. Otherwise it falls back to the first camera of GetCameras(). Neither list
+        /// Takes the resolution from the first camera of acst() when that list exists and its first
+        /// entry is non-null. Otherwise it falls back to the first camera of acsr(). Neither list
         /// is checked for being empty.
         /// </summary>
         private void ApplyCameraResolution(object sender, RoutedEventArgs e)
