@@ -106,7 +106,7 @@ namespace App.Views
                 return;
             }
             this.contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri(StringTable.pxg(1111068861), System.UriKind.Relative);
+            System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(1111068861), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         

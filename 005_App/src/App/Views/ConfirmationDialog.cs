@@ -55,7 +55,7 @@ namespace App.Views
                 return;
             }
             this.contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri(StringTable.pxg(1111070419), System.UriKind.Relative);
+            System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(1111070419), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         

@@ -25,7 +25,7 @@ namespace App.Views
 				return;
 			}
 			this.contentLoaded = true;
-			Uri resourceLocator = new Uri(StringTable.pxg(1111000410), UriKind.Relative);
+			Uri resourceLocator = new Uri(ResourceStrings4.GetString(1111000410), UriKind.Relative);
 			Application.LoadComponent(this, resourceLocator);
 		}
 

@@ -72,7 +72,7 @@ namespace App.Views
                 // than failing later in a binding.
                 if (info == null)
                 {
-                    throw new ArgumentNullException(StringTable.pxg(1111069965));
+                    throw new ArgumentNullException(ResourceStrings4.GetString(1111069965));
                 }
 
                 this.info = info;
@@ -99,7 +99,7 @@ namespace App.Views
             /// <summary>
             /// Gets the monitor names as string.
             /// </summary>
-            public string MonitorNamesAsString => string.Join(StringTable.pxg(1111069976), this.info.MonitorNames.ToArray());
+            public string MonitorNamesAsString => string.Join(ResourceStrings4.GetString(1111069976), this.info.MonitorNames.ToArray());
 
             /// <summary>
             /// Gets a value indicating whether can change selected.
@@ -135,7 +135,7 @@ namespace App.Views
                     if (value != this.selected)
                     {
                         this.selected = value;
-                        this.OnPropertyChanged(StringTable.pxg(1111069921));
+                        this.OnPropertyChanged(ResourceStrings4.GetString(1111069921));
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace App.Views
                 {
                     if (value == null)
                     {
-                        throw new ArgumentNullException(StringTable.pxg(1111069938));
+                        throw new ArgumentNullException(ResourceStrings4.GetString(1111069938));
                     }
 
                     // Detach from the old items before replacing the array. Otherwise they would
@@ -208,9 +208,9 @@ namespace App.Views
 
                     // The new array changes the count and the validity, so the properties that
                     // depend on it are re-announced along with the array itself.
-                    this.OnPropertyChanged(StringTable.pxg(1111069949));
-                    this.OnPropertyChanged(StringTable.pxg(1111069896));
-                    this.OnPropertyChanged(StringTable.pxg(1111069915));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069949));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069896));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069915));
                 }
             }
 
@@ -227,7 +227,7 @@ namespace App.Views
             /// <summary>
             /// Gets a value indicating whether is valid.
             /// </summary>
-            public bool IsValid => GpuCatalog.ojh(this.GetSelectedGpuCount());
+            public bool IsValid => GpuCatalog.IsValidCount(this.GetSelectedGpuCount());
 
             /// <summary>
             /// Gets a value indicating whether show validation message.
@@ -248,8 +248,8 @@ namespace App.Views
                         this.licensedMaxGpuCount = value;
                         // Changing the licensed maximum can show or hide the licence warning, so
                         // that property is announced again.
-                        this.OnPropertyChanged(StringTable.pxg(1111069874));
-                        this.OnPropertyChanged(StringTable.pxg(1111069836));
+                        this.OnPropertyChanged(ResourceStrings4.GetString(1111069874));
+                        this.OnPropertyChanged(ResourceStrings4.GetString(1111069836));
                     }
                 }
             }
@@ -278,11 +278,11 @@ namespace App.Views
             {
                 // Only selection changes alter the count-based properties, so other property
                 // changes are ignored.
-                if (e.PropertyName == StringTable.pxg(1111069921))
+                if (e.PropertyName == ResourceStrings4.GetString(1111069921))
                 {
-                    this.OnPropertyChanged(StringTable.pxg(1111069896));
-                    this.OnPropertyChanged(StringTable.pxg(1111069915));
-                    this.OnPropertyChanged(StringTable.pxg(1111069796));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069896));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069915));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069796));
                 }
             }
 
@@ -305,14 +305,14 @@ namespace App.Views
                 // Some notifications cascade into notifications for the properties derived from
                 // them. Any new link in this chain must not lead back to an earlier name, or the
                 // recursion never ends.
-                if (name == StringTable.pxg(1111069915))
+                if (name == ResourceStrings4.GetString(1111069915))
                 {
-                    this.OnPropertyChanged(StringTable.pxg(1111069836));
-                    this.OnPropertyChanged(StringTable.pxg(1111069762));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069836));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069762));
                 }
-                else if (name == StringTable.pxg(1111069762))
+                else if (name == ResourceStrings4.GetString(1111069762))
                 {
-                    this.OnPropertyChanged(StringTable.pxg(1111069776));
+                    this.OnPropertyChanged(ResourceStrings4.GetString(1111069776));
                 }
             }
         }

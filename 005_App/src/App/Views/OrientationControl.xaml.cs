@@ -16,7 +16,7 @@ namespace App.Views {
         }
         
         public static readonly System.Windows.DependencyProperty CharacterOrientationProperty =
-            System.Windows.DependencyProperty.Register(StringTable.pxg(1111068795), typeof(evveTix.EulerAngles.EulerAngles123), typeof(OrientationControl), new System.Windows.FrameworkPropertyMetadata(new evveTix.EulerAngles.EulerAngles123(), System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1111068795), typeof(evveTix.EulerAngles.EulerAngles123), typeof(OrientationControl), new System.Windows.FrameworkPropertyMetadata(new evveTix.EulerAngles.EulerAngles123(), System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         
         public evveTix.EulerAngles.EulerAngles123 CharacterOrientation
         {

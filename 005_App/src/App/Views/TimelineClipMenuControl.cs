@@ -38,7 +38,7 @@ namespace App.Views
         void OnDescriptionClick(object sender, RoutedEventArgs e)
         {
             var clip = (evveTix.CharacterAnimation.TimelineClip)((MenuItem)sender).DataContext;
-            clip.Description = DescriptionFormatter.yph(clip.Description);
+            clip.Description = DescriptionFormatter.Edit(clip.Description);
         }
 
         void OnSetAsRoiClick(object sender, RoutedEventArgs e)

@@ -53,7 +53,7 @@ namespace App.Views
 				}
 				string text = new Uri(typeof(XpsDocumentViewerWindow).Assembly.CodeBase).LocalPath;
 				text = System.IO.Path.GetDirectoryName(text);
-				text = System.IO.Path.Combine(System.IO.Path.Combine(text, StringTable.pxg(1110994020)), documentName + StringTable.pxg(1110994031));
+				text = System.IO.Path.Combine(System.IO.Path.Combine(text, ResourceStrings4.GetString(1110994020)), documentName + ResourceStrings4.GetString(1110994031));
 				using (XpsDocument xpsDocument = new XpsDocument(text, System.IO.FileAccess.Read))
 				{
 					viewerWindow.documentViewer.Document = xpsDocument.GetFixedDocumentSequence();
@@ -66,7 +66,7 @@ namespace App.Views
 				bool flag2 = fitToWidth;
 				if (flag2)
 				{
-					viewerWindow.documentViewer.Style = (Style)viewerWindow.FindResource(StringTable.pxg(1110994042));
+					viewerWindow.documentViewer.Style = (Style)viewerWindow.FindResource(ResourceStrings4.GetString(1110994042));
 					viewerWindow.documentViewer.SizeChanged += new SizeChangedEventHandler(XpsDocumentViewerWindow.OnViewerSizeChanged);
 				}
 				else
@@ -104,7 +104,7 @@ namespace App.Views
 				return;
 			}
 			this.contentLoaded = true;
-			Uri resourceLocator = new Uri(StringTable.pxg(1110993999), UriKind.Relative);
+			Uri resourceLocator = new Uri(ResourceStrings4.GetString(1110993999), UriKind.Relative);
 			Application.LoadComponent(this, resourceLocator);
 		}
 
