@@ -12,6 +12,10 @@ namespace App.Ui {
     public sealed partial class DocumentPreviewWindow : Window, IComponentConnector {
         Action<Exception> errorHandler;
 
+        public DocumentPreviewWindow() {
+            InitializeComponent();
+        }
+
         public static void Show(Window owner, string title, bool supportDpiSizes, Action<Exception> error) {
             try {
                 DocumentPreviewWindow window = new DocumentPreviewWindow();
@@ -26,7 +30,7 @@ namespace App.Ui {
                 // up in a subfolder next to the assembly and named after the title.
                 string path = new Uri(typeof(DocumentPreviewWindow).Assembly.CodeBase).LocalPath;
                 path = Path.GetDirectoryName(path);
-                path = Path.Combine(Path.Combine(path, LookupStrings.fys(-1053684904)), title + LookupStrings.fys(-1053684909));
+                path = Path.Combine(Path.Combine(path, ResourceStrings4.GetString(-1053684904)), title + ResourceStrings4.GetString(-1053684909));
 
                 // Any failure from here on, such as a missing file, goes to the error callback.
                 // The window is never shown.
@@ -43,7 +47,7 @@ namespace App.Ui {
                 window.Viewer.Zoom = 100;
 
                 if (supportDpiSizes) {
-                    window.Viewer.Style = (Style)window.FindResource(LookupStrings.fys(-1053684922));
+                    window.Viewer.Style = (Style)window.FindResource(ResourceStrings4.GetString(-1053684922));
                     window.Viewer.SizeChanged += new SizeChangedEventHandler(DocumentPreviewWindow.OnViewerSizeChanged);
                 } else {
                     // Trim the window to the page width plus 50 of margin, moving Left by half so
