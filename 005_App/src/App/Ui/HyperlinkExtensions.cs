@@ -16,7 +16,7 @@ namespace App.Ui
         /// in the external browser.
         /// </summary>
         public static readonly DependencyProperty OpenInBrowserProperty =
-            DependencyProperty.RegisterAttached(LookupStrings.fys(-1053563328),
+            DependencyProperty.RegisterAttached(ResourceStrings4.GetString(-1053563328),
             typeof(bool), typeof(HyperlinkExtensions),
             new PropertyMetadata(false, OnOpenInBrowserChanged));
 
@@ -29,7 +29,7 @@ namespace App.Ui
         {
             // This rejects null before GetValue would be called on it.
             if (link == null)
-                throw new ArgumentNullException(LookupStrings.fys(-1053563348));
+                throw new ArgumentNullException(ResourceStrings4.GetString(-1053563348));
             return (bool)link.GetValue(OpenInBrowserProperty);
         }
 
@@ -41,7 +41,7 @@ namespace App.Ui
         public static void SetOpenInBrowser(Hyperlink link, bool openInBrowser)
         {
             if (link == null)
-                throw new ArgumentNullException(LookupStrings.fys(-1053563353));
+                throw new ArgumentNullException(ResourceStrings4.GetString(-1053563353));
             link.SetValue(OpenInBrowserProperty, openInBrowser);
         }
 
@@ -100,7 +100,7 @@ namespace App.Ui
                 {
                     // Launch failures are only traced and never rethrown, so a bad link cannot
                     // break the UI.
-                    System.Diagnostics.Trace.WriteLine(string.Format(LookupStrings.fys(-1053563366), e.Uri, exc.Message));
+                    System.Diagnostics.Trace.WriteLine(string.Format(ResourceStrings4.GetString(-1053563366), e.Uri, exc.Message));
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace App.Ui {
                 return;
             }
             contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(LookupStrings.fys(-1053681348), System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(-1053681348), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
         

@@ -32,7 +32,7 @@ namespace App.Ui {
             System.TimeSpan span = ((System.TimeSpan)(value));
             // Hours come from TotalHours, so spans longer than a day keep counting. One day, 2
             // hours and 5 minutes shows 26 hours and 5 minutes.
-            return string.Format(LookupStrings.fys(-1053681175), ((int)(System.Math.Floor(span.TotalHours))), span.Minutes, span.Seconds, span.Milliseconds);
+            return string.Format(ResourceStrings4.GetString(-1053681175), ((int)(System.Math.Floor(span.TotalHours))), span.Minutes, span.Seconds, span.Milliseconds);
         }
         
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture) {
