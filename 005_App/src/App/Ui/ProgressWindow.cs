@@ -77,7 +77,7 @@ namespace App.Ui
                 SystemSounds.Beep.Play();
                 return;
             }
-            messageText.Text = message + LookupStrings.Get(-1053681454);
+            messageText.Text = message + ResourceStrings4.GetString(-1053681454);
             // Owner must be set before Run, both here and when the cursor is restored.
             previousCursor = Owner.Cursor;
             Owner.Cursor = Cursors.Wait;
@@ -90,7 +90,7 @@ namespace App.Ui
 
         private void ShowError(Exception error)
         {
-            Dialogs.ShowError(LookupStrings.Get(-1053668264), error.Message);
+            MessageDialog.ShowError(ResourceStrings4.GetString(-1053668264), error.Message);
         }
 
         [DebuggerNonUserCode]
@@ -101,7 +101,7 @@ namespace App.Ui
                 return;
             }
             contentLoaded = true;
-            Uri resourceLocator = new Uri(LookupStrings.Get(-1053681468), UriKind.Relative);
+            Uri resourceLocator = new Uri(ResourceStrings4.GetString(-1053681468), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 

@@ -16,7 +16,7 @@ namespace App.Ui
     /// </summary>
     public sealed class TimelineClipsControl : UserControl, IComponentConnector, IStyleConnector
     {
-        public static readonly RoutedEvent SetAsROIEvent = EventManager.RegisterRoutedEvent(LookupStrings.Get(-1053661898), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(TimelineClipsControl));
+        public static readonly RoutedEvent SetAsROIEvent = EventManager.RegisterRoutedEvent(ResourceStrings4.GetString(-1053661898), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(TimelineClipsControl));
 
         /// <summary>
         /// Tag put on spliced-in controls, compared by reference, so RemoveAdditionalItems takes
@@ -24,7 +24,7 @@ namespace App.Ui
         /// </summary>
         private static readonly object AddedItemMarker = new object();
 
-        public static readonly DependencyProperty TimelineClipBrushProperty = DependencyProperty.Register(LookupStrings.Get(-1053661915), typeof(Brush), typeof(TimelineClipsControl), new PropertyMetadata(Brushes.Silver));
+        public static readonly DependencyProperty TimelineClipBrushProperty = DependencyProperty.Register(ResourceStrings4.GetString(-1053661915), typeof(Brush), typeof(TimelineClipsControl), new PropertyMetadata(Brushes.Silver));
 
         private readonly Collection<Control> additionalMenuItems = new Collection<Control>();
 
@@ -66,7 +66,7 @@ namespace App.Ui
         private void EditDescription_Click(object sender, RoutedEventArgs e)
         {
             TimelineClip clip = (TimelineClip)((MenuItem)sender).DataContext;
-            clip.Description = TextInputDialog.Prompt(clip.Description);
+            clip.Description = TextInputDialog.Show(clip.Description);
         }
 
         private void SetAsROI_Click(object sender, RoutedEventArgs e)
@@ -140,7 +140,7 @@ namespace App.Ui
         {
             // Single throws unless exactly one separator carries the tag, so every clip menu
             // template needs one.
-            return menu.Items.OfType<Separator>().Where(s => object.Equals(s.Tag, LookupStrings.Get(-1053661746))).Single();
+            return menu.Items.OfType<Separator>().Where(s => object.Equals(s.Tag, ResourceStrings4.GetString(-1053661746))).Single();
         }
 
         [DebuggerNonUserCode]
@@ -151,7 +151,7 @@ namespace App.Ui
                 return;
             }
             contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri(LookupStrings.Get(-1053661939), System.UriKind.Relative);
+            System.Uri resourceLocator = new System.Uri(ResourceStrings4.GetString(-1053661939), System.UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
         }
 
