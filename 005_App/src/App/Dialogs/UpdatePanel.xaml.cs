@@ -11,7 +11,7 @@ namespace App.Dialogs {
 		public void InitializeComponent() {
 			if (contentLoaded) { return; }
 			contentLoaded = true;
-			System.Uri resourceLocater = new System.Uri(StringTable.huq(-1649359201), System.UriKind.Relative);
+			System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(-1649359201), System.UriKind.Relative);
 			System.Windows.Application.LoadComponent(this, resourceLocater);
 		}
 

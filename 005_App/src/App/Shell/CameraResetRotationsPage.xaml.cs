@@ -36,7 +36,7 @@ namespace App.Shell
                 return;
             }
             this.contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(ResourceLookup.tid(913233216), System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri(ResourceStrings4.GetString(913233216), System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 
