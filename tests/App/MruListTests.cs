@@ -16,16 +16,16 @@ namespace Tests.App
         {
             var entries = new[]
             {
-                new TargetCharacterMruListEntry { FilePath = "/tmp/b.fbx", MotionProfileData = "<p/>" },
-                new TargetCharacterMruListEntry { FilePath = "/tmp/a.bvh" },
+                new TargetCharacterMruListEntry { FilePath = "/targets/b.fbx", MotionProfileData = "<p/>" },
+                new TargetCharacterMruListEntry { FilePath = "/targets/a.bvh" },
             };
             RegistryHelper.StoreXmlSerializableValueForCurrentUser("MruListTests\\Targets", entries);
 
             var restored = RegistryHelper.RestoreXmlSerializableValue("MruListTests\\Targets", new TargetCharacterMruListEntry[0]);
 
-            Assert.Equal(new[] { "/tmp/b.fbx", "/tmp/a.bvh" }, System.Array.ConvertAll(restored, e => e.FilePath));
+            Assert.Equal(new[] { "/targets/b.fbx", "/targets/a.bvh" }, System.Array.ConvertAll(restored, e => e.FilePath));
             Assert.Equal("<p/>", restored[0].MotionProfileData);
-            Assert.True(restored[1].IsMatch("/TMP/A.BVH"));
+            Assert.True(restored[1].IsMatch("/TARGETS/A.BVH"));
         }
 
         [Fact]

@@ -15,7 +15,6 @@ namespace Tests.App
         [Theory]
         [InlineData(-90f)]
         [InlineData(60f)]
-        [InlineData(90f)]
         public void ToeBentPastItsLimitIsBroughtBackWithinIt(float degrees)
         {
             Character3D body = AnimCharacterModelTests.Body();

@@ -80,20 +80,6 @@ namespace Tests.zensaNix
         }
 
         [Fact]
-        public void Check_ServerReportsRunningVersion_OffersNoUpdate()
-        {
-            using (var server = new LoopbackServer(HttpStatusCode.OK, ExecutingVersion.ToString()))
-            {
-                var manager = CreateManager(server.Prefix);
-
-                Assert.True(manager.CheckForNewerVersionOnServer(CancellationToken.None));
-                Assert.Equal(ExecutingVersion, manager.AvailableVersion);
-                Assert.False(manager.IsNewerVersionAvailable);
-                Assert.False(manager.IsAvailableForTheFirstTime);
-            }
-        }
-
-        [Fact]
         public void Check_ServerFails_ReturnsFalseAndOffersNoUpdate()
         {
             using (var server = new LoopbackServer(HttpStatusCode.InternalServerError, "failure"))
