@@ -143,17 +143,17 @@ public sealed partial class CharacterPoseController : IMotionSource {
 	public void FindSelectionRange(out int frameStart, out int frameEnd, int frameIndex) {
         frameEnd = frameIndex;
         for (int i = frameIndex; i < GetFrames().Count; i++) {
+            frameEnd = i;
             if (IsRangeValid(i, i + 1)) {
                 break;
             }
-            frameEnd = i;
         }
         frameStart = frameIndex;
         for (int i = frameIndex; i >= 0; i--) {
+            frameStart = i;
             if (IsRangeValid(i, i - 1)) {
                 break;
             }
-            frameStart = i;
         }
     }
 

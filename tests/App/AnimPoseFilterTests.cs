@@ -24,17 +24,18 @@ namespace Tests.App
                 rotations[thigh] = Quaternion.RotationAxis(Vector3.UnitX, 0.02f * f);
                 rotations[shin] = Quaternion.RotationAxis(Vector3.UnitX, f == 10 ? 0.3f : 0f);
                 var pose = new Pose3D(new Vector3(0.01f * f, f == 10 ? 1.1f : 1f, 0), rotations);
-                return new PoseStore { KeyPose1 = pose.Clone(), KeyPose2 = pose };
+                return new PoseStore { KeyPose2 = pose };
             }).ToList();
             var header = new ProjectHeader { Characters = new[] { new CharacterHeader() } };
             header.Characters[0].SetFrames(frames);
-            var project = new MotionProject(header) { FramesCount = frames.Count };
+            var project = new MotionProject(header) { FramesCount = frames.Count, CurrentFrame = 10 };
             project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
             project.GetOptions().TrajectoryFilterPasses = 1;
 
             new CharacterPoseController(project, body, 0).FilterTrajectory();
 
-            // The bump keeps its 6/16 share; the walk along X is kept, the ends included.
+            // The bump keeps its 6/16 share; the walk along X is kept, the ends included: the stretch
+            // around frame 10 is filtered up to its first and last frame.
             Assert.Equal(1.0375f, frames[10].KeyPose1.Translation.Y, 4);
             Assert.Equal(0.1f, frames[10].KeyPose1.Translation.X, 4);
             Assert.Equal(0f, frames[0].KeyPose1.Translation.X, 4);
