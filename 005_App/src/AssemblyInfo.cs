@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 //      Build Number
 //      Revision
 //
+[assembly: AssemblyTitle("App")]
 [assembly: AssemblyVersion("4.3.1.240")]
 [assembly: AssemblyFileVersion("4.3.1.240")]
 [assembly: InternalsVisibleTo("Tests")]

@@ -198,6 +198,7 @@ public sealed class MainApplication : System.Windows.Application
     {
         base.OnStartup(e);
         ProcessArguments(e.Args);
+        GetAutoUpdater().OnAppStarted();
     }
 
     protected override void OnExit(System.Windows.ExitEventArgs e)
