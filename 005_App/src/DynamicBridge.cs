@@ -46,7 +46,7 @@ internal sealed class DynamicBridge : IInputDevice, ISource
         return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "l*n+1Yd(LH", new object[] { this });
     }
 
-    string ISource.__n12b0f5556ae4330bbee72eaf()
+    string ISource.GetDescription()
     {
         return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "`OE:bYd(LD", new object[] { this });
     }

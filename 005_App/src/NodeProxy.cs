@@ -50,7 +50,7 @@ internal sealed class NodeProxy : ITitledSource, ISource
         return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "WjT:EYd(KW", array);
     }
 
-    string ISource.__n12b0f5556ae4330bbee72eaf()
+    string ISource.GetDescription()
     {
         object[] array = new object[] { this };
         return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "lF\"(0Yd(JE", array);

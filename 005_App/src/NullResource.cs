@@ -17,7 +17,7 @@ internal sealed class NullResource : ISource
         return int.MinValue;
     }
 
-    public string __n12b0f5556ae4330bbee72eaf()
+    public string GetDescription()
     {
         return null;
     }

@@ -24,7 +24,7 @@ internal sealed class ProxyObject : IDataProbe, ISource {
         return (int)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "HaU;kYd(JM", new object[] { this });
     }
 
-    string ISource.GetDisplayName() {
+    string ISource.GetDescription() {
         return (string)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), ".^c^oYd(JH", new object[] { this });
     }
 

@@ -148,11 +148,11 @@ public sealed class QuadNode<TItem, TValue> : IntervalNode<TItem, TValue> {
 
     protected override void OnValueChanged() {
         IAggregator<TItem, TValue> source = GetSource();
-        SetValue(source.Aggregate(GetChildren().Select(child => child.GetValue())));
+        SetValue(source.Combine(GetChildren().Select(child => child.GetValue())));
     }
 
     /// <summary>
-    /// This fixed order is the order of items, of values passed to Aggregate, and of the Min and
+    /// This fixed order is the order of items, of values passed to Combine, and of the Min and
     /// Max evaluations.
     /// </summary>
     protected IEnumerable<IntervalNode<TItem, TValue>> GetChildren() {

@@ -73,7 +73,7 @@ internal sealed class ResourceProxy : ITitledSource, ISource
         return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "+18PdYd(LB", new object[] { this });
     }
 
-    string ISource.__n12b0f5556ae4330bbee72eaf()
+    string ISource.GetDescription()
     {
         return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "::.I=Yd(JO", new object[] { this });
     }

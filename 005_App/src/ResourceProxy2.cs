@@ -79,7 +79,7 @@ internal sealed class ResourceProxy2 : IDataProbe, ISource
         return (bool)ResourceLoader.GetInvoker().Execute(ResourceLoader.GetResourceStream(), "%(*IPYd(J@", arguments);
     }
 
-    bool IDataProbe.TryGetFlag(out bool flag)
+    bool IDataProbe.TryGetState(out bool flag)
     {
         object[] arguments = new object[2];
         arguments[0] = this;

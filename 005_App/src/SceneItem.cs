@@ -25,7 +25,7 @@ internal sealed class SceneItem : IInputDevice, ISource
 
     int ISource.GetIndex() => (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "Cp^X[Yd(LH", new object[] { this });
 
-    string ISource.__n12b0f5556ae4330bbee72eaf() => (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "!4B8EYd(K&", new object[] { this });
+    string ISource.GetDescription() => (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "!4B8EYd(K&", new object[] { this });
 
     AssetDescriptor ISource.GetResult() => (AssetDescriptor)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "_6gY[Yd(Kq", new object[] { this });
 

@@ -21,7 +21,7 @@ internal sealed class ScriptObjectProxy2
 
     int ISource.GetIndex() => (int)ResourceLoader.GetInvoker().Invoke( ResourceLoader.GetResourceStream(), "#dh%LYd(JI", new object[] { this } );
 
-    string ISource.GetParentName() => (string)ResourceLoader.GetInvoker().Invoke( ResourceLoader.GetResourceStream(), ">I:iJYd(Jk", new object[] { this } );
+    string ISource.GetDescription() => (string)ResourceLoader.GetInvoker().Invoke( ResourceLoader.GetResourceStream(), ">I:iJYd(Jk", new object[] { this } );
 
     AssetDescriptor ISource.GetResult() => (AssetDescriptor)ResourceLoader.GetInvoker().Invoke( ResourceLoader.GetResourceStream(), "f!MlpYd(JN", new object[] { this } );
 

@@ -55,7 +55,7 @@ internal sealed class ScriptProxy2 : IInputDevice, ISource
         return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "/$uaoYd(K$", new object[] { this });
     }
 
-    string ISource.GetDisplayName()
+    string ISource.GetDescription()
     {
         return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "m'O41Yd(KK", new object[] { this });
     }
