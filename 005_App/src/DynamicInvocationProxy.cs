@@ -13,7 +13,7 @@ internal sealed class DynamicInvocationProxy : IDataProbe, ISource
 		return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "?a[>OYd(K,", new object[1] { this });
 	}
 
-	string ISource.__n12b0f5556ae4330bbee72eaf()
+	string ISource.GetDescription()
 	{
 		return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "<OK9EYd(K9", new object[1] { this });
 	}
@@ -63,7 +63,7 @@ internal sealed class DynamicInvocationProxy : IDataProbe, ISource
 		return (bool)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "KXA1sYd(Lr", new object[2] { this, a });
 	}
 
-	bool IDataProbe.__n4bebaf8e43266c1001f09a3d(out bool a)
+	bool IDataProbe.TryGetState(out bool a)
 	{
 		object[] array = new object[2] { this, false };
 		ScriptEngine engine = ResourceLoader.GetInvoker();

@@ -30,7 +30,7 @@ internal sealed class PayloadProxy : IDataProbe, ISource
 		return (int)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "oX2-:Yd(Lt", args);
 	}
 
-	string ISource.GetTitle()
+	string ISource.GetDescription()
 	{
 		object[] args = { this };
 		return (string)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "k-_Y,Yd(Ll", args);
@@ -92,7 +92,7 @@ internal sealed class PayloadProxy : IDataProbe, ISource
 		return (bool)ResourceLoader.GetInvoker().Invoke(ResourceLoader.GetResourceStream(), "2mp*'Yd(Jm", args);
 	}
 
-	bool IDataProbe.TryGetFlag(out bool flag)
+	bool IDataProbe.TryGetState(out bool flag)
 	{
 		// Same pattern with the out slot at index one, seeded with false for the same reason.
 		object[] args = { this, false };

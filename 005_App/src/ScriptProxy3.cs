@@ -20,7 +20,7 @@ internal sealed class ScriptProxy3 : IDataProbe, ISource
 		return (int)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "ppIQ>Yd(KL", new object[1] { this });
 	}
 
-	string ISource.__n12b0f5556ae4330bbee72eaf()
+	string ISource.GetDescription()
 	{
 		return (string)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "Ts_><Yd(KH", new object[1] { this });
 	}
@@ -67,7 +67,7 @@ internal sealed class ScriptProxy3 : IDataProbe, ISource
 		return (bool)ResourceLoader.GetInvoker().ejl(ResourceLoader.GetResourceStream(), "f!MlpYd(L*", new object[2] { this, timing });
 	}
 
-	bool IDataProbe.__n4bebaf8e43266c1001f09a3d(out bool result)
+	bool IDataProbe.TryGetState(out bool result)
 	{
 		object[] obj = new object[2] { this, false };
 		try
