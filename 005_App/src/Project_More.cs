@@ -101,6 +101,54 @@ internal sealed partial class ActorActionHandler : CommandHandlerBase
     }
 
     /// <summary>
+    /// Runs the load or save on the properties of the actor at actorIndex, or of the selected actor
+    /// when it is left out.
+    /// </summary>
+    private ApiResponse ProcessPropertiesFile(CommandRequest request, Action<ActorProperties, string> action)
+    {
+        LoadSaveActorArgs args = ExceptionMapper.ToObjectOrThrow<LoadSaveActorArgs>(((CommandMessage)request).Arguments, true, null);
+        action(this.GetContext().Scene.CharacterArrayVisualizer[args.ActorIndex ?? this.GetContext().SelectedCharacterIndex].ActorProperties, args.FilePath);
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Detects the selected actor's colours from the video as the main window starts it; the
+    /// colours are sent to clients when the pass finishes.
+    /// </summary>
+    private ApiResponse OperationThree(CommandRequest request)
+    {
+        DetectActorColorsArgs args = ExceptionMapper.ToObjectOrThrow<DetectActorColorsArgs>(((CommandMessage)request).Arguments, true, null);
+        this.GetContext().ActorProperties.HandsColorSameAsFace = args.HandsColorSameAsFace;
+        this.GetContext().StartFullTracking();
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Sets the fields given of the selected actor's description; height and body lengths are
+    /// fitted by the session.
+    /// </summary>
+    private ApiResponse OperationFour(CommandRequest request)
+    {
+        ActorModels.ActorDescription args = ExceptionMapper.ToObjectOrThrow<ActorModels.ActorDescription>(((CommandMessage)request).Arguments, true, null);
+        ActorModels.ActorDimensions dims = args.Dimensions ?? new ActorModels.ActorDimensions();
+        if (args.Gender != null)
+            this.GetContext().ActorProperties.Gender = EnumTextConverter.ParseGender(args.Gender, ExceptionMapper.GetPropertyPath(args, x => x.Gender));
+        if (args.ClothingModel != null)
+            this.GetContext().ActorProperties.ClothingModel = EnumTextConverter.ParseClothingModel(args.ClothingModel, ExceptionMapper.GetPropertyPath(args, x => x.ClothingModel));
+        this.ValidateNullable(args.ShirtLength, ExceptionMapper.GetPropertyPath(args, x => x.ShirtLength), this.SetActorShirtLength);
+        this.ValidateNullable(args.LongSleeveLength, ExceptionMapper.GetPropertyPath(args, x => x.LongSleeveLength), this.SetActorLongSleeveLength);
+        this.ValidateNullable(args.ShortSleeveLength, ExceptionMapper.GetPropertyPath(args, x => x.ShortSleeveLength), this.SetActorShortSleeveLength);
+        this.ValidateNullable(dims.BodyMassIndex, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.BodyMassIndex), this.SetActorBmi);
+        this.ValidateNullable(dims.ChestScale, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.ChestScale), this.SetActorChestScale);
+        this.ValidateNullable(dims.BustScale, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.BustScale), this.SetActorBustScale);
+        this.ValidateNullable(dims.WaistScale, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.WaistScale), this.SetActorWaistScale);
+        this.ValidateNullable(dims.HipsScale, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.HipsScale), this.SetActorHipsScale);
+        this.ValidateNullable(dims.BellyScale, ExceptionMapper.GetPropertyPath(args, x => x.Dimensions.BellyScale), this.SetActorBellyScale);
+        this.GetContext().ApplyBodyMeasurements(args.Height, dims.HeadHeight, dims.ShouldersWidth, dims.ArmLength, dims.ForearmLength, dims.LegLength, dims.LowerlegLength, dims.FootLength);
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
     /// A null value means the field was left out, so nothing is checked or set; otherwise the range
     /// check runs before the setter.
     /// </summary>
@@ -115,12 +163,12 @@ internal sealed partial class ActorActionHandler : CommandHandlerBase
 
     /// <summary>
     /// Accepts the closed range -1 to 1, so both -1 and 1 pass; outside it the name is handed to
-    /// ExceptionMapper.Report.
+    /// ExceptionMapper.ThrowWrapped.
     /// </summary>
     private void ValidateRange(float value, string name)
     {
         if (value < -1 || value > 1)
-            ExceptionMapper.Report(name, null, false);
+            ExceptionMapper.ThrowWrapped(name, null, false);
     }
 
     /// <summary>

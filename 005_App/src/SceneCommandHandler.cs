@@ -22,31 +22,30 @@ internal sealed partial class SceneCommandHandler : CommandHandlerBase
 
 	private static void ApplyCameraSettings(CommandArgs args, ProjectSettings settings)
 	{
-		// A field of view under 10 degrees is reported, but the value is still stored.
+		// A field of view under 10 degrees is refused.
 		if (args.CameraFov.HasValue && args.CameraFov.Value < 10.0)
 		{
-			ExceptionMapper.ReportError(ResourceStrings4.GetString(-194593129), null, false);
+			ExceptionMapper.ThrowWrapped(ResourceStrings4.GetString(-194593129), null, false);
 		}
-		settings.CameraFov = args.CameraFov;
+		settings.FrameRate = args.CameraFov;
 		settings.IsLooping = args.AutoAdjustFov ?? false;
 		// Automatic camera detection defaults to on when the request omits it, while looping
 		// defaults to off.
-		settings.AutoDetectCameraPositions = args.AutoDetectInitialCameraPositions ?? true;
+		settings.IsImported = args.AutoDetectInitialCameraPositions ?? true;
 	}
 
 	private void ApplyScene(CommandArgs args, ProjectSettings settings)
 	{
-		settings.SceneFilePath = args.SceneFilePath;
+		settings.FilePath = args.SceneFilePath;
 		settings.Appearances = LoadAppearances(args.Actors);
 	}
 
 	private ActorAppearance[] LoadAppearances(object[] actors)
 	{
-		// The error is reported, but execution continues and a null array would then fail in
-		// Select.
+		// A null or empty list is refused.
 		if (actors == null || actors.Length == 0)
 		{
-			ExceptionMapper.ReportError(ResourceStrings4.GetString(-194593113), null, false);
+			ExceptionMapper.ThrowWrapped(ResourceStrings4.GetString(-194593113), null, false);
 		}
 		return actors.Select((actor, index) => LoadAppearance(actor, index)).ToArray();
 	}
@@ -63,9 +62,19 @@ internal sealed partial class SceneCommandHandler : CommandHandlerBase
 		}
 		if (json == null)
 		{
-			throw ExceptionMapper.CreateException(string.Format(ResourceStrings4.GetString(-194593100), index), null, false);
+			throw ExceptionMapper.CreateWrappedException(string.Format(ResourceStrings4.GetString(-194593100), index), null, false);
 		}
 		return ParseAppearance(json, index);
+	}
+
+	/// <summary>
+	/// Fields the object leaves out keep this actor's default appearance.
+	/// </summary>
+	private ActorAppearance ParseAppearance(JObject json, int index)
+	{
+		ActorAppearance appearance = ActorProperties.GetDefaultAppearance(defaultAppearance, index);
+		new JsonSerializer().Populate(json.CreateReader(), appearance);
+		return appearance;
 	}
 
 	private static ActorAppearance LoadAppearanceFile(string path)
