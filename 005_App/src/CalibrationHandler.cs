@@ -20,7 +20,7 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 
 		if (command == "digit2")
 		{
-			// The result of each handler is passed through oky.
+			// The result of each handler is passed through RunOnDispatcher.
 			return RunOnDispatcher(() => xwi(request));
 		}
 
@@ -38,6 +38,58 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 
 		// Commands not matched here fall through to the base handler.
 		return base.Process(request);
+	}
+
+	/// <summary>
+	/// Applies the calibration settings that the request gives, then starts the calibration as the
+	/// scene panel's buttons do: ground planes cleared, then the board calibration, or the joint
+	/// calibration when board is false.
+	/// </summary>
+	private void xwi(CommandRequest request)
+	{
+		CalibrationArgs args = ExceptionMapper.ToObjectOrThrow<CalibrationArgs>(((CommandMessage)request).Arguments, true, null);
+		evveTix.MotionCapture.CalibrationSettings settings = GetContext().CalibrationSettings;
+		try
+		{
+			if (args.AutoDetectInitialCameraPositions.HasValue)
+				settings.AutoDetectInitialCamera = args.AutoDetectInitialCameraPositions.Value;
+			if (args.AutoAdjustFov.HasValue)
+				settings.AutoAdjustFOV = args.AutoAdjustFov.Value;
+			if (args.MarkerSpotSize != null)
+				settings.CalibrationMarkerSize = EnumTextConverter.ParseCalibrationMarkerSize(args.MarkerSpotSize, ExceptionMapper.GetPropertyPath(args, x => x.MarkerSpotSize));
+			if (args.MarkerColor != null)
+				settings.MarkerColor = EnumTextConverter.ParseHtmlColor(args.MarkerColor, ExceptionMapper.GetPropertyPath(args, x => x.MarkerColor));
+			if (args.CalibrationMode != null)
+				settings.CalibrationMode = EnumTextConverter.ParseCalibrationMode(args.CalibrationMode, ExceptionMapper.GetPropertyPath(args, x => x.CalibrationMode));
+		}
+		catch (System.ArgumentException e)
+		{
+			ExceptionMapper.ThrowWrapped(null, e, false);
+		}
+		GetContext().ClearGroundPlanes();
+		if (args.Board ?? true)
+			GetContext().TryStartCalibration(true);
+		else
+			GetContext().TryStartJointCalibration(true);
+	}
+
+	/// <summary>
+	/// Marks the ground in each of the request's frames (at its valid inlier markers), or clears it
+	/// there when clear is set; every frame is checked before any is changed.
+	/// </summary>
+	private void xwj(CommandRequest request, bool clear)
+	{
+		GroundArgs args = ExceptionMapper.ToObjectOrThrow<GroundArgs>(((CommandMessage)request).Arguments, true, null);
+		if (System.Array.Exists(args.Frames, IsPastLastFrame))
+			ExceptionMapper.ThrowWrapped(null, ExceptionMapper.CreateInvalidValueArgumentException(ExceptionMapper.GetPropertyPath(args, x => x.Frames), null, false), false);
+		foreach (int frame in args.Frames)
+		{
+			if (clear)
+				GetContext().ClearGroundInFrame(frame);
+			else
+				for (int marker = 0; marker < GetContext().Project.GetMarkersPerFrame(); marker++)
+					GetContext().MarkGroundAt(frame, marker);
+		}
 	}
 
 	/// <summary>

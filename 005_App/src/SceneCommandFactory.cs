@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using SharpDX;
 using evveTix.MotionCapture;
 
 internal sealed partial class SceneCommandFactory : CommandHandlerBase
@@ -55,6 +56,27 @@ internal sealed partial class SceneCommandFactory : CommandHandlerBase
 	private ApiResponse SaveScene(CommandRequest request)
 	{
 		return ExecuteFileCommand(request, SaveProjectFile);
+	}
+
+	/// <summary>
+	/// Hands the request's file path to the given load or save.
+	/// </summary>
+	private ApiResponse ExecuteFileCommand(CommandRequest request, Action<string> fileAction)
+	{
+		LoadSaveSceneArgs args = ExceptionMapper.ToObjectOrThrow<LoadSaveSceneArgs>(((CommandMessage)request).Arguments, true, null);
+		fileAction(args.FilePath);
+		return ApiResponse.OkResponse;
+	}
+
+	/// <summary>
+	/// Moves the coordinate system by the shifts and turns it by cameraAzimuth degrees about the
+	/// vertical axis, reported through the scene as the floor-adjust tool reports a drag; the
+	/// session then moves the content by the inverse.
+	/// </summary>
+	private void MoveCoordinateSystem(CommandRequest request)
+	{
+		MoveCoordinateSystemArgs args = ExceptionMapper.ToObjectOrThrow<MoveCoordinateSystemArgs>(((CommandMessage)request).Arguments, true, null);
+		GetContext().Scene.RaisePoseChanged(new Vector3(args.ShiftX ?? 0f, args.ShiftY ?? 0f, args.ShiftZ ?? 0f), Quaternion.RotationAxis(Vector3.UnitY, MathUtil.DegreesToRadians(args.CameraAzimuth ?? 0f)));
 	}
 
 	private void LoadProjectFile(string filePath)
