@@ -38,7 +38,7 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
         if (GetContext().Scene.ProjectDescriptor.IsLiveSession) {
             return ApiResponse.CreateError(ResourceStrings4.GetString(-194594660), Array.Empty<object>());
         }
-        GetContext().ConnectSources(true);
+        GetContext().DispatchFlag(true);
         return ApiResponse.OkResponse;
     }
 
@@ -48,8 +48,21 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
         if (!GetContext().Scene.ProjectDescriptor.IsLiveSession) {
             return ApiResponse.CreateSuccess(ResourceStrings4.GetString(-194594629));
         }
-        GetContext().DisconnectSources(true);
+        GetContext().Reload(true);
         return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Finds the named hosts, starts them and the live broadcast; null names take every source.
+    /// </summary>
+    private System.Threading.Tasks.Task ConnectStudioSources(CommandRequest command) {
+        ConnectToSourcesArgs args = ExceptionMapper.ToObjectOrThrow<ConnectToSourcesArgs>(((CommandMessage)command).Arguments, true, null);
+        return GetContext().GetLiveSourcesByNameAsync(args.Timeout ?? DefaultTimeout, args.HostNames);
+    }
+
+    private System.Threading.Tasks.Task DiscoverSources(CommandRequest command) {
+        DiscoverSourcesArgs args = ExceptionMapper.ToObjectOrThrow<DiscoverSourcesArgs>(((CommandMessage)command).Arguments, false, null);
+        return GetContext().GetLiveSourcesByNameAsync(args?.Timeout ?? DefaultTimeout, null);
     }
 
     private ApiResponse StopLiveSource() {
@@ -63,6 +76,21 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
 
         GetContext().LiveStatus.Disconnect();
         return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Records into the given project path, else into the session's destination file name.
+    /// </summary>
+    private ApiResponse StartRecording(CommandRequest command) {
+        RequireLiveSession();
+        StartRecordingArgs args = ExceptionMapper.ToObjectOrThrow<StartRecordingArgs>(((CommandMessage)command).Arguments, false, null);
+        if (args?.ProjectPath != null) {
+            GetContext().DestinationFileName = args.ProjectPath;
+        }
+        GetContext().LiveStatus.StartRecording(true);
+        StartRecordingResult result = new StartRecordingResult();
+        result.ProjectPath = GetContext().LiveStatus.RecordingProjectPath;
+        return ApiResponse.CreateSuccess(result);
     }
 
     private ApiResponse StopRecording() {
@@ -133,8 +161,8 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
         /// </summary>
         static public StopRecordingResult FromRecordingResult(RecordingInfo result) {
             StopRecordingResult o = new StopRecordingResult();
-            o.ProjectPath = result.GetProjectPath();
-            o.FrameCount = result.GetFrameCount();
+            o.ProjectPath = result.GetProjectFilePath();
+            o.FrameCount = result.GetFramesSaved();
             o.Duration = result.Duration;
             return o;
         }

@@ -23,10 +23,10 @@ internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
         // selects a branch; the first match wins.
         if (operationName == ResourceStrings4.GetString(-194599721))
             return RunOnDispatcher(
-                new Action(() => GetContext().SetPlaybackEnabled(false)));
+                new Action(() => GetContext().Play(false)));
         if (operationName == ResourceStrings4.GetString(-194599004))
             return RunOnDispatcher(
-                new Action(() => GetContext().SetPlaybackEnabled(true)));
+                new Action(() => GetContext().Play(true)));
         // Stepping past the last frame or before the first throws from SetFrame rather than
         // wrapping or clamping.
         if (operationName == ResourceStrings4.GetString(-194598968))
@@ -37,7 +37,7 @@ internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
                 new Action(() => SetFrame(GetContext().CurrentFrame - 1)));
         if (operationName == ResourceStrings4.GetString(-194600682))
             return RunOnDispatcher(
-                new Action(() => GetContext().ResetTimeline()));
+                new Action(() => GetContext().Pause()));
         // Frame selection and video export take the request and produce their own response, so
         // they go through the Func overload instead of Action.
         if (operationName == ResourceStrings4.GetString(-194600598))
@@ -67,6 +67,30 @@ internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
         }
 
         GetContext().CurrentFrame = frame;
+    }
+
+    private ApiResponse SelectFrame(CommandRequest request)
+    {
+        FrameSelectArguments args = ExceptionMapper.ToObjectOrThrow<FrameSelectArguments>(((CommandMessage)request).Arguments, true, null);
+        SetFrame(args.FrameIndex);
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Starts the session's export of the take (of all frames without one); codec and quality
+    /// keep AviEncodingSettings' defaults where absent.
+    /// </summary>
+    private ApiResponse ExportVideo(CommandRequest request)
+    {
+        ExportVideoArguments args = ExceptionMapper.ToObjectOrThrow<ExportVideoArguments>(((CommandMessage)request).Arguments, true, null);
+        evveTix.Video.AviEncodingSettings settings = new evveTix.Video.AviEncodingSettings();
+        if (args.Encoding != null)
+            settings.VideoCodec = args.Encoding;
+        if (args.Quality.HasValue)
+            settings.VideoEncodingQuality = args.Quality.Value;
+        evveTix.CharacterAnimation.TimelineClip take = args.TakeIndex.HasValue ? GetContext().Project.GetTakesTrack()[args.TakeIndex.Value] : null;
+        GetContext().ExportVideo(args.FileName, take, settings, null);
+        return ApiResponse.OkResponse;
     }
 
     private class ExportVideoArguments
