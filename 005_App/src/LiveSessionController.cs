@@ -82,7 +82,6 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
     /// Records into the given project path, else into the session's destination file name.
     /// </summary>
     private ApiResponse StartRecording(CommandRequest command) {
-        RequireLiveSession();
         StartRecordingArgs args = ExceptionMapper.ToObjectOrThrow<StartRecordingArgs>(((CommandMessage)command).Arguments, false, null);
         if (args?.ProjectPath != null) {
             GetContext().DestinationFileName = args.ProjectPath;
