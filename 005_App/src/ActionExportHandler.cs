@@ -8,7 +8,7 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
     public ActionExportHandler(System.Windows.Threading.Dispatcher dispatcher, MotionCaptureSession session) : base(dispatcher, session) { }
 
     /// <summary>
-    /// The closure holds the request so each deferred Run method can reach it when RunCommand
+    /// The closure holds the request so each deferred Run method can reach it when RunOnDispatcher
     /// invokes it.
     /// </summary>
     public override ApiResponse Process(CommandRequest request)
@@ -54,8 +54,8 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
     {
         ExportProps res = new ExportProps();
         res.AdvancedMotionTransfer = GetContext().AdvancedMotionTransferEnabled;
-        res.RecenterCoordinateSystemOnCharacter = GetContext().Project.GetExportSettings().RecenterOnExportEnabled;
-        res.ExportTPoseInFirstFrame = GetContext().Project.GetExportSettings().ExportTPoseEnabled;
+        res.RecenterCoordinateSystemOnCharacter = GetContext().Project.GetOptions().RecenterOnExportEnabled;
+        res.ExportTPoseInFirstFrame = GetContext().Project.GetOptions().ExportTPoseEnabled;
         return ApiResponse.CreateSuccess(res);
     }
 
@@ -67,7 +67,104 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
         {
             return ApiResponse.CreateSuccess(ResourceStrings4.GetString(-194594384));
         }
-        GetContext().StopStreamingAnimation();
+        GetContext().RefreshStreaming();
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Exports the animation to filePath as the motion transfer panel's export does, without its
+    /// dialogs: the options given are stored in the project first, and an FBX format given reaches
+    /// the exporter's options view as its title ("binary|version").
+    /// </summary>
+    private ApiResponse ImportAction(CommandRequest request)
+    {
+        FilePathResolver resolver = new FilePathResolver();
+        resolver.exportArgs = ExceptionMapper.ToObjectOrThrow<ExportArgs>(((CommandMessage)request).Arguments, true, null);
+        ExportArgs args = resolver.exportArgs;
+        if (args.ExportCameras.HasValue)
+        {
+            GetContext().Project.GetOptions().ExportCamerasEnabled = args.ExportCameras.Value;
+        }
+        if (args.TargetFrameRate.HasValue)
+        {
+            GetContext().Project.GetOptions().ExportFramesPerSecond = args.TargetFrameRate.Value;
+        }
+        if (args.LoopAnimation.HasValue)
+        {
+            GetContext().Project.GetOptions().ExportLoopAnimationEnabled = args.LoopAnimation.Value;
+        }
+        if (args.StoreRemovedTranslationToRoot.HasValue)
+        {
+            GetContext().Project.GetOptions().ExportStoreRemovedTranslationToRootEnabled = args.StoreRemovedTranslationToRoot.Value;
+        }
+        VisibilityPredicate predicate = SharedPredicate.cache ?? (SharedPredicate.cache = SharedPredicate.Instance.Matches);
+        if (args.FbxIsBinary.HasValue || args.FbxVersion != null)
+        {
+            NameMatcher matcher = new NameMatcher();
+            matcher.title = string.Join("|", args.FbxIsBinary, args.FbxVersion);
+            predicate = matcher.MatchesName;
+        }
+        return GetContext().TryConfirmRegionAction(null, resolver.ReadFilePath, predicate, false) ? ApiResponse.OkResponse : ApiResponse.FailedResponse;
+    }
+
+    /// <summary>
+    /// Sets the settings that GetProjectSettings reports; a setting left out keeps its value.
+    /// </summary>
+    private ApiResponse ExportAction(CommandRequest request)
+    {
+        ExportProps args = ExceptionMapper.ToObjectOrThrow<ExportProps>(((CommandMessage)request).Arguments, true, null);
+        if (args.AdvancedMotionTransfer.HasValue)
+        {
+            GetContext().AdvancedMotionTransferEnabled = args.AdvancedMotionTransfer.Value;
+        }
+        if (args.RecenterCoordinateSystemOnCharacter.HasValue)
+        {
+            GetContext().Project.GetOptions().RecenterOnExportEnabled = args.RecenterCoordinateSystemOnCharacter.Value;
+        }
+        if (args.ExportTPoseInFirstFrame.HasValue)
+        {
+            GetContext().Project.GetOptions().ExportTPoseEnabled = args.ExportTPoseInFirstFrame.Value;
+        }
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Loads a motion transfer profile into the selected character, as the panel's load does.
+    /// </summary>
+    private ApiResponse LoadAction(CommandRequest request)
+    {
+        LoadProfileArgs args = ExceptionMapper.ToObjectOrThrow<LoadProfileArgs>(((CommandMessage)request).Arguments, true, null);
+        GetContext().ImportTransferProfile(args.ProfilePath);
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Loads the target character from filePath as the motion transfer panel does; rigName names
+    /// the built-in profile whose mapping is applied where the panel asks for one.
+    /// </summary>
+    private ApiResponse SaveAction(CommandRequest request)
+    {
+        LoadCharacterArgs args = ExceptionMapper.ToObjectOrThrow<LoadCharacterArgs>(((CommandMessage)request).Arguments, true, null);
+        GetContext().SetTargetCharacterDescriptor(ExportProfile.FromFile(args.FilePath));
+        if (!string.IsNullOrEmpty(args.RigName))
+        {
+            GetContext().ImportTransferProfile(new System.IO.StringReader(ExportProfile.Parse(args.RigName).CreateProfile(GetContext().Character3D, GetContext().GraphicsDevice).SaveToString()));
+        }
+        GetContext().TryCompleteTransfer();
+        return ApiResponse.OkResponse;
+    }
+
+    /// <summary>
+    /// Starts streaming the animation as the streaming button does, on the given UDP port if any.
+    /// </summary>
+    private ApiResponse CloseAction(CommandRequest request)
+    {
+        StartStreamingArgs args = ExceptionMapper.ToObjectOrThrow<StartStreamingArgs>(((CommandMessage)request).Arguments, false, null);
+        if (args != null && args.UdpPort.HasValue)
+        {
+            GetContext().AnimationStreamingUdpPort = args.UdpPort.Value;
+        }
+        GetContext().SetStreamingEnabled(false);
         return ApiResponse.OkResponse;
     }
 
