@@ -48,6 +48,43 @@ internal sealed partial class BiomechCommandHandler : CommandHandlerBase
         return base.Process(request);
     }
 
+    /// <summary>
+    /// Loads the bone and camera profile into the session's biomech editor.
+    /// </summary>
+    private void LoadProfileCommand(CommandRequest request)
+    {
+        LoadProfileArgs args = ExceptionMapper.ToObjectOrThrow<LoadProfileArgs>(((CommandMessage)request).Arguments, true, null);
+        GetContext().BiomechEditor.LoadProfile(args.ProfilePath);
+    }
+
+    /// <summary>
+    /// Sets the editor's point-cloud options that the request gives (a missing one keeps the
+    /// editor's value, as a missing camera list keeps the cameras) and runs the editor's point-cloud
+    /// export into folderPath/fileName, of all frames unless currentFrameOnly.
+    /// </summary>
+    private void ExportPointcloudCommand(CommandRequest request)
+    {
+        ExportPointcloudArgs args = ExceptionMapper.ToObjectOrThrow<ExportPointcloudArgs>(((CommandMessage)request).Arguments, true, null);
+        GetContext().BiomechEditor.PointCloudExportFormat = EnumTextConverter.ParsePointCloudFormat(args.Format, ExceptionMapper.GetPropertyPath(args, x => x.Format));
+        if (args.SubtractBackground.HasValue) GetContext().BiomechEditor.PointCloudSubtractBackgroundSelected = args.SubtractBackground.Value;
+        if (args.ExportRGB.HasValue) GetContext().BiomechEditor.PointCloudRGBSelected = args.ExportRGB.Value;
+        if (args.SubtractBackgroundThreshold.HasValue) GetContext().BiomechEditor.PointCloudSubtractBackgroundThreshold = args.SubtractBackgroundThreshold.Value;
+        if (args.CameraIndices != null)
+            for (int i = 0; i < GetContext().BiomechEditor.DepthCamerasExportMap.Count; i++)
+                GetContext().BiomechEditor.DepthCamerasExportMap[i].IncludeInExport = Array.IndexOf(args.CameraIndices, i) >= 0;
+        GetContext().BiomechEditor.ExportPointCloud(null, args.CurrentFrameOnly != true, System.IO.Path.Combine(args.FolderPath, args.FileName));
+    }
+
+    /// <summary>
+    /// Runs the editor's bone-data export in the given format to filePath; errors are not handled
+    /// by the editor but reach the reply.
+    /// </summary>
+    private void ExportBonesDataCommand(CommandRequest request)
+    {
+        ExportBonesDataArgs args = ExceptionMapper.ToObjectOrThrow<ExportBonesDataArgs>(((CommandMessage)request).Arguments, true, null);
+        GetContext().BiomechEditor.ExportBonesDataToFile(EnumTextConverter.ParseExportFormat(args.Format, ExceptionMapper.GetPropertyPath(args, x => x.Format)), args.FilePath, true);
+    }
+
     private class LoadProfileArgs
     {
         [JsonProperty("profilePath")]

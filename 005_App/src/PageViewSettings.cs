@@ -93,6 +93,50 @@ internal sealed partial class PageViewSettings : CommandHandlerBase
     }
 
     /// <summary>
+    /// Applies the view settings that the request gives, on the members GetViewParams reads; the
+    /// opacities are checked before anything changes.
+    /// </summary>
+    private void SetViewParams(CommandRequest request)
+    {
+        ViewProps p = ExceptionMapper.ToObjectOrThrow<ViewProps>(((CommandMessage)request).Arguments, true, null);
+        try
+        {
+            CheckDoubleArg(p.SkinOpacity, ExceptionMapper.GetPropertyPath(p, x => x.SkinOpacity));
+            CheckDoubleArg(p.VideoOpacity, ExceptionMapper.GetPropertyPath(p, x => x.VideoOpacity));
+            CheckDoubleArg(p.DepthOpacity, ExceptionMapper.GetPropertyPath(p, x => x.DepthOpacity));
+            ApplyIf(p.Bones, v => GetContext().ShowBones = v.Value);
+            ApplyIf(p.Skin, v => GetContext().ShowSkin = v.Value);
+            ApplyIf(p.SkinOpacity, v => GetContext().SkinOpacity = (float)v.Value);
+            ApplyIf(p.ViewportBackgroundColor, v => GetContext().Scene.ViewportBackgroundColor = EnumTextConverter.ParseHtmlColor(v, ExceptionMapper.GetPropertyPath(p, x => x.ViewportBackgroundColor)));
+            ApplyIf(p.Cameras, v => GetContext().Scene.ShowCameras = v.Value);
+            ApplyIf(p.CurrentCamera, v => GetContext().SelectCamera(v.Value));
+            ApplyIf(p.GroundPlane, v => GetContext().Scene.ShowGround = v.Value);
+            ApplyIf(p.ViewBackground, v => GetContext().Scene.ShowBackground = v.Value);
+            ApplyIf(p.CurrentActor, v => GetContext().SelectedCharacterIndex = v.Value);
+            ApplyIf(p.Trajectories, v => GetContext().ShowTrajectories = v.Value);
+            ApplyIf(p.SkeletonStrobe, v => GetContext().ShowStrobe = v.Value);
+            ApplyIf(p.ExtraSkeletonStrobe, v => GetContext().ShowExtraStrobe = v.Value);
+            ApplyIf(p.CollisionObjects, v => GetContext().ShowCollisionObjects = v.Value);
+            ApplyIf(p.MassObjects, v => GetContext().ShowMassObjects = v.Value);
+            ApplyIf(p.PoseMismatch, v => GetContext().ShowPoseMismatch = v.Value);
+            ApplyIf(p.Video, v => GetContext().ShowVideo = v.Value);
+            ApplyIf(p.VideoOpacity, v => GetContext().VideoOpacity = (float)v.Value);
+            ApplyIf(p.VideoThumbnails, v => GetContext().Scene.ShowThumbnails = v.Value);
+            ApplyIf(p.LightSource, v => GetContext().Scene.ShowSourceOfLight = v.Value);
+            ApplyIf(p.AlignColorVideoToDepth, v => GetContext().Scene.AlignColorVideoToDepth = v.Value);
+            ApplyIf(p.ColorPointCloudWithRgbData, v => GetContext().Scene.ShowColoredPointCloudForDepth = v.Value);
+            ApplyIf(p.Depth, v => GetContext().ShowDepth = v.Value);
+            ApplyIf(p.DepthOpacity, v => GetContext().DepthOpacity = (float)v.Value);
+            ApplyIf(p.DepthFromAllSensors, v => GetContext().Scene.ShowDepthFromAllSensors = v.Value);
+            ApplyIf(p.HideBackground, v => GetContext().Scene.HideBackground = v.Value);
+        }
+        catch (ArgumentException e)
+        {
+            ExceptionMapper.ThrowWrapped(null, e, false);
+        }
+    }
+
+    /// <summary>
     /// Applies an optional value only if the caller supplied it. A null value leaves the current
     /// setting unchanged.
     /// </summary>
