@@ -216,9 +216,9 @@ namespace velveMex
                 throw new ArgumentOutOfRangeException();
             }
             // The bounds are checked before pinning, so the pointer code can assume both ranges
-            // are in the arrays. With large frames and many bytes per pixel, the product can
-            // overflow int.
-            if (src.Length < (srcOffset + (this.SrcWidth * this.SrcHeight * bytesPerPixel)))
+            // are in the arrays. The sizes are computed in long, so large frames and many bytes
+            // per pixel cannot overflow int.
+            if (src.Length < ((long)srcOffset + ((long)this.SrcWidth * this.SrcHeight * bytesPerPixel)))
             {
                 throw new ArgumentException();
             }
@@ -230,7 +230,7 @@ namespace velveMex
             {
                 throw new ArgumentOutOfRangeException();
             }
-            if (dst.Length < (dstOffset + (this.DstWidth * this.DstHeight * bytesPerPixel)))
+            if (dst.Length < ((long)dstOffset + ((long)this.DstWidth * this.DstHeight * bytesPerPixel)))
             {
                 throw new ArgumentException();
             }
