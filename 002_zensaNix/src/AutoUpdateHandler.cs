@@ -353,13 +353,20 @@ namespace zensaNix {
             // Progress<T> is created on the UI thread. Reports are still marshalled by
             // UpdateProgressValue.
             var p = new Progress<double>(this.UpdateProgressValue);
-            this.cancellation = new CancellationTokenSource();
+            var cts = this.cancellation = new CancellationTokenSource();
             var ctoken = this.cancellation.Token;
             // Passing the token to StartNew ends a download cancelled before it starts as
             // Canceled, without running it. The continuation runs for every outcome and hands the
-            // task to the UI thread.
+            // task of the current download to the UI thread; one replaced by a newer check or
+            // download only disposes its own source.
             Task.Factory.StartNew(() => this.manager.DownloadAndRunInstaller(p, ctoken), ctoken)
-                .ContinueWith(t => this.Dispatcher.Invoke(new Action<Task<bool>>(this.OnDownloadFinished), t));
+                .ContinueWith(t => this.Dispatcher.Invoke(() => {
+                    if (this.cancellation == cts) {
+                        this.OnDownloadFinished(t);
+                    } else {
+                        cts.Dispose();
+                    }
+                }));
         }
 
         private void StartCheckForUpdate() {
@@ -367,13 +374,20 @@ namespace zensaNix {
             this.IsProgressKnown = false;
             this.StatusText = "Communicating with the update server";
 
-            this.cancellation = new CancellationTokenSource();
+            var cts = this.cancellation = new CancellationTokenSource();
             var ctoken = this.cancellation.Token;
             
             // Same pattern as the download: the token stops a check that has not started yet, and
-            // every outcome reaches OnCheckForUpdateCompleted on the UI thread.
+            // every outcome of the current check reaches OnCheckForUpdateCompleted on the UI thread.
+            // A check replaced by a newer one only disposes its own source.
             Task.Factory.StartNew(() => this.manager.CheckForNewerVersionOnServer(ctoken), ctoken)
-                .ContinueWith(t => this.Dispatcher.Invoke(new Action<Task<bool>>(this.OnCheckForUpdateCompleted), t));
+                .ContinueWith(t => this.Dispatcher.Invoke(() => {
+                    if (this.cancellation == cts) {
+                        this.OnCheckForUpdateCompleted(t);
+                    } else {
+                        cts.Dispose();
+                    }
+                }));
         }
 
         private void CheckForUpdate() {
