@@ -20,6 +20,9 @@ namespace zensaNix {
 
             // Get size of the area to capture
             Rect bounds = VisualTreeHelper.GetDescendantBounds(target);
+            if (bounds.IsEmpty) {
+                return null;
+            }
 
             // Get dimensions in pixels
             RenderTargetBitmap rtb = new RenderTargetBitmap(
