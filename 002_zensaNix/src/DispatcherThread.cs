@@ -38,33 +38,39 @@ namespace zensaNix
 
     public void Dispose()
     {
+      Dispatcher dispatcherCopy;
+      Thread threadCopy;
       lock (syncRoot)
       {
         trace.Information("Disposing");
-        if (dispatcher != null)
-        {
-          trace.Information("dispatcher.InvokeShutdown()...");
-          // Ends Dispatcher.Run on the loop thread. Nulling the field makes IsDisposed true and
-          // later calls throw ObjectDisposedException, and a second Dispose skips this block.
-          dispatcher.InvokeShutdown();
-          dispatcher = null;
-          trace.Information("dispatcher.InvokeShutdown() - DONE");
-        }
-
-        if (thread != null)
-        {
-          if (thread.ThreadState != System.Threading.ThreadState.Unstarted)
-          {
-            trace.Information("thread.Join()...");
-            // Waits for the loop to exit. Calling Dispose from an action on the loop thread would
-            // make that thread wait for itself.
-            thread.Join();
-            trace.Information("thread.Join() - DONE");
-          }
-          thread = null;
-        }
-        trace.Information("Disposed");
+        // Nulling the fields makes IsDisposed true and later calls throw ObjectDisposedException,
+        // and a second Dispose skips the blocks below.
+        dispatcherCopy = dispatcher;
+        dispatcher = null;
+        threadCopy = thread;
+        thread = null;
       }
+
+      if (dispatcherCopy != null)
+      {
+        trace.Information("dispatcher.InvokeShutdown()...");
+        // Ends Dispatcher.Run on the loop thread.
+        dispatcherCopy.InvokeShutdown();
+        trace.Information("dispatcher.InvokeShutdown() - DONE");
+      }
+
+      if (threadCopy != null)
+      {
+        if (threadCopy.ThreadState != System.Threading.ThreadState.Unstarted)
+        {
+          trace.Information("thread.Join()...");
+          // Waits for the loop to exit. Calling Dispose from an action on the loop thread would
+          // make that thread wait for itself.
+          threadCopy.Join();
+          trace.Information("thread.Join() - DONE");
+        }
+      }
+      trace.Information("Disposed");
     }
 
     public DispatcherTimer CreateTimer(TimeSpan interval, DispatcherPriority priority, EventHandler callback)
