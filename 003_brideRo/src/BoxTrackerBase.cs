@@ -78,7 +78,7 @@ namespace brideRo
         protected static bool DetectJunkOutput(BoxOutput output)
         {
             return (output != null && output.BoundingBoxConfidences != null && output.BoundingBoxConfidences.Any(c => float.IsNaN(c) || float.IsInfinity(c) || c < -0.1f || c > 1.1f)) ||
-                (output.BoundingBoxes != null && output.BoundingBoxes.Any(b => float.IsNaN(b.X) && float.IsNaN(b.Y) && float.IsNaN(b.Width) && float.IsNaN(b.Height)));
+                (output != null && output.BoundingBoxes != null && output.BoundingBoxes.Any(b => float.IsNaN(b.X) && float.IsNaN(b.Y) && float.IsNaN(b.Width) && float.IsNaN(b.Height)));
         }
     }
 }
