@@ -27,6 +27,14 @@ namespace brideRo
         public override void Dispose()
         {
             SharedGpuResources.FreeAllTextureWrappers();
+            try
+            {
+                boxEstimatorRunTask?.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
+            boxEstimatorRunTask = null;
             boxEstimator?.Dispose();
             boxEstimator = null;
             boxEstimatorInputImage?.Dispose();
@@ -88,7 +96,16 @@ namespace brideRo
                 output = null;
                 return false;
             }
-            if (!boxEstimatorRunTask.Wait(timeoutMs))
+            bool completed;
+            try
+            {
+                completed = boxEstimatorRunTask.Wait(timeoutMs);
+            }
+            catch (AggregateException)
+            {
+                completed = true;
+            }
+            if (!completed)
             {
                 output = null;
                 return false;
