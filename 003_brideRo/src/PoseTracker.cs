@@ -184,6 +184,11 @@ namespace brideRo
                 return true;
             }
 
+            if (lastException != null)
+            {
+                throw lastException;
+            }
+
             // A zero timeout makes this a non-blocking poll.
             if (timeoutMs == 0)
             {
@@ -199,7 +204,17 @@ namespace brideRo
 
             // The event can be set for a result another caller already took, so this may still
             // return false.
-            return outQueue.TryDequeue(out output);
+            if (outQueue.TryDequeue(out output))
+            {
+                return true;
+            }
+
+            if (lastException != null)
+            {
+                throw lastException;
+            }
+
+            return false;
         }
 
         #region private methods
@@ -281,8 +296,9 @@ namespace brideRo
             }
             catch (Exception e)
             {
-                // Stored for the next TryEnqueue to rethrow; the loop has ended at this point.
+                // Stored for the next TryEnqueue or TryPopResult to rethrow; the loop has ended at this point.
                 lastException = e;
+                outSignal.Set();
             }
             finally
             {

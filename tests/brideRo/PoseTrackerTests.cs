@@ -108,6 +108,17 @@ namespace Tests.brideRo
         }
 
         [Fact]
+        public void PoseTracker_HandsAWorkerFailureToTheWaitingCaller()
+        {
+            // Cameras of two sizes: the worker can't make its one input image and stops.
+            var cameras = new[] { Cameras[0], new CameraParameters { Width = 8, Height = 4, FocalLength = 500f } };
+            using (var tracker = new PoseTracker(new PoseTrackingOptions(), cameras))
+            {
+                Assert.Throws<InvalidOperationException>(() => tracker.TryPopResult(out _, 5000));
+            }
+        }
+
+        [Fact]
         public void PoseTracker_RefusesUnsupportedFormatsAndAFullQueue()
         {
             using (var tracker = new PoseTracker(new PoseTrackingOptions(), Cameras, maxQueueSize: 0))
