@@ -123,7 +123,7 @@ namespace brideRo
 
             // Wait returns false on timeout; the task stays pending so a later call can collect
             // it.
-            if (!poseEstimatorRunTask.Wait(timeoutMs))
+            if (!Task.WhenAny(poseEstimatorRunTask).Wait(timeoutMs))
             {
                 output = null;
                 return false;
@@ -157,6 +157,12 @@ namespace brideRo
         {
             // Frees the wrappers for every tracker, since the wrapper map is static and shared.
             SharedGpuResources.FreeAllTextureWrappers();
+            // A pending run still uses the estimator and the input image, so it completes first.
+            if (poseEstimatorRunTask != null)
+            {
+                Task.WhenAny(poseEstimatorRunTask).Wait();
+                poseEstimatorRunTask = null;
+            }
             poseEstimator?.Dispose();
             poseEstimator = null;
             poseEstimatorInputImage?.Dispose();
