@@ -10,7 +10,7 @@ namespace cytaRia
 		{
 			// Looks up the field named by the value, and falls back to that name when the field
 			// has no Description.
-			var attribute = value.GetType().GetField( value.ToString() ).GetCustomAttribute( typeof( DescriptionAttribute ) ) as DescriptionAttribute;
+			var attribute = value.GetType().GetField( value.ToString() )?.GetCustomAttribute( typeof( DescriptionAttribute ) ) as DescriptionAttribute;
 			if( attribute != null )
 			{
 				return attribute.Description;

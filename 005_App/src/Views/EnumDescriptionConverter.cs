@@ -45,8 +45,11 @@ namespace Views
 
         static string GetDescription(Type enumType, object e)
         {
-            // The field is found by the name ToString returns, so e must equal one named member.
+            // The field is found by the name ToString returns; a value that names no member shows
+            // that text.
             FieldInfo fd = enumType.GetField(e.ToString());
+            if (fd == null)
+                return e.ToString();
 
             DescriptionAttribute attribute = (DescriptionAttribute)Attribute.GetCustomAttribute(fd, typeof(DescriptionAttribute));
 

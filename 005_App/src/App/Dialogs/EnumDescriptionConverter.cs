@@ -76,9 +76,10 @@ namespace App.Dialogs
 
         private static string GetDescription(Type enumType, object value)
         {
-            // The value must equal a single named member. A combined flags value or an unnamed
-            // number finds no field here.
+            // A combined flags value or an unnamed number finds no field and shows its own text.
             FieldInfo field = enumType.GetField(value.ToString());
+            if (field == null)
+                return value.ToString();
             DescriptionAttribute attribute = (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
 
             if (attribute == null)
