@@ -279,10 +279,10 @@ namespace cytaRia {
             if (value != null) {
                 var stringBuilder = new StringBuilder();
                 using (var xmlTextWriter = XmlWriter.Create(stringBuilder)) {
-                    // FromTypes is used in place of the XmlSerializer constructor; the runtime
-                    // caches serializers only for the simple constructor overloads, so repeated
-                    // calls generate new assemblies.
-                    XmlSerializer.FromTypes(new[] {value.GetType()})[0].Serialize(xmlTextWriter, value);
+                    // The simple XmlSerializer constructor is used; the runtime caches serializers
+                    // for the simple constructor overloads, so repeated calls reuse the generated
+                    // assembly.
+                    new XmlSerializer(value.GetType()).Serialize(xmlTextWriter, value);
                 }
 
                 valueString = stringBuilder.ToString();
@@ -310,7 +310,7 @@ namespace cytaRia {
                     try {
                         // Only an InvalidOperationException, which is how XmlSerializer reports
                         // bad data, is turned into the default; other exceptions reach the caller.
-                        result = (TXmlSerializable) XmlSerializer.FromTypes(new[] {typeof (TXmlSerializable)})[0].Deserialize(reader);
+                        result = (TXmlSerializable) new XmlSerializer(typeof (TXmlSerializable)).Deserialize(reader);
                     }
                     catch (InvalidOperationException) {
                         // The stored value doesn't match the type, so the default value is returned
