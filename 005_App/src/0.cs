@@ -458,9 +458,9 @@ public sealed class ActorShadowRenderer : IDisposable, IIndexSource
         for (var x = 0; x < CascadeCount; x++)
         {
             var index = 0;
-            // With a factor of 1 every colour is multiplied by (1 - 1), so each definition written
-            // here is a zero vector whatever the appearance holds.
-            const float transparency = 1;
+            // With a factor of 0 every colour is multiplied by (1 - 0), so each definition written
+            // here keeps the colour the appearance holds.
+            const float transparency = 0;
             _MSetDefinition(x, index++, defaultAppearance.ShirtColor, transparency, definitionCount);
             _MSetDefinition(x, index++, defaultAppearance.PantsColor, transparency, definitionCount);
             _MSetDefinition(x, index++, defaultAppearance.HeadColor, transparency, definitionCount);
