@@ -49,8 +49,9 @@ internal sealed class ActorAppearanceState: IEquatable<ActorAppearanceState>
     public bool Equals(ActorAppearanceState other)
     {
         if ((object)other == null) return false;
-        // Two invalid snapshots reach the appearance comparison with a null appearance.
+        // Two invalid snapshots are equal; they hold no appearance to compare.
         if (other.isValid != this.isValid) return false;
+        if (!this.isValid) return true;
         return other.appearance.Equals(appearance) && other.handsSameAsFaceColor == handsSameAsFaceColor ;
     }
 
@@ -63,7 +64,7 @@ internal sealed class ActorAppearanceState: IEquatable<ActorAppearanceState>
     public override int GetHashCode()
     {
         return this.isValid.GetHashCode()
-            ^ this.appearance.GetHashCode()
+            ^ (this.appearance == null ? 0 : this.appearance.GetHashCode())
             ^ this.handsSameAsFaceColor.GetHashCode()
             ;
     }
