@@ -154,7 +154,7 @@ internal sealed class JointRotationSolver : ParameterizedModel
 		}
 		Vector3 vector2 = vector;
 		vector2.Normalize();
-		Quaternion quaternion = new Quaternion(vector2, num);
+		Quaternion quaternion = Quaternion.RotationAxis(vector2, num);
 		quaternion.Normalize();
 		return quaternion;
 	}
