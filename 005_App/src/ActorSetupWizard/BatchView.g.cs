@@ -324,6 +324,7 @@ namespace ActorSetupWizard {
                             runningAnimation.Completed += delegate
                             {
                                 move(item);
+                                border.BeginAnimation(FrameworkElement.HeightProperty, null);
                                 runningAnimation = null;
                             };
                             border.BeginAnimation(FrameworkElement.HeightProperty, runningAnimation);
