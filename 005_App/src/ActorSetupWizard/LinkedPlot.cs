@@ -101,12 +101,14 @@ namespace ActorSetupWizard
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Unlike the other handlers, this calls GetPlotViewModel() without a null check.
-            GetPlotViewModel().FireEventToAllPlots(this,e, (p) => p.OnMouseMove(e), false);
+            // Like the other handlers, this forwards through FireEventToAllPlots.
+            FireEventToAllPlots(this,e, (p) => p.OnMouseMove(e), false);
         }
         public void FireEventToAllPlots(LinkedPlot source, RoutedEventArgs args, System.Action<LinkedPlot> action, bool focus)
         {
-            GetPlotViewModel().FireEventToAllPlots(source, args, action, focus);
+            var vm = GetPlotViewModel();
+            if (vm != null)
+                vm.FireEventToAllPlots(source, args, action, focus);
         }
         public override void ShowTracker(TrackerHitResult e)
         {
