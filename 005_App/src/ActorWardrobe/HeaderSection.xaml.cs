@@ -636,7 +636,7 @@ namespace ActorWardrobe
                 Title = "Rename current take and create a new one:",
                 Filter = fileTypes,
                 DefaultExt = fileExtension,
-                FileName = String.Concat(Context.GetClipDescription(deeperClip), "\\", fileExtension)
+                FileName = String.Concat(Context.GetClipDescription(deeperClip), ".", fileExtension)
             };
 
             var allFileTypesArray = fileTypes.Split('|');
@@ -645,7 +645,7 @@ namespace ActorWardrobe
             // match the dialog keeps its default filter.
             for (var i = 0; i * 2 + 1 < allFileTypesArray.Length; i++)
             {
-                if (allFileTypesArray[i * 2 + 1].EndsWith("\\" + fileExtension, StringComparison.InvariantCultureIgnoreCase))
+                if (allFileTypesArray[i * 2 + 1].EndsWith("." + fileExtension, StringComparison.InvariantCultureIgnoreCase))
                 {
                     saveFileDialog.FilterIndex = i + 1;
                     break;
@@ -656,8 +656,8 @@ namespace ActorWardrobe
         }
 
         /// <summary>
-        /// The view element is detached so the dialog can preview it, and reattached only after
-        /// confirmation. An export rate of zero or below falls back to the project frame rate, for
+        /// The view element is detached so the dialog can preview it, and reattached once the
+        /// dialog closes. An export rate of zero or below falls back to the project frame rate, for
         /// example 0 becomes 30 when the project runs at 30.
         /// </summary>
         private bool SaveEmptyTakeCheck(SceneViewHost p, bool v)
@@ -694,10 +694,10 @@ namespace ActorWardrobe
                 Context.Project.ExportSettings.ExportTPoseEnabled = FBXTakeProp.TPoseInFirstFrame;
                 Context.Project.ExportSettings.ExportCamerasEnabled = FBXTakeProp.ExportCameras;
                 Context.Project.ExportSettings.ExportFramesPerSecond = FBXTakeProp.ExportFramesPerSecond;
-
-                if (p != null)
-                    p.AttachViewElement(w);
             }
+
+            if (p != null)
+                p.AttachViewElement(w);
 
             return fbxReady;
         }
