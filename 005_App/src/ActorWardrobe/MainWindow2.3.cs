@@ -94,7 +94,7 @@ namespace ActorWardrobe
 				Action<KeyEventArgs> value2;
 				// Two lookups: modifiers pick a key map, then the key picks the action. A pair
 				// present in neither map does nothing.
-				if (adun.TryGetValue(Keyboard.Modifiers, out value) && value.TryGetValue(c.Key, out value2))
+				if (adun.TryGetValue(Keyboard.Modifiers, out value) && value.TryGetValue((c.Key == Key.System) ? c.SystemKey : c.Key, out value2))
 				{
 					value2(c);
 				}
