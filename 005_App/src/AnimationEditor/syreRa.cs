@@ -52,7 +52,7 @@ namespace AnimationEditor
             GyroSensor g = (GyroSensor)e.Parameter;
             // Uses whichever camera is current at execution time; an index outside Cameras throws.
             Camera currcam = Session.Scene.Cameras[Session.Scene.CurrentCameraIndex];
-            bool b = g.MoveToSpecificCoordinate(currcam.Direction);
+            bool b = g.MoveToSpecificCoordinate(currcam.Position);
             // The scene is refreshed only on success; on failure the user is told and nothing is
             // redrawn.
             if (b)
