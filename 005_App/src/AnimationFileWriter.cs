@@ -128,7 +128,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 				SetCompressedBlockStart(output.BaseStream.Position);
 				output.Write(15);
 				// This length is a placeholder, patched 4 bytes after the block start once
-				// compression ends.
+				// compression ends. It excludes the 8 header bytes.
 				output.Write(0u);
 				// leaveOpen is true so that closing the zlib stream does not close the output
 				// stream.
@@ -161,7 +161,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 				// positions. With 1000 bytes in and 300 written, the offset grows by 700.
 				SetCompressionOffset(GetCompressionOffset() + (uncompressedLength - compressedLength));
 				output.BaseStream.Seek(GetCompressedBlockStart() + 4, SeekOrigin.Begin);
-				output.Write((uint)compressedLength);
+				output.Write((uint)(compressedLength - 8));
 				// Seek back to the end so that later writes append.
 				output.BaseStream.Seek(0L, SeekOrigin.End);
 				compressedWriter = null;
@@ -240,7 +240,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		// Up to 4 data bytes go in a small 8-byte element, which AlignTo8 supplies. A zero count
 		// gives 0.
 		int tagSize = ((size > 4) ? 8 : 0);
-		size += tagSize;
+		size = AlignTo8(size + tagSize);
 		if (isComplex)
 		{
 			// Complex data has a real and an imaginary element, each with its own tag. For 3
