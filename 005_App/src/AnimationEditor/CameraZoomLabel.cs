@@ -15,6 +15,13 @@ namespace AnimationEditor
 		private Vector3 _startTarget;
 		private Vector3 _startPosition;
 
+		public CameraZoomLabel()
+		{
+			MouseDown += OnMouseDown;
+			MouseUp += OnMouseUp;
+			MouseMove += OnMouseMove;
+		}
+
 		/// <summary>
 		/// The camera is snapshotted at drag start, and each move recomputes from it, so the result
 		/// depends only on total drag distance.

@@ -18,6 +18,13 @@ namespace Viewer
         Vector3 startTarget;
         Vector3 startPosition;
 
+        public CameraZoomLabel()
+        {
+            MouseDown += OnDragStart;
+            MouseUp += OnDragEnd;
+            MouseMove += OnDragMove;
+        }
+
         // User clicks and starts dragging with the mouse
 
         void OnDragStart(Object sender, MouseButtonEventArgs e)

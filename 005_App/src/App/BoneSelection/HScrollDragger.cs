@@ -14,6 +14,14 @@ namespace App.BoneSelection
         Brush savedBackground;
         Point startPt;
         Vector3 _HScrollTarget, _HScrollPosition;
+
+        public HScrollDragger()
+        {
+            MouseDown += HScrollDragger_MouseDown;
+            MouseUp += HScrollDragger_MouseUp;
+            MouseMove += HScrollDragger_MouseMove;
+        }
+
         /// <summary>
         /// The press snapshots the camera, and every move recomputes from that snapshot. Motion is
         /// therefore measured from the press point and does not accumulate.

@@ -16,6 +16,13 @@ namespace App.BoneSelection
         Vector3 _VTScrollTarget;
         Vector3 _VTScrollPosition;
 
+        public PanViewport()
+        {
+            MouseDown += VTScrollDragger_MouseDown;
+            MouseUp += VTScrollDragger_MouseUp;
+            MouseMove += VTScrollDragger_MouseMove;
+        }
+
         void VTScrollDragger_MouseDown(object sender, MouseButtonEventArgs e)
         {
             startPt = Mouse.GetPosition(this);

@@ -15,6 +15,13 @@ namespace App.BoneSelection
         Vector3 _VScrollTarget;
         Vector3 _VScrollPosition;
 
+        public ZoomViewport()
+        {
+            MouseDown += VScrollDragger_MouseDown;
+            MouseUp += VScrollDragger_MouseUp;
+            MouseMove += VScrollDragger_MouseMove;
+        }
+
         void VScrollDragger_MouseDown(object sender, MouseButtonEventArgs e)
         {
             startPt = Mouse.GetPosition(this);

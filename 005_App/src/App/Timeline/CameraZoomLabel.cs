@@ -11,6 +11,12 @@ namespace App.Timeline {
     public sealed class CameraZoomLabel : Label
     {
         public Scene scene;
+        public CameraZoomLabel()
+        {
+            MouseDown += OnLabelMouseDown;
+            MouseUp += OnLabelMouseUp;
+            MouseMove += OnLabelMouseMove;
+        }
         private void OnLabelMouseDown(object sender, MouseButtonEventArgs e)
         {
             // The camera state at the press is kept, and every move scales from it, so zoom never

@@ -11,6 +11,12 @@ namespace App.Timeline
         private System.Windows.Point dragStart;
         private Vector3 initialTarget;
         private Vector3 initialPosition;
+        public OrbitCameraLabel()
+        {
+            MouseDown += OnMouseDown;
+            MouseUp += OnMouseUp;
+            MouseMove += OnMouseMove;
+        }
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Drag start and camera pose are saved once per press; each move is measured against
