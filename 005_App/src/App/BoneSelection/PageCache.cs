@@ -28,7 +28,7 @@ namespace App.BoneSelection
         TestGame2Component m_component;
         Scene       m_scene;
         IInputUI    m_focusIUI;
-        IInputUI[]  m_uis;
+        IInputUI[]  m_uis = new IInputUI[0];
 
         public readonly CameraUI  pageButtonH;
         public readonly HintUI    pageButtonI;
