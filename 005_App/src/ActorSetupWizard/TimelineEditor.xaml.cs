@@ -32,6 +32,7 @@ namespace ActorSetupWizard {
         private bool showTakesTrack;
         private bool showRHandTrack;
         private bool showLHandTrack;
+        private readonly List<TimelineTrack> handTracks = new List<TimelineTrack>();
         /// <summary>
         /// This holds the latest slider frame that has not yet been pushed to the session. A burst
         /// of ValueChanged events collapses into one frame change, because only the last value
@@ -177,13 +178,19 @@ namespace ActorSetupWizard {
         }
 
         private void SubscribeHandTracks() {
+            foreach (TimelineTrack track in handTracks) {
+                track.CollectionChanged -= OnHandTrackCollectionChanged;
+            }
+            handTracks.Clear();
             if (hasFrames) {
                 foreach (CharacterHeader character in session.Project.GetCharacters()) {
                     if (character.RHandTrack != null) {
                         character.RHandTrack.CollectionChanged += OnHandTrackCollectionChanged;
+                        handTracks.Add(character.RHandTrack);
                     }
                     if (character.LHandTrack != null) {
                         character.LHandTrack.CollectionChanged += OnHandTrackCollectionChanged;
+                        handTracks.Add(character.LHandTrack);
                     }
                 }
             }

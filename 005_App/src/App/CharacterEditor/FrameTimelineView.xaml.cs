@@ -26,6 +26,7 @@ namespace App.CharacterEditor
 		private bool isSliderTrackPanelDragging;
 		private double mouseXvalBegin;
 		private double mouseXvalGlobalStart;
+		private readonly List<Action> takeChangeUnregistrations = new List<Action>();
 
 		private readonly DelegateCommand zoomInCommand;
 		private readonly DelegateCommand zoomOutCommand;
@@ -162,18 +163,29 @@ namespace App.CharacterEditor
 
 		private void RegisterTakeChangeHandlers()
 		{
+			foreach (var unregister in this.takeChangeUnregistrations)
+			{
+				unregister();
+			}
+
+			this.takeChangeUnregistrations.Clear();
+
 			if (this.hasSelectedProject)
 			{
 				foreach (CharacterHeader character in this.pane.Project.GetCharacterHeaders())
 				{
 					if (character.RHandTrack != null)
 					{
-						character.RHandTrack.CollectionChanged += this.OnTakesCollectionChanged;
+						var rTrack = character.RHandTrack;
+						rTrack.CollectionChanged += this.OnTakesCollectionChanged;
+						this.takeChangeUnregistrations.Add(() => rTrack.CollectionChanged -= this.OnTakesCollectionChanged);
 					}
 
 					if (character.LHandTrack != null)
 					{
-						character.LHandTrack.CollectionChanged += this.OnTakesCollectionChanged;
+						var lTrack = character.LHandTrack;
+						lTrack.CollectionChanged += this.OnTakesCollectionChanged;
+						this.takeChangeUnregistrations.Add(() => lTrack.CollectionChanged -= this.OnTakesCollectionChanged);
 					}
 				}
 			}

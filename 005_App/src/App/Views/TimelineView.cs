@@ -25,6 +25,7 @@ namespace App.Views
         private bool showTakesTrack;
         private bool showRHandTrack;
         private bool showLHandTrack;
+        private readonly List<TimelineTrack> handTracks = new List<TimelineTrack>();
         private int? pendingFrame;
         private bool isPanning;
         private double panStartMouseX;
@@ -150,11 +151,16 @@ namespace App.Views
         }
 
         /// <summary>
-        /// Handlers are added for every character header on each refresh and are never removed
-        /// here, so repeated refreshes on the same tracks add OnHandTrackChanged again.
+        /// The handlers added on the previous refresh are removed first, so each hand track of the
+        /// current project has OnHandTrackChanged once and an earlier project's tracks have none.
         /// </summary>
         void SubscribeToHandTracks()
         {
+            foreach (var track in handTracks)
+            {
+                track.CollectionChanged -= OnHandTrackChanged;
+            }
+            handTracks.Clear();
             if (hasFrames)
             {
                 foreach (var ch in session.Project.GetCharacters())
@@ -162,10 +168,12 @@ namespace App.Views
                     if (ch.RHandTrack != null)
                     {
                         ch.RHandTrack.CollectionChanged += OnHandTrackChanged;
+                        handTracks.Add(ch.RHandTrack);
                     }
                     if (ch.LHandTrack != null)
                     {
                         ch.LHandTrack.CollectionChanged += OnHandTrackChanged;
+                        handTracks.Add(ch.LHandTrack);
                     }
                 }
             }
