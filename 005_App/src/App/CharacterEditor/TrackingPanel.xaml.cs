@@ -32,13 +32,13 @@ namespace App.CharacterEditor
 
             // Trajectories are shown when there are two or more cameras or when the video is depth
             // video; otherwise they are hidden.
-            if (CurrentModel.Scene.Cameras.Count >= 2)
+            if (CurrentModel != null && CurrentModel.Scene.Cameras.Count >= 2)
             {
                 trajectoriesCheckBox.Visibility = Visibility.Visible;
                 return;
             }
 
-            if (CurrentModel.Scene.IsDepthVideo == true)
+            if (CurrentModel != null && CurrentModel.Scene.IsDepthVideo == true)
             {
                 trajectoriesCheckBox.Visibility = Visibility.Visible;
                 return;
