@@ -53,8 +53,19 @@ namespace App.Hints
                 return System.Convert.ChangeType(value, targetType);
 
             decimal temp = System.Convert.ToDecimal(value, culture);
-            // Only the default Offset is subtracted here; the binding parameter is not read.
-            return System.Convert.ChangeType(temp - Offset, targetType);;
+            decimal overrideOffset = Offset;
+            if (parameter != null)
+            {
+                try
+                {
+                    overrideOffset = System.Convert.ToDecimal(parameter);
+                }
+                catch
+                {
+                }
+            }
+            // The binding parameter, when it converts, replaces the default Offset as in Convert.
+            return System.Convert.ChangeType(temp - overrideOffset, targetType);;
         }
     }
 }
