@@ -32,14 +32,19 @@ namespace App.Hints
             }
 
             // Subscribed before StartWork so an early state change is not missed.
+            bool stateChanged = false;
             iaCallback.StateChanged += (o, e) =>
             {
+                stateChanged = true;
                 pdlg.Close();
             };
 
             iaCallback.StartWork();
 
-            pdlg.ShowDialog();
+            if (!stateChanged)
+            {
+                pdlg.ShowDialog();
+            }
 
             if (!iaCallback.IsCompleted)
             {
@@ -73,7 +78,10 @@ namespace App.Hints
 
             task.TaskWithProgress();
 
-            pdlg.ShowDialog();
+            if (!finished)
+            {
+                pdlg.ShowDialog();
+            }
             if (!finished)
             {
                 task.TaskCancel();
