@@ -203,7 +203,7 @@ namespace ActorWardrobe
             {
                 // Without a descriptor name the untitled name is proposed; any existing extension
                 // is replaced with the profile extension.
-                var profileName = Context.TargetCharacterDescriptor.Name;
+                var profileName = Context.TargetCharacterDescriptor?.Name;
                 profileName = profileName != null ? Path.GetFileNameWithoutExtension(profileName) : Texts.UntitledMotionTransferProfileName;
                 fileDialog.FileName = FileDialogDefaults.MotionTransferProfileFileType.SetExtension(profileName);
                 dialogResult = fileDialog.Show(ParentWindow);

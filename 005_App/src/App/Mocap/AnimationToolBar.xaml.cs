@@ -229,7 +229,7 @@ namespace App.Mocap
 
             using (FileSaveDialog dialog = FileSaveDialog.Create<FileType>(FileTypeRegistry.AnimationFiles, "OpenProjectDialogExt"))
             {
-                var name = GetContext().TargetCharacterDescriptor.Name;
+                var name = GetContext().TargetCharacterDescriptor?.Name;
 
                 if (name != null)
                 {
@@ -536,6 +536,11 @@ namespace App.Mocap
 
             foreach (TargetCharacterMruListEntry entry in recentTargetCharacters.GetItems())
             {
+                if (string.IsNullOrEmpty(entry.MotionProfileData))
+                {
+                    continue;
+                }
+
                 var boneMap = MotionProfile.ReadBoneMap(new StringReader(entry.MotionProfileData));
 
                 if (boneMap.Count > 0 && MotionProfile.AreBonesCompatible(currentProfile.BoneNames, boneMap))

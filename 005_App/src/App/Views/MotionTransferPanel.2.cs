@@ -81,7 +81,7 @@ namespace App.Views
                         using (var dialog = FileSaveDialogWrapper.Create(FileTypeRegistry.FileTypeGroup,
                             ResourceStrings4.GetString(-194591733)))
                         {
-                            var name = GetSession().TargetCharacterDescriptor.Name;
+                            var name = GetSession().TargetCharacterDescriptor?.Name;
                             name = name != null
                                 ? Path.GetFileNameWithoutExtension(name)
                                 : ResourceStrings4.GetString(-194591681);
