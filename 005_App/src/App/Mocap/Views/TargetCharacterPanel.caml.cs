@@ -548,13 +548,15 @@ namespace App.Mocap.Views
 
                 if (sk != null)
                 {
-                    // The preview element is only handed back on OK. On cancel, v is not restored
-                    // here.
+                    // The preview element is handed back here on OK, and after the dialog on
+                    // cancel.
                     sk.RestorePreviewElement(v);
                 }
 
                 return true;
             }
+            if (sk != null)
+                sk.RestorePreviewElement(v);
             return false;
         }
 
