@@ -48,11 +48,12 @@ namespace App.BoneSelection
                 // 0.002 per pixel. Dragging down 100 px gives factor 1.2, placing the camera 20%
                 // farther from the target.
                 float diffZ = 0.002f * (float)diff.Y;
+                if (1.0f + diffZ <= 0) return;
 
                 var posOffset = _VScrollTarget - _VScrollPosition;
 
-                // Dragging up 500 px gives factor 0, which puts the camera on the target. Past
-                // that, the factor turns negative and the camera moves to the opposite side.
+                // Dragging up 500 px or more would give a factor of 0 or less, putting the camera
+                // on or past the target; such a move is ignored above.
                 posOffset *= 1.0f + diffZ;
 
 

@@ -41,6 +41,7 @@ namespace App.Timeline {
                 // 0.002 per pixel: dragging 100 px down makes the distance 1.2 times the starting
                 // one, and 100 px up makes it 0.8 times. At 500 px up the factor reaches zero.
                 float pc = 0.002f * (float)p.Y;
+                if (1 + pc <= 0) return;
                 var v = dragTarget - dragPosition;
                 v *= (1 + pc);
                 // The camera moves along the line to the target and the target stays fixed.

@@ -56,6 +56,7 @@ namespace App.Views {
                 // Moving the mouse down by 100 units gives 0.2, so the offset grows by 20% and the
                 // camera backs away; moving up shrinks it toward the target.
                 var scale = 0.002f * (float)delta.Y;
+                if (1f + scale <= 0) return;
                 // Zoom is computed from the state at mouse down, not the previous move, so the
                 // result depends only on total drag distance.
                 var offset = dragTarget - dragPosition;
