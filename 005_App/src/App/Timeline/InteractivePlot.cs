@@ -119,7 +119,7 @@ namespace App.Timeline
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            GetViewModel().FireEventToAllPlots(this, e, _p => _p.OnMouseMove(e));
+            GetViewModel()?.FireEventToAllPlots(this, e, _p => _p.OnMouseMove(e));
         }
 
         #endregion
@@ -127,7 +127,7 @@ namespace App.Timeline
         public void ForwardEventToPlots(InteractivePlot sender, RoutedEventArgs e, Action<InteractivePlot> _method, bool forceFocus = false)
         {
             var pvm = GetViewModel();
-            pvm.FireEventToAllPlots(sender, e, _method, forceFocus);
+            pvm?.FireEventToAllPlots(sender, e, _method, forceFocus);
         }
 
         public override void ShowTracker(TrackerHitResult hit)
