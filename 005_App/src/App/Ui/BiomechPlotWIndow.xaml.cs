@@ -63,7 +63,7 @@ namespace App.Ui
 
         public void UpdatePlots()
         {
-            bool r = UpdateDataContext(this.editor.GetBonesMetricValues(false));
+            bool r = UpdateResults(this.editor.GetBonesMetricValues(false));
             this.UpdateLayout();
         }
 

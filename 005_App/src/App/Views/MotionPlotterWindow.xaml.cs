@@ -86,7 +86,7 @@ namespace App.Views
 
         public void RefreshPlots()
         {
-            this.LoadPlots(this.editor.GetBonesMetricValues(false));
+            this.Reload(this.editor.GetBonesMetricValues(false));
             this.UpdateLayout();
         }
 

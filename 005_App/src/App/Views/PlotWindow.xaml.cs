@@ -77,7 +77,7 @@ namespace App.Views
 
         public void Refresh()
         {
-            LoadData(editor.GetBonesMetricValues(false));
+            Reload(editor.GetBonesMetricValues(false));
 
             this.UpdateLayout();
         }
