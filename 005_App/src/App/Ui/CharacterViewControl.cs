@@ -56,7 +56,7 @@ namespace App.Ui
         public readonly MeasureTool MeasureButton;
 
         // collection of interaction tools
-        ToolButton[] controllerTools;
+        ToolButton[] controllerTools = new ToolButton[0];
 
         public Scene3D Scene
         {
