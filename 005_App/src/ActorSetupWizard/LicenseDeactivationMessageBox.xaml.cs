@@ -30,10 +30,9 @@ namespace ActorSetupWizard
                 {
                     w.Title = suggestedTitle;
                 }
-                using (var xpsDocument = new System.Windows.Xps.Packaging.XpsDocument(System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(LicenseDeactivationMessageBox).Assembly.CodeBase).LocalPath), "Data"), suggestedTitle + ".xps"), System.IO.FileAccess.Read))
-                {
-                    w.documentViewer.Document = xpsDocument.GetFixedDocumentSequence();
-                }
+                var xpsDocument = new System.Windows.Xps.Packaging.XpsDocument(System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(LicenseDeactivationMessageBox).Assembly.CodeBase).LocalPath), "Data"), suggestedTitle + ".xps"), System.IO.FileAccess.Read);
+                w.Closed += delegate { xpsDocument.Close(); };
+                w.documentViewer.Document = xpsDocument.GetFixedDocumentSequence();
                 w.Width = Math.Max(w.Width, owner.ActualWidth * 0.65);
                 w.Height = Math.Max(w.Height, owner.ActualHeight * 0.8);
                 w.Show();

@@ -33,10 +33,9 @@ namespace dorvoVio
                 string assemblyPath = new Uri(typeof(HelpViewer).Assembly.CodeBase).LocalPath;
                 assemblyPath = Path.GetDirectoryName(assemblyPath);
                 var documentFilename = Path.Combine(Path.Combine(assemblyPath, "Help"), title + ".xps");
-                using (var xpsDocument = new XpsDocument(documentFilename, FileAccess.Read))
-                {
-                    window.docViewer.Document = xpsDocument.GetFixedDocumentSequence();
-                }
+                var xpsDocument = new XpsDocument(documentFilename, FileAccess.Read);
+                window.Closed += delegate { xpsDocument.Close(); };
+                window.docViewer.Document = xpsDocument.GetFixedDocumentSequence();
 
                 // Never shrinks below the XAML size of 800x600. An owner 1200 wide gives 1080.
                 window.Width = Math.Max(window.Width, ownerWindow.ActualWidth * 0.9);

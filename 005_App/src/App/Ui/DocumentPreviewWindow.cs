@@ -34,9 +34,9 @@ namespace App.Ui {
 
                 // Any failure from here on, such as a missing file, goes to the error callback.
                 // The window is never shown.
-                using (XpsDocument document = new XpsDocument(path, FileAccess.Read)) {
-                    window.Viewer.Document = document.GetFixedDocumentSequence();
-                }
+                XpsDocument document = new XpsDocument(path, FileAccess.Read);
+                window.Closed += delegate { document.Close(); };
+                window.Viewer.Document = document.GetFixedDocumentSequence();
 
                 // Grow to at least 90% of the owner. With an owner 1000 wide, Width becomes
                 // max(800, 900) = 900.
