@@ -308,7 +308,8 @@ namespace App.Ui
                                                             );
             }
 
-            Context.Scene.PropertyChanged += HandleSelectionPropertyChanged;
+            if (Context.Scene != null)
+                Context.Scene.PropertyChanged += HandleSelectionPropertyChanged;
 
             // Queued on the dispatcher so the notice runs after this handler and the rest of the
             // load work have returned.
