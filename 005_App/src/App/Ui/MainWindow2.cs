@@ -28,7 +28,7 @@ namespace App.Ui {
         }
 
         private void OnStopClick(object sender, System.Windows.RoutedEventArgs e) {
-            this.session.Resume();
+            this.session.Pause();
         }
 
         private void OnPauseClick(object sender, System.Windows.RoutedEventArgs e) {
