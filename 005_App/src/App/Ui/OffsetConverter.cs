@@ -32,7 +32,7 @@ namespace App.Ui
             {
                 try
                 {
-                    // A converter parameter overrides Offset for this direction only, parsed with
+                    // A converter parameter overrides Offset in both directions, parsed with
                     // the current culture. If it does not parse, Offset is used.
                     appliedOffset = System.Convert.ToDecimal(parameter);
                 }
@@ -54,8 +54,19 @@ namespace App.Ui
                 return System.Convert.ChangeType(value, targetType);
             }
             decimal number = System.Convert.ToDecimal(value, culture);
-            // Always subtracts Offset, e.g. Offset 1: 5 shows as 6, and 6 converts back to 5.
-            return System.Convert.ChangeType(number - Offset, targetType);
+            decimal appliedOffset = Offset;
+            if (parameter != null)
+            {
+                try
+                {
+                    appliedOffset = System.Convert.ToDecimal(parameter);
+                }
+                catch
+                {
+                }
+            }
+            // Subtracts the applied offset, e.g. Offset 1: 5 shows as 6, and 6 converts back to 5.
+            return System.Convert.ChangeType(number - appliedOffset, targetType);
         }
     }
 }
