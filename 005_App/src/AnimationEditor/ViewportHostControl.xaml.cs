@@ -44,7 +44,8 @@ namespace AnimationEditor
                 // A horizontal vector perpendicular to the view direction, used for sideways
                 // panning.
                 Vector3 cameraSideDirection = -Vector3.Cross(cameraDirection, Vector3.Up);
-                cameraSideDirection.Normalize();
+                if (cameraSideDirection.LengthSquared() > 0f)
+                    cameraSideDirection.Normalize();
                 Vector vec = e.GetPosition(this) - mousePosition;
                 Vector3 dragVector = new Vector3(0, 0, 0);
                 // The scale is 0.01 units per pixel. A drag of 100 px right and 50 px down moves

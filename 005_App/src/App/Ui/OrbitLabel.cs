@@ -53,7 +53,8 @@ namespace App.Ui
 				// The negated cross product with Up gives the camera's right vector. It is zero
 				// when the view direction is vertical.
 				Microsoft.Xna.Framework.Vector3 cameraRight = -Microsoft.Xna.Framework.Vector3.Cross(cameraDirection, Microsoft.Xna.Framework.Vector3.Up);
-				cameraRight.Normalize();
+				if (cameraRight.LengthSquared() > 0f)
+					cameraRight.Normalize();
 
 				Microsoft.Xna.Framework.Vector3 moveVector = new Microsoft.Xna.Framework.Vector3(0f, 0f, 0f);
 
