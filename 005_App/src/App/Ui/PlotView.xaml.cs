@@ -84,11 +84,11 @@ public sealed class CursorPlot : Plot {
     }
     protected override void OnMouseMove(MouseEventArgs e) {
         base.OnMouseMove(e);
-        GetViewModel().FireEventToAllPlots(this, e, (v)=>v.OnMouseMove(e), false);
+        if (GetViewModel() != null) GetViewModel().FireEventToAllPlots(this, e, (v)=>v.OnMouseMove(e), false);
     }
 
     public void RouteToAllPlots(CursorPlot sender, RoutedEventArgs e, Action<CursorPlot> act, bool reverse) {
-        GetViewModel().FireEventToAllPlots(sender, e, act, reverse);
+        if (GetViewModel() != null) GetViewModel().FireEventToAllPlots(sender, e, act, reverse);
     }
 
     public override void ShowTracker(TrackerHitResult result) {
