@@ -75,9 +75,10 @@ public sealed partial class StrobeTimelineControl : System.Windows.Controls.User
 			// Capturing the mouse keeps move and up events arriving while the pointer leaves the
 			// small handle.
 			durationHandle.CaptureMouse();
+			durationHandle.LostMouseCapture += OnHandleLostMouseCapture;
 
 			// The move handler is attached only for the duration of a drag and removed on button
-			// up.
+			// up or when the capture is lost.
 			durationHandle.PreviewMouseMove += OnHandlePreviewMouseMove;
 
 			e.Handled = true;
@@ -85,11 +86,18 @@ public sealed partial class StrobeTimelineControl : System.Windows.Controls.User
 
 		private void OnHandleMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
+			durationHandle.LostMouseCapture -= OnHandleLostMouseCapture;
 			durationHandle.ReleaseMouseCapture();
 			var polygon = durationHandle;
 			polygon.PreviewMouseMove -= OnHandlePreviewMouseMove;
 
 			e.Handled = true;
+		}
+
+		private void OnHandleLostMouseCapture(object sender, MouseEventArgs e)
+		{
+			durationHandle.LostMouseCapture -= OnHandleLostMouseCapture;
+			durationHandle.PreviewMouseMove -= OnHandlePreviewMouseMove;
 		}
 
 		private void OnHandlePreviewMouseMove(object sender, MouseEventArgs e)

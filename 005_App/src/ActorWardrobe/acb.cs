@@ -137,6 +137,7 @@ namespace ActorWardrobe
 
 				ClipSnapshotForEdit = (DataContext as TimelineClip).Clone();
 
+				bodyRectangle.LostMouseCapture += Handle_LostMouseCapture;
 				bodyRectangle.PreviewMouseMove += new MouseEventHandler(mouseIsMove_Body);
 
 				OnDragStarted();
@@ -147,6 +148,7 @@ namespace ActorWardrobe
 		{
 			if (bodyRectangle.IsMouseCaptured)
 			{
+				bodyRectangle.LostMouseCapture -= Handle_LostMouseCapture;
 				bodyRectangle.ReleaseMouseCapture();
 
 				bodyRectangle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Body);
@@ -155,6 +157,20 @@ namespace ActorWardrobe
 
 				e.Handled = true;
 			}
+		}
+
+		/// <summary>
+		/// Ends a drag whose capture is lost without a release: the move handler is removed from the
+		/// element that lost it and the drag is completed.
+		/// </summary>
+		private void Handle_LostMouseCapture(object sender, MouseEventArgs e)
+		{
+			UIElement handle = (UIElement)sender;
+			handle.LostMouseCapture -= Handle_LostMouseCapture;
+			handle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Body);
+			handle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Left);
+			handle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Right);
+			OnDragCompleted();
 		}
 
 		private void mouseIsMove_Body(object sender, MouseEventArgs e)
@@ -195,6 +211,7 @@ namespace ActorWardrobe
 
 				ClipSnapshotForEdit = (DataContext as TimelineClip).Clone();
 
+				LeftHandle.LostMouseCapture += Handle_LostMouseCapture;
 				LeftHandle.PreviewMouseMove += new MouseEventHandler(mouseIsMove_Left);
 
 				OnDragStarted();
@@ -205,6 +222,7 @@ namespace ActorWardrobe
 		{
 			if (LeftHandle.IsMouseCaptured)
 			{
+				LeftHandle.LostMouseCapture -= Handle_LostMouseCapture;
 				LeftHandle.ReleaseMouseCapture();
 
 				LeftHandle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Left);
@@ -256,6 +274,7 @@ namespace ActorWardrobe
 
 				ClipSnapshotForEdit = (DataContext as TimelineClip).Clone();
 				
+				RightHandle.LostMouseCapture += Handle_LostMouseCapture;
 				RightHandle.PreviewMouseMove += new MouseEventHandler(mouseIsMove_Right);
 
 				OnDragStarted();
@@ -266,6 +285,7 @@ namespace ActorWardrobe
 		{
 			if (RightHandle.IsMouseCaptured)
 			{
+				RightHandle.LostMouseCapture -= Handle_LostMouseCapture;
 				RightHandle.ReleaseMouseCapture();
 
 				RightHandle.PreviewMouseMove -= new MouseEventHandler(mouseIsMove_Right);

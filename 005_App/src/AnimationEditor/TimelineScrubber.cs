@@ -108,10 +108,17 @@ public sealed class TimelineScrubber : UserControl, IComponentConnector
 		// than accumulating steps.
 		startDuration = ((TimelineClip)DataContext).Duration;
 		Thumb.CaptureMouse();
+		Thumb.LostMouseCapture += OnThumbLostMouseCapture;
 		// The move handler is attached only during a drag. The button-up handler removes it and
-		// releases the capture.
+		// releases the capture; a capture lost without a release removes it too.
 		Thumb.PreviewMouseMove += OnThumbPreviewMouseMove;
 		e.Handled = true;
+	}
+
+	private void OnThumbLostMouseCapture(object sender, MouseEventArgs e)
+	{
+		Thumb.LostMouseCapture -= OnThumbLostMouseCapture;
+		Thumb.PreviewMouseMove -= OnThumbPreviewMouseMove;
 	}
 
 	private void OnThumbPreviewMouseMove(object sender, MouseEventArgs e)
@@ -254,6 +261,7 @@ public sealed class TimelineScrubber : UserControl, IComponentConnector
 			Thumb.MouseLeftButtonDown += OnThumbMouseLeftButtonDown;
 			Thumb.MouseLeftButtonUp += delegate(object sender, MouseButtonEventArgs e)
 			{
+				Thumb.LostMouseCapture -= OnThumbLostMouseCapture;
 				Thumb.ReleaseMouseCapture();
 				Thumb.PreviewMouseMove -= OnThumbPreviewMouseMove;
 				e.Handled = true;

@@ -78,14 +78,22 @@ namespace InkColorPicker
             // Capture keeps move and release events coming to the handle while the cursor is
             // outside it.
             DragHandle.CaptureMouse();
+            DragHandle.LostMouseCapture += Track_LostMouseCapture;
             // The move handler is attached only for the length of one drag and is removed again on
-            // release.
+            // release or when the capture is lost.
             DragHandle.PreviewMouseMove += Track_MouseMove;
         }
 
         private void Track_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            DragHandle.LostMouseCapture -= Track_LostMouseCapture;
             DragHandle.ReleaseMouseCapture();
+            DragHandle.PreviewMouseMove -= Track_MouseMove;
+        }
+
+        private void Track_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            DragHandle.LostMouseCapture -= Track_LostMouseCapture;
             DragHandle.PreviewMouseMove -= Track_MouseMove;
         }
 

@@ -120,17 +120,26 @@ namespace Viewer
 			// Mouse capture keeps move and button-up events coming to the handle after the pointer
 			// leaves it.
 			DragHandle.CaptureMouse();
-			// The move handler is attached only for the length of a drag. Button-up removes it,
-			// which works because delegates to the same method on the same instance compare equal.
+			DragHandle.LostMouseCapture += new MouseEventHandler(DragHandle_LostMouseCapture);
+			// The move handler is attached only for the length of a drag. Button-up or a capture
+			// loss removes it, which works because delegates to the same method on the same
+			// instance compare equal.
 			DragHandle.PreviewMouseMove += new MouseEventHandler(DragHandle_PreviewMouseMove);
 			e.Handled = true;
 		}
 
 		private void DragHandle_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
+			DragHandle.LostMouseCapture -= new MouseEventHandler(DragHandle_LostMouseCapture);
 			DragHandle.ReleaseMouseCapture();
 			DragHandle.PreviewMouseMove -= new MouseEventHandler(DragHandle_PreviewMouseMove);
 			e.Handled = true;
+		}
+
+		private void DragHandle_LostMouseCapture(object sender, MouseEventArgs e)
+		{
+			DragHandle.LostMouseCapture -= new MouseEventHandler(DragHandle_LostMouseCapture);
+			DragHandle.PreviewMouseMove -= new MouseEventHandler(DragHandle_PreviewMouseMove);
 		}
 
 		private void DragHandle_PreviewMouseMove(object sender, MouseEventArgs e)

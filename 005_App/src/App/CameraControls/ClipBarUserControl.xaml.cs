@@ -34,6 +34,7 @@ namespace App.CameraControls
             _initialDuration = ClipViewModel.Duration;
 
             DurationThumb.CaptureMouse();
+            DurationThumb.LostMouseCapture += DurationThumb_LostMouseCapture;
 
             DurationThumb.PreviewMouseMove += DurationThumb_PreviewMouseMove;
 
@@ -42,11 +43,18 @@ namespace App.CameraControls
 
         private void DurationThumbMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            DurationThumb.LostMouseCapture -= DurationThumb_LostMouseCapture;
             DurationThumb.ReleaseMouseCapture();
 
             DurationThumb.PreviewMouseMove -= DurationThumb_PreviewMouseMove;
 
             e.Handled = true;
+        }
+
+        private void DurationThumb_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            DurationThumb.LostMouseCapture -= DurationThumb_LostMouseCapture;
+            DurationThumb.PreviewMouseMove -= DurationThumb_PreviewMouseMove;
         }
 
         private void DurationThumb_PreviewMouseMove(object sender, MouseEventArgs e)

@@ -175,6 +175,7 @@ namespace App.Dialogs
 			// Mouse capture keeps move events coming after the pointer leaves the thin handle. The
 			// move handler is attached only while a drag is in progress.
 			LeftHandle.CaptureMouse();
+			LeftHandle.LostMouseCapture += OnPointerLostCapture;
 			LeftHandle.PreviewMouseMove += OnLeftPointerMove;
 			StartClipEditing();
 		}
@@ -214,12 +215,27 @@ namespace App.Dialogs
 			if (!LeftHandle.IsMouseCaptured)
 				return;
 
+			LeftHandle.LostMouseCapture -= OnPointerLostCapture;
 			LeftHandle.ReleaseMouseCapture();
 			LeftHandle.PreviewMouseMove -= OnLeftPointerMove;
 			FinishClipEditing();
 
 			e.Handled = true;
 		 }
+
+		/// <summary>
+		/// Ends a drag whose capture is lost without a release: the move handler is removed from the
+		/// handle that lost it and the editing is finished.
+		/// </summary>
+		void OnPointerLostCapture(object sender, MouseEventArgs e)
+		{
+			var handle = (UIElement)sender;
+			handle.LostMouseCapture -= OnPointerLostCapture;
+			handle.PreviewMouseMove -= OnLeftPointerMove;
+			handle.PreviewMouseMove -= OnRightPointerMove;
+			handle.PreviewMouseMove -= OnClipMove;
+			FinishClipEditing();
+		}
 
 		protected TimeSpan GetFrameDuration()
 		{
@@ -253,6 +269,7 @@ namespace App.Dialogs
 			originalPoint = Mouse.GetPosition(this);
 			copiedClip = (DataContext as TimelineClip).Clone();
 			RightHandle.CaptureMouse();
+			RightHandle.LostMouseCapture += OnPointerLostCapture;
 
 			RightHandle.PreviewMouseMove += OnRightPointerMove;
 			StartClipEditing();
@@ -290,6 +307,7 @@ namespace App.Dialogs
 			if (!RightHandle.IsMouseCaptured)
 				return;
 			
+			RightHandle.LostMouseCapture -= OnPointerLostCapture;
 			RightHandle.ReleaseMouseCapture();
 			RightHandle.PreviewMouseMove -= OnRightPointerMove;
 			FinishClipEditing();
@@ -316,6 +334,7 @@ namespace App.Dialogs
 			copiedClip = (DataContext as TimelineClip).Clone();
 
 			MoveHandle.CaptureMouse();
+			MoveHandle.LostMouseCapture += OnPointerLostCapture;
 			MoveHandle.PreviewMouseMove += OnClipMove;
 
 			StartClipEditing();
@@ -346,6 +365,7 @@ namespace App.Dialogs
 			if (!MoveHandle.IsMouseCaptured)
 				return;
 
+			MoveHandle.LostMouseCapture -= OnPointerLostCapture;
 			MoveHandle.ReleaseMouseCapture();
 			MoveHandle.PreviewMouseMove -= OnClipMove;
 			FinishClipEditing();

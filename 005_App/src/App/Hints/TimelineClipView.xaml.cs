@@ -83,15 +83,23 @@ public sealed partial class TimelineClipView : System.Windows.Controls.UserContr
         // DataContext must be a TimelineClip here, or the cast throws.
         dragStartDuration = ((evveTix.CharacterAnimation.TimelineClip)DataContext).Duration;
         Handle.CaptureMouse();
-        // The move handler is attached only for the length of a drag and is removed on release.
+        Handle.LostMouseCapture += OnHandleLostMouseCapture;
+        // The move handler is attached only for the length of a drag and is removed on release or
+        // when the capture is lost.
         Handle.PreviewMouseMove += OnHandleMouseMove;
         e.Handled = true;
     }
 
     void OnHandleMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+        Handle.LostMouseCapture -= OnHandleLostMouseCapture;
         Handle.ReleaseMouseCapture();
         Handle.PreviewMouseMove -= OnHandleMouseMove;
         e.Handled = true;
+    }
+
+    void OnHandleLostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e) {
+        Handle.LostMouseCapture -= OnHandleLostMouseCapture;
+        Handle.PreviewMouseMove -= OnHandleMouseMove;
     }
 
     /// <summary>

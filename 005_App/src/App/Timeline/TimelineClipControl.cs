@@ -157,6 +157,7 @@ namespace App.Timeline
         // Capturing keeps move events coming when the pointer leaves the thin handle. The move
         // handler is attached only for the length of the drag.
         DragHandle.CaptureMouse();
+        DragHandle.LostMouseCapture += HandleLostMouseCapture;
         DragHandle.PreviewMouseMove += new MouseEventHandler(MainDragGlyphMouseMove);
         BeginClipEdit();
       }
@@ -167,11 +168,26 @@ namespace App.Timeline
       // A release without our capture, such as the second click of a double-click, is ignored, so
       // EndClipEdit only follows a BeginClipEdit.
       if (!DragHandle.IsMouseCaptured) return;
+      DragHandle.LostMouseCapture -= HandleLostMouseCapture;
       DragHandle.ReleaseMouseCapture();
       DragHandle.PreviewMouseMove -= new MouseEventHandler(MainDragGlyphMouseMove);
       EndClipEdit();
 
       e.Handled = true;
+    }
+
+    /// <summary>
+    /// Ends a drag whose capture is lost without a release: the move handler is removed from the
+    /// handle that lost it and the edit is ended.
+    /// </summary>
+    private void HandleLostMouseCapture(object sender, MouseEventArgs e)
+    {
+      UIElement handle = (UIElement)sender;
+      handle.LostMouseCapture -= HandleLostMouseCapture;
+      handle.PreviewMouseMove -= new MouseEventHandler(MainDragGlyphMouseMove);
+      handle.PreviewMouseMove -= new MouseEventHandler(DurationGlyphMouseMove);
+      handle.PreviewMouseMove -= new MouseEventHandler(StartTimeGlyphMouseMove);
+      EndClipEdit();
     }
 
     private void MainDragGlyphMouseMove(object sender, MouseEventArgs e)
@@ -196,7 +212,7 @@ namespace App.Timeline
       CharacterAnimation.TimelineClip timelineClip = DataContext as CharacterAnimation.TimelineClip;
       // The denominator is at least one frame, so a zero MaxDuration does not divide by zero. With
       // 10 s at 500 px, a BeginTime of 2 s sits at 100 px.
-      var duration = Math.Max(MaxDuration.TotalSeconds, timelineClip.TimePerFrame.TotalSeconds);
+      var duration = Math.Max(MaxDuration.TotalSeconds, GetFrameDuration().TotalSeconds);
       var newOffset = ActualWidth * BeginTime.TotalSeconds / duration;
       Canvas.SetLeft(ClipGrid, newOffset);
     }
@@ -211,7 +227,7 @@ namespace App.Timeline
     private void UpdateDurationGlyph()
     {
       CharacterAnimation.TimelineClip timelineClip = DataContext as CharacterAnimation.TimelineClip;
-      var actualTimelineDuration = Math.Max(MaxDuration.TotalSeconds, timelineClip.TimePerFrame.TotalSeconds);
+      var actualTimelineDuration = Math.Max(MaxDuration.TotalSeconds, GetFrameDuration().TotalSeconds);
       // A negative duration draws as zero width. With 1.5 s of 10 s at 500 px, the bar is 75 px
       // wide.
       var actualTimelineClipDuration = Math.Max(Duration.TotalSeconds, 0);
@@ -310,6 +326,7 @@ namespace App.Timeline
         mouseStartPos = Mouse.GetPosition(this);
         startClip = (DataContext as CharacterAnimation.TimelineClip).Clone();
         RightTrimHandle.CaptureMouse();
+        RightTrimHandle.LostMouseCapture += HandleLostMouseCapture;
         RightTrimHandle.PreviewMouseMove += new MouseEventHandler(DurationGlyphMouseMove);
         BeginClipEdit();
       }
@@ -318,6 +335,7 @@ namespace App.Timeline
     private void DurationGlyphMouseUp(object sender, MouseButtonEventArgs e)
     {
       if (!RightTrimHandle.IsMouseCaptured) return;
+      RightTrimHandle.LostMouseCapture -= HandleLostMouseCapture;
       RightTrimHandle.ReleaseMouseCapture();
       RightTrimHandle.PreviewMouseMove -= new MouseEventHandler(DurationGlyphMouseMove);
       EndClipEdit();
@@ -363,6 +381,7 @@ namespace App.Timeline
         mouseStartPos = Mouse.GetPosition(this);
         startClip = (DataContext as CharacterAnimation.TimelineClip).Clone();
         LeftTrimHandle.CaptureMouse();
+        LeftTrimHandle.LostMouseCapture += HandleLostMouseCapture;
         LeftTrimHandle.PreviewMouseMove += new MouseEventHandler(StartTimeGlyphMouseMove);
         BeginClipEdit();
       }
@@ -371,6 +390,7 @@ namespace App.Timeline
     private void StartTimeGlyphMouseUp(object sender, MouseButtonEventArgs e)
     {
       if (!LeftTrimHandle.IsMouseCaptured) return;
+      LeftTrimHandle.LostMouseCapture -= HandleLostMouseCapture;
       LeftTrimHandle.ReleaseMouseCapture();
       LeftTrimHandle.PreviewMouseMove -= new MouseEventHandler(StartTimeGlyphMouseMove);
       EndClipEdit();

@@ -107,18 +107,26 @@ namespace App.Ui
                 _durationAtStart = ((TimelineClip)this.DataContext).Duration;
 
                 // Capture keeps moves arriving after the cursor leaves the small marker. The move
-                // handler is attached only for the drag and removed on release.
+                // handler is attached only for the drag and removed on release or capture loss.
                 endMarker.CaptureMouse();
+                endMarker.LostMouseCapture += EndMarker_LostMouseCapture;
                 endMarker.PreviewMouseMove += CursorIndicator_MouseMove;
                 e.Handled = true;
             };
 
             this.endMarker.MouseLeftButtonUp += (o, e) =>
             {
+                endMarker.LostMouseCapture -= EndMarker_LostMouseCapture;
                 endMarker.ReleaseMouseCapture();
                 endMarker.PreviewMouseMove -= CursorIndicator_MouseMove;
                 e.Handled = true;
             };
+        }
+
+        void EndMarker_LostMouseCapture(object sender, MouseEventArgs ev)
+        {
+            endMarker.LostMouseCapture -= EndMarker_LostMouseCapture;
+            endMarker.PreviewMouseMove -= CursorIndicator_MouseMove;
         }
 
         void CursorIndicator_MouseMove(object sender, MouseEventArgs ev)

@@ -215,7 +215,7 @@ namespace App.Ui
             TimelineClip clip;
             TimeSpan timePerFrame;
             clip = DataContext as TimelineClip;
-            timePerFrame = clip.TimePerFrame;
+            timePerFrame = GetFrameDuration();
             // The divisor is at least one frame long, so a zero MaxDuration does not divide by
             // zero. Example: 600 px wide, 12 s max and begin 3 s give a left offset of 150 px.
             double normalizeBy = Math.Max(MaxDuration.TotalSeconds,
@@ -235,7 +235,7 @@ namespace App.Ui
             TimelineClip clip;
             TimeSpan timePerFrame;
             clip = DataContext as TimelineClip;
-            timePerFrame = clip.TimePerFrame;
+            timePerFrame = GetFrameDuration();
 
             double normalizeBy = Math.Max(MaxDuration.TotalSeconds,
                                           timePerFrame.TotalSeconds);
@@ -301,10 +301,11 @@ namespace App.Ui
                 // Capture keeps moves and the release arriving even after the pointer leaves the 4
                 // px handle.
                 RightHandle.CaptureMouse();
-                // Subscribed only while dragging and removed on release, so plain hovering edits
-                // nothing.
+                RightHandle.LostMouseCapture += Handle_LostMouseCapture;
+                // Subscribed only while dragging and removed on release or capture loss, so plain
+                // hovering edits nothing.
                 RightHandle.PreviewMouseMove += new MouseEventHandler(pTailElement_MouseMove);
-                // Paired with OnEditFinished on release.
+                // Paired with OnEditFinished on release or capture loss.
                 OnEditStarted();
             }
         }
@@ -315,12 +316,27 @@ namespace App.Ui
             // through unhandled.
             if (RightHandle.IsMouseCaptured)
             {
+                RightHandle.LostMouseCapture -= Handle_LostMouseCapture;
                 RightHandle.ReleaseMouseCapture();
                 // A new delegate with the same method and target removes the one added on press.
                 RightHandle.PreviewMouseMove -= new MouseEventHandler(pTailElement_MouseMove);
                 OnEditFinished();
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// Ends a drag whose capture is lost without a release: the move handler is removed from
+        /// the handle that lost it and the edit is finished.
+        /// </summary>
+        private void Handle_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            UIElement handle = (UIElement)sender;
+            handle.LostMouseCapture -= Handle_LostMouseCapture;
+            handle.PreviewMouseMove -= new MouseEventHandler(pTailElement_MouseMove);
+            handle.PreviewMouseMove -= new MouseEventHandler(pHeadElement_MouseMove);
+            handle.PreviewMouseMove -= new MouseEventHandler(pBodyElement_MouseMove);
+            OnEditFinished();
         }
 
         private void pTailElement_MouseMove(object sender, MouseEventArgs e)
@@ -379,6 +395,7 @@ namespace App.Ui
                 // MoveHandle is docked left, so this drag changes the begin and the length
                 // together while the end stays put.
                 MoveHandle.CaptureMouse();
+                MoveHandle.LostMouseCapture += Handle_LostMouseCapture;
                 MoveHandle.PreviewMouseMove += new MouseEventHandler(pHeadElement_MouseMove);
                 OnEditStarted();
             }
@@ -388,6 +405,7 @@ namespace App.Ui
         {
             if (MoveHandle.IsMouseCaptured)
             {
+                MoveHandle.LostMouseCapture -= Handle_LostMouseCapture;
                 MoveHandle.ReleaseMouseCapture();
                 MoveHandle.PreviewMouseMove -= new MouseEventHandler(pHeadElement_MouseMove);
                 OnEditFinished();
@@ -442,6 +460,7 @@ namespace App.Ui
                 lastMousePosition = Mouse.GetPosition(this);
                 _prevClipState = (DataContext as TimelineClip).Clone();
                 LeftHandle.CaptureMouse();
+                LeftHandle.LostMouseCapture += Handle_LostMouseCapture;
                 LeftHandle.PreviewMouseMove += new MouseEventHandler(pBodyElement_MouseMove);
                 OnEditStarted();
             }
@@ -451,6 +470,7 @@ namespace App.Ui
         {
             if (LeftHandle.IsMouseCaptured)
             {
+                LeftHandle.LostMouseCapture -= Handle_LostMouseCapture;
                 LeftHandle.ReleaseMouseCapture();
                 LeftHandle.PreviewMouseMove -= new MouseEventHandler(pBodyElement_MouseMove);
                 OnEditFinished();

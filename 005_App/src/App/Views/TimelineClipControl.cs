@@ -65,6 +65,7 @@ DependencyProperty.Register("StrobeStep", typeof(int), typeof(TimelineClipContro
             // Capturing the mouse keeps move and up events coming when the pointer leaves the
             // small handle.
             this.resizeHandle.CaptureMouse();
+            this.resizeHandle.LostMouseCapture += OnResizeHandleLostMouseCapture;
             this.resizeHandle.PreviewMouseMove += OnResizeHandleMouseMove;
 
             e.Handled = true;
@@ -72,10 +73,17 @@ DependencyProperty.Register("StrobeStep", typeof(int), typeof(TimelineClipContro
 
         void OnResizeHandleMouseUp(object sender, MouseButtonEventArgs e)
         {
+            this.resizeHandle.LostMouseCapture -= OnResizeHandleLostMouseCapture;
             this.resizeHandle.ReleaseMouseCapture();
             this.resizeHandle.PreviewMouseMove -= OnResizeHandleMouseMove;
 
             e.Handled = true;
+        }
+
+        void OnResizeHandleLostMouseCapture(object sender, MouseEventArgs e)
+        {
+            this.resizeHandle.LostMouseCapture -= OnResizeHandleLostMouseCapture;
+            this.resizeHandle.PreviewMouseMove -= OnResizeHandleMouseMove;
         }
 
         /// <summary>

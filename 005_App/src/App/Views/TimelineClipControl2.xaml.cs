@@ -179,7 +179,8 @@ namespace App.Views
             this.dragStartClip = (this.DataContext as TimelineClip).Clone();
 
             // The move handler is attached only while the mouse is captured and is detached in the
-            // button-up handler.
+            // button-up handler or when the capture is lost.
+            bodyHandle.LostMouseCapture += this.Handle_LostMouseCapture;
             bodyHandle.PreviewMouseMove += this.BodyHandle_MouseLeftDownMove;
             this.BeginClipEdit();
         }
@@ -187,11 +188,26 @@ namespace App.Views
         {
             if (bodyHandle.IsMouseCaptured)
             {
+                bodyHandle.LostMouseCapture -= this.Handle_LostMouseCapture;
                 bodyHandle.ReleaseMouseCapture();
                 bodyHandle.PreviewMouseMove -= this.BodyHandle_MouseLeftDownMove;
                 this.EndClipEdit();
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// Ends a drag whose capture is lost without a button-up: the move handler is detached from
+        /// the handle that lost it and the edit is ended.
+        /// </summary>
+        void Handle_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            UIElement handle = (UIElement)sender;
+            handle.LostMouseCapture -= this.Handle_LostMouseCapture;
+            handle.PreviewMouseMove -= this.BodyHandle_MouseLeftDownMove;
+            handle.PreviewMouseMove -= this.LeftHandle_MouseLeftDownMove;
+            handle.PreviewMouseMove -= this.RightHandle_MouseLeftDownMove;
+            this.EndClipEdit();
         }
         void BodyHandle_MouseLeftDownMove(object sender, MouseEventArgs e)
         {
@@ -241,6 +257,7 @@ namespace App.Views
             this.dragPoint = Mouse.GetPosition(Window.GetWindow(this));
             this.dragStartClip = (this.DataContext as TimelineClip).Clone();
 
+            leftHandle.LostMouseCapture += this.Handle_LostMouseCapture;
                 leftHandle.PreviewMouseMove += this.LeftHandle_MouseLeftDownMove;
             this.BeginClipEdit();
         }
@@ -249,6 +266,7 @@ namespace App.Views
         {
             if (leftHandle.IsMouseCaptured)
             {
+                leftHandle.LostMouseCapture -= this.Handle_LostMouseCapture;
                 leftHandle.ReleaseMouseCapture();
                 leftHandle.PreviewMouseMove -= this.LeftHandle_MouseLeftDownMove;
                 this.EndClipEdit();
@@ -316,6 +334,7 @@ namespace App.Views
             this.dragPoint = Mouse.GetPosition(Window.GetWindow(this));
             this.dragStartClip = (this.DataContext as TimelineClip).Clone();
 
+            rightHandle.LostMouseCapture += this.Handle_LostMouseCapture;
             rightHandle.PreviewMouseMove += this.RightHandle_MouseLeftDownMove;
             this.BeginClipEdit();
         }
@@ -324,6 +343,7 @@ namespace App.Views
         {
             if (rightHandle.IsMouseCaptured)
             {
+                rightHandle.LostMouseCapture -= this.Handle_LostMouseCapture;
                 rightHandle.ReleaseMouseCapture();
                 rightHandle.PreviewMouseMove -= this.RightHandle_MouseLeftDownMove;
                 this.EndClipEdit();

@@ -164,8 +164,9 @@ namespace App.Views
 
             mousePosOnStart = Mouse.GetPosition(Window.GetWindow(this));
             timelineClipClone = (this.DataContext as TimelineClip).Clone();
-            // The move handler is attached only for this drag and removed on button up, which also
-            // restores the ZIndex.
+            // The move handler is attached only for this drag and removed on button up or capture
+            // loss, which also restores the ZIndex.
+            CenterHandle.LostMouseCapture += HandleLostMouseCapture;
             CenterHandle.PreviewMouseMove += HandleEditStartMouseMove;
             BeginEditing();
         }
@@ -222,6 +223,7 @@ namespace App.Views
         private void HandleMoveSliderMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (!LeftHandle.IsMouseCaptured) return;
+            LeftHandle.LostMouseCapture -= HandleLostMouseCapture;
             LeftHandle.ReleaseMouseCapture();
             LeftHandle.PreviewMouseMove -= HandleMoveSliderMouseMove;
             EndEditing();
@@ -252,6 +254,7 @@ namespace App.Views
 
             mousePosOnStart = Mouse.GetPosition(Window.GetWindow(this));
             timelineClipClone = (this.DataContext as TimelineClip).Clone();
+            LeftHandle.LostMouseCapture += HandleLostMouseCapture;
             LeftHandle.PreviewMouseMove += HandleMoveSliderMouseMove;
             BeginEditing();
         }
@@ -259,10 +262,25 @@ namespace App.Views
         private void HandleBeginSliderMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (!CenterHandle.IsMouseCaptured) return;
+            CenterHandle.LostMouseCapture -= HandleLostMouseCapture;
             CenterHandle.ReleaseMouseCapture();
             CenterHandle.PreviewMouseMove -= HandleEditStartMouseMove;
             EndEditing();
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Ends a drag whose capture is lost without a button up: the move handler is removed from
+        /// the handle that lost it and the editing is ended.
+        /// </summary>
+        private void HandleLostMouseCapture(object sender, MouseEventArgs e)
+        {
+            var handle = (UIElement)sender;
+            handle.LostMouseCapture -= HandleLostMouseCapture;
+            handle.PreviewMouseMove -= HandleEditStartMouseMove;
+            handle.PreviewMouseMove -= HandleMoveSliderMouseMove;
+            handle.PreviewMouseMove -= HandleEndSliderMouseMove;
+            EndEditing();
         }
 
         /// <summary>
@@ -308,6 +326,7 @@ namespace App.Views
         private void HandleEndSliderMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (!RightHandle.IsMouseCaptured) return;
+            RightHandle.LostMouseCapture -= HandleLostMouseCapture;
             RightHandle.ReleaseMouseCapture();
             RightHandle.PreviewMouseMove -= HandleEndSliderMouseMove;
             EndEditing();
@@ -336,6 +355,7 @@ namespace App.Views
 
             mousePosOnStart = Mouse.GetPosition(Window.GetWindow(this));
             timelineClipClone = (this.DataContext as TimelineClip).Clone();
+            RightHandle.LostMouseCapture += HandleLostMouseCapture;
             RightHandle.PreviewMouseMove += HandleEndSliderMouseMove;
             BeginEditing();
         }

@@ -77,6 +77,7 @@ namespace App.Views
 
             // Capture the mouse.
             DragHandle.CaptureMouse();
+            DragHandle.LostMouseCapture += ResizerLostMouseCapture;
 
             // Add the Resizing event handler.
             DragHandle.PreviewMouseMove += ResizerMouseMove;
@@ -91,6 +92,7 @@ namespace App.Views
         private void ResizerMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Release the mouse capture and stop tracking it.
+            DragHandle.LostMouseCapture -= ResizerLostMouseCapture;
             DragHandle.ReleaseMouseCapture();
             // Unhooking here means later moves no longer change the duration after the button is
             // released.
@@ -98,6 +100,15 @@ namespace App.Views
 
             // Mark the event as handled
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Called when the drag handle loses the capture without a release.
+        /// </summary>
+        private void ResizerLostMouseCapture(object sender, MouseEventArgs e)
+        {
+            DragHandle.LostMouseCapture -= ResizerLostMouseCapture;
+            DragHandle.PreviewMouseMove -= ResizerMouseMove;
         }
 
         /// <summary>

@@ -74,14 +74,22 @@ namespace ClipEditor.Views
             // Capture keeps move and button-up events coming while the pointer is outside the
             // small handle.
             this.DragHandle.CaptureMouse();
+            this.DragHandle.LostMouseCapture += new System.Windows.Input.MouseEventHandler(this.OnDragHandleLostMouseCapture);
             this.DragHandle.PreviewMouseMove += new System.Windows.Input.MouseEventHandler(this.OnDragHandlePreviewMouseMove);
         }
         
         private void OnDragHandleMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            this.DragHandle.LostMouseCapture -= new System.Windows.Input.MouseEventHandler(this.OnDragHandleLostMouseCapture);
             this.DragHandle.ReleaseMouseCapture();
             // A new delegate for the same method and target compares equal, so this removes the
             // handler added on button down.
+            this.DragHandle.PreviewMouseMove -= new System.Windows.Input.MouseEventHandler(this.OnDragHandlePreviewMouseMove);
+        }
+        
+        private void OnDragHandleLostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            this.DragHandle.LostMouseCapture -= new System.Windows.Input.MouseEventHandler(this.OnDragHandleLostMouseCapture);
             this.DragHandle.PreviewMouseMove -= new System.Windows.Input.MouseEventHandler(this.OnDragHandlePreviewMouseMove);
         }
         
