@@ -52,11 +52,11 @@ namespace ActorSetupWizard
             {
                 System.Windows.Vector delta = e.GetPosition(this) - this.dragStart;
                 // Each pixel changes the distance by 0.2%: dragging down 100 px gives zoom 0.2, so
-                // the camera sits 1.2 times as far from the target; dragging up 500 px gives zero
-                // distance and beyond that the camera passes through the target.
+                // the camera sits 1.2 times as far from the target. The factor is kept above 0, so
+                // the camera never reaches or passes the target.
                 float zoom = 0.002f * (float)delta.Y;
                 SharpDX.Vector3 offset = this.startTarget - this.startPosition;
-                offset *= (1f + zoom);
+                offset *= System.Math.Max(1f + zoom, 0.01f);
                 this.Viewport.DefaultCamera.Position = this.startTarget - offset;
                 // Target is reset to the start value so only the distance changes, never the look
                 // direction.

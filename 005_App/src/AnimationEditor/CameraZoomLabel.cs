@@ -47,11 +47,11 @@ namespace AnimationEditor
 			if (this.IsMouseCaptured)
 			{
 				Vector delta = e.GetPosition(this) - _dragStart;
-				// A 100 px drag down gives 0.2, scaling the camera-to-target distance by 1.2; 500
-				// px up gives -1, putting the camera on the target.
+				// A 100 px drag down gives 0.2, scaling the camera-to-target distance by 1.2. The
+				// factor is kept above 0, so the camera never reaches or passes the target.
 				float zoom = 0.002f * (float)delta.Y;
 				Vector3 offset = _startTarget - _startPosition;
-				offset *= 1f + zoom;
+				offset *= System.Math.Max(1f + zoom, 0.01f);
 				Viewport.DefaultCamera.Position = _startTarget - offset;
 				Viewport.DefaultCamera.Target = _startTarget;
 				Viewport.UpdateCamera();

@@ -63,9 +63,9 @@ namespace Viewer
                 Vector3 offset = startTarget - startPosition;
 
                 // The offset scales from the saved camera, so dragging 100 px down gives a factor
-                // of 1.2 and puts the camera 20% further from the target, while 500 px up gives 0
-                // and puts it on the target.
-                offset *= (1.0f + zoom);
+                // of 1.2 and puts the camera 20% further from the target. The factor is kept above
+                // 0, so the camera never reaches or passes the target.
+                offset *= Math.Max(1.0f + zoom, 0.01f);
 
                 Scene.DefaultCamera.Position = startTarget - offset;
                 Scene.DefaultCamera.Target = startTarget;

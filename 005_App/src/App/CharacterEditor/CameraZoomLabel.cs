@@ -58,7 +58,7 @@ namespace App.CharacterEditor
                 // 1.2 times as long.
                 float num = 0.002f * (float)vector.Y;
                 Vector3 vector2 = startTarget - startPosition;
-                vector2 *= 1f + num;
+                vector2 *= System.Math.Max(1f + num, 0.01f);
                 // The new position lies on the same line from the target, only at the scaled
                 // distance.
                 viewport.DefaultCamera.Position = startTarget - vector2;

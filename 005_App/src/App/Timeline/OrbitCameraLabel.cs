@@ -43,7 +43,7 @@ namespace App.Timeline
                 // down gives 1.2, or 20% farther; 100 px up gives 0.8.
                 float zoom = 0.002f * (float)offset.Y;
                 Vector3 vector = this.initialTarget - this.initialPosition;
-                vector *= 1f + zoom;
+                vector *= System.Math.Max(1f + zoom, 0.01f);
                 this.Scene.DefaultCamera.Position = this.initialTarget - vector;
                 this.Scene.DefaultCamera.Target = this.initialTarget;
                 this.Scene.UpdateCamera();

@@ -418,12 +418,12 @@ namespace App.Ui {
             // The zoom is recomputed from the snapshot taken on mouse down rather than added step
             // by step, so repeated moves do not pile up. For example, dragging 100 px down gives
             // 0.2 and a factor of 1.2, putting the camera 20% farther from the target. Dragging
-            // 100 px up gives a factor of 0.8. At 500 px up the factor reaches 0 and the position
-            // lands on the target.
+            // 100 px up gives a factor of 0.8. The factor is kept above 0 so the position never
+            // reaches or passes the target.
             System.Windows.Vector delta = e.GetPosition((System.Windows.IInputElement)this) - this.dragStart;
             float zoom = 0.002f * (float)delta.Y;
             Microsoft.Xna.Framework.Vector3 offset = this.startTarget - this.startPosition;
-            offset *= 1f + zoom;
+            offset *= Math.Max(1f + zoom, 0.01f);
             this.Scene.DefaultCamera.Position = this.startTarget - offset;
             // The target is reset to the start value, so only the distance along the original view
             // line changes, never the direction.
