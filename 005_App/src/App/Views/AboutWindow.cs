@@ -66,7 +66,7 @@ namespace App.Views
             {
                 // A failure to start the browser is ignored, so a bad link never brings down the
                 // window.
-                System.Diagnostics.Process.Start(new ProcessStartInfo(url));
+                System.Diagnostics.Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (System.Exception)
             {
