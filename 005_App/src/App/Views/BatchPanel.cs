@@ -736,7 +736,7 @@ namespace App.Views
 							return;
 						}
 
-						AnimateItemMove(s, 0, x => x is not null && x.IsLast, model.MoveItemDown);
+						AnimateItemMove(s, 0, x => x is not null && !x.IsLast, model.MoveItemDown);
 					};
                     break;
                 case 13:
