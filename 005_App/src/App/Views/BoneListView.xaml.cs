@@ -188,6 +188,7 @@ namespace App.Views
 			// selection and highlight.
 			bounds = OverlayDrawing.Bounds;
 			boundsCenter = ((Vector)bounds.TopLeft + (Vector)bounds.BottomRight) / 2;
+			OnImageSizeChanged(this, null);
 		}
 
 		Rect bounds;
