@@ -333,7 +333,7 @@ namespace App.Views
         
         /// <summary>
         /// Picking is cancelled on every selection change before the names are pushed, so the
-        /// coercion does not block the new target name.
+        /// new target name is not taken as a pick.
         /// </summary>
         private void OnBoneListSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -614,17 +614,12 @@ namespace App.Views
         }
         
         /// <summary>
-        /// While picking is active the incoming value is replaced by the current one, so outside
-        /// bindings cannot overwrite the name during a pick; the changed callback still runs and
+        /// The incoming value is kept as given, so while picking the changed callback runs and
         /// applies the pick to the active target.
         /// </summary>
         private object CoerceSelectedTargetBoneName(object baseValue)
         {
-            if (!this.CanChangeTargetBone)
-            {
-                return baseValue;
-            }
-            return this.SelectedTargetBoneName;
+            return baseValue;
         }
     }
 }
