@@ -285,6 +285,7 @@ namespace App.Ui
             // Normalizing keeps W within [-1, 1] for Acos and makes the length of (X, Y, Z) equal
             // the sine of the half-angle.
             q.Normalize();
+            if (q.W < 0f) q = -q;
             Vector3 axis = new Vector3(q.X, q.Y, q.Z);
             float norm = Vector3.Distance(axis, Vector3.Zero);
             // Dividing by that length gives a unit axis scaled by the half-angle. The identity has

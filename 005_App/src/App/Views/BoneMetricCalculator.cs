@@ -196,6 +196,7 @@ namespace App.Views
 		/// </summary>
 		private Vector3 ToRotationVector(Quaternion rotation)
 		{ rotation.Normalize();
+			if(rotation.W < 0f) rotation = -rotation;
 			Vector3 axis = new Vector3(rotation.X, rotation.Y, rotation.Z);
 			float length = Vector3.Distance(axis, Vector3.Zero);
 			// A zero vector part means no rotation, so the divisor falls back to 1 and the result

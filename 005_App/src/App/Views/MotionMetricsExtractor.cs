@@ -230,6 +230,7 @@ namespace App.Views
 		{
 			// Normalizing keeps w within [-1, 1] so Acos stays defined.
 			quat.Normalize();
+			if (quat.W < 0f) quat = -quat;
 			SharpDX.Vector3 vector = new SharpDX.Vector3(quat.X, quat.Y, quat.Z);
 			float num = SharpDX.Vector3.Distance(vector, SharpDX.Vector3.Zero);
 			double num2 = Math.Acos(quat.W);
