@@ -274,10 +274,11 @@ namespace App.Views
             {
                 PlotModel model
                     = firstRow.GetModelByIndex(index);
-                // The index only advances for columns that have a model, so ColumnOptions is
-                // counted over model columns and not over all grid columns.
+                // The index advances for every grid column, so ColumnOptions is counted over all
+                // grid columns, as in ApplyColumnSettings.
                 if (model == null)
                 {
+                    index++;
                     continue;
                 }
 

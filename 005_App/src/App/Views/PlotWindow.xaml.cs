@@ -184,15 +184,14 @@ namespace App.Views
         {
             var firstRow = ViewModel.PlotRowsList[0];
 
-            // The column index advances only when the first row has a model, so later columns
-            // shift onto earlier option slots once a column is skipped.
+            // The column index advances for every grid column, as in ApplyColumnSettings.
             int c = 0;
             foreach (var column in this.PlotGrid.Columns)
             {
-                var m = firstRow.GetModelByIndex(c);
+                var m = firstRow.GetModelByIndex(c++);
                 if (m != null)
                 {
-                    var columnOption = ViewModel.ColumnOptions[c++];
+                    var columnOption = ViewModel.ColumnOptions[c - 1];
                     var columnSettings = editor.PlotWinSettings.vil()[columnOption.eon().abgv()];
                     columnSettings.xbn(column.DisplayIndex);
                     var seriesVisibility = columnSettings.xbj;
