@@ -137,9 +137,7 @@ namespace App.CharacterEditor
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Unlike the other handlers this calls the view model directly, so it needs a
-            // PlotViewRow DataContext.
-            GetViewModel().FireEventToAllPlots(this, e, delegate (FramePlot plot)
+            FireToAllPlots(this, e, delegate (FramePlot plot)
             {
                 plot.OnMouseMove(e);
             }, false);
@@ -147,7 +145,8 @@ namespace App.CharacterEditor
 
         public void FireToAllPlots(FramePlot baseObject, RoutedEventArgs e, Action<FramePlot> action, bool setFocus)
         {
-            GetViewModel().FireEventToAllPlots(baseObject, e, action, setFocus);
+            if (GetViewModel() != null)
+                GetViewModel().FireEventToAllPlots(baseObject, e, action, setFocus);
         }
 
         public override void ShowTracker(TrackerHitResult result)

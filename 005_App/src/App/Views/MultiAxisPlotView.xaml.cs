@@ -81,13 +81,15 @@ namespace App.Views
         protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Calls GetViewModel directly, so a plot whose DataContext is not a PlotViewRow gets a
-            // null view model here, unlike the checked paths below.
-            GetViewModel().FireEventToAllPlots(this, e, (InteractivePlot plot) => { plot.OnMouseMove(e); }, false);
+            // Relayed through ForwardEventToViewModel like the other input handlers.
+            ForwardEventToViewModel(this, e, (InteractivePlot plot) => { plot.OnMouseMove(e); }, false);
         }        
         public void ForwardEventToViewModel(InteractivePlot sender, RoutedEventArgs e, Action<InteractivePlot> action, bool shareFocus)
         {
-            GetViewModel().FireEventToAllPlots(sender, e, action, shareFocus);
+            PlotViewModel viewModel = GetViewModel();
+            if (viewModel == null)
+                return;
+            viewModel.FireEventToAllPlots(sender, e, action, shareFocus);
         }
 
         // Helper method to find our containing view model

@@ -125,14 +125,13 @@ namespace App.Views {
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Calls the view model directly, unlike the other handlers; it throws when no view
-            // model is attached.
-            GetPlotViewModel().FireEventToAllPlots(this, e, (plot) => { plot.OnMouseMove(e); }, false);
+            ForwardEvent(this, e, (plot) => { plot.OnMouseMove(e); }, false);
         }
 
         public void ForwardEvent(TimelinePlot plot, RoutedEventArgs eventArg, Action<TimelinePlot> op, bool setCellFocus)
         {
-            GetPlotViewModel().FireEventToAllPlots(plot, eventArg, op, setCellFocus);
+            if (GetPlotViewModel() != null)
+                GetPlotViewModel().FireEventToAllPlots(plot, eventArg, op, setCellFocus);
         }
 
         public override void ShowTracker(OxyPlot.TrackerHitResult tr)
