@@ -172,7 +172,7 @@ namespace App.Views
                         boneMappingView.SelectedTargetBoneName = GetViewModel().Scene.SelectedImportedBone.Name;
                     }
                     break;
-                case nameof(CharacterViewModel.TargetCharacterDescriptor):
+                case "TargetCharacter3D":
                     UpdateControlsEnabled();
                     break;
             }
@@ -473,7 +473,7 @@ namespace App.Views
                     (TimelineClipView view, bool cameraExportAvailable) =>
                     {
                         // The preview is detached so the options window can host it; it is
-                        // attached back to the view only when the options are accepted.
+                        // attached back to the view once the options window closes.
                         UIElement preview = view == null ? null : view.DetachPreview();
                         int projectFrameRate = (int)Math.Round(GetViewModel().Project.FrameRate);
                         int exportFrameRate = (int)Math.Round((double)GetViewModel().Project.GetExportSettings().ExportFramesPerSecond);
@@ -502,10 +502,10 @@ namespace App.Views
                             GetViewModel().Project.GetExportSettings().ExportTPoseEnabled = optionsWindow.TPoseInFirstFrame;
                             GetViewModel().Project.GetExportSettings().ExportCamerasEnabled = optionsWindow.ExportCameras;
                             GetViewModel().Project.GetExportSettings().ExportFramesPerSecond = optionsWindow.ExportFramesPerSecond;
-                            if (view != null)
-                            {
-                                view.AttachPreview(preview);
-                            }
+                        }
+                        if (view != null)
+                        {
+                            view.AttachPreview(preview);
                         }
                         return accepted;
                     },
