@@ -31,9 +31,9 @@ public sealed class XpsDocumentViewer : Window, IComponentConnector {
                 errorHandler = onError
             };
             if (!string.IsNullOrEmpty(title)) viewerWindow.Title = title;
-            using (var xpsDocument = new XpsDocument(Path.Combine(Path.Combine(Path.GetDirectoryName(new Uri(typeof(XpsDocumentViewer).Assembly.CodeBase).LocalPath), ResourceStrings4.GetString(-194591982)), title + ResourceStrings4.GetString(-194591955)), FileAccess.Read)) {
-                viewerWindow.Viewer.Document = xpsDocument.GetFixedDocumentSequence();
-            }
+            var xpsDocument = new XpsDocument(Path.Combine(Path.Combine(Path.GetDirectoryName(new Uri(typeof(XpsDocumentViewer).Assembly.CodeBase).LocalPath), ResourceStrings4.GetString(-194591982)), title + ResourceStrings4.GetString(-194591955)), FileAccess.Read);
+            viewerWindow.Closed += (sender, args) => xpsDocument.Close();
+            viewerWindow.Viewer.Document = xpsDocument.GetFixedDocumentSequence();
 
             viewerWindow.Width = Math.Max(viewerWindow.Width, owner.ActualWidth * 0.65);
             viewerWindow.Height = Math.Max(viewerWindow.Height, owner.ActualHeight * 0.8);
