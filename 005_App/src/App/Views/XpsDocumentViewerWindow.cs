@@ -54,10 +54,12 @@ namespace App.Views
 				string text = new Uri(typeof(XpsDocumentViewerWindow).Assembly.CodeBase).LocalPath;
 				text = System.IO.Path.GetDirectoryName(text);
 				text = System.IO.Path.Combine(System.IO.Path.Combine(text, ResourceStrings4.GetString(1110994020)), documentName + ResourceStrings4.GetString(1110994031));
-				using (XpsDocument xpsDocument = new XpsDocument(text, System.IO.FileAccess.Read))
+				XpsDocument xpsDocument = new XpsDocument(text, System.IO.FileAccess.Read);
+				viewerWindow.Closed += delegate(object sender, EventArgs e)
 				{
-					viewerWindow.documentViewer.Document = xpsDocument.GetFixedDocumentSequence();
-				}
+					xpsDocument.Close();
+				};
+				viewerWindow.documentViewer.Document = xpsDocument.GetFixedDocumentSequence();
 				viewerWindow.Width = Math.Max(viewerWindow.Width, owner.ActualWidth * 0.65);
 				viewerWindow.Height = Math.Max(viewerWindow.Height, owner.ActualHeight * 0.8);
 				viewerWindow.Show();
