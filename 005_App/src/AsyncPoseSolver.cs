@@ -98,7 +98,7 @@ internal sealed class AsyncPoseSolver
 			Monitor.Enter(lockTarget, ref lockWasTaken);
 			_jointPositions = jointPositions;
 			_pose = pose;
-			ThreadPool.QueueUserWorkItem(SolveWorker);
+			ThreadPool.QueueUserWorkItem(SolveWorker, new object[] { jointPositions, pose });
 		}
 		finally
 		{
@@ -118,7 +118,8 @@ internal sealed class AsyncPoseSolver
 			Monitor.Enter(lockTarget, ref lockWasTaken);
 			// The whole solve runs under the lock, so a new SolveAsync blocks until it ends.
 			_solving = true;
-			Solve(_jointPositions, _pose);
+			object[] inputs = (object[])state;
+			Solve((Vector3[])inputs[0], (Pose3D)inputs[1]);
 		}
 		finally
 		{
