@@ -93,10 +93,25 @@ sealed class AviFrameWriter : IDisposable
 
     public void Dispose()
     {
-        DisposableHelper.SafeDispose(Encoder_);
-        if (Writer_ != null)
+        try
         {
-            Writer_.Close();
+            if (WriteTask_ != null)
+            {
+                WriteTask_.Wait();
+                WriteTask_ = null;
+            }
+        }
+        finally
+        {
+            if (Writer_ != null)
+            {
+                Writer_.Close();
+            }
+            // The video stream owns the encoder once created; otherwise release it here.
+            if (VideoStream_ == null)
+            {
+                DisposableHelper.SafeDispose(Encoder_);
+            }
         }
     }
 
