@@ -32,9 +32,9 @@ public sealed class BatchItemView
         this.item = item;
         SetCurrentFrame(index);
         HasPrevious = index != 0;
-        // IsLast is true for every item except the final one; with count 5, indices 0 to 3 give
-        // true and index 4 gives false.
-        IsLast = !(index == count - 1);
+        // IsLast is true only for the final item; with count 5, indices 0 to 3 give
+        // false and index 4 gives true.
+        IsLast = index == count - 1;
     }
 
     public int CurrentFrame()
