@@ -44,7 +44,7 @@ internal sealed class BatchSolver
     lock (syncRoot)
     {
       Prepare(samples, results);
-      ThreadPool.QueueUserWorkItem(SolveAndSignal);
+      ThreadPool.QueueUserWorkItem(SolveAndSignal, new object[] { samples, results });
     }
   }
 
@@ -52,6 +52,8 @@ internal sealed class BatchSolver
   {
     lock (syncRoot)
     {
+      object[] args = (object[])state;
+      Prepare((double[][])args[0], (PoseStore[])args[1]);
       Solve();
       // AutoResetEvent releases one waiter and resets, so each RunAsync satisfies one wait.
       completed.Set();
