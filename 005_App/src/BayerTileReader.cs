@@ -16,9 +16,9 @@ internal sealed class BayerTileReader : IVideoSource, Codec
         this.converter = converter;
         header = new VideoOrientation();
         header.SetPayload(reader.GetPayload());
-        // The tile buffer is sized from the header's frame count, and every decoded tile is
+        // The tile buffer is sized to one image of the header's dimensions, and every decoded tile is
         // written into it.
-        tileBuffer = new byte[header.GetFrameCount()];
+        tileBuffer = new byte[new BitmapInfo { Width = header.GetWidth(), Height = header.GetHeight(), Format = GetFormat() }.ImageSizeInBytes];
         statistics = new ItemStatistics();
         // Statistics are read only when the payload exists and is non-empty; otherwise they stay
         // empty.
