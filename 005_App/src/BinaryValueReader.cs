@@ -29,7 +29,7 @@ public sealed class BinaryValueReader
 			case 2:
 				return (int)(byte)reader.ReadByte();
 			case 1:
-				return (int)reader.ReadByte();
+				return (int)(sbyte)reader.ReadByte();
 			case 4:
 				return (int)(ushort)reader.ReadInt16();
 			case 3:
@@ -97,7 +97,7 @@ public sealed class BinaryValueReader
 			case 2:
 				return (double)(byte)reader.ReadByte();
 			case 1:
-				return (double)reader.ReadByte();
+				return (double)(sbyte)reader.ReadByte();
 			case 4:
 				return (double)(ushort)reader.ReadInt16();
 			case 3:
@@ -157,7 +157,7 @@ public sealed class BinaryValueReader
 			case 2:
 				return (long)(byte)reader.ReadByte();
 			case 1:
-				return (long)reader.ReadByte();
+				return (long)(sbyte)reader.ReadByte();
 			case 4:
 				return (long)(ushort)reader.ReadInt16();
 			case 3:
@@ -206,7 +206,9 @@ public sealed class BinaryValueReader
 				// buffer has left.
 				var readed = System.Math.Min(arr.Remaining(), temp.Length);
 
-				reader.Read(temp, 0, readed);
+				readed = reader.Read(temp, 0, readed);
+				if (readed == 0)
+					break;
 				arr.PutBytes(temp, 0, readed);
 			}
 
