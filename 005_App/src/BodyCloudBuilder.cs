@@ -908,6 +908,10 @@ internal sealed class BodyCloudBuilder : ICharacterBuilder
                 // covered blobs are folded into the target's counterpart, so both sides lose
                 // matching blobs.
                 covered.RemoveAll(n => ReferenceEquals(MarkerPicker.FindNearest(queue, n, character) ?? n, n));
+                if (!CollectionHelpers.HasItems(covered))
+                {
+                    continue;
+                }
                 List<GaussianTreeNode> counterparts = covered.Select(n => MarkerPicker.FindNearest(queue, n, character)).ToList();
                 GaussianTreeNode mergedCounterpart = Merge(nearest, counterparts);
                 gaussians[gaussians.IndexOf(nearest)] = mergedCounterpart;
