@@ -113,9 +113,9 @@ public sealed partial class BoneGizmo : SceneNode, IGizmo
             ResetColors();
             rollHandle.Color = Palette.Highlight;
             // The roll direction is given in world space. The inverse of the bone's absolute
-            // rotation carries it into bone-local space. This branch needs SelectedBone to be
-            // non-null.
-            Quaternion inverseRotation = Quaternion.Invert(characterView.SelectedBone.GetAbsoluteRotation());
+            // rotation carries it into bone-local space. With no bone selected, the character root
+            // is used, matching where the gizmo sits.
+            Quaternion inverseRotation = Quaternion.Invert((characterView.SelectedBone != null ? characterView.SelectedBone : GetCharacter().Root).GetAbsoluteRotation());
             inverseRotation.Normalize();
             activeDirection = Vector3.Transform(direction, inverseRotation);
             // The result is renormalized so later code can treat activeDirection as a unit axis.
