@@ -143,9 +143,9 @@ public sealed class BoneGizmo : GizmoHandle, IGizmo
 
             gizmoW.Color = GizmoPalette.SelectedColor;
 
-            // The world-space direction is moved into the selected bone's local frame; this
-            // requires a selected bone.
-            var inv = Quaternion.Invert(model.SelectedBone.GetAbsoluteRotation());
+            // The world-space direction is moved into the selected bone's local frame, or the
+            // character root's when no bone is selected.
+            var inv = Quaternion.Invert((model.SelectedBone == null ? GetCharacter3D().Root : model.SelectedBone).GetAbsoluteRotation());
             inv.Normalize();
 
             axis = Vector3.Transform(direction, inv);
