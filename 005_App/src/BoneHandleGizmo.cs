@@ -84,7 +84,7 @@ public sealed partial class BoneHandleGizmo : SceneObject, IPickable
                         this.adpt.txf = Colors.gkc;
                         // For the view ring, the hit point is brought into the bone's local frame
                         // and normalized, giving the rotation axis in bone space.
-                        SharpDX.Quaternion inverseRotation = SharpDX.Quaternion.Invert(this.adpu.SelectedBone.GetAbsoluteRotation());
+                        SharpDX.Quaternion inverseRotation = SharpDX.Quaternion.Invert((this.adpu.SelectedBone != null ? this.adpu.SelectedBone : this.GetCharacter().Root).GetAbsoluteRotation());
                         inverseRotation.Normalize();
                         this.adpm = SharpDX.Vector3.Transform(hitPoint, inverseRotation);
                         this.adpm.Normalize();
