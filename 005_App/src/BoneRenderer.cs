@@ -175,6 +175,7 @@ public sealed class BoneRenderer : RenderableBase, IResultSink
             if (current is BoneRenderer.RootMarker)
             {
                 current.Tint = GraphicsDeviceExtensions.FadeColor(this.symmetryColor, this.GetScale());
+                current.Visible = true;
             }
             else
             {
