@@ -80,6 +80,7 @@ public sealed class BoneVisual : RenderableBase, IResultSink
         }
         _pivotPointVisual = new BoneVisual.JointVisual();
         _proofGizmos.Add(_pivotPointVisual);
+        _collision?.Dispose();
         _collision = new CapsuleRenderer();
         _collision.ApplyDefaults(context);
         _transformSystem = new MassObjectView(_bone.MassObject);
@@ -112,6 +113,7 @@ public sealed class BoneVisual : RenderableBase, IResultSink
             v?.Dispose();
         }
         _proofGizmos.Clear();
+        _collision?.Dispose();
         base.ReleaseResources();
     }
 
@@ -172,11 +174,12 @@ public sealed class BoneVisual : RenderableBase, IResultSink
         bool isSelected = IsBoneSelected(context);
         foreach (RenderableBase r in _proofGizmos)
         {
-            // Joints are tinted by the collision color faded by the limit scale; everything else
-            // is reset to white and made visible each frame.
+            // Joints are tinted by the collision color faded by the limit scale and made visible;
+            // everything else is reset to white and made visible each frame.
             if (r is JointVisual)
             {
                 r.Tint = GraphicsDeviceExtensions.FadeColor(_collisionColor, this.GetLimitScale());
+                r.Visible = true;
             }
             else
             {
