@@ -205,7 +205,7 @@ partial class CalibrationBase2 : ObservableBase
 			
 		// Preview runs skip the initial per-camera refinement. For other solver kinds the refiner
 		// is null here.
-		if (!IsPreview)
+		if (!IsPreview && refiner != null)
 			refiner.RefineAllCameras();
 		
 		return refiner;
@@ -251,7 +251,7 @@ partial class CalibrationBase2 : ObservableBase
             cytaRia.DisposableHelper.SafeDispose(ErrorSolver);
             ErrorSolver = CreateRefiner(segments, excluded);
             Reconstructor = new ReprojectionAnalyzer(CalibrationSession, frames);
-            finished = false;
+            finished = ErrorSolver == null;
         }
 
         if (finished)
@@ -442,7 +442,8 @@ partial class CalibrationBase2 : ObservableBase
         }
         // The solver is reset after the inlier flags change, so that it picks up the new inlier
         // set.
-        ErrorSolver.ResetState();
+        if (ErrorSolver != null)
+            ErrorSolver.ResetState();
         UpdateStatistics();
     }
 
