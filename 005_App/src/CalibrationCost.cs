@@ -56,9 +56,12 @@ internal class CalibrationCost : CalibrationOptimizerBase
 				double num = FovPenalty(array2[k][l]);
 				array[k] += num;
 			}
-			// Needs at least two cameras; with one, indexing the second camera throws.
-			double num2 = SpacingPenalty(array2[k][0], array2[k][1]);
-			array[k] += num2;
+			// Needs at least two cameras; with one, no spacing penalty applies.
+			if (cameraIndices.Length > 1)
+			{
+				double num2 = SpacingPenalty(array2[k][0], array2[k][1]);
+				array[k] += num2;
+			}
 		}
 		return array;
 	}
