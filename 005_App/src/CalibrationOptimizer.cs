@@ -140,14 +140,14 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
 
         // Yaw about Y is always read; pitch about X and roll about Z follow only in fine mode.
         float deltaAngle = (float)arguments[argumentIndex++] * rotationDeltaLimitInDegrees;
-        Quaternion deltaRotation = Quaternion.RotationAxis(Vector3.UnitY, deltaAngle);
+        Quaternion deltaRotation = Quaternion.RotationAxis(Vector3.UnitY, deltaAngle * (float)(Math.PI / 180));
         if (_adjustRotation)
         {
             deltaAngle = (float)arguments[argumentIndex++] * rotationDeltaLimitInDegrees;
-            deltaRotation *= Quaternion.RotationAxis(Vector3.UnitX, deltaAngle);
+            deltaRotation *= Quaternion.RotationAxis(Vector3.UnitX, deltaAngle * (float)(Math.PI / 180));
 
             deltaAngle = (float)arguments[argumentIndex++] * rotationDeltaLimitInDegrees;
-            deltaRotation *= Quaternion.RotationAxis(Vector3.UnitZ, deltaAngle);
+            deltaRotation *= Quaternion.RotationAxis(Vector3.UnitZ, deltaAngle * (float)(Math.PI / 180));
         }
         deltaRotation.Normalize();
         // The delta is applied on top of the saved rotation, not the current one.
@@ -251,8 +251,8 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
             universal = Vector3.Transform(universal, cameraJ.Rotation);
 
             double directionError =
-                Math.Abs(Math.Acos(Vector3.Dot(tangent, universal)/
-                                   (tangent.Length()*universal.Length())));
+                Math.Abs(Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(tangent, universal)/
+                                   (tangent.Length()*universal.Length())))));
             // Folding angles above 90 degrees treats opposite normals as the same plane
             // orientation.
             if (directionError > Math.PI/2)
@@ -271,7 +271,7 @@ internal sealed class CalibrationOptimizer : ParameterizedModel
     private Vector3[] Dot2Corners(Camera cam, BlobFinder.BlobEllipse dot)
     {
         Vector3 center = Vector3dExtensions.ToVector3(dot.Origin);
-        Vector3 axisOfLengthX = Vector3dExtensions.ToVector3(dot.Normal);
+        Vector3 axisOfLengthX = Vector3dExtensions.ToVector3(dot.AxisU);
         Vector3 axisOfLengthY = Vector3dExtensions.ToVector3(dot.AxisV);
         // Signs are flipped so corner order does not depend on which way the blob finder pointed
         // the axes.
