@@ -13,7 +13,7 @@ public static class CalibrationReport2
   private static readonly float multiCameraFactor = 1.5f;
   private static int cameraCount;
   /// <summary>
-  /// The limit tables are indexed by camera count, so counts from 6 up throw. Entries 0 and 1 are
+  /// The limit tables are indexed by camera count; counts from 6 up use the last entry. Entries 0 and 1 are
   /// zero, which makes a camera rated there Perfect only at zero error.
   /// </summary>
   private static readonly float[] perfectErrorLimits = new float[6]
@@ -71,11 +71,12 @@ public static class CalibrationReport2
     MotionProject proj)
   {
     float num = CalibrationReport2.GetErrorFactor(proj);
+    int index = Math.Min(CalibrationReport2.cameraCount, CalibrationReport2.perfectErrorLimits.Length - 1);
     // Perfect needs both the median error and the bad-marker share at or below their limits.
     // Failed needs either one above the failed limit. Anything in between counts as Good. With two
     // cameras and factor 1.5, Perfect requires a median at or below 0.22875 and at most 52.5% bad
     // markers.
-    return (double) stats.MedianReprojectionError <= (double) CalibrationReport2.perfectErrorLimits[CalibrationReport2.cameraCount] * (double) num && (double) stats.BadMarkerPercentCalibrated <= 35.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Perfect : ((double) stats.MedianReprojectionError > (double) CalibrationReport2.failedErrorLimits[CalibrationReport2.cameraCount] * (double) num || (double) stats.BadMarkerPercentCalibrated > 60.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Failed : MultiCameraSystemCalibrationStatistics.Quality.Good);
+    return (double) stats.MedianReprojectionError <= (double) CalibrationReport2.perfectErrorLimits[index] * (double) num && (double) stats.BadMarkerPercentCalibrated <= 35.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Perfect : ((double) stats.MedianReprojectionError > (double) CalibrationReport2.failedErrorLimits[index] * (double) num || (double) stats.BadMarkerPercentCalibrated > 60.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Failed : MultiCameraSystemCalibrationStatistics.Quality.Good);
   }
 
   private static float GetErrorFactor(MotionProject proj)
