@@ -183,8 +183,9 @@ public sealed partial class CalibrationSummary
                     }
             }
         }
-        // With no matched pairs pairCount is zero, so the means become NaN; NaN fails every
-        // comparison, which then reports Good.
+        // With no matched pairs there is nothing to average, so the summary is Empty.
+        if (pairCount == 0)
+            return Empty;
         distanceSum /= pairCount;
         angleSum /= pairCount;
         return new CalibrationSummary(validFrames, angleSum, distanceSum);
