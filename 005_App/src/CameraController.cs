@@ -113,6 +113,10 @@ internal sealed class CameraController : SceneBoundBehavior
 					base.GetDocument().Attach(CursorKind.SizeAll);
 				}
 			}
+			if (this.dragMode == CameraController.DragMode.None)
+			{
+				base.GetDocument().SetVisible(false);
+			}
 			// Every drag starts from zero deltas against the current view so deltas are relative
 			// to this press.
 			this.rotationDelta = Quaternion.Identity;
