@@ -125,9 +125,9 @@ public static class CameraLayout
     public static void TransformCameras(MotionProject project, int[] order, Quaternion quat, Vector3 translation, float scale)
     {
         Matrix rot = Matrix.RotationQuaternion(quat);
-        Matrix trn = Matrix.Translation(translation / scale);
-        // The translation is divided by scale because the scaling comes first in the product; the
-        // scaling then multiplies it back, so positions become rot(scale·p + translation).
+        Matrix trn = Matrix.Translation(translation);
+        // The scaling comes first in the product and the translation is not scaled, so positions
+        // become rot(scale·p + translation).
         Matrix xf = Matrix.Scaling(scale) * trn * rot;
 
         for (int i = 0; i < order.Length; i++)
