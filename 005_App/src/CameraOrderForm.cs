@@ -235,9 +235,9 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
         {
             return second == null;
         }
-        // Only the total element count is compared, so a 2x3 and a 3x2 array pass this check. The
+        // Both dimensions are compared, so a 2x3 and a 3x2 array do not pass this check. The
         // index loop below then runs over the first array's shape.
-        if (second == null || second.Length != first.Length)
+        if (second == null || second.GetLength(0) != first.GetLength(0) || second.GetLength(1) != first.GetLength(1))
         {
             return false;
         }
@@ -311,10 +311,14 @@ internal sealed partial class CalibrationSnapshot : IEquatable<CalibrationSnapsh
             return false;
         }
         // Two frames that share one Bodies array, including both being null, count as equal. If
-        // exactly one Bodies is null, the Length access below throws.
+        // exactly one Bodies is null, the frames are not equal.
         if (first.Bodies == second.Bodies)
         {
             return true;
+        }
+        if (first.Bodies == null || second.Bodies == null)
+        {
+            return false;
         }
         if (first.Bodies.Length != second.Bodies.Length)
         {
