@@ -32,9 +32,9 @@ public sealed class CameraPoseProblem : PoseSolverBase
 
 	public override int GetFeatureCount()
 	{
-		// Joint constraints plus three offsets per camera after the first; with 4 cameras that is
-		// constraints + 9.
-		return Solver.GetConstraintCount() + 3 * (cameras.Count - 1);
+		// Joint constraints plus three offsets per camera after the first two; with 4 cameras that is
+		// constraints + 6.
+		return Solver.GetConstraintCount() + (cameras.Count > 2 ? 3 * (cameras.Count - 2) : 0);
 	}
 
 	protected override void ApplyOptions(CharacterViewport message)
