@@ -103,6 +103,10 @@ public sealed class CameraSetAligner
     private int[] ChooseRandom(int[] arr, int count)
     {
         List<int> list = new List<int>();
+        if (Enumerable.Count(Enumerable.Distinct(arr)) < count)
+        {
+            throw new ArgumentException("Not enough distinct cameras to choose from.", "arr");
+        }
         while (list.Count < count)
         {
             int item = this.ChooseRandom(arr);
