@@ -379,9 +379,9 @@ public sealed class MotionSettings
         BoneSegment t = new BoneSegment();
         t.Label = ResourceStrings4.GetString(-194554580);
 
-        // Finger length is the length of the summed offsets along three joints taken from two
-        // different child chains of the left hand; it needs LHand to have at least three children.
-        t.Length = (this.Character3D.LHand.Children[1].Offset + this.Character3D.LHand.Children[1].Children[0].Offset + this.Character3D.LHand.Children[2].Children[0].Children[0].Offset).Length();
+        // Finger length is the length of the summed offsets along three joints of one child chain
+        // of the left hand; it needs LHand to have at least two children.
+        t.Length = (this.Character3D.LHand.Children[1].Offset + this.Character3D.LHand.Children[1].Children[0].Offset + this.Character3D.LHand.Children[1].Children[0].Children[0].Offset).Length();
         t.Influence = this.Character3D.LHand.Influence;
 
         return t;

@@ -41,20 +41,18 @@ namespace Tests.App
             }).ToArray();
         }
 
-        // The segment lengths measure two finger chains of the left hand (its second and third child).
+        // The finger length measures one finger chain of the left hand: its second child and the
+        // two joints below it.
         private static Character3D Body()
         {
-            var c = AnimCharacterModelTests.Body("Index");
-            foreach (var (finger, joints) in new[] { (c.LHand.Children[1], 1), (c.LHand.Children[2], 2) })
+            var c = AnimCharacterModelTests.Body();
+            Bone3D bone = c.LHand.Children[1];
+            for (int j = 0; j < 2; j++)
             {
-                Bone3D bone = finger;
-                for (int j = 0; j < joints; j++)
-                {
-                    var next = new Bone3D(c, bone.Name + "1");
-                    bone.AddChild(next);
-                    next.DefaultOffset = new Vector3(0.02f, 0, 0);
-                    bone = next;
-                }
+                var next = new Bone3D(c, bone.Name + "1");
+                bone.AddChild(next);
+                next.DefaultOffset = new Vector3(0.02f, 0, 0);
+                bone = next;
             }
             return c;
         }
