@@ -105,6 +105,10 @@ internal sealed class CharacterSkinSampler
                 var renderVertex = renderVertices[vertexIndex];
                 state.Uv = renderVertex.TexCoord;
             }
+            else
+            {
+                state.Uv = vertexStates[vertexIndex].Uv;
+            }
             vertexStates[vertexIndex] = state;
         }
     }
