@@ -29,7 +29,7 @@ IClipView IClipView.GetNextView() {
 if (GetProject().ProjectSubKind == evveTix.MotionCapture.ProjectSubKind.Calibration) {
 {if (GetProject().Source.HasDepth==false){
 IClipView view=new CalibrationNoDepthStep(GetProject());
-return view;}return new CalibrationDepthStep(GetProject());}return new MotionCaptureStep(GetProject());}}
+return view;}return new CalibrationDepthStep(GetProject());}}return new MotionCaptureStep(GetProject());}
  bool IClipView.CanGoNext() {
 return true;}
 void IClipView.AddStateChangedHandler(System.EventHandler handler) {
