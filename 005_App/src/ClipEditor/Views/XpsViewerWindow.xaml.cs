@@ -32,10 +32,9 @@ namespace ClipEditor.Views
                 string localPath = new System.Uri(typeof(XpsViewerWindow).Assembly.CodeBase).LocalPath;
                 localPath = System.IO.Path.GetDirectoryName(localPath);
                 localPath = System.IO.Path.Combine(System.IO.Path.Combine(localPath, ResourceStrings4.GetString(885958050)), (topic + ResourceStrings4.GetString(885958079)));
-                using (System.Windows.Xps.Packaging.XpsDocument doc = new System.Windows.Xps.Packaging.XpsDocument(localPath, System.IO.FileAccess.Read))
-                {
-                    window.DocumentViewer.Document = doc.GetFixedDocumentSequence();
-                }
+                System.Windows.Xps.Packaging.XpsDocument doc = new System.Windows.Xps.Packaging.XpsDocument(localPath, System.IO.FileAccess.Read);
+                window.Closed += delegate { doc.Close(); };
+                window.DocumentViewer.Document = doc.GetFixedDocumentSequence();
                 // The window grows to at least 90 percent of the owner's current size, and a
                 // larger default size is kept.
                 window.Width = System.Math.Max(window.Width, (owner.ActualWidth * 0.9));
