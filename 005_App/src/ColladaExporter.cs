@@ -223,15 +223,14 @@ internal sealed class ColladaExporter : ResourceDescriptorBase
     }
 
     /// <summary>
-    /// Key times step by the reciprocal of the whole-number frame rate, e.g. a 0.0334 s interval
-    /// gives floor(29.94)=29 fps, so times 0, 1/29, 2/29… An interval longer than one second floors
-    /// to 0 and the step becomes infinity.
+    /// Key times step by the frame interval itself, e.g. a 0.0334 s interval gives times
+    /// 0, 0.0334, 0.0668…
     /// </summary>
     static IEnumerable<float> CreatePoseTimingValues(int stateCount, TimeSpan framesStateDeltaT)
     {
         double t = 0;
         // Despite its name, this value is the time step per frame, not a rate.
-        var frameRate = 1 / Math.Floor(1.0 / framesStateDeltaT.TotalSeconds);
+        var frameRate = framesStateDeltaT.TotalSeconds;
         for (int i = 0; i < stateCount; i++)
         {
             yield return (float)t;
