@@ -107,10 +107,11 @@ public sealed class ConstraintSolver : ComputeNodeBase
             return;
         }
 
-        // Once set, HasLimitSingleJoint is never cleared, so the single pass keeps running with
-        // its last parameters after the root target goes away.
+        // HasLimitSingleJoint is cleared when the root target goes away, so the single pass
+        // stops running.
         if(GetCharacter().GetMocapData().RotationTargets[GetCharacter().GetCharacter3D().Root.Index] == null)
         {
+            HasLimitSingleJoint = false;
             return;
         }
         HasLimitSingleJoint = true;
