@@ -79,7 +79,8 @@ sealed class D3DImagePresenter : GraphicsPresenter
 		// The current set is kept alive until the next Present, so WPF keeps showing the old
 		// surface while the new one is still empty. On first creation there is no old set, so the
 		// new surface is attached immediately.
-		_backBuffer = _swapChainBuffer;
+		if (_backBuffer != null) RemoveAndDispose(ref _swapChainBuffer);
+		else _backBuffer = _swapChainBuffer;
 		_swapChainBuffer = ToDispose(new BackBufferSet(GraphicsDevice, Description));
 		if (_backBuffer == null)
 		{
