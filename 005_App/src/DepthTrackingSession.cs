@@ -198,7 +198,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
                     }
                     // A new frame is submitted to the estimator at most once every 0.33 s, which
                     // throttles the expensive estimate.
-                    if (poseTimer.Elapsed.TotalSeconds > 0.33) {
+                    if (!poseTimer.IsRunning || poseTimer.Elapsed.TotalSeconds > 0.33) {
                         lastSubmittedFrame = processedFrames;
                         poseEstimator.Submit(frame, currentFrameIndex);
                         poseTimer.Restart();
