@@ -223,7 +223,7 @@ public sealed partial class DmxTextWriter : ExportVisitorBase {
                 return;
             }
 
-            WriteArray((System.Array)c, e);
+            WriteArray((System.Array)c ?? new object[0], e);
             return;
         }
 
