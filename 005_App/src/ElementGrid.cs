@@ -38,12 +38,12 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
 
     /// <summary>
     /// The size is derived from the first row and the row count: width is array[0].Length, height
-    /// is array.Length / width. An empty outer array fails on array[0].
+    /// is array.Length. An empty outer array fails on array[0].
     /// </summary>
-    public ElementGrid(string name, T[][] array) : this(name, new int[] { array[0].Length, array.Length / array[0].Length }, 0)
+    public ElementGrid(string name, T[][] array) : this(name, new int[] { array[0].Length, array.Length }, 0)
     {
-        for (int i = 0; i < RowsCount; i++)
-            for (int j = 0; j < ColumnsCount; j++)
+        for (int i = 0; i < ColumnsCount; i++)
+            for (int j = 0; j < RowsCount; j++)
                 SetPrimaryElement(array[i][j], i * RowsCount + j);
     }
 
@@ -70,15 +70,15 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
         }
     }
 
-    public ElementGrid(string name, T[][] array, T[][] documentation) : this(name, new int[] { array[0].Length, array.Length / array[0].Length }, 2048)
+    public ElementGrid(string name, T[][] array, T[][] documentation) : this(name, new int[] { array[0].Length, array.Length }, 2048)
     {
         // Only the outer length and the first row's length are compared. Later rows are not
         // checked.
         if (documentation.Length != array.Length || documentation[0].Length != array[0].Length)
             throw new ArgumentException("Documentation array size has to match the volume array size.");
 
-        for (int i = 0; i < RowsCount; i++)
-            for (int j = 0; j < ColumnsCount; j++)
+        for (int i = 0; i < ColumnsCount; i++)
+            for (int j = 0; j < RowsCount; j++)
             {
                 SetElement(array[i][j], i * RowsCount + j);
                 SetSecondaryElement(documentation[i][j], i * RowsCount + j);
