@@ -60,8 +60,8 @@ public sealed class CameraSpaceEffect : RenderPass
     public CameraSpaceEffect(ContentManager contentManager, int width, int height) : base(
         contentManager, "Compute_equirectangular_uv", PixelFormats2.Rgba32Float, width, height)
     {
-        SourceTextureParam = this.effect.Parameters["TableDepthToCamera"];
-        DepthTextureParam = this.effect.Parameters["LeftMapUVs"];
+        SourceTextureParam = this.effect.Parameters["LeftMapUVs"];
+        DepthTextureParam = this.effect.Parameters["TableDepthToCamera"];
         PositionParam = this.effect.Parameters["CameraPosition"];
         DirectionParam = this.effect.Parameters["CameraForward"];
         UpParam = this.effect.Parameters["CameraUp"];
