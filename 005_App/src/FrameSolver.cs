@@ -86,8 +86,8 @@ public sealed class FrameSolver : BatchScheduler
         double[] current = GetMean();
         for (int i = 0; i < GenerationSize; ++i)
         {
-            for (int j = 0; j < RemainingGenerations; ++j)
-                guess[i * RemainingGenerations + j] = current[j];
+            for (int j = 0; j < dimension; ++j)
+                guess[i * dimension + j] = current[j];
         }
         GetFirst().Submit();
     }
