@@ -60,7 +60,7 @@ sealed class FrameStreamReader : IFrameReader, IDisposable
         int read = 0;
         while (read < count)
         {
-            int received = await stream.ReadAsync( buffer, read, count - read ).ConfigureAwait( false );
+            int received = await stream.ReadAsync( buffer, read, count - read, token ).ConfigureAwait( false );
             if (received == 0)
                 throw new EndOfStreamException();
             read += received;

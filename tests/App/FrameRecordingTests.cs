@@ -135,6 +135,26 @@ namespace Tests.App
         }
     
 
+        // A source that is connected but sends nothing: a read ends only when it is cancelled.
+        private sealed class SilentStream : MemoryStream
+        {
+            public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token)
+            {
+                await Task.Delay(Timeout.Infinite, token);
+                return 0;
+            }
+        }
+
+        [Fact]
+        public void SourceThatSendsNothingFailsAfterTheTimeout()
+        {
+            var open = Task.Run(() => new FrameStreamReader(new SilentStream(), 0.1));
+
+            Assert.Same(open, Task.WhenAny(open, Task.Delay(TimeSpan.FromSeconds(10))).Result);
+            var e = Assert.Throws<AggregateException>(() => open.GetAwaiter().GetResult());
+            Assert.IsAssignableFrom<OperationCanceledException>(e.InnerException);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
