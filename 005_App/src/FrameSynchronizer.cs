@@ -953,7 +953,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
             {
                 throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(-194580443));
             }
-            if (row < 0 || row > this.owner.GetSourceCount())
+            if (row < 0 || row >= this.slices[column].Length)
             {
                 throw new ArgumentOutOfRangeException(ResourceStrings4.GetString(-194580432));
             }
