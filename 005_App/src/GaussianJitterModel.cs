@@ -24,7 +24,7 @@ public sealed class GaussianJitterModel : SolverBase
                 // call.
                 Camera_Positions[frameStart] = Center_Positions[0][frameStart] + noiseSum * (Center_Positions[1][frameStart] - Center_Positions[2][frameStart]);
             }
-            frameStart = frameStart++ % Count;
+            frameStart = (frameStart + 1) % Count;
             sampleIndex++;
         }
     }
