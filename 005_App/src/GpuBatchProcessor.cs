@@ -134,9 +134,9 @@ public sealed class GpuBatchProcessor : IDisposable
         this.weightsParameter.SetValue(this.weights);
 
         this.reduceEffect.CurrentTechnique.Passes[0].Apply();
-        // Integer division drops any remainder, so with errorCount 1000 and group size 256 only 3
-        // groups run and the last 232 errors get no group.
-        this.graphicsDevice.Dispatch((int)(this.errorCount / this.reduceGroupSize), 1, 1);
+        // The group count rounds up, so with errorCount 1000 and group size 256 four groups run and
+        // the last 232 errors get a group.
+        this.graphicsDevice.Dispatch((int)((this.errorCount + this.reduceGroupSize - 1) / this.reduceGroupSize), 1, 1);
         this.reduceEffect.CurrentTechnique.Passes[0].UnApply();
     }
 

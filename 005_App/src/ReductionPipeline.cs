@@ -60,9 +60,8 @@ public sealed class ReductionPipeline : IDisposable
 		this.graphicsDevice.Dispatch(this.itemCount * this.itemMultiplier, (int)(this.dispatchWidth * this.dispatchHeight), 1);
 		this.computeEffect.CurrentTechnique.Passes[0].UnApply(false);
 		this.reduceEffect.CurrentTechnique.Passes[0].Apply();
-		// One reduce group per groupSize items; integer division drops any remainder, so itemCount
-		// should be a multiple of groupSize.
-		this.graphicsDevice.Dispatch((int)((long)this.itemCount / (long)((ulong)this.groupSize)), 1, 1);
+		// One reduce group per groupSize items, rounded up so the trailing items get a group too.
+		this.graphicsDevice.Dispatch((int)((this.itemCount + this.groupSize - 1) / this.groupSize), 1, 1);
 		this.reduceEffect.CurrentTechnique.Passes[0].UnApply(false);
 	}
 
