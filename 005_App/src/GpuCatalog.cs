@@ -147,7 +147,7 @@ public static class GpuCatalog
 
             // A single stale or incompatible Id discards the whole stored list, leaving the
             // default-only selection set by the constructor.
-            if (orderedCategory == null || !orderedCategory.IsCompatible)
+            if (orderedCategory == null || !(orderedCategory.IsDefault || orderedCategory.IsCompatible))
             {
                 return;
             }

@@ -139,7 +139,7 @@ namespace evveTix.SharpDXIntegration
                 var selection = availableGpus.OrderBy(x => x.IsDefault ? 0 : (x.IsCompatible ? 1 : 2)).FirstOrDefault(a => a.Id == id);
                 // One missing or incompatible adapter drops the whole stored selection and keeps
                 // the default set in the constructor.
-                if (selection == null || !selection.IsCompatible)
+                if (selection == null || !(selection.IsDefault || selection.IsCompatible))
                     return;
                 restoredSelection.Add(selection);
                 availableGpus.Remove(selection);
