@@ -62,8 +62,8 @@ public sealed class GpuComputeKernel : System.IDisposable
         graphicsDevice.Dispatch(candidateCount * groupsPerCandidate, (int)(tilesX * tilesY), 1);
         costEffect.CurrentTechnique.Passes[0].UnApply(false);
         reduceEffect.CurrentTechnique.Passes[0].Apply();
-        // Integer division: candidates beyond a whole multiple of reductionGroupSize get no group.
-        graphicsDevice.Dispatch((int)(candidateCount / reductionGroupSize), 1, 1);
+        // Rounded up so that trailing candidates beyond a whole multiple of reductionGroupSize get a group.
+        graphicsDevice.Dispatch((int)((candidateCount + reductionGroupSize - 1) / reductionGroupSize), 1, 1);
         reduceEffect.CurrentTechnique.Passes[0].UnApply(false);
     }
 
