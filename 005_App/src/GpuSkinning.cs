@@ -78,6 +78,8 @@ public sealed partial class GpuSkinning : ComponentBase {
     }
 
     private void SetupRootSeed() {
+        hasRootSeed = false;
+
         if (GetOwner().GetPoseState().Rotations == null) {
             return;
         }
@@ -86,8 +88,8 @@ public sealed partial class GpuSkinning : ComponentBase {
             return;
         }
 
-        // This flag is never cleared here, so after one successful seed setup DispatchSeed keeps
-        // running in later frames.
+        // This flag is cleared on each call, so DispatchSeed runs only after a Prepare that found
+        // a root rotation.
         hasRootSeed = true;
 
         seedEffect.Parameters["threadGroupId"].SetValue(32);
