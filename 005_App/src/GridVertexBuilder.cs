@@ -85,9 +85,8 @@ public sealed class GridVertexBuilder : OutlineBuilder2
 					previous[i].X = points[layer * columns * rows + i].X;
 					previous[i].Y = points[layer * columns * rows + i].Y;
 				}
-				// Passes rows and columns in swapped order; the product, and so every array
-				// length, is unchanged.
-				layerVertices = BuildGridVertices(previous, rows, columns);
+				// Passes columns and rows in the row-major order BuildGridVertices expects.
+				layerVertices = BuildGridVertices(previous, columns, rows);
 			}
 			else
 			{
