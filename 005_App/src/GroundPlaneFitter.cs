@@ -312,8 +312,8 @@ internal sealed class GroundPlaneFitter
        numBelow++;
      }
    }
-   // Count / 2 uses integer division, so with 5 cameras 2 below already triggers the flip.
-   if (numBelow >= act.GetCameras().Count / 2)
+   // The flip happens only when strictly more than half of the cameras are below the ground.
+   if (2 * numBelow > act.GetCameras().Count)
    {
      // A half turn that maps -Up onto Up, turning the system upside down.
      var q = VectorAngles.RotationBetweenVectors(-Vector3.Up, Vector3.Up);
