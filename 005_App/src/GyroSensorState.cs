@@ -23,7 +23,7 @@ internal sealed class GyroSensorState : IEquatable<GyroSensorState>
     public bool TryApplyHeader(GyroSensor a)
     {
         // Writes only when the header differs, so true means the sensor changed.
-        if (a != null && a.Header != this.header)
+        if (a != null && this.header != null && a.Header != this.header)
         {
             // Cloned again so the sensor and this state never share one header object.
             a.Header = (GyroSensorHeader)this.header.Clone();
