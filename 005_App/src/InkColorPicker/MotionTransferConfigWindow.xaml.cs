@@ -87,6 +87,8 @@ namespace InkColorPicker
                     // 0.1000000001 that repeated 0.1 steps can leave behind.
                     if (updating || this.whiteBrush.Width < 0.1001) return;
 
+                    double ratio = this.whiteBrush.Height / this.whiteBrush.Width;
+
                     // Thresholds differ from the increment button, so the step depends on
                     // direction. At width 1, minus gives 0.9 and plus gives 1.5. At width 10,
                     // minus gives 9.5 and plus gives 11.
@@ -94,9 +96,9 @@ namespace InkColorPicker
                     {
                         // small, step by .1f
                         this.whiteBrush.Width -= 0.1;
-                        // Height moves by the same step as width, so the tip keeps its
+                        // Height is scaled with width, so the tip keeps its
                         // proportions.
-                        this.whiteBrush.Height -= 0.1;
+                        this.whiteBrush.Height = this.whiteBrush.Width * ratio;
                     }
                     else
                     {
@@ -104,13 +106,13 @@ namespace InkColorPicker
                         {
                             // width is small.  step by a smaller factor
                             this.whiteBrush.Width -= 0.5;
-                            this.whiteBrush.Height -= 0.5;
+                            this.whiteBrush.Height = this.whiteBrush.Width * ratio;
                         }
                         else
                         {
                             // width is big.  step by bigger factor.
                             this.whiteBrush.Width -= 1;
-                            this.whiteBrush.Height -= 1;
+                            this.whiteBrush.Height = this.whiteBrush.Width * ratio;
                         }
                     }
 
