@@ -135,7 +135,7 @@ internal sealed class ProfileRecord : ISerializable2, ITimelineTrack, IPayloadSo
 		BinaryExtensions.WriteByteArray(writer, GetPayload());
 		BinaryExtensions.WriteNullableDoubles(Samples, writer);
 		BinarySerializationExtensions.WriteAll<RecordSet>(Keyframes, writer);
-		writer.Write(GetLabel());
+		writer.Write(GetLabel() ?? string.Empty);
 		writer.Write((ushort)15944);
 	}
 
