@@ -112,12 +112,12 @@ internal sealed class JointLimitVisualizer : ShapePrimitive
         axisMarker.SetWorldMatrix(GetWorldMatrix());
         axisMarker.Prepare(scene);
         axisMarker.Tint = Color.Green;
-        // Red marks the limit frame's X axis; the 90-degree turns about Z and Y move the same
+        // Red marks the limit frame's X axis; the 90-degree turns about Z and X move the same
         // diamond onto the other two axes.
         axisMarker.SetWorldMatrix(Matrix.RotationZ((float)Math.PI / 2) * GetWorldMatrix());
         axisMarker.Prepare(scene);
         axisMarker.Tint = Color.Blue;
-        axisMarker.SetWorldMatrix(Matrix.RotationY(-(float)Math.PI / 2) * GetWorldMatrix());
+        axisMarker.SetWorldMatrix(Matrix.RotationX((float)Math.PI / 2) * GetWorldMatrix());
         axisMarker.Prepare(scene);
 
         if (coneGizmo != null)
