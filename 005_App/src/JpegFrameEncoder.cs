@@ -78,22 +78,22 @@ internal sealed class JpegFrameEncoder : IBitmapCodec
         return ret;
     }
 
-    public int Encode(byte[] pInBuffer, int pInOffset, BitmapInfo pBitmapInfo, int pCompressLevel, byte[] pOutBuffer) {
+    public int Encode(byte[] pInBuffer, int pInLength, BitmapInfo pBitmapInfo, int pCompressLevel, byte[] pOutBuffer) {
         int byteCount = 0;
         if (pool != null) {
             byteCount = 0;
-            Action actWritePixelsAndEncode = (() => { byteCount = _WritePixelsAndEncodeStep(pInBuffer, pInOffset, pBitmapInfo, pCompressLevel, pOutBuffer); });
+            Action actWritePixelsAndEncode = (() => { byteCount = _WritePixelsAndEncodeStep(pInBuffer, pInLength, pBitmapInfo, pCompressLevel, pOutBuffer); });
             pool.Invoke(actWritePixelsAndEncode);
             return byteCount;
         } else {
-            return _WritePixelsAndEncodeStep(pInBuffer, pInOffset, pBitmapInfo, pCompressLevel, pOutBuffer);
+            return _WritePixelsAndEncodeStep(pInBuffer, pInLength, pBitmapInfo, pCompressLevel, pOutBuffer);
         }
     }
 
-    private int _WritePixelsAndEncodeStep(byte[] pInBuffer, int pInOffset, BitmapInfo pBitmapInfo, int pCompressLevel, byte[] pOutBuffer) {
+    private int _WritePixelsAndEncodeStep(byte[] pInBuffer, int pInLength, BitmapInfo pBitmapInfo, int pCompressLevel, byte[] pOutBuffer) {
         _EnsurePalette(pBitmapInfo);
         Int32Rect rect = new Int32Rect(0, 0, pBitmapInfo.Width, pBitmapInfo.Height);
-        palette.WritePixels(rect, pInBuffer, pBitmapInfo.Stride, pInOffset);
+        palette.WritePixels(rect, pInBuffer, pBitmapInfo.Stride, 0);
         int ret = 0;
         using (MemoryStream s = new MemoryStream(pOutBuffer)) {
             JpegBitmapEncoder enc = _jpegEncoderUsingCompressLevel(pCompressLevel);
