@@ -126,6 +126,7 @@ public sealed class KeyFrameHandler
 
 		this.CapturePose();
 		this.AddOrRemoveClipChangeHandlers();
+		this.ActiveTrack.CollectionChanged -= this.ActiveTrack_CollectionChanged; // prevents multiple subscribing
 		this.ActiveTrack.CollectionChanged += this.ActiveTrack_CollectionChanged;
 	}
 
@@ -755,7 +756,7 @@ public sealed class KeyFrameHandler
 			this.CharactersLastRecalculation = charactersPose;
 
 			// Frame 0 cannot be a clip end.
-			if (this.StudioModel.CurrentFrame > 0)
+			if (this.StudioModel.CurrentFrame > 0 && this.ActiveTrack != null)
 			{
 				TimelineClip clipWithEndFrame = this.ActiveTrack.Where(c => c.EndFrame == this.StudioModel.CurrentFrame).SingleOrDefault();
 				if (clipWithEndFrame != null)
