@@ -58,11 +58,10 @@ public sealed partial class KeyedFrameTable : ArrayTypeInfo
 			isNew = true;
 		}
 		this.currentFrame = frame;
-		// A frame dictionary is inserted only at or past the end; a frame index more than one past
-		// the count makes Insert throw.
-		if (this.frames.Count == 0 || this.frames.Count <= frame)
+		// Frame dictionaries are appended until the requested frame index exists.
+		while (this.frames.Count == 0 || this.frames.Count <= frame)
 		{
-			this.frames.Insert(frame, new Dictionary<string, ArrayTypeInfo>());
+			this.frames.Add(new Dictionary<string, ArrayTypeInfo>());
 		}
 		// A name seen before may already be in this frame, so it is removed first to keep Add from
 		// throwing on a duplicate key.
