@@ -56,17 +56,17 @@ internal sealed partial class KeyframeBaker
                         for (int index = 0; index < _charMocapsInfo.CharacterCount; index++)
                         {
                             var ics = _charMocapsInfo.ICharacterMocaps[index];
-                            // beginindex and endindex are captured variables, so the widened range
-                            // from one character carries over as the starting point for the next.
-                            beginindex = GetStartFrameIndex(ics, beginindex);
-                            endindex = GetEndtFrameIndex(ics, endindex);
+                            // Each character widens the requested range on its own, starting
+                            // from the original beginindex and endindex.
+                            int charBegin = GetStartFrameIndex(ics, beginindex);
+                            int charEnd = GetEndtFrameIndex(ics, endindex);
 
-                            for (int j = beginindex; j <= endindex; j++)
+                            for (int j = charBegin; j <= charEnd; j++)
                             {
                                 _epnodeSkipCheck.ApplyAll(index, j);
                             }
 
-                            ProcMocapPose(index, beginindex, endindex, iterations);
+                            ProcMocapPose(index, charBegin, charEnd, iterations);
                             // Restores the displayed pose from the current frame after the range
                             // has been rewritten.
                             ics.GetCharacter().CurrentPose = _charMocapsInfo.CurrentMocapFrame.KeyPose1;

@@ -85,6 +85,35 @@ namespace Tests.App
         }
 
         [Fact]
+        public void EachCharacterWidensTheAskedRangeOnItsOwn()
+        {
+            // The first character is steady over all 20 frames, so its stretch reaches frame 0;
+            // the second stands a metre away in frames 0..2, which its bake leaves alone.
+            var bodies = new[] { AnimCharacterModelTests.Body(), AnimCharacterModelTests.Body() };
+            var frames = bodies.Select((body, c) => Enumerable.Range(0, 20).Select(f => new PoseStore
+            {
+                KeyPose2 = new Pose3D(new Vector3(c == 1 && f < 3 ? -1f : 0.01f * f, 1f, 0),
+                    Enumerable.Repeat(Quaternion.Identity, body.Bones.Count).ToArray())
+            }).ToList()).ToArray();
+            var header = new ProjectHeader { Characters = new[] { new CharacterHeader(), new CharacterHeader() } };
+            header.Characters[0].SetFrames(frames[0]);
+            header.Characters[1].SetFrames(frames[1]);
+            var project = new MotionProject(header) { FramesCount = 20 };
+            project.SetTimePerFrame(TimeSpan.FromSeconds(1 / 30.0));
+            var session = new Session
+            {
+                ICharacterMocaps = bodies.Select((body, c) => (IMotionSource)new CharacterPoseController(project, body, c)).ToArray(),
+                TrackingOptions = new TrackingOptions(),
+            };
+
+            new KeyframeBaker(session).InvokeWithDispatcher(8, 14, 1, null);
+
+            Assert.All(frames[0], f => Assert.NotNull(f.KeyPose1));
+            Assert.All(frames[1].Take(3), f => Assert.Null(f.KeyPose1));
+            Assert.All(frames[1].Skip(3), f => Assert.NotNull(f.KeyPose1));
+        }
+
+        [Fact]
         public void StraightTrackedLegTakesTheThighTwistOfItsLastBentFrame()
         {
             Character3D body = AnimCharacterModelTests.Body();
