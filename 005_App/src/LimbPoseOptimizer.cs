@@ -164,7 +164,7 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             }
 
             double error = distance;
-            if (child.Joint != null)
+            if (parent.Joint != null)
             {
                 // The violation is scaled by 10 and then squared, so a violation of 0.1 adds 1.0,
                 // which is far larger than small position errors.
@@ -190,6 +190,8 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             if (includeLowerLimb)
             {
                 optimizer.limbKind = LimbKind.LowerLimb;
+                optimizer.initialPose = pose.Clone();
+                optimizer.workPose = pose.Clone();
                 RunSolver(optimizer, pose, (!quick) ? 800 : 200, 1f);
             }
         }
@@ -202,6 +204,8 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             if (includeLowerLimb)
             {
                 optimizer.limbKind = LimbKind.LowerLimb;
+                optimizer.initialPose = pose.Clone();
+                optimizer.workPose = pose.Clone();
                 // Direction mode stays set on this optimizer for any later solve.
                 optimizer.poseMode = PoseMode.Direction;
                 RunSolver(optimizer, pose, (!quick) ? 800 : 200, 1f);
@@ -214,6 +218,8 @@ internal sealed partial class LimbPoseOptimizer : ObjectiveFunction
             optimizer.limbKind = LimbKind.UpperLimb;
             solve(optimizer, pose);
             optimizer.limbKind = LimbKind.LowerLimb;
+            optimizer.initialPose = pose.Clone();
+            optimizer.workPose = pose.Clone();
             solve(optimizer, pose);
         }
 
