@@ -41,6 +41,10 @@ public sealed partial class LineRenderer : RenderableBase
 		this.center = center;
 		this.normal = normal;
 		// Clearing the buffer makes the next Prepare rebuild vertices for the new endpoints.
+		if (vertexBuffer != null)
+		{
+			vertexBuffer.Dispose();
+		}
 		vertexBuffer = null;
 	}
 

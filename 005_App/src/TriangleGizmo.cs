@@ -60,6 +60,8 @@ public sealed partial class TriangleGizmo : RenderableBase
         fScale = new Vector2(1.0f / width, 1.0f / height);
         fNormal = normal;
         fPosition = position;
+        if (fVertexBuffer2 != null)
+            fVertexBuffer2.Dispose();
         fVertexBuffer2 = null;
     }
 
