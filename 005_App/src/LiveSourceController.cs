@@ -404,6 +404,7 @@ using cymeRo.Communication.Realtime.MainOperations;
 		void PingSource(bool wasTimer)
 		{
 			var flag = false;
+			var statusFlag = false;
 			int count = Interlocked.Increment(ref reentrancy);
 			try {
 				if (count != 1) {
@@ -436,6 +437,7 @@ using cymeRo.Communication.Realtime.MainOperations;
 						// A frame-rate change is reported only when it moves by at least 0.01, so
 						// small jitter does not raise events.
 						flag = Math.Abs(data.FramesPerSecond - this.data.FramesPerSecond) >= 0.01f;
+						statusFlag = data.LiveSourceStatus != this.data.LiveSourceStatus;
 						this.data = data;
 						statusTime = chronometer.Value;
 						pingErrorCounter = 0;
@@ -473,7 +475,7 @@ using cymeRo.Communication.Realtime.MainOperations;
 
 			// Events are raised outside every lock and after the reentrancy counter is released,
 			// so handlers may call back into this controller.
-			if (HandlePingStatus(wasTimer))
+			if (HandlePingStatus(wasTimer) || statusFlag)
 			{
 				trace.Information($"HandlePingStatus {Status}");
 				DelegateHelper.RaiseEvent(this, onStatusChanged);
