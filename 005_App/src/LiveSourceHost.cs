@@ -225,7 +225,7 @@ internal sealed class LiveSourceHost : IDisposable, ILiveSourceService
                 }
                 try
                 {
-                    this.m_documentProvider.Connect();
+                    this.m_documentProvider.Disconnect();
                 }
                 catch (Exception e)
                 {

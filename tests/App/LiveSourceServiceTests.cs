@@ -17,9 +17,8 @@ namespace Tests.App
             public LiveSourceStatus Status => LiveSourceStatus.Broadcasting;
             public float GetLatency() => 29.5f;
             public IPEndPoint GetEndPoint(string hostName, Guid advertisingId) => StreamEndPoint;
-            // The host's Disconnect calls the source's Connect (the names the source gives them).
-            public void Connect() => Disconnects++;
-            public void Disconnect() { }
+            public void Connect() { }
+            public void Disconnect() => Disconnects++;
             public bool TryPrepareBroadcast(bool lowResolution, TimeSpan? suggestedTimeShift, out TimeSpan resultTimeShift, out string errorMessage)
             {
                 resultTimeShift = TimeSpan.Zero;
