@@ -31,7 +31,7 @@ public sealed class RectangleOutlineRenderer : ShapePrimitive
                                                   -2.0f * Bounds.Top / (float)scene.GraphicsDevice.Viewport.Height + 1.0f, 0.0f);
         this.SetTransform(modelMatrix);
 
-        this.effect.VertexColorEnabled = this.Visible;
+        this.effect.VertexColorEnabled = false;
         this.effect.DiffuseColor = this.Tint.ToVector4();
         this.effect.Alpha = this.GetOpacity();
 
