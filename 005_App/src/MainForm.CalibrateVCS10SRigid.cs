@@ -66,9 +66,9 @@ abstract class WeightedProgressTask : SequenceNode {
         // The step's own value scales the weight given here.
         weights.Add(step.ComputeValue() * weight);
         base.AddChild(step);
-        // Count + 1 because the step is already added; first timed step lies one past the next
-        // step, not the next step itself.
-        if (!isTimed) firstTimedStep = Children.Count + 1;
+        // Count because the step is already added; the first timed step is the next step
+        // itself.
+        if (!isTimed) firstTimedStep = Children.Count;
     }
 
     bool IsTimedStep(double weight, int index) {
