@@ -352,11 +352,12 @@ namespace MotionCapture.Ui
                 try
                 {
                     viewerWindow1.mViewer.Document = xpsDocument.GetFixedDocumentSequence() as IDocumentPaginatorSource;
-
+                    viewerWindow1.Closed += (object sender, EventArgs e) => ((System.IDisposable) xpsDocument).Dispose();
                 }
-                finally
+                catch
                 {
                     ((System.IDisposable) xpsDocument).Dispose();
+                    throw;
                 }
 
                 // The window is at least 90% of the owner's current size; an owner 1000 px wide
