@@ -264,7 +264,11 @@ internal static partial class MotionCaptureSerializer
     foreach (CalibrationFrame calibrationFrame in project.GetCalibrationFrames())
     {
       if (calibrationFrame.MarkerPositions2D != null && calibrationFrame.MarkerPosition3D != null && !calibrationFrame.MarkerPosition3D[0].IsZero)
+      {
+        if (calibrationFrame.MarkerPosition3DValid == null)
+          calibrationFrame.MarkerPosition3DValid = new bool[calibrationFrame.MarkerPosition3D.Length];
         calibrationFrame.MarkerPosition3DValid[0] = true;
+      }
     }
   }
 
