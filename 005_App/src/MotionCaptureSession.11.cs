@@ -411,9 +411,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         using (var builder = new DepthLookupBuilder(camera, Scene.GetDepthCorrectionShifts(Project.currentMarkerIndex)))
         {
             builder.BuildCorrectionTables(foreground, (Texture2D)background, scene.Content);
-            // File.OpenWrite does not truncate, so if the existing file is longer than the new
-            // data, its leftover tail stays after what is written.
-            using (var stream = File.OpenWrite(fileName))
+            // File.Create truncates an existing file, so no leftover tail stays after what is
+            // written.
+            using (var stream = File.Create(fileName))
             using (var writer = new BinaryWriter(stream))
             {
                 builder.GetIntrinsics().Save(writer);
