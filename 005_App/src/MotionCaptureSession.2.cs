@@ -245,9 +245,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             PoseData3 result = null;
             var store = Project.GetFrames()[frameIndex];
             var entry = store.GetOrCreateEntry(kind);
-            // An entry that already holds data is left untouched, so redetection only fills empty
-            // entries. In that case the solve below still runs.
-            if (!entry.IsEmpty()) return;
+            // An entry that already holds data is reused, and redetection or the rebuild overwrites
+            // its per-view data. In either case the solve below still runs.
             for (int view = 0; view < this.GetCameraCount(); view++)
             {
                 var bodyPose = entry.GetOrCreateBodyPose(view);
@@ -478,7 +477,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // allow at most 2 failures), or if it is valid and either no neighbour box exists or it
         // sits close to the nearest one. When no frame within half a second is checked, total is 0
         // and only the second test can accept.
-        if ((total > 0 && fail < (int)Math.Ceiling(total / 2f)) || (isValid && (!nearestBox.HasValue || this.IsBoxMovementSmall(box.Value, nearestBox.Value, nearestSeconds))))
+        if ((total > 0 && fail < (int)Math.Ceiling(total / 2f)) || (isValid && (!nearestBox.HasValue || (box.HasValue && this.IsBoxMovementSmall(box.Value, nearestBox.Value, nearestSeconds)))))
         {
             return DnnPoseOutputContainer.FromPoseOutput(output);
         }
