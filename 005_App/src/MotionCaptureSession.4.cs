@@ -381,7 +381,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
   /// <summary>
   /// Fills previousAveragePose in place and returns it, or returns null. It returns null when no
-  /// view survives, and also when more than 10 joint positions differ from the default vector at
+  /// view survives, and also when 10 or fewer joint positions differ from the default vector at
   /// the end. With exactly one view, that view is copied straight in, so previousAveragePose must
   /// not be null then.
   /// </summary>
@@ -476,7 +476,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
       }
 
-      if (previousAveragePose.JointPositionsM.Where(q => q != default).Count() > 10)
+      if (previousAveragePose.JointPositionsM.Where(q => q != default).Count() <= 10)
       {
         previousAveragePose = null;
       }
@@ -639,7 +639,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     var directionProjectionPlane = p0p1 - directionP0 - Vector3.Dot(p0p1, cross1) * cross1;
     var computedDepth = directionDeltaPosition - direction1 * directionProjectionPlane.Length() / Vector3.Dot(direction1, Vector3.Normalize(directionProjectionPlane));
     var cross3net = cross1 * Vector3.Dot(p0p1, cross1);
-    var deviation = computedDepth + cross1 * cross3net * 0.5f;
+    var deviation = computedDepth - cross3net * 0.5f;
     return deviation;
   }
 
