@@ -340,7 +340,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                 {
                     // Always uses the first camera and the first skeleton frame, whatever frame is
                     // requested.
-                    evveTix.CharacterAnimation.Pose3D pose3D = PoseBuilder.BuildPose(skeletons[0].Bodies[i], false, Character3D, Project.GetCameras()[0], Scene.JointLimitsType, false);
+                    evveTix.CharacterAnimation.Pose3D pose3D = PoseBuilder.BuildPose(skeletons[0].Bodies[i], false, scene.GetCharacter3D(i), Project.GetCameras()[0], Scene.JointLimitsType, false);
                     Project.GetCharacters()[i].Frames[frame].KeyPose1 = pose3D.Clone();
                     Project.GetCharacters()[i].Frames[frame].KeyPose2 = pose3D.Clone();
                 }
