@@ -743,7 +743,7 @@ public sealed class MotionProject
 
                     XmlAttribute frame = doc.CreateAttribute(ResourceStrings4.GetString(-194609766));
                     frame.Value = "";
-                    for (int index = 0; index < GetCalibrationFrames()[cf].MarkerPositions2D.Length; ++index)
+                    for (int index = 0; index < GetCalibrationFrames()[cf].MarkerPositions2D.GetLength(0); ++index)
                         frame.Value = frame.Value + XmlHelpers.FormatValue(GetCalibrationFrames()[cf].MarkerPositions2D[index, 0]) + ResourceStrings4.GetString(-194524041);
                     frameResults.Attributes.Append(frame);
                 }
