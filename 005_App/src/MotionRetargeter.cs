@@ -362,12 +362,12 @@ public class MotionRetargeter : IBoneProcessor
             Matrix currentFoot = GetBoneTransform(Character.LFoot).GetWorldMatrix(WorkingPose);
             float toefloorcurrent = currentFoot.TranslationVector.Y;
             // Example: the foot was at 0.0 and is now at 0.1, so diff is -0.1 and the root target
-            // moves up by 0.1. The sign follows this formula as written.
+            // moves down by 0.1. The sign follows this formula as written.
             float diff = toefloor - toefloorcurrent;
 
             Matrix currentRoot = GetBoneMapping().EndEffector.GetWorldMatrix(WorkingPose);
             Vector3 currentPosition = currentRoot.TranslationVector;
-            currentPosition.Y -= diff;
+            currentPosition.Y += diff;
             GetBoneMapping().SolveIk(WorkingPose, currentPosition);
         }
 
@@ -403,6 +403,11 @@ public class MotionRetargeter : IBoneProcessor
         {
             _leftLegRotationLimiter = new AsyncPoseSolver(Character.LeftLeg, this);
             _rightLegRotationLimiter = new AsyncPoseSolver(Character.RightLeg, this);
+        }
+        else
+        {
+            _leftLegRotationLimiter = null;
+            _rightLegRotationLimiter = null;
         }
     }
 

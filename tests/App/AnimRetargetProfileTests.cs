@@ -125,5 +125,22 @@ namespace Tests.App
                 Assert.True((expected - actual).Length() < 1e-3f, $"{bone.Name}: {actual} vs {expected}");
             }
         }
+
+        // A target whose reference pose bends the knees gets its legs straightened to the body's;
+        // the root is raised by the feet's drop, so they stay on the reference pose's floor.
+        [Fact]
+        public void StraightenedLegsKeepTheFeetOnTheReferenceFloor()
+        {
+            var retargeter = Retargeter(1, out var body, out var target);
+            foreach (var shin in new[] { body.LShin, body.RShin })
+                target.RefPose.Rotations[shin.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitX, MathUtil.DegreesToRadians(60));
+            retargeter.Rebuild();
+            var foot = target.Bones[body.LFoot.GetDepth()];
+            float floor = foot.GetWorldMatrix(target.RefPose).TranslationVector.Y;
+
+            Pose3D result = retargeter.RetargetPose(body.TPose);
+
+            Assert.Equal(floor, foot.GetWorldMatrix(result).TranslationVector.Y, 3);
+        }
     }
 }
