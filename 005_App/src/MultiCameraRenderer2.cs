@@ -56,7 +56,7 @@ public sealed class MultiCameraRenderer2 : RenderPass {
 		IDepthToCameraSpaceTable depthToCameraSpaceTable = GetDepthToCameraSpaceTable(viewIndex);
 		// A table with different dimensions is ignored, so the shader keeps whatever table was
 		// last bound.
-		if (depthToCameraSpaceTable.Width != bounds.Width || depthToCameraSpaceTable.Height != bounds.Height) {
+		if (depthToCameraSpaceTable != null && (depthToCameraSpaceTable.Width != bounds.Width || depthToCameraSpaceTable.Height != bounds.Height)) {
 			return;
 		}
 
