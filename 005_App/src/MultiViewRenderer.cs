@@ -268,12 +268,13 @@ public sealed class MultiViewRenderer : DeformerBase
     }
 
     /// <summary>
-    /// Order matters: other characters' depth targets come first, then filtered foregrounds, then
-    /// cameras and lighting for the selected character.
+    /// Order matters: cameras are copied first, then other characters' depth targets, then filtered
+    /// foregrounds, then cameras and lighting for the selected character.
     /// </summary>
     public override void SetFrame(int frame)
     {
         base.SetFrame(frame);
+        CopyCameras();
         PrepareCameraTargets();
         UpdateTextures();
         UpdateScene();

@@ -413,12 +413,13 @@ public sealed partial class MultiViewRenderer2 : DeformerBase
     }
 
     /// <summary>
-    /// Order matters here. Other characters are rendered with the previous camera state, then
+    /// Order matters here. Cameras are copied first, then other characters are rendered, then
     /// filters run, then cameras, light and appearance are refreshed for the selected character.
     /// </summary>
     public override void SetFrame(int frame)
     {
         base.SetFrame(frame);
+        CopyCameras();
         RenderMultiCharacterViews();
         ApplyFilters();
         UpdateCameras();

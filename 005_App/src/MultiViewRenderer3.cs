@@ -431,9 +431,10 @@ public abstract partial class MultiViewRenderer3 : DeformerBase
 	public override void SetFrame(System.Int32 frame)
 	{
 		base.SetFrame(frame);
-		// Order matters here. The other characters' depth is rendered first, then the depth-video
-		// foreground is composited, then the cameras are synced and the rig weights updated for
-		// the selected character.
+		// Order matters here. The cameras are synced first, then the other characters' depth is
+		// rendered, then the depth-video foreground is composited, then the rig weights are
+		// updated for the selected character.
+		SyncCameras();
 		UpdateViews();
 		UpdateForeground();
 		UpdateRig();
