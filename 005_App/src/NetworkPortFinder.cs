@@ -37,8 +37,17 @@ static class NetworkPortFinder {
     }
 
     static bool IsPortAvailable(System.Net.IPEndPoint endpoint, System.Net.IPEndPoint[] listeners, System.Net.NetworkInformation.TcpConnectionInformation[] connections) {
-        // A port counts as taken only if the exact endpoint (address and port) listens or is a
-        // connection's local end.
-        return !System.Linq.Enumerable.Contains(listeners, endpoint) && !System.Linq.Enumerable.Any(connections, connection => Equals(connection.LocalEndPoint, endpoint));
+        // A port counts as taken if an endpoint on the same port, at the same address or where
+        // either address is a wildcard, listens or is a connection's local end.
+        return !System.Linq.Enumerable.Any(listeners, listener => Overlaps(listener, endpoint)) && !System.Linq.Enumerable.Any(connections, connection => Overlaps(connection.LocalEndPoint, endpoint));
+    }
+
+    static bool Overlaps(System.Net.IPEndPoint a, System.Net.IPEndPoint b) {
+        if (a == null || b == null || a.Port != b.Port) return false;
+        return a.Address.Equals(b.Address) || IsWildcard(a.Address) || IsWildcard(b.Address);
+    }
+
+    static bool IsWildcard(System.Net.IPAddress address) {
+        return address.Equals(System.Net.IPAddress.Any) || address.Equals(System.Net.IPAddress.IPv6Any);
     }
 }

@@ -75,5 +75,23 @@ namespace Tests.App
                 serviceHost.Abort();
             }
         }
+
+        [Fact]
+        public void PortFinder_PortHeldOnAllAddresses_IsNotOfferedForOneAddress()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Any, 0);
+            listener.Start();
+            try
+            {
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+
+                Assert.False(NetworkPortFinder.IsPortAvailable(new IPEndPoint(IPAddress.Loopback, port)));
+                Assert.Equal(-1, NetworkPortFinder.FindFreePort(IPAddress.Loopback, port, port, port));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
