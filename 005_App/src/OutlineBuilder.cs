@@ -1156,12 +1156,17 @@ internal sealed class OutlineBuilder : ICharacterBuilder
                 Color pantsColor = context.GetPartColor(BodyPart.Leggings);
                 foreach (Vector3 point in context.SampleLine(waist, new Vector3(waist.X, thigh.Y, waist.Z), radius))
                 {
-                    AddCenterSlice(point.Y, pantsColor);
+                    AddCenterSlice(point.Y, pantsColor, BodyPart.Leggings);
                 }
             }
         }
 
         private GaussianObject AddCenterSlice(float y, Color color)
+        {
+            return AddCenterSlice(y, color, BodyPart.UpperBody);
+        }
+
+        private GaussianObject AddCenterSlice(float y, Color color, BodyPart part)
         {
             BoundingBox box = GetSliceBounds(y, null);
             Vector3 center = 0.5f * (box.Minimum + box.Maximum);
@@ -1173,7 +1178,7 @@ internal sealed class OutlineBuilder : ICharacterBuilder
                 Color = color
             };
             int boneId = SliceQueries.GetSpineBone(y, character);
-            context.AddSegment(new ShapeSegment(gaussian, boneId, BodyPart.UpperBody));
+            context.AddSegment(new ShapeSegment(gaussian, boneId, part));
             return gaussian;
         }
 
