@@ -210,9 +210,9 @@ public sealed class PackedTextureRenderer : MultiViewRenderer3
             {
                 Device.SetBlendState(blendStates[index, y]);
                 Device.Clear(ClearOptions.DepthBuffer, (Color4)new Color(0), 1f, 0);
-                // Pose index is laid out by camera, then write-mask slot, then row and column of
-                // the grid.
-                int num1 = start + index * TilesX * TilesY * _writeMasks.GetLength(1) + y * TilesX * TilesY;
+                // Pose index is laid out by write-mask slot, then row and column of the grid; every
+                // camera draws the same poses.
+                int num1 = start + y * TilesX * TilesY;
                 for (int x = 0; x < TilesY; ++x)
                 {
                     int num2 = num1 + x * TilesX;
