@@ -22,6 +22,7 @@ internal static class EnumTextConverter
         var value = s.ToLowerInvariant();
         if (value == ResourceStrings4.GetString(-194600334)) return ProjectSubKind.Action;
         if (value == ResourceStrings4.GetString(-194600305)) return ProjectSubKind.Calibration;
+        if (value == ResourceStrings4.GetString(-194600303)) return ProjectSubKind.General;
         throw ExceptionMapper.CreateInvalidValueArgumentException(argName, null, false);
     }
 
