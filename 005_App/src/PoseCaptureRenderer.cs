@@ -142,7 +142,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
 
         DisposeResources();
 
-        // Depth video needs a float target to hold depth values; colour fits 8-bit signed
+        // Depth video needs a float target to hold depth values; colour fits 8-bit unsigned
         // normalized.
         Format = ChoosePixelFormat(GetSession().GetCameras().Count);
 
@@ -358,7 +358,7 @@ public sealed class PoseCaptureRenderer : ActionTarget {
     protected SharpDX.Toolkit.Graphics.PixelFormat ChoosePixelFormat(
         int cameraCount ) {
         return !GetSession().GetIsDepthVideo()
-            ? SharpDX.Toolkit.Graphics.PixelFormat.R8G8B8A8.SNorm
+            ? PixelFormats2.Rgba8Unorm
             : PixelFormats2.Rgba16Float;
     }
 
