@@ -28,7 +28,8 @@ public sealed class PoseCostTerm : DeformerBase
 	{
 		for(int i = 0; i < poses.Length; i++)
 		{
-			penalties[i] += ComputeJointError(poses[i].KeyPose1);
+			if (poses[i].KeyPose1 != null)
+				penalties[i] += ComputeJointError(poses[i].KeyPose1);
 		}
 	}
 
