@@ -403,10 +403,10 @@ internal class PoseEditSession : AnimationPlayerBase2
             }
             int frame = context.CurrentFrame;
             float residual = Timeline.GetFirstSample();
-            if (!isBacktracking && !recoveryPending)
+            if (!isBacktracking && !recoveryPending && !frameResiduals.ContainsKey(frame))
             {
-                // Only the first pass over a frame records its residual; Add throws if the frame
-                // is already present.
+                // Only the first pass over a frame records its residual; later passes over the
+                // same frame are skipped.
                 frameResiduals.Add(frame, residual);
             }
             // Runs as a state machine: first detect and re-optimize, then on the next call judge
@@ -594,6 +594,8 @@ internal class PoseEditSession : AnimationPlayerBase2
             lastKeyFrame = NoKeyFrame;
             previousKeyFrame = lastKeyFrame;
             isBacktracking = false;
+            recoveryPending = false;
+            nextFrameOverride = null;
             frameResiduals.Clear();
             base.OnStart();
         }
