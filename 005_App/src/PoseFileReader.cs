@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 using zalleLixMath;
 using cytaRia;
@@ -82,7 +83,7 @@ internal sealed class PoseFileReader : IDisposable
         string[] frameRateValues = reader?.ReadLine()?.Split( '\t' );
         if (frameRateValues != null && frameRateValues.Length == 2 && frameRateValues[0] == ResourceStrings4.GetString( -194637039 ) && frameRateValues[1] != null)
         {
-            SetFrameRate( (float)Convert.ToDouble( frameRateValues[1] ) );
+            SetFrameRate( (float)Convert.ToDouble( frameRateValues[1], CultureInfo.InvariantCulture ) );
         }
         else { return false; }
 
@@ -146,11 +147,11 @@ internal sealed class PoseFileReader : IDisposable
             {
                 int z = 1;
                 // X Position
-                r1.X = (float)Convert.ToDouble( positionValues[z++] );
+                r1.X = (float)Convert.ToDouble( positionValues[z++], CultureInfo.InvariantCulture );
                 // Y Position
-                r1.Y = (float)Convert.ToDouble( positionValues[z++] );
+                r1.Y = (float)Convert.ToDouble( positionValues[z++], CultureInfo.InvariantCulture );
                 // Z Position
-                r1.Z = (float)Convert.ToDouble( positionValues[z++] );
+                r1.Z = (float)Convert.ToDouble( positionValues[z++], CultureInfo.InvariantCulture );
 
                 joint.Position = r1;
             }
@@ -201,25 +202,25 @@ internal sealed class PoseFileReader : IDisposable
         if (matrixValues != null && matrixValues.Length == 17 && matrixValues[0] == a)
         {
             int z = 1;
-            r1.M11 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M12 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M13 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M14 = (float)Convert.ToDouble( matrixValues[z++] );
+            r1.M11 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M12 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M13 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M14 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
 
-            r1.M21 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M22 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M23 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M24 = (float)Convert.ToDouble( matrixValues[z++] );
+            r1.M21 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M22 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M23 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M24 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
 
-            r1.M31 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M32 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M33 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M34 = (float)Convert.ToDouble( matrixValues[z++] );
+            r1.M31 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M32 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M33 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M34 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
 
-            r1.M41 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M42 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M43 = (float)Convert.ToDouble( matrixValues[z++] );
-            r1.M44 = (float)Convert.ToDouble( matrixValues[z++] );
+            r1.M41 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M42 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M43 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
+            r1.M44 = (float)Convert.ToDouble( matrixValues[z++], CultureInfo.InvariantCulture );
             return r1;
         }
         return default( Matrix? );
@@ -327,7 +328,7 @@ internal sealed class PoseFileReader : IDisposable
 
         for (int i = 0; i < pose2dData.Model.JointCount; i += 1)
         {
-            pose2dData.JointConfidences[i] = (float)Convert.ToDouble( jointScores[i + 1] );
+            pose2dData.JointConfidences[i] = (float)Convert.ToDouble( jointScores[i + 1], CultureInfo.InvariantCulture );
         }
 
         // Gets the Position of Each Joint in both x and y axis
@@ -338,8 +339,8 @@ internal sealed class PoseFileReader : IDisposable
             int valueCount = 1;
             for (int i = 0; i < pose2dData.Model.JointCount; i += 1)
             {
-                pose2dData.JointPositionsPx[i].X = (float)Convert.ToDouble( jointScores[valueCount++] );
-                pose2dData.JointPositionsPx[i].Y = (float)Convert.ToDouble( jointScores[valueCount++] );
+                pose2dData.JointPositionsPx[i].X = (float)Convert.ToDouble( jointScores[valueCount++], CultureInfo.InvariantCulture );
+                pose2dData.JointPositionsPx[i].Y = (float)Convert.ToDouble( jointScores[valueCount++], CultureInfo.InvariantCulture );
             }
         }
         else
@@ -367,7 +368,7 @@ internal sealed class PoseFileReader : IDisposable
 
         for (int i = 0; i < raw3dData.Model.JointCount; i += 1)
         {
-            raw3dData.JointConfidences[i] = (float)Convert.ToDouble( jointScores[i + 1] );
+            raw3dData.JointConfidences[i] = (float)Convert.ToDouble( jointScores[i + 1], CultureInfo.InvariantCulture );
         }
 
         fileInfo = reader?.ReadLine();
@@ -377,9 +378,9 @@ internal sealed class PoseFileReader : IDisposable
             int valueCount = 1;
             for (int i = 0; i < raw3dData.Model.JointCount; i += 1)
             {
-                raw3dData.JointPositionsM[i].X = (float)Convert.ToDouble( jointScores[valueCount++] );
-                raw3dData.JointPositionsM[i].Y = (float)Convert.ToDouble( jointScores[valueCount++] );
-                raw3dData.JointPositionsM[i].Z = (float)Convert.ToDouble( jointScores[valueCount++] );
+                raw3dData.JointPositionsM[i].X = (float)Convert.ToDouble( jointScores[valueCount++], CultureInfo.InvariantCulture );
+                raw3dData.JointPositionsM[i].Y = (float)Convert.ToDouble( jointScores[valueCount++], CultureInfo.InvariantCulture );
+                raw3dData.JointPositionsM[i].Z = (float)Convert.ToDouble( jointScores[valueCount++], CultureInfo.InvariantCulture );
             }
         }
         else
@@ -413,9 +414,9 @@ internal sealed class PoseFileReader : IDisposable
             valueCount = 1;
 
             // Root Joint Translation in 3D Space
-            skeletalPoseValues.Translation.X = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
-            skeletalPoseValues.Translation.Y = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
-            skeletalPoseValues.Translation.Z = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
+            skeletalPoseValues.Translation.X = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
+            skeletalPoseValues.Translation.Y = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
+            skeletalPoseValues.Translation.Z = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
         }
         else
             return false;
@@ -429,10 +430,10 @@ internal sealed class PoseFileReader : IDisposable
 
             for (int i = 0; i < model; i += 1)
             {
-                skeletalPoseValues.Rotations[i].X = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
-                skeletalPoseValues.Rotations[i].Y = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
-                skeletalPoseValues.Rotations[i].Z = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
-                skeletalPoseValues.Rotations[i].W = (float)Convert.ToDouble( skeletalPositionValues[valueCount++] );
+                skeletalPoseValues.Rotations[i].X = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
+                skeletalPoseValues.Rotations[i].Y = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
+                skeletalPoseValues.Rotations[i].Z = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
+                skeletalPoseValues.Rotations[i].W = (float)Convert.ToDouble( skeletalPositionValues[valueCount++], CultureInfo.InvariantCulture );
             }
         }
         else
