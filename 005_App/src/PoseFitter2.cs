@@ -61,7 +61,7 @@ public sealed class PoseFitter2
     Vector3 center;
     Vector3 offset;
 
-    float scaleError;
+    float scaleError = 1f;
 
     static double[] wrights;
     static int[] valuableIndices;
@@ -191,7 +191,7 @@ public sealed class PoseFitter2
     void GetCorrectParams(double[] p, out Quaternion correctRotation, out Vector2 correctShift, out float correctScale)
     {
       // The rotation axis is the anchor position, not a fixed axis.
-      correctRotation = Quaternion.CreateFromAxisAngle(center, angleStep * (float)p[0]);
+      correctRotation = Quaternion.CreateFromAxisAngle(Vector3.Normalize(center), angleStep * (float)p[0]);
       correctShift = new Vector2(shift_limitation.X * (float)p[1], shift_limitation.Y * (float)p[2]);
       // One step of the fourth parameter changes the scale by 0.1 %; for example 50 gives 1.05
       // times the initial estimate.
