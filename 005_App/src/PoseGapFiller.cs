@@ -90,7 +90,7 @@ internal sealed class PoseGapFiller
         {
             int? firstValid;
             firstValid = default(int? );
-            for (searchFrame = firstFrame + 1; searchFrame < firstFrame + maxGap; searchFrame++)
+            for (searchFrame = firstFrame + 1; searchFrame < firstFrame + maxGap && searchFrame <= lastFrame; searchFrame++)
             {
                 if (JitterRemover.SelectPose(useDnnPose, frames[searchFrame]) != null)
                 {
@@ -497,9 +497,9 @@ internal sealed class PoseGapFiller
             {
                 int? firstValid;
                 firstValid = default(int? );
-                // searchEnd begins one past first and grows only over flagged frames, so the
-                // search for a leading valid value follows a run of flagged frames.
-                searchEnd = Math.Min(first + 1, values.Length);
+                // The search covers the frame one past first and searchEnd grows only over flagged
+                // frames, so the search for a leading valid value follows a run of flagged frames.
+                searchEnd = Math.Min(first + 2, values.Length);
                 for (searchFrame = first + 1; searchFrame < searchEnd; searchFrame++)
                 {
                     if (!isInvalid(ref values[searchFrame]))

@@ -72,5 +72,19 @@ namespace Tests.App
             Assert.Equal(4, begin);
             Assert.Equal(13, end);
         }
+
+        // The gap filler before smoothing (PoseGapFiller.SmoothPoses): a track whose first value is
+        // missing takes the first valid value there and stays one piece.
+        [Fact]
+        public void MissingFirstValueIsFilledFromTheNextOne()
+        {
+            var values = Enumerable.Range(0, 10).Select(f => f == 0 ? new System.Numerics.Vector3(float.NaN) : new System.Numerics.Vector3(f, 0, 0)).ToArray();
+
+            var segment = Assert.Single(PoseGapFiller.SmoothPoses(values, 30, new bool[values.Length]));
+
+            Assert.Equal(new System.Numerics.Vector3(1, 0, 0), values[0]);
+            Assert.Equal(0, segment.BeginFrame2);
+            Assert.Equal(9, segment.EndFrame2);
+        }
     }
 }
