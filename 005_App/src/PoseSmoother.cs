@@ -421,6 +421,7 @@ internal sealed class PoseSmoother
 				storedPose = storedPose.Clone();
 				CopyHandRotations(storedPose, result);
 			}
+			StorePose(session, i, targetFrame, result);
 		}
 	}
 	public void CopyAllRotations(Pose3D source, Pose3D target)
