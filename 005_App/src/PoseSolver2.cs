@@ -143,7 +143,10 @@ public static class PoseSolver2
             search.Step();
 
 
-        initial_guess = cost.GetParameters();
+        var offsets = cost.GetParameters();
+
+        for( int i = 0; i < 6; ++i )
+            initial_guess[i] += offsets[i];
 
 
         var Q = new Vector32( initial_guess[0], initial_guess[1], initial_guess[2] );
