@@ -35,7 +35,7 @@ public sealed class PoseStatistics
 
     /// <summary>
     /// Frames whose mocap pelvis is more than 0.33 away from the fitted hip are skipped entirely,
-    /// so one bad fit adds no sample to any joint and every list stays the same length.
+    /// so one bad fit adds no sample to any joint; a joint whose frame cannot be built gets no sample.
     /// </summary>
     public void AddSample(PoseData3 mc, Pose3D ik)
     {
@@ -50,6 +50,10 @@ public sealed class PoseStatistics
 
         foreach (var x in retargeter.bonePairs)
         {
+            System.Numerics.Vector3 pr, fwd, right, up;
+            if (!PoseRetargeter2.TryGetJointFrame(x.Item1, mc, out pr, out fwd, out up, out right))
+                continue;
+
             var d = GetDistance(x.Item1, x.Item2, mc, ik2);
             data[x.Item1].Add(d);
         }
@@ -92,8 +96,7 @@ public sealed class PoseStatistics
 
     /// <summary>
     /// Expresses the fitted joint's offset from the mocap joint in the mocap joint frame, as
-    /// (forward, up, right). If no frame can be built, the invalid-vector marker is returned and
-    /// still gets added to the statistics.
+    /// (forward, up, right). If no frame can be built, the invalid-vector marker is returned.
     /// </summary>
     private Vector3 GetDistance(int mocapIndex, int characterIndex, PoseData3 mc, System.Numerics.Vector3[] ik)
     {
