@@ -51,8 +51,8 @@ public sealed class PoseStore
     public void UpdateJointCache(zalleLixSkeletonModels.Kinect2.K2SkeletonBody body, int cameraIndex, evveTix.Optics.Camera camera)
     {
         if (GetJointCache() == null) SetJointCache(new System.Collections.Generic.Dictionary<int, SharpDX.Vector3?[]>());
-        if (!GetJointCache().ContainsKey(cameraIndex))
-            GetJointCache().Add(cameraIndex, body == null ? null : new SharpDX.Vector3?[body.JointGlobalPositions.Length]);
+        if (body == null || !GetJointCache().ContainsKey(cameraIndex) || GetJointCache()[cameraIndex] == null)
+            GetJointCache()[cameraIndex] = body == null ? null : new SharpDX.Vector3?[body.JointGlobalPositions.Length];
         var joints = GetJointCache()[cameraIndex];
         if (joints == null) return;
         // The slot array's length is fixed by the first body seen for this camera.
@@ -82,6 +82,7 @@ public sealed class PoseStore
         if (KeyPose1 != null) clone.KeyPose1 = KeyPose1.Clone();
         if (KeyPose2 != null) clone.KeyPose2 = KeyPose2.Clone();
         if (KeyPose3 != null) clone.KeyPose3 = KeyPose3.Clone();
+        if (KeyPose4 != null) clone.KeyPose4 = KeyPose4.Clone();
         if (BoneMatrices != null)
         {
             clone.BoneMatrices = new SharpDX.Matrix[BoneMatrices.Length];

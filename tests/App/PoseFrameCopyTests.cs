@@ -34,5 +34,30 @@ namespace Tests.App
             Assert.Equal(new Vector3(7, 8, 9), frame.GetPose3D(PoseStore.DnnPoseKind.Raw).Translation);
             Assert.False(frame.IsLocked());
         }
+
+        [Fact]
+        public void JointCache_FollowsTheCameraWithAndWithoutABody()
+        {
+            // The sensor saw no body for camera 0 at first, then one with a tracked and an
+            // untracked joint.
+            var frame = new PoseStore();
+            var camera = new evveTix.Optics.Camera();
+            var body = new zalleLixSkeletonModels.Kinect2.K2SkeletonBody(
+                new[] { zalleLixSkeletonModels.TrackingStatus.Tracked, zalleLixSkeletonModels.TrackingStatus.NotTracked },
+                new[] { new zalleLixMath.Vector3d(1, 2, 3), new zalleLixMath.Vector3d(4, 5, 6) },
+                null);
+
+            frame.UpdateJointCache(null, 0, camera);
+            frame.UpdateJointCache(body, 0, camera);
+
+            var joints = frame.GetJointCache()[0];
+            Assert.NotNull(joints);
+            Assert.Equal(Vector3.TransformCoordinate(new Vector3(1, 2, 3), camera.Transform), joints[0]);
+            Assert.Null(joints[1]);
+
+            // A later frame without the body empties the camera's slot.
+            frame.UpdateJointCache(null, 0, camera);
+            Assert.Null(frame.GetJointCache()[0]);
+        }
     }
 }
