@@ -26,7 +26,7 @@ internal sealed class PoseTrack : PoseTrackBase, IEquatable<PoseTrack>
 			// XOR means equal poses in another order give the same hash.
 			num ^= this.rootBone.GetHashCode();
 		}
-		if (this.poses != null)
+		if (this.poses != null && this.rootBone == null)
 		{
 			Pose3D[] array = this.poses;
 			for (int i = 0; i < array.Length; i++)
