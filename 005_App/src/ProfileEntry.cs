@@ -110,13 +110,13 @@ internal sealed class ProfileEntry : XmlSerializable
     }
 
     /// <summary>
-    /// Inner XML is taken raw and trimmed, so markup inside a field is kept as text and surrounding
-    /// whitespace is dropped.
+    /// Element text is read with entities resolved and trimmed, so surrounding whitespace is
+    /// dropped.
     /// </summary>
     private static string ReadTrimmedContent(System.Xml.XmlReader r)
     {
         string v0;
-        v0 = r.ReadInnerXml();
+        v0 = r.ReadElementContentAsString();
         return v0 == null ? string.Empty : v0.Trim();
     }
 
