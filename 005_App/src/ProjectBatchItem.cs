@@ -161,7 +161,10 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
         // Path.Combine returns the second argument unchanged when it is rooted, so an absolute
         // output path wins over the input path. When the output is null or empty the result is
         // just InputProjectPathname, which is the in-place case checked by IsInPlace.
-        return Path.Combine(InputProjectPathname, OutputProjectPathname ?? string.Empty);
+        if (string.IsNullOrEmpty(OutputProjectPathname))
+            return InputProjectPathname;
+        string directory = string.IsNullOrEmpty(InputProjectPathname) ? string.Empty : Path.GetDirectoryName(InputProjectPathname);
+        return Path.Combine(directory ?? string.Empty, OutputProjectPathname);
     }
 
     /// <summary>
@@ -433,7 +436,7 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
             GetStartFrame() ^
             GetEndFrame() ^
             (GetDocument() != null ? GetDocument().GetHashCode() : default(int)) ^
-            customLimits.Sum(x => x.GetHashCode()) ^
+            customLimits.Aggregate(0, (h, x) => unchecked(h + x.GetHashCode())) ^
             (int)Status ^
             (Message == null ? string.Empty : Message).GetHashCode() ^
             GetStartTime().GetHashCode() ^

@@ -30,5 +30,11 @@ namespace Tests.App
             Assert.Equal("/takes/c.x", list.Items[2].GetOutputFullPathname());
             Assert.Equal(new[] { "/takes/a.x", "/takes/b2.x" }, list.GetChain(2));
         }
+
+        [Fact]
+        public void RelativeOutputLandsBesideTheInput()
+        {
+            Assert.Equal("/takes/b.x", Item("/takes/a.x", "b.x").GetOutputFullPathname());
+        }
     }
 }
