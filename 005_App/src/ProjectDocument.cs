@@ -460,6 +460,7 @@ internal sealed class ProjectDocument : INotifyPropertyChanged
                         this.actorAppearances[i] = projectHeader.Characters[i].Appearance;
                         this.customActorAppearances[i] = !this.actorAppearances[i].Equals(ActorProperties.GetDefaultAppearance(prototypeActorAppearance, i));
                     }
+                    UpdateVisualDataFromAppearances();
                 }
             }
         }
