@@ -148,10 +148,10 @@ public sealed class QuadBatch
     public void DrawUserPrimitives(int textureWidth, int textureHeight, FloatRect dstRect, FloatRect srcRect)
     {
         Viewport viewport = graphicsDevice.Viewport;
-        // Overwrites vertices 0 to 3, so quad 0 in the array is replaced, and a later
-        // CreateBuffers uploads this quad in its place. Positions are mapped against the current
-        // viewport, not the size given at construction.
-        WriteQuadVertices(vertices, 0, viewport.Width, viewport.Height, textureWidth, textureHeight, dstRect, srcRect, 0);
+        // The corners go into a separate four-vertex array, so the stored quads stay as they are.
+        // Positions are mapped against the current viewport, not the size given at construction.
+        VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+        WriteQuadVertices(userVertices, 0, viewport.Width, viewport.Height, textureWidth, textureHeight, dstRect, srcRect, 0);
 
         // Culling is on here, unlike in DrawQuads, so a quad whose corners turn counterclockwise
         // on screen is not drawn.
@@ -164,7 +164,7 @@ public sealed class QuadBatch
         int numOfTriangles = numOfVertices / 2;
 
         graphicsDevice.DrawUserIndexedPrimitives<VertexPositionTextureIndex>(
-               PrimitiveType.TriangleList, vertices, 0, numOfVertices, newIndex, 0, numOfTriangles);
+               PrimitiveType.TriangleList, userVertices, 0, numOfVertices, newIndex, 0, numOfTriangles);
     }
 
     /// <summary>
@@ -172,6 +172,11 @@ public sealed class QuadBatch
     /// </summary>
     public void CreateBuffers()
     {
+        if (vertexBuffer != null)
+            vertexBuffer.Dispose();
+        if (indexBuffer != null)
+            indexBuffer.Dispose();
+
         vertexBuffer = new VertexBuffer(this.graphicsDevice,
             vertexStride * vertices.Length,
             BufferUsage.WriteOnly);
