@@ -127,9 +127,9 @@ public sealed class QuadRenderer
     public void DrawUserQuads(int textureWidth, int textureHeight, FloatRectangle sourceRectangle, FloatRectangle destinationRectangle)
     {
         Viewport viewport = Device.Viewport;
-        // This overwrites quad 0 in Vertices. The GPU buffer keeps its old data until
-        // CreateBuffers runs again, and that call would upload these corners as quad 0.
-        WriteQuadVertices(Vertices, 0, viewport.Width, Device.Viewport.Height, textureWidth, textureHeight, sourceRectangle, destinationRectangle, 0);
+        // The corners go into a separate four-vertex array, so the stored quads stay as they are.
+        VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+        WriteQuadVertices(userVertices, 0, viewport.Width, Device.Viewport.Height, textureWidth, textureHeight, sourceRectangle, destinationRectangle, 0);
 
         // Counter-clockwise faces are culled here, so a rectangle with a negative width or height
         // yields mirrored triangles that are not drawn. DrawQuads culls nothing.
@@ -142,7 +142,7 @@ public sealed class QuadRenderer
         int iPrimitiveCount = iVertexCount / 2;
         Device.DrawUserIndexedPrimitives<VertexPositionTextureIndex>(
             PrimitiveType.TriangleList,
-            Vertices,
+            userVertices,
             0,
             iVertexCount,
             this.quadIndexPattern,
@@ -152,6 +152,10 @@ public sealed class QuadRenderer
 
     public void CreateBuffers()
     {
+        if (QuadVertexBuffer != null)
+            QuadVertexBuffer.Dispose();
+        if (QuadIndexBuffer != null)
+            QuadIndexBuffer.Dispose();
         QuadVertexBuffer = new VertexBuffer(Device, VertexStride * Vertices.Length, BufferUsage.WriteOnly);
         QuadVertexBuffer.SetData<VertexPositionTextureIndex>(Vertices);
 
