@@ -74,8 +74,11 @@ internal class RelativeCalibration : CalibrationBase2
 			for (int j = 0; j < CalibrationSession.GetCameras().Count; j++)
 			{
 				// Occlusion restarts from the misdetect flags, or false when a frame has none;
-				// only marker 0 is touched.
-				calibrationFrame.Occlusion[j, 0] = calibrationFrame.Misdetect?[j, 0] ?? false;
+				// every marker is touched.
+				for (int m = 0; m < CalibrationSession.GetMarkersPerFrame(); m++)
+				{
+					calibrationFrame.Occlusion[j, m] = calibrationFrame.Misdetect?[j, m] ?? false;
+				}
 			}
 		}
 		for (int k = 0; k < CalibrationSession.GetCameras().Count; k++)
