@@ -471,6 +471,9 @@ public sealed class ReprojectionAnalyzer
                 if (calibFrame.Misdetect == null)
                     calibFrame.Misdetect = new bool[camerasCount, markersCount];
 
+                if (calibFrame.MarkerPositions2D == null)
+                    continue;
+
                 for (int camera = 0; camera < camerasCount; camera++)
                 {
                     // NaN 2D positions are flagged first. The run logic below may add more flags
@@ -479,7 +482,7 @@ public sealed class ReprojectionAnalyzer
                 }
 
                 // The first frame has no predecessor inside the region to compare with.
-                if (frame == project.RegionOfInterest.BeginFrame)
+                if (frame == project.RegionOfInterest.BeginFrame || project.GetCalibrationFrames()[frame - 1].MarkerPositions2D == null)
                     continue;
 
                 CalibrationFrame prevCalibFrame = project.GetCalibrationFrames()[frame - 1];

@@ -147,5 +147,16 @@ namespace Tests.App
             Assert.Equal(new[] { true, false, true }, System.Array.ConvertAll(project.GetCalibrationFrames(), f => f.IsInlier[0]));
             Assert.Equal(2, analyzer.CountInliers(false));
         }
+
+        [Fact]
+        public void FrameWithout2DDataCountsAsMisdetectedAndTheOthersAreChecked()
+        {
+            var project = Project();
+            project.GetCalibrationFrames()[1].MarkerPositions2D = null;
+
+            ReprojectionAnalyzer.ComputeBadMarkerPercent(project, 25, 1, 10);
+
+            Assert.Equal(100f / 3, project.GetCameras()[0].Stats.BadMarkerPercentInitial, 3);
+        }
     }
 }
