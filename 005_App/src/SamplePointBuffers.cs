@@ -147,9 +147,9 @@ public sealed class SamplePointBuffers : IDisposable
         this.GetPointBuffer().SetData(this.points, 0, 0, 0, SetDataOptions.Discard);
 
         this.SetPointCount((int)count);
-        // Density is view pixels per point over all cameras. The integer division throws if no
+        // Density is view pixels per point over all cameras. It is infinite if no
         // region produced a point.
-        this.SetDensity(this.sizeX * this.sizeY * this.CameraCount / (this.GetPointCount()));
+        this.SetDensity((double)this.sizeX * this.sizeY * this.CameraCount / (this.GetPointCount()));
 
         this.GetOffsetBuffer().SetData(this.offsets, 0, 0, 0, SetDataOptions.Discard);
     }
