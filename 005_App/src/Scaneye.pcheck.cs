@@ -92,10 +92,9 @@ internal sealed partial class ClusterBuilder
             Bone3D parent = BoneHierarchyExtensions.GetMirrorBone(character.Bones[group.Key]);
             if (parent != null)
             {
-                // The indexer throws if the logical parent's depth has no group. That happens when
-                // the parent had no nodes or was already removed while processing an earlier
-                // sibling.
-                parentGroup = new KeyValuePair<int, List<GaussianTreeNode>>(parent.GetDepth(), groups[parent.GetDepth()]);
+                // The logical parent's depth has no group when the parent had no nodes; then no
+                // parent cluster is built.
+                parentGroup = new KeyValuePair<int, List<GaussianTreeNode>>(parent.GetDepth(), groups.TryGetValue(parent.GetDepth(), out var parentNodes) ? parentNodes : null);
                 // The parent group is taken out of the pending set, so it is never emitted as a
                 // primary cluster of its own. It only appears in the parent clusters paired with a
                 // child chunk.
@@ -115,7 +114,7 @@ internal sealed partial class ClusterBuilder
             foreach (IEnumerable<GaussianTreeNode> chunk in chunks)
             {
                 yield return BuildCluster(chunk, character, group.Key);
-                if (parent != null)
+                if (parentGroup.Value != null)
                 {
                     // For each chunk, the nearest node from the whole input is collected. These
                     // nodes form a parent-bone cluster that matches the chunk one-for-one.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using evveTix.CharacterAnimation.Tracking;
 using SharpDX;
@@ -31,6 +32,22 @@ namespace Tests.App
 
             Assert.Equal(3, gaussians.Count);
             Assert.Equal(0.2f, gaussians[0].GetGaussian().Radius);
+        }
+
+        [Fact]
+        public void BlobsOnOneSideOnly_AreClusteredOnTheirBone()
+        {
+            var character = AnimCharacterModelTests.Body("LeftTag", "RightTag");
+            int left = character["LeftTag"].GetDepth();
+            var blobs = new List<GaussianTreeNode> { Blob(new Vector3(0.5f, 1f, 0f), 0.1f, left), Blob(new Vector3(0.5f, 1.1f, 0f), 0.1f, left) };
+            var builder = new ClusterBuilder();
+            builder.SetChunkSize(2);
+            builder.SetRadiusScale(1f);
+
+            var clusters = builder.ClusterByBone(blobs, character).ToList();
+
+            var cluster = Assert.Single(clusters);
+            Assert.Equal(left, cluster.GetIndex());
         }
 
         private static GaussianTreeNode Blob(Vector3 position, float radius, int bone)
