@@ -19,7 +19,7 @@ namespace SceneViews
 		public readonly ZoomTool ToolButton3;
 		public readonly SelectTool ToolButton4;
 		public readonly MeasureTool ToolButton5;
-		private SceneTool[] tools;
+		private SceneTool[] tools = new SceneTool[0];
 		private EventHandler sceneInvalidated;
 		private MouseButtons pressedButton;
 		private System.Drawing.Point pressedLocation;
