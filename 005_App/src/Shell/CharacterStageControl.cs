@@ -355,6 +355,18 @@ namespace Shell {
         }
 
         /// <summary>
+        /// A handle destroyed while the pointer is still over the control gets no mouse-leave, so
+        /// the filter is removed here; the next mouse-enter installs it again.
+        /// </summary>
+        protected override void OnHandleDestroyed(EventArgs e) {
+            if (wheelFilter != null) {
+                Application.RemoveMessageFilter(wheelFilter);
+                wheelFilter = null;
+            }
+            base.OnHandleDestroyed(e);
+        }
+
+        /// <summary>
         /// Strictly greater than the system minimum on either axis counts as a drag; a move exactly
         /// equal to it is still a click.
         /// </summary>
