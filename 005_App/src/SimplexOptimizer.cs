@@ -281,10 +281,10 @@ internal sealed class SimplexOptimizer
             }
             else
             {
-                for (int i = 1; i < last; i++)
+                for (int i = 1; i <= last; i++)
                 {
                     // Shrink moves every vertex except the best halfway toward it when the factor
-                    // is 0.5; the worst vertex at index last is left where it is.
+                    // is 0.5, the worst vertex at index last included.
                     m_Vertices[i] = m_Vertices[0] + m_Shrink * (m_Vertices[i] - m_Vertices[0]);
                     m_Values[i] = Evaluate(m_Vertices[i]);
                 }
@@ -306,7 +306,7 @@ internal sealed class SimplexOptimizer
             }
             else
             {
-                for (int i = 1; i < last; i++)
+                for (int i = 1; i <= last; i++)
                 {
                     m_Vertices[i] = m_Vertices[0] + m_Shrink * (m_Vertices[i] - m_Vertices[0]);
                     m_Values[i] = Evaluate(m_Vertices[i]);

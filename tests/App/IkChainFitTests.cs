@@ -50,5 +50,27 @@ namespace Tests.App
             solver.Initialize(Chain(), null);
             Assert.Throws<InvalidOperationException>(() => solver.Solve());
         }
+
+        // The simplex optimizer under the chain fit: when neither the reflected nor the contracted
+        // point is better than the worst vertex, the simplex shrinks towards the best one.
+        [Fact]
+        public void FailedContractionShrinksTheWorstVertexTowardsTheBest()
+        {
+            var optimizer = new SimplexOptimizer(new BumpCost(), 10);
+            optimizer.Initialize(new[] { new DoubleVector2(new[] { 0.0 }), new DoubleVector2(new[] { 1.0 }) });
+
+            optimizer.PerformStep();
+
+            Assert.Equal(SimplexOptimizer.SimplexStepKind.Shrink, optimizer.GetLastStep());
+            Assert.Equal(0.5, optimizer.GetVertices()[1][0], 9);
+        }
+
+        // |x|, with a bump of 2 between 0.25 and 0.75.
+        private sealed class BumpCost : VectorStateBase
+        {
+            public override int ValueCount() => 1;
+
+            public override double Evaluate(double[] parameters) => parameters[0] >= 0.25 && parameters[0] <= 0.75 ? 2 : Math.Abs(parameters[0]);
+        }
     }
 }
