@@ -313,7 +313,7 @@ public sealed class Skeleton : INotifyPropertyChanged, IDisposable
 			mtx = this.CoordinateSystemTransform;
 			mtx.Invert();
 
-			updatedDir = Vector3.TransformCoordinate(updatedDir.Value, mtx);
+			updatedDir = Vector3.TransformNormal(updatedDir.Value, mtx);
 		}
 	}
 

@@ -142,5 +142,19 @@ namespace Tests.App
 
             Assert.Equal(floor, foot.GetWorldMatrix(result).TranslationVector.Y, 3);
         }
+
+        // The root translation taken out of an exported clip is an offset: a shift of the target's
+        // coordinate system leaves it as it is.
+        [Fact]
+        public void RemovedRootOffsetIsNotMovedByTheCoordinateSystemShift()
+        {
+            var retargeter = Retargeter(1, out var body, out var target);
+            target.CoordinateSystemTranslation = new Vector3(0, 0, 2);
+            var offsets = new[] { new Vector3(0.5f, 0, 0) };
+
+            retargeter.RetargetPoses(new[] { body.TPose.Clone() }, ref offsets);
+
+            Assert.True((offsets[0] - new Vector3(0.5f, 0, 0)).Length() < 1e-5f, offsets[0].ToString());
+        }
     }
 }
