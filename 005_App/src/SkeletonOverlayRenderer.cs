@@ -379,13 +379,16 @@ public sealed class SkeletonOverlayRenderer : RenderableBase
                 {
                     if (body == null)
                         continue;
-                    // This is an upper bound: each body can add one fused point per joint plus one
-                    // observed point per joint, or 2 * 25 = 50. Fused joints are drawn per
-                    // calibration body, not per sensor body, so it relies on the sensor bodies
-                    // covering them.
-                    instanceCount += 2 * JointCount;
+                    // This is an upper bound: each sensor body can add one observed point per
+                    // joint, or 25.
+                    instanceCount += JointCount;
                 }
             }
+            // Fused joints are drawn per calibration body, not per sensor body, so they are
+            // counted from the calibration result.
+            if (calibFrame.KinectSkeletonCalibrationResult != null)
+                foreach (var pair in calibFrame.KinectSkeletonCalibrationResult.Bodies)
+                    instanceCount += pair.Value.Joints.Count;
         }
         return instanceCount;
     }

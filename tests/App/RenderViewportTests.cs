@@ -1,8 +1,11 @@
 using System;
 using System.Reflection;
+using evveTix.MotionCapture.Calibration;
 using evveTix.Optics;
 using SharpDX;
 using Xunit;
+using zalleLixSkeletonModels.Kinect2;
+using JointCalibration = evveTix.MotionCapture.Calibration.CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration.JointCalibration;
 
 namespace Tests.App
 {
@@ -113,6 +116,32 @@ namespace Tests.App
             Assert.Equal(400f, projected.X, 1);
             Assert.Equal(300f, projected.Y, 1);
             Assert.InRange(projected.Z, 0f, 1f);
+        }
+
+        // The fused skeleton overlay with one sensor shown: the calibration body was seen only by
+        // the other sensor, yet its fused joints are drawn.
+        [Fact]
+        public void FusedOverlay_DrawsABodySeenOnlyByAnotherSensor()
+        {
+            var project = new MotionProject(new evveTix.MotionCapture.Persistence.ProjectHeader());
+            project.SetCameras(new System.Collections.Generic.List<Camera> { new Camera(), new Camera { Position = new Vector3(2, 0, 0) } });
+            project.FramesCount = 1;
+            var frame = new CalibrationFrame(2);
+            var statuses = new zalleLixSkeletonModels.TrackingStatus[25];
+            var body = new K2SkeletonBody(statuses, new zalleLixMath.Vector3d[25], new zalleLixMath.Quaternion[25]);
+            frame.KinectSkeletons = new[] { new K2SkeletonFrame(new K2SkeletonBody[0]), new K2SkeletonFrame(new[] { body }) };
+            frame.KinectSkeletonBodyIds = new[] { new int[0], new[] { 1 } };
+            var fused = new CalibrationFrame.SkeletonCalibrationResultData.SkeletonBodyCalibration();
+            for (int joint = 0; joint < 25; joint++)
+                fused.Joints[joint] = new JointCalibration { IsCameraRelative = true, IsReliable = true, TrackingStates = new JointCalibration.JointTrackingState[2] };
+            frame.KinectSkeletonCalibrationResult = new CalibrationFrame.SkeletonCalibrationResultData();
+            frame.KinectSkeletonCalibrationResult.Bodies[1] = fused;
+            project.SetCalibrationFrames(new[] { frame });
+            var overlay = new SkeletonOverlayRenderer { Project = project };
+
+            typeof(SkeletonOverlayRenderer).GetMethod("SetupInstanceData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(overlay, new object[] { null, true });
+
+            Assert.Equal(25, (int)typeof(SkeletonOverlayRenderer).GetField("_InstanceCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(overlay));
         }
     }
 }
