@@ -59,10 +59,10 @@ public sealed class SkeletonOverlayRenderer2 : RenderableBase
         {
             if (secondaryClip != null && showSecondary)
             {
-                var beginFrame = secondaryClip.BeginFrame;
                 // The end frame is clamped to the last stored pose, so a clip longer than the data
                 // cannot index past Frames.
                 var frameCount = Math.Min(secondaryClip.EndFrame, Frames.Count - 1);
+                var beginFrame = Math.Min(secondaryClip.BeginFrame, frameCount);
                 var color = Color.Blue;
                 var boneColor = new Color(color.ToVector3(), 0.2f);
                 DrawBones(context, beginFrame, frameCount, boneColor);
