@@ -58,9 +58,9 @@ public sealed class SparseMatrix : ElementGrid<double>
         int v = 0;
         for (i = 0; i < boundaries.Length - 1; i++)
         {
-            // Past the number of stored columns, the last column value is repeated.
-            if (i < columns.Length)
-                v = columns[i];
+            // Start offset of column i: the first stored cell whose column is at least i.
+            while (v < cells.Count && columns[v] < i)
+                v++;
             boundaries[i] = v;
         }
         boundaries[boundaries.Length - 1] = size;
