@@ -150,7 +150,8 @@ internal sealed class StoreKey : IEquatable<StoreKey>
         // String values are compared by whether each is null or empty.
         string otherText = other.Value as string;
         string str = this.Value as string;
-        if (string.IsNullOrEmpty(otherText) != string.IsNullOrEmpty(str))
+        if (!string.IsNullOrEmpty(otherText) || !string.IsNullOrEmpty(str)
+            || (otherText == null) != (other.Value == null) || (str == null) != (this.Value == null))
         {
             return false;
         }
