@@ -25,8 +25,6 @@ internal sealed class TextElement : XmlSerializable
         // ReadElementContentAsString consumes the end tag too, so the reader ends past this
         // element.
         SetText(reader.ReadElementContentAsString());
-
-        reader.Skip();
     }
 
     #endregion Constructors
