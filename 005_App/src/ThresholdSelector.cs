@@ -98,6 +98,6 @@ public sealed class ThresholdSelector : IAggregator<ColorRange, WeightedColor>
     private bool IsAcceptable(IntervalNode<ColorRange, WeightedColor> pair)
     {
         return pair.GetValue().GetWeight() > GetMinimumScore()
-            && (int)(pair.GetUpper() - pair.GetLower()) + 1 > minimumSpan;
+            && (int)(pair.GetUpper() - pair.GetLower()) + 1 >= minimumSpan;
     }
 }
