@@ -189,13 +189,13 @@ internal abstract class TransformGizmo : RenderableBase, DepthLayerMarker
         if (GetPositionSource() != null)
         {
             Vector3 vector = GetPositionSource().Invoke();
-            // With no position source the previous world matrix is kept.
+            // With no position source the previous translation is kept.
             SetWorldMatrix(Matrix.Translation(vector));
         }
         if (GetRotationSource() != null)
         {
             Quaternion quaternion = GetRotationSource().Invoke();
-            SetWorldMatrix(Matrix.RotationQuaternion(quaternion) * GetWorldMatrix());
+            SetWorldMatrix(Matrix.RotationQuaternion(quaternion) * Matrix.Translation(GetWorldMatrix().TranslationVector));
         }
         UpdateHandleTransforms(GetSize(), GetThickness());
     }
