@@ -150,7 +150,7 @@ public sealed class TransformGizmo2 : RenderableBase, DepthLayerMarker
             rotW.Tint = ColorPalettes.OrangeAccent;
             // The picked point is moved into the bone's local frame, so the drag axis follows the
             // bone's current orientation.
-            var original = Quaternion.Invert(viewport.SelectedBone.GetAbsoluteRotation()); original.Normalize();
+            var original = Quaternion.Invert((viewport.SelectedBone != null ? viewport.SelectedBone : CHAR().Root).GetAbsoluteRotation()); original.Normalize();
             PickedPoint = Vector3.Transform(iPoint, original); PickedPoint.Normalize();
 
             return true;
