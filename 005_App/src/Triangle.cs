@@ -57,8 +57,8 @@ internal sealed class Triangle
 			return 0f;
 		}
 		// Both normals are unit length, so the result is in radians from 0 to π. Rounding can put
-		// the dot product just past ±1, where Acos returns NaN.
-		return (float)Math.Acos(Vector3.Dot(normal, other.normal));
+		// the dot product just past ±1, where Acos returns NaN, so it is clamped first.
+		return (float)Math.Acos(Math.Max(-1f, Math.Min(1f, Vector3.Dot(normal, other.normal))));
 	}
 
 	public float SignedDistance(Vector3 point)
