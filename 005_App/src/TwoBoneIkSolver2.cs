@@ -123,7 +123,7 @@ internal sealed class TwoBoneIkSolver2
             // The twist about the head's up axis turns the head's local X onto the facing,
             // projected into the plane normal to up.
             float twist = VectorExtensions2.SignedAngle(Vector3.Transform(Vector3.UnitX, headWorld), VectorExtensions2.ToNumericsVector3(projectedFacing), headUp);
-            Quaternion twistRotation = Quaternion.CreateFromAxisAngle(Vector3.UnitY, twist);
+            Quaternion twistRotation = Quaternion.CreateFromAxisAngle(Vector3.Transform(Vector3.UnitY, headTilt), twist);
             Quaternion headLocal = constrain(IkJoint.Head, twistRotation * headTilt);
             // The head's forward direction in its own frame, (0, 0.3, 0.7) scaled by targetScale,
             // has the same proportions as SegmentLength.

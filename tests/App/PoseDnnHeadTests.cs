@@ -56,5 +56,20 @@ namespace Tests.App
             Assert.True(right < -0.1f, right.ToString());
             Assert.Equal(0f, HeadYaw(0f), 2);
         }
+
+        [Fact]
+        public void TurnedHeadKeepsItsSideAxisOnTheEars()
+        {
+            // The head, tilted toward the nose, is twisted about its own up axis (seen 9 degrees
+            // off the ears when twisted about the neck's).
+            Character3D c = AnimCharacterModelTests.Body();
+            Pose3D pose = c.TPose.Clone();
+            float yaw = MathUtil.DegreesToRadians(30f);
+            new InverseKinematics().ApplyHeadRGB(pose, 0, c, Face(yaw));
+            Vector3 side = Vector3.Transform(Vector3.UnitX, c.Head.GetAbsoluteRotation(pose));
+            Vector3 ears = Vector3.Transform(Vector3.UnitX, Quaternion.RotationAxis(Vector3.UnitY, yaw));
+            float degrees = MathUtil.RadiansToDegrees((float)Math.Acos(Math.Min(1f, Vector3.Dot(side, ears))));
+            Assert.True(degrees < 4f, degrees.ToString());
+        }
     }
 }
