@@ -177,12 +177,13 @@ internal sealed class VideoLoadOperation : ITaskRunner
     {
         lock (syncRoot)
         {
+            if (!isRunning || !ReferenceEquals(sender, worker)) return;
             if (e.Cancelled)
             {
                 Complete(new CancelledError());
                 return;
             }
-            Complete(e.Error);
+            if (e.Error != null) Complete(e.Error);
         }
     }
 
