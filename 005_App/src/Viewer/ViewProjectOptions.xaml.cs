@@ -67,7 +67,7 @@ namespace Viewer
 			{
 				// The next panel is created once. The choice is fixed by
 				// IsMultiPersonTrackingAvailable at the time of the first call.
-				_nextPanel = Document().IsMultiPersonTrackingAvailable ? new SinglePersonTracker(Document()) : new dje_qAHZ7PA8DAPX3YFN2ET2H7A9TPUQ84Z2J4RJ64WHYUWKLBAR48FRT95AXPJ2HMUEYBACMUMMZSDFAMA4CNUPZWLDD82B75QVTB4NDKFA_ejd(Document());
+				_nextPanel = !Document().IsMultiPersonTrackingAvailable ? new SinglePersonTracker(Document()) : new dje_qAHZ7PA8DAPX3YFN2ET2H7A9TPUQ84Z2J4RJ64WHYUWKLBAR48FRT95AXPJ2HMUEYBACMUMMZSDFAMA4CNUPZWLDD82B75QVTB4NDKFA_ejd(Document());
 			}
 
 			return _nextPanel;
