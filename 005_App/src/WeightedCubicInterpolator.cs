@@ -19,9 +19,9 @@ public sealed class WeightedCubicInterpolator : InterpolatorBase
     protected override Vector3 Interpolate(int index, Vector3[] points)
     {
         // The taps -1, 4, 18, 4, -1 sum to 24, so a weight of 1 keeps a constant curve unchanged,
-        // while other weights scale it.
+        // while other weights scale the smoothing applied to it.
         Vector3 result = -1f * points[index - 2] + 4f * points[index - 1] + 18f * points[index] + 4f * points[index + 1] - 1f * points[index + 2];
-        result *= weight / 24f;
+        result = points[index] + (result - 24f * points[index]) * (weight / 24f);
         return result;
     }
 }
