@@ -89,8 +89,9 @@ public sealed class CalibrationResult
             for (int i = 0; i < a_SkewResidual.Length; ++i)
             {
                 // Per marker, an offset times sqrt(2) is taken off each correspondence before the
-                // total is divided by all correspondences.
-                MeanError += a_SkewResidual[i] - Math.Sqrt(2) * markerErrorOffsets[i] * num_2viewCorrespondences[i];
+                // total is divided by all correspondences. No offsets are set, so none is taken off.
+                float offset = markerErrorOffsets != null ? markerErrorOffsets[i] : 0f;
+                MeanError += a_SkewResidual[i] - Math.Sqrt(2) * offset * num_2viewCorrespondences[i];
                 totalCorrespondences += num_2viewCorrespondences[i];
             }
 

@@ -95,6 +95,39 @@ namespace Tests.App
         }
 
         [Fact]
+        public void CalibrationStatisticsOfTwoMarkersAverageTheirTwoViewGaps()
+        {
+            var project = new MotionProject(new ProjectHeader { SubKind = ProjectSubKind.Calibration });
+            var cameras = new List<Camera>();
+            foreach (var position in new[] { new Vector3(-3, 1.5f, 4), new Vector3(3, 1.5f, 4), new Vector3(0, 2, -5) })
+                cameras.Add(new Camera { Position = position, Target = new Vector3(0, 1, 0), ResolutionWidth = 640, ResolutionHeight = 480 });
+            project.SetCameras(cameras);
+            project.SetMarkersPerFrame(2);
+            project.FramesCount = Path.Length;
+            var frames = new CalibrationFrame[Path.Length];
+            for (int f = 0; f < frames.Length; f++)
+            {
+                frames[f] = new CalibrationFrame(cameras.Count, 2);
+                for (int m = 0; m < 2; m++)
+                {
+                    frames[f].IsInlier[m] = true;
+                    for (int c = 0; c < cameras.Count; c++)
+                    {
+                        // Camera 2 sees the second marker 3 cm off, so two of its three pairs are.
+                        Vector3 world = Path[f] + new Vector3(0.5f * m, 0, m == 1 && c == 2 ? 0.03f : 0);
+                        frames[f].CameraPositions3D[c, m] = Vector3.Transform(world - cameras[c].Position, Quaternion.Invert(cameras[c].Rotation));
+                    }
+                }
+            }
+            project.SetCalibrationFrames(frames);
+
+            var result = CalibrationResult.CreateFromData(project);
+
+            Assert.Equal(Path.Length, result.InlierCount);
+            Assert.Equal(2 * 0.03 / 6, result.MeanError, 4);
+        }
+
+        [Fact]
         public void ScalingToASpanMovesCamerasAndMarkersTogether()
         {
             var project = Project();
