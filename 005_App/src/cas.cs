@@ -388,6 +388,10 @@ public partial class ColumnVector : Matrix3
     {
         ColumnVector result = new ColumnVector(left.RowCount());
 
+        for (int dim = 0; dim < left.RowCount(); dim++)
+        {
+            result[dim] = left[dim];
+        }
         result.Scale(right);
         return result;
     }
@@ -396,6 +400,10 @@ public partial class ColumnVector : Matrix3
     {
         ColumnVector result = new ColumnVector(left.RowCount());
 
+        for (int dim = 0; dim < left.RowCount(); dim++)
+        {
+            result[dim] = left[dim];
+        }
         result.Divide(right);
         return result;
     }
