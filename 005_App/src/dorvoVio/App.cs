@@ -165,6 +165,7 @@ namespace dorvoVio
 				if (!inUnhandledException)
 				{
 					inUnhandledException = true;
+					e.Handled = true;
 					ShowErrorBox(e.Exception);
 				}
 				else
