@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using App.Views;
 using evveTix.Biomech;
+using evveTix.Biomech.Editor;
 using evveTix.Biomech.Export;
 using evveTix.CharacterAnimation;
 using SharpDX;
@@ -84,6 +86,27 @@ namespace Tests.App
             Assert.Contains("export_parameters", text);
             Assert.Contains("bone_data_profiles", text);
             Assert.Contains("Left_Knee", text);
+        }
+
+        [Fact]
+        public void SettingsSectionIsReadUpToItsEndOnly()
+        {
+            var settings = new BiomechExportSettings();
+            var reader = XmlReader.Create(new StringReader(
+                "<Profile><BiomechExportSettings><SttingsTreeViewItem1 IsExpanded=\"True\" /></BiomechExportSettings><Other a=\"1\" /></Profile>"));
+
+            settings.ReadXml(reader);
+
+            Assert.Equal("Other", reader.Name);
+            var text = new StringWriter();
+            using (var writer = XmlWriter.Create(text))
+            {
+                writer.WriteStartElement("Profile");
+                settings.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+            Assert.Contains("SttingsTreeViewItem1", text.ToString());
+            Assert.DoesNotContain("Other", text.ToString());
         }
 
         [Fact]

@@ -454,8 +454,15 @@ namespace evveTix.Biomech.Editor
                 // Skips forward when the reader is not already positioned on the section element.
                 if (!reader.ReadToFollowing(tag)) { return; }
             }
+            int sectionDepth = reader.Depth;
+            if (reader.IsEmptyElement) { reader.Read(); return; }
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == sectionDepth)
+                {
+                    reader.Read();
+                    break;
+                }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     string elementName = reader.Name;
