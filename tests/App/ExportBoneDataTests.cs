@@ -89,6 +89,17 @@ namespace Tests.App
         }
 
         [Fact]
+        public void MatFileIsWrittenForChannelsWithNoCommonFrame()
+        {
+            // Frames 4..6 and 7..9: the metrics list is written empty, each bone's own frames follow.
+            Export(MotionSettings.SourceKind.Mat, Channels(7, 9));
+
+            string text = Encoding.ASCII.GetString(File.ReadAllBytes(path));
+            Assert.Contains("metrics_list", text);
+            Assert.Contains("Hip", text);
+        }
+
+        [Fact]
         public void SettingsSectionIsReadUpToItsEndOnly()
         {
             var settings = new BiomechExportSettings();

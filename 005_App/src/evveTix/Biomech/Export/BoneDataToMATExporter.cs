@@ -169,11 +169,11 @@ namespace evveTix.Biomech.Export
             KeyedFrameTable metricsStruct = new KeyedFrameTable("metrics_list", new int[] { 1, 1 }, 0);
             MLChar metricsItem;
 
-            // This dereferences the result without a null check, so export data with no
-            // overlapping frame range throws here.
+            // Export data with no overlapping frame range gives no list, so the metrics list is
+            // written empty.
             List<BoneMetric> listOfMetrics = GetMetricsList(exportData);
 
-            foreach (BoneMetric bmp in listOfMetrics)
+            foreach (BoneMetric bmp in listOfMetrics ?? new List<BoneMetric>())
             {
                 // Metrics without a record are left out of the list.
                 if(bmp.GetRecord() != null)
