@@ -74,5 +74,19 @@ namespace Tests.App
             Assert.True(knee.ComputeAxisCost(twisted, LimitsType.SWING_TWIST) > 0);
             Assert.NotEqual(twisted, knee.ConstrainRotation(twisted, LimitsType.SWING_TWIST));
         }
+
+        [Fact]
+        public void ScalingABoneScalesItsDefaultCapsule()
+        {
+            var bone = new Bone3D(null, "Upper");
+            var child = new Bone3D(null, "Lower");
+            bone.AddChild(child);
+            child.DefaultOffset = new Vector3(0, 0.5f, 0);
+            bone.CreateDefaultCollisionObject();
+
+            bone.Scale = 2f;
+
+            Assert.Equal(0.1f, bone.CollisionObjects[0].Radius, 4);
+        }
     }
 }

@@ -377,6 +377,8 @@ namespace evveTix.CharacterAnimation
 			capsule.Radius = capsule.Height * 0.1f;
 			CollisionObjects.Clear();
 			CollisionObjects.Add(capsule);
+			DefaultCollisionObjects.Clear();
+			DefaultCollisionObjects.Add(capsule);
 		}
 
 		/// <summary>
