@@ -76,6 +76,15 @@ namespace Tests.App
         }
 
         [Fact]
+        public void DefaultShinCapsulesTakeTheAnkleHeightAsRadius()
+        {
+            var c = Body();
+
+            foreach (var shin in new[] { c.LShin, c.RShin })
+                Assert.Equal(shin.Children[0].GetAbsoluteTransform().TranslationVector.Y, shin.CollisionObjects[0].Radius, 4);
+        }
+
+        [Fact]
         public void ScalingABoneScalesItsDefaultCapsule()
         {
             var bone = new Bone3D(null, "Upper");

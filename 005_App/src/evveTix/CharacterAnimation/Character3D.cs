@@ -1378,6 +1378,7 @@ namespace evveTix.CharacterAnimation
             var ltvartoe = lshin.Children[0].GetAbsoluteTransform();
             // The shin radius is set from the ankle's height in the current absolute transform.
             lshinc.Radius = ltvartoe.TranslationVector.Y;
+            lshin.CollisionObjects[0] = lshinc;
 
             this.RShin = this.Bones[this.BoneIndex(BoneNames.LookupKey20)];
             var rshin = this.RShin;
@@ -1387,6 +1388,7 @@ namespace evveTix.CharacterAnimation
             var rshinc = rshin.CollisionObjects[0];
             var rtvartoe = rshin.Children[0].GetAbsoluteTransform();
             rshinc.Radius = rtvartoe.TranslationVector.Y;
+            rshin.CollisionObjects[0] = rshinc;
 
             this.RFoot = this.Bones[this.BoneIndex(BoneNames.LookupKey21)];
             var rfoot = this.RFoot;
