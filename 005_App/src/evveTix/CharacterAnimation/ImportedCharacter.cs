@@ -422,7 +422,7 @@ namespace evveTix.CharacterAnimation
                 // as incompatible.
                 if (CompareVectorsWithTolarance(a.Offset * cLength, m.Offset))
                     return false;
-                if (a.Parent != null && a.Parent.Index != m.Parent.Index)
+                if ((a.Parent == null) != (m.Parent == null) || (a.Parent != null && a.Parent.Index != m.Parent.Index))
                     return false;
                 if (a.Children.Count != m.Children.Count)
                     return false;
