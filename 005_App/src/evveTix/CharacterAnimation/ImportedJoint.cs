@@ -62,7 +62,7 @@ namespace evveTix.CharacterAnimation
             private set { _index = value; }
         }
 
-        public Vector3 Offset => _currentOffset;
+        public Vector3 Offset => _lastOffset;
 
         public IReadOnlyList<ImportedJoint> Children => _children;
 
