@@ -134,9 +134,6 @@ namespace evveTix.CharacterAnimation
                 boneDirectionY = Vector3.Transform(Vector3.UnitY, boneOrientation);
                 boneDirectionY.Normalize();
 
-                // Runs before toSwingTwistSpace is rebuilt, so the swing-twist default twist here
-                // is computed with the previous matrix, not the one set below.
-                ImplementSwing2LimitsAroundDefaultRotation(defaultRotation);
 
                 // Chooses an axis permutation that maps the bone direction onto +X of swing-twist
                 // space, testing X first, then Y, then Z; components within 0.05 of zero fall
@@ -161,7 +158,7 @@ namespace evveTix.CharacterAnimation
                     toSwingTwistSpace.M21 = 1.0f;
                     toSwingTwistSpace.M32 = 1.0f;
                 }
-                else if (boneDirection.Y < 0.0f)
+                else if (boneDirection.Y < -0.05f)
                 {
                     if (boneDirection.Z < 0.1f)
                     {
@@ -183,12 +180,20 @@ namespace evveTix.CharacterAnimation
                     toSwingTwistSpace.M31 = 1.0f;
                 }
                 else
-                    fromSwingTwistSpace = Matrix3x3.Identity;
+                {
+                    toSwingTwistSpace.M13 = 1.0f;
+                    toSwingTwistSpace.M22 = 1.0f;
+                    toSwingTwistSpace.M31 = -1.0f;
+                }
 
                 // The matrices used here are pure axis permutations or sign flips, so the
                 // transpose is the inverse and maps swing-twist space back.
                 fromSwingTwistSpace = toSwingTwistSpace;
                 fromSwingTwistSpace.Transpose();
+
+                // Runs after toSwingTwistSpace is rebuilt, so the swing-twist default twist here
+                // is computed with the matrix set above.
+                ImplementSwing2LimitsAroundDefaultRotation(defaultRotation);
             }
         }
 
