@@ -114,9 +114,9 @@ namespace evveTix.MotionCapture
                 {
                     return false;
                 }
-                // Passes if any one of pelvis, torso or neck is rotated more than 3 degrees from
+                // Passes only if none of pelvis, torso or neck is rotated more than 3 degrees from
                 // identity.
-                return this.IsInManPose(this.jointIndicesForHipHeadAngleHeightCorrection);
+                return !this.IsInManPose(this.jointIndicesForHipHeadAngleHeightCorrection);
             }
 
             private bool AreLowerLimbsInExpectedPose(int hip, int knee, int ankle)
