@@ -362,7 +362,7 @@ namespace evveTix.MotionCapture
 					// skeleton, so poses already solved or edited are not overwritten.
 					if (Pose3D.IsSamePoseExcludingTranslation(scene.GetCharacterVisualizer(index).TPose, Project.CharacterMocaps[index].Frames[frameIndex].Pose2D3))
 					{
-						var newPoses = PoseSolver.CreateCharacterPosesFrom(skeletonsMulti[0].Bodies[index], false, Character3D, Project.WideHardware[0], Scene.JointLimitsType, false);
+						var newPoses = PoseSolver.CreateCharacterPosesFrom(skeletonsMulti[0].Bodies[index], false, GetCharacter3D(index), Project.WideHardware[0], Scene.JointLimitsType, false);
 						// Separate clones are stored so that editing one pose slot does not change
 						// the other.
 						Project.CharacterMocaps[index].Frames[frameIndex].Pose2D3 = newPoses.Clone();
