@@ -165,7 +165,7 @@ namespace evveTix.MotionCapture
 			if(!IsVideoOpen)
 				return;
 			
-			TrackCurrentFrame();
+			StopAllTracking();
 			if(GetEditorState() == null)
 			{
 				ProcessingProgress.SecondsPerFrame = 0;
