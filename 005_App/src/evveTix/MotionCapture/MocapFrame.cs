@@ -57,10 +57,9 @@ namespace evveTix.MotionCapture
             if (SkeletonJointPositionsInCamera == null)
                 SetSkelJointsPosInCamera(new Dictionary<int, Vector3?[]>());
 
-            if (!SkeletonJointPositionsInCamera.ContainsKey(cameraIndex)) {
-                // A null body stores a null entry for this camera, and later calls for the same
-                // camera index return early without writing joints.
-                SkeletonJointPositionsInCamera.Add(cameraIndex, body == null ? null : new Vector3?[body.JointGlobalPositions.Length]);
+            if (body == null || !SkeletonJointPositionsInCamera.ContainsKey(cameraIndex) || SkeletonJointPositionsInCamera[cameraIndex] == null) {
+                // A null body empties this camera's entry; the next body sizes a new one.
+                SkeletonJointPositionsInCamera[cameraIndex] = body == null ? null : new Vector3?[body.JointGlobalPositions.Length];
             }
 
             var jointPosArray = SkeletonJointPositionsInCamera[cameraIndex];
