@@ -334,7 +334,7 @@ namespace evveTix.MotionCapture.Realtime
             // next refresh.
             var selectedList = LiveSourceList?.Where(w => !w.IsSelected).Select(w => w.Info).ToArray() ?? new LiveSourceInfo[0];
 
-            LiveSourceList = updatedDiscoveredList.Select(si => CreateLiveSourceInfoWrapper(si, updatedDiscoveredList.IndexOf(si))).ToArray();
+            LiveSourceList = updatedDiscoveredList.Select(si => CreateLiveSourceInfoWrapper(si, _mocapContext.Scene.Cameras.Count)).ToArray();
 
             // Rebuilt items start unselected. When nothing is selected, the first enabled
             // top-level source is picked. Its IsSelected setter runs the selection cascade and the
