@@ -45,5 +45,19 @@ namespace Tests.App
             var bottom = camera.Project(target - camera.Up * 0.5f);
             Assert.Equal(camera.Project(1f, distance), Vector2.Distance(new Vector2(top.X, top.Y), new Vector2(bottom.X, bottom.Y)), 0);
         }
+
+        [Fact]
+        public void Target_OnATiltedAndRolledCamera_TurnsItToLookAtThePoint()
+        {
+            var camera = new Camera { Altitude = 20f, Roll = 30f };
+
+            camera.Target = new Vector3(1f, 0f, -1f);
+
+            var expected = Vector3.Normalize(new Vector3(1f, 0f, -1f));
+            Assert.Equal(expected.X, camera.Direction.X, 3);
+            Assert.Equal(expected.Y, camera.Direction.Y, 3);
+            Assert.Equal(expected.Z, camera.Direction.Z, 3);
+            Assert.Equal(0f, camera.Altitude, 3);
+        }
     }
 }

@@ -456,10 +456,9 @@ namespace evveTix.Optics
          // A zero offset gives targetDistance 0, so Target then equals Position.
          this.targetDistance = viewDirection.Length();
 
-         // Double cross product with the current Up removes the Up component, leaving the
-         // horizontal part of the direction. Up comes from the previous rotation, so the result
-         // depends on the pose before the call.
-         Vector3 vdr = Vector3.Cross(this.Up, Vector3.Cross(viewDirection, this.Up)); // we find the direction of the view direction on the plane X-Z
+         // Double cross product with the world up removes the vertical component, leaving the
+         // horizontal part of the direction.
+         Vector3 vdr = Vector3.Cross(Vector3.Up, Vector3.Cross(viewDirection, Vector3.Up)); // we find the direction of the view direction on the plane X-Z
          float ry = this.GetRotationY(Vector3.ForwardRH, vdr);
          this.azimuth = MathUtil.RadiansToDegrees(ry);
          // Undoing the azimuth brings the direction into the Y-Z plane, where the altitude is
@@ -590,6 +589,7 @@ namespace evveTix.Optics
          clone.unitHeightAtUnitDistance = this.unitHeightAtUnitDistance;
          clone.up = this.up;
          clone.verticalFov = this.verticalFov;
+         clone.horizontalFov = this.horizontalFov;
          clone.view = this.view;
          clone.viewProjection = this.viewProjection;
          clone.width = this.width;
