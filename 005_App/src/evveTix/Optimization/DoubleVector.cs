@@ -160,7 +160,7 @@ namespace evveTix.Optimization
 			// A null array maps to null rather than throwing. Array.Copy widens each float to
 			// double.
 			if ( arr == null ) return null;
-			DoubleVector res = new DoubleVector( arr.Length );
+			DoubleVector res = new DoubleVector( new double[ arr.Length ] );
 			Array.Copy( arr, res.data, arr.Length );
 			return res;
 		}
@@ -172,7 +172,7 @@ namespace evveTix.Optimization
 		/// <returns>Instance of <see cref="DoubleVector"/> with the corresponding data.</returns>
         public static DoubleVector FromFloatArray( float[] arr) {
 			if ( arr == null ) return null;
-			DoubleVector res = new DoubleVector( arr.Length );
+			DoubleVector res = new DoubleVector( new double[ arr.Length ] );
 			Array.Copy( arr, res.data, arr.Length );
 			return res;
 		}
