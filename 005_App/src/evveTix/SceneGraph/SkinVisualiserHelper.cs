@@ -98,11 +98,11 @@ namespace evveTix.SceneGraph
         }
 
         public Vector3 ReadLightPosition() => 
-            this.lightDirectionParameters[0].GetValueVector3();
+            this.lightPositionParameters[0].GetValueVector3();
 
         public void WriteLightPosition(Vector3 value)
         {
-            this.lightDirectionParameters[0].SetValue(value);
+            this.lightPositionParameters[0].SetValue(value);
         }
 
         public float ReadTint() => 
@@ -425,7 +425,7 @@ namespace evveTix.SceneGraph
             }
             // The light aims from lightPosition at the root translation.
             this.lightDirection = this.rootTranslation - this.lightPosition;
-            this.lightDirection = Vector3.Transform(this.lightDirection, this.ViewMatrix);
+            this.lightDirection = Vector3.TransformNormal(this.lightDirection, this.ViewMatrix);
             this.lightDirection.Normalize();
             foreach (EffectParameter param2 in this.lightDirectionParameters)
             {
@@ -447,7 +447,7 @@ namespace evveTix.SceneGraph
             // pass.
             RenderTarget2D currentRenderTarget = (RenderTarget2D) this.graphicsDevice.GetRenderTarget(0);
             this.graphicsDevice.SetRenderTarget(0, this.depthRenderTarget);
-            this.SetTechnique(this.facingRatioTechnique);
+            this.SetTechnique(this.depthMapTechnique);
             this.graphicsDevice.Clear(Color.Red);
             foreach (ModelMesh mesh in this.SourceModel.Meshes)
             {
