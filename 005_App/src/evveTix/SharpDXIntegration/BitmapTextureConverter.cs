@@ -83,12 +83,12 @@ namespace evveTix.SharpDXIntegration
 		}
 		public static Texture2D Convert(BitmapSource bmp, GraphicsDevice device)
 		{
-			// Width is rounded up to whole pixels at 4 bytes each, and CopyPixels fills the full
+			// Rows are the pixel width at 4 bytes each, and CopyPixels fills the full
 			// bitmap at this stride.
-			int stride = (int)Math.Ceiling(bmp.Width) * 4;
-			byte[] buffer = new byte[stride * (int)Math.Ceiling(bmp.Height)];
+			int stride = bmp.PixelWidth * 4;
+			byte[] buffer = new byte[stride * bmp.PixelHeight];
 			bmp.CopyPixels(buffer, stride, 0);
-			Texture2D ret = GraphicsExtensions.CreateTextureArray(device, (int)Math.Ceiling(bmp.Width), (int)Math.Ceiling(bmp.Height), PixelFormats2.Rgba8Unorm, TextureFlags.ShaderResource, 1, ResourceUsage.Default);
+			Texture2D ret = GraphicsExtensions.CreateTextureArray(device, bmp.PixelWidth, bmp.PixelHeight, PixelFormats2.Rgba8Unorm, TextureFlags.ShaderResource, 1, ResourceUsage.Default);
 			ret.SetData<byte>(buffer, 0, 0);
 			return ret;
 		}
