@@ -364,6 +364,7 @@ namespace evveTix.Skinning {
                     // Component-wise reciprocal; a zero scale component on a parent gives infinity
                     // here.
                     scaleIR = Matrix.Scaling(SharpDX.Vector3.One / parentBindPoseScale);
+                    newScale = Matrix.Scaling(jointScale[i]) * Matrix.Translation(parentBindPoseScale * jointOffset[i] + jointDisplacement[i]);
                 }
 
                 localMatrix[i] = bindPoseOffset * parentMatrix;
