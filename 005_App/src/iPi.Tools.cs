@@ -15,12 +15,14 @@ internal sealed class BoneDragTool : SceneBoundBehavior
     private SharpDX.Quaternion[] _originalWristQuaternion;
     private SharpDX.Vector3 _originalBasePosition;
     private bool _performingCircularTracking;
+    private bool _pivotRemoved;
 
     protected override void OnDocumentChanged()
     {
         _pivotAnimator = BoneGizmo.Construct(GetScene());
         _pivotAnimator.CommandsToVisualizeAxes = false;
         GetScene().InsertComponent(1, _pivotAnimator);
+        _pivotRemoved = false;
     }
 
     public override void Attach()
@@ -80,6 +82,7 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                 // Clicking empty space clears the selection and removes the gizmo from the scene.
                 GetScene().SelectedBone = null;
                 GetScene().RemoveComponent(_pivotAnimator);
+                _pivotRemoved = true;
                 GetDocument().End();
                 return true;
             }
@@ -95,6 +98,12 @@ internal sealed class BoneDragTool : SceneBoundBehavior
                         // Only bones of characters in the scene are selectable; a leaf again
                         // selects its parent.
                         GetScene().SelectedBone = bone.Children.Count == 0 ? bone.Parent : bone;
+
+                        if (_pivotRemoved)
+                        {
+                            GetScene().InsertComponent(1, _pivotAnimator);
+                            _pivotRemoved = false;
+                        }
 
                         _pivotAnimator.SetWorldMatrix(GetScene().SelectedBone.Children[0].GetAbsoluteTransform());
                         _pivotAnimator.CommandsToVisualizeAxes = true;
