@@ -146,7 +146,7 @@ public sealed class ByteBuffer
 		{
 			throw new OverflowException(ResourceStrings4.GetString(-194563946) + limit.ToString() + ResourceStrings4.GetString(-194563918));
 		}
-		if (offset < 0 || offset >= destination.Length || count < 0 || count > destination.Length - offset)
+		if (offset < 0 || offset > destination.Length || count < 0 || count > destination.Length - offset)
 		{
 			throw new IndexOutOfRangeException(ResourceStrings4.GetString(-194563863));
 		}
@@ -205,7 +205,7 @@ public sealed class ByteBuffer
 		{
 			throw new OverflowException(ResourceStrings4.GetString(-194563946) + count.ToString() + ResourceStrings4.GetString(-194563918));
 		}
-		if (offset < 0 || offset >= source.Length || count < 0 || count > source.Length - offset)
+		if (offset < 0 || offset > source.Length || count < 0 || count > source.Length - offset)
 		{
 			throw new IndexOutOfRangeException(ResourceStrings4.GetString(-194563863));
 		}
