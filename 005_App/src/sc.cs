@@ -598,15 +598,15 @@ sealed class SkeletonCalibration : DepthMappedRenderer
                         if (val3.HasValue)
                         {
                             // The value is stored per frame, camera and marker and later divides
-                            // the ray offset in OffsetAlongRay. For example, num2 = 0.6 gives 0.8.
-                            float num3 = (float)Math.Sqrt(1f - num2 * num2);
+                            // the ray offset in OffsetAlongRay. For example, num2 = 0.6 gives about 0.825.
+                            float num3 = (float)Math.Cos(num2);
                             markerCosines[context.Project.CurrentFrame - BeginFrame, i, j] = num3;
                             val.CameraPositions3D[i, j] = val3.Value;
                         }
                         // This flag is provisional. Later in this camera's pass it tells the
                         // height-estimator loop to reuse the depth-mapped marker position. The
                         // loop after all cameras overwrites it.
-                        val.IsInlier[j] = true;
+                        val.IsInlier[j] = val3.HasValue;
                     }
                     else
                     {
@@ -738,7 +738,8 @@ sealed class SkeletonCalibration : DepthMappedRenderer
                 float num2 = context.GetJointWeight(i) * num;
                 for (int k = 0; k < GetCameraCount(); k++)
                 {
-                    val.CameraPositions3D[k, i] = OffsetAlongRay(k, val.CameraPositions3D[k, i], num2, markerCosines[j - BeginFrame, k, i]);
+                    if (markerCosines[j - BeginFrame, k, i] > 0f)
+                        val.CameraPositions3D[k, i] = OffsetAlongRay(k, val.CameraPositions3D[k, i], num2, markerCosines[j - BeginFrame, k, i]);
                 }
             }
         }
