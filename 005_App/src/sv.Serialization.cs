@@ -49,7 +49,10 @@ internal static class CalibrationSerialization
         writer.Write(value.GetRetryCount());
         writer.Write(value.GetMaxRetries());
         Write(writer, value.GetSegments() ?? new CalibrationState[0]);
-        Write(writer, value.GetBlocks() ?? new CalibrationParameters[0]);
+        if (value.IsActive())
+        {
+            Write(writer, value.GetBlocks() ?? new CalibrationParameters[0]);
+        }
         writer.Write(value.GetRemoteEndPoint()?.Address?.ToString() ?? string.Empty);
         writer.Write(value.GetRemoteEndPoint()?.Port ?? 0);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -78,6 +79,19 @@ namespace Tests.App
 
                 Assert.False(await reader.ReadNextAsync(CancellationToken.None));
                 Assert.Null(reader.GetError());
+            }
+        }
+
+        [Fact]
+        public void RecordingOfAnInactiveSessionKeepsItsEndpoint()
+        {
+            var info = MakeInfo("front");
+            info.SetRemoteEndPoint(new IPEndPoint(IPAddress.Loopback, 5000));
+            byte[] data = Record(info, new[] { 0.0 }, 3);
+
+            using (var reader = new FrameStreamReader(new MemoryStream(data)))
+            {
+                Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5000), reader.GetData().GetRemoteEndPoint());
             }
         }
 
