@@ -206,8 +206,8 @@ public sealed partial class TensionCubicCurve : SplineInterpolatorBase
 
     protected override Vector3 Interpolate(int index, Vector3[] points)
     {
-        // The weights -1, 4, 18, 4, -1 sum to 24. A tension of 1 yields an affine combination, and
-        // any other tension scales the position by that factor.
-        return (-1f * points[index - 2] + 4f * points[index - 1] + 18f * points[index] + 4f * points[index + 1] - 1f * points[index + 2]) * (tension / 24f);
+        // The weights -1, 4, 18, 4, -1 sum to 24. A tension of 1 yields that affine combination, and
+        // any other tension scales a zero-sum correction, so the result stays affine.
+        return points[index] + (-1f * points[index - 2] + 4f * points[index - 1] - 6f * points[index] + 4f * points[index + 1] - 1f * points[index + 2]) * (tension / 24f);
     }
 }
