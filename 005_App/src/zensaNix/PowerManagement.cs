@@ -60,7 +60,6 @@ namespace zensaNix
 				if (!hwndSource.IsDisposed)
 				{
 					if (hook != null) hwndSource.RemoveHook(hook);
-					hwndSource.Dispose();
 				}
 				hwndSource = null;
 				hook = null;
