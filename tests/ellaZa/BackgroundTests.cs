@@ -78,6 +78,22 @@ namespace Tests.ellaZa
         }
 
         [Fact]
+        public void BitmapSubtraction_OfOddWidth_MarksTheBlocksOfEveryBlockRow()
+        {
+            // 3x4 Bgr24, all background: the blocks cover columns 0-1 of rows 0-1 and 2-3; the
+            // odd last column is left untouched.
+            var mean = Enumerable.Repeat(new byte[] { 60, 70, 80 }, 12).SelectMany(p => p).ToArray();
+            var dst = new byte[mean.Length];
+            new BitmapBackgroundSubtractor(new BackgroundData(mean, mean), BitmapFormat.Bgr24, 3, 4).Subtract(mean, mean.Length, dst);
+
+            var marker = new byte[] { BitmapBackgroundSubtractor.BACKGROUND_B, BitmapBackgroundSubtractor.BACKGROUND_G, BitmapBackgroundSubtractor.BACKGROUND_R };
+            var empty = new byte[3];
+            for (int y = 0; y < 4; y++)
+                for (int x = 0; x < 3; x++)
+                    Assert.Equal(x < 2 ? marker : empty, dst.Skip((y * 3 + x) * 3).Take(3));
+        }
+
+        [Fact]
         public void BayerSubtraction_MarksBackgroundCellsAndRestoreBringsThemBack()
         {
             // 4x2 GRBG mosaic: the left 2x2 cell is background with a little noise, the right one not.

@@ -152,11 +152,12 @@ namespace ellaZa.Background
                         pLocalSrcData += bytesPerPixel2;
                         pLocalDstData += bytesPerPixel2;
                     }
-                    // Skips the second row of the block pair, because the inner loop already
-                    // consumed one full row.
-                    pLocalBackground += stride;
-                    pLocalSrcData += stride;
-                    pLocalDstData += stride;
+                    // Skips the second row of the block pair, plus the unvisited last pixel of an
+                    // odd-width row, because the inner loop consumed every block column of one row.
+                    int rowSkip = stride + (width % 2) * bytesPerPixel;
+                    pLocalBackground += rowSkip;
+                    pLocalSrcData += rowSkip;
+                    pLocalDstData += rowSkip;
                 }
             }
         }
