@@ -166,6 +166,17 @@ namespace Tests.ellaZa
             Assert.Throws<InvalidOperationException>(() => writer.EndFrame());
         }
 
+        [Fact]
+        public void HeaderWithoutAuthorSid_IsWrittenAndReadsBackEmpty()
+        {
+            var stream = new MemoryStream();
+            var writer = new VideoWriter(stream);
+            writer.BeginVideo(new Header { FramesPerSecond = 30, AuthorSid = null });
+            writer.EndVideo(new Tail());
+            stream.Position = 0;
+            Assert.Equal("", new VideoReader(stream).Header.AuthorSid);
+        }
+
         internal static byte[] DecodeItem(BitmapItemDecoder decoder, IVideoFrame frame, int trackIndex)
         {
             int length, offset;

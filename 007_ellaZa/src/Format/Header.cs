@@ -71,7 +71,7 @@ namespace ellaZa.Format
             CamerasHeightsInMeters.Write(writer);
             TrackHeaders.WriteElements(writer);
             // AuthorSid comes after the tracks, and Read expects it there.
-            writer.Write(AuthorSid);
+            writer.Write(AuthorSid ?? string.Empty);
 
             writer.Write(Markers.HeaderEndMarker);
         }
