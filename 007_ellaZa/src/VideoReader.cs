@@ -142,6 +142,7 @@ namespace ellaZa {
 				// Index is set before reading, so after a failure it names the frame that failed
 				// while IsValid is false.
 				Index = frameIndex;
+				IsValid = false;
 				try {
 					stream.Position = offset;
 					int indexTableSize = indexTable.SelfSizeInBytes;
