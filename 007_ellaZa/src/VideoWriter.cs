@@ -12,7 +12,7 @@ namespace ellaZa {
 		public const short CURRENT_FORMAT_VERSION = 1;
 
 		private readonly Stream stream;
-		private readonly IndexTable indexTable = new IndexTable();
+		private IndexTable indexTable = new IndexTable();
 		private FrameIndexTable frameIndexTable;
 		private FrameTiming frameTiming;
 		/// <summary>
@@ -44,6 +44,7 @@ namespace ellaZa {
 			// Flush before reading Position so the first frame offset matches the bytes actually
 			// written.
 			stream.Flush();
+			indexTable = new IndexTable();
 			indexTable.FirstFrameOffset = stream.Position;
 			// FrameIndex starts at -1 so the first BeginFrame returns 0.
 			frameIndexTable = new FrameIndexTable(header) { FrameIndex = -1 };

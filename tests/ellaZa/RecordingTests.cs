@@ -177,6 +177,35 @@ namespace Tests.ellaZa
             Assert.Equal("", new VideoReader(stream).Header.AuthorSid);
         }
 
+        [Fact]
+        public void Writer_BeginsANewVideoAfterEndVideo()
+        {
+            var stream = new MemoryStream();
+            var writer = new VideoWriter(stream);
+            foreach (var frameCount in new[] { 2, 1 })
+            {
+                var header = new Header { FramesPerSecond = 30, AuthorSid = "S-1-5-21-1000" };
+                var track = new TrackHeader { Kind = TrackKind.Sound };
+                track.ItemHeaders.Add(new SoundItemEncoder(new SoundItemHeader()).EncodedHeader);
+                header.TrackHeaders.Add(track);
+                stream.SetLength(0);
+                writer.BeginVideo(header);
+                for (int i = 0; i < frameCount; i++)
+                {
+                    writer.BeginFrame();
+                    writer.BeginFrameTrack(0);
+                    writer.WriteItem(0, Recording.SoundFrame(i));
+                    writer.EndFrameTrack();
+                    writer.EndFrame();
+                }
+                writer.EndVideo(new Tail());
+            }
+            stream.Position = 0;
+            var reader = new VideoReader(stream);
+            Assert.Equal(1, reader.FrameCount);
+            Assert.True(reader.Seek(0));
+        }
+
         internal static byte[] DecodeItem(BitmapItemDecoder decoder, IVideoFrame frame, int trackIndex)
         {
             int length, offset;
