@@ -129,7 +129,7 @@ internal sealed class DoubleVector2 : ICloneable
         {
             return null;
         }
-        var vector = new DoubleVector2(a.Length);
+        var vector = new DoubleVector2(new double[a.Length]);
         Array.Copy(a, vector.elements, a.Length);
         return vector;
     }
@@ -140,7 +140,7 @@ internal sealed class DoubleVector2 : ICloneable
         {
             return null;
         }
-        var vector = new DoubleVector2(a.Length);
+        var vector = new DoubleVector2(new double[a.Length]);
         Array.Copy(a, vector.elements, a.Length);
         return vector;
     }
