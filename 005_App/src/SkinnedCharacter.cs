@@ -300,8 +300,9 @@ public sealed class SkinnedCharacter : IDisposable
         matrix5 = posedTransforms[index1];
         one = scales[index1];
         // The parent's scale is undone for the child, so the child's own scale does not stack on
-        // the parent's. Only the parent's translation effect carries through.
+        // the parent's. The parent's scale carries through only in the child's scaled offset.
         matrix6 = SharpDX.Matrix.Scaling(SharpDX.Vector3.One / one);
+        matrix3 = SharpDX.Matrix.Scaling(scales[index]) * SharpDX.Matrix.Translation(one * this.joints[index] + translations[index]);
       }
       restTransforms[index] = matrix2 * matrix4;
       SharpDX.Matrix matrix7 = SharpDX.Matrix.Invert(restTransforms[index]);
