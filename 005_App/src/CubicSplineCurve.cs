@@ -17,8 +17,9 @@ public sealed partial class CubicSplineCurve : SplineBase
 
     protected override Vector3 Evaluate(int index, Vector3[] points)
     {
-        // The weights -1, 4, 18, 4, -1 sum to 24, so a scaleFactor of 1 keeps a constant curve
-        // unchanged. The index must have two valid samples on each side.
-        return (-1f * points[index - 2] + 4f * points[index - 1] + 18f * points[index] + 4f * points[index + 1] - 1f * points[index + 2]) * (scaleFactor / 24f);
+        // The weights -1, 4, 18, 4, -1 sum to 24; scaleFactor scales only their zero-sum
+        // correction to the point, so the result stays affine. The index must have two valid
+        // samples on each side.
+        return points[index] + (-1f * points[index - 2] + 4f * points[index - 1] - 6f * points[index] + 4f * points[index + 1] - 1f * points[index + 2]) * (scaleFactor / 24f);
     }
 }
