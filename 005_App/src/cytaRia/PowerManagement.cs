@@ -66,15 +66,14 @@ namespace cytaRia
             // cleanup winproc
             if (hwndSource != null)
             {
-                // The window may already have destroyed its source on close; removing a hook or
-                // disposing again is skipped then.
+                // The source belongs to the window, which may already have destroyed it on close;
+                // removing the hook is skipped then.
                 if (!hwndSource.IsDisposed)
                 {
                     if (hook != null)
                     {
                         hwndSource.RemoveHook(hook);
                     }
-                    hwndSource.Dispose();
                 }
                 hwndSource = null;
                 hook = null;
