@@ -93,15 +93,15 @@ public sealed class QuadBatch
     }
 
     /// <summary>
-    /// This rewrites slot 0 of the vertex array using the viewport size and draws straight from
-    /// that array. The vertex buffer keeps its old quad 0 until CreateBuffers runs, and that call
-    /// would then upload this mapped quad.
+    /// This maps the quad into a separate four-vertex array using the viewport size and draws
+    /// straight from it, so the stored quads stay as they are.
     /// </summary>
     public void DrawMapped(int imageId, int atlasId, FloatRectangle r, FloatRectangle view) {
         Viewport viewport = graphicsDevice.Viewport;
         int width = viewport.Width;
         Viewport viewport2 = graphicsDevice.Viewport;
-        FillQuadVertices(vertices, 0, width, viewport2.Height, imageId, atlasId, r, view, 0);
+        VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+        FillQuadVertices(userVertices, 0, width, viewport2.Height, imageId, atlasId, r, view, 0);
         // For rectangles with positive size the quad triangles wind clockwise on screen, so
         // culling counter-clockwise faces keeps them.
         graphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
@@ -110,10 +110,12 @@ public sealed class QuadBatch
         graphicsDevice.VertexDeclaration = vertexDeclaration;
         int vertexCount = 4;
         int polyCount = vertexCount / 2;
-        graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, 0, vertexCount, quadIndices, 0, polyCount);
+        graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, userVertices, 0, vertexCount, quadIndices, 0, polyCount);
     }
 
     public void CreateBuffers() {
+        if (vertexBuffer != null) vertexBuffer.Dispose();
+        if (indexBuffer != null) indexBuffer.Dispose();
         vertexBuffer = new VertexBuffer(graphicsDevice, vertexStride * vertices.Length, BufferUsage.WriteOnly);
         vertexBuffer.SetData(vertices);
         // Size is in bytes, four per 32-bit index.
