@@ -183,9 +183,10 @@ public sealed class QuadBatch
     /// <param name="destinationRectangle">The destination rectangle.</param>
     public void DrawUserIndexedQuads(int destinationX, int destinationY, FloatRectangle sourceRectangle, FloatRectangle destinationRectangle)
     {
-        // This overwrites quad 0 in the vertex array and maps by the viewport size, not the width
-        // and height given at construction. A later CreateBuffers uploads that change.
-        this.WriteQuadVertices(this.vertices, 0, this.graphicsDevice.Viewport.Width, this.graphicsDevice.Viewport.Height,
+        // The corners go into a separate four-vertex array, so the stored quads stay as they are.
+        // They are mapped by the viewport size, not the width and height given at construction.
+        VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+        this.WriteQuadVertices(userVertices, 0, this.graphicsDevice.Viewport.Width, this.graphicsDevice.Viewport.Height,
             destinationX, destinationY, sourceRectangle, destinationRectangle, 0);  // the 0 is the texture index
 
         // Set Rendering States
@@ -201,7 +202,7 @@ public sealed class QuadBatch
         int primitiveCount = numVertices / 2;  // two triangles per quad
         // This draws straight from the array with quadIndices, so it needs neither the vertex nor
         // the index buffer.
-        this.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionTextureIndex>(PrimitiveType.TriangleList, this.vertices, 0, numVertices, this.quadIndices, 0, primitiveCount);
+        this.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionTextureIndex>(PrimitiveType.TriangleList, userVertices, 0, numVertices, this.quadIndices, 0, primitiveCount);
     }
 
     /// <summary>
@@ -209,6 +210,11 @@ public sealed class QuadBatch
     /// </summary>
     public void CreateBuffers()
     {
+        if (this.vertexBuffer != null)
+            this.vertexBuffer.Dispose();
+        if (this.indexBuffer != null)
+            this.indexBuffer.Dispose();
+
         // Size in bytes is stride times vertex count. For example, 2 quads give 8 × 24 = 192
         // bytes.
         this.vertexBuffer = new VertexBuffer(this.graphicsDevice, this.vertexStride * this.vertices.Length, BufferUsage.WriteOnly);
