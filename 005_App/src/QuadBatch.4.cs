@@ -118,16 +118,16 @@ public sealed class QuadBatch
 
     public void DrawViewportRegion(int textureWidth, int textureHeight, Rectangle destination, Rectangle source)
     {
-        // This overwrites quad 0 in the array, sized to the viewport rather than to width and
-        // height, and draws straight from the array. The vertex buffer keeps its old data, so
-        // DrawAll still shows the old quad 0 until CreateBuffers runs again.
-        FillQuadVertices(vertices, 0, graphicsDevice.Viewport.Width, graphicsDevice.Viewport.Height, textureWidth, textureHeight, destination, source, 0);
+        // The corners go into a separate four-vertex array, sized to the viewport rather than to
+        // width and height, and are drawn straight from it, so the stored quads stay as they are.
+        VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+        FillQuadVertices(userVertices, 0, graphicsDevice.Viewport.Width, graphicsDevice.Viewport.Height, textureWidth, textureHeight, destination, source, 0);
         graphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
         graphicsDevice.RenderState.DepthBufferEnable = false;
         graphicsDevice.RenderState.MultiSampleAntiAlias = false;
         graphicsDevice.VertexDeclaration = vertexDeclaration;
         var primitiveType = PrimitiveType.TriangleList;
-        VertexPositionTextureIndex[] vertexData = vertices;
+        VertexPositionTextureIndex[] vertexData = userVertices;
         int vertexOffset = 0;
         int numVertices = 4;
         var indexData = quadIndexPattern;
@@ -138,6 +138,10 @@ public sealed class QuadBatch
 
     public void CreateBuffers()
     {
+        if (vertexBuffer != null)
+            vertexBuffer.Dispose();
+        if (indexBuffer != null)
+            indexBuffer.Dispose();
         vertexBuffer = new VertexBuffer(graphicsDevice, vertexStride * vertices.Length, BufferUsage.WriteOnly);
         vertexBuffer.SetData(vertices);
         // The size is in bytes, 4 per 32-bit index.
