@@ -112,18 +112,23 @@ graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVertic
 public void DrawRegion(int displayWidth, int displayHeight, Rectangle destRect, Rectangle textureRect)
 {
 int numVertices = 4;
-// This draws from the arrays, not the buffers. It overwrites slot 0 in the array, so the next
-// CreateBuffers uploads this region as quad 0.
+// This draws from a separate four-vertex array, not the buffers, so the stored quads stay as
+// they are.
 int verticesDrawed = numVertices / 2;Viewport viewport = graphicsDevice.Viewport;
-FillVertices(vertices, 0, viewport.Width, viewport.Height, displayWidth, displayHeight, destRect, textureRect, 0);
+VertexPositionTextureIndex[] userVertices = new VertexPositionTextureIndex[4];
+FillVertices(userVertices, 0, viewport.Width, viewport.Height, displayWidth, displayHeight, destRect, textureRect, 0);
 graphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
 graphicsDevice.RenderState.DepthBufferEnable = false;
 graphicsDevice.RenderState.MultiSampleAntiAlias = false;
 graphicsDevice.VertexDeclaration = vertexDeclaration;
-graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, 0, numVertices, shapeIndices, 0, verticesDrawed);
+graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, userVertices, 0, numVertices, shapeIndices, 0, verticesDrawed);
 }
 public void CreateBuffers()
 {
+if (vertexBuffer != null)
+vertexBuffer.Dispose();
+if (indexBuffer != null)
+indexBuffer.Dispose();
 vertexBuffer = new VertexBuffer(graphicsDevice, vertexStride * vertices.Length, BufferUsage.WriteOnly);
 vertexBuffer.SetData(vertices);
 indexBuffer = new IndexBuffer(graphicsDevice, sizeof(int) * indices.Length, BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
