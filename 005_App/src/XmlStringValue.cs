@@ -13,9 +13,8 @@ internal sealed class XmlStringValue : XmlSerializable
 		}
 		XmlSerializable.ExpectElement(reader, ResourceStrings4.GetString(-194544289));
 		reader.MoveToContent();
+		// ReadElementContentAsString consumes the end tag too, so the reader ends past this element.
 		SetText(reader.ReadElementContentAsString());
-		// Skips whatever follows the element content, so the reader ends past it.
-		reader.Skip();
 	}
 
 	public string GetText()
