@@ -20,8 +20,6 @@ sealed class TextElement2 : XmlSerializable
         reader.MoveToContent();
 
         SetText(reader.ReadElementContentAsString());
-
-        reader.Skip();
     }
 
     public string GetText()
