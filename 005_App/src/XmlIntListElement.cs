@@ -31,9 +31,6 @@ internal sealed class XmlIntListElement:XmlSerializable {
                 this.Items.Add(XmlSerializable.ParseInt(data[i].Trim()));
             }
         }
-        // Called after the content has been read, so the reader moves past what remains of this
-        // element before the caller continues.
-        reader.Skip();
     }
     public override void WriteXml(XmlWriter writer) {
         if(writer == null) {
