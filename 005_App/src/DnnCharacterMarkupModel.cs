@@ -37,7 +37,6 @@ internal sealed class IntegerListSetting : XmlSerializable
         {
             Values.Add(ParseInt(s.Trim()));
         }
-        r.Skip();
     }
 
     /// <summary>
