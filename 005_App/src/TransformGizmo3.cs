@@ -87,8 +87,8 @@ internal sealed class TransformGizmo3 : RenderableBase
 
     /// <summary>
     /// Translation replaces the world matrix, then rotation is multiplied before it, so rotation is
-    /// applied in local space at the position. With no position source, rotation stacks on the
-    /// previous world matrix every frame.
+    /// applied in local space at the position. With no position source, the previous translation is
+    /// kept.
     /// </summary>
     protected void UpdateTransforms()
     {
@@ -104,7 +104,7 @@ internal sealed class TransformGizmo3 : RenderableBase
         if (GetRotationSource() != null)
         {
             Quaternion rotation = GetRotationSource()();
-            SetWorldMatrix(Matrix.RotationQuaternion(rotation) * GetWorldMatrix());
+            SetWorldMatrix(Matrix.RotationQuaternion(rotation) * Matrix.Translation(GetWorldMatrix().TranslationVector));
         }
 
         // The body is half of GetScale on each axis, so the default 2 x 0.1 x 20 gives 1 x 0.05 x
