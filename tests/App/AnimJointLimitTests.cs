@@ -51,5 +51,26 @@ namespace Tests.App
             var fixedJoint = new JointLimits(source);
             Assert.Equal(rest, fixedJoint.ConstrainRotation(Quaternion.RotationAxis(Vector3.UnitZ, 1f), LimitsType.SWING_TWIST));
         }
+
+        [Fact]
+        public void BoneAlongMinusZIsMappedOntoX()
+        {
+            var limits = new SwingTwistJointLimits();
+            var dir = Vector3.Normalize(new Vector3(0, -0.01f, -1));
+            limits.SetDir(dir);
+
+            Assert.True(Vector3.Transform(dir, limits.GetCNCGG()).X > 0.99f);
+        }
+
+        [Fact]
+        public void RestOrientationSetBeforeTheDirectionReadsAsZeroTwist()
+        {
+            var limits = new SwingTwistJointLimits();
+            var rest = Quaternion.RotationAxis(Vector3.UnitX, 0.4f);
+            limits.SetOrientation(rest);
+            limits.SetDir(Vector3.UnitX);
+
+            Assert.InRange(limits.GetTwistAngle(rest, LimitsType.SWING_TWIST), -1e-4f, 1e-4f);
+        }
     }
 }

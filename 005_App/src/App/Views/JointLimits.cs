@@ -156,12 +156,9 @@ namespace App.Views
 			directionSecondary = SharpDX.Vector3.Transform(SharpDX.Vector3.UnitY, directionRotation);
 			directionSecondary.Normalize();
 
-			UpdateReferenceTwist(orientation);
-
 			// The mapping is a signed permutation that brings the direction onto the local X axis.
 			// Branches are tested in order, so a mostly-X direction wins even when Y or Z is also
-			// large. The thresholds differ (0.05 for X and positive Y, 0 for negative Y, 0.1 for
-			// Z).
+			// large. The thresholds differ (0.05 for X and Y, 0.1 for Z).
 			mapping = SharpDX.Matrix3x3.Zero;
 			if (direction.X > 0.05f)
 			{
@@ -180,7 +177,7 @@ namespace App.Views
 				mapping.M21 = 1;
 				mapping.M32 = 1;
 			}
-			else if (direction.Y < 0)
+			else if (direction.Y < -0.05f)
 			{
 				if (direction.Z < 0.1f)
 				{
@@ -203,13 +200,18 @@ namespace App.Views
 			}
 			else
 			{
-				// Near-zero X and Y with Z at most 0.1 fall back to identity.
-				mapping = SharpDX.Matrix3x3.Identity;
+				// Near-zero X and Y leave a direction along -Z.
+				mapping.M13 = 1;
+				mapping.M22 = 1;
+				mapping.M31 = -1;
 			}
 
 			// Each mapping is a signed permutation, so its transpose is its inverse.
 			inverseMapping = mapping;
 			inverseMapping.Transpose();
+
+			// The swing-twist reference twist reads the mapping, so it is taken after the mapping.
+			UpdateReferenceTwist(orientation);
 		}
 
 		/// <summary>
