@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #8: an actor's appearance saved to a file and loaded back (ActorProperties.Save and
+    /// An actor's appearance saved to a file and loaded back (ActorProperties.Save and
     /// Load go through these two calls).
     /// </summary>
     public class ActorAppearanceFileTests

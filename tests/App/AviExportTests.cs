@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, exporting frames to an AVI file: AviFrameWriter writes the frames as AviExportJob
+    /// Exporting frames to an AVI file: AviFrameWriter writes the frames as AviExportJob
     /// hands them over, through SharpAvi's stand-in, and the file is read back as RIFF AVI.
     /// </summary>
     public class AviExportTests

@@ -3,7 +3,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, batch files: a batch whose items read each other's output files (ProjectItemList,
+    /// Batch files: a batch whose items read each other's output files (ProjectItemList,
     /// the list a batch document holds and BatchViewModel renames and lists items through).
     /// </summary>
     public class BatchChainTests

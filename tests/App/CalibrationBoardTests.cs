@@ -10,7 +10,7 @@ using Vector3d = zalleLixMath.Vector3d;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, calibration (extrinsics): two depth cameras see a board, each in its own space;
+    /// Calibration (extrinsics): two depth cameras see a board, each in its own space;
     /// the second camera's pose is off. The board solver (CalibrationOptimizer under the
     /// differential evolution CalibrationSolver2 runs) moves it back so that both views of each
     /// board coincide, and the board summary's mean distance drops to zero.

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, calibration (old algorithm): the step CalibrationStage queues before the segment
+    /// Calibration (old algorithm): the step CalibrationStage queues before the segment
     /// passes (CameraSetupStep) puts the cameras into the shared grouping in their order around the
     /// ring (CameraLayout.GetAngularOrder), starting at camera 0, and reports itself finished so the
     /// stage goes on to the next step.

@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, calibration: the ground plane fitted to markers laid on a tilted floor, its
+    /// Calibration: the ground plane fitted to markers laid on a tilted floor, its
     /// normal turned toward where the wand markers move (GroundPlaneFitter.FitPlane).
     /// </summary>
     public class CalibrationGroundPlaneTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, calibration: a marker seen by three cameras is triangulated back from its 2D
+    /// Calibration: a marker seen by three cameras is triangulated back from its 2D
     /// views (ReprojectionAnalyzer on a project's frames); then the rules the calibration passes
     /// rest on: wrong views, error statistics, scaling the camera system, camera sync delay.
     /// </summary>

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #7: a file dropped on or opened in the main window is routed by its extension; these
+    /// A file dropped on or opened in the main window is routed by its extension; these
     /// are the tests GetOpenActionForPathAndFlag asks in turn.
     /// </summary>
     public class OpenFileByExtensionTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, pose filtering: a character standing still whose root shakes by a few millimetres
+    /// Pose filtering: a character standing still whose root shakes by a few millimetres
     /// and whose chest shakes by a fraction of a degree has both shakes averaged out (JitterRemover
     /// over the character's CharacterPoseController).
     /// </summary>

@@ -12,7 +12,7 @@ using zalleLixSkeletonModels.Kinect2;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10: the project's binary format, its calibration and pose tracks written and read
+    /// The project's binary format, its calibration and pose tracks written and read
     /// back through the serializer, and the file formats ReadProject refuses.
     /// </summary>
     public class ProjectPersistenceTests

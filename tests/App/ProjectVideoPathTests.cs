@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// Issue #10, saving a project: its video is kept relative to the project file, so a project
+    /// Saving a project: its video is kept relative to the project file, so a project
     /// saved elsewhere still finds the video where it was (MotionProject.ProjectPath/VideoFilePath).
     /// </summary>
     public class ProjectVideoPathTests
