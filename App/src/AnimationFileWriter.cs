@@ -473,7 +473,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			break;
 		}
 		case 1:
-			foreach (ArrayTypeInfo item in ((aye)(object)entry).sju())
+			foreach (ArrayTypeInfo item in ((MLCell)entry).GetCells())
 			{
 				WriteEntry(item);
 			}
