@@ -257,20 +257,20 @@ public sealed partial class AnimationFileWriter : IDisposable
 		int nameSize = ((entry.Name.Length <= 4) ? 8 : AlignTo8(8 + entry.Name.Length));
 		// 16 covers the flags element. The dimensions element is 8 + 4 bytes per dimension, so 2
 		// dimensions take 16.
-		int headerSize = 16 + AlignTo8(8 + 4 * entry.adfn().Length) + nameSize;
-		switch (entry.adfs())
+		int headerSize = 16 + AlignTo8(8 + 4 * entry.GetDimensions().Length) + nameSize;
+		switch (entry.GetArrayClass())
 		{
 		case 4:
-			return headerSize + ComputeDataSize(entry.adfr(), entry.adgq(), false);
+			return headerSize + ComputeDataSize(entry.GetCellsCount(), entry.GetCellSize(), false);
 		default:
 			// Only types 4 and 6-15 can be sized arithmetically. Anything else throws.
-			if (entry.adfs() >= 6 && entry.adfs() <= 15)
+			if (entry.GetArrayClass() >= 6 && entry.GetArrayClass() <= 15)
 			{
 				break;
 			}
-			throw new IOException(ResourceStrings4.GetString(-194556202) + ArrayTypeInfo.adfu(entry.adfs()));
+			throw new IOException(ResourceStrings4.GetString(-194556202) + ArrayTypeInfo.GetArrayClassName(entry.GetArrayClass()));
 		}
-		return headerSize + ComputeDataSize(entry.adfr(), entry.adgq(), entry.adfx());
+		return headerSize + ComputeDataSize(entry.GetCellsCount(), entry.GetCellSize(), entry.IsComplex());
 	}
 
 	private int GetEntrySize(ArrayTypeInfo entry)
@@ -281,7 +281,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			// size field is a fixed 4 bytes.
 			return 0;
 		}
-		int type = entry.adfs();
+		int type = entry.GetArrayClass();
 		if (type == 1 || type == 2 || type == 5)
 		{
 			// The measuring stream keeps growing across calls, so the size is the difference from
@@ -319,7 +319,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		WriteFlags(writer, entry);
 		WriteDimensions(writer, entry);
 		WriteName(writer, entry);
-		if (entry.adfs() == 2)
+		if (entry.GetArrayClass() == 2)
 		{
 			writer.Write(262149);
 			// Field names follow as the maximum name length, then all the names in one chunk.
@@ -334,7 +334,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		MemoryStream memoryStream;
 		BinaryWriter binaryWriter;
 		double[] values;
-		switch (entry.adfs())
+		switch (entry.GetArrayClass())
 		{
 		case 4:
 		{
@@ -354,7 +354,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(9, ((ElementGrid<double>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(9, ((ElementGrid<double>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -365,7 +365,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(7, ((ElementGrid<float>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(7, ((ElementGrid<float>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -376,7 +376,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(2, ((ElementGrid<byte>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(2, ((ElementGrid<byte>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -387,7 +387,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -398,7 +398,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(4, ((ElementGrid<ushort>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(4, ((ElementGrid<ushort>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -409,7 +409,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -420,7 +420,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(6, ((ElementGrid<uint>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(6, ((ElementGrid<uint>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -431,7 +431,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(5, ((ElementGrid<int>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(5, ((ElementGrid<int>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -442,7 +442,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(13, ((ElementGrid<ulong>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(13, ((ElementGrid<ulong>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -453,7 +453,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			RecordChunk chunk = new RecordChunk(12, ((ElementGrid<long>)(object)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
-			if (entry.adfx())
+			if (entry.IsComplex())
 			{
 				RecordChunk imaginary = new RecordChunk(12, ((ElementGrid<long>)(object)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
@@ -507,7 +507,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			}
 			RecordChunk valueChunk = new RecordChunk(9, memoryStream.ToArray());
 			valueChunk.WriteTo(writer);
-			if (!entry.adfx())
+			if (!entry.IsComplex())
 			{
 				break;
 			}
@@ -523,7 +523,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			break;
 		}
 		default:
-			throw new IOException(ResourceStrings4.GetString(-194557665) + ArrayTypeInfo.adfu(entry.adfs()));
+			throw new IOException(ResourceStrings4.GetString(-194557665) + ArrayTypeInfo.GetArrayClassName(entry.GetArrayClass()));
 		}
 	}
 
@@ -550,9 +550,9 @@ public sealed partial class AnimationFileWriter : IDisposable
 		MemoryStream memoryStream = new MemoryStream();
 		BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
 		binaryWriter.Write(entry.GetLayoutKey());
-		if (entry.adfy())
+		if (entry.IsSparse())
 		{
-			// The second word is the sparse size when adfy() is set, otherwise 0.
+			// The second word is the sparse size when IsSparse() is set, otherwise 0.
 			binaryWriter.Write(((SparseMatrix)(object)entry).GetSize());
 		}
 		else
@@ -567,7 +567,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 	{
 		MemoryStream memoryStream = new MemoryStream();
 		BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
-		int[] dimensions = entry.adfn();
+		int[] dimensions = entry.GetDimensions();
 		for (int i = 0; i < dimensions.Length; i++)
 		{
 			binaryWriter.Write(dimensions[i]);
@@ -578,7 +578,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 
 	private void WriteName(BinaryWriter target, ArrayTypeInfo entry)
 	{
-		byte[] name = entry.adfm();
+		byte[] name = entry.GetNameBytes();
 		RecordChunk chunk = new RecordChunk(1, name);
 		chunk.WriteTo(target);
 	}

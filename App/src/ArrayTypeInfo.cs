@@ -3,7 +3,7 @@ using System.Text;
 
 /// <summary>
 /// Base of the MAT-file (level 5) arrays written by AnimationFileWriter: name, dimensions, array
-/// class (adfs: 1 cell, 2 struct, 4 char, 5 sparse, 6-15 numeric) and the flag bits (0x800
+/// class (GetArrayClass: 1 cell, 2 struct, 4 char, 5 sparse, 6-15 numeric) and the flag bits (0x800
 /// complex) that go into the array flags element.
 /// </summary>
 public class ArrayTypeInfo
@@ -54,7 +54,7 @@ public class ArrayTypeInfo
 
 	public bool DocumentationColumns
 	{
-		get { return adfx(); }
+		get { return IsComplex(); }
 	}
 
 	public int GetBytesPerRow()
@@ -70,7 +70,7 @@ public class ArrayTypeInfo
 		return row + column * RowsCount;
 	}
 
-	public int adgp(int row, int column)
+	public int GetIndex(int row, int column)
 	{
 		return GetCellIndex(row, column);
 	}
@@ -85,52 +85,52 @@ public class ArrayTypeInfo
 		return (adfk & 0xFF) | (int)(adfj & 0xFFFFFF00);
 	}
 
-	public int[] adfn()
+	public int[] GetDimensions()
 	{
 		return dimensions;
 	}
 
-	public int adfo()
+	public int GetRowsCount()
 	{
 		return RowsCount;
 	}
 
-	public int adfp()
+	public int GetColumnsCount()
 	{
 		return ColumnsCount;
 	}
 
-	public int adfr()
+	public int GetCellsCount()
 	{
 		return CellsCount;
 	}
 
-	public int adfs()
+	public int GetArrayClass()
 	{
 		return adfk;
 	}
 
-	public int adgq()
+	public int GetCellSize()
 	{
 		return CellSize;
 	}
 
-	public bool adfx()
+	public bool IsComplex()
 	{
 		return (adfj & 0x800) != 0;
 	}
 
-	public bool adfy()
+	public bool IsSparse()
 	{
 		return adfk == 5;
 	}
 
-	public byte[] adfm()
+	public byte[] GetNameBytes()
 	{
 		return Encoding.ASCII.GetBytes(Name);
 	}
 
-	public static string adfu(int type)
+	public static string GetArrayClassName(int type)
 	{
 		switch (type)
 		{

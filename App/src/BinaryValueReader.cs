@@ -189,7 +189,7 @@ public sealed class BinaryValueReader
 	{
 		// When the element widths agree, bytes are copied raw instead of converted one value at a
 		// time.
-		if (JointHelpers.GetLevelWeight(typeCode) == to.adgq())
+		if (JointHelpers.GetLevelWeight(typeCode) == to.GetCellSize())
 		{
 			// The scratch buffer holds at most 1024 bytes and no more than what is left in the
 			// stream.
@@ -214,7 +214,7 @@ public sealed class BinaryValueReader
 
 			// Position is set from count and element width rather than from the bytes read; for
 			// example 10 elements of width 4 starting at 100 end at 140.
-			reader.BaseStream.Position = init + (count * to.adgq());
+			reader.BaseStream.Position = init + (count * to.GetCellSize());
 		}
 		else
 		{

@@ -39,11 +39,11 @@ public sealed partial class KeyedFrameTable : ArrayTypeInfo
 	}
 	public void SetEntry(string name, int row, int column, ArrayTypeInfo value)
 	{
-		this[name, base.adgp(row, column)] = value;
+		this[name, base.GetIndex(row, column)] = value;
 	}
 	public ArrayTypeInfo GetEntry(string name, int row, int column)
 	{
-		return this.GetEntry(name, base.adgp(row, column));
+		return this.GetEntry(name, base.GetIndex(row, column));
 	}
 	/// <summary>
 	/// Setting an entry also makes that frame current, so the name-only indexer then reads and
@@ -125,7 +125,7 @@ public sealed partial class KeyedFrameTable : ArrayTypeInfo
 		stringBuilder.Append(base.Name + ResourceStrings4.GetString(-194557739));
 		// A 1 by 1 table prints each name with its value in the current frame; larger tables print
 		// only the dimensions and names.
-		if (base.adfo() * base.adfp() == 1)
+		if (base.GetRowsCount() * base.GetColumnsCount() == 1)
 		{
 			foreach (string text in this.names)
 			{
@@ -135,7 +135,7 @@ public sealed partial class KeyedFrameTable : ArrayTypeInfo
 		else
 		{
 			stringBuilder.Append('\n');
-			stringBuilder.Append(base.adfo().ToString() + ResourceStrings4.GetString(-194557866) + base.adfp().ToString());
+			stringBuilder.Append(base.GetRowsCount().ToString() + ResourceStrings4.GetString(-194557866) + base.GetColumnsCount().ToString());
 			stringBuilder.Append(ResourceStrings4.GetString(-194558476));
 			foreach (string text2 in this.names)
 			{

@@ -47,7 +47,7 @@ public sealed class SparseMatrix : ElementGrid<double>
         int[] ret;
 
         // One entry per column plus a final entry that is always size.
-        int[] boundaries = new int[adfp() + 1];
+        int[] boundaries = new int[GetColumnsCount() + 1];
 
         int[] columns = new int[size];
 
@@ -111,9 +111,9 @@ public sealed class SparseMatrix : ElementGrid<double>
 
     public override double GetSecondaryElement(int row, int column)
     {
-        // Flagged values are read and stored only while adfx() is true; otherwise reads return 0.0
+        // Flagged values are read and stored only while IsComplex() is true; otherwise reads return 0.0
         // and writes are ignored.
-        if (adfx())
+        if (IsComplex())
         {
             CellIndex si = new CellIndex(row, column);
 
@@ -131,7 +131,7 @@ public sealed class SparseMatrix : ElementGrid<double>
 
     public override void SetSecondaryElement(double value, int row, int column)
     {
-        if (adfx())
+        if (IsComplex())
         {
             CellIndex si = new CellIndex(row, column);
 
@@ -196,7 +196,7 @@ public sealed class SparseMatrix : ElementGrid<double>
             stringRepresentation.Append(ResourceStrings4.GetString(-194558493) + current.GetRow().ToString() + ResourceStrings4.GetString(-194558468) + current.GetColumn().ToString() + ResourceStrings4.GetString(-194572404));
             stringRepresentation.Append(ResourceStrings4.GetString(-194560905) + GetElement(current.GetRow(), current.GetColumn()).ToString());
 
-            if (adfx())
+            if (IsComplex())
             {
                 stringRepresentation.Append(ResourceStrings4.GetString(-194557376) + GetSecondaryElement(current.GetRow(), current.GetColumn()).ToString());
             }
