@@ -323,8 +323,8 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			writer.Write(262149);
 			// Field names follow as the maximum name length, then all the names in one chunk.
-			writer.Write(((KeyedFrameTable)(object)entry).GetMaxNameLength());
-			RecordChunk chunk = new RecordChunk(1, ((KeyedFrameTable)(object)entry).EncodeNames());
+			writer.Write(((KeyedFrameTable)entry).GetMaxNameLength());
+			RecordChunk chunk = new RecordChunk(1, ((KeyedFrameTable)entry).EncodeNames());
 			chunk.WriteTo(writer);
 		}
 	}
@@ -340,7 +340,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		{
 			memoryStream = new MemoryStream();
 			binaryWriter = new BinaryWriter(memoryStream);
-			char[] chars = ((evveTix.Biomech.CSMatIO.Types.MLChar)(object)entry).ExportChar();
+			char[] chars = ((evveTix.Biomech.CSMatIO.Types.MLChar)entry).ExportChar();
 			for (int i = 0; i < chars.Length; i++)
 			{
 				// Each char is written as one 2-byte UTF-16 code unit.
@@ -352,110 +352,110 @@ public sealed partial class AnimationFileWriter : IDisposable
 		}
 		case 6:
 		{
-			RecordChunk chunk = new RecordChunk(9, ((ElementGrid<double>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(9, ((ElementGrid<double>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(9, ((ElementGrid<double>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(9, ((ElementGrid<double>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 7:
 		{
-			RecordChunk chunk = new RecordChunk(7, ((ElementGrid<float>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(7, ((ElementGrid<float>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(7, ((ElementGrid<float>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(7, ((ElementGrid<float>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 9:
 		{
-			RecordChunk chunk = new RecordChunk(2, ((ElementGrid<byte>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(2, ((ElementGrid<byte>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(2, ((ElementGrid<byte>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(2, ((ElementGrid<byte>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 8:
 		{
-			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 11:
 		{
-			RecordChunk chunk = new RecordChunk(4, ((ElementGrid<ushort>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(4, ((ElementGrid<ushort>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(4, ((ElementGrid<ushort>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(4, ((ElementGrid<ushort>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 10:
 		{
-			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 13:
 		{
-			RecordChunk chunk = new RecordChunk(6, ((ElementGrid<uint>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(6, ((ElementGrid<uint>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(6, ((ElementGrid<uint>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(6, ((ElementGrid<uint>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 12:
 		{
-			RecordChunk chunk = new RecordChunk(5, ((ElementGrid<int>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(5, ((ElementGrid<int>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(5, ((ElementGrid<int>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(5, ((ElementGrid<int>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 15:
 		{
-			RecordChunk chunk = new RecordChunk(13, ((ElementGrid<ulong>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(13, ((ElementGrid<ulong>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(13, ((ElementGrid<ulong>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(13, ((ElementGrid<ulong>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
 		}
 		case 14:
 		{
-			RecordChunk chunk = new RecordChunk(12, ((ElementGrid<long>)(object)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(12, ((ElementGrid<long>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(12, ((ElementGrid<long>)(object)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(12, ((ElementGrid<long>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;
@@ -463,7 +463,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		case 2:
 		{
 			// Each field is written as a full entry, frame by frame.
-			foreach (Dictionary<string, ArrayTypeInfo> frame in ((KeyedFrameTable)(object)entry).GetFrames())
+			foreach (Dictionary<string, ArrayTypeInfo> frame in ((KeyedFrameTable)entry).GetFrames())
 			{
 				foreach (ArrayTypeInfo field in frame.Values)
 				{
@@ -484,7 +484,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			binaryWriter = new BinaryWriter(memoryStream);
 			// Written in order: row indices, column pointers, real values, then imaginary values
 			// only when complex.
-			foreach (int rowIndex in ((SparseMatrix)(object)entry).GetRowIndices())
+			foreach (int rowIndex in ((SparseMatrix)entry).GetRowIndices())
 			{
 				binaryWriter.Write(rowIndex);
 			}
@@ -492,7 +492,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			rowChunk.WriteTo(writer);
 			memoryStream = new MemoryStream();
 			binaryWriter = new BinaryWriter(memoryStream);
-			foreach (int pointer in ((SparseMatrix)(object)entry).GetCompressedPointers())
+			foreach (int pointer in ((SparseMatrix)entry).GetCompressedPointers())
 			{
 				binaryWriter.Write(pointer);
 			}
@@ -500,7 +500,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			pointerChunk.WriteTo(writer);
 			memoryStream = new MemoryStream();
 			binaryWriter = new BinaryWriter(memoryStream);
-			values = ((SparseMatrix)(object)entry).GetValues();
+			values = ((SparseMatrix)entry).GetValues();
 			for (int j = 0; j < values.Length; j++)
 			{
 				binaryWriter.Write(values[j]);
@@ -513,7 +513,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 			}
 			memoryStream = new MemoryStream();
 			binaryWriter = new BinaryWriter(memoryStream);
-			values = ((SparseMatrix)(object)entry).GetFlaggedValues();
+			values = ((SparseMatrix)entry).GetFlaggedValues();
 			for (int k = 0; k < values.Length; k++)
 			{
 				binaryWriter.Write(values[k]);
@@ -553,7 +553,7 @@ public sealed partial class AnimationFileWriter : IDisposable
 		if (entry.IsSparse())
 		{
 			// The second word is the sparse size when IsSparse() is set, otherwise 0.
-			binaryWriter.Write(((SparseMatrix)(object)entry).GetSize());
+			binaryWriter.Write(((SparseMatrix)entry).GetSize());
 		}
 		else
 		{
