@@ -37,7 +37,7 @@ public sealed class BinaryValueReader
 			case 6:
 				return (int)(uint)reader.ReadInt32();
 			case 5:
-				return (int)(int)reader.ReadInt32();
+				return reader.ReadInt32();
 			// Codes 12 and 13 read eight bytes and keep only the low 32 bits, so values beyond int
 			// range wrap.
 			case 12:
@@ -123,7 +123,7 @@ public sealed class BinaryValueReader
 		switch (typeCode)
 		{
 			case 2:
-				return (byte)(byte)reader.ReadByte();
+				return reader.ReadByte();
 			case 1:
 				// The byte goes through sbyte and back to byte, which leaves its bit pattern
 				// unchanged.
@@ -167,7 +167,7 @@ public sealed class BinaryValueReader
 			case 5:
 				return (long)(int)reader.ReadInt32();
 			case 12:
-				return (long)(long)reader.ReadInt64();
+				return reader.ReadInt64();
 			case 13:
 				return (long)(ulong)reader.ReadInt64();
 			case 7:
@@ -223,13 +223,13 @@ public sealed class BinaryValueReader
 			while (arr.Remaining() > 0)
 			{
 				if (type.Equals(typeof(double)))
-					arr.WriteDouble((double)ReadDouble());
+					arr.WriteDouble(ReadDouble());
 				else if (type.Equals(typeof(byte)))
-					arr.WriteDouble((byte)ReadByte());
+					arr.WriteDouble(ReadByte());
 				else if (type.Equals(typeof(int)))
-					arr.WriteDouble((int)ReadInt());
+					arr.WriteDouble(ReadInt());
 				else if (type.Equals(typeof(long)))
-					arr.WriteDouble((long)ReadLong());
+					arr.WriteDouble(ReadLong());
 				else
 					throw new System.NotSupportedException("For PiLang.data.CnvBuffer2.QuickRead: " + type);
 			}
