@@ -279,9 +279,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
             RecordingInfo failedInfo = new RecordingInfo();
 
-            failedInfo.abdu(Project.ProjectPath);
+            failedInfo.SetProjectFilePath(Project.ProjectPath);
 
-            failedInfo.abdw(0);
+            failedInfo.SetFramesSaved(0);
 
             failedInfo.Duration = System.TimeSpan.Zero;
 
@@ -290,9 +290,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
         RecordingInfo info = new RecordingInfo();
 
-        info.abdu(Project.ProjectPath);
+        info.SetProjectFilePath(Project.ProjectPath);
 
-        info.abdw(Project.FramesCount);
+        info.SetFramesSaved(Project.FramesCount);
 
         info.Duration = Project.Duration;
 

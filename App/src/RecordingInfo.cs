@@ -15,7 +15,7 @@ public sealed class RecordingInfo
         return projectPath;
     }
 
-    public void abdu(string value)
+    public void SetProjectFilePath(string value)
     {
         projectPath = value;
     }
@@ -25,7 +25,7 @@ public sealed class RecordingInfo
         return frameCount;
     }
 
-    public void abdw(int value)
+    public void SetFramesSaved(int value)
     {
         frameCount = value;
     }
