@@ -18,7 +18,7 @@ internal sealed class IndexEntry : IGroupNode
     {
         if (source.GetPayload() != null)
         {
-            rwt(new byte[source.GetPayload().Length]);
+            SetPayload(new byte[source.GetPayload().Length]);
             source.GetPayload().CopyTo(GetPayload(), 0);
         }
         foreach (IPayloadSource child in source.GetChildren())
@@ -29,7 +29,7 @@ internal sealed class IndexEntry : IGroupNode
 
     public byte[] GetPayload() => payload;
 
-    public void rwt(byte[] value) => payload = value;
+    public void SetPayload(byte[] value) => payload = value;
 
     IReadOnlyList<IPayloadSource> IGroupNode.GetChildren() => rws;
 }

@@ -364,7 +364,7 @@ sealed class ReaderSynchronizer : IDisposable {
                 record.SetPayload(package.GetPayload());
                 this.profile.adap.Add(record);
                 var newEntry = new IndexEntry();
-                newEntry.rwt(node.GetPayload());
+                newEntry.SetPayload(node.GetPayload());
                 this.block.agiv.Add(newEntry);
             }
             // profile.adap and block.agiv are kept index-aligned; new records are appended to both
