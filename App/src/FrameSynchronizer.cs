@@ -423,7 +423,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
     private void FillChannelColumn(int channel, RecordSet set, IndexEntry index, IBufferOperations operations)
     {
         List<VersionedRecord> records = set.entries;
-        List<ByteBlob> blobs = index.rws;
+        List<ByteBlob> blobs = index.blobs;
         for (int column = 0; column < this.Sources.Count; column++)
         {
             SourceEntry entry = this.Sources[column];
@@ -455,7 +455,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
     private void FillPrimaryColumn(RecordSet set, IndexEntry index)
     {
         List<VersionedRecord> records = set.entries;
-        List<ByteBlob> blobs = index.rws;
+        List<ByteBlob> blobs = index.blobs;
         foreach (SourceEntry entry in this.Sources)
         {
             if (entry.HasPrimaryColumn())
@@ -464,7 +464,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
                 for (int i = 0; i < count; i++)
                 {
                     records.Add(entry.GetPrimaryTrack().entries[i]);
-                    blobs.Add(entry.GetPrimaryLayer().rws[i]);
+                    blobs.Add(entry.GetPrimaryLayer().blobs[i]);
                 }
             }
         }
@@ -699,7 +699,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
                 (int, RecordSet, IndexEntry) found = this.FindColumn(kind);
                 this.GetColumnIndices()[i] = found.Item1;
                 this.GetValues()[i] = found.Item2?.entries?[channel];
-                this.GetItems()[i] = found.Item3?.rws?[channel];
+                this.GetItems()[i] = found.Item3?.blobs?[channel];
             }
             // Motion and audio columns are taken only from a source's channel 0.
             if (channel == 0)

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 internal sealed class IndexEntry : IGroupNode
 {
     private byte[] payload;
-    public readonly List<ByteBlob> rws = new List<ByteBlob>();
+    public readonly List<ByteBlob> blobs = new List<ByteBlob>();
 
     public IndexEntry() { }
 
@@ -23,7 +23,7 @@ internal sealed class IndexEntry : IGroupNode
         }
         foreach (IPayloadSource child in source.GetChildren())
         {
-            rws.Add(new ByteBlob(child));
+            blobs.Add(new ByteBlob(child));
         }
     }
 
@@ -31,5 +31,5 @@ internal sealed class IndexEntry : IGroupNode
 
     public void SetPayload(byte[] value) => payload = value;
 
-    IReadOnlyList<IPayloadSource> IGroupNode.GetChildren() => rws;
+    IReadOnlyList<IPayloadSource> IGroupNode.GetChildren() => blobs;
 }

@@ -166,7 +166,7 @@ sealed class ReaderSynchronizer : IDisposable {
         var factory = new ResultFactory();
         foreach(var entry in this.pendingEntries) {
             var record = this.profile.adap[entry.ItemIndex];
-            factory.Create(record.GetHeader()).__n968b1c8e94121f78d8e457cc(this.block.agiv[entry.ItemIndex].rws[entry.ChildIndex], this.frameIndices[entry.ReaderIndex]);
+            factory.Create(record.GetHeader()).__n968b1c8e94121f78d8e457cc(this.block.agiv[entry.ItemIndex].blobs[entry.ChildIndex], this.frameIndices[entry.ReaderIndex]);
         }
     }
     /// <summary>
@@ -383,7 +383,7 @@ sealed class ReaderSynchronizer : IDisposable {
                     // several readers of the same kind each get separate slots.
                     int childIndex = record.entries.Count();
                     record.entries.Add(new VersionedRecord(package.GetStreams().ElementAt(streamIndex)));
-                    indexEntry.rws.Add(new ByteBlob(node.GetChildren().ElementAt(streamIndex)));
+                    indexEntry.blobs.Add(new ByteBlob(node.GetChildren().ElementAt(streamIndex)));
                     var entry = new PendingEntry {
                         ItemIndex   = recordIndex,
                         ChildIndex  = childIndex,

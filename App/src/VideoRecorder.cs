@@ -227,7 +227,7 @@ public sealed class VideoRecorder
 			IndexEntry entry = new IndexEntry();
 			foreach (Frame frame in Frames)
 			{
-				entry.rws.Add(frame.CreateIndexEntry());
+				entry.blobs.Add(frame.CreateIndexEntry());
 			}
 			return entry;
 		}
