@@ -340,7 +340,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
         this.SetTimestamp(DateTime.UtcNow);
         this.Track.SetWeight(30d);
         this.Track.adap.Clear();
-        this.Group.agiv.Clear();
+        this.Group.entries.Clear();
         for (int i = 0; i < this.ChannelColumns.Length; i++)
         {
             this.ChannelColumns[i] = -1;
@@ -384,7 +384,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
     private void UpdateColumns()
     {
         List<RecordSet> sets = this.Track.adap;
-        List<IndexEntry> indices = this.Group.agiv;
+        List<IndexEntry> indices = this.Group.entries;
         sets.Clear();
         indices.Clear();
         this.BuildChannelColumns();
@@ -395,7 +395,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
     private void BuildChannelColumns()
     {
         List<RecordSet> sets = this.Track.adap;
-        List<IndexEntry> indices = this.Group.agiv;
+        List<IndexEntry> indices = this.Group.entries;
         ResultFactory factory = new ResultFactory();
         for (int channel = 0; channel < this.ChannelColumns.Length; channel++)
         {
@@ -449,7 +449,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
         this.FillPrimaryColumn(set, index);
         this.PrimaryColumn = this.Track.adap.Count;
         this.Track.adap.Add(set);
-        this.Group.agiv.Add(index);
+        this.Group.entries.Add(index);
     }
 
     private void FillPrimaryColumn(RecordSet set, IndexEntry index)
@@ -480,7 +480,7 @@ internal sealed class FrameSynchronizer : IFrameSequence, IDisposable
         }
         this.SecondaryColumn = this.Track.adap.Count;
         this.Track.adap.Add(reference.GetSecondaryTrack());
-        this.Group.agiv.Add(reference.GetSecondaryLayer());
+        this.Group.entries.Add(reference.GetSecondaryLayer());
     }
 
     private void UpdateMap()

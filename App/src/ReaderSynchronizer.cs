@@ -166,7 +166,7 @@ sealed class ReaderSynchronizer : IDisposable {
         var factory = new ResultFactory();
         foreach(var entry in this.pendingEntries) {
             var record = this.profile.adap[entry.ItemIndex];
-            factory.Create(record.GetHeader()).__n968b1c8e94121f78d8e457cc(this.block.agiv[entry.ItemIndex].blobs[entry.ChildIndex], this.frameIndices[entry.ReaderIndex]);
+            factory.Create(record.GetHeader()).__n968b1c8e94121f78d8e457cc(this.block.entries[entry.ItemIndex].blobs[entry.ChildIndex], this.frameIndices[entry.ReaderIndex]);
         }
     }
     /// <summary>
@@ -365,12 +365,12 @@ sealed class ReaderSynchronizer : IDisposable {
                 this.profile.adap.Add(record);
                 var newEntry = new IndexEntry();
                 newEntry.SetPayload(node.GetPayload());
-                this.block.agiv.Add(newEntry);
+                this.block.entries.Add(newEntry);
             }
-            // profile.adap and block.agiv are kept index-aligned; new records are appended to both
+            // profile.adap and block.entries are kept index-aligned; new records are appended to both
             // together.
             int recordIndex = this.profile.adap.IndexOf(record);
-            var indexEntry  = this.block.agiv[recordIndex];
+            var indexEntry  = this.block.entries[recordIndex];
             if(record.GetHeader() == ellaZa.Format.TrackKind.Color) {
                 int streamCount = package.GetStreams().Count();
                 this.AppendSamples(track.GetSamples(), streamCount);

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 internal sealed class RecordBlock : ISceneGroup
 {
     private byte[] payload;
-    public readonly List<IndexEntry> agiv = new List<IndexEntry>();
+    public readonly List<IndexEntry> entries = new List<IndexEntry>();
 
     public RecordBlock() { }
 
@@ -22,11 +22,11 @@ internal sealed class RecordBlock : ISceneGroup
         }
         foreach (IGroupNode node in source.GetGroups())
         {
-            agiv.Add(new IndexEntry(node));
+            entries.Add(new IndexEntry(node));
         }
     }
 
     public byte[] GetPayload() => payload;
 
-    IReadOnlyList<IGroupNode> ISceneGroup.GetGroups() => agiv;
+    IReadOnlyList<IGroupNode> ISceneGroup.GetGroups() => entries;
 }

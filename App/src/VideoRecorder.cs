@@ -182,7 +182,7 @@ public sealed class VideoRecorder
 		RecordBlock index = new RecordBlock();
 		foreach (Stream2 videoStream in streams)
 		{
-			index.agiv.Add(videoStream.ToIndexEntry());
+			index.entries.Add(videoStream.ToIndexEntry());
 		}
 		return index;
 	}
