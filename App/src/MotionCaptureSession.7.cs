@@ -503,9 +503,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     break;
                 }
 
-                step.akpo = list[step.Samples.lastFrameIndex - 1];
+                step.Start = list[step.Samples.lastFrameIndex - 1];
 
-                step.End = list[step.Samples.lastFrameIndex] - step.akpo;
+                step.End = list[step.Samples.lastFrameIndex] - step.Start;
 
                 // targetIndex below sampleIndex means no sample falls up to this frame time.
                 int targetIndex = FindNearestIndex(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
@@ -520,7 +520,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     // again.
                     if (gap.TotalMilliseconds > 700d / Project.FrameRate)
                     {
-                        System.TimeSpan before = step.Samples.timestamps[targetIndex] - step.akpo;
+                        System.TimeSpan before = step.Samples.timestamps[targetIndex] - step.Start;
 
                         System.TimeSpan after = list[step.Samples.lastFrameIndex] - step.Samples.timestamps[targetIndex];
 
@@ -546,7 +546,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                     blendContext.Step = step;
 
-                    System.TimeSpan offset = blendContext.Step.Samples.timestamps[sampleIndex] - blendContext.Step.akpo;
+                    System.TimeSpan offset = blendContext.Step.Samples.timestamps[sampleIndex] - blendContext.Step.Start;
 
                     // Blend fraction is the sample's place between the two frame times. With
                     // frames at 100 ms and 133 ms and a sample at 110 ms it is 10 / 33, about
