@@ -39,14 +39,14 @@ internal sealed partial class NativeHandle4 : IDisposable, ISelfCopyable<NativeH
 	{
 		int count;
 		// Passing an empty array only asks for the count, and nothing is written.
-		kaa(new Pose[0], out count);
+		ReadVertices(new Pose[0], out count);
 		return count;
 	}
 
 	/// <summary>
 	/// Copies the polygon's vertices into the array and gives their count.
 	/// </summary>
-	private unsafe void kaa(Pose[] poses, out int count)
+	private unsafe void ReadVertices(Pose[] poses, out int count)
 	{
 		count = ErrorChecker.ReadArray(handle.Acquire(), poses, FbxNative.StbtFbxMeshPolygonGetVertices, nameof(FbxNative.StbtFbxMeshPolygonGetVertices));
 	}
@@ -56,14 +56,13 @@ internal sealed partial class NativeHandle4 : IDisposable, ISelfCopyable<NativeH
 		int count;
 		// Works in two steps: first get the count, then fill an array of that size. If the list
 		// grows between the two calls, the later entries are not returned.
-		kaa(new Pose[0], out count);
+		ReadVertices(new Pose[0], out count);
 		Pose[] poses = new Pose[count];
 		if (poses.Length == 0)
 		{
 			return poses;
 		}
-		int written;
-		kaa(poses, out written);
+		ReadVertices(poses, out _);
 		return poses;
 	}
 
