@@ -40,18 +40,18 @@ internal sealed partial class ObjectHandle : IDisposable, ISelfCopyable<ObjectHa
     /// <summary>
     /// Copies the mesh's transforms into the array and gives their count.
     /// </summary>
-    private unsafe void lip(TransformPair[] items, out int count)
+    private unsafe void ReadTransforms(TransformPair[] items, out int count)
         => count = ErrorChecker.ReadArray(GetInstance(), items, FbxNative.StbtFbxMeshGetTransforms, nameof(FbxNative.StbtFbxMeshGetTransforms));
 
     public TransformPair[] GetItemArray()
     {
         // The first call with an empty array only queries the count; the second fills the array
         // sized from it.
-        lip(new TransformPair[0], out int nCount);
+        ReadTransforms(new TransformPair[0], out int nCount);
         TransformPair[] doc = new TransformPair[nCount];
 
         if (doc.Length == 0) return doc;
-        lip(doc, out _);
+        ReadTransforms(doc, out _);
         return doc;
     }
 
