@@ -44,7 +44,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
     private float[] modelStateData;
     private float[] resultInitData;
     private float[] resultData;
-    private readonly alx constants;
+    private readonly ConstantBlockBuffer constants;
     private readonly Effect composeEffect;
     /// <summary>
     /// The buffer with offsets to per-problem instruction sets.
@@ -97,7 +97,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         this.resultInitData = new float[generationSize];
         this.resultData = new float[generationSize];
         this.offsets = new int[1];
-        this.constants = new alx(Buffer.Structured.New<float>(this.graphicsDevice, generationSize * (generations + 3) * (this.offsets.Length + 1), true));
+        this.constants = new ConstantBlockBuffer(Buffer.Structured.New<float>(this.graphicsDevice, generationSize * (generations + 3) * (this.offsets.Length + 1), true));
         this.offsetBuffer = Buffer.Structured.New<int>(this.graphicsDevice, this.offsets.Length);
         this.instructionBuffer = Buffer.Structured.New<uint>(this.graphicsDevice, 1, true);
         this.maxBatchLength = batchLength ?? 1;
@@ -239,7 +239,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         if (this.GenerationsDone > 0)
         {
             // Batch mode.
-            this.constants.ota(this.GenerationSize * (this.RemainingGenerations + 3));
+            this.constants.TakeBlock(this.GenerationSize * (this.RemainingGenerations + 3));
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(this.prepareEffect, 1);
             this.updateEffect.Parameters[ResourceStrings4.GetString(-194606159)].SetResource(this.constants.Buffer);
             GraphicsDeviceExtensions.ApplyComputeAndDispatch(this.updateEffect, this.dispatchCount);
@@ -254,7 +254,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         else
         {
             int originOffset = this.GenerationSize * this.RemainingGenerations;
-            int instructionsOffset = this.constants.ota(originOffset);
+            int instructionsOffset = this.constants.TakeBlock(originOffset);
             SharpDX.Direct3D11.ResourceRegion rr = new SharpDX.Direct3D11.ResourceRegion
             {
                 Left = instructionsOffset * sizeof(int),

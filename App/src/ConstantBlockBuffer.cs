@@ -4,13 +4,13 @@ using SharpDX.Toolkit.Graphics;
 /// The GPU buffer of constant values that <see cref="ParticleSimulator"/> takes in blocks: each
 /// block starts where the last one ended, or again at 0 when it would run past the end.
 /// </summary>
-public sealed class alx : System.IDisposable
+public sealed class ConstantBlockBuffer : System.IDisposable
 {
     public readonly Buffer<float> Buffer;
     public readonly int BufferSize;
     private int offset;
 
-    public alx(Buffer<float> buffer)
+    public ConstantBlockBuffer(Buffer<float> buffer)
     {
         Buffer = buffer;
         BufferSize = buffer.ElementCount;
@@ -19,7 +19,7 @@ public sealed class alx : System.IDisposable
     /// <summary>
     /// Takes the next block of count values and returns where it starts.
     /// </summary>
-    public int ota(int count)
+    public int TakeBlock(int count)
     {
         if (offset + count > BufferSize)
             offset = 0;
