@@ -7,7 +7,7 @@ internal sealed class ResultFactory
         switch (a)
         {
             // Any value other than the skeleton and video kinds falls through to NoOpPoseSink.
-            case ellaZa.Format.TrackKind.Skeleton: return new amc();
+            case ellaZa.Format.TrackKind.Skeleton: return new SkeletonFooterRemapper();
             case ellaZa.Format.TrackKind.Color:
             case ellaZa.Format.TrackKind.Depth: return new IndexRemapper();
             default: return new NoOpPoseSink();

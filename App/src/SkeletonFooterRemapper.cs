@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// frame becomes the first new slot whose source frame lies in the old range, and the sample count
 /// the number of new slots whose source frame does.
 /// </summary>
-internal sealed class amc : IBufferOperations
+internal sealed class SkeletonFooterRemapper : IBufferOperations
 {
     public void SetRange(ByteBlob blob, int start, int count)
     {
