@@ -38,13 +38,13 @@ internal sealed class BlobFinder {
     readonly HeightGrid _frame;
     readonly NormalMapBuilder _normalsCalculator;
     readonly ConnectedAreas2d _areas;
-    readonly atr _viewCache;
+    readonly DepthViewCache _viewCache;
     
     public AreaFitter(HeightGrid frame) {
       _frame = frame;
       _normalsCalculator = new NormalMapBuilder(frame.Width, frame.Height, 3);
       _areas = new ConnectedAreas2d(frame.Width, frame.Height);
-      _viewCache = new atr(frame.Width, frame.Height);
+      _viewCache = new DepthViewCache(frame.Width, frame.Height);
     }
     
     /// <summary>
@@ -158,7 +158,7 @@ internal sealed class BlobFinder {
     /// Resets the view cache before refining planes in place.
     /// </summary>
     public void RefineAll(BlobEllipse[] planes, bool refineBig) {
-      _viewCache.qwg();
+      _viewCache.Clear();
       for (int i = 0; i < planes.Length; ++i) {
         planes[i] = Refine(planes[i], refineBig);
       }
@@ -257,15 +257,15 @@ internal sealed class BlobFinder {
     List<KeyValuePair<Vector3d, int>> GetViewPointDepthPairsIn(BlobEllipse plane, double eu, double ev, double tolerance) {
       var result = new List<KeyValuePair<Vector3d, int>>();
       var area = GetProjectedArea(plane, eu, ev);
-      _viewCache.qwh(_frame, area.MinX, area.MinY, area.MaxX - area.MinX, area.MaxY - area.MinY);
+      _viewCache.LoadRegion(_frame, area.MinX, area.MinY, area.MaxX - area.MinX, area.MaxY - area.MinY);
       for (int v = area.MinY; v < area.MaxY; v++) {
         for (int u = area.MinX; u < area.MaxX; u++) {
           var p = _frame.GetPoint(u, v);
           if (plane.Contains(p, eu, ev, tolerance)) {
-            int depth = _viewCache.qwi(u, v);
+            int depth = _viewCache.GetDepth(u, v);
             // Rescales depth to 0..1024 over the cache range, then keeps values of at least 16 as
             // a rounded log2 code; for 512, the code is 9.
-            depth = (depth - _viewCache.qwj()) * 1024 / (_viewCache.qwl() - _viewCache.qwj());
+            depth = (depth - _viewCache.GetMinDepth()) * 1024 / (_viewCache.GetMaxDepth() - _viewCache.GetMinDepth());
             if (depth >= 16) {
               depth = (int)Math.Round(Math.Log(depth) / Math.Log(2));
               result.Add(new KeyValuePair<Vector3d, int>(p, depth));

@@ -1,28 +1,29 @@
 using System;
 
 /// <summary>
-/// Depth view of a height grid region for BlobFinder: qwh takes the depths of a region in
-/// millimetres (the negated heights), qwi reads one cell, qwj is the smallest depth of the region's
-/// non-empty cells and qwl one past the largest, so qwl - qwj is never zero once a cell was taken.
+/// Depth view of a height grid region for BlobFinder: LoadRegion takes the depths of a region in
+/// millimetres (the negated heights), GetDepth reads one cell, GetMinDepth is the smallest depth of
+/// the region's non-empty cells and GetMaxDepth one past the largest, so GetMaxDepth - GetMinDepth
+/// is never zero once a cell was taken.
 /// </summary>
-internal sealed class atr
+internal sealed class DepthViewCache
 {
     private readonly int width;
     private readonly int[] depths;
     private int minDepth;
     private int maxDepth;
 
-    public atr(int width, int height)
+    public DepthViewCache(int width, int height)
     {
         this.width = width;
         depths = new int[width * height];
-        qwg();
+        Clear();
     }
 
     /// <summary>
     /// Clears the taken depths and the range.
     /// </summary>
-    public void qwg()
+    public void Clear()
     {
         Array.Clear(depths, 0, depths.Length);
         minDepth = int.MaxValue;
@@ -33,7 +34,7 @@ internal sealed class atr
     /// Takes the depths of the region [x, x + w) x [y, y + h) of the grid; the range covers this
     /// region only.
     /// </summary>
-    public void qwh(HeightGrid grid, int x, int y, int w, int h)
+    public void LoadRegion(HeightGrid grid, int x, int y, int w, int h)
     {
         minDepth = int.MaxValue;
         maxDepth = int.MinValue;
@@ -51,17 +52,17 @@ internal sealed class atr
         }
     }
 
-    public int qwi(int u, int v)
+    public int GetDepth(int u, int v)
     {
         return depths[u + v * width];
     }
 
-    public int qwj()
+    public int GetMinDepth()
     {
         return minDepth;
     }
 
-    public int qwl()
+    public int GetMaxDepth()
     {
         return maxDepth;
     }
