@@ -103,7 +103,7 @@ internal static class BidiagonalHelpers
 		}
 		double[,] full = BuildQ(qp, m, n, tauq);
 		q = new double[m, qColumns];
-		MatrixOps.gpf(ref full, 0, m - 1, 0, qColumns - 1, ref q, 0, m - 1, 0, qColumns - 1);
+		MatrixOps.copymatrix(ref full, 0, m - 1, 0, qColumns - 1, ref q, 0, m - 1, 0, qColumns - 1);
 	}
 
 	/// <summary>
@@ -127,7 +127,7 @@ internal static class BidiagonalHelpers
 		}
 		double[,] full = BuildP(qp, m, n, taup);
 		pt = new double[ptRows, n];
-		MatrixOps.gph(ref full, 0, n - 1, 0, ptRows - 1, ref pt, 0, ptRows - 1, 0, n - 1);
+		MatrixOps.copyandtranspose(ref full, 0, n - 1, 0, ptRows - 1, ref pt, 0, ptRows - 1, 0, n - 1);
 	}
 
 	/// <summary>
@@ -173,7 +173,7 @@ internal static class BidiagonalHelpers
 		double[] tauq0 = new double[0];
 		double[] taup0 = new double[0];
 		lmj(ref a0, m, n, ref tauq0, ref taup0);
-		MatrixOps.gpf(ref a0, 0, m - 1, 0, n - 1, ref a, 1, m, 1, n);
+		MatrixOps.copymatrix(ref a0, 0, m - 1, 0, n - 1, ref a, 1, m, 1, n);
 		tauq = ToOneBased(tauq0);
 		taup = ToOneBased(taup0);
 	}
@@ -201,7 +201,7 @@ internal static class BidiagonalHelpers
 		double[] tauq0 = ToZeroBased(tauq, Math.Min(m, n));
 		double[,] z0 = ToZeroBased(z, zRows, zColumns);
 		lml(ref qp0, m, n, ref tauq0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
-		MatrixOps.gpf(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
+		MatrixOps.copymatrix(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
 	}
 
 	public static void lms(ref double[,] qp, int m, int n, ref double[] taup, int ptRows, ref double[,] pt)
@@ -227,7 +227,7 @@ internal static class BidiagonalHelpers
 		double[] taup0 = ToZeroBased(taup, Math.Min(m, n));
 		double[,] z0 = ToZeroBased(z, zRows, zColumns);
 		lmn(ref qp0, m, n, ref taup0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
-		MatrixOps.gpf(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
+		MatrixOps.copymatrix(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
 	}
 
 	public static void lmu(ref double[,] b, int m, int n, ref bool isUpper, ref double[] d, ref double[] e)
@@ -292,11 +292,11 @@ internal static class BidiagonalHelpers
 		double[] work = new double[0];
 		if (fromTheRight)
 		{
-			MatrixOps.gpk(ref copy, 0, zRows - 1, 0, zColumns - 1, false, ref x, 0, order - 1, 0, order - 1, doTranspose, 1, ref z, 0, zRows - 1, 0, zColumns - 1, 0, ref work);
+			MatrixOps.matrixmatrixmultiply(ref copy, 0, zRows - 1, 0, zColumns - 1, false, ref x, 0, order - 1, 0, order - 1, doTranspose, 1, ref z, 0, zRows - 1, 0, zColumns - 1, 0, ref work);
 		}
 		else
 		{
-			MatrixOps.gpk(ref x, 0, order - 1, 0, order - 1, doTranspose, ref copy, 0, zRows - 1, 0, zColumns - 1, false, 1, ref z, 0, zRows - 1, 0, zColumns - 1, 0, ref work);
+			MatrixOps.matrixmatrixmultiply(ref x, 0, order - 1, 0, order - 1, doTranspose, ref copy, 0, zRows - 1, 0, zColumns - 1, false, 1, ref z, 0, zRows - 1, 0, zColumns - 1, 0, ref work);
 		}
 	}
 
@@ -313,14 +313,14 @@ internal static class BidiagonalHelpers
 	private static double[,] ToZeroBased(double[,] a, int rows, int columns)
 	{
 		double[,] result = new double[rows, columns];
-		MatrixOps.gpf(ref a, 1, rows, 1, columns, ref result, 0, rows - 1, 0, columns - 1);
+		MatrixOps.copymatrix(ref a, 1, rows, 1, columns, ref result, 0, rows - 1, 0, columns - 1);
 		return result;
 	}
 
 	private static double[,] ToOneBased(double[,] a, int rows, int columns)
 	{
 		double[,] result = new double[rows + 1, columns + 1];
-		MatrixOps.gpf(ref a, 0, rows - 1, 0, columns - 1, ref result, 1, rows, 1, columns);
+		MatrixOps.copymatrix(ref a, 0, rows - 1, 0, columns - 1, ref result, 1, rows, 1, columns);
 		return result;
 	}
 

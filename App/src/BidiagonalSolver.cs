@@ -108,17 +108,17 @@ internal static class BidiagonalSolver
 		if (nru > 0)
 		{
 			double[,] copy = (double[,])u.Clone();
-			MatrixOps.gpk(ref copy, 0, nru - 1, 0, n - 1, false, ref qb, 0, n - 1, 0, n - 1, false, 1, ref u, 0, nru - 1, 0, n - 1, 0, ref work);
+			MatrixOps.matrixmatrixmultiply(ref copy, 0, nru - 1, 0, n - 1, false, ref qb, 0, n - 1, 0, n - 1, false, 1, ref u, 0, nru - 1, 0, n - 1, 0, ref work);
 		}
 		if (ncc > 0)
 		{
 			double[,] copy = (double[,])c.Clone();
-			MatrixOps.gpk(ref qb, 0, n - 1, 0, n - 1, true, ref copy, 0, n - 1, 0, ncc - 1, false, 1, ref c, 0, n - 1, 0, ncc - 1, 0, ref work);
+			MatrixOps.matrixmatrixmultiply(ref qb, 0, n - 1, 0, n - 1, true, ref copy, 0, n - 1, 0, ncc - 1, false, 1, ref c, 0, n - 1, 0, ncc - 1, 0, ref work);
 		}
 		if (ncvt > 0)
 		{
 			double[,] copy = (double[,])vt.Clone();
-			MatrixOps.gpk(ref pb, 0, n - 1, 0, n - 1, true, ref copy, 0, n - 1, 0, ncvt - 1, false, 1, ref vt, 0, n - 1, 0, ncvt - 1, 0, ref work);
+			MatrixOps.matrixmatrixmultiply(ref pb, 0, n - 1, 0, n - 1, true, ref copy, 0, n - 1, 0, ncvt - 1, false, 1, ref vt, 0, n - 1, 0, ncvt - 1, 0, ref work);
 		}
 		return converged;
 	}
@@ -138,9 +138,9 @@ internal static class BidiagonalSolver
 		double[,] vt0 = Shift(vt, n, ncvt, 1, 0);
 		bool result = abdx(ref d0, e0, n, isUpper, isFractionalAccuracyRequired, ref u0, nru, ref c0, ncc, ref vt0, ncvt);
 		Array.Copy(d0, 0, d, 1, n);
-		MatrixOps.gpf(ref u0, 0, nru - 1, 0, n - 1, ref u, 1, nru, 1, n);
-		MatrixOps.gpf(ref c0, 0, n - 1, 0, ncc - 1, ref c, 1, n, 1, ncc);
-		MatrixOps.gpf(ref vt0, 0, n - 1, 0, ncvt - 1, ref vt, 1, n, 1, ncvt);
+		MatrixOps.copymatrix(ref u0, 0, nru - 1, 0, n - 1, ref u, 1, nru, 1, n);
+		MatrixOps.copymatrix(ref c0, 0, n - 1, 0, ncc - 1, ref c, 1, n, 1, ncc);
+		MatrixOps.copymatrix(ref vt0, 0, n - 1, 0, ncvt - 1, ref vt, 1, n, 1, ncvt);
 		return result;
 	}
 
@@ -211,7 +211,7 @@ internal static class BidiagonalSolver
 			return new double[0, 0];
 		}
 		double[,] result = new double[rows + to, columns + to];
-		MatrixOps.gpf(ref a, from, from + rows - 1, from, from + columns - 1, ref result, to, to + rows - 1, to, to + columns - 1);
+		MatrixOps.copymatrix(ref a, from, from + rows - 1, from, from + columns - 1, ref result, to, to + rows - 1, to, to + columns - 1);
 		return result;
 	}
 }

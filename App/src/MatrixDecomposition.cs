@@ -136,10 +136,10 @@ internal sealed class MatrixDecomposition
 			{
 				work = new double[Math.Max(rows, columns) + 1];
 				BidiagonalHelpers.lmk(ref matrix, columns, columns, ref tauQ, columns, ref temp);
-				MatrixOps.gpf(ref u, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
-				MatrixOps.gpg(ref temp, 0, columns - 1, 0, columns - 1, ref work);
+				MatrixOps.copymatrix(ref u, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
+				MatrixOps.inplacetranspose(ref temp, 0, columns - 1, 0, columns - 1, ref work);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref temp, columns, ref vt, vtColumns);
-				MatrixOps.gpk(ref matrix, 0, rows - 1, 0, columns - 1, false, ref temp, 0, columns - 1, 0, columns - 1, true, 1, ref u, 0, rows - 1, 0, columns - 1, 0, ref work);
+				MatrixOps.matrixmatrixmultiply(ref matrix, 0, rows - 1, 0, columns - 1, false, ref temp, 0, columns - 1, 0, columns - 1, true, 1, ref u, 0, rows - 1, 0, columns - 1, 0, ref work);
 			}
 			return result;
 		}
@@ -166,13 +166,13 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.lmk(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
 				BidiagonalHelpers.lmo(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 				work = new double[rows + 1];
-				// This gpg call is paired with the one after the solver on the same range of u.
-				// Keep both or neither.
-				MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+				// This inplacetranspose call is paired with the one after the solver on the same range
+				// of u. Keep both or neither.
+				MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 				// Here u goes in the solver's second matrix slot, not the first as in the tall
 				// branch.
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, 0);
-				MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+				MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 				return result;
 			}
 			MatrixReducer.ReduceFirst(ref matrix, rows, columns, ref tau);
@@ -190,9 +190,9 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.lmk(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
 			BidiagonalHelpers.lmo(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[Math.Max(rows, columns) + 1];
-			// Pairs with the gpg call just before the return. Both branches of the if below lie
-			// between them.
-			MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+			// Pairs with the inplacetranspose call just before the return. Both branches of the if
+			// below lie between them.
+			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.lmn(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
@@ -202,10 +202,10 @@ internal sealed class MatrixDecomposition
 			{
 				BidiagonalHelpers.lmm(ref matrix, rows, rows, ref tauP, rows, ref temp);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref temp, rows);
-				MatrixOps.gpf(ref vt, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
-				MatrixOps.gpk(ref temp, 0, rows - 1, 0, rows - 1, false, ref matrix, 0, rows - 1, 0, columns - 1, false, 1, ref vt, 0, rows - 1, 0, columns - 1, 0, ref work);
+				MatrixOps.copymatrix(ref vt, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
+				MatrixOps.matrixmatrixmultiply(ref temp, 0, rows - 1, 0, rows - 1, false, ref matrix, 0, rows - 1, 0, columns - 1, false, 1, ref vt, 0, rows - 1, 0, columns - 1, 0, ref work);
 			}
-			MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			return result;
 		}
 		if (rows <= columns)
@@ -217,9 +217,9 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.lmm(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
 			BidiagonalHelpers.lmo(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
-			MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
-			MatrixOps.gpg(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
+			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			return result;
 		}
 		else
@@ -237,12 +237,12 @@ internal sealed class MatrixDecomposition
 			}
 			else
 			{
-				// temp is minMn x rows. gph fills it from u before the solver, and the second gph
-				// writes it back into u afterwards.
+				// temp is minMn x rows. copyandtranspose fills it from u before the solver, and the
+				// second copyandtranspose writes it back into u afterwards.
 				temp = new double[minMn, rows];
-				MatrixOps.gph(ref u, 0, rows - 1, 0, minMn - 1, ref temp, 0, minMn - 1, 0, rows - 1);
+				MatrixOps.copyandtranspose(ref u, 0, rows - 1, 0, minMn - 1, ref temp, 0, minMn - 1, 0, rows - 1);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref u, 0, ref temp, rows, ref vt, vtColumns);
-				MatrixOps.gph(ref temp, 0, minMn - 1, 0, rows - 1, ref u, 0, rows - 1, 0, minMn - 1);
+				MatrixOps.copyandtranspose(ref temp, 0, minMn - 1, 0, rows - 1, ref u, 0, rows - 1, 0, minMn - 1);
 			}
 			return result;
 		}
@@ -371,10 +371,10 @@ internal sealed class MatrixDecomposition
 			{
 				work = new double[Math.Max(rows, columns) + 1];
 				BidiagonalHelpers.lmq(ref matrix, columns, columns, ref tauQ, columns, ref temp);
-				MatrixOps.gpf(ref u, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
-				MatrixOps.gpg(ref temp, 1, columns, 1, columns, ref work);
+				MatrixOps.copymatrix(ref u, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
+				MatrixOps.inplacetranspose(ref temp, 1, columns, 1, columns, ref work);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref temp, columns, ref vt, vtColumns);
-				MatrixOps.gpk(ref matrix, 1, rows, 1, columns, false, ref temp, 1, columns, 1, columns, true, 1, ref u, 1, rows, 1, columns, 0, ref work);
+				MatrixOps.matrixmatrixmultiply(ref matrix, 1, rows, 1, columns, false, ref temp, 1, columns, 1, columns, true, 1, ref u, 1, rows, 1, columns, 0, ref work);
 			}
 			return result;
 		}
@@ -401,9 +401,9 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.lmq(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
 				BidiagonalHelpers.lmu(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 				work = new double[rows + 1];
-				MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+				MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, 0);
-				MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+				MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 				return result;
 			}
 			MatrixReducer.ReduceSecond(ref matrix, rows, columns, ref tau);
@@ -419,7 +419,7 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.lmq(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
 			BidiagonalHelpers.lmu(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[Math.Max(rows, columns) + 1];
-			MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.lmt(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
@@ -429,10 +429,10 @@ internal sealed class MatrixDecomposition
 			{
 				BidiagonalHelpers.lms(ref matrix, rows, rows, ref tauP, rows, ref temp);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref temp, rows);
-				MatrixOps.gpf(ref vt, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
-				MatrixOps.gpk(ref temp, 1, rows, 1, rows, false, ref matrix, 1, rows, 1, columns, false, 1, ref vt, 1, rows, 1, columns, 0, ref work);
+				MatrixOps.copymatrix(ref vt, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
+				MatrixOps.matrixmatrixmultiply(ref temp, 1, rows, 1, rows, false, ref matrix, 1, rows, 1, columns, false, 1, ref vt, 1, rows, 1, columns, 0, ref work);
 			}
-			MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			return result;
 		}
 		if (rows <= columns)
@@ -444,9 +444,9 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.lms(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
 			BidiagonalHelpers.lmu(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
-			MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
-			MatrixOps.gpg(ref u, 1, uRows, 1, uColumns, ref work);
+			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			return result;
 		}
 		else
@@ -463,11 +463,11 @@ internal sealed class MatrixDecomposition
 			}
 			else
 			{
-				// Sized minMn+1 by rows+1 so that the one-based ranges used by gph fit.
+				// Sized minMn+1 by rows+1 so that the one-based ranges used by copyandtranspose fit.
 				temp = new double[minMn + 1, rows + 1];
-				MatrixOps.gph(ref u, 1, rows, 1, minMn, ref temp, 1, minMn, 1, rows);
+				MatrixOps.copyandtranspose(ref u, 1, rows, 1, minMn, ref temp, 1, minMn, 1, rows);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, 0, ref temp, rows, ref vt, vtColumns);
-				MatrixOps.gph(ref temp, 1, minMn, 1, rows, ref u, 1, rows, 1, minMn);
+				MatrixOps.copyandtranspose(ref temp, 1, minMn, 1, rows, ref u, 1, rows, 1, minMn);
 			}
 			return result;
 		}

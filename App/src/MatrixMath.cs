@@ -42,7 +42,7 @@ internal sealed class MatrixMath
     var ret = new double[matrix1.GetLength(0), matrix1.GetLength(1)];
     var work = new double[Math.Max(matrix1.GetLength(0), matrix1.GetLength(1)) + 1];
 
-    MatrixOps.gpk(ref matrix1, 0, matrix1.GetLength(0) - 1, 0, matrix1.GetLength(1) - 1, false,
+    MatrixOps.matrixmatrixmultiply(ref matrix1, 0, matrix1.GetLength(0) - 1, 0, matrix1.GetLength(1) - 1, false,
                               ref matrix2, 0, matrix2.GetLength(0) - 1, 0, matrix2.GetLength(1) - 1, false,
                               1d, ref ret, 0, ret.GetLength(0) - 1, 0, ret.GetLength(1) - 1, 0d, ref work);
     return ret;

@@ -7,7 +7,7 @@ using System;
 internal static class MatrixOps
 {
 	/// <summary>Copies a[is1..is2, js1..js2] into b starting at b[id1, jd1].</summary>
-	public static void gpf(ref double[,] a, int is1, int is2, int js1, int js2, ref double[,] b, int id1, int id2, int jd1, int jd2)
+	public static void copymatrix(ref double[,] a, int is1, int is2, int js1, int js2, ref double[,] b, int id1, int id2, int jd1, int jd2)
 	{
 		for (int i = is1; i <= is2; i++)
 		{
@@ -19,7 +19,7 @@ internal static class MatrixOps
 	}
 
 	/// <summary>Transposes the square block a[i1..i2, j1..j2] in place.</summary>
-	public static void gpg(ref double[,] a, int i1, int i2, int j1, int j2, ref double[] work)
+	public static void inplacetranspose(ref double[,] a, int i1, int i2, int j1, int j2, ref double[] work)
 	{
 		for (int i = 0; i <= i2 - i1; i++)
 		{
@@ -33,7 +33,7 @@ internal static class MatrixOps
 	}
 
 	/// <summary>Copies the transpose of a[is1..is2, js1..js2] into b starting at b[id1, jd1].</summary>
-	public static void gph(ref double[,] a, int is1, int is2, int js1, int js2, ref double[,] b, int id1, int id2, int jd1, int jd2)
+	public static void copyandtranspose(ref double[,] a, int is1, int is2, int js1, int js2, ref double[,] b, int id1, int id2, int jd1, int jd2)
 	{
 		for (int i = is1; i <= is2; i++)
 		{
@@ -48,7 +48,7 @@ internal static class MatrixOps
 	/// C := alpha * op(A) * op(B) + beta * C on the given blocks, where op transposes when its flag
 	/// is set. With beta 0 the old values of C are not read.
 	/// </summary>
-	public static void gpk(ref double[,] a, int ai1, int ai2, int aj1, int aj2, bool transa, ref double[,] b, int bi1, int bi2, int bj1, int bj2, bool transb, double alpha, ref double[,] c, int ci1, int ci2, int cj1, int cj2, double beta, ref double[] work)
+	public static void matrixmatrixmultiply(ref double[,] a, int ai1, int ai2, int aj1, int aj2, bool transa, ref double[,] b, int bi1, int bi2, int bj1, int bj2, bool transb, double alpha, ref double[,] c, int ci1, int ci2, int cj1, int cj2, double beta, ref double[] work)
 	{
 		int rows = transa ? aj2 - aj1 + 1 : ai2 - ai1 + 1;
 		int inner = transa ? ai2 - ai1 + 1 : aj2 - aj1 + 1;
