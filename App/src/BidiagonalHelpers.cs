@@ -2,8 +2,8 @@ using System;
 
 /// <summary>
 /// Reduction of a matrix to bidiagonal form, A = Q * B * P^T, by Householder reflections, and the
-/// unpacking of Q, P^T and the diagonals of B. lmj..lmo index from 0; lmp..lmu do the same on
-/// arrays indexed from 1 (row and column 0 unused).
+/// unpacking of Q, P^T and the diagonals of B. These methods index from 0; their OneBased forms do
+/// the same on arrays indexed from 1 (row and column 0 unused).
 /// For rows >= columns B is upper bidiagonal: reflector H(i) is kept below the diagonal of column
 /// i and G(i) right of the superdiagonal of row i. Otherwise B is lower bidiagonal: G(i) is kept
 /// right of the diagonal of row i and H(i) below the subdiagonal of column i.
@@ -11,7 +11,7 @@ using System;
 internal static class BidiagonalHelpers
 {
 	/// <summary>Reduces a (m x n) in place; tauq and taup receive the reflector scales.</summary>
-	public static void lmj(ref double[,] a, int m, int n, ref double[] tauq, ref double[] taup)
+	public static void Reduce(ref double[,] a, int m, int n, ref double[] tauq, ref double[] taup)
 	{
 		if (m <= 0 | n <= 0)
 		{
@@ -95,7 +95,7 @@ internal static class BidiagonalHelpers
 	}
 
 	/// <summary>Unpacks the first qColumns columns of Q (m x m) into q.</summary>
-	public static void lmk(ref double[,] qp, int m, int n, ref double[] tauq, int qColumns, ref double[,] q)
+	public static void UnpackQ(ref double[,] qp, int m, int n, ref double[] tauq, int qColumns, ref double[,] q)
 	{
 		if (m == 0 | n == 0 | qColumns == 0)
 		{
@@ -109,7 +109,7 @@ internal static class BidiagonalHelpers
 	/// <summary>
 	/// Multiplies z (zRows x zColumns) by Q: z*Q or z*Q^T from the right, Q*z or Q^T*z from the left.
 	/// </summary>
-	public static void lml(ref double[,] qp, int m, int n, ref double[] tauq, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
+	public static void MultiplyByQ(ref double[,] qp, int m, int n, ref double[] tauq, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
 	{
 		if (m <= 0 | n <= 0 | zRows <= 0 | zColumns <= 0)
 		{
@@ -119,7 +119,7 @@ internal static class BidiagonalHelpers
 	}
 
 	/// <summary>Unpacks the first ptRows rows of P^T (n x n) into pt.</summary>
-	public static void lmm(ref double[,] qp, int m, int n, ref double[] taup, int ptRows, ref double[,] pt)
+	public static void UnpackPt(ref double[,] qp, int m, int n, ref double[] taup, int ptRows, ref double[,] pt)
 	{
 		if (m == 0 | n == 0 | ptRows == 0)
 		{
@@ -133,7 +133,7 @@ internal static class BidiagonalHelpers
 	/// <summary>
 	/// Multiplies z (zRows x zColumns) by P: z*P or z*P^T from the right, P*z or P^T*z from the left.
 	/// </summary>
-	public static void lmn(ref double[,] qp, int m, int n, ref double[] taup, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
+	public static void MultiplyByP(ref double[,] qp, int m, int n, ref double[] taup, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
 	{
 		if (m <= 0 | n <= 0 | zRows <= 0 | zColumns <= 0)
 		{
@@ -143,7 +143,7 @@ internal static class BidiagonalHelpers
 	}
 
 	/// <summary>Takes the diagonal d and the off-diagonal e of B; isUpper tells which side e is on.</summary>
-	public static void lmo(ref double[,] b, int m, int n, ref bool isUpper, ref double[] d, ref double[] e)
+	public static void UnpackDiagonals(ref double[,] b, int m, int n, ref bool isUpper, ref double[] d, ref double[] e)
 	{
 		isUpper = m >= n;
 		if (m <= 0 | n <= 0)
@@ -163,7 +163,7 @@ internal static class BidiagonalHelpers
 		}
 	}
 
-	public static void lmp(ref double[,] a, int m, int n, ref double[] tauq, ref double[] taup)
+	public static void ReduceOneBased(ref double[,] a, int m, int n, ref double[] tauq, ref double[] taup)
 	{
 		if (m <= 0 | n <= 0)
 		{
@@ -172,13 +172,13 @@ internal static class BidiagonalHelpers
 		double[,] a0 = ToZeroBased(a, m, n);
 		double[] tauq0 = new double[0];
 		double[] taup0 = new double[0];
-		lmj(ref a0, m, n, ref tauq0, ref taup0);
+		Reduce(ref a0, m, n, ref tauq0, ref taup0);
 		MatrixOps.copymatrix(ref a0, 0, m - 1, 0, n - 1, ref a, 1, m, 1, n);
 		tauq = ToOneBased(tauq0);
 		taup = ToOneBased(taup0);
 	}
 
-	public static void lmq(ref double[,] qp, int m, int n, ref double[] tauq, int qColumns, ref double[,] q)
+	public static void UnpackQOneBased(ref double[,] qp, int m, int n, ref double[] tauq, int qColumns, ref double[,] q)
 	{
 		if (m == 0 | n == 0 | qColumns == 0)
 		{
@@ -187,11 +187,11 @@ internal static class BidiagonalHelpers
 		double[,] qp0 = ToZeroBased(qp, m, n);
 		double[] tauq0 = ToZeroBased(tauq, Math.Min(m, n));
 		double[,] q0 = new double[0, 0];
-		lmk(ref qp0, m, n, ref tauq0, qColumns, ref q0);
+		UnpackQ(ref qp0, m, n, ref tauq0, qColumns, ref q0);
 		q = ToOneBased(q0, m, qColumns);
 	}
 
-	public static void lmr(ref double[,] qp, int m, int n, ref double[] tauq, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
+	public static void MultiplyByQOneBased(ref double[,] qp, int m, int n, ref double[] tauq, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
 	{
 		if (m <= 0 | n <= 0 | zRows <= 0 | zColumns <= 0)
 		{
@@ -200,11 +200,11 @@ internal static class BidiagonalHelpers
 		double[,] qp0 = ToZeroBased(qp, m, n);
 		double[] tauq0 = ToZeroBased(tauq, Math.Min(m, n));
 		double[,] z0 = ToZeroBased(z, zRows, zColumns);
-		lml(ref qp0, m, n, ref tauq0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
+		MultiplyByQ(ref qp0, m, n, ref tauq0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
 		MatrixOps.copymatrix(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
 	}
 
-	public static void lms(ref double[,] qp, int m, int n, ref double[] taup, int ptRows, ref double[,] pt)
+	public static void UnpackPtOneBased(ref double[,] qp, int m, int n, ref double[] taup, int ptRows, ref double[,] pt)
 	{
 		if (m == 0 | n == 0 | ptRows == 0)
 		{
@@ -213,11 +213,11 @@ internal static class BidiagonalHelpers
 		double[,] qp0 = ToZeroBased(qp, m, n);
 		double[] taup0 = ToZeroBased(taup, Math.Min(m, n));
 		double[,] pt0 = new double[0, 0];
-		lmm(ref qp0, m, n, ref taup0, ptRows, ref pt0);
+		UnpackPt(ref qp0, m, n, ref taup0, ptRows, ref pt0);
 		pt = ToOneBased(pt0, ptRows, n);
 	}
 
-	public static void lmt(ref double[,] qp, int m, int n, ref double[] taup, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
+	public static void MultiplyByPOneBased(ref double[,] qp, int m, int n, ref double[] taup, ref double[,] z, int zRows, int zColumns, bool fromTheRight, bool doTranspose)
 	{
 		if (m <= 0 | n <= 0 | zRows <= 0 | zColumns <= 0)
 		{
@@ -226,11 +226,11 @@ internal static class BidiagonalHelpers
 		double[,] qp0 = ToZeroBased(qp, m, n);
 		double[] taup0 = ToZeroBased(taup, Math.Min(m, n));
 		double[,] z0 = ToZeroBased(z, zRows, zColumns);
-		lmn(ref qp0, m, n, ref taup0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
+		MultiplyByP(ref qp0, m, n, ref taup0, ref z0, zRows, zColumns, fromTheRight, doTranspose);
 		MatrixOps.copymatrix(ref z0, 0, zRows - 1, 0, zColumns - 1, ref z, 1, zRows, 1, zColumns);
 	}
 
-	public static void lmu(ref double[,] b, int m, int n, ref bool isUpper, ref double[] d, ref double[] e)
+	public static void UnpackDiagonalsOneBased(ref double[,] b, int m, int n, ref bool isUpper, ref double[] d, ref double[] e)
 	{
 		isUpper = m >= n;
 		if (m <= 0 | n <= 0)
@@ -240,7 +240,7 @@ internal static class BidiagonalHelpers
 		double[,] b0 = ToZeroBased(b, m, n);
 		double[] d0 = new double[0];
 		double[] e0 = new double[0];
-		lmo(ref b0, m, n, ref isUpper, ref d0, ref e0);
+		UnpackDiagonals(ref b0, m, n, ref isUpper, ref d0, ref e0);
 		d = ToOneBased(d0);
 		e = ToOneBased(e0);
 	}

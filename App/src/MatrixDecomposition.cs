@@ -105,9 +105,9 @@ internal sealed class MatrixDecomposition
 						matrix[i, j] = 0;
 					}
 				}
-				BidiagonalHelpers.lmj(ref matrix, columns, columns, ref tauQ, ref tauP);
-				BidiagonalHelpers.lmm(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
-				BidiagonalHelpers.lmo(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
+				BidiagonalHelpers.Reduce(ref matrix, columns, columns, ref tauQ, ref tauP);
+				BidiagonalHelpers.UnpackPt(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
+				BidiagonalHelpers.UnpackDiagonals(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref matrix, 0, ref vt, vtColumns);
 				return result;
 			}
@@ -122,20 +122,20 @@ internal sealed class MatrixDecomposition
 					matrix[i, j] = 0;
 				}
 			}
-			BidiagonalHelpers.lmj(ref matrix, columns, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmm(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmo(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.Reduce(ref matrix, columns, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackPt(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonals(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			// The else branch allocates work and a columns x columns temp. This branch allocates
 			// neither.
 			if (additionalMemory < 1)
 			{
-				BidiagonalHelpers.lml(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
+				BidiagonalHelpers.MultiplyByQ(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, rows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
 				work = new double[Math.Max(rows, columns) + 1];
-				BidiagonalHelpers.lmk(ref matrix, columns, columns, ref tauQ, columns, ref temp);
+				BidiagonalHelpers.UnpackQ(ref matrix, columns, columns, ref tauQ, columns, ref temp);
 				MatrixOps.copymatrix(ref u, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
 				MatrixOps.inplacetranspose(ref temp, 0, columns - 1, 0, columns - 1, ref work);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref temp, columns, ref vt, vtColumns);
@@ -162,9 +162,9 @@ internal sealed class MatrixDecomposition
 						matrix[i, j] = 0;
 					}
 				}
-				BidiagonalHelpers.lmj(ref matrix, rows, rows, ref tauQ, ref tauP);
-				BidiagonalHelpers.lmk(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
-				BidiagonalHelpers.lmo(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
+				BidiagonalHelpers.Reduce(ref matrix, rows, rows, ref tauQ, ref tauP);
+				BidiagonalHelpers.UnpackQ(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
+				BidiagonalHelpers.UnpackDiagonals(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 				work = new double[rows + 1];
 				// This inplacetranspose call is paired with the one after the solver on the same range
 				// of u. Keep both or neither.
@@ -186,21 +186,21 @@ internal sealed class MatrixDecomposition
 					matrix[i, j] = 0;
 				}
 			}
-			BidiagonalHelpers.lmj(ref matrix, rows, rows, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmk(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lmo(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.Reduce(ref matrix, rows, rows, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQ(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackDiagonals(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[Math.Max(rows, columns) + 1];
 			// Pairs with the inplacetranspose call just before the return. Both branches of the if
 			// below lie between them.
 			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			if (additionalMemory < 1)
 			{
-				BidiagonalHelpers.lmn(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
+				BidiagonalHelpers.MultiplyByP(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, columns);
 			}
 			else
 			{
-				BidiagonalHelpers.lmm(ref matrix, rows, rows, ref tauP, rows, ref temp);
+				BidiagonalHelpers.UnpackPt(ref matrix, rows, rows, ref tauP, rows, ref temp);
 				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref temp, rows);
 				MatrixOps.copymatrix(ref vt, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
 				MatrixOps.matrixmatrixmultiply(ref temp, 0, rows - 1, 0, rows - 1, false, ref matrix, 0, rows - 1, 0, columns - 1, false, 1, ref vt, 0, rows - 1, 0, columns - 1, 0, ref work);
@@ -212,10 +212,10 @@ internal sealed class MatrixDecomposition
 		{
 
 			// Matrix is square or moderately wide
-			BidiagonalHelpers.lmj(ref matrix, rows, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmk(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lmm(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmo(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.Reduce(ref matrix, rows, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQ(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackPt(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonals(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
 			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
@@ -226,10 +226,10 @@ internal sealed class MatrixDecomposition
 		{
 
 			// Matrix is moderately tall
-			BidiagonalHelpers.lmj(ref matrix, rows, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmk(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lmm(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmo(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.Reduce(ref matrix, rows, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQ(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackPt(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonals(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			// The temp path runs only when additionalMemory is at least 2 and u is requested.
 			if (additionalMemory < 2 | uNeeded == 0)
 			{
@@ -342,9 +342,9 @@ internal sealed class MatrixDecomposition
 						matrix[i, j] = 0;
 					}
 				}
-				BidiagonalHelpers.lmp(ref matrix, columns, columns, ref tauQ, ref tauP);
-				BidiagonalHelpers.lms(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
-				BidiagonalHelpers.lmu(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
+				BidiagonalHelpers.ReduceOneBased(ref matrix, columns, columns, ref tauQ, ref tauP);
+				BidiagonalHelpers.UnpackPtOneBased(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
+				BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
 				// The boolean passed to abdy is false here, while the zero-based method passes
 				// true to abdx.
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref matrix, 0, ref vt, vtColumns);
@@ -359,18 +359,18 @@ internal sealed class MatrixDecomposition
 					matrix[i, j] = 0;
 				}
 			}
-			BidiagonalHelpers.lmp(ref matrix, columns, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lms(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmu(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.ReduceOneBased(ref matrix, columns, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackPtOneBased(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			if (additionalMemory < 1)
 			{
-				BidiagonalHelpers.lmr(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
+				BidiagonalHelpers.MultiplyByQOneBased(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, rows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
 				work = new double[Math.Max(rows, columns) + 1];
-				BidiagonalHelpers.lmq(ref matrix, columns, columns, ref tauQ, columns, ref temp);
+				BidiagonalHelpers.UnpackQOneBased(ref matrix, columns, columns, ref tauQ, columns, ref temp);
 				MatrixOps.copymatrix(ref u, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
 				MatrixOps.inplacetranspose(ref temp, 1, columns, 1, columns, ref work);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref temp, columns, ref vt, vtColumns);
@@ -397,9 +397,9 @@ internal sealed class MatrixDecomposition
 						matrix[i, j] = 0;
 					}
 				}
-				BidiagonalHelpers.lmp(ref matrix, rows, rows, ref tauQ, ref tauP);
-				BidiagonalHelpers.lmq(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
-				BidiagonalHelpers.lmu(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
+				BidiagonalHelpers.ReduceOneBased(ref matrix, rows, rows, ref tauQ, ref tauP);
+				BidiagonalHelpers.UnpackQOneBased(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
+				BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 				work = new double[rows + 1];
 				MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, 0);
@@ -415,19 +415,19 @@ internal sealed class MatrixDecomposition
 					matrix[i, j] = 0;
 				}
 			}
-			BidiagonalHelpers.lmp(ref matrix, rows, rows, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmq(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lmu(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.ReduceOneBased(ref matrix, rows, rows, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQOneBased(ref matrix, rows, rows, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[Math.Max(rows, columns) + 1];
 			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			if (additionalMemory < 1)
 			{
-				BidiagonalHelpers.lmt(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
+				BidiagonalHelpers.MultiplyByPOneBased(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, columns);
 			}
 			else
 			{
-				BidiagonalHelpers.lms(ref matrix, rows, rows, ref tauP, rows, ref temp);
+				BidiagonalHelpers.UnpackPtOneBased(ref matrix, rows, rows, ref tauP, rows, ref temp);
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref temp, rows);
 				MatrixOps.copymatrix(ref vt, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
 				MatrixOps.matrixmatrixmultiply(ref temp, 1, rows, 1, rows, false, ref matrix, 1, rows, 1, columns, false, 1, ref vt, 1, rows, 1, columns, 0, ref work);
@@ -439,10 +439,10 @@ internal sealed class MatrixDecomposition
 		{
 
 			// Matrix is square or moderately wide
-			BidiagonalHelpers.lmp(ref matrix, rows, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmq(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lms(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmu(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.ReduceOneBased(ref matrix, rows, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQOneBased(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackPtOneBased(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
 			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
@@ -453,10 +453,10 @@ internal sealed class MatrixDecomposition
 		{
 
 			// Matrix is moderately tall
-			BidiagonalHelpers.lmp(ref matrix, rows, columns, ref tauQ, ref tauP);
-			BidiagonalHelpers.lmq(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
-			BidiagonalHelpers.lms(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
-			BidiagonalHelpers.lmu(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
+			BidiagonalHelpers.ReduceOneBased(ref matrix, rows, columns, ref tauQ, ref tauP);
+			BidiagonalHelpers.UnpackQOneBased(ref matrix, rows, columns, ref tauQ, uColumns, ref u);
+			BidiagonalHelpers.UnpackPtOneBased(ref matrix, rows, columns, ref tauP, vtRows, ref vt);
+			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			if (additionalMemory < 2 | uNeeded == 0)
 			{
 				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, uRows, ref matrix, 0, ref vt, vtColumns);
