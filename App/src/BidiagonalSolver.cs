@@ -4,14 +4,14 @@ using System;
 /// Singular value decomposition of a bidiagonal matrix, B = Qb * S * Pb^T, by one-sided Jacobi
 /// rotations. The singular values come back in d in descending order, and the given matrices are
 /// updated: U := U * Qb (nru x n), C := Qb^T * C (n x ncc), VT := Pb^T * VT (n x ncvt).
-/// abdx indexes from 0; abdy does the same on arrays indexed from 1. Both return false when the
-/// rotations have not converged.
+/// Solve indexes from 0; SolveOneBased does the same on arrays indexed from 1. Both return false
+/// when the rotations have not converged.
 /// </summary>
 internal static class BidiagonalSolver
 {
 	private const int MaxSweeps = 100;
 
-	public static bool abdx(ref double[] d, double[] e, int n, bool isUpper, bool isFractionalAccuracyRequired, ref double[,] u, int nru, ref double[,] c, int ncc, ref double[,] vt, int ncvt)
+	public static bool Solve(ref double[] d, double[] e, int n, bool isUpper, bool isFractionalAccuracyRequired, ref double[,] u, int nru, ref double[,] c, int ncc, ref double[,] vt, int ncvt)
 	{
 		if (n == 0)
 		{
@@ -123,7 +123,7 @@ internal static class BidiagonalSolver
 		return converged;
 	}
 
-	public static bool abdy(ref double[] d, double[] e, int n, bool isUpper, bool isFractionalAccuracyRequired, ref double[,] u, int nru, ref double[,] c, int ncc, ref double[,] vt, int ncvt)
+	public static bool SolveOneBased(ref double[] d, double[] e, int n, bool isUpper, bool isFractionalAccuracyRequired, ref double[,] u, int nru, ref double[,] c, int ncc, ref double[,] vt, int ncvt)
 	{
 		if (n == 0)
 		{
@@ -136,7 +136,7 @@ internal static class BidiagonalSolver
 		double[,] u0 = Shift(u, nru, n, 1, 0);
 		double[,] c0 = Shift(c, n, ncc, 1, 0);
 		double[,] vt0 = Shift(vt, n, ncvt, 1, 0);
-		bool result = abdx(ref d0, e0, n, isUpper, isFractionalAccuracyRequired, ref u0, nru, ref c0, ncc, ref vt0, ncvt);
+		bool result = Solve(ref d0, e0, n, isUpper, isFractionalAccuracyRequired, ref u0, nru, ref c0, ncc, ref vt0, ncvt);
 		Array.Copy(d0, 0, d, 1, n);
 		MatrixOps.copymatrix(ref u0, 0, nru - 1, 0, n - 1, ref u, 1, nru, 1, n);
 		MatrixOps.copymatrix(ref c0, 0, n - 1, 0, ncc - 1, ref c, 1, n, 1, ncc);

@@ -108,7 +108,7 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.Reduce(ref matrix, columns, columns, ref tauQ, ref tauP);
 				BidiagonalHelpers.UnpackPt(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
 				BidiagonalHelpers.UnpackDiagonals(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref matrix, 0, ref vt, vtColumns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref matrix, 0, ref vt, vtColumns);
 				return result;
 			}
 			// ComputeQ must run before the clearing loop, because it receives the same matrix and
@@ -130,7 +130,7 @@ internal sealed class MatrixDecomposition
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.MultiplyByQ(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, rows, ref matrix, 0, ref vt, vtColumns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, columns, isUpper, true, ref u, rows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
@@ -138,7 +138,7 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.UnpackQ(ref matrix, columns, columns, ref tauQ, columns, ref temp);
 				MatrixOps.copymatrix(ref u, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
 				MatrixOps.inplacetranspose(ref temp, 0, columns - 1, 0, columns - 1, ref work);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref temp, columns, ref vt, vtColumns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, columns, isUpper, true, ref u, 0, ref temp, columns, ref vt, vtColumns);
 				MatrixOps.matrixmatrixmultiply(ref matrix, 0, rows - 1, 0, columns - 1, false, ref temp, 0, columns - 1, 0, columns - 1, true, 1, ref u, 0, rows - 1, 0, columns - 1, 0, ref work);
 			}
 			return result;
@@ -171,7 +171,7 @@ internal sealed class MatrixDecomposition
 				MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 				// Here u goes in the solver's second matrix slot, not the first as in the tall
 				// branch.
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, 0);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, 0);
 				MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 				return result;
 			}
@@ -196,12 +196,12 @@ internal sealed class MatrixDecomposition
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.MultiplyByP(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, columns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, columns);
 			}
 			else
 			{
 				BidiagonalHelpers.UnpackPt(ref matrix, rows, rows, ref tauP, rows, ref temp);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref temp, rows);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, rows, isUpper, true, ref matrix, 0, ref u, uRows, ref temp, rows);
 				MatrixOps.copymatrix(ref vt, 0, rows - 1, 0, columns - 1, ref matrix, 0, rows - 1, 0, columns - 1);
 				MatrixOps.matrixmatrixmultiply(ref temp, 0, rows - 1, 0, rows - 1, false, ref matrix, 0, rows - 1, 0, columns - 1, false, 1, ref vt, 0, rows - 1, 0, columns - 1, 0, ref work);
 			}
@@ -218,7 +218,7 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.UnpackDiagonals(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
 			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
-			result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
+			result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, minMn, isUpper, true, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
 			MatrixOps.inplacetranspose(ref u, 0, uRows - 1, 0, uColumns - 1, ref work);
 			return result;
 		}
@@ -233,7 +233,7 @@ internal sealed class MatrixDecomposition
 			// The temp path runs only when additionalMemory is at least 2 and u is requested.
 			if (additionalMemory < 2 | uNeeded == 0)
 			{
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref u, uRows, ref matrix, 0, ref vt, vtColumns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, minMn, isUpper, true, ref u, uRows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
@@ -241,7 +241,7 @@ internal sealed class MatrixDecomposition
 				// second copyandtranspose writes it back into u afterwards.
 				temp = new double[minMn, rows];
 				MatrixOps.copyandtranspose(ref u, 0, rows - 1, 0, minMn - 1, ref temp, 0, minMn - 1, 0, rows - 1);
-				result = BidiagonalSolver.abdx(ref singularValues, superDiagonal, minMn, isUpper, true, ref u, 0, ref temp, rows, ref vt, vtColumns);
+				result = BidiagonalSolver.Solve(ref singularValues, superDiagonal, minMn, isUpper, true, ref u, 0, ref temp, rows, ref vt, vtColumns);
 				MatrixOps.copyandtranspose(ref temp, 0, minMn - 1, 0, rows - 1, ref u, 0, rows - 1, 0, minMn - 1);
 			}
 			return result;
@@ -345,9 +345,9 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.ReduceOneBased(ref matrix, columns, columns, ref tauQ, ref tauP);
 				BidiagonalHelpers.UnpackPtOneBased(ref matrix, columns, columns, ref tauP, vtRows, ref vt);
 				BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, columns, columns, ref isUpper, ref singularValues, ref superDiagonal);
-				// The boolean passed to abdy is false here, while the zero-based method passes
-				// true to abdx.
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref matrix, 0, ref vt, vtColumns);
+				// The boolean passed to SolveOneBased is false here, while the zero-based method
+				// passes true to Solve.
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref matrix, 0, ref vt, vtColumns);
 				return result;
 			}
 			MatrixDecomposition2.DecomposeQrFull(ref matrix, rows, columns, ref tau);
@@ -365,7 +365,7 @@ internal sealed class MatrixDecomposition
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.MultiplyByQOneBased(ref matrix, columns, columns, ref tauQ, ref u, rows, columns, true, false);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, rows, ref matrix, 0, ref vt, vtColumns);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, columns, isUpper, false, ref u, rows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
@@ -373,7 +373,7 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.UnpackQOneBased(ref matrix, columns, columns, ref tauQ, columns, ref temp);
 				MatrixOps.copymatrix(ref u, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
 				MatrixOps.inplacetranspose(ref temp, 1, columns, 1, columns, ref work);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref temp, columns, ref vt, vtColumns);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, columns, isUpper, false, ref u, 0, ref temp, columns, ref vt, vtColumns);
 				MatrixOps.matrixmatrixmultiply(ref matrix, 1, rows, 1, columns, false, ref temp, 1, columns, 1, columns, true, 1, ref u, 1, rows, 1, columns, 0, ref work);
 			}
 			return result;
@@ -402,7 +402,7 @@ internal sealed class MatrixDecomposition
 				BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, rows, ref isUpper, ref singularValues, ref superDiagonal);
 				work = new double[rows + 1];
 				MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, 0);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, 0);
 				MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 				return result;
 			}
@@ -423,12 +423,12 @@ internal sealed class MatrixDecomposition
 			if (additionalMemory < 1)
 			{
 				BidiagonalHelpers.MultiplyByPOneBased(ref matrix, rows, rows, ref tauP, ref vt, rows, columns, false, true);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, columns);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, columns);
 			}
 			else
 			{
 				BidiagonalHelpers.UnpackPtOneBased(ref matrix, rows, rows, ref tauP, rows, ref temp);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref temp, rows);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, rows, isUpper, false, ref matrix, 0, ref u, uRows, ref temp, rows);
 				MatrixOps.copymatrix(ref vt, 1, rows, 1, columns, ref matrix, 1, rows, 1, columns);
 				MatrixOps.matrixmatrixmultiply(ref temp, 1, rows, 1, rows, false, ref matrix, 1, rows, 1, columns, false, 1, ref vt, 1, rows, 1, columns, 0, ref work);
 			}
@@ -445,7 +445,7 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			work = new double[rows + 1];
 			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
-			result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
+			result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, minMn, isUpper, false, ref matrix, 0, ref u, uRows, ref vt, vtColumns);
 			MatrixOps.inplacetranspose(ref u, 1, uRows, 1, uColumns, ref work);
 			return result;
 		}
@@ -459,14 +459,14 @@ internal sealed class MatrixDecomposition
 			BidiagonalHelpers.UnpackDiagonalsOneBased(ref matrix, rows, columns, ref isUpper, ref singularValues, ref superDiagonal);
 			if (additionalMemory < 2 | uNeeded == 0)
 			{
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, uRows, ref matrix, 0, ref vt, vtColumns);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, uRows, ref matrix, 0, ref vt, vtColumns);
 			}
 			else
 			{
 				// Sized minMn+1 by rows+1 so that the one-based ranges used by copyandtranspose fit.
 				temp = new double[minMn + 1, rows + 1];
 				MatrixOps.copyandtranspose(ref u, 1, rows, 1, minMn, ref temp, 1, minMn, 1, rows);
-				result = BidiagonalSolver.abdy(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, 0, ref temp, rows, ref vt, vtColumns);
+				result = BidiagonalSolver.SolveOneBased(ref singularValues, superDiagonal, minMn, isUpper, false, ref u, 0, ref temp, rows, ref vt, vtColumns);
 				MatrixOps.copyandtranspose(ref temp, 1, minMn, 1, rows, ref u, 1, rows, 1, minMn);
 			}
 			return result;
