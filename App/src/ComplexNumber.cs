@@ -1,41 +1,41 @@
 /// <summary>
-/// A complex number: hym is the real part, hyn the imaginary part.
+/// A complex number.
 /// </summary>
 public struct ComplexNumber
 {
-	public double hym;
+	public double Real;
 
-	public double hyn;
+	public double Imaginary;
 
 	public static explicit operator ComplexNumber(double value)
 	{
-		return new ComplexNumber { hym = value };
+		return new ComplexNumber { Real = value };
 	}
 
 	public static ComplexNumber operator +(ComplexNumber a, ComplexNumber b)
 	{
-		return new ComplexNumber { hym = a.hym + b.hym, hyn = a.hyn + b.hyn };
+		return new ComplexNumber { Real = a.Real + b.Real, Imaginary = a.Imaginary + b.Imaginary };
 	}
 
 	public static ComplexNumber operator *(ComplexNumber a, ComplexNumber b)
 	{
-		return new ComplexNumber { hym = a.hym * b.hym - a.hyn * b.hyn, hyn = a.hym * b.hyn + a.hyn * b.hym };
+		return new ComplexNumber { Real = a.Real * b.Real - a.Imaginary * b.Imaginary, Imaginary = a.Real * b.Imaginary + a.Imaginary * b.Real };
 	}
 
 	public static ComplexNumber operator -(ComplexNumber a, ComplexNumber b)
 	{
-		return new ComplexNumber { hym = a.hym - b.hym, hyn = a.hyn - b.hyn };
+		return new ComplexNumber { Real = a.Real - b.Real, Imaginary = a.Imaginary - b.Imaginary };
 	}
 
 	public static ComplexNumber operator /(ComplexNumber a, ComplexNumber b)
 	{
-		double d = b.hym * b.hym + b.hyn * b.hyn;
-		return new ComplexNumber { hym = (a.hym * b.hym + a.hyn * b.hyn) / d, hyn = (a.hyn * b.hym - a.hym * b.hyn) / d };
+		double d = b.Real * b.Real + b.Imaginary * b.Imaginary;
+		return new ComplexNumber { Real = (a.Real * b.Real + a.Imaginary * b.Imaginary) / d, Imaginary = (a.Imaginary * b.Real - a.Real * b.Imaginary) / d };
 	}
 
 	public static bool operator ==(ComplexNumber a, ComplexNumber b)
 	{
-		return a.hym == b.hym && a.hyn == b.hyn;
+		return a.Real == b.Real && a.Imaginary == b.Imaginary;
 	}
 
 	public static bool operator !=(ComplexNumber a, ComplexNumber b)
@@ -50,6 +50,6 @@ public struct ComplexNumber
 
 	public override int GetHashCode()
 	{
-		return hym.GetHashCode() ^ hyn.GetHashCode();
+		return Real.GetHashCode() ^ Imaginary.GetHashCode();
 	}
 }

@@ -50,13 +50,13 @@ public sealed class LinearAlgebraHelper
                 // Dividing by the largest element before squaring keeps the tail norm finite even
                 // for huge entries.
                 ComplexNumber scaled = x[i] / (ComplexNumber)maxAbs;
-                tailNorm += (scaled * RandomSource.ComplexConjugate(scaled)).hym;
+                tailNorm += (scaled * RandomSource.ComplexConjugate(scaled)).Real;
             }
             tailNorm = System.Math.Sqrt(tailNorm) * maxAbs;
         }
 
-        double alphaRe = alpha.hym;
-        double alphaIm = alpha.hyn;
+        double alphaRe = alpha.Real;
+        double alphaIm = alpha.Imaginary;
         // A real alpha with a zero tail needs no reflection; tau stays 0 and only the scaling is
         // undone.
         if (tailNorm == 0.0 && alphaIm == 0.0)
@@ -76,8 +76,8 @@ public sealed class LinearAlgebraHelper
             beta = -beta;
         }
 
-        tau.hym = (beta - alphaRe) / beta;
-        tau.hyn = -(alphaIm / beta);
+        tau.Real = (beta - alphaRe) / beta;
+        tau.Imaginary = -(alphaIm / beta);
         alpha = (ComplexNumber)1.0 / (alpha - (ComplexNumber)beta);
         if (n > 1)
         {

@@ -34,8 +34,8 @@ public sealed class RandomSource
 	/// </summary>
 	public static double ComplexAbs(ComplexNumber z)
 	{
-		double num = Math.Abs(z.hym);
-		double num2 = Math.Abs(z.hyn);
+		double num = Math.Abs(z.Real);
+		double num2 = Math.Abs(z.Imaginary);
 		double num3 = ((num > num2) ? num : num2);
 		double num4 = ((num < num2) ? num : num2);
 		double num5 = num4 / num3;
@@ -50,8 +50,8 @@ public sealed class RandomSource
 	{
 		return new ComplexNumber
 		{
-			hym = z.hym,
-			hyn = 0.0 - z.hyn
+			Real = z.Real,
+			Imaginary = 0.0 - z.Imaginary
 		};
 	}
 
@@ -59,8 +59,8 @@ public sealed class RandomSource
 	{
 		return new ComplexNumber
 		{
-			hym = z.hym * z.hym - z.hyn * z.hyn,
-			hyn = 2.0 * z.hym * z.hyn
+			Real = z.Real * z.Real - z.Imaginary * z.Imaginary,
+			Imaginary = 2.0 * z.Real * z.Imaginary
 		};
 	}
 }
