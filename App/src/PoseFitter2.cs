@@ -12,13 +12,13 @@ public sealed class PoseFitter2
 {
   DnnPoseData pose;
   Vector2[] recognitions;
-  IScreenProjection acu;
-  IDepthToCameraSpaceTable dtcst;
+  IScreenProjection projection;
+  IDepthToCameraSpaceTable depthTable;
 
-  public PoseFitter2(IScreenProjection acu, IDepthToCameraSpaceTable dtcst)
+  public PoseFitter2(IScreenProjection projection, IDepthToCameraSpaceTable depthTable)
   {
-    this.acu = acu;
-    this.dtcst = dtcst;
+    this.projection = projection;
+    this.depthTable = depthTable;
   }
 
   public void SetInput(DnnPoseData pose, Vector2[] recognitions)
@@ -30,10 +30,10 @@ public sealed class PoseFitter2
   public bool TryFit()
   {
     // Throws when no input is set; SetInput must be called first.
-    if (acu == null || pose == null || recognitions == null)
+    if (projection == null || pose == null || recognitions == null)
       throw new ArgumentException();
 
-    var tp = new PoseOptimizer(acu, dtcst, pose, recognitions);
+    var tp = new PoseOptimizer(projection, depthTable, pose, recognitions);
 
     // Returns false without touching the pose when no anchor joint has a detection or the anchor
     // cannot be projected.
@@ -56,7 +56,7 @@ public sealed class PoseFitter2
   {
     DnnPoseData pose;
     Vector2[] references;
-    IScreenProjection acu;
+    IScreenProjection projection;
 
     Vector3 center;
     Vector3 offset;
@@ -76,13 +76,13 @@ public sealed class PoseFitter2
     readonly float angleStep = 0.0017453294f;
     readonly Vector2 shift_limitation = new Vector2(0.025f, 0.075f);
 
-    public PoseOptimizer(IScreenProjection acu, IDepthToCameraSpaceTable dtcst, DnnPoseData poseData, Vector2[] recognitions)
+    public PoseOptimizer(IScreenProjection projection, IDepthToCameraSpaceTable depthTable, DnnPoseData poseData, Vector2[] recognitions)
     {
-      this.acu = acu;
+      this.projection = projection;
       this.pose = poseData;
       this.references = recognitions;
 
-      Initialize(dtcst);
+      Initialize(depthTable);
     }
 
     private int VariableCount
@@ -111,7 +111,7 @@ public sealed class PoseFitter2
       return GetErrorObjectiveFunction(ref rotationQ, ref shiftV, scaleV);
     }
 
-    void Initialize(IDepthToCameraSpaceTable dtcst)
+    void Initialize(IDepthToCameraSpaceTable depthTable)
     {
       // The anchor joint is searched in the additional index order first, then by plain index.
       int? begin = FindFirstAvailableJoint();
@@ -128,12 +128,12 @@ public sealed class PoseFitter2
       var spaceCoordinats = pose.JointPositionsM[begin.Value];
       // The anchor is moved to where its 2D detection back-projects at the joint's negated depth,
       // and the same offset is applied to every joint.
-      var correctSpase = NumericsExtensions.ToNumerics(dtcst.GetSpaceCoordinates(reference.X, reference.Y, -pose.JointPositionsM[begin.Value].Z));
+      var correctSpase = NumericsExtensions.ToNumerics(depthTable.GetSpaceCoordinates(reference.X, reference.Y, -pose.JointPositionsM[begin.Value].Z));
 
       offset = correctSpase - spaceCoordinats;
       center = pose.JointPositionsM[begin.Value] + offset;
 
-      var projectCenter = acu.TryProjectToScreen(VectorConversions.ToSharpDXVector3(center));
+      var projectCenter = projection.TryProjectToScreen(VectorConversions.ToSharpDXVector3(center));
       if (projectCenter == null)
       {
         isCorrectData = false;
@@ -147,7 +147,7 @@ public sealed class PoseFitter2
       {
         var joint = pose.JointPositionsM[i] + offset;
 
-        var proj = acu.TryProjectToScreen(VectorConversions.ToSharpDXVector3(joint));
+        var proj = projection.TryProjectToScreen(VectorConversions.ToSharpDXVector3(joint));
         if (NumericsExtensions.IsNaN(references[i]) || proj == null)
           continue;
 
@@ -215,7 +215,7 @@ public sealed class PoseFitter2
           continue;
 
         var correcrtPosition = GetCorrectPosition(ref joints[j], ref rotation, ref shift, scale);
-        var local = acu.TryProjectToScreen(VectorConversions.ToSharpDXVector3(correcrtPosition));
+        var local = projection.TryProjectToScreen(VectorConversions.ToSharpDXVector3(correcrtPosition));
         if (local == null)
           continue;
 
