@@ -648,7 +648,7 @@ public sealed class CameraMatrix2 : TransformMatrix
     private CameraMatrix intrinsics;
     private Transform3 rotation;
     private Vector32 translation;
-    public CameraMatrix2(CameraMatrix cameraMatrix) : base(TransformMatrix.pva())
+    public CameraMatrix2(CameraMatrix cameraMatrix) : base(TransformMatrix.Identity())
         {
         SetIntrinsics(cameraMatrix);
         UpdateDecomposition();

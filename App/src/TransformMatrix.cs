@@ -44,7 +44,7 @@ public partial class TransformMatrix : Matrix3
     /// <summary>
     /// The identity transform [I | 0], made once; callers copy it through the constructors.
     /// </summary>
-    public static TransformMatrix pva()
+    public static TransformMatrix Identity()
     {
         if (cachedInstance == null)
         {

@@ -42,7 +42,7 @@ public sealed partial class Transformer : Buffer3
     Vector4Value ComputeRotation(Vector32 first, Vector32 second, Transform3 rotation, Vector32 translation)
     {
         var transform = new TransformMatrix(rotation, translation);
-        var builder = new MatrixBuilder(TransformMatrix.pva(), transform);
+        var builder = new MatrixBuilder(TransformMatrix.Identity(), transform);
         return builder.BuildFromTwo(first, second);
     }
 
