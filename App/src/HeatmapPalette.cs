@@ -65,7 +65,7 @@ internal sealed partial class HeatmapPalette : IImageSource
       {
         // Both buffers are released in finally blocks, so the conversion failing never leaves
         // either one locked.
-        this.kby(source, target);
+        this.ConvertToBgr32(source, target);
       }
       finally
       {
@@ -82,7 +82,7 @@ internal sealed partial class HeatmapPalette : IImageSource
   /// Each 16-bit depth sample, shifted down to its 13-bit palette index, becomes one Bgr32 pixel of
   /// the palette colour.
   /// </summary>
-  private void kby(byte[] source, byte[] target)
+  private void ConvertToBgr32(byte[] source, byte[] target)
   {
     for (int pixel = 0; pixel < target.Length / 4; ++pixel)
     {
