@@ -67,17 +67,17 @@ public sealed class ActorColorScheme
     /// </summary>
     public ActorColorScheme(PaletteEncoder a)
     {
-        HandsColors.osl(a);
-        HeadColors.osl(a);
-        HeadShadeDark.osl(a);
-        HeadShadeLight.osl(a);
-        HeadShadeMid.osl(a);
-        ShirtColors.osl(a);
-        PantsColors.osl(a);
-        ShoeColors.osl(a);
-        ShoeSoleColors.osl(a);
-        HairColors.osl(a);
-        ArmColors.osl(a);
+        HandsColors.Register(a);
+        HeadColors.Register(a);
+        HeadShadeDark.Register(a);
+        HeadShadeLight.Register(a);
+        HeadShadeMid.Register(a);
+        ShirtColors.Register(a);
+        PantsColors.Register(a);
+        ShoeColors.Register(a);
+        ShoeSoleColors.Register(a);
+        HairColors.Register(a);
+        ArmColors.Register(a);
         // Each ramp is bound to the two pairs it sits between: shirt to pants, shirt to arm, and
         // arm to hands. The pairs are set up with the encoder first, so binding comes last.
         ShirtLengthRamp.Bind(a, ShirtColors, PantsColors);

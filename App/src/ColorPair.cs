@@ -31,7 +31,7 @@ public sealed class ColorPair
     /// <summary>
     /// Registers the pair with the encoder and writes the current value into it.
     /// </summary>
-    public void osl(PaletteEncoder encoder)
+    public void Register(PaletteEncoder encoder)
     {
         this.encoder = encoder;
         encoder[Key] = value;
