@@ -152,7 +152,7 @@ namespace App.Views
 
         void OnMenuButtonClick(object sender, RoutedEventArgs e)
         {
-            dul.aetm(this, ((Button)sender).ContextMenu, ref hintOwner);
+            PanelMenuHelper.OpenMenu(this, ((Button)sender).ContextMenu, ref hintOwner);
         }
 
         void OnRecordClick(object sender, RoutedEventArgs e)

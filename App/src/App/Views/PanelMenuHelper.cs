@@ -5,12 +5,12 @@ using System.Windows.Controls;
 namespace App.Views
 {
     /// <summary>
-    /// The panels' menu-button helper, under the name its caller uses: closes the hint the panel has
+    /// The panels' menu-button helper: closes the hint the panel has
     /// open (forgetting its owner, so the next press shows it again) and opens the button's menu.
     /// </summary>
-    internal static class dul
+    internal static class PanelMenuHelper
     {
-        public static void aetm(FrameworkElement panel, ContextMenu menu, ref object hintOwner)
+        public static void OpenMenu(FrameworkElement panel, ContextMenu menu, ref object hintOwner)
         {
             HintPopup.GetCurrent()?.Close();
             hintOwner = null;
