@@ -44,8 +44,8 @@ public sealed class DepthScaleModifier : DeformerBase
 
     private double FootPenalty(Pose3D rootPose)
     {
-        Bone3D RFoot = ork().GetSelectedCharacter().RFoot;
-        double pel1 = (IterRFoot(RFoot, rootPose) + IterRFoot(ork().GetSelectedCharacter().LFoot, rootPose)) * Weight * depthScale;
+        Bone3D RFoot = GetSession().GetSelectedCharacter().RFoot;
+        double pel1 = (IterRFoot(RFoot, rootPose) + IterRFoot(GetSession().GetSelectedCharacter().LFoot, rootPose)) * Weight * depthScale;
         return pel1;
     }
 
@@ -74,14 +74,14 @@ public sealed class ActorModifierStack : DeformerBase
 
     public ActorModifierStack(SessionSnapshot sourceState) : base(sourceState)
     {
-        sampler = new BonePoseSampler(ork());
-        limbModifier = new LegPostureError(ork());
-        armLegModifier = new ArmLegPoseModifier(ork());
-        depthScaleModifier = new DepthScaleModifier(ork());
-        costEvaluator = new PoseCostEvaluator(ork());
-        handModifier = new HandModifier(ork());
-        deviationScorer = new PoseCostTerm(ork());
-        clavicleController = new ClavicleController(ork());
+        sampler = new BonePoseSampler(GetSession());
+        limbModifier = new LegPostureError(GetSession());
+        armLegModifier = new ArmLegPoseModifier(GetSession());
+        depthScaleModifier = new DepthScaleModifier(GetSession());
+        costEvaluator = new PoseCostEvaluator(GetSession());
+        handModifier = new HandModifier(GetSession());
+        deviationScorer = new PoseCostTerm(GetSession());
+        clavicleController = new ClavicleController(GetSession());
         SetActive(true);
     }
 
@@ -134,23 +134,23 @@ public sealed class ActorModifierStack : DeformerBase
         {
             limbModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (ork().GetIsDepthVideo())
+        if (GetSession().GetIsDepthVideo())
         {
             armLegModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
         handModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
-        if (ork().GetTrackingOptions().LimitJoints)
+        if (GetSession().GetTrackingOptions().LimitJoints)
         {
             deviationScorer.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (ork().GetTrackingOptions().SmoothTrajectory)
+        if (GetSession().GetTrackingOptions().SmoothTrajectory)
         {
             clavicleController.__n97a15d36eaa8a24037494097(bodyFrames, scores);
         }
-        if (ork().GetTrackingOptions().UseDepth)
+        if (GetSession().GetTrackingOptions().UseDepth)
         {
             depthScaleModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
-            if (ork().GetTrackingOptions().UseColor)
+            if (GetSession().GetTrackingOptions().UseColor)
             {
                 costEvaluator.__n97a15d36eaa8a24037494097(bodyFrames, scores);
             }
@@ -167,18 +167,18 @@ public sealed class ActorModifierStack : DeformerBase
         }
         armLegModifier.__ndfe235c50c3380c096e67ea5(frame);
         handModifier.__ndfe235c50c3380c096e67ea5(frame);
-        if (ork().GetTrackingOptions().LimitJoints)
+        if (GetSession().GetTrackingOptions().LimitJoints)
         {
             deviationScorer.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (ork().GetTrackingOptions().SmoothTrajectory)
+        if (GetSession().GetTrackingOptions().SmoothTrajectory)
         {
             clavicleController.__ndfe235c50c3380c096e67ea5(frame);
         }
-        if (ork().GetTrackingOptions().UseDepth)
+        if (GetSession().GetTrackingOptions().UseDepth)
         {
             depthScaleModifier.__ndfe235c50c3380c096e67ea5(frame);
-            if (ork().GetTrackingOptions().UseColor)
+            if (GetSession().GetTrackingOptions().UseColor)
             {
                 costEvaluator.__ndfe235c50c3380c096e67ea5(frame);
             }

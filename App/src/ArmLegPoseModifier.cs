@@ -17,7 +17,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         : base(jointShiftedCostSettings)
     {
         // One factor slot per bone, indexed by bone depth.
-        jointFactor = new float[ork().GetSelectedCharacter().Bones.Count];
+        jointFactor = new float[GetSession().GetSelectedCharacter().Bones.Count];
         SetShoulderCorrection(true);
     }
 
@@ -48,12 +48,12 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         // Cleared first, so with no selected pose every factor is 0 and the cost is 0.
         Array.Clear(jointFactor, 0, jointFactor.Length);
-        if (ork().GetSelectedPose() != null)
+        if (GetSession().GetSelectedPose() != null)
         {
-            ComputeFactorPair(ork().GetSelectedCharacter().LShoulder);
-            ComputeFactorPair(ork().GetSelectedCharacter().RShoulder);
-            ComputeFactorPair(ork().GetSelectedCharacter().LThigh);
-            ComputeFactorPair(ork().GetSelectedCharacter().RThigh);
+            ComputeFactorPair(GetSession().GetSelectedCharacter().LShoulder);
+            ComputeFactorPair(GetSession().GetSelectedCharacter().RShoulder);
+            ComputeFactorPair(GetSession().GetSelectedCharacter().LThigh);
+            ComputeFactorPair(GetSession().GetSelectedCharacter().RThigh);
         }
     }
 
@@ -66,7 +66,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         Vector3 vector;
         Vector3 vector2 = bone.Joint.GetDir();
-        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetDir(), ork().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
+        Vector3 v = Vector3.Transform(bone.Children[0].Joint.GetDir(), GetSession().GetSelectedPose().Rotations[bone.Children[0].GetDepth()]);
         vector = v;
         float num = Math.Abs(VectorAngles.AngleBetweenDegrees(vector2, vector));
         float num2 = 10f;
@@ -102,11 +102,11 @@ public sealed class ArmLegPoseModifier : DeformerBase
         double num = 0.0;
         if (IsShoulderCorrectionEnabled())
         {
-            num += 0.3 * GetSideCost(pose, ork().GetSelectedCharacter().LShoulder);
-            num += 0.3 * GetSideCost(pose, ork().GetSelectedCharacter().RShoulder);
+            num += 0.3 * GetSideCost(pose, GetSession().GetSelectedCharacter().LShoulder);
+            num += 0.3 * GetSideCost(pose, GetSession().GetSelectedCharacter().RShoulder);
         }
-        num += 2.0 * GetSideCost(pose, ork().GetSelectedCharacter().LThigh);
-        num += 2.0 * GetSideCost(pose, ork().GetSelectedCharacter().RThigh);
+        num += 2.0 * GetSideCost(pose, GetSession().GetSelectedCharacter().LThigh);
+        num += 2.0 * GetSideCost(pose, GetSession().GetSelectedCharacter().RThigh);
         return num * Weight;
     }
 
@@ -115,7 +115,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         double result = 0.0;
         if (jointFactor[thighBone.GetDepth()] > 0f)
         {
-            float num = thighBone.Joint.GetTwistAngle(pose.Rotations[thighBone.GetDepth()], ork().GetTrackingOptions().JointLimitsMode);
+            float num = thighBone.Joint.GetTwistAngle(pose.Rotations[thighBone.GetDepth()], GetSession().GetTrackingOptions().JointLimitsMode);
             float num2 = 1f;
             if (IsDoubleCostBone(thighBone, num))
             {
@@ -133,7 +133,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
     {
         // Right thigh with negative flexion or left thigh with positive flexion costs ten times
         // more.
-        if ((ork().GetSelectedCharacter().RThigh == bone && flexion < 0f) || (ork().GetSelectedCharacter().LThigh == bone && flexion > 0f))
+        if ((GetSession().GetSelectedCharacter().RThigh == bone && flexion < 0f) || (GetSession().GetSelectedCharacter().LThigh == bone && flexion > 0f))
         {
             return true;
         }

@@ -19,7 +19,7 @@ public sealed class BonePoseSampler : DeformerBase
 		double an = Weight;
 		for (int i = 1; i < pose.Rotations.Length; ++i)
 		{
-			double diff = ork().GetSelectedCharacter().Bones[i].RotationInBindPose.AngleTo(pose.Rotations[i]) * 4.0 * an;
+			double diff = GetSession().GetSelectedCharacter().Bones[i].RotationInBindPose.AngleTo(pose.Rotations[i]) * 4.0 * an;
 			sum += diff;
 		}
 		return sum;

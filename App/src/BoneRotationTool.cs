@@ -517,8 +517,8 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
 
     public override void __ndfe235c50c3380c096e67ea5(int frameCount) {
         base.__ndfe235c50c3380c096e67ea5(frameCount);
-        ankleHeightParameter.SetValue<float>(ork().GetSelectedCharacter().AnkleHeight);
-        toeHeightParameter.SetValue<float>(ork().GetSelectedCharacter().ToeHeight);
+        ankleHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().AnkleHeight);
+        toeHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().ToeHeight);
     }
 
     public override void __n97a15d36eaa8a24037494097(PoseStore[] frames, double[] heights) {
@@ -538,7 +538,7 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
     }
 
     private float GetBoneCoord(evveTix.CharacterAnimation.Bone3D bone) {
-        return RenderPass.ToTexelCoord(bone.GetDepth(), ork().GetSelectedCharacter().Bones.Count);
+        return RenderPass.ToTexelCoord(bone.GetDepth(), GetSession().GetSelectedCharacter().Bones.Count);
     }
 
     public void AccumulateHeights(double[] heights) {

@@ -12,8 +12,8 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
     public override void __ndfe235c50c3380c096e67ea5(int step)
     {
         base.__ndfe235c50c3380c096e67ea5(step);
-        rightClavicleRotation = ComputeClavicleRotation(ork().GetSelectedCharacter().RClavicle, ork().GetSelectedPose(), out rightClavicleBend);
-        leftClavicleRotation = ComputeClavicleRotation(ork().GetSelectedCharacter().LClavicle, ork().GetSelectedPose(), out leftClavicleBend);
+        rightClavicleRotation = ComputeClavicleRotation(GetSession().GetSelectedCharacter().RClavicle, GetSession().GetSelectedPose(), out rightClavicleBend);
+        leftClavicleRotation = ComputeClavicleRotation(GetSession().GetSelectedCharacter().LClavicle, GetSession().GetSelectedPose(), out leftClavicleBend);
         effect.Parameters["LClavicleRotation"].SetValue(leftClavicleRotation);
         effect.Parameters["RClavicleRotation"].SetValue(rightClavicleRotation);
         effect.Parameters["LClavicleBend"].SetValue(leftClavicleBend);
@@ -30,7 +30,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
 
     private Vector3 ComputeClavicleRotation(Bone3D bone, Pose3D pose, out float bend)
     {
-        float preferedClavicleAngleInDegrees = ork().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(ork().GetSelectedCharacter().LClavicle, pose);
+        float preferedClavicleAngleInDegrees = GetSession().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(GetSession().GetSelectedCharacter().LClavicle, pose);
         // The bend is the preferred angle scaled by 38 degrees, so 19 degrees gives 0.5 and 38
         // gives 1.
         bend = preferedClavicleAngleInDegrees / 38f;

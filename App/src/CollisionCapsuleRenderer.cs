@@ -116,7 +116,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     {
         // Proportions must be copied before the capsules are built, since the capsule data is read
         // from the bones.
-        character.CopyProportionsFrom(ork().GetSelectedCharacter());
+        character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
         UploadCapsules();
         SelectTechniques(passCount);
     }

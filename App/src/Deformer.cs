@@ -71,20 +71,20 @@ public sealed partial class Deformer : DeformerBase
 
         // Without a current pose source nothing is uploaded and urs is not advanced for this
         // frame.
-        if (ork().GetSelectedCharacterFrame() == null)
+        if (GetSession().GetSelectedCharacterFrame() == null)
             return;
 
-        character.CopyProportionsFrom(ork().GetSelectedCharacter());
+        character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
 
 
         // Bone data is uploaded before the anchor points and the urs call that reads the rotation
         // buffer.
         poseUploader.UploadBoneData();
-        if (ork().GetSelectedCharacterFrame().JointPositions != null)
+        if (GetSession().GetSelectedCharacterFrame().JointPositions != null)
         {
             // Передамем в структурированный буфер координаты опорных точек
             for (int i = 0; i < anchorPoints.Length; i++)
-                anchorPoints[i] = ork().GetSelectedCharacterFrame().JointPositions[i];
+                anchorPoints[i] = GetSession().GetSelectedCharacterFrame().JointPositions[i];
             // Discard lets the driver hand out fresh memory, so the previous contents are not
             // kept.
             anchorBuffer.SetData(anchorPoints, 0, 0, 0, SetDataOptions.Discard);
@@ -101,7 +101,7 @@ public sealed partial class Deformer : DeformerBase
         // A lone pose without a key pose gets a clone of the current one, so the upload always has
         // a reference pose.
         if (poses.Length == 1 && poses[0].KeyPose1 == null)
-            poses[0].KeyPose1 = ork().GetSelectedPose().Clone();
+            poses[0].KeyPose1 = GetSession().GetSelectedPose().Clone();
 
         poseUploader.UploadPoses(poses);
 

@@ -20,7 +20,7 @@ public abstract class DeformerBase : IDisposable
 		this.snapshot = snapshot;
 	}
 
-	public SessionSnapshot ork()
+	public SessionSnapshot GetSession()
 	{
 		return snapshot;
 	}

@@ -31,8 +31,8 @@ internal sealed class FootContactEffect : ShaderEffectBase
     public override void SetTechnique(int index)
     {
         base.SetTechnique(index);
-        _ankleHeightParam.SetValue(ork().GetSelectedCharacter().AnkleHeight);
-        _toeHeightParam.SetValue(ork().GetSelectedCharacter().ToeHeight);
+        _ankleHeightParam.SetValue(GetSession().GetSelectedCharacter().AnkleHeight);
+        _toeHeightParam.SetValue(GetSession().GetSelectedCharacter().ToeHeight);
     }
 
     public override void UpdateBuffers()

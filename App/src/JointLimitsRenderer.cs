@@ -81,7 +81,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
     /// </summary>
     private bool UsesOldImplementation()
     {
-        return (int)ork().GetTrackingOptions().JointLimitsMode == 0;
+        return (int)GetSession().GetTrackingOptions().JointLimitsMode == 0;
     }
 
     public int GetActiveJointCount()
@@ -134,9 +134,9 @@ internal sealed class JointLimitsRenderer : DeformerBase
         int oldIndex = 0;
         int swingTwistIndex = 0;
         // Starts at 1, so bone 0 is never limited or uploaded.
-        for (int i = 1; i < ork().GetSelectedCharacter().Bones.Count; i++)
+        for (int i = 1; i < GetSession().GetSelectedCharacter().Bones.Count; i++)
         {
-            Bone3D bone = ork().GetSelectedCharacter().Bones[i];
+            Bone3D bone = GetSession().GetSelectedCharacter().Bones[i];
             var limits = bone.Joint as SwingTwistJointLimits;
             if (limits == null)
             {

@@ -33,7 +33,7 @@ public sealed class LayerBatchRenderer : MultiViewRenderer3
 	/// </summary>
 	protected override PixelFormat ChooseFormat(int characterCount)
 	{
-		if (!ork().slf())
+		if (!GetSession().slf())
 		{
 			return PixelFormats2.Rgba8Unorm;
 		}
@@ -238,7 +238,7 @@ public sealed class LayerBatchRenderer : MultiViewRenderer3
 		}
 		int rowsPerCamera = batchCount * TilesX * TilesY;
 		int targetRow = 0;
-		for (int l = 0; l < ork().skz().Count; l++)
+		for (int l = 0; l < GetSession().skz().Count; l++)
 		{
 			for (int m = 0; m < rowsPerCamera; m++)
 			{

@@ -111,7 +111,7 @@ public sealed class LegPostureError : DeformerBase
     {
         var current = pose;
         // Both legs are scored the same way and summed before being scaled by Weight.
-        double left = (ComputeCost(current, this.ork().GetSelectedCharacter().RightLeg) + ComputeCost(pose, this.ork().GetSelectedCharacter().LeftLeg)) * Weight;
+        double left = (ComputeCost(current, this.GetSession().GetSelectedCharacter().RightLeg) + ComputeCost(pose, this.GetSession().GetSelectedCharacter().LeftLeg)) * Weight;
         return left;
     }
 

@@ -34,8 +34,8 @@ public sealed class ClavicleController : DeformerBase
     {
         base.__ndfe235c50c3380c096e67ea5(subjectIndex);
 
-        rClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().RClavicle, ork().GetSelectedPose(), out rClavicleMul);
-        lClavicleOffset = GetTransformedClavicleChildOffset(ork().GetSelectedCharacter().LClavicle, ork().GetSelectedPose(), out lClavicleMul);
+        rClavicleOffset = GetTransformedClavicleChildOffset(GetSession().GetSelectedCharacter().RClavicle, GetSession().GetSelectedPose(), out rClavicleMul);
+        lClavicleOffset = GetTransformedClavicleChildOffset(GetSession().GetSelectedCharacter().LClavicle, GetSession().GetSelectedPose(), out lClavicleMul);
         
     }
 
@@ -44,8 +44,8 @@ public sealed class ClavicleController : DeformerBase
     {
         // The angle is always taken from LClavicle, so both sides share one angle and one
         // multiplier; only the offset transformed differs.
-        var angleDegrees = ork().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(
-            ork().GetSelectedCharacter().LClavicle,
+        var angleDegrees = GetSession().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(
+            GetSession().GetSelectedCharacter().LClavicle,
             pose3D);
         // Scales the preferred angle against 38 degrees, so 19 degrees gives 0.5 and 38 degrees
         // gives 1.
@@ -74,8 +74,8 @@ public sealed class ClavicleController : DeformerBase
     private double GetClavicleDeviation(evveTix.CharacterAnimation.Pose3D pose)
     {
         var off = 
-            ClavDev(ork().GetSelectedCharacter().RClavicle, pose) +
-            ClavDev(ork().GetSelectedCharacter().LClavicle, pose);
+            ClavDev(GetSession().GetSelectedCharacter().RClavicle, pose) +
+            ClavDev(GetSession().GetSelectedCharacter().LClavicle, pose);
 
         return off * Weight;
     }
@@ -88,12 +88,12 @@ public sealed class ClavicleController : DeformerBase
 
         Vector3 baseOffset;
         float mul = 0;
-        if (clavicle == ork().GetSelectedCharacter().LClavicle)
+        if (clavicle == GetSession().GetSelectedCharacter().LClavicle)
         {
             baseOffset = lClavicleOffset;
             mul = lClavicleMul;
         }
-        else if (clavicle == ork().GetSelectedCharacter().RClavicle)
+        else if (clavicle == GetSession().GetSelectedCharacter().RClavicle)
         {
             baseOffset = rClavicleOffset;
             mul = rClavicleMul;

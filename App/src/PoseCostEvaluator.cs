@@ -39,14 +39,14 @@ internal sealed class PoseCostEvaluator : DeformerBase
 	/// </summary>
 	private Matrix[] Positions(Pose3D figure)
 	{
-		Matrix[] array = new Matrix[ork().GetSelectedCharacter().Bones.Count];
+		Matrix[] array = new Matrix[GetSession().GetSelectedCharacter().Bones.Count];
 		array[0] = Matrix.RotationQuaternion(figure.Rotations[0]);
-		array[0].TranslationVector = ork().GetSelectedCharacter().Root.Offset;
+		array[0].TranslationVector = GetSession().GetSelectedCharacter().Root.Offset;
 		array[0].TranslationVector += figure.Translation;
 		// The chain is walked up from each toe's first child, which covers both the foot and toe
 		// bones read later.
-		ComputePosInImuSensorBoneSpace(figure, ork().GetSelectedCharacter().LToe.Children[0], array);
-		ComputePosInImuSensorBoneSpace(figure, ork().GetSelectedCharacter().RToe.Children[0], array);
+		ComputePosInImuSensorBoneSpace(figure, GetSession().GetSelectedCharacter().LToe.Children[0], array);
+		ComputePosInImuSensorBoneSpace(figure, GetSession().GetSelectedCharacter().RToe.Children[0], array);
 		return array;
 	}
 
@@ -67,12 +67,12 @@ internal sealed class PoseCostEvaluator : DeformerBase
 
 	private double CalculateImuSensorGroundError(Pose3D posePose, Matrix[] poses)
 	{
-		float ankleGap = ork().GetSelectedCharacter().AnkleHeight;
-		float toeGap = ork().GetSelectedCharacter().ToeHeight;
+		float ankleGap = GetSession().GetSelectedCharacter().AnkleHeight;
+		float toeGap = GetSession().GetSelectedCharacter().ToeHeight;
 		double num = 0.0;
 		// Ankles weigh 10 and toes 5. For example, an ankle 0.02 below its rest height adds 0.2
 		// before the common scale.
-		double num2 = num + 10.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().RFoot, poses, ankleGap) + 10.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().LFoot, poses, ankleGap) + 5.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().RToe, poses, toeGap) + 5.0 * CalculateImuSensorToePenetration(ork().GetSelectedCharacter().LToe, poses, toeGap);
+		double num2 = num + 10.0 * CalculateImuSensorToePenetration(GetSession().GetSelectedCharacter().RFoot, poses, ankleGap) + 10.0 * CalculateImuSensorToePenetration(GetSession().GetSelectedCharacter().LFoot, poses, ankleGap) + 5.0 * CalculateImuSensorToePenetration(GetSession().GetSelectedCharacter().RToe, poses, toeGap) + 5.0 * CalculateImuSensorToePenetration(GetSession().GetSelectedCharacter().LToe, poses, toeGap);
 		// The sum is scaled by 20 times the stage's Weight.
 		return num2 * (20.0 * Weight);
 	}

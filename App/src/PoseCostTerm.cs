@@ -36,11 +36,11 @@ public sealed class PoseCostTerm : DeformerBase
 	private double ComputeJointError(Pose3D pose)
 	{
 		return  PoseCostTerm.ComputeJointError(
-			ork().GetSelectedCharacter(), 
+			GetSession().GetSelectedCharacter(), 
 			pose, 
-			ork().GetSelectedCharacterFrame().JointWeights,
-			ork().GetSelectedCharacterFrame().JointRotations, 
-			ork().GetTrackingOptions().JointLimitsMode);
+			GetSession().GetSelectedCharacterFrame().JointWeights,
+			GetSession().GetSelectedCharacterFrame().JointRotations, 
+			GetSession().GetTrackingOptions().JointLimitsMode);
 	}
 
 	/// <summary>

@@ -18,24 +18,24 @@ public sealed class HandModifier : DeformerBase {
     /// </summary>
     private double ComputePenalty(evveTix.CharacterAnimation.Pose3D pose) {
         double penalty = 0d;
-        penalty += Weight * ComputeBoneDeviation(ork().GetSelectedCharacter().Chest, pose);
-        if (ork().GetTrackingOptions().SpineOptions == evveTix.MotionCapture.SpineTrackingOptions.FLEXIBLE_SPINE) {
+        penalty += Weight * ComputeBoneDeviation(GetSession().GetSelectedCharacter().Chest, pose);
+        if (GetSession().GetTrackingOptions().SpineOptions == evveTix.MotionCapture.SpineTrackingOptions.FLEXIBLE_SPINE) {
             penalty += 3d * Weight * ComputeSpineFlip(pose);
         }
         return penalty;
     }
     private double ComputeBoneDeviation(evveTix.CharacterAnimation.Bone3D bone, evveTix.CharacterAnimation.Pose3D pose) {
         SharpDX.Quaternion rotation = pose.Rotations[bone.GetDepth()];
-        return QuaternionMath.ShortestAngleTo(rotation, ork().GetSelectedCharacter().TPose.Rotations[bone.GetDepth()]);
+        return QuaternionMath.ShortestAngleTo(rotation, GetSession().GetSelectedCharacter().TPose.Rotations[bone.GetDepth()]);
     }
     private double ComputeSpineFlip(evveTix.CharacterAnimation.Pose3D pose) {
         SharpDX.Vector3 legDirection, spineDirection;
         double penalty;
-        SharpDX.Vector3 leftShin = SharpDX.Vector3.Transform(ork().GetSelectedCharacter().LShin.Offset, pose.Rotations[ork().GetSelectedCharacter().LThigh.GetDepth()]);
-        SharpDX.Vector3 rightShin = SharpDX.Vector3.Transform(ork().GetSelectedCharacter().RShin.Offset, pose.Rotations[ork().GetSelectedCharacter().RThigh.GetDepth()]);
+        SharpDX.Vector3 leftShin = SharpDX.Vector3.Transform(GetSession().GetSelectedCharacter().LShin.Offset, pose.Rotations[GetSession().GetSelectedCharacter().LThigh.GetDepth()]);
+        SharpDX.Vector3 rightShin = SharpDX.Vector3.Transform(GetSession().GetSelectedCharacter().RShin.Offset, pose.Rotations[GetSession().GetSelectedCharacter().RThigh.GetDepth()]);
         legDirection = 0.5f * (leftShin + rightShin);
         legDirection.Normalize();
-        spineDirection = SharpDX.Vector3.Transform(SharpDX.Vector3.UnitY, pose.Rotations[ork().GetSelectedCharacter().MiddleSpine.GetDepth()]);
+        spineDirection = SharpDX.Vector3.Transform(SharpDX.Vector3.UnitY, pose.Rotations[GetSession().GetSelectedCharacter().MiddleSpine.GetDepth()]);
         penalty = 0d;
         // Penalized only when spine and legs point opposite ways along Z. For example, spine Z 0.3
         // against leg Z -0.2 gives 0.5.

@@ -170,12 +170,12 @@ public sealed class PoseSampler : DeformerBase
         // One entry per ordered pair of collision objects between the two bones of each collision.
         // For example, 2 and 3 objects give 6 pairs. If the character has no collisions this is
         // zero, and so is the texture width.
-        int totalCollisionObjects = ork().GetSelectedCharacter().Collisions.Sum(collision => collision.GetFirstBone().CollisionObjects.Count * collision.GetSecondBone().CollisionObjects.Count);
+        int totalCollisionObjects = GetSession().GetSelectedCharacter().Collisions.Sum(collision => collision.GetFirstBone().CollisionObjects.Count * collision.GetSecondBone().CollisionObjects.Count);
 
         {
             Vector2[] frame2D = new Vector2[totalCollisionObjects * SampleCount];
             int frame2DIndex = 0;
-            foreach (var collision in ork().GetSelectedCharacter().Collisions)
+            foreach (var collision in GetSession().GetSelectedCharacter().Collisions)
             {
                 for (int firstColIndex = 0; firstColIndex < collision.GetFirstBone().CollisionObjects.Count; firstColIndex++)
                 {
@@ -258,7 +258,7 @@ public sealed class PoseSampler : DeformerBase
         for (int i = 0; i < poses.Length; i++)
         {
             poses[i] = new PoseStore();
-            poses[i].KeyPose1 = ork().GetSelectedCharacter().TPose.Clone();
+            poses[i].KeyPose1 = GetSession().GetSelectedCharacter().TPose.Clone();
         }
         skinningRenderer.UpdateFrames(poses);
     }
@@ -269,7 +269,7 @@ public sealed class PoseSampler : DeformerBase
         base.__ndfe235c50c3380c096e67ea5(count);
         // Proportions may have changed since construction, so bone offsets and capsules are
         // re-uploaded before each batch.
-        character.CopyProportionsFrom(ork().GetSelectedCharacter());
+        character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
         skinningRenderer.UploadBoneOffsets();
         PoseEffect.UploadCapsules();
         // The same Threshold is used again on the CPU side in AddCorrections.

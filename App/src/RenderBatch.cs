@@ -42,13 +42,13 @@ public sealed class RenderBatch : DeformerBase
 
 		// Without foreground textures, depth video uses 16-byte float pixels and other video uses
 		// 4-byte pixels. Otherwise the pixel format follows the first foreground texture.
-		if (ork().Foreground == null)
+		if (GetSession().Foreground == null)
 		{
-			_pixelFormat = ork().GetIsDepthVideo() ? PixelFormats2.Rgba32Float : PixelFormats2.Bgrx8Unorm;
+			_pixelFormat = GetSession().GetIsDepthVideo() ? PixelFormats2.Rgba32Float : PixelFormats2.Bgrx8Unorm;
 		}
 		else
 		{
-			_pixelFormat = ork().Foreground[0].Format;
+			_pixelFormat = GetSession().Foreground[0].Format;
 		}
 
 		// Rounded up so every pose has a slot. For example, 10 poses on 3 devices gives 4 per
@@ -75,7 +75,7 @@ public sealed class RenderBatch : DeformerBase
 			// exist only for devices 1 and up.
 			if (n > 0)
 			{
-				var cameras = ork().GetCameras();
+				var cameras = GetSession().GetCameras();
 				backgroundTextures[n] = new TextureBuffer[cameras.Count];
 				foregroundTextures[n] = new Texture2D[cameras.Count];
 				backgroundRawDataAry[n] = new byte[cameras.Count][];
@@ -233,14 +233,14 @@ public sealed class RenderBatch : DeformerBase
 		// refreshed.
 		for (int c = 0, e = 0; e < contentManagers.Length && c < count; e++)
 		{
-			sharedSessions[e].CopyFrom(ork());
+			sharedSessions[e].CopyFrom(GetSession());
 			if (e > 0)
 			{
 				GraphicsDeviceExtensions.GetGraphicsDevice(contentManagers[e]);
-				for (int h = 0; h < ork().GetCameras().Count; h++)
+				for (int h = 0; h < GetSession().GetCameras().Count; h++)
 				{
-					CopyTexture(ork().Background[h], backgroundTextures[e][h], ref backgroundRawDataAry[e][h]);
-					CopyTexture(ork().Foreground[h], foregroundTextures[e][h], ref foregroundRawDataAry[e][h]);
+					CopyTexture(GetSession().Background[h], backgroundTextures[e][h], ref backgroundRawDataAry[e][h]);
+					CopyTexture(GetSession().Foreground[h], foregroundTextures[e][h], ref foregroundRawDataAry[e][h]);
 				}
 				sharedSessions[e].Background = backgroundTextures[e];
 				sharedSessions[e].Foreground = foregroundTextures[e];

@@ -29,7 +29,7 @@ internal sealed class RenderPipeline : DeformerBase
         // The stage is configured for the current session before the renderer is built.
         this.stage.Attach(session);
         this.stage.ConfigurePipeline();
-        this.renderer = new PoseRenderer(this.ork(), content, size, false, poseCount, names);
+        this.renderer = new PoseRenderer(this.GetSession(), content, size, false, poseCount, names);
         this.SetEnabled(true);
     }
 
@@ -65,14 +65,14 @@ internal sealed class RenderPipeline : DeformerBase
     private bool IsDepthVideoTracking(SessionSnapshot session)
     {
         // A null session means the current one is used.
-        SessionSnapshot snapshot = (session == null) ? this.ork() : session;
+        SessionSnapshot snapshot = (session == null) ? this.GetSession() : session;
         return snapshot.GetIsDepthVideo() && snapshot.GetTrackingOptions().LimitJoints;
     }
 
     public void SubmitFrames(PoseStore[] poses)
     {
         // Without a foreground nothing is rendered, but the device is still flushed.
-        if (this.ork().Foreground != null)
+        if (this.GetSession().Foreground != null)
         {
             if (this.IsDepthVideoTracking(null))
             {
@@ -90,7 +90,7 @@ internal sealed class RenderPipeline : DeformerBase
 
     public void SubmitTimestamps(double[] values)
     {
-        if (this.ork().Foreground != null)
+        if (this.GetSession().Foreground != null)
         {
             if (this.IsDepthVideoTracking(null))
             {
@@ -132,14 +132,14 @@ internal sealed class RenderPipeline : DeformerBase
     {
         // The renderer takes the current session before the base and renderer updates use the
         // value.
-        this.renderer.__n9255992add7d365195f9a8e6(this.ork());
+        this.renderer.__n9255992add7d365195f9a8e6(this.GetSession());
         base.__ndfe235c50c3380c096e67ea5(value);
         this.renderer.__ndfe235c50c3380c096e67ea5(value);
         // The stage is reconfigured only while depth-video tracking is active.
         if (this.IsDepthVideoTracking(null))
         {
             this.stage.ConfigurePipeline();
-            this.stage.Prepare(this.ork(), value);
+            this.stage.Prepare(this.GetSession(), value);
         }
     }
 }

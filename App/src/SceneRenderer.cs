@@ -20,8 +20,8 @@ public sealed class SceneRenderer : DeformerBase {
         : base(new SessionSnapshot(viewport)) {
 
         var contentManager = viewport.Content;
-        this.control = new RenderBatch(this.ork(), viewport.ContentManagers, appVersion, privatedata, 128);
-        this.backGroundModel = new ActorModifierStack(this.ork());
+        this.control = new RenderBatch(this.GetSession(), viewport.ContentManagers, appVersion, privatedata, 128);
+        this.backGroundModel = new ActorModifierStack(this.GetSession());
 
         // Read before IsPaused is set; fallbackEnabled is still false here, so the stack always
         // starts unpaused.
@@ -29,7 +29,7 @@ public sealed class SceneRenderer : DeformerBase {
         this.backGroundModel.IsPaused = this.fallbackEnabled;
 
         this.backObject = new ParallelDispatcher(this.backGroundModel);
-        this.maskModel = new Deformer(this.ork(), contentManager);
+        this.maskModel = new Deformer(this.GetSession(), contentManager);
         // Batching is on for every new renderer; SetBatching can turn it off later.
         this.SetBatching(true);
     }
@@ -113,7 +113,7 @@ public sealed class SceneRenderer : DeformerBase {
         }
 
         // The modifier stack runs only when the dispatcher does not, and never in playback mode.
-        if (!prepareChange && this.backGroundModel != null && !this.ork().GetTrackingOptions().IsPlaybackMode) {
+        if (!prepareChange && this.backGroundModel != null && !this.GetSession().GetTrackingOptions().IsPlaybackMode) {
             this.backGroundModel.__n97a15d36eaa8a24037494097(poses, values);
         }
 
@@ -135,7 +135,7 @@ public sealed class SceneRenderer : DeformerBase {
 
     public override void __ndfe235c50c3380c096e67ea5(int sensor) {
 
-        // The base class is updated first so ork() returns the session the batch is given
+        // The base class is updated first so GetSession() returns the session the batch is given
         // below.
         base.__ndfe235c50c3380c096e67ea5(sensor);
 
@@ -144,7 +144,7 @@ public sealed class SceneRenderer : DeformerBase {
             return;
         }
 
-        this.control.SetSession(this.ork());
+        this.control.SetSession(this.GetSession());
 
         this.control.__ndfe235c50c3380c096e67ea5(sensor);
 

@@ -114,9 +114,9 @@ public sealed class SpinePipeline : DeformerBase
         this.trackingEnabled = value;
     }
 
-    private bool IsDepthVideo() => this.ork().GetIsDepthVideo();
+    private bool IsDepthVideo() => this.GetSession().GetIsDepthVideo();
 
-    private bool IsFlexibleSpine() => this.ork().GetTrackingOptions().SpineOptions == SpineTrackingOptions.FLEXIBLE_SPINE;
+    private bool IsFlexibleSpine() => this.GetSession().GetTrackingOptions().SpineOptions == SpineTrackingOptions.FLEXIBLE_SPINE;
 
     /// <summary>Gets whether the motion is filtered.</summary>
     /// <returns>The value.</returns>
@@ -176,16 +176,16 @@ public sealed class SpinePipeline : DeformerBase
             this.stepHandler.SetTechnique(stage);
         }
 
-        if (this.ork().GetTrackingOptions().SmoothTrajectory)
+        if (this.GetSession().GetTrackingOptions().SmoothTrajectory)
         {
             this.clavicleBinder.SetTechnique(stage);
         }
 
         // The foot contact stage runs only when both UseDepth and UseColor are set.
-        if (this.ork().GetTrackingOptions().UseDepth)
+        if (this.GetSession().GetTrackingOptions().UseDepth)
         {
             this.frameProcessor.SetTechnique(stage);
-            if (this.ork().GetTrackingOptions().UseColor)
+            if (this.GetSession().GetTrackingOptions().UseColor)
             {
                 this.footContact.SetTechnique(stage);
             }
@@ -193,10 +193,10 @@ public sealed class SpinePipeline : DeformerBase
 
         this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633114)].SetValue(this.IsTrackingEnabled());
         this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633079)].SetValue(this.IsDepthVideo());
-        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633064)].SetValue(this.ork().GetTrackingOptions().TrackHands);
-        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633043)].SetValue(this.ork().GetTrackingOptions().SmoothTrajectory);
-        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633034)].SetValue(this.ork().GetTrackingOptions().UseDepth);
-        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194632997)].SetValue(this.ork().GetTrackingOptions().UseColor);
+        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633064)].SetValue(this.GetSession().GetTrackingOptions().TrackHands);
+        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633043)].SetValue(this.GetSession().GetTrackingOptions().SmoothTrajectory);
+        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194633034)].SetValue(this.GetSession().GetTrackingOptions().UseDepth);
+        this.SpineEffect.Parameters[ResourceStrings4.GetString(-194632997)].SetValue(this.GetSession().GetTrackingOptions().UseColor);
         this.SpineEffect.Parameters[ResourceStrings4.GetString(-194632968)].SetValue(this.IsFlexibleSpine());
         // The technique name is a fixed prefix plus the stage number, so each stage value needs a
         // matching technique or the lookup fails.
@@ -210,7 +210,7 @@ public sealed class SpinePipeline : DeformerBase
             this.spineFilter.__ndfe235c50c3380c096e67ea5(frame);
         }
 
-        if (this.ork().GetTrackingOptions().SmoothTrajectory)
+        if (this.GetSession().GetTrackingOptions().SmoothTrajectory)
         {
             this.clavicleBinder.__ndfe235c50c3380c096e67ea5(frame);
         }
@@ -244,15 +244,15 @@ public sealed class SpinePipeline : DeformerBase
             this.stepHandler.UpdateBuffers();
         }
 
-        if (this.ork().GetTrackingOptions().SmoothTrajectory)
+        if (this.GetSession().GetTrackingOptions().SmoothTrajectory)
         {
             this.clavicleBinder.UpdateBuffers();
         }
 
-        if (this.ork().GetTrackingOptions().UseDepth)
+        if (this.GetSession().GetTrackingOptions().UseDepth)
         {
             this.frameProcessor.UpdateBuffers();
-            if (this.ork().GetTrackingOptions().UseColor)
+            if (this.GetSession().GetTrackingOptions().UseColor)
             {
                 this.footContact.UpdateBuffers();
             }

@@ -32,6 +32,6 @@ internal sealed class SpineRotationEffect : ShaderEffectBase
     public override void UpdateBuffers()
     {
         // This dispatches three thread groups when the tracking option is set and one otherwise.
-        GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, ork().GetTrackingOptions().TrackHands ? 3 : 1);
+        GraphicsDeviceExtensions.ApplyComputeAndDispatch(effect, GetSession().GetTrackingOptions().TrackHands ? 3 : 1);
     }
 }

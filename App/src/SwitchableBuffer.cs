@@ -154,8 +154,8 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
     {
         // The snapshot is pushed into the current renderer each frame, since a switch may have
         // made a different renderer current since the last call.
-        currentRenderer.SetSession(ork());
-        currentRenderer.Load(ork(), expansionLevels, frame);
+        currentRenderer.SetSession(GetSession());
+        currentRenderer.Load(GetSession(), expansionLevels, frame);
         currentRenderer.__ndfe235c50c3380c096e67ea5(frame);
     }
 
@@ -176,7 +176,7 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
 
     public void SetScene(CharacterViewport scene)
     {
-        ork().LoadFromSession(scene);
+        GetSession().LoadFromSession(scene);
     }
 
     public void SetFrame(int frame)
@@ -190,7 +190,7 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
     public double? ProcessSamples(CharacterViewport scene)
     {
         var values = new double[1];
-        __n97a15d36eaa8a24037494097(new[] { ork().GetSelectedCharacterFrame() }, values);
+        __n97a15d36eaa8a24037494097(new[] { GetSession().GetSelectedCharacterFrame() }, values);
         return values[0];
     }
 
