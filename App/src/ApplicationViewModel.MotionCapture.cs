@@ -333,7 +333,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// Save character motion transfer (retargeting) mapping into the file.
     /// </summary>
     /// <param name="path">The path to the file.</param>
-    public void LoadTransferProfile(string path)
+    public void SaveTransferProfile(string path)
     {
         if (HasMotionTransferProfile)
         {

@@ -94,7 +94,7 @@ namespace App.Views
                         {
                             try
                             {
-                                GetSession().LoadTransferProfile(path);
+                                GetSession().SaveTransferProfile(path);
                                 AddToRecentList();
                             }
                             catch (Exception exception)
