@@ -370,12 +370,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// The motion transfer panel's load: a motion file or profile text into the selected
     /// character's transfer mapping.
     /// </summary>
-    public void akdv(string path)
+    public void LoadMotionTransferProfile(string path)
     {
         ImportTransferProfile(path);
     }
 
-    public void akdv(TextReader reader)
+    public void LoadMotionTransferProfile(TextReader reader)
     {
         ImportTransferProfile(reader);
     }

@@ -255,7 +255,7 @@ namespace App.Views
 
             try
             {
-                GetSession().akdv(fileName);
+                GetSession().LoadMotionTransferProfile(fileName);
             }
             catch (Exception exception)
             {
@@ -387,7 +387,7 @@ namespace App.Views
                 if (string.IsNullOrEmpty(profileData))
                     profileData = ChooseProfile(out completeTransfer);
                 if (!string.IsNullOrEmpty(profileData))
-                    GetSession().akdv(new StringReader(profileData));
+                    GetSession().LoadMotionTransferProfile(new StringReader(profileData));
                 if (completeTransfer)
                     GetSession().TryCompleteTransfer();
                 if (!GetSession().SupressAutoPlay)
