@@ -567,7 +567,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	/// <summary>
 	/// The main window's AI commands: estimates the actor's height with the body-pose network.
 	/// </summary>
-	public void ajsf(bool useRawPose)
+	public void EstimateActorHeight(bool useRawPose)
 	{
 		EstimateBodyHeight(useRawPose);
 	}

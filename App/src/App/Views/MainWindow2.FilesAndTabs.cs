@@ -232,7 +232,7 @@ namespace App.Views
 			{
 				try
 				{
-					session.ajsf(false);
+					session.EstimateActorHeight(false);
 				}
 				catch (Exception ex)
 				{
@@ -247,7 +247,7 @@ namespace App.Views
 			{
 				try
 				{
-					session.ajsf(true);
+					session.EstimateActorHeight(true);
 				}
 				catch (Exception ex)
 				{
