@@ -21,19 +21,19 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 		if (command == "digit2")
 		{
 			// The result of each handler is passed through RunOnDispatcher.
-			return RunOnDispatcher(() => xwi(request));
+			return RunOnDispatcher(() => StartCalibration(request));
 		}
 
 		if (command == "digit8")
 		{
 			// "digit8" and "digit9" run the same handler, differing only in the flag passed to
-			// xwj.
-			return RunOnDispatcher(() => xwj(request, false));
+			// SetGroundInFrames.
+			return RunOnDispatcher(() => SetGroundInFrames(request, false));
 		}
 
 		if (command == "digit9")
 		{
-			return RunOnDispatcher(() => xwj(request, true));
+			return RunOnDispatcher(() => SetGroundInFrames(request, true));
 		}
 
 		// Commands not matched here fall through to the base handler.
@@ -45,7 +45,7 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 	/// scene panel's buttons do: ground planes cleared, then the board calibration, or the joint
 	/// calibration when board is false.
 	/// </summary>
-	private void xwi(CommandRequest request)
+	private void StartCalibration(CommandRequest request)
 	{
 		CalibrationArgs args = ExceptionMapper.ToObjectOrThrow<CalibrationArgs>(((CommandMessage)request).Arguments, true, null);
 		evveTix.MotionCapture.CalibrationSettings settings = GetContext().CalibrationSettings;
@@ -77,7 +77,7 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 	/// Marks the ground in each of the request's frames (at its valid inlier markers), or clears it
 	/// there when clear is set; every frame is checked before any is changed.
 	/// </summary>
-	private void xwj(CommandRequest request, bool clear)
+	private void SetGroundInFrames(CommandRequest request, bool clear)
 	{
 		GroundArgs args = ExceptionMapper.ToObjectOrThrow<GroundArgs>(((CommandMessage)request).Arguments, true, null);
 		if (System.Array.Exists(args.Frames, IsPastLastFrame))
