@@ -16,11 +16,11 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
         string? command = request.__nb712796893078924d836826d();
         if (command == "saveProject")
         {
-            return plx(request);
+            return SaveProject(request);
         }
         if (command == "openProject")
         {
-            return plw(request);
+            return OpenProject(request);
         }
         if (command == "cameraPlaybackRequest")
         {
@@ -32,7 +32,7 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
     /// <summary>
     /// Saves the project (under the given path, if any) on the dispatcher.
     /// </summary>
-    private ApiResponse plx(CommandRequest request)
+    private ApiResponse SaveProject(CommandRequest request)
     {
         SaveProjectArgs args = ExceptionMapper.ToObjectOrThrow<SaveProjectArgs>(((CommandMessage)request).Arguments, false, null);
         return RunOnDispatcher(() => OnProjectSaved(args));
@@ -42,7 +42,7 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
     /// Opens the project as the main window does: the session is handed the callbacks on the
     /// dispatcher, and this thread waits until the open completes.
     /// </summary>
-    private ApiResponse plw(CommandRequest request)
+    private ApiResponse OpenProject(CommandRequest request)
     {
         OpenProjectArgs args = ExceptionMapper.ToObjectOrThrow<OpenProjectArgs>(((CommandMessage)request).Arguments, true, null);
         using (PendingOpenResult pending = new PendingOpenResult(args.VideoFilePath))
