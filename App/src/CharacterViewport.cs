@@ -1704,8 +1704,8 @@ public sealed partial class CharacterViewport : Scene2
 		DepthFused = BodyFusion,
 		Pose3D = PoseFusion,
 		Combined = MocapCharacter,
-		ftp,
-		ftq
+		RawAISkeleton,
+		RawAISkeletonOff
 	}
 
 	/// <summary>   How fitting residuals are drawn. </summary>

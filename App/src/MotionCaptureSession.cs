@@ -277,15 +277,15 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 	{
 		get
 		{
-			return Scene.DnnSkeleton == CharacterViewport.DnnSkeletonMode.ftp;
+			return Scene.DnnSkeleton == CharacterViewport.DnnSkeletonMode.RawAISkeleton;
 		}
 		set
 		{
 			if (value != ShowRawAISkeleton)
 			{
 				// Turning the raw skeleton off selects the other DnnSkeleton mode; any mode other
-				// than ftp reads back as false.
-				Scene.DnnSkeleton = ((!value) ? CharacterViewport.DnnSkeletonMode.ftq : CharacterViewport.DnnSkeletonMode.ftp);
+				// than RawAISkeleton reads back as false.
+				Scene.DnnSkeleton = ((!value) ? CharacterViewport.DnnSkeletonMode.RawAISkeletonOff : CharacterViewport.DnnSkeletonMode.RawAISkeleton);
 				RaisePropertyChanged(ResourceStrings4.GetString(-194628904));
 			}
 		}
