@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Data;
 namespace App.Timeline
 {
-	public sealed partial class dje_q2BBW9S87DPXTYHFGSD87ATT8AWHTGJGR2EPGMUCMSB3KQMVX7JZA24VNNFXNE7ZANSQTZKLQ6HVZMJ7QU5KKEEY9FEQTYCWLJF87DSZ_ejd : System.Windows.Data.IMultiValueConverter
+	public sealed partial class AllTrueMultiConverter : System.Windows.Data.IMultiValueConverter
 	{
 		public object Convert(object[] values, Type targetType, object param, System.Globalization.CultureInfo culture)
 		{
