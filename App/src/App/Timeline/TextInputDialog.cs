@@ -4,13 +4,13 @@ using System.Windows.Input;
 using System.Windows.Controls;
 namespace App.Timeline
 {
-	internal sealed partial class dje_q2DVZ8UBJAAPY3YWP5YF6ZXBLBC4EYAWA4Q3Y6VMHAQBW2QQY5V7VSPWEB5TJJW6RWEFDVEUMQHGX5_ejd : System.Windows.Window
+	internal sealed partial class TextInputDialog : System.Windows.Window
 	{
 		private string answer;
 
 		public static string ShowDialog(System.Windows.Window owner)
 		{
-			dje_q2DVZ8UBJAAPY3YWP5YF6ZXBLBC4EYAWA4Q3Y6VMHAQBW2QQY5V7VSPWEB5TJJW6RWEFDVEUMQHGX5_ejd d = new dje_q2DVZ8UBJAAPY3YWP5YF6ZXBLBC4EYAWA4Q3Y6VMHAQBW2QQY5V7VSPWEB5TJJW6RWEFDVEUMQHGX5_ejd();
+			TextInputDialog d = new TextInputDialog();
 			d.Owner = owner;
 
 			// The dialog exactly covers the owner, using its rendered size rather than any
