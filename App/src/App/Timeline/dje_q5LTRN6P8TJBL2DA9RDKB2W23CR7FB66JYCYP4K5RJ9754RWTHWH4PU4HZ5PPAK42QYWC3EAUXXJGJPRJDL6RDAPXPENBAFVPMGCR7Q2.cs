@@ -54,7 +54,7 @@ namespace App.Timeline
 
 		private void OnOpenWebsite(object sender, RoutedEventArgs e)
 		{
-			dje_q4WSX6X8EZ879J2RM5PZGB9SJ9975EBXDGW6NQ6FEY6P2X4YJY8M784DXHM9X3S59RMZ69G9DUJ9W2_ejd.Launch(TextLookup.ijl(2146501826));
+			WebsiteDialog.Launch(TextLookup.ijl(2146501826));
 		}
 
 		private void OnTextBoxGotFocus(object sender, RoutedEventArgs e)
