@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace App.Timeline
 {
-	public sealed partial class dje_q6M3U8U8GC8YGSRDETV7HV728YT5ZMA35Y24TVL3RDY3JKNHS3QTDZL9B53HYG3FGZM4XTDY86MCXZ_ejd : System.Windows.Controls.Label
+	public sealed partial class OrbitLabel : System.Windows.Controls.Label
 	{
 		public Scene scene;
 
