@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-namespace d
+namespace App.Ui
 {
 #pragma warning disable 0618, 0612, 0168, 0219, 0414, 0642, 0169
 /// <summary>
