@@ -81,7 +81,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
     /// </summary>
     private bool UsesOldImplementation()
     {
-        return (int)GetSession().GetTrackingOptions().JointLimitsMode == 0;
+        return GetSession().GetTrackingOptions().JointLimitsMode == App.Views.JointLimits.JointLimitsType.OLD_IMPLEMENTATION;
     }
 
     public int GetActiveJointCount()
