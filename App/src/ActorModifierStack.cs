@@ -45,8 +45,7 @@ public sealed class DepthScaleModifier : DeformerBase
     private double FootPenalty(Pose3D rootPose)
     {
         Bone3D RFoot = GetSession().GetSelectedCharacter().RFoot;
-        double pel1 = (IterRFoot(RFoot, rootPose) + IterRFoot(GetSession().GetSelectedCharacter().LFoot, rootPose)) * Weight * depthScale;
-        return pel1;
+        return (IterRFoot(RFoot, rootPose) + IterRFoot(GetSession().GetSelectedCharacter().LFoot, rootPose)) * Weight * depthScale;
     }
 
     private double IterRFoot(Bone3D myBone2, Pose3D rootPose)
