@@ -26,17 +26,17 @@ namespace ellaZa.Format {
 		#region IElement members
 
 		void IElement.Write(BinaryWriter writer) {
-			writer.Write((ushort)0x693C);		// BeginItemTail
+			writer.Write(Markers.ItemTailBeginMarker);
 			writer.WriteData(Data);
-			writer.Write((ushort)0x3E69);		// EndItemTail
+			writer.Write(Markers.ItemTailEndMarker);
 		}
 
 		void IElement.Read(BinaryReader reader) {
 			// A marker mismatch is reported by CheckMarker, so a shifted or corrupt section is
 			// caught at its own boundary.
-			reader.CheckMarker((ushort)0x693C);	// BeginItemTail
+			reader.CheckMarker(Markers.ItemTailBeginMarker);
 			Data = reader.ReadData();
-			reader.CheckMarker((ushort)0x3E69);	// EndItemTail
+			reader.CheckMarker(Markers.ItemTailEndMarker);
 		}
 
 		#endregion
@@ -82,17 +82,17 @@ namespace ellaZa.Format {
 		#region IElement members
 
 		void IElement.Write(BinaryWriter writer) {
-			writer.Write((ushort)0x743C);					// BeginTrackTail
+			writer.Write(Markers.TrackTailBeginMarker);
 			writer.WriteData(Data);
 			ItemTails.WriteElements(writer);
-			writer.Write((ushort)0x3E74);					// EndTrackTail
+			writer.Write(Markers.TrackTailEndMarker);
 		}
 
 		void IElement.Read(BinaryReader reader) {
-			reader.CheckMarker((ushort)0x743C);				// BeginTrackTail
+			reader.CheckMarker(Markers.TrackTailBeginMarker);
 			Data = reader.ReadData();
 			ItemTails.ReadElements(reader);
-			reader.CheckMarker((ushort)0x3E74);				// EndTrackTail
+			reader.CheckMarker(Markers.TrackTailEndMarker);
 		}
 
 		#endregion
@@ -146,17 +146,17 @@ namespace ellaZa.Format {
 		#region IElement members
 
 		void IElement.Write(BinaryWriter writer) {
-			writer.Write((ushort)0x683C);					// BeginTail
+			writer.Write(Markers.TailBeginMarker);
 			writer.WriteData(Data);
 			TrackTails.WriteElements(writer);
-			writer.Write((ushort)0x3E68);					// EndTail
+			writer.Write(Markers.TailEndMarker);
 		}
 
 		void IElement.Read(BinaryReader reader) {
-			reader.CheckMarker((ushort)0x683C);				// BeginTail
+			reader.CheckMarker(Markers.TailBeginMarker);
 			Data = reader.ReadData();
 			TrackTails.ReadElements(reader);
-			reader.CheckMarker((ushort)0x3E68);				// EndTail
+			reader.CheckMarker(Markers.TailEndMarker);
 		}
 
 		#endregion

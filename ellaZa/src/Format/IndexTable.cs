@@ -44,16 +44,16 @@ namespace ellaZa.Format {
 		#region IElement members
 
 		void IElement.Write(BinaryWriter writer) {
-			writer.Write((ushort)0x623C);		// BeginIndexBlock
+			writer.Write(Markers.IndexBlockBeginMarker);
 			writer.Write(Offset);
 			writer.Write(FrameCount);
 			for(int i = 0; i < FrameCount; ++i)
 				writer.Write(frameLengths[i]);
-			writer.Write((ushort)0x3E62);		// EndIndexBlock
+			writer.Write(Markers.IndexBlockEndMarker);
 		}
 
 		void IElement.Read(BinaryReader reader) {
-			reader.CheckMarker((ushort)0x623C);	// BeginIndexBlock
+			reader.CheckMarker(Markers.IndexBlockBeginMarker);
 			Offset = reader.ReadInt64();
 			FrameCount = reader.ReadInt32();
 			// The bound guards the fixed 256-slot array against an overrun from a corrupt count.
@@ -61,7 +61,7 @@ namespace ellaZa.Format {
 				throw new FileFormatException();
 			for(int i = 0; i < FrameCount; ++i)
 				frameLengths[i] = reader.ReadInt32();
-			reader.CheckMarker((ushort)0x3E62);	// EndIndexBlock
+			reader.CheckMarker(Markers.IndexBlockEndMarker);
 		}
 
 		#endregion
@@ -148,23 +148,23 @@ namespace ellaZa.Format {
 		#region IElement members
 
 		void IElement.Write(BinaryWriter writer) {
-			writer.Write((ushort)0x763C);		// BeginIndexTable
+			writer.Write(Markers.IndexTableBeginMarker);
 			writer.Write(FrameCount);
 			writer.Write(EndOffset);
 			writer.Write(MaxFrameLength);
 			blocks.WriteElements(writer);
-			writer.Write((ushort)0x3E76);		// EndIndexTable
+			writer.Write(Markers.IndexTableEndMarker);
 		}
 
 		void IElement.Read(BinaryReader reader) {
-			reader.CheckMarker((ushort)0x763C);	// BeginIndexTable
+			reader.CheckMarker(Markers.IndexTableBeginMarker);
 			// FrameCount and MaxFrameLength are taken as stored, not worked out again from the
 			// blocks.
 			FrameCount = reader.ReadInt32();
 			EndOffset = reader.ReadInt64();
 			MaxFrameLength = reader.ReadInt32();
 			blocks.ReadElements(reader);
-			reader.CheckMarker((ushort)0x3E76);	// EndIndexTable
+			reader.CheckMarker(Markers.IndexTableEndMarker);
 		}
 
 		#endregion
