@@ -112,8 +112,8 @@ namespace ellaZa.Background
                         // directions point to a colour change and get the tighter 10.
                         int operand =
                             difCount == 0 || difCount == 3 ?
-                                15 :
-                                10;
+                                ColorThreasholds.THREASHOLD_COLOR_DIFF2 :
+                                ColorThreasholds.THREASHOLD_COLOR_DIFF;
 
                         if (bDif <= operand && gDif <= operand && rDif <= operand)
                         {
