@@ -11,10 +11,10 @@ namespace ellaZa.Background
     /// </summary>
     public class YuvBackgroundSubtractor : IBackgroundSubtractor
     {
-        public const byte BACKGROUND_Y1 = (byte)0xa5;
-        public const byte BACKGROUND_U = (byte)0x2b;
-        public const byte BACKGROUND_Y2 = (byte)0xa6;
-        public const byte BACKGROUND_V = (byte)0x14;
+        public const byte BACKGROUND_Y1 = 0xa5;
+        public const byte BACKGROUND_U = 0x2b;
+        public const byte BACKGROUND_Y2 = 0xa6;
+        public const byte BACKGROUND_V = 0x14;
 
         private readonly BackgroundData background;
         private readonly int width;
@@ -196,10 +196,10 @@ namespace ellaZa.Background
                         difV <= 10)
                     {
                         *pDstY0 = BACKGROUND_Y1;
-                        *(pDstY0 + 1) = (byte)BACKGROUND_Y2;
+                        *(pDstY0 + 1) = BACKGROUND_Y2;
 
                         *pDstY1 = BACKGROUND_Y1;
-                        *(pDstY1 + 1) = (byte)BACKGROUND_Y2;
+                        *(pDstY1 + 1) = BACKGROUND_Y2;
 
                         *pDstU = BACKGROUND_U;
                         *pDstV = BACKGROUND_V;
