@@ -66,7 +66,7 @@ namespace cytaRia.Imaging
             this.numBatches = imageHeight;
             // One batch per image row: width*height/height rounds up to width pixels, e.g. 640x480
             // RGB gives 640*3 = 1920 bytes per batch.
-            this.bytesPerBatch = (int)Math.Ceiling((double)(imageWidth * imageHeight) / (double)this.numBatches) * bytesPerPixel;
+            this.bytesPerBatch = (int)Math.Ceiling((double)(imageWidth * imageHeight) / this.numBatches) * bytesPerPixel;
             this.frameTotalLuminanceByBatch = new int[this.numBatches];
 
             // Create a resulting image that has less pixels (performance improvement)
