@@ -74,7 +74,7 @@ namespace ellaZa.Codecs.ImageLike.Color.Jpeg
 
         public int DecodeItem(byte[] data, int offset, int length, byte[] outBuffer)
         {
-            BitmapInfo info = new BitmapInfo();
+            BitmapInfo info;
             var actualLength = this.decompressor.Decompress(data, offset, length, outBuffer, out info);
             // Each frame must match the header dimensions, so a stream with a different frame size
             // is rejected.
