@@ -8,7 +8,7 @@ namespace ellaZa.Format
     /// </summary>
     internal class FilePostfix : IElement
     {
-        private const uint SIGN_STRING = 1868915817u;
+        private const uint SIGN_STRING = Markers.FileEndMarker;
 
         public long IndexTablePosition { get; set; }
         public long TailPosition { get; set; }

@@ -9,7 +9,7 @@ namespace ellaZa.Format
     /// </summary>
     internal class FilePrefix : IElement
     {
-        private const uint SIGN_STRING = 1449742441u;
+        private const uint SIGN_STRING = Markers.FileBeginMarker;
 
         public short Version { get; set; }
         public Guid Guid { get; set; }
