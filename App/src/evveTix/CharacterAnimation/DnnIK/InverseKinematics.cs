@@ -31,10 +31,10 @@ namespace evveTix.CharacterAnimation.DnnIK
 		private Dictionary<int, IkChainSet> tomemory = new Dictionary<int, IkChainSet> { };
 		#endregion
 
-		private IPoseMatcher _fikS;
+		private IPoseMatcher _poseMatcher;
 		public InverseKinematics()
 		{
-			_fikS = new PoseRetargeter2();
+			_poseMatcher = new PoseRetargeter2();
 		}
 		#region BodyPoints
 
@@ -487,7 +487,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 			if (!(input.Model.Id == PoseModelIds.BodyNvar34))
 				throw new NotSupportedException();
 
-			return _fikS.MatchPose(input, dnnPoses, (float)height);
+			return _poseMatcher.MatchPose(input, dnnPoses, (float)height);
 		}
 		#endregion
 		#region body_memorization	
