@@ -28,7 +28,7 @@ namespace evveTix.CharacterAnimation.DnnIK
 		private volatile bool UseHeadDepth = true;
 		private bonesOrientationBasePoints BonesRotatateAroundOption = bonesOrientationBasePoints.MidWithSlope;
 		private PoseFitter _inverse;
-		private Dictionary<int, IkChainSet> tomemory = new Dictionary<int, IkChainSet> { };
+		private Dictionary<int, IkChainSet> chainCache = new Dictionary<int, IkChainSet> { };
 		#endregion
 
 		private IPoseMatcher _poseMatcher;
@@ -497,16 +497,16 @@ namespace evveTix.CharacterAnimation.DnnIK
 			// The chain cache is keyed by character index. It is rebuilt when a different
 			// Character3D instance appears under the same index, so chains never point at stale
 			// bones.
-			if (!tomemory.ContainsKey(index))
-				tomemory.Add(index, new IkChainSet(body3d));
-			else if (tomemory[index].GetCharacter() != body3d)//not the same as before
+			if (!chainCache.ContainsKey(index))
+				chainCache.Add(index, new IkChainSet(body3d));
+			else if (chainCache[index].GetCharacter() != body3d)//not the same as before
 			{
-				tomemory.Remove(index);
-				tomemory.Add(index, new IkChainSet(body3d));
+				chainCache.Remove(index);
+				chainCache.Add(index, new IkChainSet(body3d));
 			}
 			// Chains are applied on every call, including the first, after the cache entry is
 			// ensured.
-			tomemory[index].ApplyChainOptions(body_3d, kOptions);
+			chainCache[index].ApplyChainOptions(body_3d, kOptions);
 		}
 		#endregion
 
