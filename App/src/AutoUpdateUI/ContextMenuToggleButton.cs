@@ -26,26 +26,26 @@ namespace AutoUpdateUI
 
 		private static void OnMenuChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 	    {
-	        ((ContextMenuToggleButton)(object)sender).OnMenuChanged(e.OldValue as ContextMenu, e.NewValue as ContextMenu);
+	        ((ContextMenuToggleButton)sender).OnMenuChanged(e.OldValue as ContextMenu, e.NewValue as ContextMenu);
 	    }
 
 		private void OnMenuChanged(ContextMenu oldMenu, ContextMenu newMenu)
 	    {
-	        if ((object)oldMenu != null)
+	        if (oldMenu != null)
 	        {
 	            // Detach from the replaced menu so its later closing no longer unchecks this
 	            // button.
 	            oldMenu.Closed -= new System.Windows.RoutedEventHandler(OnMenuClosed);
 	        }
 
-	        if ((object)newMenu != null)
+	        if (newMenu != null)
 	        {
 	            newMenu.Closed += new System.Windows.RoutedEventHandler(OnMenuClosed);
 	            // A placement target set by the caller is kept; only a menu without one is
 	            // anchored to this button.
-	            if ((object)newMenu.PlacementTarget == null)
+	            if (newMenu.PlacementTarget == null)
 	            {
-	                newMenu.PlacementTarget = (UIElement)this;
+	                newMenu.PlacementTarget = this;
 	            }
 	        }
 	    }
@@ -53,7 +53,7 @@ namespace AutoUpdateUI
 		protected override void OnChecked(RoutedEventArgs e)
 	    {
 	        base.OnChecked(e);
-	        if ((object)Menu != null)
+	        if (Menu != null)
 	        {
 	            Menu.IsOpen = true;
 	        }
@@ -62,7 +62,7 @@ namespace AutoUpdateUI
 		protected override void OnUnchecked(RoutedEventArgs e)
 	    {
 	        base.OnUnchecked(e);
-	        if ((object)Menu != null)
+	        if (Menu != null)
 	        {
 	            // Unchecking by hand closes an open menu; the menu's Closed handler then sets
 	            // IsChecked false again, which changes nothing.
