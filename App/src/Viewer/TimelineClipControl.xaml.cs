@@ -27,7 +27,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(BeginTimeProperty, (object)value);
+				SetValue(BeginTimeProperty, value);
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(DurationProperty, (object)value);
+				SetValue(DurationProperty, value);
 			}
 		}
 
@@ -57,7 +57,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(MaxDurationProperty, (object)value);
+				SetValue(MaxDurationProperty, value);
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(ShowStrobeProperty, (object)value);
+				SetValue(ShowStrobeProperty, value);
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(ShowExtraStrobeProperty, (object)value);
+				SetValue(ShowExtraStrobeProperty, value);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Viewer
 
 			set
 			{
-				SetValue(StrobeStepProperty, (object)value);
+				SetValue(StrobeStepProperty, value);
 			}
 		}
 
