@@ -619,14 +619,12 @@ namespace evveTix.CharacterAnimation
 
         private Vector2 Size2Vector2(System.Windows.Size src)
         {
-            var dst = new Vector2((float)src.Width, (float)src.Height);
-            return dst;
+            return new Vector2((float)src.Width, (float)src.Height);
         }
 
         private Vector2 Vector2Vector2(System.Windows.Vector src)
         {
-            var dst = new Vector2((float)src.X, (float)src.Y);
-            return dst;
+            return new Vector2((float)src.X, (float)src.Y);
         }
 
         /// <summary>
@@ -999,8 +997,7 @@ namespace evveTix.CharacterAnimation
 
         public float GetPreferedClavicleAngleInDegrees(Bone3D clavicle, Pose3D pose)
         {
-            var res = MathUtil.RadiansToDegrees(this.GetPreferedClavicleAngleInRadians(clavicle, pose));
-            return res;
+            return MathUtil.RadiansToDegrees(this.GetPreferedClavicleAngleInRadians(clavicle, pose));
         }
 
         private float supportAreaRadius;
