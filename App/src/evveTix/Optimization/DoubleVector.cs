@@ -185,8 +185,7 @@ namespace evveTix.Optimization
 		public static implicit operator DoubleVector(double[] arr) {
 			// A null array reaches the constructor and throws ArgumentNullException, unlike the
 			// float[] conversion, which returns null.
-			DoubleVector res = new DoubleVector( arr );
-			return res;
+			return new DoubleVector( arr );
 		}
 
 		/// <summary>
@@ -195,8 +194,7 @@ namespace evveTix.Optimization
 		/// <param name="arr"><see cref="double"/> array to convert.</param>
 		/// <returns>Instance of <see cref="DoubleVector"/>.</returns>
         public static DoubleVector FromDoubleArray(double[] arr) {
-			DoubleVector res = new DoubleVector( arr );
-			return res;
+			return new DoubleVector( arr );
 		}
 
 		/// <summary>
