@@ -803,8 +803,7 @@ namespace evveTix.Biomech.Editor
         public int GetCharacterIndex()
         {
             var character = MocapContext.Character3D;
-            var index = MocapContext.Scene.IndexOfCharacter3D(character);
-            return index;
+            return MocapContext.Scene.IndexOfCharacter3D(character);
         }
 
         private void AddMetricData(BoneChannelList data, BoneMetric metric, int startFrame, int endFrame)

@@ -433,8 +433,7 @@ namespace ixmeDex.Biomech.Plot
             if (index >= Models.Count)
                 return null;
 
-            var model = Models[index];
-            return model;
+            return Models[index];
         }
     }
 }
