@@ -945,7 +945,7 @@ namespace evveTix.CharacterAnimation
             return res;
         }
 
-        private readonly float clavicleMaxUpAngle = MathUtil.DegreesToRadians(38f);
+        private readonly float clavicleMaxUpAngle = MathUtil.DegreesToRadians(CLAVICLE_UP_ANGLE_IN_DEGREES);
         private readonly float clavicleMaxForwardMovement = MathUtil.DegreesToRadians(18);
         public float GetPreferedClavicleAngleInRadians(Bone3D clavicle, Pose3D pose)
         {
