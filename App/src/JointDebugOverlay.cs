@@ -2,39 +2,39 @@
 /// Draws three translucent shapes for the fitted axes of a joint; hidden by default.
 /// </summary>
 public sealed class JointDebugOverlay : RenderableBase {
-    private ModelNode adui;
-    private ModelNode aduj;
-    private ModelNode aduk;
-    private bool adul;
+    private ModelNode xShape;
+    private ModelNode yShape;
+    private ModelNode zShape;
+    private bool isVisible;
     public JointDebugOverlay() => SetVisible(false);
     public override void ApplyDefaults(Scene2 a) {
         base.ApplyDefaults(a);
-        adui = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
-        adui.Tint = SharpDX.Color.Yellow;
-        adui.SetOpacity(0.25f);
-        aduj = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
-        aduj.Tint = SharpDX.Color.Aquamarine;
-        aduj.SetOpacity(0.25f);
-        aduk = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
-        aduk.Tint = SharpDX.Color.Aquamarine;
-        aduk.SetOpacity(0.25f);
+        xShape = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
+        xShape.Tint = SharpDX.Color.Yellow;
+        xShape.SetOpacity(0.25f);
+        yShape = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
+        yShape.Tint = SharpDX.Color.Aquamarine;
+        yShape.SetOpacity(0.25f);
+        zShape = ModelNode.Create(LookupKeys.ShaderKeys.LookupKey1, a);
+        zShape.Tint = SharpDX.Color.Aquamarine;
+        zShape.SetOpacity(0.25f);
     }
     /// <summary>
     /// Magenta tints mark an adjusted joint; otherwise yellow marks the first fit and aquamarine
     /// the other two.
     /// </summary>
     public void SetJointPositions(PrincipalAxes.AxisFit x, PrincipalAxes.AxisFit y, PrincipalAxes.AxisFit z, bool isAdjested) {
-        adui.SetWorldMatrix(BuildJointMatrix(x));
-        aduj.SetWorldMatrix(BuildJointMatrix(y));
-        aduk.SetWorldMatrix(BuildJointMatrix(z));
+        xShape.SetWorldMatrix(BuildJointMatrix(x));
+        yShape.SetWorldMatrix(BuildJointMatrix(y));
+        zShape.SetWorldMatrix(BuildJointMatrix(z));
         if (isAdjested) {
-            adui.Tint = SharpDX.Color.DarkMagenta;
-            aduj.Tint = SharpDX.Color.Magenta;
-            aduk.Tint = SharpDX.Color.Magenta;
+            xShape.Tint = SharpDX.Color.DarkMagenta;
+            yShape.Tint = SharpDX.Color.Magenta;
+            zShape.Tint = SharpDX.Color.Magenta;
         } else {
-            adui.Tint = SharpDX.Color.Yellow;
-            aduj.Tint = SharpDX.Color.Aquamarine;
-            aduk.Tint = SharpDX.Color.Aquamarine;
+            xShape.Tint = SharpDX.Color.Yellow;
+            yShape.Tint = SharpDX.Color.Aquamarine;
+            zShape.Tint = SharpDX.Color.Aquamarine;
         }
     }
     /// <summary>
@@ -53,9 +53,9 @@ public sealed class JointDebugOverlay : RenderableBase {
     /// An identity matrix means "not set": Prepare skips any shape still at identity.
     /// </summary>
     public void ResetTransforms() {
-        adui.SetWorldMatrix(SharpDX.Matrix.Identity);
-        aduj.SetWorldMatrix(SharpDX.Matrix.Identity);
-        aduk.SetWorldMatrix(SharpDX.Matrix.Identity);
+        xShape.SetWorldMatrix(SharpDX.Matrix.Identity);
+        yShape.SetWorldMatrix(SharpDX.Matrix.Identity);
+        zShape.SetWorldMatrix(SharpDX.Matrix.Identity);
     }
     private SharpDX.Vector3 ToVector3(zalleLixMath.Vector3d a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
     private SharpDX.Vector3 ToVector3(SharpDX.Vector4 a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
@@ -64,13 +64,13 @@ public sealed class JointDebugOverlay : RenderableBase {
     public override void Prepare(Scene2 a) {
         if (!IsVisible())
             return;
-        if (adui.GetWorldMatrix() != SharpDX.Matrix.Identity)
-            adui.Prepare(a);
-        if (aduj.GetWorldMatrix() != SharpDX.Matrix.Identity)
-            aduj.Prepare(a);
-        if (aduk.GetWorldMatrix() != SharpDX.Matrix.Identity)
-            aduk.Prepare(a);
+        if (xShape.GetWorldMatrix() != SharpDX.Matrix.Identity)
+            xShape.Prepare(a);
+        if (yShape.GetWorldMatrix() != SharpDX.Matrix.Identity)
+            yShape.Prepare(a);
+        if (zShape.GetWorldMatrix() != SharpDX.Matrix.Identity)
+            zShape.Prepare(a);
     }
-    public bool IsVisible() => adul;
-    public void SetVisible(bool a) => adul = a;
+    public bool IsVisible() => isVisible;
+    public void SetVisible(bool a) => isVisible = a;
 }
