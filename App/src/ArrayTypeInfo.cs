@@ -8,33 +8,33 @@ using System.Text;
 /// </summary>
 public class ArrayTypeInfo
 {
-	protected int adfk;
+	protected int cellType;
 
 	private int[] dimensions;
 
-	protected int adfj;
+	protected int typeFlags;
 
 	public ArrayTypeInfo(string name, int[] dimensions, int type, int attributes)
 	{
 		Name = name;
 		this.dimensions = (int[])dimensions.Clone();
-		adfk = type;
-		adfj = attributes;
+		cellType = type;
+		typeFlags = attributes;
 	}
 
 	public string Name { get; private set; }
 
 	protected int CellType
 	{
-		get { return adfk; }
-		set { adfk = value; }
+		get { return cellType; }
+		set { cellType = value; }
 	}
 
 	protected int CellSize { get; set; }
 
 	protected int TypeFlags
 	{
-		get { return adfj; }
+		get { return typeFlags; }
 	}
 
 	public int RowsCount
@@ -82,7 +82,7 @@ public class ArrayTypeInfo
 
 	public virtual int GetLayoutKey()
 	{
-		return (adfk & 0xFF) | (int)(adfj & 0xFFFFFF00);
+		return (cellType & 0xFF) | (int)(typeFlags & 0xFFFFFF00);
 	}
 
 	public int[] GetDimensions()
@@ -107,7 +107,7 @@ public class ArrayTypeInfo
 
 	public int GetArrayClass()
 	{
-		return adfk;
+		return cellType;
 	}
 
 	public int GetCellSize()
@@ -117,12 +117,12 @@ public class ArrayTypeInfo
 
 	public bool IsComplex()
 	{
-		return (adfj & 0x800) != 0;
+		return (typeFlags & 0x800) != 0;
 	}
 
 	public bool IsSparse()
 	{
-		return adfk == 5;
+		return cellType == 5;
 	}
 
 	public byte[] GetNameBytes()

@@ -15,7 +15,7 @@ public sealed class SparseMatrix : ElementGrid<double>
     public SparseMatrix(string name, int[] dimensions, int columnCount, int size)
         : base(name, dimensions, columnCount)
     {
-        adfk = 5;
+        cellType = 5;
         this.size = size;
         values = new Dictionary<CellIndex, double>();
         flaggedValues = new Dictionary<CellIndex, double>();
@@ -176,9 +176,9 @@ public sealed class SparseMatrix : ElementGrid<double>
 
     public override int GetLayoutKey()
     {
-        // The low byte comes from adfk and the upper 24 bits from adfj.
-        int iHash = adfk & 0xFF;
-        iHash |= (int)(uint)(adfj & 0xFFFFFF00L);
+        // The low byte comes from cellType and the upper 24 bits from typeFlags.
+        int iHash = cellType & 0xFF;
+        iHash |= (int)(uint)(typeFlags & 0xFFFFFF00L);
         return iHash;
     }
 
