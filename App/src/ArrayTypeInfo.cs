@@ -52,11 +52,6 @@ public class ArrayTypeInfo
 		get { return RowsCount * ColumnsCount; }
 	}
 
-	public bool DocumentationColumns
-	{
-		get { return IsComplex(); }
-	}
-
 	public int GetBytesPerRow()
 	{
 		return CellSize;

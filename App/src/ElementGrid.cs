@@ -17,9 +17,9 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
         // starts at i * GetBytesPerRow(), so the last cell ends exactly at the limit.
         primaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
 
-        // The secondary buffer exists only when the base reports documentation columns. Otherwise
+        // The secondary buffer exists only when the base reports a complex array. Otherwise
         // it stays null, and secondary reads would fail.
-        if (DocumentationColumns)
+        if (IsComplex())
             secondaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
     }
 
@@ -31,7 +31,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
             throw new ApplicationException("[F#EF87] BitArray size mismatch with specified matrix.");
 
         // Flat input is copied in order, element k going to cell k. SetPrimaryElement throws if
-        // documentation columns are on.
+        // the array is complex.
         for (int i = 0; i < array.Length; i++)
             SetPrimaryElement(array[i], i);
     }
@@ -48,8 +48,8 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     }
 
     /// <summary>
-    /// The documented overloads write with SetElement, not SetPrimaryElement. The primary overloads
-    /// throw whenever documentation columns are present.
+    /// The complex overloads write with SetElement, not SetPrimaryElement. The primary overloads
+    /// throw whenever the array is complex.
     /// </summary>
     public ElementGrid(string name, T[] array, T[] documentation, int width, int height) : this(name, new int[] { width, height }, 2048)
     {
@@ -64,7 +64,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
         for (int i = 0; i < documentation.Length; i++)
         {
             SetElement(array[i], i);
-            // SetSecondaryElement silently does nothing when documentation columns are off, so the
+            // SetSecondaryElement silently does nothing when the array is not complex, so the
             // documentation values are then dropped.
             SetSecondaryElement(documentation[i], i);
         }
@@ -412,17 +412,17 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     }
 
     /// <summary>
-    /// Secondary writes are ignored, not rejected, when documentation columns are off.
+    /// Secondary writes are ignored, not rejected, when the array is not complex.
     /// </summary>
     public virtual void SetSecondaryElement(T x, int i, int j)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             SetSecondaryElement(x, GetCellIndex(i, j));
     }
 
     public virtual void SetSecondaryElement(T x, int i)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             WriteElement(secondaryBuffer, x, i);
     }
 
@@ -432,7 +432,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     }
 
     /// <summary>
-    /// No documentation check is made here. Reading without documentation columns dereferences a
+    /// No complex check is made here. Reading a real grid dereferences a
     /// null buffer.
     /// </summary>
     public virtual T GetSecondaryElement(int i)
@@ -442,42 +442,42 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
 
     public ByteBuffer GetSecondaryBuffer()
     {
-        // This returns null instead of the buffer when documentation is off; FetchSecondaryBuffer
+        // This returns null instead of the buffer when the array is not complex; FetchSecondaryBuffer
         // returns the field as is.
-        if (!DocumentationColumns)
+        if (!IsComplex())
             return null;
 
         return secondaryBuffer;
     }
 
     /// <summary>
-    /// The primary accessors are for undocumented grids only; documented grids must use SetElement
+    /// The primary accessors are for real grids only; complex grids must use SetElement
     /// or GetElement directly.
     /// </summary>
     public void SetPrimaryElement(T x, int i, int j)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             throw new MethodAccessException("Using wrong overload for non-documented column");
         SetElement(x, i, j);
     }
 
     public void SetPrimaryElement(T x, int i)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             throw new MethodAccessException("Using wrong overload for non-documented column");
         SetElement(x, i);
     }
 
     public T GetPrimaryElement(int i, int j)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             throw new MethodAccessException("Using wrong overload for non-documented column");
         return GetElement(i, j);
     }
 
     public T GetPrimaryElement(int i)
     {
-        if (DocumentationColumns)
+        if (IsComplex())
             throw new MethodAccessException("Using wrong overload for non-documented column");
         return GetElement(i);
     }
@@ -507,7 +507,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
 
     public void SetSecondaryBuffer(ByteBuffer sArray)
     {
-        if (!DocumentationColumns)
+        if (!IsComplex())
             throw new MethodAccessException(ResourceStrings4.GetString(-194557403));
 
         // The buffer is rewound before copying so the incoming data lands from offset zero,
@@ -546,8 +546,8 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
             {
                 stringBuilder.Append(GetElement(i, j));
 
-                // The documentation value follows its primary value in the same cell column.
-                if (DocumentationColumns)
+                // The imaginary value follows its primary value in the same cell column.
+                if (IsComplex())
                     stringBuilder.Append(" (" + GetSecondaryElement(i, j));
 
                 stringBuilder.Append('\t');
