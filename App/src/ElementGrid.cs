@@ -51,37 +51,37 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     /// The complex overloads write with SetElement, not SetPrimaryElement. The primary overloads
     /// throw whenever the array is complex.
     /// </summary>
-    public ElementGrid(string name, T[] array, T[] documentation, int width, int height) : this(name, new int[] { width, height }, 2048)
+    public ElementGrid(string name, T[] array, T[] imaginary, int width, int height) : this(name, new int[] { width, height }, 2048)
     {
         if (array.Length != RowsCount * ColumnsCount)
             throw new ApplicationException("[F#EF87] BitArray size mismatch with specified matrix.");
 
-        // Both arrays must have the same length so every value gets a documentation partner at the
+        // Both arrays must have the same length so every value gets an imaginary partner at the
         // same index.
-        if (documentation.Length != array.Length)
+        if (imaginary.Length != array.Length)
             throw new ArgumentException("Documentation array size has to match the volume array size.");
 
-        for (int i = 0; i < documentation.Length; i++)
+        for (int i = 0; i < imaginary.Length; i++)
         {
             SetElement(array[i], i);
             // SetSecondaryElement silently does nothing when the array is not complex, so the
-            // documentation values are then dropped.
-            SetSecondaryElement(documentation[i], i);
+            // imaginary values are then dropped.
+            SetSecondaryElement(imaginary[i], i);
         }
     }
 
-    public ElementGrid(string name, T[][] array, T[][] documentation) : this(name, new int[] { array[0].Length, array.Length }, 2048)
+    public ElementGrid(string name, T[][] array, T[][] imaginary) : this(name, new int[] { array[0].Length, array.Length }, 2048)
     {
         // Only the outer length and the first row's length are compared. Later rows are not
         // checked.
-        if (documentation.Length != array.Length || documentation[0].Length != array[0].Length)
+        if (imaginary.Length != array.Length || imaginary[0].Length != array[0].Length)
             throw new ArgumentException("Documentation array size has to match the volume array size.");
 
         for (int i = 0; i < ColumnsCount; i++)
             for (int j = 0; j < RowsCount; j++)
             {
                 SetElement(array[i][j], i * RowsCount + j);
-                SetSecondaryElement(documentation[i][j], i * RowsCount + j);
+                SetSecondaryElement(imaginary[i][j], i * RowsCount + j);
             }
     }
 
