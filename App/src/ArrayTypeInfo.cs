@@ -52,11 +52,6 @@ public class ArrayTypeInfo
 		get { return RowsCount * ColumnsCount; }
 	}
 
-	public int GetBytesPerRow()
-	{
-		return CellSize;
-	}
-
 	/// <summary>
 	/// MAT arrays are stored column by column.
 	/// </summary>

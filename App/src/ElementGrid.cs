@@ -13,14 +13,14 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     {
         CellSize = elementSize;
         CellType = typeCodes[typeof(T)];
-        // Both buffers are sized CellsCount * GetBytesPerRow(), which matches GetOffset. Index i
-        // starts at i * GetBytesPerRow(), so the last cell ends exactly at the limit.
-        primaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
+        // Both buffers are sized CellsCount * GetCellSize(), which matches GetOffset. Index i
+        // starts at i * GetCellSize(), so the last cell ends exactly at the limit.
+        primaryBuffer = new ByteBuffer(CellsCount * GetCellSize());
 
         // The secondary buffer exists only when the base reports a complex array. Otherwise
         // it stays null, and secondary reads would fail.
         if (IsComplex())
-            secondaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
+            secondaryBuffer = new ByteBuffer(CellsCount * GetCellSize());
     }
 
     public ElementGrid(string name, T[] array, int width, int height) : this(name, new int[] { width, height }, 0)
@@ -374,9 +374,9 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
         // limits are recomputed. Only the limit moves; no buffer is reallocated.
         base.Resize(w, h);
         if (primaryBuffer != null)
-            primaryBuffer.SetLimit(CellsCount * GetBytesPerRow());
+            primaryBuffer.SetLimit(CellsCount * GetCellSize());
         if (secondaryBuffer != null)
-            secondaryBuffer.SetLimit(CellsCount * GetBytesPerRow());
+            secondaryBuffer.SetLimit(CellsCount * GetCellSize());
     }
 
     public override int GetLayoutKey()
@@ -484,7 +484,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
 
     private int GetOffset(int i)
     {
-        return i * GetBytesPerRow();
+        return i * GetCellSize();
     }
 
     protected virtual T ReadElement(ByteBuffer pArray, int index)
