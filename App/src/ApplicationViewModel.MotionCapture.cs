@@ -776,7 +776,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (!ajrs.HasChanges() || Project == null)
+            if (!undoHistory.HasChanges() || Project == null)
             {
                 return false;
             }
@@ -788,7 +788,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (ProjectDescriptor.IsLiveSession || !ajrs.CanUndo(this))
+            if (ProjectDescriptor.IsLiveSession || !undoHistory.CanUndo(this))
             {
                 return false;
             }
@@ -804,7 +804,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         StopTracking();
-        if (ajrs.Undo(this))
+        if (undoHistory.Undo(this))
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
@@ -823,7 +823,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         get
         {
-            if (ProjectDescriptor.IsLiveSession || !ajrs.CanRedo(this))
+            if (ProjectDescriptor.IsLiveSession || !undoHistory.CanRedo(this))
             {
                 return false;
             }
@@ -839,7 +839,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
 
         StopTracking();
-        if (ajrs.Redo(this))
+        if (undoHistory.Redo(this))
         {
             if (ProjectDescriptor.EnableOtherTracks)
             {
@@ -860,14 +860,14 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             return;
         }
-        ajrs.Clear(this);
+        undoHistory.Clear(this);
     }
 
     internal void RecordUndoPoint(int frame)
     {
         if (!ProjectDescriptor.IsLiveSession)
         {
-            ajrs.RecordPoint(this, frame);
+            undoHistory.RecordPoint(this, frame);
         }
     }
 
@@ -875,7 +875,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (!ProjectDescriptor.IsLiveSession)
         {
-            ajrs.RecordChange(this, beginFrame, endFrame);
+            undoHistory.RecordChange(this, beginFrame, endFrame);
         }
     }
 

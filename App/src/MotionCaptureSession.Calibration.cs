@@ -376,7 +376,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         if (!ProjectDescriptor.IsLiveSession)
         {
-            ajrs.ApplyTransform(this, kinectBoardGroundRotationAxis, kinectBoardGroundRotationAngle);
+            undoHistory.ApplyTransform(this, kinectBoardGroundRotationAxis, kinectBoardGroundRotationAngle);
         }
         // Poses are changed in place, so undo points taken before the move would restore poses in
         // the old coordinate system.

@@ -382,7 +382,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             }
 
             project = value;
-            ajrs.Reset();
+            undoHistory.Reset();
 
             if (project != null)
             {
@@ -565,7 +565,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         byte[] data = scene.CaptureImage(ImageFileType.Jpg);
         if (Project.SaveWithPreview(data, keepFilter) && !ProjectDescriptor.IsLiveSession)
         {
-            ajrs.RegisterSaved(this);
+            undoHistory.RegisterSaved(this);
         }
     }
 

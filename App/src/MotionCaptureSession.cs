@@ -192,7 +192,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 	private int highlightEndIndex;
 
-	private readonly SkeletonHistory ajrs = new SkeletonHistory();
+	private readonly SkeletonHistory undoHistory = new SkeletonHistory();
 
 	private volatile bool isCancelRequested;
 
@@ -257,7 +257,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 		scene.PoseChanged += OnTransformDelta;
 		sceneCallbacks = new TimelineFrameSync(this, Dispatcher);
 		sceneCallbacks.IsEnabled = true;
-		ajrs.AddStatusChangedHandler(new EventHandler((sender, e) => RaisePropertyChanged(ResourceStrings4.GetString(-194617845))));
+		undoHistory.AddStatusChangedHandler(new EventHandler((sender, e) => RaisePropertyChanged(ResourceStrings4.GetString(-194617845))));
 		BindProject();
 		scene.AddCostFunctionChangedHandler(OnProjectChanged);
 		scaleSetting = new FloatSetting(this, ResourceStrings4.GetString(-194628947), SetVideoOpacityValue, GetVideoOpacityValue);
