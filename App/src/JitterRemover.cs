@@ -214,49 +214,49 @@ public sealed class JitterRemover {
 		// A body-part setting of 1 or less runs no spline pass; each value above 1 adds one pass
 		// with a fresh interpolator.
 		for (int i = 0; i < source.GetJitterOptions().Torso - 1; i++) {
-			SplineInterpolator arg1 = new SplineInterpolator();
-			source.Splice(character3D.Root.GetDepth(), arg1, beginFrame, endFrame);
-			source.Splice(character3D.LowerSpine.GetDepth(), arg1, beginFrame, endFrame);
-			source.Splice(character3D.MiddleSpine.GetDepth(), arg1, beginFrame, endFrame);
-			source.Splice(character3D.Chest.GetDepth(), arg1, beginFrame, endFrame);
-			source.Splice(character3D.LClavicle.GetDepth(), arg1, beginFrame, endFrame);
-			source.Splice(character3D.RClavicle.GetDepth(), arg1, beginFrame, endFrame);
+			SplineInterpolator torsoSpline = new SplineInterpolator();
+			source.Splice(character3D.Root.GetDepth(), torsoSpline, beginFrame, endFrame);
+			source.Splice(character3D.LowerSpine.GetDepth(), torsoSpline, beginFrame, endFrame);
+			source.Splice(character3D.MiddleSpine.GetDepth(), torsoSpline, beginFrame, endFrame);
+			source.Splice(character3D.Chest.GetDepth(), torsoSpline, beginFrame, endFrame);
+			source.Splice(character3D.LClavicle.GetDepth(), torsoSpline, beginFrame, endFrame);
+			source.Splice(character3D.RClavicle.GetDepth(), torsoSpline, beginFrame, endFrame);
 		}
 
 		for (int i = 0; i < source.GetJitterOptions().Head - 1; i++) {
-			SplineInterpolator arg2 = new SplineInterpolator();
-			source.Splice(character3D.Neck.GetDepth(), arg2, beginFrame, endFrame);
-			source.Splice(character3D.Head.GetDepth(), arg2, beginFrame, endFrame);
+			SplineInterpolator headSpline = new SplineInterpolator();
+			source.Splice(character3D.Neck.GetDepth(), headSpline, beginFrame, endFrame);
+			source.Splice(character3D.Head.GetDepth(), headSpline, beginFrame, endFrame);
 		}
 
 		for (int i = 0; i < source.GetJitterOptions().LeftArm - 1; i++) {
-			SplineInterpolator ada2 = new SplineInterpolator();
-			source.Splice(character3D.LShoulder.GetDepth(), ada2, beginFrame, endFrame);
-			source.Splice(character3D.LForearm.GetDepth(), ada2, beginFrame, endFrame);
-			source.Splice(character3D.LHand.GetDepth(), ada2, beginFrame, endFrame);
+			SplineInterpolator leftArmSpline = new SplineInterpolator();
+			source.Splice(character3D.LShoulder.GetDepth(), leftArmSpline, beginFrame, endFrame);
+			source.Splice(character3D.LForearm.GetDepth(), leftArmSpline, beginFrame, endFrame);
+			source.Splice(character3D.LHand.GetDepth(), leftArmSpline, beginFrame, endFrame);
 		}
 
 		for (int i = 0; i < source.GetJitterOptions().RightArm - 1; i++) {
-			SplineInterpolator ada3 = new SplineInterpolator();
-			source.Splice(character3D.RShoulder.GetDepth(), ada3, beginFrame, endFrame);
-			source.Splice(character3D.RForearm.GetDepth(), ada3, beginFrame, endFrame);
-			source.Splice(character3D.RHand.GetDepth(), ada3, beginFrame, endFrame);
+			SplineInterpolator rightArmSpline = new SplineInterpolator();
+			source.Splice(character3D.RShoulder.GetDepth(), rightArmSpline, beginFrame, endFrame);
+			source.Splice(character3D.RForearm.GetDepth(), rightArmSpline, beginFrame, endFrame);
+			source.Splice(character3D.RHand.GetDepth(), rightArmSpline, beginFrame, endFrame);
 		}
 
 		for (int i = 0; i < source.GetJitterOptions().LeftLeg - 1; i++) {
-			SplineInterpolator ada4 = new SplineInterpolator();
-			source.Splice(character3D.LThigh.GetDepth(), ada4, beginFrame, endFrame);
-			source.Splice(character3D.LShin.GetDepth(), ada4, beginFrame, endFrame);
-			source.Splice(character3D.LFoot.GetDepth(), ada4, beginFrame, endFrame);
-			source.Splice(character3D.LToe.GetDepth(), ada4, beginFrame, endFrame);
+			SplineInterpolator leftLegSpline = new SplineInterpolator();
+			source.Splice(character3D.LThigh.GetDepth(), leftLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.LShin.GetDepth(), leftLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.LFoot.GetDepth(), leftLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.LToe.GetDepth(), leftLegSpline, beginFrame, endFrame);
 		}
 
 		for (int i = 0; i < source.GetJitterOptions().RightLeg - 1; i++) {
-			SplineInterpolator ada5 = new SplineInterpolator();
-			source.Splice(character3D.RThigh.GetDepth(), ada5, beginFrame, endFrame);
-			source.Splice(character3D.RShin.GetDepth(), ada5, beginFrame, endFrame);
-			source.Splice(character3D.RFoot.GetDepth(), ada5, beginFrame, endFrame);
-			source.Splice(character3D.RToe.GetDepth(), ada5, beginFrame, endFrame);
+			SplineInterpolator rightLegSpline = new SplineInterpolator();
+			source.Splice(character3D.RThigh.GetDepth(), rightLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.RShin.GetDepth(), rightLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.RFoot.GetDepth(), rightLegSpline, beginFrame, endFrame);
+			source.Splice(character3D.RToe.GetDepth(), rightLegSpline, beginFrame, endFrame);
 		}
 
 		// Runs after the spline passes, so BoneMatrices and the initial JointPositions reflect the
