@@ -177,12 +177,12 @@ public sealed class HomographyPoseEstimator
         double[,] Q1 = MatrixMath.Multiply(MatrixMath.Multiply(qT, u), W);
         MatrixMath.FrobeniusNorm(Q1);
 
-        var aew = ToTransposedMatrix(Q1);
+        var q1 = ToTransposedMatrix(Q1);
 
         Vector3 TW = RemoveZColumn(new Vector3((float)W[2, 0], (float)W[2, 1], (float)W[2, 2]));
         Vector3 TqT = RemoveZColumn(new Vector3((float)qT[0, 2], (float)qT[1, 2], (float)qT[2, 2]));
-        Vector3.Transform(TW, aew).Length();
-        Vector3.Transform(TqT, Matrix.Transpose(aew)).Length();
+        Vector3.Transform(TW, q1).Length();
+        Vector3.Transform(TqT, Matrix.Transpose(q1)).Length();
         return Q1;
     }
 
