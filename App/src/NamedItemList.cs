@@ -55,9 +55,9 @@ internal sealed class NamedItemList : XmlSerializable
         return this._context;
     }
 
-    public void SetName(string ufss)
+    public void SetName(string name)
     {
-        this._context = ufss;
+        this._context = name;
     }
 
     public IList<ColladaParameter> GetItems()
