@@ -5,7 +5,7 @@ using System.Xml;
 
 internal sealed class NamedItemList : XmlSerializable
 {
-    private string _context;
+    private string name;
 
     private readonly IList<ColladaParameter> items = new List<ColladaParameter>();
 
@@ -52,12 +52,12 @@ internal sealed class NamedItemList : XmlSerializable
 
     public string GetName()
     {
-        return this._context;
+        return this.name;
     }
 
     public void SetName(string name)
     {
-        this._context = name;
+        this.name = name;
     }
 
     public IList<ColladaParameter> GetItems()
