@@ -36,18 +36,18 @@ internal sealed class NamedItemList : XmlSerializable
         Reader.Skip();
     }
 
-    public override void WriteXml(XmlWriter AngleQuaternion)
+    public override void WriteXml(XmlWriter writer)
     {
-        if (AngleQuaternion == null)
+        if (writer == null)
         {
             throw new System.ArgumentNullException(ResourceStrings4.GetString(-194545573));
         }
 
-        AngleQuaternion.WriteStartElement(ResourceStrings4.GetString(-194549050));
-        XmlSerializable.WriteAttribute(AngleQuaternion, ResourceStrings4.GetString(-194549043), this.GetName());
+        writer.WriteStartElement(ResourceStrings4.GetString(-194549050));
+        XmlSerializable.WriteAttribute(writer, ResourceStrings4.GetString(-194549043), this.GetName());
 
-        XmlSerializable.WriteXmlList<ColladaParameter>(AngleQuaternion, this.GetItems(), null);
-        AngleQuaternion.WriteEndElement();
+        XmlSerializable.WriteXmlList<ColladaParameter>(writer, this.GetItems(), null);
+        writer.WriteEndElement();
     }
 
     public string GetName()
