@@ -18,7 +18,7 @@ public sealed partial class Deformer : DeformerBase
     public readonly Buffer<float> resultBuffer;
     private readonly Buffer<float> stagingBuffer;
     private readonly float[] errorValues;
-    private readonly JointLimitsRenderer urs;
+    private readonly JointLimitsRenderer jointLimitsRenderer;
 
     /// <summary>
     /// Works on its own copy of the selected character: one anchor point and weight per bone, one
@@ -43,7 +43,7 @@ public sealed partial class Deformer : DeformerBase
         stagingBuffer = Buffer.Structured.New<float>(device, errorValues.Length);
         deformGroupCount = 1;
         errorGroupCount = 1;
-        urs = new JointLimitsRenderer(session, content, poseUploader, errorValues.Length, false);
+        jointLimitsRenderer = new JointLimitsRenderer(session, content, poseUploader, errorValues.Length, false);
     }
 
     public override Texture2DBase __nd1cdee437f6d6205d121e7ba() => null;
@@ -61,7 +61,7 @@ public sealed partial class Deformer : DeformerBase
         errorEffect.Dispose();
         resultBuffer.Dispose();
         stagingBuffer.Dispose();
-        urs.Dispose();
+        jointLimitsRenderer.Dispose();
         base.DisposeResources();
     }
 
@@ -69,7 +69,7 @@ public sealed partial class Deformer : DeformerBase
     {
         base.__ndfe235c50c3380c096e67ea5(frameCount);
 
-        // Without a current pose source nothing is uploaded and urs is not advanced for this
+        // Without a current pose source nothing is uploaded and the joint limits are not advanced for this
         // frame.
         if (GetSession().GetSelectedCharacterFrame() == null)
             return;
@@ -77,7 +77,7 @@ public sealed partial class Deformer : DeformerBase
         character.CopyProportionsFrom(GetSession().GetSelectedCharacter());
 
 
-        // Bone data is uploaded before the anchor points and the urs call that reads the rotation
+        // Bone data is uploaded before the anchor points and the joint limits call that reads the rotation
         // buffer.
         poseUploader.UploadBoneData();
         if (GetSession().GetSelectedCharacterFrame().JointPositions != null)
@@ -91,7 +91,7 @@ public sealed partial class Deformer : DeformerBase
         }
 
 
-        var target = urs;
+        var target = jointLimitsRenderer;
         target.__ndfe235c50c3380c096e67ea5(frameCount);
         target.SetTechnique(frameCount);
     }
@@ -129,8 +129,8 @@ public sealed partial class Deformer : DeformerBase
         deformEffect.CurrentTechnique.Passes[0].Apply();
         device.Dispatch(deformGroupCount, 1, 1);
         deformEffect.CurrentTechnique.Passes[0].UnApply();
-        // urs runs between the deform and error passes, so the error pass sees its output.
-        urs.Apply();
+        // The joint limits run between the deform and error passes, so the error pass sees its output.
+        jointLimitsRenderer.Apply();
         errorEffect.CurrentTechnique.Passes[0].Apply();
         device.Dispatch(errorGroupCount, 1, 1);
         errorEffect.CurrentTechnique.Passes[0].UnApply();
