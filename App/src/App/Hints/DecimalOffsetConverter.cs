@@ -5,9 +5,9 @@ namespace App.Hints
 {
     public sealed class DecimalOffsetConverter : IValueConverter
     {
-        private decimal oqs;
+        private decimal offset;
 
-        public decimal Offset { get { return oqs; } set { oqs = value; } }
+        public decimal Offset { get { return offset; } set { offset = value; } }
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
