@@ -12,13 +12,13 @@ using Vector3 = SharpDX.Vector3;
 // а так же их среднее и стандартное отклонение.
 public sealed class PoseStatistics
 {
-    private evveTix.CharacterAnimation.Character3D vir;
+    private evveTix.CharacterAnimation.Character3D character;
 
     private PoseRetargeter2 retargeter;
 
-    public PoseStatistics(evveTix.CharacterAnimation.Character3D vir0)
+    public PoseStatistics(evveTix.CharacterAnimation.Character3D character)
     {
-        vir = vir0;
+        this.character = character;
         retargeter = new PoseRetargeter2();
 
         // One sample list per mocap joint index from the bone pairs; a duplicate mocap index in
@@ -42,7 +42,7 @@ public sealed class PoseStatistics
         if(mc == null || ik == null)
             return;
 
-        var absIk = vir.ToAbsolutePose(ik);
+        var absIk = character.ToAbsolutePose(ik);
         var ik2 = absIk.Select(x => VectorConversions.ToNumericsVector3(x.TranslationVector)).ToArray();
 
         if ((mc.JointPositionsM[BodyNvar34.JointIndicies.Pelvis] - ik2[MocapCharacter.JointIndicies.Hip]).Length() > 0.33)
