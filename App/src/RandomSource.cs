@@ -34,16 +34,16 @@ public sealed class RandomSource
 	/// </summary>
 	public static double ComplexAbs(ComplexNumber z)
 	{
-		double num = Math.Abs(z.Real);
-		double num2 = Math.Abs(z.Imaginary);
-		double num3 = ((num > num2) ? num : num2);
-		double num4 = ((num < num2) ? num : num2);
-		double num5 = num4 / num3;
-		if (num4 == 0.0)
+		double absReal = Math.Abs(z.Real);
+		double absImaginary = Math.Abs(z.Imaginary);
+		double larger = ((absReal > absImaginary) ? absReal : absImaginary);
+		double smaller = ((absReal < absImaginary) ? absReal : absImaginary);
+		double ratio = smaller / larger;
+		if (smaller == 0.0)
 		{
-			return num3;
+			return larger;
 		}
-		return num3 * Math.Sqrt(1.0 + num5 * num5);
+		return larger * Math.Sqrt(1.0 + ratio * ratio);
 	}
 
 	public static ComplexNumber ComplexConjugate(ComplexNumber z)
