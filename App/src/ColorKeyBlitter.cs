@@ -1,3 +1,5 @@
+using ellaZa.Background;
+
 /// <summary>
 /// Puts background pixels wherever the frame holds the key colour, and copies every other pixel
 /// from the source.
@@ -65,7 +67,7 @@ internal sealed class ColorKeyBlitter : IBackgroundUpdater
                      g1 = pSrc[1],
                      r1 = pSrc[2],
                      a1 = pSrc[3];
-                if (b1 == 0xA5 && g1 == 0x2B && r1 == 0xA6 && a1 == 0x14)
+                if (b1 == YuvBackgroundSubtractor.BACKGROUND_Y1 && g1 == YuvBackgroundSubtractor.BACKGROUND_U && r1 == YuvBackgroundSubtractor.BACKGROUND_Y2 && a1 == YuvBackgroundSubtractor.BACKGROUND_V)
                 {
                     pDst[0] = pBackground[0];
                     pDst[1] = pBackground[1];
@@ -125,7 +127,7 @@ internal sealed class ColorKeyBlitter : IBackgroundUpdater
 
                 // Each 2x2 block shares one U and one V sample. The block is keyed only if both
                 // rows and both chroma samples match.
-                if (y00 == 0xA5 && y10 == 0xA5 && u == 0x2B && y01 == 0xA6 && y11 == 0xA6 && v == 0x14)
+                if (y00 == YuvBackgroundSubtractor.BACKGROUND_Y1 && y10 == YuvBackgroundSubtractor.BACKGROUND_Y1 && u == YuvBackgroundSubtractor.BACKGROUND_U && y01 == YuvBackgroundSubtractor.BACKGROUND_Y2 && y11 == YuvBackgroundSubtractor.BACKGROUND_Y2 && v == YuvBackgroundSubtractor.BACKGROUND_V)
                 {
                     pDstRow0[0] = pBgRow0[0];
                     pDstRow0[1] = pBgRow0[1];
