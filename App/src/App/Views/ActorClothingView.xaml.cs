@@ -13,7 +13,7 @@ using System.Windows.Shapes;
 namespace App.Views
 {
     /// <summary>
-    /// Interaction logic for ActorPropertiesPanel.xaml
+    /// Interaction logic for ActorClothingView.xaml
     /// </summary>
     public sealed partial class ActorClothingView : UserControl
     {
