@@ -12,7 +12,7 @@ namespace App.CameraControls
     using System.Windows.Threading;
 
     /// <summary>
-    /// vSessionAssistant.xaml 的交互逻辑
+    /// BatchPanel.xaml 的交互逻辑
     /// </summary>
     public sealed partial class BatchPanel : UserControl
     {
