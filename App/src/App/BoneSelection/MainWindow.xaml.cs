@@ -9,7 +9,7 @@ using System.Windows.Threading;
 namespace App.BoneSelection
 {
     /// <summary>
-    /// Interaction logic for ProjectPicker.xaml
+    /// Interaction logic for MainWindow.xaml
     /// </summary>
     internal sealed partial class MainWindow : Window
     {
