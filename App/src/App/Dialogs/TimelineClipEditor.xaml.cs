@@ -9,7 +9,7 @@ using evveTix.CharacterAnimation;
 namespace App.Dialogs
 {
 	/// <summary>
-	/// Interaction logic for ClipView.xaml
+	/// Interaction logic for TimelineClipEditor.xaml
 	/// </summary>
 	public sealed partial class TimelineClipEditor
 	{
