@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace App.CharacterEditor
 {
     /// <summary>
-    /// MarkerEditorDialog.xaml 的互動邏輯
+    /// ActionPanel.xaml 的互動邏輯
     /// </summary>
     public sealed partial class ActionPanel : UserControl
     {
