@@ -5,7 +5,7 @@ using zensaNix;
 namespace App.CharacterEditor
 {
     /// <summary>
-    /// Interaction logic for SelectNinjaProjectWindow.xaml
+    /// Interaction logic for SerialKeyDialog.xaml
     /// </summary>
     internal sealed partial class SerialKeyDialog : DialogBase, IValidationView
     {
