@@ -9,7 +9,7 @@ using evveTix.CharacterAnimation;
 namespace App.Ui
 {
     /// <summary>
-    /// Interaction logic for TimelineClipControl.xaml
+    /// Interaction logic for TimelineClipControl2.xaml
     /// </summary>
     public sealed partial class TimelineClipControl2 : UserControl
     {
