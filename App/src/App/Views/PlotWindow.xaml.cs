@@ -15,7 +15,7 @@ namespace App.Views
 
 
     /// <summary>
-    /// Interaction logic for MotionPlotterWindow.xaml
+    /// Interaction logic for PlotWindow.xaml
     /// </summary>
     public sealed partial class PlotWindow :
         Window
