@@ -13,7 +13,7 @@ public sealed class DepthScaleModifier : DeformerBase
         depthScale = ComputeDepthScale(sourceState);
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }
@@ -104,7 +104,7 @@ public sealed class ActorModifierStack : DeformerBase
         armLegModifier.SetShoulderCorrection(setting);
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }

@@ -25,7 +25,7 @@ public sealed class BonePoseSampler : DeformerBase
 		return sum;
 
 	}
-	public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
+	public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture()
 	{
 		return null;
 	}

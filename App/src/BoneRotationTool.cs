@@ -504,7 +504,7 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
         rootParameter.SetValue<float>(GetBoneCoord(session.GetSelectedCharacter().Root));
     }
 
-    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba() {
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture() {
         return null;
     }
 

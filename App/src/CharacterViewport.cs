@@ -991,7 +991,7 @@ public sealed partial class CharacterViewport : Scene2
 				bool wasLocked = costFunction.IsLocked();
 				costFunction.SetLocked(false);
 				CurrentPoseMismatch = costFunction.ProcessSamples(this);
-				SharpDX.Toolkit.Graphics.Texture2DBase maskLayer = costFunction.__nd1cdee437f6d6205d121e7ba();
+				SharpDX.Toolkit.Graphics.Texture2DBase maskLayer = costFunction.GetOutputTexture();
 				videoRenderer.UpdateSourceTexture(maskLayer, null);
 				HeadUpDisplay.GetTopLabel().SetText(string.Format("Pose Miss: {0:#,##0.##0}", CurrentPoseMismatch));
 				costFunction.SetLocked(wasLocked);

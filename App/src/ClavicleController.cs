@@ -21,7 +21,7 @@ public sealed class ClavicleController : DeformerBase
     {
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }

@@ -164,7 +164,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     /// <summary>
     /// Not supported.
     /// </summary>
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         throw new System.NotSupportedException();
     }

@@ -46,7 +46,7 @@ public sealed partial class Deformer : DeformerBase
         jointLimitsRenderer = new JointLimitsRenderer(session, content, poseUploader, errorValues.Length, false);
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba() => null;
+    public override Texture2DBase GetOutputTexture() => null;
 
     /// <summary>
     /// Every owned GPU resource is freed here before the base class disposes.

@@ -33,7 +33,7 @@ public abstract class DeformerBase : IDisposable
 	/// <summary>
 	/// The stage's last result as a texture, or null when it draws none.
 	/// </summary>
-	public abstract Texture2DBase __nd1cdee437f6d6205d121e7ba();
+	public abstract Texture2DBase GetOutputTexture();
 
 	/// <summary>
 	/// Adds the stage's cost of each pose to values[i].

@@ -1,7 +1,7 @@
 public sealed class HandModifier : DeformerBase {
     public HandModifier(SessionSnapshot snapshot) : base(snapshot) {
     }
-    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba() {
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture() {
         return null;
     }
     /// <summary>

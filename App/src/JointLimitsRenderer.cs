@@ -71,7 +71,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
         boneBuffer = buffer;
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }

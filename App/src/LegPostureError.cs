@@ -86,7 +86,7 @@ public sealed class LegPostureError : DeformerBase
     /// <summary>
     /// テクスチャーを取得する。このクラスでは使用しない。
     /// </summary>
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }

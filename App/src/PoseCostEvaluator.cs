@@ -13,7 +13,7 @@ internal sealed class PoseCostEvaluator : DeformerBase
 	{
 	}
 
-	public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+	public override Texture2DBase GetOutputTexture()
 	{
 		return null;
 	}

@@ -69,7 +69,7 @@ internal sealed class PoseRenderer : IDisposable
     {
     }
 
-    public Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public Texture2DBase GetOutputTexture()
     {
         return null;
     }

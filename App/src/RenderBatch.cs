@@ -195,9 +195,9 @@ public sealed class RenderBatch : DeformerBase
 		AccumulateValues(outputWeights);
 	}
 
-	public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+	public override Texture2DBase GetOutputTexture()
 	{
-		return pipelines[0].__nd1cdee437f6d6205d121e7ba();
+		return pipelines[0].GetOutputTexture();
 	}
 
 	private void ResizeBatches(int count)

@@ -113,9 +113,9 @@ internal sealed class RenderPipeline : DeformerBase
         this.SubmitTimestamps(values);
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
-        return this.renderer.__nd1cdee437f6d6205d121e7ba();
+        return this.renderer.GetOutputTexture();
     }
 
     public void ProcessFrame(SessionSnapshot session, ExpansionLevels levels, int index)

@@ -125,8 +125,8 @@ public sealed class SceneRenderer : DeformerBase {
         }
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba() {
-        return this.control.__nd1cdee437f6d6205d121e7ba();
+    public override Texture2DBase GetOutputTexture() {
+        return this.control.GetOutputTexture();
     }
 
     public void Load(SessionSnapshot session, ExpansionLevels levels, int index) {

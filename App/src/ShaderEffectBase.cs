@@ -40,7 +40,7 @@ internal abstract class ShaderEffectBase : DeformerBase
     /// <summary>
     /// Always null: these effects write to their buffer, not to a texture.
     /// </summary>
-    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture()
     {
         return null;
     }

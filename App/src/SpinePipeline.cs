@@ -98,7 +98,7 @@ public sealed class SpinePipeline : DeformerBase
         this.secondaryBuffer = buffer;
     }
 
-    public override Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override Texture2DBase GetOutputTexture()
     {
         return null;
     }

@@ -159,9 +159,9 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
         currentRenderer.__ndfe235c50c3380c096e67ea5(frame);
     }
 
-    public override SharpDX.Toolkit.Graphics.Texture2DBase __nd1cdee437f6d6205d121e7ba()
+    public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture()
     {
-        return currentRenderer.__nd1cdee437f6d6205d121e7ba();
+        return currentRenderer.GetOutputTexture();
     }
 
     public void LoadFrames(PoseStore[] frames, double[] times)
