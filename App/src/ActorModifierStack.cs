@@ -31,7 +31,7 @@ public sealed class DepthScaleModifier : DeformerBase
         return result;
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] roughPoses, double[] scores)
+    public override void Evaluate(PoseStore[] roughPoses, double[] scores)
     {
         for (int i = 0; i < roughPoses.Length; i++)
         {
@@ -122,36 +122,36 @@ public sealed class ActorModifierStack : DeformerBase
         base.DisposeResources();
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] bodyFrames, double[] scores)
+    public override void Evaluate(PoseStore[] bodyFrames, double[] scores)
     {
         if (IsPaused)
         {
             return;
         }
-        sampler.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+        sampler.Evaluate(bodyFrames, scores);
         if (IsActive())
         {
-            limbModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            limbModifier.Evaluate(bodyFrames, scores);
         }
         if (GetSession().GetIsDepthVideo())
         {
-            armLegModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            armLegModifier.Evaluate(bodyFrames, scores);
         }
-        handModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+        handModifier.Evaluate(bodyFrames, scores);
         if (GetSession().GetTrackingOptions().LimitJoints)
         {
-            deviationScorer.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            deviationScorer.Evaluate(bodyFrames, scores);
         }
         if (GetSession().GetTrackingOptions().SmoothTrajectory)
         {
-            clavicleController.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            clavicleController.Evaluate(bodyFrames, scores);
         }
         if (GetSession().GetTrackingOptions().UseDepth)
         {
-            depthScaleModifier.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+            depthScaleModifier.Evaluate(bodyFrames, scores);
             if (GetSession().GetTrackingOptions().UseColor)
             {
-                costEvaluator.__n97a15d36eaa8a24037494097(bodyFrames, scores);
+                costEvaluator.Evaluate(bodyFrames, scores);
             }
         }
     }

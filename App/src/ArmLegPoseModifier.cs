@@ -85,7 +85,7 @@ public sealed class ArmLegPoseModifier : DeformerBase
         }
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] costs, double[] jointShiftedTotalCost)
+    public override void Evaluate(PoseStore[] costs, double[] jointShiftedTotalCost)
     {
         for (int i = 0; i < costs.Length; i++)
         {

@@ -4,7 +4,7 @@ public sealed class BonePoseSampler : DeformerBase
 	{
 	}
 
-	public override void __n97a15d36eaa8a24037494097(PoseStore[] poseAry, double[] angAry)
+	public override void Evaluate(PoseStore[] poseAry, double[] angAry)
 	{
 		for (int i = 0; i < poseAry.Length; ++i)
 		{

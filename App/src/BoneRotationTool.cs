@@ -451,7 +451,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
 }
 
 internal sealed class FrameProcessor : ShaderEffectBase {
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] frames, double[] values) {
+    public override void Evaluate(PoseStore[] frames, double[] values) {
     }
 
     public override void UpdateBuffers() {
@@ -521,7 +521,7 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
         toeHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().ToeHeight);
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] frames, double[] heights) {
+    public override void Evaluate(PoseStore[] frames, double[] heights) {
         skinningRenderer.UpdateFrames(frames);
         heightPass.Clear();
         RenderHeights(frames.Length, skinningRenderer, heightPass.GetTarget());

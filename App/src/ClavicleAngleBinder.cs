@@ -41,7 +41,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
         return Vector3.Transform(bone.Children[0].Offset, eulerAngles.ToQuaternion());
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] a, double[] c)
+    public override void Evaluate(PoseStore[] a, double[] c)
     {
     }
 

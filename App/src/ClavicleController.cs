@@ -58,7 +58,7 @@ public sealed class ClavicleController : DeformerBase
         return Vector3.Transform(clavicle.Children[0].Offset, q);
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] costs)
+    public override void Evaluate(PoseStore[] poses, double[] costs)
     {
         for (int i = 0; i < poses.Length; i++)
         {

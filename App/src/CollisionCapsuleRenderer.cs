@@ -157,7 +157,7 @@ public sealed class CollisionCapsuleRenderer : DeformerBase
     /// <summary>
     /// Does nothing.
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] parameters)
+    public override void Evaluate(PoseStore[] poses, double[] parameters)
     {
     }
 

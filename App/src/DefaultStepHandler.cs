@@ -1,6 +1,6 @@
 internal sealed class DefaultStepHandler : ShaderEffectBase
 {
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
 
     }

@@ -96,7 +96,7 @@ public sealed partial class Deformer : DeformerBase
         target.SetTechnique(frameCount);
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] errors)
+    public override void Evaluate(PoseStore[] poses, double[] errors)
     {
         // A lone pose without a key pose gets a clone of the current one, so the upload always has
         // a reference pose.

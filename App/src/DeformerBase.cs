@@ -38,7 +38,7 @@ public abstract class DeformerBase : IDisposable
 	/// <summary>
 	/// Adds the stage's cost of each pose to values[i].
 	/// </summary>
-	public abstract void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values);
+	public abstract void Evaluate(PoseStore[] poses, double[] values);
 
 	/// <summary>
 	/// Called before a run of evaluations with the caller's frame or pose count; stages refresh

@@ -7,7 +7,7 @@ public sealed class HandModifier : DeformerBase {
     /// <summary>
     /// Adds to fitness rather than replacing it. fitness needs at least as many entries as poses.
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] fitness) {
+    public override void Evaluate(PoseStore[] poses, double[] fitness) {
         for (int i = 0; i < poses.Length; i++) {
             fitness[i] += ComputePenalty(poses[i].KeyPose1);
         }

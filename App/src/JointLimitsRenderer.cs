@@ -190,7 +190,7 @@ internal sealed class JointLimitsRenderer : DeformerBase
     /// <summary>
     /// Adds nothing: SpinePipeline runs this stage through SetTechnique and Apply.
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
     }
 

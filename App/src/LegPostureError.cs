@@ -94,7 +94,7 @@ public sealed class LegPostureError : DeformerBase
     /// <summary>
     /// 各ポーズの誤差を加算する。
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] errors)
+    public override void Evaluate(PoseStore[] poses, double[] errors)
     {
         for (int i = 0; i < poses.Length; i++)
         {

@@ -81,7 +81,7 @@ internal  sealed class ParallelEvaluator
                 lock (syncRoot)
                 {
                     busy = true;
-                    deformer.__n97a15d36eaa8a24037494097(poses, results);
+                    deformer.Evaluate(poses, results);
                     busy = false;
                 }
 

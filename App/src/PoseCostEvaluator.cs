@@ -22,7 +22,7 @@ internal sealed class PoseCostEvaluator : DeformerBase
 	/// Accumulates into res rather than overwriting, so other terms may already have written there;
 	/// poses without KeyPose1 are left unchanged.
 	/// </summary>
-	public override void __n97a15d36eaa8a24037494097(PoseStore[] animations, double[] res)
+	public override void Evaluate(PoseStore[] animations, double[] res)
 	{
 		for (int i = 0; i < animations.Length; i++)
 		{

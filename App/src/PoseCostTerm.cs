@@ -22,7 +22,7 @@ public sealed class PoseCostTerm : DeformerBase
 	/// Adds each pose's joint error onto the penalty at the same index. The penalties array must be
 	/// at least as long as poses.
 	/// </summary>
-	public override void __n97a15d36eaa8a24037494097(
+	public override void Evaluate(
 		PoseStore[] poses,
 		double[] penalties)
 	{

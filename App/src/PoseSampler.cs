@@ -277,7 +277,7 @@ public sealed class PoseSampler : DeformerBase
     }
 
     /// <inheritdoc />
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] character, double[] result)
+    public override void Evaluate(PoseStore[] character, double[] result)
     {
         ApplyPoses(character);
         AddCorrections(result);

@@ -189,7 +189,7 @@ public sealed class RenderBatch : DeformerBase
 		}
 	}
 
-	public override void __n97a15d36eaa8a24037494097(PoseStore[] inputPoses, double[] outputWeights)
+	public override void Evaluate(PoseStore[] inputPoses, double[] outputWeights)
 	{
 		SetItems(inputPoses);
 		AccumulateValues(outputWeights);

@@ -107,7 +107,7 @@ internal sealed class RenderPipeline : DeformerBase
     /// <summary>
     /// Frames are submitted before timestamps, so the values follow the poses they belong to.
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
         this.SubmitFrames(poses);
         this.SubmitTimestamps(values);

@@ -90,12 +90,12 @@ public sealed class SceneRenderer : DeformerBase {
         base.DisposeResources();
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values) {
+    public override void Evaluate(PoseStore[] poses, double[] values) {
 
         // In fallback mode only the mask deformer sees the poses; the batch and the modifier stack
         // are skipped for this frame.
         if (this.IsFallbackEnabled()) {
-            this.maskModel.__n97a15d36eaa8a24037494097(poses, values);
+            this.maskModel.Evaluate(poses, values);
             return;
         }
 
@@ -114,7 +114,7 @@ public sealed class SceneRenderer : DeformerBase {
 
         // The modifier stack runs only when the dispatcher does not, and never in playback mode.
         if (!prepareChange && this.backGroundModel != null && !this.GetSession().GetTrackingOptions().IsPlaybackMode) {
-            this.backGroundModel.__n97a15d36eaa8a24037494097(poses, values);
+            this.backGroundModel.Evaluate(poses, values);
         }
 
         // Values are accumulated after the poses are set, so the batch sees this frame's poses.

@@ -79,7 +79,7 @@ internal abstract class ShaderEffectBase : DeformerBase
         string text = (isSkinned ? ResourceStrings4.GetString(-194632936) : ResourceStrings4.GetString(-194524456));
         return text + techniqueIndex.ToString();
     }
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
     }
     /// <summary>

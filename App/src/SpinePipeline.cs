@@ -78,7 +78,7 @@ public sealed class SpinePipeline : DeformerBase
     /// <summary>
     /// Adds nothing: the owner runs the pipeline through ApplyStage, StopPipeline and ReadOutput.
     /// </summary>
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
     }
 

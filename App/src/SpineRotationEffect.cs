@@ -26,7 +26,7 @@ internal sealed class SpineRotationEffect : ShaderEffectBase
         effect.Parameters[ResourceStrings4.GetString(-194632398)].SetValue(session.GetSelectedCharacter().Bones.Count);
         effect.Parameters[ResourceStrings4.GetString(-194633690)].SetResource(bufferProvider.GetRotationBuffer());
     }
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] values)
+    public override void Evaluate(PoseStore[] poses, double[] values)
     {
     }
     public override void UpdateBuffers()

@@ -140,9 +140,9 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
         base.DisposeResources();
     }
 
-    public override void __n97a15d36eaa8a24037494097(PoseStore[] poses, double[] weights)
+    public override void Evaluate(PoseStore[] poses, double[] weights)
     {
-        currentRenderer.__n97a15d36eaa8a24037494097(poses, weights);
+        currentRenderer.Evaluate(poses, weights);
     }
 
     public void Assign(ExpansionLevels levels, int index)
@@ -166,7 +166,7 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
 
     public void LoadFrames(PoseStore[] frames, double[] times)
     {
-        __n97a15d36eaa8a24037494097(frames, times);
+        Evaluate(frames, times);
     }
 
     public void LoadSnapshot(SessionSnapshot snapshot)
@@ -190,7 +190,7 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
     public double? ProcessSamples(CharacterViewport scene)
     {
         var values = new double[1];
-        __n97a15d36eaa8a24037494097(new[] { GetSession().GetSelectedCharacterFrame() }, values);
+        Evaluate(new[] { GetSession().GetSelectedCharacterFrame() }, values);
         return values[0];
     }
 
