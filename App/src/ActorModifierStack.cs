@@ -156,30 +156,30 @@ public sealed class ActorModifierStack : DeformerBase
         }
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frame)
+    public override void PrepareBatch(int frame)
     {
-        base.__ndfe235c50c3380c096e67ea5(frame);
-        sampler.__ndfe235c50c3380c096e67ea5(frame);
+        base.PrepareBatch(frame);
+        sampler.PrepareBatch(frame);
         if (IsActive())
         {
-            limbModifier.__ndfe235c50c3380c096e67ea5(frame);
+            limbModifier.PrepareBatch(frame);
         }
-        armLegModifier.__ndfe235c50c3380c096e67ea5(frame);
-        handModifier.__ndfe235c50c3380c096e67ea5(frame);
+        armLegModifier.PrepareBatch(frame);
+        handModifier.PrepareBatch(frame);
         if (GetSession().GetTrackingOptions().LimitJoints)
         {
-            deviationScorer.__ndfe235c50c3380c096e67ea5(frame);
+            deviationScorer.PrepareBatch(frame);
         }
         if (GetSession().GetTrackingOptions().SmoothTrajectory)
         {
-            clavicleController.__ndfe235c50c3380c096e67ea5(frame);
+            clavicleController.PrepareBatch(frame);
         }
         if (GetSession().GetTrackingOptions().UseDepth)
         {
-            depthScaleModifier.__ndfe235c50c3380c096e67ea5(frame);
+            depthScaleModifier.PrepareBatch(frame);
             if (GetSession().GetTrackingOptions().UseColor)
             {
-                costEvaluator.__ndfe235c50c3380c096e67ea5(frame);
+                costEvaluator.PrepareBatch(frame);
             }
         }
     }

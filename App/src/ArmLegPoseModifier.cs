@@ -36,9 +36,9 @@ public sealed class ArmLegPoseModifier : DeformerBase
         this.useShoulders = useShoulders;
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frame)
+    public override void PrepareBatch(int frame)
     {
-        base.__ndfe235c50c3380c096e67ea5(frame);
+        base.PrepareBatch(frame);
         // Factors depend on the selected pose, so they are recomputed on every frame switch before
         // costs are accumulated.
         ComputeJointFactor();

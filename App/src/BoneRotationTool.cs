@@ -515,8 +515,8 @@ internal sealed class FootHeightMapRenderer : DeformerBase {
         base.DisposeResources();
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frameCount) {
-        base.__ndfe235c50c3380c096e67ea5(frameCount);
+    public override void PrepareBatch(int frameCount) {
+        base.PrepareBatch(frameCount);
         ankleHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().AnkleHeight);
         toeHeightParameter.SetValue<float>(GetSession().GetSelectedCharacter().ToeHeight);
     }

@@ -9,9 +9,9 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
     /// The base step runs first, then both clavicles are recomputed from the current pose before
     /// the effect parameters are set. The shader therefore always sees values for this step.
     /// </summary>
-    public override void __ndfe235c50c3380c096e67ea5(int step)
+    public override void PrepareBatch(int step)
     {
-        base.__ndfe235c50c3380c096e67ea5(step);
+        base.PrepareBatch(step);
         rightClavicleRotation = ComputeClavicleRotation(GetSession().GetSelectedCharacter().RClavicle, GetSession().GetSelectedPose(), out rightClavicleBend);
         leftClavicleRotation = ComputeClavicleRotation(GetSession().GetSelectedCharacter().LClavicle, GetSession().GetSelectedPose(), out leftClavicleBend);
         effect.Parameters["LClavicleRotation"].SetValue(leftClavicleRotation);

@@ -30,9 +30,9 @@ public sealed class ClavicleController : DeformerBase
     /// Must run before AccumulateCosts, since the cached offsets and multipliers stay zero until
     /// this sets them.
     /// </summary>
-    public override void __ndfe235c50c3380c096e67ea5(int subjectIndex)
+    public override void PrepareBatch(int subjectIndex)
     {
-        base.__ndfe235c50c3380c096e67ea5(subjectIndex);
+        base.PrepareBatch(subjectIndex);
 
         rClavicleOffset = GetTransformedClavicleChildOffset(GetSession().GetSelectedCharacter().RClavicle, GetSession().GetSelectedPose(), out rClavicleMul);
         lClavicleOffset = GetTransformedClavicleChildOffset(GetSession().GetSelectedCharacter().LClavicle, GetSession().GetSelectedPose(), out lClavicleMul);

@@ -65,9 +65,9 @@ public sealed partial class Deformer : DeformerBase
         base.DisposeResources();
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frameCount)
+    public override void PrepareBatch(int frameCount)
     {
-        base.__ndfe235c50c3380c096e67ea5(frameCount);
+        base.PrepareBatch(frameCount);
 
         // Without a current pose source nothing is uploaded and the joint limits are not advanced for this
         // frame.
@@ -92,7 +92,7 @@ public sealed partial class Deformer : DeformerBase
 
 
         var target = jointLimitsRenderer;
-        target.__ndfe235c50c3380c096e67ea5(frameCount);
+        target.PrepareBatch(frameCount);
         target.SetTechnique(frameCount);
     }
 

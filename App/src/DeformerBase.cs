@@ -44,7 +44,7 @@ public abstract class DeformerBase : IDisposable
 	/// Called before a run of evaluations with the caller's frame or pose count; stages refresh
 	/// what they read from the snapshot here.
 	/// </summary>
-	public virtual void __ndfe235c50c3380c096e67ea5(int count)
+	public virtual void PrepareBatch(int count)
 	{
 	}
 

@@ -13,9 +13,9 @@ public sealed class PoseCostTerm : DeformerBase
 		return null;
 	}
 
-	public override void __ndfe235c50c3380c096e67ea5(int value)
+	public override void PrepareBatch(int value)
 	{
-		base.__ndfe235c50c3380c096e67ea5(value);
+		base.PrepareBatch(value);
 	}
 
 	/// <summary>

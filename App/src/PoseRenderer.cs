@@ -56,7 +56,7 @@ internal sealed class PoseRenderer : IDisposable
     /// <summary>
     /// Readies the renderer for batches of count poses.
     /// </summary>
-    public void __ndfe235c50c3380c096e67ea5(int count)
+    public void PrepareBatch(int count)
     {
         poseCount = count;
     }

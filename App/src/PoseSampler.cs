@@ -60,7 +60,7 @@ public sealed class SkeletonBuffer : ActionTarget
     public override void Prepare(SessionSnapshot scene, int count)
     {
         intervalTreeRenderer.Prepare(scene, count);
-        collisionRenderer.__ndfe235c50c3380c096e67ea5(count);
+        collisionRenderer.PrepareBatch(count);
     }
 
     /// <inheritdoc />
@@ -264,9 +264,9 @@ public sealed class PoseSampler : DeformerBase
     }
 
     /// <inheritdoc />
-    public override void __ndfe235c50c3380c096e67ea5(int count)
+    public override void PrepareBatch(int count)
     {
-        base.__ndfe235c50c3380c096e67ea5(count);
+        base.PrepareBatch(count);
         // Proportions may have changed since construction, so bone offsets and capsules are
         // re-uploaded before each batch.
         character.CopyProportionsFrom(GetSession().GetSelectedCharacter());

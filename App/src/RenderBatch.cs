@@ -225,9 +225,9 @@ public sealed class RenderBatch : DeformerBase
 		}
 	}
 
-	public override void __ndfe235c50c3380c096e67ea5(int count)
+	public override void PrepareBatch(int count)
 	{
-		base.__ndfe235c50c3380c096e67ea5(count);
+		base.PrepareBatch(count);
 		ResizeBatches(count);
 		// Devices that get no poses (c >= count) are skipped. Their session and textures are not
 		// refreshed.
@@ -248,7 +248,7 @@ public sealed class RenderBatch : DeformerBase
 			// The last device may get fewer poses than its batch size. For example, with count 10
 			// and a batch size of 4, the third device gets 2.
 			int batchCount = Math.Min(tupleCounts[e], count - c);
-			pipelines[e].__ndfe235c50c3380c096e67ea5(batchCount);
+			pipelines[e].PrepareBatch(batchCount);
 			c += tupleCounts[e];
 		}
 	}

@@ -128,13 +128,13 @@ internal sealed class RenderPipeline : DeformerBase
         }
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int value)
+    public override void PrepareBatch(int value)
     {
         // The renderer takes the current session before the base and renderer updates use the
         // value.
         this.renderer.__n9255992add7d365195f9a8e6(this.GetSession());
-        base.__ndfe235c50c3380c096e67ea5(value);
-        this.renderer.__ndfe235c50c3380c096e67ea5(value);
+        base.PrepareBatch(value);
+        this.renderer.PrepareBatch(value);
         // The stage is reconfigured only while depth-video tracking is active.
         if (this.IsDepthVideoTracking(null))
         {

@@ -133,23 +133,23 @@ public sealed class SceneRenderer : DeformerBase {
         this.control.ApplyToBatches(session, levels, index);
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int sensor) {
+    public override void PrepareBatch(int sensor) {
 
         // The base class is updated first so GetSession() returns the session the batch is given
         // below.
-        base.__ndfe235c50c3380c096e67ea5(sensor);
+        base.PrepareBatch(sensor);
 
         if (this.IsFallbackEnabled()) {
-            this.maskModel.__ndfe235c50c3380c096e67ea5(sensor);
+            this.maskModel.PrepareBatch(sensor);
             return;
         }
 
         this.control.SetSession(this.GetSession());
 
-        this.control.__ndfe235c50c3380c096e67ea5(sensor);
+        this.control.PrepareBatch(sensor);
 
         if (this.backGroundModel != null) {
-            this.backGroundModel.__ndfe235c50c3380c096e67ea5(sensor);
+            this.backGroundModel.PrepareBatch(sensor);
         }
     }
 }

@@ -203,16 +203,16 @@ public sealed class SpinePipeline : DeformerBase
         this.SpineEffect.CurrentTechnique = this.SpineEffect.Techniques[ResourceStrings4.GetString(-194524456) + stage.ToString()];
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frame)
+    public override void PrepareBatch(int frame)
     {
         if (this.IsDepthVideo())
         {
-            this.spineFilter.__ndfe235c50c3380c096e67ea5(frame);
+            this.spineFilter.PrepareBatch(frame);
         }
 
         if (this.GetSession().GetTrackingOptions().SmoothTrajectory)
         {
-            this.clavicleBinder.__ndfe235c50c3380c096e67ea5(frame);
+            this.clavicleBinder.PrepareBatch(frame);
         }
     }
 

@@ -150,13 +150,13 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
         expansionLevels = levels;
     }
 
-    public override void __ndfe235c50c3380c096e67ea5(int frame)
+    public override void PrepareBatch(int frame)
     {
         // The snapshot is pushed into the current renderer each frame, since a switch may have
         // made a different renderer current since the last call.
         currentRenderer.SetSession(GetSession());
         currentRenderer.Load(GetSession(), expansionLevels, frame);
-        currentRenderer.__ndfe235c50c3380c096e67ea5(frame);
+        currentRenderer.PrepareBatch(frame);
     }
 
     public override SharpDX.Toolkit.Graphics.Texture2DBase GetOutputTexture()
@@ -181,7 +181,7 @@ public sealed class SwitchableBuffer : DeformerBase, IToggleState, IBoneAssigner
 
     public void SetFrame(int frame)
     {
-        __ndfe235c50c3380c096e67ea5(frame);
+        PrepareBatch(frame);
     }
 
     /// <summary>

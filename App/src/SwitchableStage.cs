@@ -163,7 +163,7 @@ public sealed class SwitchableStage : ActionTarget
         // matches the session.
         this.RefreshActiveStage(context);
         this.activeStage.Prepare(context, frame);
-        this.pipeline.__ndfe235c50c3380c096e67ea5(frame);
+        this.pipeline.PrepareBatch(frame);
     }
 
     public override void SetSession(SessionSnapshot context)
