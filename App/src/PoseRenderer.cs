@@ -48,7 +48,7 @@ internal sealed class PoseRenderer : IDisposable
     /// <summary>
     /// Takes the session whose cameras and images the next batches are drawn against.
     /// </summary>
-    public void __n9255992add7d365195f9a8e6(SessionSnapshot value)
+    public void SetSession(SessionSnapshot value)
     {
         session = value;
     }

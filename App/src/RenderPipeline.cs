@@ -132,7 +132,7 @@ internal sealed class RenderPipeline : DeformerBase
     {
         // The renderer takes the current session before the base and renderer updates use the
         // value.
-        this.renderer.__n9255992add7d365195f9a8e6(this.GetSession());
+        this.renderer.SetSession(this.GetSession());
         base.PrepareBatch(value);
         this.renderer.PrepareBatch(value);
         // The stage is reconfigured only while depth-video tracking is active.
