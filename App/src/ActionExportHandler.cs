@@ -25,7 +25,7 @@ internal sealed partial class ActionExportHandler : CommandHandlerBase
         }
 
         // A null or unrecognised name falls through to the base handler.
-        string name = closure.args.__nb712796893078924d836826d();
+        string name = closure.args.GetCommandName();
         if (name != null)
         {
             if (name == ResourceStrings4.GetString(-194600778))

@@ -19,7 +19,7 @@ sealed partial class ActionTrackingSettings : CommandHandlerBase
         if (GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Action)
             return ApiResponse.CreateError(Messages.GetString34(), Array.Empty<object>());
 
-        string action = request.__nb712796893078924d836826d();
+        string action = request.GetCommandName();
         if (action == "Get")
             return RunOnDispatcher(new Func<ApiResponse>(GetTracking));
         if (action == ResourceStrings4.GetString(-194599395))

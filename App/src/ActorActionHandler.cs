@@ -75,7 +75,7 @@ internal sealed partial class ActorActionHandler : CommandHandlerBase
 
         // Names are tried in order and the first match wins; anything unmatched falls through to
         // the base handler.
-        string command = request.__nb712796893078924d836826d();
+        string command = request.GetCommandName();
         if (command == ResourceStrings4.GetString(-194598388))
             return this.RunOnDispatcher(() => this.LoadProperties(request));
         if (command == ResourceStrings4.GetString(-194598371))

@@ -12,7 +12,7 @@ internal sealed class AppCommandHandler : CommandHandlerBase
 
     public override ApiResponse Process(CommandRequest request)
     {
-        string operationName = request.__nb712796893078924d836826d();
+        string operationName = request.GetCommandName();
         if (!(operationName == ResourceStrings4.GetString(-194599619)))
         {
             if (!(operationName == ResourceStrings4.GetString(-194599608)))

@@ -14,7 +14,7 @@ internal sealed partial class BiomechCommandHandler : CommandHandlerBase
         if (GetContext().Project.GetSubKind() != ProjectSubKind.Action)
             return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 
-        string command = request.__nb712796893078924d836826d();
+        string command = request.GetCommandName();
         // Command names are resolved from resource strings; unmatched commands fall through to the
         // base handler.
         if (command == ResourceStrings4.GetString(-194600452))

@@ -16,7 +16,7 @@ internal sealed partial class CalibrationHandler : CommandHandlerBase
 		if (GetContext().Project.GetSubKind() != evveTix.MotionCapture.ProjectSubKind.Calibration)
 			return ApiResponse.CreateError(Messages.GetString5(), System.Array.Empty<object>());
 
-		string command = request.__nb712796893078924d836826d();
+		string command = request.GetCommandName();
 
 		if (command == "digit2")
 		{

@@ -23,6 +23,6 @@ internal abstract class CommandHandlerBase : DispatcherRunner
 	public override ApiResponse Process(CommandRequest request)
 	{
 		string format = ResourceStrings4.GetString(-194593807);
-		throw new InvalidOperationException(string.Format(format, request.__nb712796893078924d836826d()));
+		throw new InvalidOperationException(string.Format(format, request.GetCommandName()));
 	}
 }

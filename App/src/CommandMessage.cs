@@ -12,7 +12,7 @@ internal sealed class CommandMessage : CommandRequest
 	/// <summary>
 	/// The command name, as the client sent it.
 	/// </summary>
-	public override string __nb712796893078924d836826d()
+	public override string GetCommandName()
 	{
 		return Command;
 	}

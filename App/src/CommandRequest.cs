@@ -7,5 +7,5 @@ internal abstract class CommandRequest
     /// <summary>
     /// The name of the requested command.
     /// </summary>
-    public abstract string __nb712796893078924d836826d();
+    public abstract string GetCommandName();
 }

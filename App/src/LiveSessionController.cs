@@ -11,7 +11,7 @@ internal sealed partial class LiveSessionController : CommandHandlerBase {
     /// through to the base handler.
     /// </summary>
     public override ApiResponse Process(CommandRequest command) {
-        string name = command.__nb712796893078924d836826d();
+        string name = command.GetCommandName();
         if (name == "connect-source") {
             return RunOnDispatcher(() => ConnectStudioSource());
         } else if (name == "disconnect-sources") {

@@ -12,7 +12,7 @@ internal sealed partial class PageViewSettings : CommandHandlerBase
     /// </summary>
     public override ApiResponse Process(CommandRequest request)
     {
-        string method = request.__nb712796893078924d836826d();
+        string method = request.GetCommandName();
 
         // Method names are compared by exact string equality. Any method that matches neither name
         // is passed to the base handler.

@@ -17,7 +17,7 @@ internal sealed partial class PlaybackCommandHandler : CommandHandlerBase
             return ApiResponse.CreateError(Messages.GetString3());
         }
 
-        string operationName = request.__nb712796893078924d836826d();
+        string operationName = request.GetCommandName();
 
         // Operation names are compared with ordinal string equality, so only an exact match
         // selects a branch; the first match wins.

@@ -13,7 +13,7 @@ internal sealed partial class ProjectCommandHandler : CommandHandlerBase
     /// </summary>
     public override ApiResponse Process(CommandRequest request)
     {
-        string? command = request.__nb712796893078924d836826d();
+        string? command = request.GetCommandName();
         if (command == "saveProject")
         {
             return SaveProject(request);

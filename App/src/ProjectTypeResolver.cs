@@ -8,7 +8,7 @@ internal sealed class ProjectTypeResolver : CommandHandlerBase
 
   public override ApiResponse Process(CommandRequest request)
   {
-    if (request.__nb712796893078924d836826d() == ResourceStrings4.GetString(-194599261))
+    if (request.GetCommandName() == ResourceStrings4.GetString(-194599261))
       return RunOnDispatcher(new Func<ApiResponse>(GetProjectType));
 
     return base.Process(request);

@@ -13,7 +13,7 @@ internal sealed partial class SceneCommandFactory : CommandHandlerBase
 		// through. One command is refused outright in that branch.
 		if (GetContext().Project.GetSubKind() != ProjectSubKind.Action)
 		{
-			if (request.__nb712796893078924d836826d().Equals(ResourceStrings4.GetString(-194600802)))
+			if (request.GetCommandName().Equals(ResourceStrings4.GetString(-194600802)))
 			{
 				return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 			}
@@ -22,7 +22,7 @@ internal sealed partial class SceneCommandFactory : CommandHandlerBase
 				return ApiResponse.CreateError(Messages.GetString3(), Array.Empty<object>());
 			}
 		}
-		string commandName = request.__nb712796893078924d836826d();
+		string commandName = request.GetCommandName();
 		if (commandName == ResourceStrings4.GetString(-194600632))
 		{
 			// Each handler runs inside the shared wrapper, which builds the response.

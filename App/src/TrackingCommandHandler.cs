@@ -13,7 +13,7 @@ internal sealed partial class TrackingCommandHandler : CommandHandlerBase
 		{
 			return ApiResponse.CreateError(Messages.GetString4(), Array.Empty<object>());
 		}
-		string command = request.__nb712796893078924d836826d();
+		string command = request.GetCommandName();
 		switch (command)
 		{
 		// The names sent by clients do not match the handler names; for example "TrackStart"

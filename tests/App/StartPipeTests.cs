@@ -30,11 +30,11 @@ namespace Tests.App
         private sealed class RecordingProcessor : IProcessor
         {
             public string LastCommand;
-            public Func<CommandRequest, ApiResponse> Handle = request => ApiResponse.CreateSuccess(request.__nb712796893078924d836826d());
+            public Func<CommandRequest, ApiResponse> Handle = request => ApiResponse.CreateSuccess(request.GetCommandName());
 
             public ApiResponse Process(CommandRequest request)
             {
-                LastCommand = request.__nb712796893078924d836826d();
+                LastCommand = request.GetCommandName();
                 return Handle(request);
             }
         }
