@@ -54,7 +54,7 @@ namespace App.Views {
             /// Items are built in a throwaway ContextMenu, then detached. A WPF element with a
             /// logical parent cannot be added to another menu.
             /// </summary>
-            public IEnumerable<MenuItem> __n6a0f1ceb437c1ac4b9ddbb5c() {
+            public IEnumerable<MenuItem> GetMenuItems() {
                 var menu = new ContextMenu();
                 mruList.fde(menu.Items, (item, entry) => {
                     // The clip is resolved when the item is clicked, from the item and then its

@@ -104,7 +104,7 @@ namespace App.Views {
         private void OnContextMenuOpened(object sender, RoutedEventArgs e) {
             IMenuItemSource source = this.GetMenuSource();
             if(source != null) {
-                IEnumerable<MenuItem> items = source.__n6a0f1ceb437c1ac4b9ddbb5c();
+                IEnumerable<MenuItem> items = source.GetMenuItems();
                 if(items != null) {
                     // The sequence is copied into an array once, so the items inserted now are
                     // exactly the items removed on close, even if enumerating the source again
