@@ -28,7 +28,7 @@ namespace evveTix.SceneGraph
             this.vjy = bfj.ubd(layouts);
         }
 
-        protected override void __na9fe17bc6f97face7af88dfd()
+        protected override void UnloadContent()
         {
             if (this.indexBuffer != null)
             {
@@ -42,7 +42,7 @@ namespace evveTix.SceneGraph
             {
                 this.vjx.Dispose();
             }
-            base.__na9fe17bc6f97face7af88dfd();
+            base.UnloadContent();
         }
 
         protected virtual void DrawInstances(bgn context, SharpDX.Toolkit.Graphics.Buffer instanceBuffer, int instanceCount, bool unlit)
