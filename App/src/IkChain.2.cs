@@ -51,7 +51,7 @@ internal sealed partial class IkChain : ChainBase
         return this.xdm();
     }
 
-    public override bool __ne2ef173c90ca0abedf0eb1d0(ref string error)
+    public override bool Validate(ref string error)
     {
         if (this.acxz.Length == 0)
         {
