@@ -121,7 +121,7 @@ internal sealed partial class IkChain : ChainBase
         }
     }
 
-    public override Vector3 __n007189c14d6c4ebde4aaa3a7()
+    public override Vector3 GetPosition()
     {
         return this.xdb;
     }
