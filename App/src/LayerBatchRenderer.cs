@@ -267,7 +267,7 @@ public sealed class LayerBatchRenderer : MultiViewRenderer3
 		((SharpDX.Toolkit.Graphics.Texture)weightTexture).GetData(weights, 0, 0, false);
 	}
 
-	protected override SharpDX.Vector4 __ne5c354d28af38898adde3b28()
+	protected override SharpDX.Vector4 GetBlendMask()
 	{
 		return this.Identity[0];
 	}
