@@ -9,7 +9,7 @@ namespace App.CharacterEditor
         public object Convert(object[] values, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
         {
-            return values == null ? null : (object)values.All(
+            return values == null ? null : values.All(
                 value => Equals(value, true));
         }
 

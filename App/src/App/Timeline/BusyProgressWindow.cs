@@ -33,7 +33,7 @@ namespace App.Timeline
             // appears at 0.5 opacity and reaches full at 1500 ms (1200 ms gives 0.8).
             base.Opacity = (totalMilliseconds < 750.0) ? 0.0 : Math.Min(1.0, totalMilliseconds / 1500.0);
             // Percent maps onto the grid's rendered width: 40% of 300 gives 120.
-            this.progressBar.Width = (double)e.ProgressPercentage * this.progressGrid.ActualWidth / 100.0;
+            this.progressBar.Width = e.ProgressPercentage * this.progressGrid.ActualWidth / 100.0;
         }
         public void ShowBusy(string message, Action work)
         {

@@ -489,7 +489,7 @@ namespace App.Views
 
             // The file type follows the item's current output extension; the overwrite prompt is
             // turned off because the chosen name is passed to RenameItem rather than written here.
-            using var dialog = FileSaveDialogWrapper.Create((FileType)ProjectFileTypes2.AllProjectTypes.MatchExtension(item.OutputProjectPathname), ResourceStrings4.GetString(-194596358));
+            using var dialog = FileSaveDialogWrapper.Create(ProjectFileTypes2.AllProjectTypes.MatchExtension(item.OutputProjectPathname), ResourceStrings4.GetString(-194596358));
             dialog.SetOverwritePrompt(false);
             dialog.SetInitialDirectory(item.OutputProjectPathname);
             if (dialog.ShowDialog(GetMainWindow()).GetValueOrDefault())

@@ -21,7 +21,7 @@ namespace App.Views
         public static readonly DependencyProperty SelectedTargetBoneNameProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194590715), typeof(string), typeof(BoneMappingEditor),  new PropertyMetadata(null, new PropertyChangedCallback(OnSelectedTargetBoneNameChanged), new CoerceValueCallback(CoerceSelectedTargetBoneName)));
         private static readonly DependencyPropertyKey CanChangeTargetBonePropertyKey = DependencyProperty.RegisterReadOnly(ResourceStrings4.GetString(-194590686), typeof(bool), typeof(BoneMappingEditor), new PropertyMetadata(false, new PropertyChangedCallback(OnCanChangeTargetBoneChanged)));
         public static readonly DependencyProperty CanChangeTargetBoneProperty = CanChangeTargetBonePropertyKey.DependencyProperty;
-        private static readonly DependencyPropertyKey HighlightedTargetBoneNamePropertyKey = DependencyProperty.RegisterReadOnly(ResourceStrings4.GetString(-194590644), typeof(string), typeof(BoneMappingEditor),  new PropertyMetadata((PropertyChangedCallback)null));
+        private static readonly DependencyPropertyKey HighlightedTargetBoneNamePropertyKey = DependencyProperty.RegisterReadOnly(ResourceStrings4.GetString(-194590644), typeof(string), typeof(BoneMappingEditor),  new PropertyMetadata(null));
         public static readonly DependencyProperty HighlightedTargetBoneNameProperty = HighlightedTargetBoneNamePropertyKey.DependencyProperty;
         public static readonly DependencyProperty AutoAssignSymmetricBonesProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194590612), typeof(bool), typeof(BoneMappingEditor), new PropertyMetadata(true));
         private static readonly RoutedCommand clearSourceCommand = new RoutedCommand();

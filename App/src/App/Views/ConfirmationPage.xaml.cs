@@ -67,7 +67,7 @@ namespace App.Views
 
 		private void SetResult(bool succeeded, string status)
 		{
-			Dispatcher.Invoke((Action)delegate
+			Dispatcher.Invoke(delegate
 			{
 				service.StopSpinner();
 				result = succeeded;

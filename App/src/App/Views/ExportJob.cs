@@ -241,7 +241,7 @@ namespace App.Views
             finally
             {
                 if (saveFileDialog != null)
-                    ((IDisposable)saveFileDialog).Dispose();
+                    saveFileDialog.Dispose();
             }
             return flag.GetValueOrDefault();
         }

@@ -17,7 +17,7 @@ namespace App.Views
 		{
 			string text = string.Format(ResourceStrings4.GetString(-194577123), value);
 			int num = InchFractions.Length;
-			float num2 = 0.0254f / (float)num;
+			float num2 = 0.0254f / num;
 			int num3 = (int)Math.Round(value / num2);
 			int num4 = num3 / (12 * num);
 			num3 -= num4 * 12 * num;

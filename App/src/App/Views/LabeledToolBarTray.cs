@@ -93,7 +93,7 @@ namespace App.Views
 
 		protected override Size MeasureOverride(Size constraint)
 		{
-			Func<Size, double> lengthSelector = ((base.Orientation == Orientation.Horizontal) ? ((Func<Size, double>)((Size v) => v.Width)) : ((Func<Size, double>)((Size v) => v.Height)));
+			Func<Size, double> lengthSelector = ((base.Orientation == Orientation.Horizontal) ? ((Size v) => v.Width) : ((Size v) => v.Height));
 			double available = lengthSelector(constraint);
 			// An unbounded length means everything fits, so labels keep whatever state they last
 			// had and no shrinking pass runs.

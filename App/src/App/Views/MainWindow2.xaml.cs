@@ -173,7 +173,7 @@ namespace App.Views
 			{
 				// Buttons are checked by hand so only the clicked one stays on, regardless of
 				// style grouping.
-				current.IsChecked = new bool?((object)current == sender);
+				current.IsChecked = new bool?(current == sender);
 			}
 			int num = (int)((System.Windows.Controls.RadioButton)sender).DataContext;
 			this.session.SelectCamera(num);
@@ -204,7 +204,7 @@ namespace App.Views
 		{
 			foreach (System.Windows.Controls.RadioButton current in System.Linq.Enumerable.OfType<System.Windows.Controls.RadioButton>(this.characterToolBar.Items))
 			{
-				current.IsChecked = new bool?((object)current == sender);
+				current.IsChecked = new bool?(current == sender);
 			}
 			int num = (int)((System.Windows.Controls.RadioButton)sender).DataContext;
 			this.session.SelectedCharacterIndex = num;

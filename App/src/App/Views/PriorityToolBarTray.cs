@@ -139,7 +139,7 @@ namespace App.Views
             double totalSize = 0;
             foreach (var item in ToolBars)
             {
-                tb = item as ToolBar;
+                tb = item;
                 tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 totalSize += direction(tb.DesiredSize);
             }

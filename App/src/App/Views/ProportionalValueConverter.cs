@@ -16,7 +16,7 @@ namespace App.Views
 			int part = (int)values[0];
 			int total = (int)values[1];
 			double length = System.Convert.ToDouble(values[2]);
-			return System.Convert.ChangeType(total > 0 ? (length * (double)part / (double)total) : 0.0, targetType);
+			return System.Convert.ChangeType(total > 0 ? (length * part / total) : 0.0, targetType);
 		}
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -351,10 +351,10 @@ namespace App.Views
 					Point point = e.GetPosition(this);
 					// Converts from WPF units to back-buffer pixels. For example, x=100 on a
 					// 200-wide control with an 800-wide buffer gives 400.
-					double scaledX = point.X * (double)GraphicsDevice.BackBuffer.Width;
+					double scaledX = point.X * GraphicsDevice.BackBuffer.Width;
 					renderSize = RenderSize;
 					float x = (float)(scaledX / renderSize.Width);
-					double scaledY = point.Y * (double)GraphicsDevice.BackBuffer.Height;
+					double scaledY = point.Y * GraphicsDevice.BackBuffer.Height;
 					renderSize = RenderSize;
 					position = new Vector2(x, (float)(scaledY / renderSize.Height));
 				}
@@ -419,8 +419,8 @@ namespace App.Views
 			Size renderSize = RenderSize;
 			// This is the reverse of the CreateMouseState scaling: back-buffer pixels are mapped
 			// back to WPF units before the click-distance test.
-			double x = offset.X * renderSize.Width / (double)GraphicsDevice.Presenter.BackBuffer.Width;
-			double y = offset.Y * renderSize.Height / (double)GraphicsDevice.Presenter.BackBuffer.Height;
+			double x = offset.X * renderSize.Width / GraphicsDevice.Presenter.BackBuffer.Width;
+			double y = offset.Y * renderSize.Height / GraphicsDevice.Presenter.BackBuffer.Height;
 			return IsBeyondClickDistance(new Vector(x, y));
 		}
 

@@ -60,7 +60,7 @@ namespace App.Views
 					rectangle.Fill = new SolidColorBrush(steelBlue);
 					// The bar sits at (48,70) with width 4, so CenterX 2 and CenterY -20 put the
 					// pivot at (50,50), the canvas centre and the centre of SpinnerRotation.
-					RotateTransform rotateTransform = new RotateTransform(checked((double)index * 20.0))
+					RotateTransform rotateTransform = new RotateTransform(checked(index * 20.0))
 					{
 						CenterX = 2.0,
 						CenterY = -20.0

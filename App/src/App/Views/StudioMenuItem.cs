@@ -53,7 +53,7 @@ public sealed class StudioMenuItem : MenuItem
         base.Header = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Children = { colorRect, (UIElement)accessTextCtrl }
+            Children = { colorRect, accessTextCtrl }
         };
         // Bindings, styles and XAML can set Color and Text through SetValue without calling these
         // wrappers, so the swatch and text are refreshed once more when the item loads.

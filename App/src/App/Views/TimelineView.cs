@@ -662,7 +662,7 @@ namespace App.Views
             // Inverse of RelativePositionAtScreenX: the frame's fraction of FramesCount scaled to
             // the panel width, shifted by the scroll offset and the left margin. Example: frame
             // 150 of 300 on a 2000-wide panel, offset 600, margin 8 gives 1000 - 600 + 8 = 408.
-            return (double)frame / (double)session.FramesCount * timelinePanel.ActualWidth - scrollViewer.HorizontalOffset + timelinePanel.Margin.Left;
+            return frame / (double)session.FramesCount * timelinePanel.ActualWidth - scrollViewer.HorizontalOffset + timelinePanel.Margin.Left;
         }
 
         double RelativePositionAtScreenX(double xScreen)
