@@ -129,7 +129,7 @@ namespace evveTix.CharacterAnimation
 					// The first floor(Length * ratio) blobs take rootColor and the rest take
 					// endColor. For example, 5 blobs with a ratio of 0.5 gives 2 root blobs and 3
 					// end blobs. A ratio of 1 colors them all with rootColor.
-					ptr.Color = ((i < (int)((float)GaussianObjects.Length * rootColorLengthRatio)) ? rootColor : endColor);
+					ptr.Color = ((i < (int)(GaussianObjects.Length * rootColorLengthRatio)) ? rootColor : endColor);
 				}
 			}
 		}

@@ -509,9 +509,9 @@ namespace evveTix.MotionCapture
                 // it yields the dummy slot.
                 header.CharacterIndex = IsAttached ? Array.IndexOf(characters, GetAttachedCharacter()) : 0;
                 header.AttachedToBone = IsAttached ? GetAttachedBone().Name : null;
-                header.RawToWorldRotation = IsMatchedToWorld ? rawToWorld : (Quaternion?)null;
+                header.RawToWorldRotation = IsMatchedToWorld ? rawToWorld : null;
                 header.LocalTranslation = IsAttached ? localTranslation : Vector3.Zero;
-                header.SensorToBoneRotation = CanUpdatePose ? sensorToBoneRotation : (Quaternion?)null;
+                header.SensorToBoneRotation = CanUpdatePose ? sensorToBoneRotation : null;
                 header.PropModel = PropDisplayModel;
                 header.DisplayColor = DisplayColor;
                 header.ShowAxes = ShowAxes;

@@ -71,7 +71,7 @@ namespace evveTix.MotionCapture
                 TrackingStatus status = body.JointTrackingStatuses[i];
                 // Untracked joints stay null so they can be told apart from a real position at the
                 // origin.
-                jointPosArray[i] = status == TrackingStatus.NotTracked ? null : (Vector3?)Vector3.TransformCoordinate(new Vector3((float)joint.X, (float)joint.Y, (float)joint.Z), camera.Transform);
+                jointPosArray[i] = status == TrackingStatus.NotTracked ? null : Vector3.TransformCoordinate(new Vector3((float)joint.X, (float)joint.Y, (float)joint.Z), camera.Transform);
             }
         }
 

@@ -505,7 +505,7 @@ namespace evveTix.Optics
       {
          // The image aspect ratio times the pixel aspect ratio gives the effective width/height
          // ratio. A height of 0 makes this infinite.
-         double ar = (double)this.width / (double)this.height * this.pixelAspectRatio;
+         double ar = width / (double)this.height * this.pixelAspectRatio;
          this.aspectRatio = (float)ar;
 
          double da = 1f;
@@ -546,7 +546,7 @@ namespace evveTix.Optics
 
          // This is the part of the horizontal/vertical tangent ratio that the resolution does not
          // explain. Square pixels with matching angles give 1.
-         this.pixelAspectRatio = (float)(tanh / tanv / ((double)this.width / (double)this.height));
+         this.pixelAspectRatio = (float)(tanh / tanv / (width / (double)this.height));
          this.fieldOfView = 2 * MathUtil.RadiansToDegrees((float)Math.Atan(t));
       }
 
@@ -747,7 +747,7 @@ namespace evveTix.Optics
 
       private void OnDeserialization()
       {
-         this.aspectRatio = (float)this.width / (float)this.height;
+         this.aspectRatio = width / (float)this.height;
          // A stored 0 would make the aspect ratio 0, so it falls back to square pixels.
          if(this.pixelAspectRatio == 0f)
             this.pixelAspectRatio = 1f;

@@ -19,7 +19,7 @@ namespace evveTix.SharpDXIntegration
 			if (value != null)
 			{
 				// The value must be a Texture2D; any other type throws InvalidCastException.
-				return Convert((Texture2DBase)(Texture2D)value); 
+				return Convert((Texture2D)value);
 			}
 			return null;
 		}

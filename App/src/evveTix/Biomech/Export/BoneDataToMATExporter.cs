@@ -78,7 +78,7 @@ namespace evveTix.Biomech.Export
 
                     // Each array entry is one equal step, even for empty lists that are skipped,
                     // so progress can end below 100 when some lists are empty.
-                    PercentComplete += (float)100 / (float)exportData.Length;
+                    PercentComplete += 100 / (float)exportData.Length;
 
                     UpdateProgressCallback(PercentComplete);
                     

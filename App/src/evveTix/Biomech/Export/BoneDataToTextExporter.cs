@@ -69,7 +69,7 @@ namespace evveTix.Biomech.Export
                 if (i % (1 + (endTimingSample - startTimingSample) / 100) == 0)
                 {
                     // Reported as the share of frames already done: frame 250 of 0..499 gives 50.
-                    PercentComplete = ((float)(i - startTimingSample) * 100 / (float)(endTimingSample - startTimingSample + 1));
+                    PercentComplete = ((float)(i - startTimingSample) * 100 / (endTimingSample - startTimingSample + 1));
 
                     UpdateProgressCallback(PercentComplete);
                 }

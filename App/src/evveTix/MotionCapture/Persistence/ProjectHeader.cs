@@ -146,7 +146,7 @@ namespace evveTix.MotionCapture.Persistence
                 {
                     // Widened to long before multiplying so large frame counts cannot overflow
                     // int.
-                    return new TimeSpan((long)(FramesCount - 1) * TimePerFrame.Ticks);
+                    return new TimeSpan((FramesCount - 1) * TimePerFrame.Ticks);
                 }
                 else
                 {
