@@ -331,7 +331,7 @@ public static class MatrixConverter2
 		{
 			// Divides each point before adding it; an empty list returns Vector3.Zero rather than
 			// dividing by zero.
-			zero += item / (float)points.Count;
+			zero += item / points.Count;
 		}
 		return zero;
 	}

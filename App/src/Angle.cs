@@ -143,7 +143,7 @@ public readonly struct Angle : IEquatable<Angle>
         }
         direction.Normalize();
         // Atan2(Z, X) inverts ToDirection, so (0, 0, 1) gives 90 degrees.
-        return Angle.FromRadians((float)Math.Atan2((double)direction.Z, (double)direction.X));
+        return Angle.FromRadians((float)Math.Atan2(direction.Z, direction.X));
     }
 
     public static Angle? FromNullableDirection(Vector3? direction)

@@ -123,7 +123,7 @@ internal sealed class AnimationLoader : AnimationClipBase {
         while ((line = ReadLine().ToLowerInvariant()) != "end") {
 
             if (line.ToLowerInvariant().StartsWith("frame")) {
-                if (currentPose != (Pose3D)null) {
+                if (currentPose != null) {
                     poses.Add(currentPose);
                 }
                 currentPose = new Pose3D(GetRig().Bones.Count);

@@ -88,8 +88,8 @@ internal sealed class AviExportJob : PlaybackStage
             if (width != (int)context.Scene.DefaultViewport.Width ||
                 height != (int)context.Scene.DefaultViewport.Height)
             {
-                context.Dispatcher.BeginInvoke((Action)(() =>
-                    MessageDialog.ShowError(ResourceStrings4.GetString(-194614244), ResourceStrings4.GetString(-194614225))));
+                context.Dispatcher.BeginInvoke(() =>
+                    MessageDialog.ShowError(ResourceStrings4.GetString(-194614244), ResourceStrings4.GetString(-194614225)));
                 Stop();
                 OnStarted();
                 return;
@@ -110,9 +110,9 @@ internal sealed class AviExportJob : PlaybackStage
             }
             catch (Exception e)
             {
-                context.Dispatcher.BeginInvoke((Action)(() =>
+                context.Dispatcher.BeginInvoke(() =>
                     MessageDialog.ShowError(ResourceStrings4.GetString(-194614244),
-                        ResourceStrings4.GetString(-194614176) + e.GetMessageStack())));
+                        ResourceStrings4.GetString(-194614176) + e.GetMessageStack()));
                 Stop();
                 OnStarted();
                 return;

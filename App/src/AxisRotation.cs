@@ -109,7 +109,7 @@ internal sealed class AxisRotation : TextElement3
 	{
 		if ((object)left != null)
 		{
-			return left.Equals((object)right);
+			return left.Equals(right);
 		}
 		return (object)right == null;
 	}

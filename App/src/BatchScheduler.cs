@@ -140,7 +140,7 @@ public abstract class BatchScheduler : IMarkerSet
 		{
 			// A job whose GetIndex() is 0 yields a division by zero here, giving infinity or NaN
 			// rather than an exception.
-			return 100.0 * (double)GenerationsDone / (double)GetFirst().GetIndex();
+			return 100.0 * GenerationsDone / GetFirst().GetIndex();
 		}
 		return 100.0;
 	}
@@ -329,7 +329,7 @@ internal sealed class KeyValueEntry : XmlSerializable
 		// Two null references are equal, and a null is never equal to an instance.
 		if ((object)left != null)
 		{
-			return left.Equals((object)right);
+			return left.Equals(right);
 		}
 		return (object)right == null;
 	}

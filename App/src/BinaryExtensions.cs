@@ -311,7 +311,7 @@ internal static class BinaryExtensions
 				// Each byte is shifted into one of four byte lanes by position, so bytes 0 and 4
 				// share a lane. Null and empty both hash to 0, which keeps ByteArrayEquals and the
 				// hash in step.
-				num ^= (int)buffer[i] << i % 4 * 8;
+				num ^= buffer[i] << i % 4 * 8;
 			}
 			result = num;
 		}

@@ -27,13 +27,13 @@ public sealed class BinaryValueReader
 		switch (typeCode)
 		{
 			case 2:
-				return (int)(byte)reader.ReadByte();
+				return reader.ReadByte();
 			case 1:
-				return (int)(sbyte)reader.ReadByte();
+				return (sbyte)reader.ReadByte();
 			case 4:
-				return (int)(ushort)reader.ReadInt16();
+				return (ushort)reader.ReadInt16();
 			case 3:
-				return (int)(short)reader.ReadInt16();
+				return reader.ReadInt16();
 			case 6:
 				return (int)(uint)reader.ReadInt32();
 			case 5:
@@ -41,7 +41,7 @@ public sealed class BinaryValueReader
 			// Codes 12 and 13 read eight bytes and keep only the low 32 bits, so values beyond int
 			// range wrap.
 			case 12:
-				return (int)(long)reader.ReadInt64();
+				return (int)reader.ReadInt64();
 			case 13:
 				return (int)(ulong)reader.ReadInt64();
 			case 7:
@@ -63,17 +63,17 @@ public sealed class BinaryValueReader
 		switch (typeCode)
 		{
 			case 2:
-				return (char)(byte)reader.ReadByte();
+				return (char)reader.ReadByte();
 			case 1:
 				return (char)reader.ReadByte();
 			case 4:
 				return (char)(ushort)reader.ReadInt16();
 			case 3:
-				return (char)(short)reader.ReadInt16();
+				return (char)reader.ReadInt16();
 			case 6:
 				return (char)(uint)reader.ReadInt32();
 			case 5:
-				return (char)(int)reader.ReadInt32();
+				return (char)reader.ReadInt32();
 			// Code 16 reads one byte in ReadChar and ReadByte but is rejected by the other read
 			// methods.
 			case 16:
@@ -95,17 +95,17 @@ public sealed class BinaryValueReader
 		switch (typeCode)
 		{
 			case 2:
-				return (double)(byte)reader.ReadByte();
+				return reader.ReadByte();
 			case 1:
-				return (double)(sbyte)reader.ReadByte();
+				return (sbyte)reader.ReadByte();
 			case 4:
-				return (double)(ushort)reader.ReadInt16();
+				return (ushort)reader.ReadInt16();
 			case 3:
-				return (double)(short)reader.ReadInt16();
+				return reader.ReadInt16();
 			case 6:
-				return (double)(uint)reader.ReadInt32();
+				return (uint)reader.ReadInt32();
 			case 5:
-				return (double)reader.ReadInt32();
+				return reader.ReadInt32();
 			case 7:
 				return (double)(float)reader.ReadSingle();
 			case 9:
@@ -131,7 +131,7 @@ public sealed class BinaryValueReader
 			case 4:
 				return (byte)(ushort)reader.ReadInt16();
 			case 3:
-				return (byte)(short)reader.ReadInt16();
+				return (byte)reader.ReadInt16();
 			case 6:
 				return (byte)(uint)reader.ReadInt32();
 			case 5:
@@ -141,7 +141,7 @@ public sealed class BinaryValueReader
 			case 9:
 				return (byte)(double)reader.ReadDouble();
 			case 16:
-				return (byte)reader.ReadByte();
+				return reader.ReadByte();
 		}
 
 		throw new System.ArgumentException("PiLang.data.ExpectedNumberGotChecker" + typeCode.ToString());
@@ -155,17 +155,17 @@ public sealed class BinaryValueReader
 		switch (typeCode)
 		{
 			case 2:
-				return (long)(byte)reader.ReadByte();
+				return reader.ReadByte();
 			case 1:
-				return (long)(sbyte)reader.ReadByte();
+				return (sbyte)reader.ReadByte();
 			case 4:
-				return (long)(ushort)reader.ReadInt16();
+				return (ushort)reader.ReadInt16();
 			case 3:
-				return (long)(short)reader.ReadInt16();
+				return reader.ReadInt16();
 			case 6:
-				return (long)(uint)reader.ReadInt32();
+				return (uint)reader.ReadInt32();
 			case 5:
-				return (long)(int)reader.ReadInt32();
+				return reader.ReadInt32();
 			case 12:
 				return reader.ReadInt64();
 			case 13:

@@ -563,11 +563,11 @@ internal sealed class BodyCloudBuilder : ICharacterBuilder
         TrimShoulders();
         MirrorUnpairedGaussians();
         MergeOverlappingGaussians();
-        ColorShirt(useAppearanceColors ? appearance.ShirtColor : (Color?)null);
-        ReplaceHands(useAppearanceColors ? appearance.HandsColor : (Color?)null);
+        ColorShirt(useAppearanceColors ? appearance.ShirtColor : null);
+        ReplaceHands(useAppearanceColors ? appearance.HandsColor : null);
         ReplaceFeet(
-            useAppearanceColors ? appearance.ShoesColor : (Color?)null,
-            useAppearanceColors ? appearance.ShoeSolesColor : (Color?)null);
+            useAppearanceColors ? appearance.ShoesColor : null,
+            useAppearanceColors ? appearance.ShoeSolesColor : null);
         SymmetrizePairs();
     }
 

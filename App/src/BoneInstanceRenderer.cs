@@ -124,7 +124,7 @@ internal sealed class BoneInstanceRenderer : IDisposable {
 
     private void RemapIndices() {
         for (int i = 0; i < boneCount; i++) {
-            records[i].Index = (float)bufferProvider.GetValueAt((int)records[i].Index);
+            records[i].Index = bufferProvider.GetValueAt((int)records[i].Index);
         }
     }
 

@@ -112,7 +112,7 @@ public sealed class BoneRenderer : RenderableBase, IResultSink
     {
         foreach (RenderableBase current in this.parts)
         {
-            IDisposable disposable = current as IDisposable;
+            IDisposable disposable = current;
             if (disposable != null)
             {
                 disposable.Dispose();

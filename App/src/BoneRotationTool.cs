@@ -166,7 +166,7 @@ internal sealed partial class BoneRotationTool : SceneBoundBehavior
     /// </summary>
     private static float GetAngle(SharpDX.Quaternion rotation) {
         rotation.W = SharpDX.MathUtil.Clamp(rotation.W, -1f, 1f);
-        return (float)(2d * System.Math.Acos((double)rotation.W));
+        return (float)(2d * System.Math.Acos(rotation.W));
     }
 
     /// <summary>

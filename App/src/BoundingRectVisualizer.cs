@@ -37,7 +37,7 @@ public sealed class BoundingRectVisualizer : RenderableBase {
             outline.SetWorldMatrix(DepthColorRenderer.ComputeProjection(scene, GetMarkerSize()));
             evveTix.Optics.Camera camera = scene.DefaultCamera;
             bounds = ComputeSpineBounds.ComputeSpineBox(character, character.CurrentPose, camera);
-            outline.SetBounds(bounds, (float)camera.ResolutionWidth, (float)camera.ResolutionHeight);
+            outline.SetBounds(bounds, camera.ResolutionWidth, camera.ResolutionHeight);
             // The overlay is blue whenever shown, replacing the red set in ApplyDefaults.
             outline.Tint = SharpDX.Color.Blue;
             outline.Prepare(scene);

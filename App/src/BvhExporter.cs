@@ -48,7 +48,7 @@ internal sealed class BvhExporter
             {
                 // With points present, frame i uses point i, so the point list must be at least as
                 // long as the pose list.
-                WriteFrame(root, state.GetPoses()[frame], state.GetPoints() != null ? state.GetPoints()[frame] : (SharpDX.Vector3?) null, writer);
+                WriteFrame(root, state.GetPoses()[frame], state.GetPoints() != null ? state.GetPoints()[frame] : null, writer);
                 writer.WriteLine(String.Empty);
             }
         }
@@ -135,7 +135,7 @@ internal sealed class BvhExporter
     }
     private void WriteValue(SharpDX.Vector3 vector, TextWriter writer)
     {
-        writer.Write(string.Format(CultureInfo.InvariantCulture.NumberFormat,"{0},"+@"{1},{2}"+"}},"+@""+@""+@"", vector.X, (object) vector.Y, (object) vector.Z));
+        writer.Write(string.Format(CultureInfo.InvariantCulture.NumberFormat,"{0},"+@"{1},{2}"+"}},"+@""+@""+@"", vector.X, vector.Y, vector.Z));
     }
     private void WriteValue(SharpDX.Quaternion rotation, int boneIndex, TextWriter writer)
     {
@@ -146,7 +146,7 @@ internal sealed class BvhExporter
         // between frames; the result becomes the reference for the next frame.
         order.ChooseEquivalent(ref angles, ref previousAngles[boneIndex]);
         previousAngles[boneIndex] = angles;
-        writer.Write(String.Format(CultureInfo.InvariantCulture.NumberFormat,"{0},"+@"{1},"+@"{2},"+@""+@"", GetResourceKind().GetAngleDegrees(ref angles, 2), (object) GetResourceKind().GetAngleDegrees(ref angles, 1), (object) GetResourceKind().GetAngleDegrees(ref angles, 0)));
+        writer.Write(String.Format(CultureInfo.InvariantCulture.NumberFormat,"{0},"+@"{1},"+@"{2},"+@""+@"", GetResourceKind().GetAngleDegrees(ref angles, 2), GetResourceKind().GetAngleDegrees(ref angles, 1), GetResourceKind().GetAngleDegrees(ref angles, 0)));
     }
     private void WriteFrame(SkeletonJoint joint, Pose3D pose, SharpDX.Vector3? point, TextWriter writer)
     {

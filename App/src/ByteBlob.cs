@@ -41,9 +41,9 @@ internal sealed class ByteBlob : ISerializable2, IPayloadSource
 
     void ISerializable2.Read(BinaryReader reader)
     {
-        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)26940);
+        BinaryExtensions.ReadExpectedUInt16(reader, 26940);
         SetData(BinaryExtensions.ReadByteArray(reader));
-        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)15977);
+        BinaryExtensions.ReadExpectedUInt16(reader, 15977);
     }
 
     public override bool Equals(object obj)

@@ -75,5 +75,5 @@ internal sealed class ByteBlob2 : ISerializable2
     }
 
     public override int GetHashCode()
-        => data.Length ^ data.Sum(a=>(int)a);
+        => data.Length ^ data.Sum(a=> a);
 }

@@ -184,7 +184,7 @@ public sealed class ByteBuffer
 	/// </summary>
 	public ByteBuffer PutBuffer(ByteBuffer source)
 	{
-		if ((object)source == this)
+		if (source == this)
 		{
 			throw new ArgumentException(ResourceStrings4.GetString(-194563278));
 		}

@@ -149,8 +149,8 @@ sealed class Calibration2 : XmlSerializable
         WriteFloatElement(writer, ResourceStrings4.GetString(-194543947), this.GetStartValue(), ResourceStrings4.GetString(-194545340));
         WriteFloatElement(writer, ResourceStrings4.GetString(-194543936), this.GetEndValue(), ResourceStrings4.GetString(-194545340));
         WriteFloatElement(writer, ResourceStrings4.GetString(-194543909), this.GetStepValue(), ResourceStrings4.GetString(-194545315));
-        WriteFloatElement(writer, ResourceStrings4.GetString(-194543890), new float?(this.GetScale()), Formatter.ToFixedPointWithSignificantDigits((double)this.GetScale(), 5, (IFormatProvider)CultureInfo.InvariantCulture));
-        WriteFloatElement(writer, ResourceStrings4.GetString(-194543878), new float?(this.GetOffset()), Formatter.ToFixedPointWithSignificantDigits((double)this.GetOffset(), 5, (IFormatProvider)CultureInfo.InvariantCulture));
+        WriteFloatElement(writer, ResourceStrings4.GetString(-194543890), new float?(this.GetScale()), Formatter.ToFixedPointWithSignificantDigits((double)this.GetScale(), 5, CultureInfo.InvariantCulture));
+        WriteFloatElement(writer, ResourceStrings4.GetString(-194543878), new float?(this.GetOffset()), Formatter.ToFixedPointWithSignificantDigits((double)this.GetOffset(), 5, CultureInfo.InvariantCulture));
         writer.WriteEndElement();
     }
 
@@ -189,7 +189,7 @@ sealed class Calibration2 : XmlSerializable
         // compare equal.
         if ((object)c1 == null)
             return (object)c2 == null;
-        return c1.Equals((object)c2);
+        return c1.Equals(c2);
     }
 
     public static bool operator !=(Calibration2 c1, Calibration2 c2)

@@ -53,7 +53,7 @@ partial class CalibrationBase2 : ObservableBase
 		if (count <= ThresholdTable[(int)mode])
 			return 1;
 		{
-			return (int)Math.Ceiling((double)count/(double)StepTable[(int)mode]) + 1;
+			return (int)Math.Ceiling(count / (double)StepTable[(int)mode]) + 1;
 		}
 	}
 
@@ -346,7 +346,7 @@ partial class CalibrationBase2 : ObservableBase
         // Progress and redraw are throttled to every tenth iteration plus the final one.
         if (done || (Optimizer.GetGenerationCount()%10) == 0)
         {
-            this.onValueChanged(done ? 1.0 : (double)Optimizer.GetGenerationCount()/(double)TargetFrames);
+            this.onValueChanged(done ? 1.0 : Optimizer.GetGenerationCount() / (double)TargetFrames);
             NotifyProgress();
             ProcessHost.NotifyStateChanged();
         }

@@ -50,7 +50,7 @@ internal class CalibrationCost : CalibrationOptimizerBase
 		{
 			// The error is expressed per hundred valid observations; Math.Max stops a zero count
 			// from dividing by zero.
-			array[k] /= (float)Math.Max(1, validObservationCount) / 100f;
+			array[k] /= Math.Max(1, validObservationCount) / 100f;
 			for (int l = 0; l < cameraIndices.Length; l++)
 			{
 				double num = FovPenalty(array2[k][l]);

@@ -38,8 +38,8 @@ public sealed class CalibrationReport
 		/// </summary>
 		public void Finish()
 		{
-			this.Mean /= (double)this.Count;
-			this.RootMeanSquare = Math.Sqrt(this.RootMeanSquare / (double)this.Count);
+			this.Mean /= Count;
+			this.RootMeanSquare = Math.Sqrt(this.RootMeanSquare / Count);
 		}
 	}
 
@@ -192,7 +192,7 @@ public sealed class CalibrationReport
 			{
 				return 0.0;
 			}
-			return (double)this.GetOutlierCount() * 100.0 / (double)this.FrameCount;
+			return this.GetOutlierCount() * 100.0 / FrameCount;
 		}
 	}
 
@@ -214,7 +214,7 @@ public sealed class CalibrationReport
 	{
 		get
 		{
-			return Math.Min((float)this.GetBoundsSize().X, Math.Min((float)this.GetBoundsSize().Y, (float)this.GetBoundsSize().Z));
+			return Math.Min(GetBoundsSize().X, Math.Min(GetBoundsSize().Y, GetBoundsSize().Z));
 		}
 	}
 

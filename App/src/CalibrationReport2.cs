@@ -57,12 +57,12 @@ public static class CalibrationReport2
     return new MultiCameraSystemCalibrationStatistics()
     {
       CalibrationQuality = project.GetCameras().Min<Camera, MultiCameraSystemCalibrationStatistics.Quality>(cam => cam.Stats.CalibrationQuality),
-      MedianReprojectionError = project.GetCameras().Average<Camera>((Func<Camera, float>) (cam => cam.Stats.MedianReprojectionError)),
-      AverageReprojectionError = project.GetCameras().Average<Camera>((Func<Camera, float>) (cam => cam.Stats.AverageReprojectionError)),
-      RMSReprojectionError = project.GetCameras().Average<Camera>((Func<Camera, float>) (cam => cam.Stats.RMSReprojectionError)),
-      MaxReprojectionError = project.GetCameras().Max<Camera>((Func<Camera, float>) (cam => cam.Stats.MaxReprojectionError)),
-      BadMarkerPercentCalibrated = project.GetCameras().Average<Camera>((Func<Camera, float>) (cam => cam.Stats.BadMarkerPercentCalibrated)),
-      BadMarkerPercentInitial = project.GetCameras().Average<Camera>((Func<Camera, float>) (cam => cam.Stats.BadMarkerPercentInitial))
+      MedianReprojectionError = project.GetCameras().Average<Camera>(cam => cam.Stats.MedianReprojectionError),
+      AverageReprojectionError = project.GetCameras().Average<Camera>(cam => cam.Stats.AverageReprojectionError),
+      RMSReprojectionError = project.GetCameras().Average<Camera>(cam => cam.Stats.RMSReprojectionError),
+      MaxReprojectionError = project.GetCameras().Max<Camera>(cam => cam.Stats.MaxReprojectionError),
+      BadMarkerPercentCalibrated = project.GetCameras().Average<Camera>(cam => cam.Stats.BadMarkerPercentCalibrated),
+      BadMarkerPercentInitial = project.GetCameras().Average<Camera>(cam => cam.Stats.BadMarkerPercentInitial)
     };
   }
 
@@ -76,7 +76,7 @@ public static class CalibrationReport2
     // Failed needs either one above the failed limit. Anything in between counts as Good. With two
     // cameras and factor 1.5, Perfect requires a median at or below 0.22875 and at most 52.5% bad
     // markers.
-    return (double) stats.MedianReprojectionError <= (double) CalibrationReport2.perfectErrorLimits[index] * (double) num && (double) stats.BadMarkerPercentCalibrated <= 35.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Perfect : ((double) stats.MedianReprojectionError > (double) CalibrationReport2.failedErrorLimits[index] * (double) num || (double) stats.BadMarkerPercentCalibrated > 60.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Failed : MultiCameraSystemCalibrationStatistics.Quality.Good);
+    return (double) stats.MedianReprojectionError <= CalibrationReport2.perfectErrorLimits[index] * (double) num && (double) stats.BadMarkerPercentCalibrated <= 35.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Perfect : ((double) stats.MedianReprojectionError > CalibrationReport2.failedErrorLimits[index] * (double) num || (double) stats.BadMarkerPercentCalibrated > 60.0 * (double) num ? MultiCameraSystemCalibrationStatistics.Quality.Failed : MultiCameraSystemCalibrationStatistics.Quality.Good);
   }
 
   private static float GetErrorFactor(MotionProject proj)
@@ -90,12 +90,12 @@ public static class CalibrationReport2
     // Cameras over 15% bad initial markers, or over 30% when markers per frame is not 1, are
     // listed. If none exceed the limit, the method proceeds without asking.
     float limit = proj.GetMarkersPerFrame() == 1 ? 15f : 30f;
-    List<Camera> list = proj.GetCameras().Where<Camera>((Func<Camera, bool>) (a => a.Stats.BadMarkerPercentInitial > limit)).ToList<Camera>();
+    List<Camera> list = proj.GetCameras().Where<Camera>(a => a.Stats.BadMarkerPercentInitial > limit).ToList<Camera>();
     if (list.Count == 0)
       return true;
     string text = ResourceStrings4.GetString(-194634991);
     foreach (Camera camera in list)
-      text += string.Format(ResourceStrings4.GetString(-194634884), (object) (proj.GetCameras().IndexOf(camera) + 1), (object) camera.Stats.BadMarkerPercentInitial);
+      text += string.Format(ResourceStrings4.GetString(-194634884), proj.GetCameras().IndexOf(camera) + 1, camera.Stats.BadMarkerPercentInitial);
     text += ResourceStrings4.GetString(-194634855);
     text += ResourceStrings4.GetString(-194634826);
     text += ResourceStrings4.GetString(-194634774);

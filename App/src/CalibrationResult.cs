@@ -481,7 +481,7 @@ public sealed class CalibrationResult
                     }
                 }
 
-                the_wrldPt3d *= (1.0f / (float)num_cnt);
+                the_wrldPt3d *= (1.0f / num_cnt);
                 current_frame.MarkerPosition3D[markerIndex] = the_wrldPt3d;
                 current_frame.MarkerPosition3DValid[markerIndex] = true;
             }

@@ -246,7 +246,7 @@ internal sealed class CameraController : SceneBoundBehavior
 		Vector3 a = defaultViewport.Unproject(value2, this.dragProjection, this.dragView, Matrix.Identity) - vector;
 		// Screen centre at depth 1 unprojects to the viewing direction; crossing the drag with it
 		// gives an axis perpendicular to both, and its length scaled by 2000 is read as degrees.
-		Vector3 value3 = new Vector3((float)base.GetScene().DefaultViewport.Width / 2f, (float)base.GetScene().DefaultViewport.Height / 2f, 1f);
+		Vector3 value3 = new Vector3(GetScene().DefaultViewport.Width / 2f, GetScene().DefaultViewport.Height / 2f, 1f);
 		defaultViewport = base.GetScene().DefaultViewport;
 		Vector3 vector2 = defaultViewport.Unproject(value3, this.dragProjection, this.dragView, Matrix.Identity);
 		vector2.Normalize();
@@ -372,7 +372,7 @@ internal sealed class CameraController : SceneBoundBehavior
 		evveTix.CharacterAnimation.Bone3D bone3D2 = bone3D;
 		Vector3 vector = bone3D2.WorldPosition;
 		// Reference compare picks which visualizer's transform maps the bone into scene space.
-		if ((object)bone3D2.Character == (object)base.GetScene().Character3D)
+		if (bone3D2.Character == GetScene().Character3D)
 		{
 			vector = Vector3.TransformCoordinate(vector, base.GetScene().Character3DVisualizer.GetWorldMatrix());
 		}

@@ -140,7 +140,7 @@ public sealed partial class CameraFusionRenderer : InstancedShapePrimitive
         // length.
         while (i < (this.Meshes != null ? this.Meshes.Length : 0))
         {
-            DisposableHelper.SafeDispose((IDisposable)this.Meshes[i]);
+            DisposableHelper.SafeDispose(this.Meshes[i]);
             DisposableHelper.SafeDispose(this.DepthTextures[i]);
 
             this.Meshes[i] = null;

@@ -80,7 +80,7 @@ public sealed partial class CameraMatrix : Transform3
 
 	public static CameraMatrix Copy(CameraMatrix matrix)
 	{
-		return new CameraMatrix((Matrix3)Transform3.FromBase(matrix));
+		return new CameraMatrix(Transform3.FromBase(matrix));
 	}
 
 	public static CameraMatrix Invert(CameraMatrix matrix)

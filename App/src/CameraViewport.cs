@@ -56,13 +56,13 @@ public sealed class CameraViewport
     //////////////////////////////////////////////////////////////////////////////////////////////////////
     public Vector32 ProjectMatrix(Vector4Value p)
     {
-        var projected = new Vector32((Matrix3)GetTransform() * (ColumnVector)p);
+        var projected = new Vector32(GetTransform() * p);
         projected.ReduceTop();
         return projected;
     }
     public SharpDX.Vector2 ProjectToScreen(Vector4Value localPos)
     {
-        var projected = new Vector32((Matrix3)GetTransform() * (ColumnVector)localPos);
+        var projected = new Vector32(GetTransform() * localPos);
         projected.ReduceTop();
         return new SharpDX.Vector2((float)((projected.GetX() + 1.0) * 0.5) * GetWidth(), (float)((-projected.GetY() + 1.0) * 0.5) * GetHeight());
     }

@@ -47,7 +47,7 @@ internal sealed class Catalog : XmlSerializable
     public override bool Equals(object obj)
     {
         Catalog other = obj as Catalog;
-        return (object)other != null && other.elementName == elementName && Equals(other.settings, settings);
+        return other != null && other.elementName == elementName && Equals(other.settings, settings);
     }
 
     public override int GetHashCode() => (elementName ?? string.Empty).GetHashCode() ^ (settings == null ? 0 : settings.GetHashCode());

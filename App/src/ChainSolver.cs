@@ -177,8 +177,8 @@ internal sealed class ChainSolver
 				}
 			}
 			// Validate guarantees at least one target, so count is never zero here.
-			targetCentroid /= (float)count;
-			boneCentroid /= (float)count;
+			targetCentroid /= count;
+			boneCentroid /= count;
 			currentCentroid = boneCentroid;
 			weights = new float[count];
 			float maxDistance = 0f;
@@ -202,7 +202,7 @@ internal sealed class ChainSolver
 			// Each weight is the squared distance from the target centroid over the mean squared
 			// distance, floored at 0.5, and any value above 1 is doubled. Squared distances 1, 4
 			// and 7 give a mean of 4 and weights 0.5, 1 and 3.5.
-			meanDistance /= (float)count;
+			meanDistance /= count;
 			for (int j = 0; j < weights.Length; j++)
 			{
 				weights[j] = Math.Max(weights[j] / meanDistance, 0.5f);
@@ -220,7 +220,7 @@ internal sealed class ChainSolver
 			{
 				currentCentroid += point.current;
 			}
-			currentCentroid /= (float)count;
+			currentCentroid /= count;
 			foreach (PointState point in points)
 			{
 				point.localOffset = point.current - currentCentroid;
@@ -235,7 +235,7 @@ internal sealed class ChainSolver
 				point.current = targetCentroid + VectorExtensions2.Rotate(step, point.localOffset);
 				sum += point.current;
 			}
-			currentCentroid = sum / (float)count;
+			currentCentroid = sum / count;
 			// Each step is applied after the rotations already found, so the total maps original
 			// bone offsets straight to the final pose.
 			totalRotation = step * totalRotation;

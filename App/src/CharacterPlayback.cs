@@ -171,7 +171,7 @@ internal sealed class CharacterPlayback
 			this.SetElapsedTime(this.stopwatch.Elapsed);
 			// Iterations per second over the whole run; a zero elapsed time gives infinity or NaN
 			// rather than an exception.
-			this.SetAverageRate((double)this.GetTotalWeight() / this.GetElapsedTime().TotalSeconds);
+			this.SetAverageRate(this.GetTotalWeight() / this.GetElapsedTime().TotalSeconds);
 			DelegateHelper.RaiseEvent(this, this.completed);
 		}
 		else
@@ -187,7 +187,7 @@ internal sealed class CharacterPlayback
 			{
 				this.stopwatch.Stop();
 				this.SetElapsedTime(this.stopwatch.Elapsed);
-				this.SetAverageRate((double)this.GetTotalWeight() / this.GetElapsedTime().TotalSeconds);
+				this.SetAverageRate(this.GetTotalWeight() / this.GetElapsedTime().TotalSeconds);
 				DelegateHelper.RaiseEvent(this, this.completed);
 			}
 		}

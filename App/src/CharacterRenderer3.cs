@@ -271,8 +271,8 @@ public sealed class CharacterRenderer3 : IDisposable
         this.effectParams.CameraDirection.Value = cameraDirection;
         this.effectParams.CameraIndex.Value = (uint) cameraIndex;
         this.effectParams.DiffuseTexture.Value = this.diffuseTexture;
-        float num = this.graphicsDevice.Viewport.Width / ((float) this.targetWidth);
-        float num2 = this.graphicsDevice.Viewport.Height / ((float) this.targetHeight);
+        float num = this.graphicsDevice.Viewport.Width / targetWidth;
+        float num2 = this.graphicsDevice.Viewport.Height / targetHeight;
         // Half a target texel expressed in viewport units: a viewport twice the target width gives
         // an inset of 0.25 on that axis.
         Vector2 vector = new Vector2((float) (0.5f / num), (float) (0.5f / num2));
@@ -307,7 +307,7 @@ public sealed class CharacterRenderer3 : IDisposable
         int batchSize = this.maxInstancesPerDraw;
         // Number of draw calls, rounded up: 10 instances with a batch of 4 gives 3 calls covering
         // 4, 4 and 2 instances.
-        int num2 = (int) Math.Ceiling((double) (((double) instanceCount) / ((double) batchSize)));
+        int num2 = (int) Math.Ceiling((double) (instanceCount / ((double) batchSize)));
         this.effect.CurrentTechnique.Passes[0].Apply();
         for (int i = 0; i < num2; i++)
         {

@@ -200,7 +200,7 @@ public sealed class CharacterSkinner : IDisposable
         }
 
         // A vertex with no links divides zero by zero here, which yields NaN components.
-        vertexNormals[(int)a] /= (float)(linkEnds[(int)a] - num);
+        vertexNormals[(int)a] /= linkEnds[(int)a] - num;
         // Averaging first does not change the direction, because the sum is normalized anyway.
         vertexNormals[(int)a].Normalize();
     }

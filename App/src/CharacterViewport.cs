@@ -105,7 +105,7 @@ public sealed partial class CharacterViewport : Scene2
 	public int IndexOfCharacter3D(Character3D character3D)
 	{
 		for (int c = 0; c < CharacterCount; c++)
-			if ((object)GetCharacter3D(c) == character3D)
+			if (GetCharacter3D(c) == character3D)
 				return c;
 		return -1;
 	}
@@ -142,7 +142,7 @@ public sealed partial class CharacterViewport : Scene2
 				UpdateCharacterOpacities();
 
 				// Restore the bone that was last selected on this character.
-				if (SelectedBone == null || (object)SelectedBone.Character != Character3D)
+				if (SelectedBone == null || SelectedBone.Character != Character3D)
 				{
 					Bone3D bone = Character3D.Root;
 					int boneIndex;
@@ -1517,7 +1517,7 @@ public sealed partial class CharacterViewport : Scene2
 		foreach (CharacterVisualizer character in characterArrayVisualizer)
 			foreach (BoneVisual boneVisualizer in character.BoneVisualizers)
 			{
-				if ((object)boneVisualizer.GetBone() == bone)
+				if (boneVisualizer.GetBone() == bone)
 				{
 					boneVisualizer.IsHighlighted = true;
 					wasHit = true;
@@ -1542,7 +1542,7 @@ public sealed partial class CharacterViewport : Scene2
 		foreach (var character in targetCharacterArrayVisualizer.Where(a => a != null))
 			foreach (BoneRenderer boneVisualizer in character.BoneVisualizers)
 			{
-				if ((object)boneVisualizer.GetRootBone() == bone)
+				if (boneVisualizer.GetRootBone() == bone)
 				{
 					boneVisualizer.IsHighlighted = true;
 					wasHit = true;

@@ -253,7 +253,7 @@ internal sealed class CheckpointWriter : System.IDisposable {
 			int blockCount = GetBlockCount();
 			// Rewrites only when the implied duration moves by over 0.2 seconds; for 100 blocks at
 			// 30 versus 29.9, 3.333 minus 3.344 is about 0.011, so no rewrite.
-			return System.Math.Abs((double)blockCount / rate - (double)blockCount / storedRate) > 0.2;
+			return System.Math.Abs(blockCount / rate - blockCount / storedRate) > 0.2;
 		}
 
 		private double? EstimateRate() {
@@ -267,7 +267,7 @@ internal sealed class CheckpointWriter : System.IDisposable {
 				return null;
 			}
 			// N blocks span N-1 intervals; 11 blocks over 0.5 seconds give 20 per second.
-			return (double)(blockCount - 1) / totalSeconds;
+			return (blockCount - 1) / totalSeconds;
 		}
 
 		private void RewriteHeader(double rate) {

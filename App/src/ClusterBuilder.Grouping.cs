@@ -221,10 +221,10 @@ internal sealed partial class ClusterBuilder
     {
         // The root and spine bones use the vertical axis. Other bones use the average direction of
         // their children.
-        if ((object)bone == bone.Character.Root
-            || (object)bone == bone.Character.LowerSpine
-            || (object)bone == bone.Character.MiddleSpine
-            || (object)bone == bone.Character.Chest)
+        if (bone == bone.Character.Root
+            || bone == bone.Character.LowerSpine
+            || bone == bone.Character.MiddleSpine
+            || bone == bone.Character.Chest)
         {
             return Vector3.UnitY;
         }

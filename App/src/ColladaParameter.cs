@@ -45,7 +45,7 @@ internal sealed class ColladaParameter : XmlSerializable
 	public override bool Equals(object obj)
 	{
 		ColladaParameter other = obj as ColladaParameter;
-		return (object)other != null && other.GetName() == GetName() && other.GetValue() == GetValue();
+		return other != null && other.GetName() == GetName() && other.GetValue() == GetValue();
 	}
 
 	public override int GetHashCode()

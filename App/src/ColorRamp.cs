@@ -54,7 +54,7 @@ public sealed class ColorRamp
     {
         // Value runs from -1 to 1; -1 makes every colour high, 1 makes every colour low, and 0
         // with 10 colours makes 5 low.
-        int num = (int)Math.Round((double)((this.level + 1f) * 0.5f * (float)this.colors.Length));
+        int num = (int)Math.Round((double)((this.level + 1f) * 0.5f * colors.Length));
         // Values outside [-1, 1] give an index past the array, which throws.
         for (int i = 0; i < num; i++)
         {

@@ -44,8 +44,8 @@ internal sealed class ColorToDepthMapper : CalibrationBase, velveMex.IColorToDep
 
     private void ToDepthPixel(K4AdotNet.Float2 point, out double x, out double y)
     {
-        double num = (double)point.X / (double)this.Calibration.DepthCameraCalibration.ResolutionWidth;
-        double num2 = (double)point.Y / (double)this.Calibration.DepthCameraCalibration.ResolutionHeight;
+        double num = point.X / (double)this.Calibration.DepthCameraCalibration.ResolutionWidth;
+        double num2 = point.Y / (double)this.Calibration.DepthCameraCalibration.ResolutionHeight;
         // The forward rotation here undoes the inverse applied in ToColorPixel, so both directions
         // share one heading.
         if (this.rotator != null)
@@ -76,7 +76,7 @@ internal sealed class ColorToDepthMapper : CalibrationBase, velveMex.IColorToDep
         {
             depth = 2000;
         }
-        K4AdotNet.Float2? @float = this.Calibration.Convert2DTo2D(this.ToColorPixel(colorX, colorY), (float)depth, CalibrationGeometry.Color, CalibrationGeometry.Depth);
+        K4AdotNet.Float2? @float = this.Calibration.Convert2DTo2D(this.ToColorPixel(colorX, colorY), depth, CalibrationGeometry.Color, CalibrationGeometry.Depth);
         if (@float.HasValue)
         {
             this.ToDepthPixel(@float.Value, out depthX, out depthY);

@@ -68,7 +68,7 @@ public sealed class ComputeShaderRunner : IDisposable
 		this.outputBuffer.GetData(this.stagingBuffer, this.readbackData);
 		for (int i = 0; i < target.Length; i++)
 		{
-			target[i] += (double)this.readbackData[i];
+			target[i] += this.readbackData[i];
 		}
 	}
 }

@@ -159,7 +159,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
         Skinner.ApplyPass();
         capsuleRenderer.Draw();
         // The output buffer is zeroed once per frame before the camera dispatches add to it.
-        Device.Clear((SharpDX.Direct3D11.UnorderedAccessView)(Buffer)FloatBuffer, Vector4.Zero);
+        Device.Clear((SharpDX.Direct3D11.UnorderedAccessView)FloatBuffer, Vector4.Zero);
         for (int num = 0; num < GetSession().GetCameras().Count; num++)
         {
             ActiveEffect.Parameters[ResourceStrings4.GetString(-194525033)].SetValue(num);
@@ -170,7 +170,7 @@ public sealed class DepthCloudRenderer : SkinnedMeshBase
             {
                 // This rounds up, so a partial group still runs; for 1000 items in groups of 256,
                 // four groups are dispatched.
-                int num3 = (int)Math.Ceiling((double)num2 / (double)threadGroupSize);
+                int num3 = (int)Math.Ceiling(num2 / (double)threadGroupSize);
                 GraphicsDeviceExtensions.ApplyComputeAndDispatch(ActiveEffect, num3);
             }
         }

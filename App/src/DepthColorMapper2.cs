@@ -19,8 +19,8 @@ internal sealed class DepthColorMapper2 : CalibrationBase, velveMex.IDepthToColo
 			num = rotated.Item1;
 			num2 = rotated.Item2;
 		}
-		double depthX = num * (double)Calibration.DepthCameraCalibration.ResolutionWidth;
-		double depthY = num2 * (double)Calibration.DepthCameraCalibration.ResolutionHeight;
+		double depthX = num * Calibration.DepthCameraCalibration.ResolutionWidth;
+		double depthY = num2 * Calibration.DepthCameraCalibration.ResolutionHeight;
 		return new K4AdotNet.Float2((float)depthX, (float)depthY);
 	}
 	/// <summary>
@@ -29,8 +29,8 @@ internal sealed class DepthColorMapper2 : CalibrationBase, velveMex.IDepthToColo
 	/// </summary>
 	private void FromColorPoint(K4AdotNet.Float2 point, out double x, out double y)
 	{
-		double num = (double)point.X / (double)Calibration.ColorCameraCalibration.ResolutionWidth;
-		double num2 = (double)point.Y / (double)Calibration.ColorCameraCalibration.ResolutionHeight;
+		double num = point.X / (double)Calibration.ColorCameraCalibration.ResolutionWidth;
+		double num2 = point.Y / (double)Calibration.ColorCameraCalibration.ResolutionHeight;
 		if (this.rotator != null)
 		{
 			var rotated = this.rotator.Rotate(num, num2);
@@ -54,7 +54,7 @@ internal sealed class DepthColorMapper2 : CalibrationBase, velveMex.IDepthToColo
 			depth = 2000;
 		}
 		K4AdotNet.Float2 source = ToDepthPoint(depthX, depthY);
-		K4AdotNet.Float2? colorPoint = Calibration.Convert2DTo2D(source, (float)depth, K4AdotNet.Sensor.CalibrationGeometry.Depth, K4AdotNet.Sensor.CalibrationGeometry.Color);
+		K4AdotNet.Float2? colorPoint = Calibration.Convert2DTo2D(source, depth, K4AdotNet.Sensor.CalibrationGeometry.Depth, K4AdotNet.Sensor.CalibrationGeometry.Color);
 		if (!colorPoint.HasValue)
 		{
 			// A point that cannot be converted reports int.MinValue for both coordinates and

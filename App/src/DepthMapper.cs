@@ -102,7 +102,7 @@ sealed partial class DepthMapper : IDepthSensorInfo
 
 		// Without a factory calibration, sampling falls back to the table-based path. Either
 		// tracker owns the borrowed array and returns it on Dispose.
-		return _calibration == null ? (IPointTracker)new DepthSampler(this, data) : new ImageDepthMapper(this, data);
+		return _calibration == null ? new DepthSampler(this, data) : new ImageDepthMapper(this, data);
 	}
 
 

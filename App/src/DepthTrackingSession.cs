@@ -255,7 +255,7 @@ internal sealed class DepthTrackingSession : TimedProcess, System.IDisposable {
         }
         context.RefreshView();
         context.Scene.DrawAndPresent();
-        cytaRia.DisposableHelper.SafeDispose((System.IDisposable)frameSource);
+        cytaRia.DisposableHelper.SafeDispose(frameSource);
         HideLiveStatus();
     }
     private static void TransformToWorld(SkeletonFrameBuffer frame, System.Collections.Generic.IReadOnlyList<evveTix.Optics.Camera> cameras) {

@@ -104,7 +104,7 @@ internal abstract class DispatcherRunner : IProcessor
         return RunTaskOnDispatcher(async delegate
         {
             await taskFunc();
-            return (ApiResponse)null;
+            return null;
         });
     }
 

@@ -63,7 +63,7 @@ public sealed class DmxAttribute
                     return reader.Reader.ReadBytes(length);
                 }
             case evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_TIME:
-                return cytaRia.TimeSpanHelper.FromSecondsPrecise((double)reader.Reader.ReadInt32() * 0.0001);
+                return cytaRia.TimeSpanHelper.FromSecondsPrecise(reader.Reader.ReadInt32() * 0.0001);
             case evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_COLOR:
                 return reader.ReadColor();
             case evveTix.CharacterAnimation.ImportExport.ValveDMX.DmxType.AT_VECTOR2:
@@ -137,7 +137,7 @@ public sealed class DmxAttribute
                     var array = new TimeSpan[count];
                     for (int i = 0; i < count; ++i)
                     {
-                        double itdz = (double)reader.Reader.ReadInt32() * 0.0001;
+                        double itdz = reader.Reader.ReadInt32() * 0.0001;
                         array[i] = cytaRia.TimeSpanHelper.FromSecondsPrecise(itdz);
                     }
                     return array;

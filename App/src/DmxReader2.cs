@@ -777,7 +777,7 @@ sealed class SkeletonCalibration : DepthMappedRenderer
         }
         if (num2 > 0)
         {
-            num /= (float)num2;
+            num /= num2;
         }
         count = num2;
         return num;

@@ -26,7 +26,7 @@ internal sealed class EffectRenderer : System.IDisposable
         // this is a non-indexed draw from one buffer.
         _graphicsDevice.ResetVertexBuffers();
         _graphicsDevice.ResetStreamOutputTargets();
-        _graphicsDevice.SetIndexBuffer((Buffer)null, false, 0);
+        _graphicsDevice.SetIndexBuffer(null, false, 0);
         _graphicsDevice.SetVertexBuffer(_vertexBuffer, 0);
         _graphicsDevice.SetVertexInputLayout(_inputLayout);
 

@@ -44,7 +44,7 @@ public sealed class EffectTextureRenderer : RenderPass
 
 	private int GetTileHeight()
 	{
-		return ((SharpDX.Toolkit.Graphics.Texture)GetTarget()).Height;
+		return GetTarget().Height;
 	}
 
 	public RenderTarget2D Render(Texture2DBase source)

@@ -147,7 +147,7 @@ internal class ExtrinsicsRefiner : CalibrationOptimizerBase
 			AccumulateErrors(cameraSets, errors);
 
 		for (int i = 0; i < GetOutputCount(); i++)
-			errors[i] /= Math.Max(1f, (float)validObservationCount) / 100f;
+			errors[i] /= Math.Max(1f, validObservationCount) / 100f;
 		return errors;
 	}
 

@@ -75,7 +75,7 @@ internal abstract class FrameProgressTracker : TimedProcess
 		TimeSpan elapsed = runStopwatch.Elapsed;
 		context.ProcessingProgress.Progress = total > 0 ? Math.Min(1.0, (double)done / total) : 0.0;
 		context.ProcessingProgress.SecondsPerFrame = done > 0 ? elapsed.TotalSeconds / done : 0.0;
-		context.ProcessingProgress.RemainingTime = done > 0 ? TimeSpan.FromSeconds(elapsed.TotalSeconds / done * Math.Max(total - done, 0)) : (TimeSpan?)null;
+		context.ProcessingProgress.RemainingTime = done > 0 ? TimeSpan.FromSeconds(elapsed.TotalSeconds / done * Math.Max(total - done, 0)) : null;
 		context.ProcessingProgress.ElapsedTime = totalStopwatch.Elapsed;
 	}
 

@@ -305,6 +305,6 @@ public sealed class FrameRenderer : SkinnedMeshBase
         // current camera's slice, from its start index for its offset delta.
         uint start = _runThroughCharacter ? 0u : shadowRenderer.GetIndices()[GetSession().GetCurrentCameraIndex()];
         uint count = _runThroughCharacter ? (uint)shadowRenderer.GetIndexCount() : shadowRenderer.GetOffsetDelta(GetSession().GetCurrentCameraIndex());
-        quadRenderer.DrawQuads(start, count, true, (float)shadowRenderer.GetTextureWidth() / (float)shadowRenderer.GetScaledHeight());
+        quadRenderer.DrawQuads(start, count, true, shadowRenderer.GetTextureWidth() / (float)shadowRenderer.GetScaledHeight());
     }
 }

@@ -35,6 +35,6 @@ public sealed class FramesPerSecondEventArgs : EventArgs
             return 0.0;
         }
 
-        return (double)GetFrameCount() / GetElapsed().TotalSeconds;
+        return GetFrameCount() / GetElapsed().TotalSeconds;
     }
 }

@@ -210,7 +210,7 @@ public static class GpuCatalog
 
         private static bool IsSoftware(GraphicsAdapter a)
         {
-            return ((AdapterFlags) a.Description.Flags & AdapterFlags.Software) ==
+            return (a.Description.Flags & AdapterFlags.Software) ==
                    AdapterFlags.Software;
         }
         private static bool ShouldEnumerate(GraphicsAdapter a)

@@ -194,7 +194,7 @@ internal sealed class GroundPlaneDetector
 		plane = new Plane(Vector3.UnitY, 0f);
 		// Weights the share of points on the plane's wrong side by one tenth of the frame count.
 		// Over 200 frames, an opposite score of 0.1 gives a factor of 1 + 20 * 0.1 = 3.
-		float frameWeight = 0.1f * (float)(endFrame - beginFrame + 1);
+		float frameWeight = 0.1f * (endFrame - beginFrame + 1);
 		List<Tuple<int, int>> candidates = SampleCandidates();
 		for (int i = 0; i < candidates.Count; i++)
 		{

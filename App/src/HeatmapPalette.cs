@@ -25,7 +25,7 @@ internal sealed partial class HeatmapPalette : IImageSource
     {
       // Each step spans 8/1000 of the level range; index 500 gives level 4.0, shifted
       // (4.0-2.9)/1.3 ≈ 0.846, hue ≈ 280+50.8 = 330.8.
-      double level = (double) index * 8.0 / 1000.0;
+      double level = index * 8.0 / 1000.0;
       double shifted = level - 2.9;
       if (shifted > 0.0)
         shifted /= 1.3;
@@ -90,7 +90,7 @@ internal sealed partial class HeatmapPalette : IImageSource
       target[pixel * 4] = (byte) color;
       target[pixel * 4 + 1] = (byte) (color >> 8);
       target[pixel * 4 + 2] = (byte) (color >> 16);
-      target[pixel * 4 + 3] = (byte) 0;
+      target[pixel * 4 + 3] = 0;
     }
   }
 
@@ -101,10 +101,10 @@ internal sealed partial class HeatmapPalette : IImageSource
   /// </summary>
   public static uint[] CopyPalette(out ushort minValue, out ushort maxValue)
   {
-    minValue = (ushort) 0;
-    maxValue = (ushort) 8000;
+    minValue = 0;
+    maxValue = 8000;
     uint[] dest = new uint[1001];
-    Array.Copy((Array) HeatmapPalette.palette, (Array) dest, dest.Length);
+    Array.Copy(palette, dest, dest.Length);
     return dest;
   }
 
@@ -121,15 +121,15 @@ internal sealed partial class HeatmapPalette : IImageSource
     public static readonly HeatmapPalette.Rgb Black = new HeatmapPalette.Rgb();
     public static readonly HeatmapPalette.Rgb Fill = new HeatmapPalette.Rgb()
     {
-      Red = (byte) 1,
-      Green = (byte) 254,
-      Blue = (byte) 2
+      Red = 1,
+      Green = 254,
+      Blue = 2
     };
     public static readonly HeatmapPalette.Rgb Overflow = new HeatmapPalette.Rgb()
     {
       Red = byte.MaxValue /*0xFF*/,
       Green = byte.MaxValue /*0xFF*/,
-      Blue = (byte) 0
+      Blue = 0
     };
 
     public static HeatmapPalette.Rgb FromHsv(double hue, double saturation, double value)
@@ -139,7 +139,7 @@ internal sealed partial class HeatmapPalette : IImageSource
       // The modulo only matters for hue 360 or more, which maps back into sector 0. A negative hue
       // produces a negative index and falls into the black default.
       int sectorIndex = sectorFloor % 6;
-      double fraction = sector - (double) sectorFloor;
+      double fraction = sector - sectorFloor;
       double low = value * (1.0 - saturation);
       double falling = value * (1.0 - fraction * saturation);
       double rising = value * (1.0 - (1.0 - fraction) * saturation);
@@ -194,14 +194,14 @@ internal sealed partial class HeatmapPalette : IImageSource
     public uint ToPacked()
     {
       // The value is packed as 0x00RRGGBB, so the high byte stays zero.
-      return (uint) this.Blue + ((uint) this.Green << 8) + ((uint) this.Red << 16 /*0x10*/);
+      return Blue + ((uint) this.Green << 8) + ((uint) this.Red << 16 /*0x10*/);
     }
 
     private static byte ToByte(double value)
     {
       // Rounding, then clamping to 0..255, keeps out-of-range channel values from wrapping when
       // cast to byte.
-      return (byte) Math.Min((int) byte.MaxValue, Math.Max(0, (int) Math.Round(255.0 * value)));
+      return (byte) Math.Min(byte.MaxValue, Math.Max(0, (int) Math.Round(255.0 * value)));
     }
   }
 }

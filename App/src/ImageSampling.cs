@@ -55,12 +55,12 @@ public sealed class ImageSampling
 
 		public double GetRowScale()
 		{
-			return (double)this.GetSourceHeight() / (double)this.GetSourceWidth();
+			return this.GetSourceHeight() / (double)this.GetSourceWidth();
 		}
 
 		public double GetColumnScale()
 		{
-			return (double)this.GetTargetStride() / (double)this.GetTargetWidth();
+			return this.GetTargetStride() / (double)this.GetTargetWidth();
 		}
 
 		public ResampleGrid(int sourceWidth, int targetWidth, int sourceHeight, int targetStride)
@@ -150,8 +150,8 @@ public sealed class ImageSampling
 			// and rounds to the nearest source cell. Example: width 4, stride 8, index 6 gives row
 			// 1, column 2, scaled column 4.
 			int num = index / grid.GetTargetWidth();
-			int num2 = (int)Math.Round((double)(index - num * grid.GetTargetWidth()) * grid.GetColumnScale());
-			int num3 = (int)Math.Round((double)num * grid.GetRowScale());
+			int num2 = (int)Math.Round((index - num * grid.GetTargetWidth()) * grid.GetColumnScale());
+			int num3 = (int)Math.Round(num * grid.GetRowScale());
 			// Rows are laid out targetStride apart, so the rounded row and column must land inside
 			// target or this throws.
 			result = target[num3 * grid.GetTargetStride() + num2];

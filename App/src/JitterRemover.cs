@@ -44,7 +44,7 @@ public sealed class JitterRemover {
 			for (int f = begin; f <= end; f++) {
 				// Returns on the first missing pose for any character, reporting that frame; true
 				// with -1 means every frame in the clamped range has a pose.
-				if (GetFramePose((IMotionSource)scene.CharacterMocaps[c], f) == null) {
+				if (GetFramePose(scene.CharacterMocaps[c], f) == null) {
 					trackedFrame = f;
 					return false;
 				}
@@ -78,7 +78,7 @@ public sealed class JitterRemover {
 	static void SmoothCharacter(MotionCaptureSession scene, int characterIndex, bool smoothRoot) {
 		int beginFrame, endFrame;
 		SmoothJointsInRange(
-			(IMotionSource)scene.CharacterMocaps[characterIndex],
+			scene.CharacterMocaps[characterIndex],
 			scene.Scene.JointLimitsType,
 			smoothRoot,
 			out beginFrame,

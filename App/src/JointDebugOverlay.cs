@@ -58,7 +58,7 @@ public sealed class JointDebugOverlay : RenderableBase {
         zShape.SetWorldMatrix(SharpDX.Matrix.Identity);
     }
     private SharpDX.Vector3 ToVector3(zalleLixMath.Vector3d a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
-    private SharpDX.Vector3 ToVector3(SharpDX.Vector4 a) => new SharpDX.Vector3((float)a.X, (float)a.Y, (float)a.Z);
+    private SharpDX.Vector3 ToVector3(SharpDX.Vector4 a) => new SharpDX.Vector3(a.X, a.Y, a.Z);
     public override void Render(Scene2 a) {
     }
     public override void Prepare(Scene2 a) {

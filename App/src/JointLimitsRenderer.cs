@@ -160,14 +160,14 @@ internal sealed class JointLimitsRenderer : DeformerBase
 
         // Both kinds of data are uploaded every time, so switching mode needs no re-upload.
         ellipseStateBuffer.SetData(ellipseStates, 0, 0, 0, SetDataOptions.NoOverwrite);
-        ((Buffer)oldJointDepthBuffer).SetData(oldJointDepths, 0, 0, 0, SetDataOptions.NoOverwrite);
+        oldJointDepthBuffer.SetData(oldJointDepths, 0, 0, 0, SetDataOptions.NoOverwrite);
         boneRecordBuffer.SetData(boneRecords, 0, 0, 0, SetDataOptions.NoOverwrite);
         oldLimitsEffect.Parameters[ResourceStrings4.GetString(-194632872)].SetResource(boneRecordBuffer);
         oldLimitsEffect.Parameters[ResourceStrings4.GetString(-194632854)].SetResource(ellipseStateBuffer);
         oldLimitsEffect.Parameters[ResourceStrings4.GetString(-194632848)].SetResource(oldJointDepthBuffer);
 
         limitConstantsBuffer.SetData(limitConstants, 0, 0, 0, SetDataOptions.NoOverwrite);
-        ((Buffer)swingTwistJointDepthBuffer).SetData(swingTwistJointDepths, 0, 0, 0, SetDataOptions.NoOverwrite);
+        swingTwistJointDepthBuffer.SetData(swingTwistJointDepths, 0, 0, 0, SetDataOptions.NoOverwrite);
         swingTwistEffect.Parameters[ResourceStrings4.GetString(-194632854)].SetResource(limitConstantsBuffer);
         swingTwistEffect.Parameters[ResourceStrings4.GetString(-194632848)].SetResource(swingTwistJointDepthBuffer);
     }

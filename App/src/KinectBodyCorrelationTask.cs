@@ -254,7 +254,7 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
         }
         // Progress is the fraction of frames done in the region of interest. Stopping breaks out
         // and returns what was gathered so far.
-        if (!progress((double) (frameIndex + 1 - beginFrame) / (double) (endFrame - beginFrame + 1)))
+        if (!progress((frameIndex + 1 - beginFrame) / (double) (endFrame - beginFrame + 1)))
           break;
       }
       return bodyIds;
@@ -419,7 +419,7 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
       {
         if (IsTracked(body.JointTrackingStatuses[jointWeight.JointIndex]))
         {
-          sum += body.JointGlobalPositions[jointWeight.JointIndex] * (double) jointWeight.Weight;
+          sum += body.JointGlobalPositions[jointWeight.JointIndex] * jointWeight.Weight;
           totalWeight += jointWeight.Weight;
         }
       }
@@ -644,7 +644,7 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
           }
         }
         cameraTracks[cameraIndex] = tracksById.Values.ToArray<PersonTrack>();
-        if (!progress((double) (cameraIndex + 1) / (double) project.GetCameras().Count))
+        if (!progress((cameraIndex + 1) / (double) project.GetCameras().Count))
         {
           tracks = null;
           return false;
@@ -694,8 +694,8 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
         // Each pass covers half of the remaining progress range, so the reported value only ever
         // rises but never reaches offset + scale. With scale 0.8, pass 0 covers 0 to 0.4, pass 1
         // covers 0.4 to 0.6, pass 2 covers 0.6 to 0.7, and so on.
-        double passOffset = offset + scale * (1.0 - Math.Pow(2.0, (double) -pass));
-        double passScale = scale * Math.Pow(2.0, (double) (-pass - 1));
+        double passOffset = offset + scale * (1.0 - Math.Pow(2.0, -pass));
+        double passScale = scale * Math.Pow(2.0, -pass - 1);
         bool merged = false;
         for (int cameraA = 0; cameraA < project.GetCameras().Count - 1; ++cameraA)
         {
@@ -858,7 +858,7 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
               bodyIds[observation.Frame][cameraIndex][observation.BodyIndex] = track.Id;
           }
         }
-        if (!progress((double) (cameraIndex + 1) / (double) project.GetCameras().Count))
+        if (!progress((cameraIndex + 1) / (double) project.GetCameras().Count))
           return;
       }
       // bodyIds holds only frames that had a full set of camera skeletons. Other frames keep the
@@ -1148,12 +1148,12 @@ internal sealed class KinectBodyCorrelationTask : ObservableBase
           // When a joint has no label, FirstOrDefault gives a default LabeledIndex whose Label is
           // null.
           LabeledIndex label = JointLabels.FirstOrDefault<LabeledIndex>(new Func<LabeledIndex, bool>(matcher.MatchesBodyIndex));
-          double rms = Math.Sqrt(matcher.ErrorEntry.Value.SumSquaredError / (double) matcher.ErrorEntry.Value.Count);
+          double rms = Math.Sqrt(matcher.ErrorEntry.Value.SumSquaredError / matcher.ErrorEntry.Value.Count);
           log.WriteLine(ResourceStrings4.GetString(-194635579), label.Label, rms, matcher.ErrorEntry.Value.Count);
         }
-        log.WriteLine(ResourceStrings4.GetString(-194635538), Math.Sqrt(sum / (double) pointsA.Length), pointsA.Length);
+        log.WriteLine(ResourceStrings4.GetString(-194635538), Math.Sqrt(sum / pointsA.Length), pointsA.Length);
       }
-      return Math.Sqrt(sum / (double) pointsA.Length);
+      return Math.Sqrt(sum / pointsA.Length);
     }
 
     private static bool IsTracked(TrackingStatus status)

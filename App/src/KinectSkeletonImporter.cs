@@ -150,7 +150,7 @@ internal sealed class KinectSkeletonImporter : ObservableBase
                 frame.KinectSkeletons = skeletons;
                 // Progress counts from the start of the region: frame begin+4 of a 10-frame region
                 // reports 0.5.
-                if (!report((double)(index + 1 - begin) / (double)(end - begin + 1)))
+                if (!report((index + 1 - begin) / (double)(end - begin + 1)))
                     break;
             }
         }

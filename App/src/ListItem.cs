@@ -30,7 +30,7 @@ internal sealed class ListItem : XmlSerializable
 	public override bool Equals(object obj)
 	{
 		ListItem other = obj as ListItem;
-		return (object)other != null && SequenceEqual(other.attributes, attributes);
+		return other != null && SequenceEqual(other.attributes, attributes);
 	}
 
 	public override int GetHashCode()

@@ -206,7 +206,7 @@ internal sealed class LiveSourceGroup : IDisposable
 		var array = (connections.Select((TcpConnection connection, int index) => Task.Run(() => list[index] = new FrameStreamReader(connection.GetStream(), 10.0)))).ToArray();
 		Task.WaitAll(array);
 	    // A single stream is returned directly; several are merged by CompositeFrameReader.
-	    return list.Length == 1 ? (IFrameReader)list[0] : new CompositeFrameReader(list, 1.0);
+	    return list.Length == 1 ? list[0] : new CompositeFrameReader(list, 1.0);
 	}
 
 	public bool AllAcceptStatus(LiveSourceStatus status)

@@ -46,9 +46,9 @@ public sealed class LowPassFilter
 	{
 		return new Vector3
 		{
-			X = (float)this.Filter((double)x0.X, (double)x1.X, (double)x2.X, (double)y1.X, (double)y2.X),
-			Y = (float)this.Filter((double)x0.Y, (double)x1.Y, (double)x2.Y, (double)y1.Y, (double)y2.Y),
-			Z = (float)this.Filter((double)x0.Z, (double)x1.Z, (double)x2.Z, (double)y1.Z, (double)y2.Z)
+			X = (float)this.Filter(x0.X, x1.X, x2.X, y1.X, y2.X),
+			Y = (float)this.Filter(x0.Y, x1.Y, x2.Y, y1.Y, y2.Y),
+			Z = (float)this.Filter(x0.Z, x1.Z, x2.Z, y1.Z, y2.Z)
 		};
 	}
 }

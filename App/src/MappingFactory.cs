@@ -22,7 +22,7 @@ internal static class MappingFactory {
     public static MotionRetargeter CreateChainMapping(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton) {
         // Unlike the other factories, this one never returns null and falls back to a
         // BoneSetBuilder when the marker bone is absent.
-        return skeleton.ContainsBone(ResourceStrings4.GetString(-194531584)) ? (MotionRetargeter)new RigBuilder(character, skeleton) : new BoneSetBuilder(character, skeleton);
+        return skeleton.ContainsBone(ResourceStrings4.GetString(-194531584)) ? new RigBuilder(character, skeleton) : new BoneSetBuilder(character, skeleton);
     }
 
     public static MotionRetargeter CreateDefaultMapping(evveTix.CharacterAnimation.Character3D character, Skeleton skeleton) {

@@ -113,7 +113,7 @@ internal sealed class MarkerEntry : XmlSerializable
 		// Object casts keep these null checks from calling the overloaded operator again.
 		if ((object)left != null)
 		{
-			return left.Equals((object)right);
+			return left.Equals(right);
 		}
 		return (object)right == null;
 	}

@@ -153,7 +153,7 @@ public sealed class MarkerOverlay:RenderableBase
 	}
 	private int GetMarkerIndexFromPickingColor(Color 色)
 	{
-		return (int)((色.R-1)<<16)+(int)(色.G<<8)+色.B;
+		return ((色.R - 1) << 16) + (色.G << 8) + 色.B;
 	}
 	public Tuple<int,int> GetSelectedMarker()
 	{
@@ -422,7 +422,7 @@ public sealed class MarkerOverlay:RenderableBase
 							double 写像Y;
 							// Without a usable 3D point, the colour pixel is mapped to depth-image
 							// pixels at a fixed depth of 2500.
-							写像.Map((double)送信範囲.X,(double)送信範囲.Y,2500.0,out 写像X,out 写像Y);
+							写像.Map(送信範囲.X, 送信範囲.Y, 2500.0,out 写像X,out 写像Y);
 							送信範囲.X=(float)写像X;
 							送信範囲.Y=(float)写像Y;
 						}

@@ -161,7 +161,7 @@ internal abstract class MatrixTransform : TextElement3
         {
             return (object)right == null;
         }
-        return left.Equals((object)right);
+        return left.Equals(right);
     }
 
     public static bool operator !=(MatrixTransform left, MatrixTransform right)

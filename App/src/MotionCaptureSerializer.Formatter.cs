@@ -36,18 +36,18 @@ internal static partial class MotionCaptureSerializer
     binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194615258), typeof (Color).FullName);
     SurrogateSelector selector = new SurrogateSelector();
     StreamingContext context = new StreamingContext(StreamingContextStates.All);
-    selector.AddSurrogate(typeof (Vector2), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector2Surrogate());
-    selector.AddSurrogate(typeof (Vector3), context, (ISerializationSurrogate) new MotionCaptureSerializer.Vector3Surrogate());
-    selector.AddSurrogate(typeof (Quaternion), context, (ISerializationSurrogate) new MotionCaptureSerializer.QuaternionSurrogate());
-    selector.AddSurrogate(typeof (Matrix), context, (ISerializationSurrogate) new MotionCaptureSerializer.MatrixSurrogate());
-    selector.AddSurrogate(typeof (Color), context, (ISerializationSurrogate) new MotionCaptureSerializer.ColorSurrogate());
-    selector.AddSurrogate(typeof (Int4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Int4Surrogate());
-    selector.AddSurrogate(typeof (Half), context, (ISerializationSurrogate) new MotionCaptureSerializer.HalfSurrogate());
-    selector.AddSurrogate(typeof (Half4), context, (ISerializationSurrogate) new MotionCaptureSerializer.Half4Surrogate());
+    selector.AddSurrogate(typeof (Vector2), context, new MotionCaptureSerializer.Vector2Surrogate());
+    selector.AddSurrogate(typeof (Vector3), context, new MotionCaptureSerializer.Vector3Surrogate());
+    selector.AddSurrogate(typeof (Quaternion), context, new MotionCaptureSerializer.QuaternionSurrogate());
+    selector.AddSurrogate(typeof (Matrix), context, new MotionCaptureSerializer.MatrixSurrogate());
+    selector.AddSurrogate(typeof (Color), context, new MotionCaptureSerializer.ColorSurrogate());
+    selector.AddSurrogate(typeof (Int4), context, new MotionCaptureSerializer.Int4Surrogate());
+    selector.AddSurrogate(typeof (Half), context, new MotionCaptureSerializer.HalfSurrogate());
+    selector.AddSurrogate(typeof (Half4), context, new MotionCaptureSerializer.Half4Surrogate());
     return new BinaryFormatter()
     {
-      Binder = (SerializationBinder) binder,
-      SurrogateSelector = (ISurrogateSelector) selector
+      Binder = binder,
+      SurrogateSelector = selector
     };
   }
 
@@ -55,13 +55,13 @@ internal static partial class MotionCaptureSerializer
   {
     SurrogateSelector selector = new SurrogateSelector();
     StreamingContext context = new StreamingContext(StreamingContextStates.All);
-    selector.AddSurrogate(typeof (ActorAppearance), context, (ISerializationSurrogate) new MotionCaptureSerializer.ActorAppearanceSurrogate());
+    selector.AddSurrogate(typeof (ActorAppearance), context, new MotionCaptureSerializer.ActorAppearanceSurrogate());
     BinaryFormatter formatter = MotionCaptureSerializer.CreateFormatter();
     if (formatter.SurrogateSelector != null)
       selector.ChainSelector(formatter.SurrogateSelector);
-    formatter.SurrogateSelector = (ISurrogateSelector) selector;
+    formatter.SurrogateSelector = selector;
     if (formatter.Binder == null)
-      formatter.Binder = (SerializationBinder) new MotionCaptureSerializer.TypeNameBinder();
+      formatter.Binder = new MotionCaptureSerializer.TypeNameBinder();
     MotionCaptureSerializer.TypeNameBinder binder = formatter.Binder as MotionCaptureSerializer.TypeNameBinder;
     if (binder != null)
     {
@@ -77,7 +77,7 @@ internal static partial class MotionCaptureSerializer
     public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
     {
       ActorAppearance appearance = (ActorAppearance) obj;
-      info.AddValue(ResourceStrings4.GetString(-194638409), (object) appearance.Gender);
+      info.AddValue(ResourceStrings4.GetString(-194638409), appearance.Gender);
       info.AddValue(ResourceStrings4.GetString(-194548542), appearance.Height);
       info.AddValue(ResourceStrings4.GetString(-194526725), appearance.Weight);
       info.AddValue(ResourceStrings4.GetString(-194638798), appearance.BodyMassIndex);
@@ -91,16 +91,16 @@ internal static partial class MotionCaptureSerializer
       info.AddValue(ResourceStrings4.GetString(-194638350), appearance.ArmsLengthScale);
       info.AddValue(ResourceStrings4.GetString(-194638824), appearance.LegsLengthScale);
       info.AddValue(ResourceStrings4.GetString(-194638802), appearance.FeetSizeScale);
-      info.AddValue(ResourceStrings4.GetString(-194638076), (object) appearance.ShirtColor);
-      info.AddValue(ResourceStrings4.GetString(-194638059), (object) appearance.PantsColor);
-      info.AddValue(ResourceStrings4.GetString(-194638042), (object) appearance.HandsColor);
-      info.AddValue(ResourceStrings4.GetString(-194638025), (object) appearance.HeadColor);
-      info.AddValue(ResourceStrings4.GetString(-194638009), (object) appearance.ShoesColor);
-      info.AddValue(ResourceStrings4.GetString(-194637976), (object) appearance.ShoeSolesColor);
-      info.AddValue(ResourceStrings4.GetString(-194637955), (object) appearance.HairColor);
-      info.AddValue(ResourceStrings4.GetString(-194637939), (object) appearance.ArmsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638076), appearance.ShirtColor);
+      info.AddValue(ResourceStrings4.GetString(-194638059), appearance.PantsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638042), appearance.HandsColor);
+      info.AddValue(ResourceStrings4.GetString(-194638025), appearance.HeadColor);
+      info.AddValue(ResourceStrings4.GetString(-194638009), appearance.ShoesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637976), appearance.ShoeSolesColor);
+      info.AddValue(ResourceStrings4.GetString(-194637955), appearance.HairColor);
+      info.AddValue(ResourceStrings4.GetString(-194637939), appearance.ArmsColor);
       info.AddValue(ResourceStrings4.GetString(-194638700), appearance.ShirtLength);
-      info.AddValue(ResourceStrings4.GetString(-194638635), (object) appearance.ClothingModel);
+      info.AddValue(ResourceStrings4.GetString(-194638635), appearance.ClothingModel);
       info.AddValue(ResourceStrings4.GetString(-194638682), appearance.LongSleeveLength);
       info.AddValue(ResourceStrings4.GetString(-194638643), appearance.ShortSleeveLength);
     }
@@ -134,7 +134,7 @@ internal static partial class MotionCaptureSerializer
       appearance.ClothingModel = (ClothingModel) info.GetValue(ResourceStrings4.GetString(-194638635), typeof (ClothingModel));
       appearance.LongSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638682));
       appearance.ShortSleeveLength = info.GetSingle(ResourceStrings4.GetString(-194638643));
-      return (object) appearance;
+      return appearance;
     }
 
     private static float GetSingleOrDefault(SerializationInfo info, string name, float defaultValue)
@@ -178,7 +178,7 @@ internal static partial class MotionCaptureSerializer
 
     public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
     {
-      return (object) new Vector2(info.GetSingle(ResourceStrings4.GetString(-194566027)), info.GetSingle(ResourceStrings4.GetString(-194558003)));
+      return new Vector2(info.GetSingle(ResourceStrings4.GetString(-194566027)), info.GetSingle(ResourceStrings4.GetString(-194558003)));
     }
   }
 
@@ -192,7 +192,7 @@ internal static partial class MotionCaptureSerializer
 
     public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
     {
-      return (object) new Half(info.GetUInt16(ResourceStrings4.GetString(-194574463)));
+      return new Half(info.GetUInt16(ResourceStrings4.GetString(-194574463)));
     }
   }
 
@@ -215,7 +215,7 @@ internal static partial class MotionCaptureSerializer
       Half y = (Half) info.GetValue(ResourceStrings4.GetString(-194558003), Half4Surrogate.HalfType);
       Half z = (Half) info.GetValue(ResourceStrings4.GetString(-194558011), Half4Surrogate.HalfType);
       Half w = (Half) info.GetValue(ResourceStrings4.GetString(-194613571), Half4Surrogate.HalfType);
-      return (object) new Half4(x, y, z, w);
+      return new Half4(x, y, z, w);
     }
   }
 
@@ -236,7 +236,7 @@ internal static partial class MotionCaptureSerializer
       float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
       float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
       float w = info.GetSingle(ResourceStrings4.GetString(-194613571));
-      return (object) new Quaternion(x, y, z, w);
+      return new Quaternion(x, y, z, w);
     }
   }
 
@@ -255,7 +255,7 @@ internal static partial class MotionCaptureSerializer
       float x = info.GetSingle(ResourceStrings4.GetString(-194566027));
       float y = info.GetSingle(ResourceStrings4.GetString(-194558003));
       float z = info.GetSingle(ResourceStrings4.GetString(-194558011));
-      return (object) new Vector3(x, y, z);
+      return new Vector3(x, y, z);
     }
   }
 
@@ -288,7 +288,7 @@ internal static partial class MotionCaptureSerializer
         color.B = (byte) packed;
         color.A = (byte) (packed >> 24);
       }
-      return (object) color;
+      return color;
     }
   }
 
@@ -309,7 +309,7 @@ internal static partial class MotionCaptureSerializer
       int y = info.GetInt32(ResourceStrings4.GetString(-194558003));
       int z = info.GetInt32(ResourceStrings4.GetString(-194558011));
       int w = info.GetInt32(ResourceStrings4.GetString(-194613571));
-      return (object) new Int4(x, y, z, w);
+      return new Int4(x, y, z, w);
     }
   }
 
@@ -338,7 +338,7 @@ internal static partial class MotionCaptureSerializer
 
     public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
     {
-      return (object) new Matrix(
+      return new Matrix(
         info.GetSingle(ResourceStrings4.GetString(-194557995)),
         info.GetSingle(ResourceStrings4.GetString(-194557969)),
         info.GetSingle(ResourceStrings4.GetString(-194557959)),
@@ -365,12 +365,12 @@ internal static partial class MotionCaptureSerializer
 
     public IDictionary<string, string> GetTypeRenames()
     {
-      return (IDictionary<string, string>) this._typeSubstitutions;
+      return _typeSubstitutions;
     }
 
     public IDictionary<string, string> GetAssemblyRenames()
     {
-      return (IDictionary<string, string>) this._assemblySubstitutions;
+      return _assemblySubstitutions;
     }
 
     public override Type BindToType(string assemblyName, string typeName)
@@ -384,7 +384,7 @@ internal static partial class MotionCaptureSerializer
       }
       foreach (KeyValuePair<string, string> keyValuePair in this.GetAssemblyRenames())
         typeName = typeName.Replace(keyValuePair.Key, keyValuePair.Value);
-      return Type.GetType(string.Format(ResourceStrings4.GetString(-194613644), (object) typeName, (object) assemblyName));
+      return Type.GetType(string.Format(ResourceStrings4.GetString(-194613644), typeName, assemblyName));
     }
   }
 }

@@ -14,37 +14,37 @@ using System.Text;
 
 internal static partial class MotionCaptureSerializer
 {
-  public static readonly Encoding Utf8NoBom = (Encoding) new UTF8Encoding(false);
+  public static readonly Encoding Utf8NoBom = new UTF8Encoding(false);
 
   private static readonly MotionCaptureSerializer.MocapTrackDescriptor[] mocapTrackMapping = new MotionCaptureSerializer.MocapTrackDescriptor[4]
   {
     new MotionCaptureSerializer.MocapTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.MocapTrackCode.Pose3D,
-      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose1)),
-      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose1 = MotionCaptureSerializer.readPose(p1)),
-      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose1 != (Pose3D) null)
+      WriteCallback =  (p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose1),
+      ReadCallback =  (p1, p2) => p2.KeyPose1 = MotionCaptureSerializer.readPose(p1),
+      HasValueTest =  p => p.KeyPose1 !=  null
     },
     new MotionCaptureSerializer.MocapTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.MocapTrackCode.CoarsePose3D,
-      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose2)),
-      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose2 = MotionCaptureSerializer.readPose(p1)),
-      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose2 != (Pose3D) null)
+      WriteCallback =  (p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose2),
+      ReadCallback =  (p1, p2) => p2.KeyPose2 = MotionCaptureSerializer.readPose(p1),
+      HasValueTest =  p => p.KeyPose2 !=  null
     },
     new MotionCaptureSerializer.MocapTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.MocapTrackCode.JitterRemovedPose3D,
-      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose3)),
-      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => p2.KeyPose3 = MotionCaptureSerializer.readPose(p1)),
-      HasValueTest = (Func<PoseStore, bool>) (p => p.KeyPose3 != (Pose3D) null)
+      WriteCallback =  (p1, p2) => MotionCaptureSerializer.writePose(p1, p2.KeyPose3),
+      ReadCallback =  (p1, p2) => p2.KeyPose3 = MotionCaptureSerializer.readPose(p1),
+      HasValueTest =  p => p.KeyPose3 !=  null
     },
     new MotionCaptureSerializer.MocapTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.MocapTrackCode.PredictedPose3D,
-      WriteCallback = (Action<BinaryWriter, PoseStore>) ((p1, p2) => { }),
-      ReadCallback = (Action<BinaryReader, PoseStore>) ((p1, p2) => { }),
-      HasValueTest = (Func<PoseStore, bool>) (p => false)
+      WriteCallback =  (p1, p2) => { },
+      ReadCallback =  (p1, p2) => { },
+      HasValueTest =  p => false
     }
   };
 
@@ -53,7 +53,7 @@ internal static partial class MotionCaptureSerializer
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPositions2D,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>)  ((p1, p2, p3) =>
+      WriteCallback =   (p1, p2, p3) =>
       {
         if (p3 == 1)
         {
@@ -64,113 +64,113 @@ internal static partial class MotionCaptureSerializer
         {
                 BinaryIoExtensions.WriteArray2DByRef<SharpDX.Vector2>(p1, p2.MarkerPositions2D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector2>(BinaryIoExtensions.WriteVector2Ref));
       }
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPositions2D,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPositions2D != null)
+      },
+      ReadCallback =  ReadMarkerPositions2D,
+      HasValueTest =  p => p.MarkerPositions2D != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPosition3D,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
                 BinaryIoExtensions.WriteVector3Ref(p1, ref p2.MarkerPosition3D[0]);
         else
-                BinaryIoExtensions.WriteArray<SharpDX.Vector3>(p1, p2.MarkerPosition3D, (Action<BinaryWriter, SharpDX.Vector3>) ((p1a, p2a) => BinaryIoExtensions.WriteVector3(p1, p2a)));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPosition3D,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPosition3D != null && ((IEnumerable<SharpDX.Vector3>) p.MarkerPosition3D).Any<SharpDX.Vector3>((Func<SharpDX.Vector3, bool>) (p1 => p1 != SharpDX.Vector3.Zero)))
+                BinaryIoExtensions.WriteArray<SharpDX.Vector3>(p1, p2.MarkerPosition3D,  (p1a, p2a) => BinaryIoExtensions.WriteVector3(p1, p2a));
+      },
+      ReadCallback =  ReadMarkerPosition3D,
+      HasValueTest =  p => p.MarkerPosition3D != null &&  p.MarkerPosition3D.Any<SharpDX.Vector3>( p1 => p1 != SharpDX.Vector3.Zero)
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.MarkerPosition3DValid,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
                 p1.Write(p2.MarkerPosition3DValid[0]);
         else
-                BinaryIoExtensions.WriteArray<bool>(p1, p2.MarkerPosition3DValid, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadMarkerPosition3DValidTrack,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPosition3DValid != null)
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.MarkerPosition3DValid,  (p1a, p2a) => p1.Write(p2a));
+      },
+      ReadCallback =  ReadMarkerPosition3DValidTrack,
+      HasValueTest =  p => p.MarkerPosition3DValid != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.Inlier,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
                 p1.Write(p2.IsInlier[0]);
         else
-                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsInlier, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadInlierTrack,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.IsInlier != null)
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsInlier,  (p1a, p2a) => p1.Write(p2a));
+      },
+      ReadCallback =  ReadInlierTrack,
+      HasValueTest =  p => p.IsInlier != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.IsGroundPlane,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
                 p1.Write(p2.IsGroundPlane[0]);
         else
-                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsGroundPlane, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1.Write(p2a)));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadGroundPlaneTrack,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.IsGroundPlane != null)
+                BinaryIoExtensions.WriteArray<bool>(p1, p2.IsGroundPlane,  (p1a, p2a) => p1.Write(p2a));
+      },
+      ReadCallback =  ReadGroundPlaneTrack,
+      HasValueTest =  p => p.IsGroundPlane != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.Occlusion,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
-                BinaryIoExtensions.WriteColumn<bool>(p1, p2.Occlusion, (Action<BinaryWriter, bool>) ((p1a, p2a) => p1a.Write(p2a)));
+                BinaryIoExtensions.WriteColumn<bool>(p1, p2.Occlusion,  (p1a, p2a) => p1a.Write(p2a));
                             else
-                BinaryIoExtensions.WriteArray2D<bool>(p1, p2.Occlusion, (Action<BinaryWriter, bool>) ((p1a, p2a) =>
+                BinaryIoExtensions.WriteArray2D<bool>(p1, p2.Occlusion,  (p1a, p2a) =>
                 {
                   BinaryWriter binaryWriter = p1a;
                   int num = p2a ? 1 : 0;
                   binaryWriter.Write((byte) num);
-                }));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadOcclusion,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.MarkerPositions2D != null)
+                });
+      },
+      ReadCallback =  ReadOcclusion,
+      HasValueTest =  p => p.MarkerPositions2D != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectMarkerPositions3D,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) =>
+      WriteCallback =  (p1, p2, p3) =>
       {
         if (p3 == 1)
                 BinaryIoExtensions.WriteColumnByRef<SharpDX.Vector3>(p1, p2.CameraPositions3D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector3>(BinaryIoExtensions.WriteVector3Ref));
         else
                 BinaryIoExtensions.WriteArray2DByRef<SharpDX.Vector3>(p1, p2.CameraPositions3D, new BinaryIoExtensions.RefWriteAction<SharpDX.Vector3>(BinaryIoExtensions.WriteVector3Ref));
-      }),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectMarkerPositions3D,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.CameraPositions3D != null)
+      },
+      ReadCallback =  ReadKinectMarkerPositions3D,
+      HasValueTest =  p => p.CameraPositions3D != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletons,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteArray<K2SkeletonFrame>(p1, p2.KinectSkeletons, new Action<BinaryWriter, K2SkeletonFrame>(BinaryIoExtensions.WriteKinect2Frame))),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectSkeletons,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletons != null)
+      WriteCallback =  (p1, p2, p3) => BinaryIoExtensions.WriteArray<K2SkeletonFrame>(p1, p2.KinectSkeletons, new Action<BinaryWriter, K2SkeletonFrame>(BinaryIoExtensions.WriteKinect2Frame)),
+      ReadCallback =  ReadKinectSkeletons,
+      HasValueTest =  p => p.KinectSkeletons != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletonBodyIds,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteArray<int[]>(p1, p2.KinectSkeletonBodyIds, (Action<BinaryWriter, int[]>) ((p1a, p2a) => BinaryIoExtensions.WriteArray<int>(p1a, p2a, (Action<BinaryWriter, int>) ((p1b, p2b) => p1b.Write(p2b)))))),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) MotionCaptureSerializer.ReadKinectSkeletonBodyIds,
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletonBodyIds != null)
+      WriteCallback =  (p1, p2, p3) => BinaryIoExtensions.WriteArray<int[]>(p1, p2.KinectSkeletonBodyIds,  (p1a, p2a) => BinaryIoExtensions.WriteArray<int>(p1a, p2a,  (p1b, p2b) => p1b.Write(p2b))),
+      ReadCallback =  ReadKinectSkeletonBodyIds,
+      HasValueTest =  p => p.KinectSkeletonBodyIds != null
     },
     new MotionCaptureSerializer.CalibrationTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.CalibrationTrackCode.KinectSkeletonCalibrationResult,
-      WriteCallback = (Action<BinaryWriter, CalibrationFrame, int>) ((p1, p2, p3) => BinaryIoExtensions.WriteCalibrationResult(p1, p2.KinectSkeletonCalibrationResult)),
-      ReadCallback = (Action<BinaryReader, CalibrationFrame, int>) ((p1, p2, p3) => p2.KinectSkeletonCalibrationResult = BinaryIoExtensions.ReadCalibrationResult(p1)),
-      HasValueTest = (Func<CalibrationFrame, bool>) (p => p.KinectSkeletonCalibrationResult != null)
+      WriteCallback =  (p1, p2, p3) => BinaryIoExtensions.WriteCalibrationResult(p1, p2.KinectSkeletonCalibrationResult),
+      ReadCallback =  (p1, p2, p3) => p2.KinectSkeletonCalibrationResult = BinaryIoExtensions.ReadCalibrationResult(p1),
+      HasValueTest =  p => p.KinectSkeletonCalibrationResult != null
     }
   };
 
@@ -179,36 +179,36 @@ internal static partial class MotionCaptureSerializer
     new MotionCaptureSerializer.PropTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.PropTrackCode.Pose,
-      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.Pose = MotionCaptureSerializer.readPropPose(p1)),
-      HasValueTest = (Func<PropFrame, bool>) (p => p.Pose != null)
+      ReadCallback =  (p1, p2) => p2.Pose = MotionCaptureSerializer.readPropPose(p1),
+      HasValueTest =  p => p.Pose != null
     },
     new MotionCaptureSerializer.PropTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.PropTrackCode.CoarsePose,
-      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.CoarsePose = MotionCaptureSerializer.readPropPose(p1)),
-      HasValueTest = (Func<PropFrame, bool>) (p => p.CoarsePose != null)
+      ReadCallback =  (p1, p2) => p2.CoarsePose = MotionCaptureSerializer.readPropPose(p1),
+      HasValueTest =  p => p.CoarsePose != null
     },
     new MotionCaptureSerializer.PropTrackDescriptor()
     {
       TrackCode = MotionCaptureSerializer.PropTrackCode.JitterRemovedPose,
-      ReadCallback = (Action<BinaryReader, PropFrame>) ((p1, p2) => p2.JitterRemovedPose = MotionCaptureSerializer.readPropPose(p1)),
-      HasValueTest = (Func<PropFrame, bool>) (p => p.JitterRemovedPose != null)
+      ReadCallback =  (p1, p2) => p2.JitterRemovedPose = MotionCaptureSerializer.readPropPose(p1),
+      HasValueTest =  p => p.JitterRemovedPose != null
     }
   };
 
   internal static MotionCaptureSerializer.MocapTrackDescriptor FindMocapTrack(int code)
   {
-    return ((IEnumerable<MotionCaptureSerializer.MocapTrackDescriptor>) MotionCaptureSerializer.mocapTrackMapping).FirstOrDefault<MotionCaptureSerializer.MocapTrackDescriptor>((Func<MotionCaptureSerializer.MocapTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+    return mocapTrackMapping.FirstOrDefault<MotionCaptureSerializer.MocapTrackDescriptor>(p => (int)p.TrackCode == code);
   }
 
   internal static MotionCaptureSerializer.CalibrationTrackDescriptor FindCalibrationTrack(int code)
   {
-    return ((IEnumerable<MotionCaptureSerializer.CalibrationTrackDescriptor>) MotionCaptureSerializer.calibrationTrackMapping).FirstOrDefault<MotionCaptureSerializer.CalibrationTrackDescriptor>((Func<MotionCaptureSerializer.CalibrationTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+    return calibrationTrackMapping.FirstOrDefault<MotionCaptureSerializer.CalibrationTrackDescriptor>(p => (int)p.TrackCode == code);
   }
 
   internal static MotionCaptureSerializer.PropTrackDescriptor FindPropTrack(int code)
   {
-    return ((IEnumerable<MotionCaptureSerializer.PropTrackDescriptor>) MotionCaptureSerializer.propFrameMapping).FirstOrDefault<MotionCaptureSerializer.PropTrackDescriptor>((Func<MotionCaptureSerializer.PropTrackDescriptor, bool>) (p => (int) p.TrackCode == code));
+    return propFrameMapping.FirstOrDefault<MotionCaptureSerializer.PropTrackDescriptor>(p => (int)p.TrackCode == code);
   }
 
   public static void WriteProjectHeader(this Stream stream, ProjectHeader header, bool blockPlayback, bool isCheckpoint)
@@ -220,7 +220,7 @@ internal static partial class MotionCaptureSerializer
   {
     byte[] numArray = new byte[4];
     stream.Read(numArray, 0, numArray.Length);
-    stream.Seek((long) -numArray.Length, SeekOrigin.Current);
+    stream.Seek(-numArray.Length, SeekOrigin.Current);
     int int32 = BitConverter.ToInt32(numArray, 0);
     if (int32 <= 845762665)
     {
@@ -371,7 +371,7 @@ internal static partial class MotionCaptureSerializer
   {
     int count = reader.ReadInt32();
     if (count <= 0)
-      return (Pose3D) null;
+      return null;
     Pose3D pose3D = new Pose3D(count);
     BinaryIoExtensions.ReadVector3Into(reader, ref pose3D.Translation);
     Quaternion[] rotations = pose3D.Rotations;
@@ -383,7 +383,7 @@ internal static partial class MotionCaptureSerializer
   private static PropPose readPropPose(this BinaryReader reader)
   {
     if (reader.ReadBoolean())
-      return (PropPose) null;
+      return null;
     PropPose propPose = new PropPose();
     BinaryIoExtensions.ReadVector3Into(reader, ref propPose.Translation);
     BinaryIoExtensions.ReadQuaternionInto(reader, ref propPose.Rotation);

@@ -166,7 +166,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 				// Rethrows any fault or cancellation of the delay into the catch below, so the
 				// task faults rather than returning a partial list.
 				taskAwaiter.GetResult();
-				IEnumerable<LiveSourceSelectionViewModel.LiveSourceItem> source = ((IEnumerable<LiveSourceSelectionViewModel.LiveSourceItem>)sourceList.LiveSourceList).AsEnumerable();
+				IEnumerable<LiveSourceSelectionViewModel.LiveSourceItem> source = sourceList.LiveSourceList.AsEnumerable();
 				// When onlyActive is set, sources failing the version check are dropped; otherwise
 				// every discovered source is returned.
 				if (onlyActive)

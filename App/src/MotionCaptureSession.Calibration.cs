@@ -481,7 +481,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             if (throwExceptionOnPrerequisiteError)
             {
-                throw new ApplicationException(string.Format(LocalizedStrings3.GetResourceText6(), (object)minimumFrames));
+                throw new ApplicationException(string.Format(LocalizedStrings3.GetResourceText6(), minimumFrames));
             }
             return false;
         }
@@ -600,7 +600,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             if (throwExceptionOnPrerequisiteError)
             {
-                throw new ApplicationException(string.Format(LocalizedStrings3.GetResourceText6(), (object)numMinimumRequiredSolverIterations));
+                throw new ApplicationException(string.Format(LocalizedStrings3.GetResourceText6(), numMinimumRequiredSolverIterations));
             }
             return false;
         }
@@ -642,7 +642,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         // 1-based.
         if (num > 1)
         {
-            result=string.Format(ResourceStrings4.GetString(-194624747), useKinectDataNow + 1, (object)useKinectDataTotal);
+            result=string.Format(ResourceStrings4.GetString(-194624747), useKinectDataNow + 1, useKinectDataTotal);
         }
         return result;
     }
@@ -686,7 +686,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private void OnMarkerPassCompleted(object sender, bool asRollingDetectionForCalibration)
     {
         // Completions from an operation that has already been replaced are ignored.
-        if (sender != (object)GetActiveOperation())
+        if (sender != GetActiveOperation())
         {
             return;
         }
@@ -746,7 +746,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     private void OnDnnPassCompleted(object sender)
     {
         // Completions from a stale operation are ignored, as in the marker pass.
-        if (sender != (object)GetActiveOperation())
+        if (sender != GetActiveOperation())
         {
             return;
         }

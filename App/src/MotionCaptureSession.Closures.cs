@@ -35,7 +35,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // Both ends are inclusive: firstFrame 5 and lastFrame 7 track frames 5, 6 and 7.
             for (i = this.firstFrame; i <= this.lastFrame; i = i + 1)
             {
-                this.viewer.ApplyDnnTrackingToFrame(((int)(i)));
+                this.viewer.ApplyDnnTrackingToFrame(i);
             }
         }
     }
@@ -83,7 +83,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         private void OnSequenceFrame(FramePlayer player)
         {
-            this.viewer.ApplyDnnTrackingToFrame((int)(this.viewer.CurrentFrame));
+            this.viewer.ApplyDnnTrackingToFrame(viewer.CurrentFrame);
             // Playback advances only after the current frame has been tracked, so frames are
             // processed one at a time.
             this.sequence.Execute();
@@ -125,13 +125,13 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
         internal void EstimateBodyHeight()
         {
-            this.viewer.DetectPoses((int)(this.viewer.CurrentFrame), MotionCaptureSession.PoseRefreshMode.Default);
+            this.viewer.DetectPoses(viewer.CurrentFrame, MotionCaptureSession.PoseRefreshMode.Default);
             PoseStore frame = this.viewer.Project.GetFrames()[this.viewer.CurrentFrame];
             if (this.useRawPose)
             {
-                if ((object)frame?.GetPoseData(PoseStore.DnnPoseKind.Raw) != null)
+                if ((frame?.GetPoseData(PoseStore.DnnPoseKind.Raw)) != null)
                 {
-                    var estimator = new global::brideRo.SkeletonBasedBodyHeightEstimator(true, (double)(1), (double)(1.7000000476837158));
+                    var estimator = new global::brideRo.SkeletonBasedBodyHeightEstimator(true, 1, (double)(1.7000000476837158));
                     estimator.RegisterPose(frame.GetPoseData(PoseStore.DnnPoseKind.Raw));
                     if (estimator.HeightEstimation != null)
                     {
@@ -142,10 +142,10 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                         this.viewer.UpdateCurrentFramePoses();
                         // The filtered 3D pose is rebuilt with the new body shape so it matches
                         // the updated height.
-                        if ((object)frame?.GetPoseData(PoseStore.DnnPoseKind.Filtered) != null)
+                        if ((frame?.GetPoseData(PoseStore.DnnPoseKind.Filtered)) != null)
                         {
-                            var pose = this.viewer.ApplyDnnPose(PoseStore.DnnPoseKind.Filtered, 0, (global::evveTix.CharacterAnimation.Character3D)(bodyShape), frame, null);
-                            frame.SetPose3DForAllKinds((global::evveTix.CharacterAnimation.Pose3D)(pose));
+                            var pose = this.viewer.ApplyDnnPose(PoseStore.DnnPoseKind.Filtered, 0, bodyShape, frame, null);
+                            frame.SetPose3DForAllKinds(pose);
                         }
                     }
                 }
@@ -157,8 +157,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 // Each key pose gets its own clone, so editing one never changes the other or the
                 // filtered pose.
-                frame.KeyPose2 = (global::evveTix.CharacterAnimation.Pose3D)(poseRaw.Clone());
-                frame.KeyPose1 = (global::evveTix.CharacterAnimation.Pose3D)(poseRaw.Clone());
+                frame.KeyPose2 = poseRaw.Clone();
+                frame.KeyPose1 = poseRaw.Clone();
             }
             else
             {
@@ -224,7 +224,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             // Ticks from an operation that is no longer the active one are ignored, so stale
             // passes cannot advance the chain.
-            if (sender != (object)viewer.GetActiveOperation()) return;
+            if (sender != viewer.GetActiveOperation()) return;
             // A completed operation ends the chain and raises CalibrationCompleted; otherwise the
             // next pass starts with the same total.
             if (viewer.GetActiveOperation().IsDone())
@@ -254,7 +254,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             // Counts back from the end of the list: with 100 timestamps, count 10 and offset 3
             // this reads index 93.
-            return (global::System.TimeSpan)(this.timeline.timestamps[this.timeline.timestamps.Count - this.count + this.offset]);
+            return this.timeline.timestamps[this.timeline.timestamps.Count - this.count + this.offset];
         }
     }
 
@@ -264,7 +264,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public SemanticVersion version;
         internal bool TryLoadCalibration(IDataProbe probe)
         {
-            return (bool)(probe.TryFindEntry(this.options, out this.version));
+            return probe.TryFindEntry(this.options, out this.version);
         }
     }
 
@@ -282,7 +282,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // about 33.333 ms.
             this.viewer.Project.SetTimePerFrame(cytaRia.TimeSpanHelper.FromSecondsPrecise(1d / frameRate));
             // Frame times are synchronized only after the rate and duration are set.
-            this.synchronized = this.viewer.SynchronizeFrameTimes((IReadOnlyList<TimeSpan[]>)timestamps);
+            this.synchronized = this.viewer.SynchronizeFrameTimes(timestamps);
         }
     }
 
@@ -291,7 +291,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public global::brideRo.PoseData2 pose;
         internal float GetJointConfidence(int joint)
         {
-            return (float)(this.pose.JointConfidences[joint]);
+            return this.pose.JointConfidences[joint];
         }
     }
 
@@ -301,7 +301,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         internal bool MatchesFilter(IDataProbe probe)
         {
             // TryAccept is reached only for open probes, because && short-circuits.
-            return (bool)((probe.IsOpen()) && (probe.TryAccept(this.filter)));
+            return (probe.IsOpen()) && (probe.TryAccept(this.filter));
         }
     }
 
@@ -315,12 +315,12 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // useAlternate with useSecondary gives ProjectTask, useAlternate alone gives
             // ClampedRangeSampler, useSecondary alone gives PoseSequenceValidator, and neither
             // flag gives RegionOfInterestEvaluation.
-            var tracker = this.useAlternate ? ((this.useSecondary) ? ((TimedProcess)(new ProjectTask(this.viewer))) : ((TimedProcess)(new ClampedRangeSampler(this.viewer)))) : ((this.useSecondary) ? (TimedProcess)(new PoseSequenceValidator(this.viewer)) : (TimedProcess)(new RegionOfInterestEvaluation(this.viewer)));
+            var tracker = this.useAlternate ? ((this.useSecondary) ? new ProjectTask(this.viewer) : ((TimedProcess)(new ClampedRangeSampler(this.viewer)))) : ((this.useSecondary) ? new PoseSequenceValidator(this.viewer) : (TimedProcess)(new RegionOfInterestEvaluation(this.viewer)));
             // Ticks and completion both report through PassCompleted as it is at creation
             // time.
             tracker.AddTicked(this.viewer.PassCompleted);
             tracker.AddCompleted(this.viewer.PassCompleted);
-            return (TimedProcess)(tracker);
+            return tracker;
         }
     }
 
@@ -333,19 +333,19 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public int frameCount;
         internal bool IsAfterStart(TimeSpan time)
         {
-            return (bool)((time >= this.timestamps[0]));
+            return (time >= this.timestamps[0]);
         }
 
         internal bool IsBeforeEnd(TimeSpan time)
         {
-            return (bool)((time <= this.endTime));
+            return (time <= this.endTime);
         }
 
         internal PoseStore GetLastFrame(evveTix.MotionCapture.Persistence.CharacterHeader header)
         {
             // lastFrameIndex counts one past the last frame; a deep clone keeps edits from
             // reaching the header.
-            return (PoseStore)(header.Frames[this.lastFrameIndex - 1].DeepClone());
+            return header.Frames[this.lastFrameIndex - 1].DeepClone();
         }
     }
 
@@ -375,7 +375,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 // A camera in the subset without a 2D pose makes the whole subset score 1000,
                 // which pushes it behind subsets where every camera has a pose.
-                if ((object)poses2D[cameraIndices[i]] == null)
+                if (poses2D[cameraIndices[i]] == null)
                 {
                     return (float)(1000f);
                 }
@@ -392,7 +392,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             // Exact float equality, so this only matches entries holding the very value stored in
             // threshold.
-            return (bool)(kv.Value == this.threshold);
+            return kv.Value == this.threshold;
         }
     }
 
@@ -402,7 +402,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         public ProjectSettings source;
         internal void OnSceneChanged(object sender, System.EventArgs args)
         {
-            this.viewer.FinishLoading((object)(sender), new MotionCaptureSession.ChangeEventArgs { ProjectOpened = this.source != null });
+            this.viewer.FinishLoading(sender, new MotionCaptureSession.ChangeEventArgs { ProjectOpened = this.source != null });
         }
     }
 
@@ -450,7 +450,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             var v = this.poses2D[i].JointPositionsPx[c];
             SharpDX.Vector3? target = this.projector.TryUnproject(VectorConversions.ToSharpDXVector2(v));
-            Vector3? position = target.HasValue ? VectorConversions.ToNumericsVector3(target.Value) : (Vector3?)null;
+            Vector3? position = target.HasValue ? VectorConversions.ToNumericsVector3(target.Value) : null;
             if (position != null)
             {
                 // The slot is always overwritten, with an invalid vector when unprojection fails,
@@ -489,7 +489,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 g.Header = gh;
             }
-            return (evveTix.MotionCapture.GyroSensor)(g);
+            return g;
         }
     }
 
@@ -541,7 +541,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 for (int j = i + 1; j < this.cameras.Length; j++)
                 {
-                    if (((object)poses[i] != null) && ((object)poses[j] != null))
+                    if ((poses[i] != null) && (poses[j] != null))
                     {
                         var displacement = this.ComputePairMetrics(poses[i].JointPositionsPx[joint], i, poses[j].JointPositionsPx[joint], j);
                         displacementMatrix[i, j] = displacement;
@@ -676,7 +676,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
                 var calibrationArgs = new CalibrationEventArgs();
                 calibrationArgs.SetElapsed(args.GetElapsed());
                 calibrationArgs.SetEnabled(true);
-                this.viewer.CalibrationCompleted((object)(sender), calibrationArgs);
+                this.viewer.CalibrationCompleted(sender, calibrationArgs);
             }
         }
     }
@@ -690,7 +690,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             // predicted pose.
             if (this.frames.GetFilteredEntry().TryGetBodyPose(i, out var pd) && pd.IsValid)
             {
-                return (global::brideRo.PoseData3)(pd.GetPredictedPose());
+                return pd.GetPredictedPose();
             }
             return null;
         }

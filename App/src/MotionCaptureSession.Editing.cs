@@ -111,7 +111,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// </summary>
     public void ReflectSelectedBone()
     {
-        if (scene.SelectedBone == null || (object)scene.SelectedBone.Character != (object)Character3D)
+        if (scene.SelectedBone == null || scene.SelectedBone.Character != Character3D)
         {
             return;
         }
@@ -480,7 +480,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         }
         else
         {
-            SetClip((TimelineClip)null, isRecording);
+            SetClip(null, isRecording);
         }
     }
 
@@ -501,7 +501,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         {
             if (RegionOfPlaying != null && !(RegionOfPlaying.BeginFrame <= currentFrame && currentFrame <= RegionOfPlaying.EndFrame))
             {
-                SetClip((TimelineClip)null, IsPlayRequested());
+                SetClip(null, IsPlayRequested());
             }
         }
         base.SeekTo(currentFrame);

@@ -412,7 +412,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     {
         return region.HasValue
         ? new SharpDX.RectangleF(region.Value.X, region.Value.Y, region.Value.Width, region.Value.Height)
-        : (SharpDX.RectangleF?)null;
+        : null;
     }
 
     private DnnPoseOutputContainer? FindNearestPose(int view, int frameIndex, PoseOutput output)

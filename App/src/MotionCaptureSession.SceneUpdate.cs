@@ -226,7 +226,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
         evveTix.CharacterAnimation.Pose3D pose3D = scene.GetCharacter3D(characterIndex).TPose.Clone();
         // Spreads characters along X, 0.5 units apart, centred on the origin: with 3 characters,
         // indices 0, 1 and 2 get offsets -0.5, 0 and +0.5. With one character the offset is 0.
-        pose3D.Translation += new SharpDX.Vector3(0.5f * ((float)characterIndex - ((float)(Project.GetCharacters().Length - 1) / 2f)), 0f, 0f);
+        pose3D.Translation += new SharpDX.Vector3(0.5f * (characterIndex - ((Project.GetCharacters().Length - 1) / 2f)), 0f, 0f);
         return pose3D;
     }
 

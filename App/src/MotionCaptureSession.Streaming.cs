@@ -123,8 +123,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Vector3 point = points[i];
             Vector3 projected = camera.Project(point);
             if (shifts != null) {
-                int x = (int)Math.Round((double)projected.X);
-                int y = (int)Math.Round((double)projected.Y);
+                int x = (int)Math.Round(projected.X);
+                int y = (int)Math.Round(projected.Y);
                 zalleLixMath.Vector2d? shift = null;
                 if (x >= 0 && y >= 0 && x < shifts.Width && y < shifts.Height) {
                     shift = shifts.Get(x, y);

@@ -528,7 +528,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
         double[] errors = new double[subsetRays.Length];
         for (int i = 0; i < subsetRays.Length; i++)
         {
-            ColumnVector projected = (Matrix3)views[indices[i]] * (ColumnVector)point;
+            ColumnVector projected = views[indices[i]] * point;
             Vector32 observed = PointCloudMath.Unproject(VectorConversions.ToSharpDXVector2(poses2[indices[i]].JointPositionsPx[j]), cameras[indices[i]]);
 
             double distance = Math.Pow(projected[0] / projected[2] - observed.GetX(), 2d) + Math.Pow(projected[1] / projected[2] - observed.GetY(), 2d);
@@ -727,8 +727,8 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             BoundingBox? box = boxes[i];
             if (!box.HasValue) areas[i] = 0d;
             else
-                areas[i] = Math.Sqrt((double)box.Value.Width / (double)board.Project.GetCameras()[i].ResolutionWidth *
-                    ((double)box.Value.Height / (double)board.Project.GetCameras()[i].ResolutionHeight));
+                areas[i] = Math.Sqrt(box.Value.Width / (double)board.Project.GetCameras()[i].ResolutionWidth *
+                    (box.Value.Height / (double)board.Project.GetCameras()[i].ResolutionHeight));
         }
         return areas;
     }

@@ -333,7 +333,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 	private static string GetAlgorithmDescription(TrackingMode a)
 	{
-		return ((MemberInfo)((object)a).GetType().GetMember(a.ToString())[0]).GetCustomAttribute<DescriptionAttribute>().Description;
+		return a.GetType().GetMember(a.ToString())[0].GetCustomAttribute<DescriptionAttribute>().Description;
 	}
 
 	public IEnumerable<KeyValuePair<TrackingMode, string>> SupportedTrackingModes

@@ -1100,11 +1100,11 @@ public class MotionRetargeter : IBoneProcessor
 
         public bool Equals(MotionTransferProfileItem a, MotionTransferProfileItem b)
         {
-            if ((object)a == (object)b)
+            if (a == b)
             {
                 return true;
             }
-            if ((object)a == null || (object)b == null)
+            if (a == null || b == null)
             {
                 return false;
             }

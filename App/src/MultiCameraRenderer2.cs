@@ -34,7 +34,7 @@ public sealed class MultiCameraRenderer2 : RenderPass {
 		if (this.target != null) this.target.Dispose();
 		target = GraphicsExtensions.CreateRenderTarget(device, bounds.Width, bounds.Height, PixelFormats2.Rgba32Float, TextureFlags.RenderTarget | TextureFlags.ShaderResource, CameraCount);
 		device.Clear((SharpDX.Direct3D11.RenderTargetView)target, new Color4(0));
-		targetViews[0] = ((Texture)target).RenderTargetView[ViewType.Single, 0, 0];
+		targetViews[0] = target.RenderTargetView[ViewType.Single, 0, 0];
 
 		effect.Parameters[ResourceStrings4.GetString(-194524968)].SetResource(device.SamplerStates.PointClamp);
 		effect.Parameters[ResourceStrings4.GetString(-194524949)].SetResource(device.SamplerStates.PointWrap);
@@ -107,7 +107,7 @@ public sealed class MultiCameraRenderer2 : RenderPass {
 			Param_EyeRight.SetValue(wRight);
 			// Each camera draws into its own slice of the target array, selected by the loop
 			// index.
-			BindTargets(new SharpDX.Direct3D11.RenderTargetView[] { ((Texture)target).RenderTargetView[ViewType.Single, i, 0] });
+			BindTargets(new SharpDX.Direct3D11.RenderTargetView[] { target.RenderTargetView[ViewType.Single, i, 0] });
 			device.SetBlendState(device.BlendStates.Default);
 			depthBuffer.Draw(effect);
 		}

@@ -89,7 +89,7 @@ internal sealed class NamedReference : XmlSerializable
 		{
 			return (object)c == null;
 		}
-		return a.Equals((object)c);
+		return a.Equals(c);
 	}
 
 	public static bool operator !=(NamedReference a, NamedReference c)

@@ -1,5 +1,5 @@
-[ByteCode((byte)1)]
-[EmbeddedData((byte)0)]
+[ByteCode(1)]
+[EmbeddedData(0)]
 internal sealed class NativePointer : NativeHandle2, ISelfCopyable<NativePointer>
 {
 	public static readonly NativePointer Instance = new NativePointer();

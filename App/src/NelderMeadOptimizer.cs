@@ -54,7 +54,7 @@ public static class NelderMeadOptimizer
         for (int i = 0; (options.maxIterations < 0 || i < options.maxIterations) && !iterationCompletedCallback(array); i++)
         {
             // Centroid of every vertex except the worst, which sits at index n after sorting.
-            TVector vector = scaleFunc(array.Take(n).Aggregate(plusFunc), 1f / (float)n);
+            TVector vector = scaleFunc(array.Take(n).Aggregate(plusFunc), 1f / n);
             TVector val = plusFunc(vector, scaleFunc(array[n], -1f));
             TVector val2 = plusFunc(vector, scaleFunc(val, options.reflection));
             float num = functorFunc(val2);

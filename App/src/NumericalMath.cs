@@ -36,7 +36,7 @@ public abstract class CharacterModel : MotionRetargeter
 	{
 		Stream stream = EmbeddedResourceLoader.OpenStream(ResourceStrings4.GetString(-194537174) + (fast ? ResourceStrings4.GetString(-194537138) : ResourceStrings4.GetString(-194537165)) + ResourceStrings4.GetString(-194547167));
 		EndorphinCharacterBuilder builder = new EndorphinCharacterBuilder();
-		builder.Load(stream, (GraphicsDevice)null);
+		builder.Load(stream, null);
 		return builder.GetRig();
 	}
 

@@ -33,7 +33,7 @@ internal sealed class Pair2<T0, T1>
 	public override bool Equals(object obj)
 	{
 		Pair2<T0, T1> other = obj as Pair2<T0, T1>;
-		if ((object)this == (object)other)
+		if (this == other)
 		{
 			return true;
 		}

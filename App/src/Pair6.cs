@@ -65,6 +65,6 @@ internal sealed class Pair6<T0, T1>
     public override string ToString()
     {
         // Null elements are passed to the format as null rather than converted to text.
-        return string.Format((IFormatProvider)null, ResourceStrings4.GetString(-194573013), new object[2] { (first != null) ? first.ToString() : null, (second != null) ? second.ToString() : null });
+        return string.Format(null, ResourceStrings4.GetString(-194573013), new object[2] { (first != null) ? first.ToString() : null, (second != null) ? second.ToString() : null });
     }
 }

@@ -123,7 +123,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
         this.floatBufferProvider = this.GetFirst().GetRoot() as IFloatBufferProvider;
         this.actionTarget = this.GetFirst().GetTimeline() as ActionTarget;
         this.doubleArrayProvider = this.GetFirst().GetRoot() as IDoubleArrayProvider;
-        this.renderSettings = this.GetFirst().GetTimeline() as DisposableBase;
+        this.renderSettings = this.GetFirst().GetTimeline();
         // The joint and parameter buffers fall back to the default buffers when the job's
         // providers are not of the expected types.
         this.jointBuffer = ((this.actionTarget != null) ? this.actionTarget.GetOutputBuffer() : this.defaultJointBuffer);
@@ -158,7 +158,7 @@ public sealed class ParticleSimulator : BatchScheduler, IDisposable
     {
         this.GenerationsDone = 0;
         // For example, 10 remaining generations with a batch length of 4 gives 3 dispatches.
-        this.dispatchCount = (int)Math.Ceiling((double)this.RemainingGenerations / (double)this.maxBatchLength);
+        this.dispatchCount = (int)Math.Ceiling(RemainingGenerations / (double)this.maxBatchLength);
         this.resultBuffer.SetData(this.resultInitData, 0, 0, 0, SetDataOptions.Discard);
         PrepareOffsets();
     }

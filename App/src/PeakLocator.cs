@@ -138,7 +138,7 @@ public sealed class PeakLocator : TexturePostProcessor
                     if (data[index].X > maxVal4.X)
                     {
                         maxVal4 = data[index];
-                        res = new Vector2(i, (float)j);
+                        res = new Vector2(i, j);
                     }
                 }
             }
@@ -156,7 +156,7 @@ public sealed class PeakLocator : TexturePostProcessor
                     if (data[index] > maxVal)
                     {
                         maxVal = data[index];
-                        res = new Vector2(i, (float)j);
+                        res = new Vector2(i, j);
                     }
                 }
             }

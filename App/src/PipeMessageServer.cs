@@ -395,7 +395,7 @@ internal sealed class PipeMessageServer : IDisposable
         }
         catch (ApplicationException appEx)
         {
-            trace.Warning(appEx, (string)null);
+            trace.Warning(appEx, null);
             results = ApiResponse.CreateError(appEx.Message);
         }
         catch (Exception ex)

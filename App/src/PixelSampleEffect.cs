@@ -32,7 +32,7 @@ public sealed class PixelSampleEffect : RenderPass
         // シェーダを適用して描画処理
         Apply6();
         // ピクセルデータを格納している領域から、配列の領域にデータをコピー
-        ((SharpDX.Toolkit.Graphics.Texture)GetTarget()).GetData(pixelBuffer);
+        GetTarget().GetData(pixelBuffer);
         SharpDX.Vector4 pixel = pixelBuffer[0];
         return pixel;
     }

@@ -47,7 +47,7 @@ internal sealed partial class PlaneDetectionTask : CalibrationTask
                 // already found.
                 if (!refine || System.Math.Abs(point.Y) < 0.2)
                 {
-                    result.Add(new zalleLixMath.Vector3d((double)point.X, (double)point.Y, (double)point.Z));
+                    result.Add(new zalleLixMath.Vector3d(point.X, point.Y, point.Z));
                 }
             }
         }

@@ -88,8 +88,8 @@ public sealed class PointCloudClusterer : IDisposable
             }
         }
         // If no cluster has samples, clusterCount is zero and both averages become NaN.
-        this.averageRadius /= (float)this.clusterCount;
-        this.averageFill /= (float)this.clusterCount;
+        this.averageRadius /= clusterCount;
+        this.averageFill /= clusterCount;
         // This converts the mean sample count into a fill fraction of the 64 slots in a tile.
         this.averageFill /= 64f;
     }
@@ -267,7 +267,7 @@ public sealed class PointCloudClusterer : IDisposable
                 }
             }
             // With no occupied slots this divides by zero, which gives a NaN centre.
-            vector /= (float)this.sampleCount;
+            vector /= sampleCount;
             this.bounds.Center = vector;
             float num = 0f;
             this.farthestIndex = -1;

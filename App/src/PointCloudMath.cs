@@ -104,7 +104,7 @@ public static class PointCloudMath
             average += vectors[i];
         }
 
-        average /= (float)vectors.Length;
+        average /= vectors.Length;
         return average;
     }
 

@@ -300,7 +300,7 @@ sealed class Pair5<T0, T1>
     {
         // The first test catches reference identity, including both sides being null; the second
         // compares both items with their default equality comparers.
-        return this == (object)(o as Pair5<T0, T1>) || o is Pair5<T0, T1> tuple && EqualityComparer<T0>.Default.Equals(item0, tuple.item0) && EqualityComparer<T1>.Default.Equals(item1, tuple.item1);
+        return this == o as Pair5<T0, T1> || o is Pair5<T0, T1> tuple && EqualityComparer<T0>.Default.Equals(item0, tuple.item0) && EqualityComparer<T1>.Default.Equals(item1, tuple.item1);
     }
 
     [DebuggerHidden]

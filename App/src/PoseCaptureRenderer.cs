@@ -162,8 +162,8 @@ public sealed class PoseCaptureRenderer : ActionTarget {
                 Content,
                 "refine",
                 PixelFormats2.Rgba8Unorm,
-                (int)((float)GetSession().GetCameras()[j].ResolutionWidth * 2.0f),
-                (int)((float)GetSession().GetCameras()[j].ResolutionHeight * 2.0f) );
+                (int)(GetSession().GetCameras()[j].ResolutionWidth * 2.0f),
+                (int)(GetSession().GetCameras()[j].ResolutionHeight * 2.0f) );
         }
 
         ///
@@ -879,8 +879,8 @@ public sealed class PoseCaptureRenderer : ActionTarget {
         var fullBounds = new FloatRectangle(
             0.0f,
             0.0f,
-            (float)TargetWidth,
-            (float)TargetHeight );
+            TargetWidth,
+            TargetHeight);
 
         var spineBounds = ComputeSpineBounds.ComputeSpineBox( GetSession().GetSelectedCharacter(), poses[ 0 ].KeyPose1, GetSession().GetCameras()[ cameraIndex ] );
 

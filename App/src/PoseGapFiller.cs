@@ -178,7 +178,7 @@ internal sealed class PoseGapFiller
                 {
                     // Fraction runs strictly between 0 and 1; for valid frames 10 and 14, frames
                     // 11 to 13 get 0.25, 0.5 and 0.75.
-                    fraction = ((float)(fillFrame - previousFrame)) / ((float)(frame - previousFrame));
+                    fraction = (fillFrame - previousFrame) / ((float)(frame - previousFrame));
                     interpolated = Pose3D.Slerp(startPose, endPose, fraction);
                     AssignPose(useDnnPose, frames[fillFrame], interpolated);
                 }
@@ -608,7 +608,7 @@ internal sealed class PoseGapFiller
                     }
                     for (fillFrame = previousFrame + 1; fillFrame < frame; fillFrame++)
                     {
-                        fraction = ((float)(fillFrame - previousFrame)) / ((float)(frame - previousFrame));
+                        fraction = (fillFrame - previousFrame) / ((float)(frame - previousFrame));
                         interpolated = interpolate(startValue, endValue.Value, fraction);
                         values[fillFrame] = interpolated;
                     }

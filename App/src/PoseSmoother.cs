@@ -160,7 +160,7 @@ internal sealed class PoseSmoother
 						// This moves half of the last frame-to-frame motion forward. For example,
 						// if the root moved 2 units between the previous and current frame, the
 						// prediction adds 1 unit.
-						blended.Translation = basePose.Translation + translationBlend * delta.Translation / (float)frameStep;
+						blended.Translation = basePose.Translation + translationBlend * delta.Translation / frameStep;
 					}
 					if (flags.LeftLeg)
 					{
@@ -224,7 +224,7 @@ internal sealed class PoseSmoother
 		Quaternion summed = Quaternion.Zero;
 		// This adds delta (scaled by 1/frameStep) on top of the source rotation, giving a full
 		// one-step extrapolation.
-		Pose3D.Add(ref source.Rotations[boneId], ref delta.Rotations[boneId], 1f / (float)frameStep, ref summed);
+		Pose3D.Add(ref source.Rotations[boneId], ref delta.Rotations[boneId], 1f / frameStep, ref summed);
 		// Slerping with a weight of 0.5 keeps the result halfway between the current rotation and
 		// the full extrapolation. This damps overshoot.
 		Quaternion.Slerp(ref source.Rotations[boneId], ref summed, blendWeights[boneId], out target.Rotations[boneId]);
@@ -324,7 +324,7 @@ internal sealed class PoseSmoother
 				if (flags.Torso)
 				{
 					rootId = character.Root.GetDepth();
-					Pose3D.Add(ref basePose.Rotations[rootId], ref delta.Rotations[rootId], 1f / (float)frameStep, ref summed);
+					Pose3D.Add(ref basePose.Rotations[rootId], ref delta.Rotations[rootId], 1f / frameStep, ref summed);
 					Quaternion.Slerp(ref basePose.Rotations[rootId], ref summed, blendWeights[rootId], out blended);
 					predicted.Rotations[rootId] = blended;
 					// With ikBlend 0.66 and divisor 2, the root goes 0.33 of the way past the
@@ -379,7 +379,7 @@ internal sealed class PoseSmoother
 	private Vector3 Extrapolate(Vector3 current, Vector3 previous, float blend, int divisor)
 	{
 		// Example: current 10, previous 8, blend 0.66, divisor 2 gives 10 + 2 * 0.33 = 10.66.
-		return current + (current - previous) * blend / (float)divisor;
+		return current + (current - previous) * blend / divisor;
 	}
 	public void ApplyFrameWindow(int step, bool usePrediction, MotionCaptureSession session)
 	{

@@ -153,7 +153,7 @@ internal static class PoseSmoothing
 			{
 				// Head terms use time from the start; tail terms use time from the end with the
 				// change negated, so each correction fades away from its own end.
-				offsets[i, j] = ScaleBySmoothStep(blend * change[j], spanHead, sharpnessHead, (float)i * fInv) + ScaleBySmoothStep((1f - blend) * -change[j], spanTail, sharpnessTail, (float)(offsets.GetLength(0) - 1 - i) * fInv) + VelocityBump(blend * mismatch[j], velocitySpanHead, (float)i * fInv, 1e-08f) + VelocityBump((1f - blend) * mismatch[j], velocitySpanTail, (float)(offsets.GetLength(0) - 1 - i) * fInv, 1e-08f);
+				offsets[i, j] = ScaleBySmoothStep(blend * change[j], spanHead, sharpnessHead, i * fInv) + ScaleBySmoothStep((1f - blend) * -change[j], spanTail, sharpnessTail, (offsets.GetLength(0) - 1 - i) * fInv) + VelocityBump(blend * mismatch[j], velocitySpanHead, i * fInv, 1e-08f) + VelocityBump((1f - blend) * mismatch[j], velocitySpanTail, (offsets.GetLength(0) - 1 - i) * fInv, 1e-08f);
 			}
 		}
 	}
@@ -182,7 +182,7 @@ internal static class PoseSmoothing
 		{
 			// Only velocity bumps are applied, so the first and last foot points keep their
 			// positions.
-			Vector3 right2 = VelocityBump(blend * RotateVector(qStart, vector3), spanHead, (float)i * fInv, 1e-08f) + VelocityBump((1f - blend) * RotateVector(qEnd, vector3), spanTail, (float)(poses.Length - 1 - i) * fInv, 1e-08f);
+			Vector3 right2 = VelocityBump(blend * RotateVector(qStart, vector3), spanHead, i * fInv, 1e-08f) + VelocityBump((1f - blend) * RotateVector(qEnd, vector3), spanTail, (poses.Length - 1 - i) * fInv, 1e-08f);
 			footPoints[i] += right2;
 		}
 	}

@@ -83,7 +83,7 @@ public sealed class PoseStatistics
             {
                 // Per-component population variance (divided by N, not N-1); the square root below
                 // turns it into a per-axis standard deviation.
-                std += Vector3.Multiply((list[i] - mean), (list[i] - mean)) / (float)list.Count;
+                std += Vector3.Multiply((list[i] - mean), (list[i] - mean)) / list.Count;
             }
 
             std = new Vector3((float)Math.Sqrt(std.X), (float)Math.Sqrt(std.Y), (float)Math.Sqrt(std.Z));

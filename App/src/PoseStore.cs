@@ -63,7 +63,7 @@ public sealed class PoseStore
             var status = body.JointTrackingStatuses[i];
             // Untracked joints become null rather than a stale or zero position. Tracked ones are
             // narrowed from double to float and mapped through the camera's transform.
-            joints[i] = status == zalleLixSkeletonModels.TrackingStatus.NotTracked ? (SharpDX.Vector3?)null
+            joints[i] = status == zalleLixSkeletonModels.TrackingStatus.NotTracked ? null
                 : SharpDX.Vector3.TransformCoordinate(new SharpDX.Vector3((float)position.X, (float)position.Y, (float)position.Z), camera.Transform);
         }
     }

@@ -59,12 +59,12 @@ internal sealed class PoseTrack : PoseTrackBase, IEquatable<PoseTrack>
 		{
 			return false;
 		}
-		if (!base.Equals((PoseTrackBase)other))
+		if (!base.Equals(other))
 		{
 			return false;
 		}
 		// Root bones are compared by reference, not by value.
-		if ((object)other.rootBone != (object)this.rootBone)
+		if (other.rootBone != rootBone)
 		{
 			return false;
 		}

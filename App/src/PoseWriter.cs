@@ -23,7 +23,7 @@ internal sealed class PoseWriter
     this.recordSize = PoseWriter.GetRecordSize(width);
     this.buffer = new byte[PoseWriter.GetBufferSize(width, height)];
     this.stream = new MemoryStream(this.buffer);
-    this.writer = new BinaryWriter((Stream) this.stream);
+    this.writer = new BinaryWriter(stream);
     this.ResetPosition();
   }
 
@@ -42,7 +42,7 @@ internal sealed class PoseWriter
   {
     // The capacity check uses the fixed record size and not dataLength, so a dataLength larger
     // than the joint count can overrun the fixed-size MemoryStream, which then throws.
-    if (this.stream.Position + (long) this.recordSize > (long) this.buffer.Length)
+    if (this.stream.Position + recordSize > buffer.Length)
       return false;
     this.writer.Write(time.Ticks);
     this.writer.Write(dataLength);
@@ -69,7 +69,7 @@ internal sealed class PoseWriter
     // The copied length includes the 40-byte header. After the copy the position is reset, which
     // discards the records but leaves the header bytes in place.
     int length = (int) this.stream.Position;
-    Buffer.BlockCopy((Array) this.buffer, 0, (Array) dest, offset, length);
+    Buffer.BlockCopy(buffer, 0, dest, offset, length);
     this.ResetPosition();
     return length;
   }
@@ -82,5 +82,5 @@ internal sealed class PoseWriter
     return num;
   }
 
-  private void ResetPosition() => this.stream.Position = (long) PoseWriter.HeaderLength;
+  private void ResetPosition() => this.stream.Position = HeaderLength;
 }

@@ -116,7 +116,7 @@ internal sealed class ProfileCollection : XmlSerializable
             return (object)markerDataCollection2 == null;
         }
 
-        return markerDataCollection1.Equals((object)markerDataCollection2);
+        return markerDataCollection1.Equals(markerDataCollection2);
     }
 
     public static bool operator !=(ProfileCollection markerDataCollection1, ProfileCollection markerDataCollection2)

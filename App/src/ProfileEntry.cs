@@ -156,7 +156,7 @@ internal sealed class ProfileEntry : XmlSerializable
             return (object)markerData2 == null;
         }
 
-        return markerData1.Equals((object)markerData2);
+        return markerData1.Equals(markerData2);
     }
 
     public static bool operator !=(ProfileEntry markerData1, ProfileEntry markerData2)

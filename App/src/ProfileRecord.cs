@@ -145,14 +145,14 @@ internal sealed class ProfileRecord : ISerializable2, ITimelineTrack, IPayloadSo
 	/// </summary>
 	public void Read(BinaryReader reader)
 	{
-		BinaryExtensions.ReadExpectedUInt16(reader, (ushort)18492);
+		BinaryExtensions.ReadExpectedUInt16(reader, 18492);
 		SetKind((FrameKind)reader.ReadInt16());
 		SetWeight(reader.ReadDouble());
 		SetPayload(BinaryExtensions.ReadByteArray(reader));
 		BinaryExtensions.ReadNullableDoubles(Samples, reader);
 		BinarySerializationExtensions.ReadAll<RecordSet>(Keyframes, reader);
 		SetLabel(reader.ReadString());
-		BinaryExtensions.ReadExpectedUInt16(reader, (ushort)15944);
+		BinaryExtensions.ReadExpectedUInt16(reader, 15944);
 	}
 
 	/// <summary>
@@ -350,7 +350,7 @@ internal sealed class NamedElement : XmlSerializable
 		{
 			return (object)right == null;
 		}
-		return left.Equals((object)right);
+		return left.Equals(right);
 	}
 
 	public static bool operator !=(NamedElement left, NamedElement right)
@@ -458,7 +458,7 @@ internal sealed class XmlDocumentItem : XmlSerializable
 		{
 			return (object)right == null;
 		}
-		return left.Equals((object)right);
+		return left.Equals(right);
 	}
 
 	public static bool operator !=(XmlDocumentItem left, XmlDocumentItem right)

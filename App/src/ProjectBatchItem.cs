@@ -186,12 +186,12 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
         
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560707), InputProjectPathname));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560680), OutputProjectPathname));
-        result.Append(FormatEntry(ResourceStrings4.GetString(-194560668), (object)GetDocument()));
+        result.Append(FormatEntry(ResourceStrings4.GetString(-194560668), GetDocument()));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560641), GetStartFrame()));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560619), GetEndFrame()));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560567), InitialFrame));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560548), customLimits));
-        result.Append(FormatEntry(ResourceStrings4.GetString(-194560531), (object)Status));
+        result.Append(FormatEntry(ResourceStrings4.GetString(-194560531), Status));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194560518), Message));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194561016), GetStartTime()));
         result.Append(FormatEntry(ResourceStrings4.GetString(-194561004), GetEndTime()));
@@ -207,7 +207,7 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
         // the line-based parser can read it back.
         if (value.Contains('\n'))
         {
-            return FormatEntry(name, (IList<string>)value.Split('\n'));
+            return FormatEntry(name, value.Split('\n'));
         }
         return name + ResourceStrings4.GetString(-194560962) + value + ResourceStrings4.GetString(-194560952);
     }
@@ -231,7 +231,7 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
     }
     private static string FormatEntry(String name, IList<StoreKey> value)
     {
-        return FormatEntry(name, (IList<string>)value.Select(x => x == null ? string.Empty : x.ToString()).ToList());
+        return FormatEntry(name, value.Select(x => x == null ? string.Empty : x.ToString()).ToList());
     }
     private static string FormatEntry(string name, object value)
     {
@@ -408,7 +408,7 @@ internal sealed class ProjectBatchItem : IEquatable<ProjectBatchItem>
                 obj.InitialFrame == InitialFrame &&
                 obj.GetStartFrame() == GetStartFrame() &&
                 obj.GetEndFrame() == GetEndFrame() &&
-                (object)obj.GetDocument() == (object)GetDocument() &&
+                obj.GetDocument() == GetDocument() &&
                 obj.customLimits.SequenceEqual(customLimits) &&
                 obj.Status == Status &&
                 (obj.Message == null ? string.Empty : obj.Message)==(Message == null ? String.Empty :Message) &&

@@ -19,7 +19,7 @@ sealed class ProjectItemList : IEquatable<ProjectItemList>
     /// </summary>
     public ProjectItemList Clone()
     {
-        var instance = this as ProjectItemList;
+        var instance = this;
         ProjectItemList.TryParse(instance.ToString(), out ProjectItemList clone);
         return clone;
     }

@@ -549,7 +549,7 @@ public sealed partial class ProjectReader
                 // The declared size is capped at 255 times the compressed length, limiting how
                 // much a small block can claim to expand; for example, 100 compressed bytes allow
                 // at most 25,500.
-                Check(uncompressedSize >= 0 && uncompressedSize <= (long)compressedLength * 255L);
+                Check(uncompressedSize >= 0 && uncompressedSize <= compressedLength * 255L);
                 var uncompressed = new byte[uncompressedSize];
                 var compressedData = new byte[compressedLength];
                 reader.Read(compressedData, 0, compressedData.Length);

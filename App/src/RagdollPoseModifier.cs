@@ -10,7 +10,7 @@ public abstract class RagdollPoseModifier : PoseSolverBase
     protected float AngleTolerance = 1.0f.DegToRad();
     protected float PositionStep = 1e-2f;
     protected float LegPositionStep = 1e-2f;
-    protected float RotationStep = (float)(5.0f.DegToRad());
+    protected float RotationStep = 5.0f.DegToRad();
     protected float BlendWeight = 1f;
     protected float RotationScale = 0.3f;
 
@@ -118,7 +118,7 @@ public abstract class RagdollPoseModifier : PoseSolverBase
         float posWeights = PositionStep;
 
         // This is a reference comparison, so only those exact leg instances use the leg step.
-        if ((object)segment == (object)setup.GetSelectedCharacter().LeftLeg || (object)segment == (object)setup.GetSelectedCharacter().RightLeg)
+        if (segment == setup.GetSelectedCharacter().LeftLeg || segment == setup.GetSelectedCharacter().RightLeg)
             posWeights = LegPositionStep;
 
         Vector3 nT = endPosition;

@@ -64,13 +64,13 @@ internal sealed class RecordSet : ISerializable2, ISkeletonPackage, IPayloadSour
 
     void ISerializable2.Read(BinaryReader reader)
     {
-        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)0x543C);
+        BinaryExtensions.ReadExpectedUInt16(reader, 0x543C);
         SetKind((ellaZa.Format.TrackKind)reader.ReadInt16());
         SetPayload(BinaryExtensions.ReadByteArray(reader));
         // Entries are appended to the existing list, so reading into a non-empty set keeps its old
         // entries.
         BinarySerializationExtensions.ReadAll(entries, reader);
-        BinaryExtensions.ReadExpectedUInt16(reader, (ushort)0x3E54);
+        BinaryExtensions.ReadExpectedUInt16(reader, 0x3E54);
         // Band validation runs after the full record is read, so the end marker is checked first.
         if (!AreEntriesInBand()) throw new NullDataException();
     }

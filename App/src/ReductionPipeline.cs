@@ -73,7 +73,7 @@ public sealed class ReductionPipeline : IDisposable
 		// than results.
 		for (int i = 0; i < totals.Length; i++)
 		{
-			totals[i] += (double)this.results[i];
+			totals[i] += this.results[i];
 		}
 	}
 

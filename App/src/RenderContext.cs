@@ -66,18 +66,18 @@ public sealed partial class RenderContext
         float Y2 = (float)(halfHeight - destination.Bottom()) / (float)halfHeight - offsetY;
         // Source pixels divided by texture size give UVs from 0 to 1; a zero texture width or
         // height produces infinities.
-        float X3 = (float)source.Left / (float)textureWidth;
-        float Y3 = (float)source.Top / (float)textureHeight;
-        float X4 = (float)source.Right() / (float)textureWidth;
-        float Y4 = (float)source.Bottom() / (float)textureHeight;
+        float X3 = (float)source.Left / textureWidth;
+        float Y3 = (float)source.Top / textureHeight;
+        float X4 = (float)source.Right() / textureWidth;
+        float Y4 = (float)source.Bottom() / textureHeight;
         vertices[offset].Position = new Vector3(X, Y, 0f);
-        vertices[offset].TextureCoordinate = new Vector3(X3, Y3, (float)textureIndex);
+        vertices[offset].TextureCoordinate = new Vector3(X3, Y3, textureIndex);
         vertices[offset + 1].Position = new Vector3(X2, Y, 0f);
-        vertices[offset + 1].TextureCoordinate = new Vector3(X4, Y3, (float)textureIndex);
+        vertices[offset + 1].TextureCoordinate = new Vector3(X4, Y3, textureIndex);
         vertices[offset + 2].Position = new Vector3(X2, Y2, 0f);
-        vertices[offset + 2].TextureCoordinate = new Vector3(X4, Y4, (float)textureIndex);
+        vertices[offset + 2].TextureCoordinate = new Vector3(X4, Y4, textureIndex);
         vertices[offset + 3].Position = new Vector3(X, Y2, 0f);
-        vertices[offset + 3].TextureCoordinate = new Vector3(X3, Y4, (float)textureIndex);
+        vertices[offset + 3].TextureCoordinate = new Vector3(X3, Y4, textureIndex);
     }
   
     public sealed partial class FullScreenQuad : System.IDisposable
@@ -205,7 +205,7 @@ public sealed partial class RenderContext
                 }
                 // Each sprite starts out covering the full batch area with the whole texture, so
                 // sprites left unset are still valid.
-                FloatRectangle rect = new FloatRectangle(0f, 0f, (float)this.width, (float)this.height);
+                FloatRectangle rect = new FloatRectangle(0f, 0f, width, height);
                 // Index is not checked; values at or above Count go past the vertex array.
                 this.SetSprite(this.width, this.height, rect, rect, i, 0);
             }

@@ -64,7 +64,7 @@ public abstract class RenderPass : IDisposable
             {
                 // Size of one texel, e.g. 1/1920 by 1/1080, for shaders that step between
                 // neighbouring pixels.
-                this.sizeParameter.SetValue<Vector2>(new Vector2(1f / (float)width, 1f / (float)height));
+                this.sizeParameter.SetValue<Vector2>(new Vector2(1f / width, 1f / height));
             }
         }
 
@@ -103,7 +103,7 @@ public abstract class RenderPass : IDisposable
     /// </summary>
     public static float ToTexelCoord(int a, int b)
     {
-        return ((float)a + 0.5f) / (float)b;
+        return (a + 0.5f) / b;
     }
 
     protected Texture2DBase Apply6()

@@ -641,7 +641,7 @@ public sealed class ReprojectionAnalyzer
         /// </summary>
         public double GetErrorQuantile(int histoIdx)
         {
-            double value = minError + (maxError - minError) * Math.Pow(1.41421, (double)(histoIdx - 30));
+            double value = minError + (maxError - minError) * Math.Pow(1.41421, histoIdx - 30);
             return value;
         }
 

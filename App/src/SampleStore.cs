@@ -169,7 +169,7 @@ public sealed class SampleStore
     {
         for (int i = 0; i < this.numOfChannels; i++)
         {
-            this.models[index][i] = new Vector32((ColumnVector)samples[i]);
+            this.models[index][i] = new Vector32(samples[i]);
         }
     }
 
@@ -217,7 +217,7 @@ public sealed class SampleStore
         // a normalized copy, and the stored sample is left unchanged.
         if (sample.GetZ() != 1d)
         {
-            sample = new Vector32((ColumnVector)sample);
+            sample = new Vector32(sample);
             sample.Normalize();
         }
         return sample;

@@ -92,7 +92,7 @@ internal sealed class ScaledModelNode : TransformGizmo
 	{
 		// This is a reference comparison. Other handles are reset first so only this one shows the
 		// accent colour.
-		if ((object)handle == GetRenderer())
+		if (handle == GetRenderer())
 		{
 			ResetHandles();
 			GetRenderer().Tint = ColorPalettes.OrangeAccent;

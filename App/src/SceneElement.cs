@@ -63,7 +63,7 @@ internal sealed class SceneElement : XmlSerializable
     public override bool Equals(object obj)
     {
         SceneElement other = obj as SceneElement;
-        return (object)other != null && other.GetKey() == GetKey() && other.name == name;
+        return other != null && other.GetKey() == GetKey() && other.name == name;
     }
 
     public override int GetHashCode() => (GetKey() ?? string.Empty).GetHashCode() ^ (name ?? string.Empty).GetHashCode();

@@ -83,7 +83,7 @@ public sealed class ScreenEffectRenderer : IDisposable
 		ReduceAndReadBack();
 		// Maps the point from the effect's size to the input's, e.g. a 640-wide input over a
 		// 320-wide effect doubles X.
-		Vector2 scale = new Vector2((float)texture.Width / (float)tintedEffect.GetWidth(), (float)texture.Height / (float)tintedEffect.GetHeight());
+		Vector2 scale = new Vector2(texture.Width / (float)tintedEffect.GetWidth(), texture.Height / (float)tintedEffect.GetHeight());
 		return FindMaximum() * scale;
 	}
 

@@ -41,16 +41,16 @@ internal sealed class SectorMesh
         for (var i = 0; i < 16; i++)
         {
             var center = new Vector3(0f, 0f, 0f);
-            Vector3 vector = PointOnCircle(num * (float)i);
-            Vector3 vector2 = PointOnCircle(num * (float)(i + 1));
+            Vector3 vector = PointOnCircle(num * i);
+            Vector3 vector2 = PointOnCircle(num * (i + 1));
             // Disc 1, triangle 2 starts at (16 + 2) * 3 = 54.
             var num2 = (c * 16 + i) * 3;
             a[num2].Position = center;
             a[num2 + 1].Position = vector;
             a[num2 + 2].Position = vector2;
-            a[num2].TextureCoordinate = new Vector2((float)c);
-            a[num2 + 1].TextureCoordinate = new Vector2((float)c);
-            a[num2 + 2].TextureCoordinate = new Vector2((float)c);
+            a[num2].TextureCoordinate = new Vector2(c);
+            a[num2 + 1].TextureCoordinate = new Vector2(c);
+            a[num2 + 2].TextureCoordinate = new Vector2(c);
         }
     }
 

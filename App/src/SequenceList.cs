@@ -173,7 +173,7 @@ internal sealed class SequenceList : XmlSerializable
         {
             return (object)right == null;
         }
-        return left.Equals((object)right);
+        return left.Equals(right);
     }
 
     public static bool operator !=(SequenceList left, SequenceList right)

@@ -116,14 +116,14 @@ private static string FormatBool(object value)=>value is bool flag?(flag?Resourc
 /// Only exact, case-sensitive matches of the two strings FormatBool writes are accepted. Anything
 /// else, including the placeholder, parses to null and so fails.
 /// </summary>
-private static object ParseBool(string text)=>text==ResourceStrings4.GetString(-194561868)?(object)true:(text==ResourceStrings4.GetString(-194561862)?(object)false:null);
+private static object ParseBool(string text)=>text==ResourceStrings4.GetString(-194561868)? true : (text==ResourceStrings4.GetString(-194561862)? false : null);
 /// <summary>
 /// Every positive level formats as the first string, and zero or negative formats as the second.
 /// Parsing gives back only 1 or 0, so a level of 3 round-trips to 1 and a level of -2 round-trips
 /// to 0. Non-int input gives the shared placeholder string.
 /// </summary>
 private static string FormatLevel(object value)=>value is int level?(level>0?ResourceStrings4.GetString(-194561832):ResourceStrings4.GetString(-194561843)):ResourceStrings4.GetString(-194561900);
-private static object ParseLevel(string text)=>text==ResourceStrings4.GetString(-194561832)?(object)1:text==ResourceStrings4.GetString(-194561843)?(object)0:null;
+private static object ParseLevel(string text)=>text==ResourceStrings4.GetString(-194561832)? 1 : text==ResourceStrings4.GetString(-194561843)? 0 : null;
 /// <summary>
 /// Integers use invariant culture, and NumberStyles.Integer allows surrounding whitespace and a
 /// leading sign. Text that overflows Int32 fails the parse and yields null. A colour must start
@@ -131,7 +131,7 @@ private static object ParseLevel(string text)=>text==ResourceStrings4.GetString(
 /// a sign, a decimal point and surrounding whitespace, but not exponents or group separators, so
 /// "-2.5" parses and "1e3" does not.
 /// </summary>
-private static string FormatInt(object value) =>value is int number?number.ToString(Culture):ResourceStrings4.GetString(-194561900);private static string FormatColor(object value) =>value is uint color?ResourceStrings4.GetString(-194566019)+color.ToString(ResourceStrings4.GetString(-194561838),Culture):ResourceStrings4.GetString(-194561900);private static object ParseInt(string text) =>!string.IsNullOrEmpty(text)&&int.TryParse(text,NumberStyles.Integer,Culture,out var number)?(object)number:null;private static object ParseColor(string text) =>!string.IsNullOrEmpty(text)&&text[0]=='#'&&uint.TryParse(text.Substring(1),NumberStyles.HexNumber,Culture,out var color)?(object)color:null;private static string FormatFloat(object value) =>value is float number?number.ToString(ResourceStrings4.GetString(-194561813),Culture):ResourceStrings4.GetString(-194561900);private static object ParseFloat(string text){if(string.IsNullOrEmpty(text))return null;var styles=NumberStyles.AllowLeadingWhite|NumberStyles.AllowTrailingWhite|NumberStyles.AllowLeadingSign|NumberStyles.AllowDecimalPoint;return float.TryParse(text,styles,Culture,out var number)?(object)number:null;}
+private static string FormatInt(object value) =>value is int number?number.ToString(Culture):ResourceStrings4.GetString(-194561900);private static string FormatColor(object value) =>value is uint color?ResourceStrings4.GetString(-194566019)+color.ToString(ResourceStrings4.GetString(-194561838),Culture):ResourceStrings4.GetString(-194561900);private static object ParseInt(string text) =>!string.IsNullOrEmpty(text)&&int.TryParse(text,NumberStyles.Integer,Culture,out var number)? number : null;private static object ParseColor(string text) =>!string.IsNullOrEmpty(text)&&text[0]=='#'&&uint.TryParse(text.Substring(1),NumberStyles.HexNumber,Culture,out var color)? color : null;private static string FormatFloat(object value) =>value is float number?number.ToString(ResourceStrings4.GetString(-194561813),Culture):ResourceStrings4.GetString(-194561900);private static object ParseFloat(string text){if(string.IsNullOrEmpty(text))return null;var styles=NumberStyles.AllowLeadingWhite|NumberStyles.AllowTrailingWhite|NumberStyles.AllowLeadingSign|NumberStyles.AllowDecimalPoint;return float.TryParse(text,styles,Culture,out var number)? number : null;}
 /// <summary>
 /// Culture is a static readonly field, so it is assigned in textual order after the setting fields
 /// above. None of those initializers formats or parses anything, so the Format and Parse methods

@@ -117,7 +117,7 @@ sealed class SharedSurfaceImage : SharpDX.Component
         IntPtr sharedHandle;
         using (var surface = (DXGI.Surface)source)
         {
-            using (DXGI.Resource resource = ((SharpDX.ComObject)surface).QueryInterface<DXGI.Resource>())
+            using (DXGI.Resource resource = surface.QueryInterface<DXGI.Resource>())
             {
                 sharedHandle = resource.SharedHandle;
             }

@@ -232,7 +232,7 @@ internal sealed class SimplexOptimizer
         for (int i = 0; i < last; i++)
             centroid += m_Vertices[i];
         // A simplex with a single vertex gives last = 0 and a division by zero here.
-        centroid /= (double)last;
+        centroid /= last;
 
         DoubleVector2 reflected = (1d + m_Reflection) * centroid - m_Reflection * m_Vertices[last];
         double reflectedValue = Evaluate(reflected);

@@ -172,7 +172,7 @@ public sealed class SkinnedCharacter : IDisposable
       destinationIndex += this.meshes[index].Vertexes.Length;
     }
     for (int index = 0; index < this.vertexes.Length; ++index)
-      this.characterHeight = (float) Math.Max((double) this.vertexes[index].Position.Y, (double) this.characterHeight);
+      this.characterHeight = (float) Math.Max(vertexes[index].Position.Y, (double) this.characterHeight);
   }
 
   private void BuildVertexConfidence(Texture2D boneWeightMap)
@@ -192,7 +192,7 @@ public sealed class SkinnedCharacter : IDisposable
     }
     // Shader output is clamped to [0, 1]. For example, -0.2 becomes 0 and 1.3 becomes 1.
     for (int index = 0; index < this.vertexes.Length; ++index)
-      this.confidences[index] = (float) Math.Min(1.0, Math.Max(0.0, (double) this.confidences[index]));
+      this.confidences[index] = (float) Math.Min(1.0, Math.Max(0.0, this.confidences[index]));
   }
 
   private void BuildRestPose()
@@ -333,8 +333,8 @@ public sealed class SkinnedCharacter : IDisposable
       vector3_10.Normalize();
       this.vertexes[index].Position = vector3_9;
       this.vertexes[index].Normal = vector3_10;
-      this.maxVertexHeight = (float) Math.Max((double) this.vertexes[index].Position.Y, (double) this.maxVertexHeight);
-      this.minVertexHeight = (float) Math.Min((double) this.vertexes[index].Position.Y, (double) this.minVertexHeight);
+      this.maxVertexHeight = (float) Math.Max(vertexes[index].Position.Y, (double) this.maxVertexHeight);
+      this.minVertexHeight = (float) Math.Min(vertexes[index].Position.Y, (double) this.minVertexHeight);
     }
     // Height is measured as the vertical extent of the reshaped mesh, replacing the maximum Y
     // taken before reshaping.
@@ -385,10 +385,10 @@ public sealed class SkinnedCharacter : IDisposable
   {
     return new SharpDX.Half4()
     {
-      X = (SharpDX.Half) (float) this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.X],
-      Y = (SharpDX.Half) (float) this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.Y],
-      Z = (SharpDX.Half) (float) this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.Z],
-      W = (SharpDX.Half) (float) this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.W]
+      X = (SharpDX.Half)this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.X],
+      Y = (SharpDX.Half)this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.Y],
+      Z = (SharpDX.Half)this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.Z],
+      W = (SharpDX.Half)this.customTreeSearchMap[this.modelRootId + normalBoneIndexes.W]
     };
   }
 

@@ -768,7 +768,7 @@ internal sealed partial class SkinnedClipImporter : AnimationClipBase
                 }
                 else
                 {
-                    vertex.BlendIndices = new SharpDX.Vector4((float)GetBoneIndex(node), 0, 0, 0);
+                    vertex.BlendIndices = new SharpDX.Vector4(GetBoneIndex(node), 0, 0, 0);
                     vertex.BlendWeight = new SharpDX.Vector4(1, 0, 0, 0);
                     SharpDX.Matrix matrix = geometryMatrix * nodeMatrix;
                     vertex.Position = SharpDX.Vector3.TransformCoordinate(vertex.Position, matrix);

@@ -165,7 +165,7 @@ public sealed class SoundPlayer : IDisposable
     {
         // Counts the time from the first to the last frame. For example, 301 frames at 30 fps last
         // 10 s, and a single frame lasts 0.
-        get { return TimeSpanHelper.FromSecondsPrecise((double)(GetFrameCount() - 1) / GetFrameRate()); }
+        get { return TimeSpanHelper.FromSecondsPrecise((GetFrameCount() - 1) / GetFrameRate()); }
     }
 
     /// <summary>
@@ -761,7 +761,7 @@ public sealed class SoundPlayer : IDisposable
             {
                 skip = length;
             }
-            skippedSeconds += (double)skip / (double)stream.GetSampleCount();
+            skippedSeconds += skip / (double)stream.GetSampleCount();
         }
 
         /// <summary>

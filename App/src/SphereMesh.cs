@@ -52,7 +52,7 @@ public sealed class SphereMesh : ShapePrimitive
         int vertexCount = 0;
         for (int i = 0; i <= verticalSegments; i++)
         {
-            float v = 1f - (float)i / (float)verticalSegments;
+            float v = 1f - i / (float)verticalSegments;
             // Latitude goes from -pi/2 at the bottom to +pi/2 at the top; on a unit sphere the
             // direction also serves as the normal.
             float latitude = (float)(i * Math.PI / verticalSegments - Math.PI / 2);
@@ -62,7 +62,7 @@ public sealed class SphereMesh : ShapePrimitive
             // texture seam has its own vertices.
             for (int j = 0; j <= horizontalSegments; j++)
             {
-                float u = (float)j / (float)horizontalSegments;
+                float u = j / (float)horizontalSegments;
                 float longitude = (float)(j * 2.0 * Math.PI / horizontalSegments);
                 float dx = (float)Math.Sin(longitude) * dxz;
                 float dz = (float)Math.Cos(longitude) * dxz;

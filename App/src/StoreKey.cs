@@ -131,7 +131,7 @@ internal sealed class StoreKey : IEquatable<StoreKey>
         }
 
         // Keys match only when they share the same formatter instance, compared by reference.
-        if ((object)other.Formatter != (object)this.Formatter)
+        if (other.Formatter != Formatter)
         {
             return false;
         }

@@ -67,7 +67,7 @@ internal sealed class StringElement : XmlSerializable
 		{
 			return (object)right == null;
 		}
-		return left.Equals((object)right);
+		return left.Equals(right);
 	}
 
 	public static bool operator !=(StringElement left, StringElement right)

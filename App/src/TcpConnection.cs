@@ -32,17 +32,17 @@ internal sealed class TcpConnection : IDisposable
     {
       TcpConnection.Trace.Information(ResourceStrings4.GetString(-194578510), new object[2]
       {
-        (object) this.remoteName,
-        (object) this.end.Port
+        remoteName,
+        end.Port
       });
       this.tcpClient = new TcpClient();
       this.tcpClient.Connect(this.end.Address, this.end.Port);
       TcpConnection.Trace.Information(ResourceStrings4.GetString(-194578455), new object[2]
       {
-        (object) this.remoteName,
-        (object) this.end.Port
+        remoteName,
+        end.Port
       });
-      this.SetStream((Stream) this.tcpClient.GetStream());
+      this.SetStream(this.tcpClient.GetStream());
       if (this.GetStream() != null)
         return;
       TcpConnection.Trace.Warning(ResourceStrings4.GetString(-194578937));
@@ -53,8 +53,8 @@ internal sealed class TcpConnection : IDisposable
       // connected client; the stream is cleared so the instance never exposes a stream from a
       // failed attempt.
       DisposableHelper.SafeDispose((object) this.tcpClient);
-      this.SetStream((Stream?) null);
-      TcpConnection.Trace.Error(ex, (string) null);
+      this.SetStream(null);
+      TcpConnection.Trace.Error(ex, null);
       // Rethrows after logging, so the constructor fails and the caller never receives a
       // half-built connection.
       throw;
@@ -85,14 +85,14 @@ internal sealed class TcpConnection : IDisposable
       }
       this.tcpClient.Close();
       this.tcpClient.Dispose();
-      this.tcpClient = (TcpClient?) null;
+      this.tcpClient = null;
     }
     // The stream comes from the TcpClient, so it may already be closed here; it is still closed
     // and cleared so GetStream returns null afterwards.
     if (this.GetStream() != null)
     {
       this.GetStream()!.Close();
-      this.SetStream((Stream?) null);
+      this.SetStream(null);
     }
     TcpConnection.Trace.Information(ResourceStrings4.GetString(-194577212));
   }
@@ -108,7 +108,7 @@ public abstract class ParameterizedModel
 
   public ParameterizedModel()
   {
-    this.SetParameters((double[]?) null);
+    this.SetParameters(null);
   }
 
   public abstract int GetFeatureCount();

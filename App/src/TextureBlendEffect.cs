@@ -221,7 +221,7 @@ public sealed class BoneAnimationEffect : RenderPass
         sourceTextureParameter.SetResource<SharpDX.Toolkit.Graphics.Texture2DBase>(source);
         // The frame is expressed as a fraction of itemCount. For example, frame 25 of 100 items
         // gives 0.25.
-        float frameFraction = (float)frame / (float)itemCount;
+        float frameFraction = frame / (float)itemCount;
         frameFractionParameter.SetValue<float>(frameFraction);
         for (int n = 0; n < cameras.Count; n++)
         {
@@ -232,7 +232,7 @@ public sealed class BoneAnimationEffect : RenderPass
         }
         viewProjectionsParameter.SetValue(viewProjections);
         cameraPositionsParameter.SetValue<SharpDX.Vector3>(cameraPositions);
-        resolutionParameter.SetValue<SharpDX.Vector2>(new SharpDX.Vector2((float)cameras[0].ResolutionWidth, (float)cameras[0].ResolutionHeight));
+        resolutionParameter.SetValue<SharpDX.Vector2>(new SharpDX.Vector2(cameras[0].ResolutionWidth, cameras[0].ResolutionHeight));
         unitHeightParameter.SetValue<float>(cameras[0].UnitHeightAtUnitDistance);
         device.SetBlendState(device.BlendStates.Opaque);
         return Apply6();
@@ -378,7 +378,7 @@ internal sealed class PairedElementReader : XmlSerializable
             {
             return (object)right == null;
             }
-        return left.Equals((object) right);
+        return left.Equals(right);
         }
     public static bool operator !=(PairedElementReader left, PairedElementReader right)
         {
@@ -544,10 +544,10 @@ public sealed partial class StatisticsModel
         // This is the usual approximation of the expected length of a standard normal vector in
         // the given dimension. For dimension 10, it gives about 3.162 * 0.9755, which is about
         // 3.085.
-        SetEpsilon(Math.Sqrt((double) dimension)*(1d-1d/(4d*dimension)+1d/(21d*dimension*dimension)));
+        SetEpsilon(Math.Sqrt(dimension) *(1d-1d/(4d*dimension)+1d/(21d*dimension*dimension)));
         // A non-positive populationSize selects the default of 4 + 3 ln(dimension), truncated. For
         // dimension 10, that is 10.9, which becomes 10, and the component count below is 5.
-        SetParticleCount(populationSize > 0 ? populationSize : (int) (4d + 3d*Math.Log((double) dimension)));
+        SetParticleCount(populationSize > 0 ? populationSize : (int) (4d + 3d*Math.Log(dimension)));
         SetComponentCount((int) Math.Floor(GetParticleCount()/2d));
         InitializeWeights(GetComponentCount(), weightScheme);
         SetBeta((GetEffectiveSize()+2d)/(dimension+GetEffectiveSize()+3d));
@@ -590,7 +590,7 @@ public sealed partial class StatisticsModel
             {
             for (int n = 0; n < count; n++)
                 {
-                values[n] = Math.Log((double) (count+1)) - Math.Log((double) (n+1));
+                values[n] = Math.Log(count + 1) - Math.Log(n + 1);
                 }
             }
         ApplyWeights(values);
@@ -669,8 +669,8 @@ public sealed class CameraMatrix2 : TransformMatrix
     public CameraMatrix2(CameraMatrix cameraMatrix, Transform3 rotationPart, Vector32 translationPart) : base(rotationPart, translationPart)
         {
         SetIntrinsics(cameraMatrix);
-        SetRotation(new Transform3((Matrix3) rotationPart));
-        SetTranslation(new Vector32((ColumnVector) translationPart));
+        SetRotation(new Transform3(rotationPart));
+        SetTranslation(new Vector32(translationPart));
         for (int h = 0; h < 3; h++)
             {
             this[h, 0] = rotationPart[h, 0];

@@ -29,8 +29,8 @@ public sealed class TextureDownsampler : RenderPass {
 		this.ThirdInputParameter = base.effect.Parameters[ResourceStrings4.GetString(-194523584)];
 		// Tile counts round up so a partial last column or row still gets a tile: a 1000-wide
 		// target with 256-wide tiles needs ceil(3.9) = 4 columns, the last covering 232 pixels.
-		this.tileColumns = (Int32)Math.Ceiling((Double)tileRenderer.TargetWidth / (Double)tileWidth);
-		this.tileRows = (Int32)Math.Ceiling((Double)tileRenderer.TargetHeight / (Double)tileHeight);
+		this.tileColumns = (Int32)Math.Ceiling(tileRenderer.TargetWidth / (Double)tileWidth);
+		this.tileRows = (Int32)Math.Ceiling(tileRenderer.TargetHeight / (Double)tileHeight);
 		// The base depth buffer is disposed before replacement so its resources are released; the
 		// new buffer holds one slot per tile (columns × rows) and renders through
 		// TileRenderer.RenderTile.
@@ -86,7 +86,7 @@ public sealed class TextureDownsampler : RenderPass {
 		// the caller.
 		this.RenderPass6(input, secondInput, thirdInput);
 		base.device.ResetTargets();
-		return (Texture2DBase)base.target;
+		return target;
 	}
 	/// <summary>
 	/// Sums only the first (X) channel of every texel; any format other than the three float

@@ -66,7 +66,7 @@ public sealed class ThumbnailStrip : RenderableBase
         RectangleF rcDest = new RectangleF();
 
         // Tiles must hold at least one texture. Every tile is sized by the aspect of Tiles[0].
-        var res_aspect = (float)Tiles[0].Width / (float)Tiles[0].Height;
+        var res_aspect = Tiles[0].Width / (float)Tiles[0].Height;
 
         // Example: a 1600x900 viewport, 4 tiles of 16:9, large layout. h = 56.25 and sizeMax =
         // 400, so each tile is 100x56.25 and X = 1600 - 400 = 1200.

@@ -102,7 +102,7 @@ public abstract class TimedProcess
 			current = System.Threading.Interlocked.CompareExchange(ref ticked,
 																combined,
 																expected);
-			if ((Object)current == (Object)expected) {
+			if (current == (Object)expected) {
 				return;
 			}
 		}
@@ -117,7 +117,7 @@ public abstract class TimedProcess
 			current = System.Threading.Interlocked.CompareExchange(ref ticked,
 																remaining,
 																expected);
-			if ((Object)current == (Object)expected) {
+			if (current == (Object)expected) {
 				return;
 			}
 		}
@@ -132,7 +132,7 @@ public abstract class TimedProcess
 			current = System.Threading.Interlocked.CompareExchange<EventHandler<FramesPerSecondEventArgs>>(ref completed,
 																				   combined,
 																				   expected);
-			if ((Object)current == (Object)expected) {
+			if (current == (Object)expected) {
 				return;
 			}
 		}
@@ -147,7 +147,7 @@ public abstract class TimedProcess
 			current = System.Threading.Interlocked.CompareExchange<EventHandler<FramesPerSecondEventArgs>>(ref completed,
 																				   remaining,
 																				   expected);
-			if ((Object)current == (Object)expected) {
+			if (current == (Object)expected) {
 				return;
 			}
 		}

@@ -24,7 +24,7 @@ public partial class TransformMatrix : Matrix3
         // Multiplication goes through the general matrix type, then the result is wrapped back as
         // a transform.
         Matrix3 product = new Matrix3(left.ToArray());
-        return new TransformMatrix((product * (Matrix3)right).ToArray());
+        return new TransformMatrix((product * right).ToArray());
     }
 
     /// <summary>

@@ -151,7 +151,7 @@ internal sealed class TwoBoneIkSolver2
         }
         if (count > 0) {
             // The mean of the unit facings need not be unit length; the caller normalises it.
-            facing = sum / (float)count;
+            facing = sum / count;
         } else {
             return false;
         }

@@ -134,7 +134,7 @@ sealed class VersionedRecord : ISerializable2, IShortReader, IPayloadSource, IMe
 	
 	void ISerializable2.Read(BinaryReader reader)
 	{
-		BinaryExtensions.ReadExpectedUInt16(reader, (ushort)18748);
+		BinaryExtensions.ReadExpectedUInt16(reader, 18748);
 		
 		SetVersion(reader.ReadInt16());
 		
@@ -146,7 +146,7 @@ sealed class VersionedRecord : ISerializable2, IShortReader, IPayloadSource, IMe
 		
 		SetData(BinaryExtensions.ReadByteArray(reader));
 		
-		BinaryExtensions.ReadExpectedUInt16(reader, (ushort)15945);
+		BinaryExtensions.ReadExpectedUInt16(reader, 15945);
 	}
 
 	public override bool Equals(object obj)

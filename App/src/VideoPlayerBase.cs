@@ -264,7 +264,7 @@ public abstract class VideoPlayerBase : AnimationPlayerBase
 		}
 	}
 
-	public override TimeSpan Position => TimeSpan.FromSeconds(TimePerFrame.TotalSeconds * (double)FixedCurrentFrame);
+	public override TimeSpan Position => TimeSpan.FromSeconds(TimePerFrame.TotalSeconds * FixedCurrentFrame);
 
 	public override int CurrentFrame
 	{

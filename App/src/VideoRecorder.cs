@@ -110,8 +110,8 @@ public sealed class VideoRecorder
 		descriptor.SetOffsetY(resolutionHeight);
 		// Field of view values are written to the colour stream only when there is no depth stream
 		// to carry them.
-		descriptor.SetMinDepth(videoLayout.HasDepth ? ((double?)null) : new double?(cameras[index].HorizontalFieldOfViewInDegrees));
-		descriptor.SetMaxDepth(videoLayout.HasDepth ? ((double?)null) : new double?(cameras[index].VerticalFieldOfViewInDegrees));
+		descriptor.SetMinDepth(videoLayout.HasDepth ? null : new double?(cameras[index].HorizontalFieldOfViewInDegrees));
+		descriptor.SetMaxDepth(videoLayout.HasDepth ? null : new double?(cameras[index].VerticalFieldOfViewInDegrees));
 		descriptor.SetFormat((BitmapFormat)25);
 		descriptor.Background = new BytePairKey(new byte[frameSize], new byte[frameSize]);
 		byte[] source = new byte[frameSize];

@@ -28,7 +28,7 @@ internal sealed class Pair9<T0, T1>
 		Pair9<T0, T1> other = obj as Pair9<T0, T1>;
 		// Reference check first, so comparing an instance with itself succeeds without calling the
 		// element comparers.
-		if ((object)this == (object)other)
+		if (this == other)
 		{
 			return true;
 		}
@@ -377,13 +377,13 @@ internal sealed class ViewSettingsSnapshot
 			// still searched for and then clears the selection.
 			if (session.Character3D != null && selectedBoneName != null)
 			{
-				evveTix.CharacterAnimation.Bone3D val = global::System.Linq.Enumerable.FirstOrDefault((global::System.Collections.Generic.IEnumerable<evveTix.CharacterAnimation.Bone3D>)session.Character3D.Bones, new global::System.Func<evveTix.CharacterAnimation.Bone3D, bool>(MatchesSelectedBone));
+				evveTix.CharacterAnimation.Bone3D val = global::System.Linq.Enumerable.FirstOrDefault(session.Character3D.Bones, new global::System.Func<evveTix.CharacterAnimation.Bone3D, bool>(MatchesSelectedBone));
 				session.Scene.SelectedBone = val;
 				// Imported bones are searched only when no bone of the own character matched, so a
 				// name match on Character3D takes priority over TargetCharacter3D.
 				if (val == null && session.Scene.TargetCharacter3D != null)
 				{
-					SkeletonJoint val2 = global::System.Linq.Enumerable.FirstOrDefault((global::System.Collections.Generic.IEnumerable<SkeletonJoint>)session.Scene.TargetCharacter3D.Bones, new global::System.Func<SkeletonJoint, bool>(MatchesSelectedImportedBone));
+					SkeletonJoint val2 = global::System.Linq.Enumerable.FirstOrDefault(session.Scene.TargetCharacter3D.Bones, new global::System.Func<SkeletonJoint, bool>(MatchesSelectedImportedBone));
 					session.Scene.SelectedImportedBone = val2;
 				}
 			}

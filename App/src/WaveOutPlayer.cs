@@ -29,7 +29,7 @@ sealed class WaveOutPlayer : IAudioStream, IDisposable
              // DesiredLatency is in milliseconds; the output device is picked by the index passed
              // to the constructor.
              waveOutEventAudioOut = new WaveOutEvent() { DesiredLatency = 100, DeviceNumber = outputIdx };
-             waveOutEventAudioOut.Init((IWaveProvider)this.buffer);
+             waveOutEventAudioOut.Init(buffer);
          });
          return waveOutEventAudioOut;
     }

@@ -79,7 +79,7 @@ internal sealed class XmlContainer : XmlSerializable
             return right is null;
         }
 
-        return left.Equals((object)right);
+        return left.Equals(right);
     }
 
     public static bool operator !=(XmlContainer left, XmlContainer right)

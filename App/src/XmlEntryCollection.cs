@@ -43,7 +43,7 @@ internal sealed class XmlEntryCollection : XmlSerializable
             if (entry.GetName() == ResourceStrings4.GetString(-194549394))
             {
                 BoneInfo info = BoneInfo.Load2(bones, entry.GetValue());
-                if (info.GetNameList() != (NamedStringList)null)
+                if (info.GetNameList() != null)
                 {
                     Names = info.GetNameList().ToStringArray();
                     Slots = new SceneNode2[Names.Length];
@@ -51,7 +51,7 @@ internal sealed class XmlEntryCollection : XmlSerializable
                     // name list is absent.
                     continue;
                 }
-                if (info.GetStringList() != (StringListElement)null)
+                if (info.GetStringList() != null)
                 {
                     Prefixes = info.GetStringList().ToArray();
                     for (int i = 0; i < Prefixes.Length; i++)
@@ -109,7 +109,7 @@ internal sealed class XmlEntryCollection : XmlSerializable
         {
             return (object)right == null;
         }
-        return left.Equals((object)right);
+        return left.Equals(right);
     }
 
     public static bool operator !=(XmlEntryCollection left, XmlEntryCollection right)
