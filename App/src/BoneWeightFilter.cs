@@ -127,8 +127,7 @@ public sealed class BoneWeightFilter : RenderPass
         this.inputParameter.SetResource(input);
         var region = new Rectangle(0, 0, 1, (int)(this.rowCount));
         this.device.SetBlendState(this.device.BlendStates.Opaque);
-        var result = this.Apply2(region.Width, region.Height, region, region);
-        return result;
+        return this.Apply2(region.Width, region.Height, region, region);
     }
 
     public Texture2DBase ApplyWithTechnique(Texture2D input)

@@ -24,8 +24,7 @@ internal sealed class FlagFactory : IFrameSource
     /// </summary>
     public IBitmapCodec GetFrameProvider()
     {
-        var res = new JpegFrameEncoder(_clearFrameBuffer);
-        return res;
+        return new JpegFrameEncoder(_clearFrameBuffer);
     }
 }
 

@@ -932,8 +932,7 @@ public sealed class CharacterPoseBuilder
             var offset = this.correction;
             var rotation = VectorConversions.ToNumericsQuaternion(this.bone.Parent
                 .GetAbsoluteRotation(pose));
-            var result = System.Numerics.Vector3.Transform(offset, rotation);
-            return result;
+            return System.Numerics.Vector3.Transform(offset, rotation);
         }
     }
 
@@ -948,8 +947,7 @@ public sealed class CharacterPoseBuilder
 
         public Bone3D GetBone()
         {
-            var result = this.bone;
-            return result;
+            return this.bone;
         }
 
         public static BoneNode Create(Bone3D bone, bool simple)
@@ -1545,8 +1543,7 @@ public sealed class CharacterPoseBuilder
 
         public override int GetParentIndex()
         {
-            var result = this.parentIndex;
-            return result;
+            return this.parentIndex;
         }
     }
 

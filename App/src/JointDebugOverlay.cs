@@ -46,8 +46,7 @@ public sealed class JointDebugOverlay : RenderableBase {
         var rot1 = VectorAngles.RotationMatrixBetween(SharpDX.Vector3.UnitX, ToVector3(a.Axis1));
         var angle = VectorAngles.SignedAngleAroundAxis(SharpDX.Vector3.UnitY, ToVector3(a.Axis2), ToVector3(a.Axis1));
         var rot2 = SharpDX.Matrix.RotationAxis(ToVector3(a.Axis1), angle);
-        var ret = scaling * rot1 * rot2 * SharpDX.Matrix.Translation(ToVector3(a.Centroid));
-        return ret;
+        return scaling * rot1 * rot2 * SharpDX.Matrix.Translation(ToVector3(a.Centroid));
     }
     /// <summary>
     /// An identity matrix means "not set": Prepare skips any shape still at identity.

@@ -16,8 +16,7 @@ public abstract class ModifierBase
 
     public AnimationLayer GetRoot()
     {
-        var result = root;
-        return result;
+        return root;
     }
 
     protected void SetRoot(AnimationLayer value)
@@ -27,8 +26,7 @@ public abstract class ModifierBase
 
     public DisposableBase GetTimeline()
     {
-        var result = timeline;
-        return result;
+        return timeline;
     }
 
     protected void SetTimeline(DisposableBase value)
@@ -38,8 +36,7 @@ public abstract class ModifierBase
 
     public Action GetCompleted()
     {
-        var result = completed;
-        return result;
+        return completed;
     }
 
     protected void SetCompleted(Action value)
@@ -51,8 +48,7 @@ public abstract class ModifierBase
 
     public int GetIndex()
     {
-        var result = index;
-        return result;
+        return index;
     }
 
     public void SetIndex(int value)
@@ -95,8 +91,7 @@ internal sealed class Pair7<T0, T1>
 
     public T1 GetSecond()
     {
-        var result = this.second;
-        return result;
+        return this.second;
     }
 
     [DebuggerHidden]
@@ -139,8 +134,7 @@ public sealed class ActorColorModifier : AppearanceCostModel
 
     public override int GetOutputCount()
     {
-        var result = Math.Max(16, base.GetOutputCount() / 2);
-        return result;
+        return Math.Max(16, base.GetOutputCount() / 2);
     }
 
     protected override void ApplyAppearance(Color col, ActorAppearance appearance)

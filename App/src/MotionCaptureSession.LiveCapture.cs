@@ -552,8 +552,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     // not poison later ones.
     var boxTrackerOptions = new BoxTrackingOptions() { MaxBoundingBoxesCount = 8, ModelDir = tracker_input, AutoResetAfterJunkOutput = true };
     IList<evveTix.Optics.Camera> cams = (Scene.IsDepthVideo) ? (this.Project.GetCameraList()) : (this.Project.GetCameras());
-    var ret = new BoxTrackerD3D11(boxTrackerOptions, cams.Select((i) => DelegateCache.Instance.ToCameraParameters(i)).ToArray());
-    return ret;
+    return new BoxTrackerD3D11(boxTrackerOptions, cams.Select((i) => DelegateCache.Instance.ToCameraParameters(i)).ToArray());
   }
 
   public BoxTrackerBase boxTracker

@@ -133,10 +133,9 @@ public sealed class PersistedSetting : IHostedView
     {
         var p = IsActive();
         var separator = _separator[0].ToString();
-        var result = string.Join(separator,
+        return string.Join(separator,
             p.ToString(CultureInfo.InvariantCulture),
             GetCurrentKey());
-        return result;
     }
 
     public bool HasTitle(string v)

@@ -120,7 +120,7 @@ sealed class PoseRetargeter2 : IPoseMatcher
     /// </summary>
     private CharacterPoseBuilder.SolverInput.ChainTargets MakeFaceFrame(ref PoseData3 frame)
     {
-        var f = new CharacterPoseBuilder.SolverInput.ChainTargets()
+        return new CharacterPoseBuilder.SolverInput.ChainTargets()
         {
             Origin = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.Nose]),
             Direction = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.LeftEar]),
@@ -128,7 +128,6 @@ sealed class PoseRetargeter2 : IPoseMatcher
             Hinge = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.LeftEye]),
             Limit = GeometryExtensions.ToNullable(frame.JointPositionsM[BodyNvar34.JointIndicies.RightEye]),
         };
-        return f;
     }
 
     private CharacterPoseBuilder.SolverInput.TwistRange MakeFrameFrom2Consecutive( ref PoseData3 f, bool hand )

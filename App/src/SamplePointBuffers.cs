@@ -30,8 +30,7 @@ public sealed class SamplePointBuffers : IDisposable
 
     public uint[] GetOffsets()
     {
-        var result = this.offsets;
-        return result;
+        return this.offsets;
     }
 
 
@@ -63,8 +62,7 @@ public sealed class SamplePointBuffers : IDisposable
 
     public int GetStride()
     {
-        var result = this.stride;
-        return result;
+        return this.stride;
     }
 
 
@@ -76,8 +74,7 @@ public sealed class SamplePointBuffers : IDisposable
 
     public double GetDensity()
     {
-        var result = this.density;
-        return result;
+        return this.density;
     }
 
 
@@ -89,15 +86,13 @@ public sealed class SamplePointBuffers : IDisposable
 
     public int GetSizeX()
     {
-        var result = this.sizeX;
-        return result;
+        return this.sizeX;
     }
 
 
     public int GetSizeY()
     {
-        var result = this.sizeY;
-        return result;
+        return this.sizeY;
     }
 
     /// <summary>

@@ -112,8 +112,7 @@ public sealed class SummedAreaBlur : IDisposable
 
     public Texture2DBase Blur(Texture2DBase source)
     {
-        var result = this.ApplyBlurPasses(source);
-        return result;
+        return this.ApplyBlurPasses(source);
     }
 
     /// <summary>
@@ -222,14 +221,12 @@ public sealed class SummedAreaBlur : IDisposable
             }
         }
 
-        var result = GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.Rgba32Float, integral, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
-        return result;
+        return GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.Rgba32Float, integral, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
     }
 
     public Texture2DBase RestoreFromIntegral(Texture2DBase source)
     {
-        var result = this.RestoreByFormat(source);
-        return result;
+        return this.RestoreByFormat(source);
     }
 
     /// <summary>
@@ -273,8 +270,7 @@ public sealed class SummedAreaBlur : IDisposable
             }
         }
 
-        var result = GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.Rgba32Float, restored, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
-        return result;
+        return GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.Rgba32Float, restored, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
     }
 
     Texture2DBase RestoreScalarIntegral(Texture2DBase source)
@@ -297,8 +293,7 @@ public sealed class SummedAreaBlur : IDisposable
             }
         }
 
-        var result = GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.R32Float, restored, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
-        return result;
+        return GraphicsExtensions.CreateTextureFromData(this.graphicsDevice, source.Width, source.Height, PixelFormats2.R32Float, restored, TextureFlags.ShaderResource, SharpDX.Direct3D11.ResourceUsage.Immutable);
     }
 
     public void Dispose()

@@ -82,8 +82,7 @@ internal static class VectorExtensions2
             toVector.X, toVector.Y, toVector.Z, 0f,
             fromVector.X, fromVector.Y, fromVector.Z, 0f,
             0f, 0f, 0f, 1f);
-        var result = Quaternion.CreateFromRotationMatrix(basis);
-        return result;
+        return Quaternion.CreateFromRotationMatrix(basis);
     }
 
     /// <summary>

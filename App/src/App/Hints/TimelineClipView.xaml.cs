@@ -127,8 +127,7 @@ public sealed partial class TimelineClipView : System.Windows.Controls.UserContr
         var h = System.Windows.Input.Mouse.GetPosition(this);
         var d = h.X - dragStart.X;
         var dt = MaxDuration;
-        var f = System.TimeSpan.FromSeconds(dt.TotalSeconds * d / ActualWidth);
-        return f;
+        return System.TimeSpan.FromSeconds(dt.TotalSeconds * d / ActualWidth);
     }
 
     /// <summary>

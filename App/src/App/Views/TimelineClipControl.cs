@@ -116,8 +116,7 @@ DependencyProperty.Register("StrobeStep", typeof(int), typeof(TimelineClipContro
 
             double xDiff = current.X - dragStartPoint.X;
             var parent = this.GetClip().ParentDuration;
-            var res = cytaRia.TimeSpanHelper.FromSecondsPrecise(parent.TotalSeconds * xDiff / this.ActualWidth);
-            return res;
+            return cytaRia.TimeSpanHelper.FromSecondsPrecise(parent.TotalSeconds * xDiff / this.ActualWidth);
         }
     }
 }

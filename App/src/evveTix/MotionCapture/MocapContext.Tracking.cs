@@ -756,8 +756,7 @@ namespace evveTix.MotionCapture
 			var poseData = new PoseData();
 			poseData.RootTranslation = curPose.Translation;
 			poseData.FillFrom(curPose, Character3D.Root, true, true);
-			var res = poseData;
-			return res;
+			return poseData;
 		}
 		/// <summary>
 		/// Saves current bone to PoseData variable.
@@ -775,8 +774,7 @@ namespace evveTix.MotionCapture
 
 			var poseData = new PoseData();
 			poseData.FillFrom(curPose, bone, pPos, pRot);
-			var res = poseData;
-			return res;
+			return poseData;
 		}
 		/// <summary>
 		/// Loads the PoseData to current frame pose.

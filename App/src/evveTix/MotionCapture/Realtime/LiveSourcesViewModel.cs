@@ -93,8 +93,7 @@ namespace evveTix.MotionCapture.Realtime
             _discoverer = LiveHello.CreateDiscoverer(adapters, null);
             _discoverer.AddHostsChanged(DiscovererOnHostDiscovered);
 
-            var result = _discoverer.UpdateHosts(null);
-            return result;
+            return _discoverer.UpdateHosts(null);
         }
 
         private static IEnumerable<Window> AllWindows => Application.Current.Windows.Cast<Window>();
