@@ -191,7 +191,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 		public TimeSpan Start;
 
-		public TimeSpan End;
+		public TimeSpan Span;
 	}
 
 	private sealed class FrameBlendContext
@@ -211,9 +211,9 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
 
 		internal TimeSpan InterpolateTime(TimeSpan time)
 		{
-			// Fraction scales End, not the span between frames. With Start = 100 ticks, End = 40
+			// Fraction scales the span between the two frames. With Start = 100 ticks, Span = 40
 			// ticks and Fraction 0.5, the result is 120 ticks.
-			return new TimeSpan(Step.Start.Ticks + (long)(Fraction * Step.End.Ticks));
+			return new TimeSpan(Step.Start.Ticks + (long)(Fraction * Step.Span.Ticks));
 		}
 	}
 

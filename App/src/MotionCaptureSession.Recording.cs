@@ -505,7 +505,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
 
                 step.Start = list[step.Samples.lastFrameIndex - 1];
 
-                step.End = list[step.Samples.lastFrameIndex] - step.Start;
+                step.Span = list[step.Samples.lastFrameIndex] - step.Start;
 
                 // targetIndex below sampleIndex means no sample falls up to this frame time.
                 int targetIndex = FindNearestIndex(step.Samples.timestamps, sampleIndex, list[step.Samples.lastFrameIndex]);
@@ -552,7 +552,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, System.IDisp
                     // frames at 100 ms and 133 ms and a sample at 110 ms it is 10 / 33, about
                     // 0.30. A zero-length step divides by zero and gives infinity or NaN instead
                     // of throwing.
-                    blendContext.Fraction = offset.TotalMilliseconds / blendContext.Step.End.TotalMilliseconds;
+                    blendContext.Fraction = offset.TotalMilliseconds / blendContext.Step.Span.TotalMilliseconds;
 
                     PoseStore[] blendedPoses = Project.GetCharacters().Select(blendContext.InterpolateFrame).ToArray();
 
