@@ -52,6 +52,16 @@ public class ArrayTypeInfo
 		get { return RowsCount * ColumnsCount; }
 	}
 
+	public bool DocumentationColumns
+	{
+		get { return IsComplex(); }
+	}
+
+	public int GetBytesPerRow()
+	{
+		return CellSize;
+	}
+
 	/// <summary>
 	/// MAT arrays are stored column by column.
 	/// </summary>

@@ -13,14 +13,14 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     {
         CellSize = elementSize;
         CellType = typeCodes[typeof(T)];
-        // Both buffers are sized CellsCount * GetCellSize(), which matches GetOffset. Index i
-        // starts at i * GetCellSize(), so the last cell ends exactly at the limit.
-        primaryBuffer = new ByteBuffer(CellsCount * GetCellSize());
+        // Both buffers are sized CellsCount * GetBytesPerRow(), which matches GetOffset. Index i
+        // starts at i * GetBytesPerRow(), so the last cell ends exactly at the limit.
+        primaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
 
         // The secondary buffer exists only when the base reports a complex array. Otherwise
         // it stays null, and secondary reads would fail.
-        if (IsComplex())
-            secondaryBuffer = new ByteBuffer(CellsCount * GetCellSize());
+        if (DocumentationColumns)
+            secondaryBuffer = new ByteBuffer(CellsCount * GetBytesPerRow());
     }
 
     public ElementGrid(string name, T[] array, int width, int height) : this(name, new int[] { width, height }, 0)
@@ -374,9 +374,9 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
         // limits are recomputed. Only the limit moves; no buffer is reallocated.
         base.Resize(w, h);
         if (primaryBuffer != null)
-            primaryBuffer.SetLimit(CellsCount * GetCellSize());
+            primaryBuffer.SetLimit(CellsCount * GetBytesPerRow());
         if (secondaryBuffer != null)
-            secondaryBuffer.SetLimit(CellsCount * GetCellSize());
+            secondaryBuffer.SetLimit(CellsCount * GetBytesPerRow());
     }
 
     public override int GetLayoutKey()
@@ -416,13 +416,13 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     /// </summary>
     public virtual void SetSecondaryElement(T x, int i, int j)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             SetSecondaryElement(x, GetCellIndex(i, j));
     }
 
     public virtual void SetSecondaryElement(T x, int i)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             WriteElement(secondaryBuffer, x, i);
     }
 
@@ -444,7 +444,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     {
         // This returns null instead of the buffer when the array is not complex; FetchSecondaryBuffer
         // returns the field as is.
-        if (!IsComplex())
+        if (!DocumentationColumns)
             return null;
 
         return secondaryBuffer;
@@ -456,35 +456,35 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
     /// </summary>
     public void SetPrimaryElement(T x, int i, int j)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             throw new MethodAccessException("Using wrong overload for non-documented column");
         SetElement(x, i, j);
     }
 
     public void SetPrimaryElement(T x, int i)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             throw new MethodAccessException("Using wrong overload for non-documented column");
         SetElement(x, i);
     }
 
     public T GetPrimaryElement(int i, int j)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             throw new MethodAccessException("Using wrong overload for non-documented column");
         return GetElement(i, j);
     }
 
     public T GetPrimaryElement(int i)
     {
-        if (IsComplex())
+        if (DocumentationColumns)
             throw new MethodAccessException("Using wrong overload for non-documented column");
         return GetElement(i);
     }
 
     private int GetOffset(int i)
     {
-        return i * GetCellSize();
+        return i * GetBytesPerRow();
     }
 
     protected virtual T ReadElement(ByteBuffer pArray, int index)
@@ -507,7 +507,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
 
     public void SetSecondaryBuffer(ByteBuffer sArray)
     {
-        if (!IsComplex())
+        if (!DocumentationColumns)
             throw new MethodAccessException(ResourceStrings4.GetString(-194557403));
 
         // The buffer is rewound before copying so the incoming data lands from offset zero,
@@ -547,7 +547,7 @@ public class ElementGrid<T> : ArrayTypeInfo, IArrayFactory<T>
                 stringBuilder.Append(GetElement(i, j));
 
                 // The imaginary value follows its primary value in the same cell column.
-                if (IsComplex())
+                if (DocumentationColumns)
                     stringBuilder.Append(" (" + GetSecondaryElement(i, j));
 
                 stringBuilder.Append('\t');
