@@ -30,7 +30,7 @@ internal sealed class ClavicleAngleBinder : ShaderEffectBase
 
     private Vector3 ComputeClavicleRotation(Bone3D bone, Pose3D pose, out float bend)
     {
-        float preferedClavicleAngleInDegrees = GetSession().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(GetSession().GetSelectedCharacter().LClavicle, pose);
+        float preferedClavicleAngleInDegrees = GetSession().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(bone, pose);
         // The bend is the preferred angle scaled by 38 degrees, so 19 degrees gives 0.5 and 38
         // gives 1.
         bend = preferedClavicleAngleInDegrees / 38f;

@@ -42,10 +42,9 @@ public sealed class ClavicleController : DeformerBase
     private Vector3 GetTransformedClavicleChildOffset(evveTix.CharacterAnimation.Bone3D clavicle,
         evveTix.CharacterAnimation.Pose3D pose3D, out float mul)
     {
-        // The angle is always taken from LClavicle, so both sides share one angle and one
-        // multiplier; only the offset transformed differs.
+        // Each clavicle takes the angle preferred for its own arm.
         var angleDegrees = GetSession().GetSelectedCharacter().GetPreferedClavicleAngleInDegrees(
-            GetSession().GetSelectedCharacter().LClavicle,
+            clavicle,
             pose3D);
         // Scales the preferred angle against 38 degrees, so 19 degrees gives 0.5 and 38 degrees
         // gives 1.

@@ -1,5 +1,11 @@
+using System;
+using System.IO;
+using System.Reflection;
 using evveTix.CharacterAnimation;
+using evveTix.EulerAngles;
 using SharpDX;
+using SharpDX.Toolkit.Content;
+using SharpDX.Toolkit.Graphics;
 using Xunit;
 
 namespace Tests.App
@@ -49,6 +55,60 @@ namespace Tests.App
             Assert.Equal(4, position);
             Assert.True((At(c.LForearm, rebuilt) - At(c.LForearm, bent)).Length() < 1e-4f);
             Assert.True((At(c.LHand, rebuilt) - At(c.LHand, bent)).Length() < 1e-4f);
+        }
+        // Both arms lowered alike, the left one turned down about -Z and the right about +Z.
+        private static Pose3D ArmsDown(Character3D c)
+        {
+            Pose3D pose = c.TPose.Clone();
+            pose.Rotations[c.LShoulder.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitZ, -0.6f);
+            pose.Rotations[c.RShoulder.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitZ, 0.6f);
+            return pose;
+        }
+
+        private static SessionSnapshot Snapshot(Character3D c, Pose3D pose)
+        {
+            var session = (SessionSnapshot)Activator.CreateInstance(typeof(SessionSnapshot), true);
+            typeof(SessionSnapshot).GetMethod("SetCharacter3Ds", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(session, new object[] { new[] { c } });
+            session.SetCharacterFrames(new[] { new PoseStore { KeyPose1 = pose } });
+            return session;
+        }
+
+        private sealed class EmptyEffects : IContentResolver
+        {
+            public bool Exists(string assetName) { return true; }
+            public Stream Resolve(string assetName) { return new MemoryStream(); }
+        }
+
+        [Fact]
+        public void ClavicleBindingBendsTheRightClavicleByItsOwnArm()
+        {
+            Character3D c = AnimCharacterModelTests.Body();
+            Pose3D pose = ArmsDown(c);
+            var content = new ContentManager(new System.ComponentModel.Design.ServiceContainer());
+            content.Resolvers.Add(new EmptyEffects());
+
+            new ClavicleAngleBinder(Snapshot(c, pose), content, null, 1, false).PrepareBatch(0);
+
+            float expected = c.GetPreferedClavicleAngleInDegrees(c.RClavicle, pose) / 38f;
+            Assert.True(Math.Abs(expected) > 0.1f);
+            Assert.Equal(expected, content.Load<Effect>(nameof(ClavicleAngleBinder)).Parameters["RClavicleBend"].GetValue<float>(), 5);
+        }
+
+        [Fact]
+        public void ClaviclesAtTheirPreferredAnglesCostNothing()
+        {
+            Character3D c = AnimCharacterModelTests.Body();
+            Pose3D pose = ArmsDown(c);
+            var controller = new ClavicleController(Snapshot(c, pose));
+            controller.PrepareBatch(1);
+            Pose3D preferred = pose.Clone();
+            foreach (Bone3D clavicle in new[] { c.LClavicle, c.RClavicle })
+                preferred.Rotations[clavicle.GetDepth()] = new EulerAngles123 { RZDegrees = c.GetPreferedClavicleAngleInDegrees(clavicle, pose) }.ToQuaternion();
+
+            var costs = new double[1];
+            controller.Evaluate(new[] { new PoseStore { KeyPose1 = preferred } }, costs);
+
+            Assert.True(costs[0] < 1e-5, $"cost {costs[0]}");
         }
     }
 }
