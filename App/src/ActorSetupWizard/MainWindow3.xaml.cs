@@ -373,7 +373,7 @@ namespace ActorSetupWizard
 			this.document.dzm();
 			// The load runs through the action runner with a progress caption instead of being
 			// called directly.
-			ActionRunner.ahzp(() => this.document.__nfe0644481ea6195f4a7db99b(path), ResourceStrings4.GetString(-1721320896), true, true);
+			ActionRunner.ahzp(new ProjectLoader { editor = this, sourcePath = path }.RunImport, ResourceStrings4.GetString(-1721320896), true, true);
 		}
 
 		private void OnProjectLoaded(object sender, EventArgs e)
