@@ -720,7 +720,7 @@ namespace ActorSetupWizard
                 return;
             }
 
-            aisk.RunWithPath(path);
+            BiomechEditor.LoadProfileSafely(path);
         }
 
 

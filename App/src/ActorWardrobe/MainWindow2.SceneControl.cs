@@ -483,7 +483,7 @@ namespace ActorWardrobe
                 Console.Beep();
                 return;
             }
-            ExportPanel.adcq(a);
+            biomechEditor.LoadProfile2(a);
         }
 
 		void OpenHelpLink(object a, System.Windows.RoutedEventArgs c)

@@ -57,8 +57,7 @@ namespace App.Views
         }
 
         /// <summary>
-        /// Switches to the export tab but passes the path to MotionPanel, the same panel the
-        /// motion-tab opener uses.
+        /// Switches to the export tab and loads the profile into its panel, poseControl.
         /// </summary>
         private void OpenInExportPanel(string filePath)
         {
@@ -68,7 +67,7 @@ namespace App.Views
                 return;
             }
 
-            MotionPanel.ProcessPath(filePath);
+            poseControl.LoadProfile2(filePath);
         }
 
         #region Buttons commands

@@ -426,7 +426,7 @@ namespace App.Views
                 System.Console.Beep();
                 return;
             }
-            analysisView.LoadBatchFile(path);
+            boneChooser.LoadProfile2(path);
         }
 
         void OpenHelpLink(object sender, RoutedEventArgs e)
