@@ -131,9 +131,9 @@ namespace App.Ui {
             return filename;
         }
         
-        private string GetExportFolder() {
-            string folder = session.GetExportFolder();
-            return folder;
+        private string GetExportExtension() {
+            string extension = session.GetExportExtension();
+            return extension;
         }
         
         /// <summary>
@@ -173,7 +173,7 @@ namespace App.Ui {
                 System.Console.Beep();
                 return;
             }
-            ExportDialog dlg = CreateExportDialog(clip, GetExportFolder(), LookupStrings.GetString(-1053683089));
+            ExportDialog dlg = CreateExportDialog(clip, GetExportExtension(), LookupStrings.GetString(-1053683089));
             RunExport(clip, dlg, session.ExportAnimationCommand);
         }
         
