@@ -53,7 +53,7 @@ public sealed class BoneSkinner : IDisposable, IBufferProvider
     _bonesCount = character.Bones.Count;
 
     _offsets = new Vector4[_bonesCount];
-    _rotations = new Quaternion[_bonesCount * _batchSize];
+    _rotations = new Quaternion[(_bonesCount + 1) * _batchSize];
   }
 
   #endregion Constructors
