@@ -137,7 +137,7 @@ internal sealed class ChainSolver2 : AnimatedElement
     }
     protected Vector3 GetTipPosition()
     {
-        return this.nodes[0].GetNode().qxd(this.nodes[(this.nodes.Length - 1)].GetNode().Position - this.nodes[0].GetNode().Position);
+        return this.nodes[0].GetNode().qxd(this.nodes[(this.nodes.Length - 1)].Anchor - this.nodes[0].Anchor);
     }
     /// <summary>
     /// Squared distance the tip moved since the last pass. Update compares it against Tolerance
