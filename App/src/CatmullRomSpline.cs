@@ -37,9 +37,10 @@ public sealed class CatmullRomSpline : SplineBase
     protected override System.Numerics.Vector3 ComputeTangent(int i, System.Numerics.Vector3[] points)
     {
         var tan_r = -1f;
-        // The weights -1, 4, 18, 4, -1 add up to 24, so with SamplingRate 24 a constant point
-        // sequence returns that point unchanged. Needs i - 2 through i + 2 to exist.
-        return (tan_r * points[i - 2] + 4f * points[i - 1] + 18f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
+        // The point plus its zero-sum correction -1, 4, -6, 4, -1 scaled by SamplingRate / 24;
+        // at SamplingRate 1 that is the weights -1, 4, 18, 4, -1 over 24. A constant point
+        // sequence returns that point unchanged at any rate. Needs i - 2 through i + 2 to exist.
+        return points[i] + (tan_r * points[i - 2] + 4f * points[i - 1] - 6f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
     }
 
     /// <summary>   Calculates the velocity.  </summary>
@@ -49,7 +50,7 @@ public sealed class CatmullRomSpline : SplineBase
     protected override System.Numerics.Vector2 ComputeTangent(int i, System.Numerics.Vector2[] points)
     {
         var tan_r = -1f;
-        return (tan_r * points[i - 2] + 4f * points[i - 1] + 18f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
+        return points[i] + (tan_r * points[i - 2] + 4f * points[i - 1] - 6f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
     }
 
     /// <summary>   Calculates the velocity.  </summary>
@@ -59,6 +60,6 @@ public sealed class CatmullRomSpline : SplineBase
     protected override System.Numerics.Vector4 ComputeTangent(int i, System.Numerics.Vector4[] points)
     {
         var tan_r = -1f;
-        return (tan_r * points[i - 2] + 4f * points[i - 1] + 18f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
+        return points[i] + (tan_r * points[i - 2] + 4f * points[i - 1] - 6f * points[i] + 4f * points[i + 1] - 1f * points[i + 2]) * (SamplingRate / 24f);
     }
 }

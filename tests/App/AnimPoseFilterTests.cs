@@ -49,6 +49,16 @@ namespace Tests.App
             Assert.Equal(1.1f, frames[10].KeyPose2.Translation.Y, 4);
         }
 
+        [Fact]
+        public void WeightedFilterKeepsAConstantPositionAtAnySamplingRate()
+        {
+            var points = Enumerable.Repeat(new System.Numerics.Vector3(1f, 2f, 3f), 6).ToArray();
+
+            var smoothed = new CatmullRomSpline(24f).ComputeTangents(points);
+
+            Assert.All(smoothed, p => Assert.Equal(new System.Numerics.Vector3(1f, 2f, 3f), p));
+        }
+
         // The turn about X of a rotation about X, signed.
         private static float Angle(Quaternion q) => 2f * (float)Math.Atan2(q.X, q.W);
     }
