@@ -142,10 +142,10 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
         // into calibration orientation, and the result is rotated forward again on upload.
         var rotation = approxRotation.Inverse();
 
-        // Both inputs go through colorBuffer. The depth texture, rotated second, overwrites the
-        // color data, and deepImage is never filled from it here.
+        // The color texture goes through colorBuffer into colorImage, the depth texture through
+        // pointCloud into deepFrame, which deepImage wraps.
         RotateTexture(color, rotation);
-        RotateTexture(depth, rotation);
+        RotateDepth(depth, rotation);
 
         adapter.ApplyColorToDepth(deepImage, colorImage, deepOnColorImage);
 
@@ -174,6 +174,34 @@ internal sealed partial class DepthColorMapper : IDepthMapper, IDisposable
         // The X channel in Bgrx is undefined, so alpha is forced to opaque.
         if (texture.Format == PixelFormats2.Bgrx8Unorm)
             SetAlphaToOne(colorBuffer);
+    }
+
+    /// <summary>
+    /// Each depth texel is a point xyzw in metres; its z goes into deepFrame in millimetres, turned
+    /// by the same rotation as the color.
+    /// </summary>
+    private unsafe void RotateDepth(Texture2DBase texture, VideoRotation rotation)
+    {
+        texture.GetData(pointCloud);
+        fixed (Vector4* source = pointCloud)
+        fixed (short* target = deepFrame)
+        {
+            switch (rotation)
+            {
+                case VideoRotation.None:
+                    Deep4To8_v3(source, target, texture.Width, texture.Height);
+                    break;
+                case VideoRotation.UpsideDown:
+                    DeepTranspose_v4(source, target, texture.Width, texture.Height);
+                    break;
+                case VideoRotation.CounterClockwise:
+                    DeepTranspose_v5(source, target, texture.Width, texture.Height);
+                    break;
+                case VideoRotation.Clockwise:
+                    DeepTranspose_v7(source, target, texture.Width, texture.Height);
+                    break;
+            }
+        }
     }
 
     /// <summary>
