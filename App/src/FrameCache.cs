@@ -278,7 +278,7 @@ public sealed class PingPongEffect : RenderPass
 
     public SharpDX.Toolkit.Graphics.Texture2DBase ApplyPass(SharpDX.Toolkit.Graphics.Texture2D inputTexture)
     {
-        TextureParameter.SetResource(Output);
+        TextureParameter.SetResource(inputTexture);
         device.SetBlendState(device.BlendStates.Opaque);
 
         Output = Apply6();
