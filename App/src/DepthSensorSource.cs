@@ -22,7 +22,7 @@ internal sealed partial class DepthSensorSource : IHasBackground
         return this.deepSensorModel;
     }
 
-    public bool IsCalibrated()
+    public bool IsHolesFillingEnabled()
     {
         return this.enabledHolesFilling;
     }
