@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using evveTix.CharacterAnimation;
 using SharpDX;
 using Xunit;
@@ -31,6 +34,16 @@ namespace Tests.App
             stream.Position = 0;
 
             Assert.Equal(appearance, ActorAppearance.CreateFromStream(stream));
+        }
+
+        [Fact]
+        public void AppearanceFileHoldingAnotherTypeIsRefused()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new Version(1, 2));
+            stream.Position = 0;
+
+            Assert.Throws<SerializationException>(() => ActorAppearance.CreateFromStream(stream));
         }
     }
 }

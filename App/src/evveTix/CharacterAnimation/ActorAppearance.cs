@@ -100,6 +100,8 @@ namespace evveTix.CharacterAnimation
             if (stream == null)
                 throw new ArgumentNullException("stream");
             var formatter = MotionCaptureSerializer.CreateFormatterWithAppearance();
+            formatter.Binder = new MotionCaptureSerializer.AllowedTypesBinder(formatter.Binder,
+                typeof(ActorAppearance), typeof(Gender), typeof(ClothingModel), typeof(Color));
             return (ActorAppearance)formatter.Deserialize(stream);
         }
 
