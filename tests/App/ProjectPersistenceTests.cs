@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using evveTix.MotionCapture.Calibration;
+using evveTix.MotionCapture.Persistence;
 using evveTix.CharacterAnimation;
 using SharpDX;
 using Quaternion = SharpDX.Quaternion;
@@ -123,6 +127,20 @@ namespace Tests.App
                 Assert.Throws<InvalidDataException>(() => new MemoryStream(BitConverter.GetBytes(signature)).ReadProject(true));
             // The second format is read only when compatibility checks are asked for.
             Assert.Throws<InvalidDataException>(() => new MemoryStream(BitConverter.GetBytes(845762665)).ReadProject(false));
+        }
+
+        [Fact]
+        public void OlderProjectWhoseHeaderHoldsAnotherTypeIsRefused()
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write(845762665);
+            writer.Write(0); // no skipped headers
+            using (var deflate = new DeflateStream(stream, CompressionMode.Compress, true))
+                new BinaryFormatter().Serialize(deflate, new Version(1, 2));
+            stream.Position = 0;
+
+            Assert.Throws<SerializationException>(() => stream.ReadProject(true));
         }
     }
 }

@@ -343,6 +343,19 @@ namespace evveTix.MotionCapture.Persistence
                 binder.GetAssemblyRenames().Add(ResourceStrings4.GetString(-194616321), typeof(TimelineClip).FullName);
             }
 
+            formatter.Binder = new MotionCaptureSerializer.AllowedTypesBinder(formatter.Binder,
+                typeof(ProjectHeader), typeof(ProjectKind), typeof(ProjectSubKind),
+                typeof(evveTix.Video.VideoLayout), typeof(evveTix.Video.VideoFormat),
+                typeof(MultiSensorDeviceHeader), typeof(Camera), typeof(MultiCameraSystemCalibrationStatistics),
+                typeof(MultiCameraSystemCalibrationStatistics.Quality),
+                typeof(GyroSensorHeader), typeof(evveTix.MotionCapture.GyroSensor.PropVisualizerModel),
+                typeof(Light), typeof(ProjectOptions), typeof(SpineTrackingOptions), typeof(JitterRemovalOptions),
+                typeof(CalibrationHeader), typeof(CharacterHeader), typeof(JointHeader), typeof(PropHeader),
+                typeof(TimelineTrack), typeof(TimelineClip),
+                typeof(ActorAppearance), typeof(Gender), typeof(ClothingModel),
+                typeof(Vector2), typeof(Vector3), typeof(Quaternion), typeof(Matrix), typeof(Color),
+                typeof(TimeSpan), typeof(Nullable<>));
+
             return formatter;
         }
         #endregion
