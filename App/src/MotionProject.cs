@@ -1013,8 +1013,13 @@ public sealed class MotionProject
         internal void LoadFromBinaryStream(BinaryFormatter binform)
         {
             Stream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
-            List<Camera> loadedCameras = binform.Deserialize(fileStream) as List<Camera>;
-            owner.SetLight(binform.Deserialize(fileStream) as Light);
+            BinaryFormatter formatter = new BinaryFormatter(binform.SurrogateSelector, binform.Context);
+            formatter.Binder = new MotionCaptureSerializer.AllowedTypesBinder(binform.Binder,
+                typeof(List<>), typeof(Camera), typeof(MultiCameraSystemCalibrationStatistics),
+                typeof(MultiCameraSystemCalibrationStatistics.Quality), typeof(Light),
+                typeof(Vector2), typeof(Vector3), typeof(Quaternion), typeof(Matrix));
+            List<Camera> loadedCameras = formatter.Deserialize(fileStream) as List<Camera>;
+            owner.SetLight(formatter.Deserialize(fileStream) as Light);
             fileStream.Close();
             if (loadedCameras.Count != owner.GetCameras().Count)
                 throw new Exception(LocalizedStrings3.GetResourceText8());

@@ -142,5 +142,25 @@ namespace Tests.App
 
             Assert.Throws<SerializationException>(() => stream.ReadProject(true));
         }
+
+        [Fact]
+        public void CameraFileHoldingAnotherTypeIsRefused()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (var file = File.Create(path))
+                {
+                    new BinaryFormatter().Serialize(file, new Version(1, 2));
+                    new BinaryFormatter().Serialize(file, new Version(3, 4));
+                }
+
+                Assert.Throws<SerializationException>(() => new MotionProject(new ProjectHeader()).SaveBinary(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
