@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using evveTix.CharacterAnimation;
 using evveTix.EulerAngles;
@@ -73,19 +72,13 @@ namespace Tests.App
             return session;
         }
 
-        private sealed class EmptyEffects : IContentResolver
-        {
-            public bool Exists(string assetName) { return true; }
-            public Stream Resolve(string assetName) { return new MemoryStream(); }
-        }
-
         [Fact]
         public void ClavicleBindingBendsTheRightClavicleByItsOwnArm()
         {
             Character3D c = AnimCharacterModelTests.Body();
             Pose3D pose = ArmsDown(c);
             var content = new ContentManager(new System.ComponentModel.Design.ServiceContainer());
-            content.Resolvers.Add(new EmptyEffects());
+            content.Resolvers.Add(new RenderMeshTests.EmptyAsset());
 
             new ClavicleAngleBinder(Snapshot(c, pose), content, null, 1, false).PrepareBatch(0);
 

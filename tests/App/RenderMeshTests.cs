@@ -48,7 +48,7 @@ namespace Tests.App
             Assert.Equal(new Quaternion(2, 0, 0, 1), data[5]);
         }
 
-        private sealed class EmptyAsset : IContentResolver
+        internal sealed class EmptyAsset : IContentResolver
         {
             public bool Exists(string assetName) => true;
             public Stream Resolve(string assetName) => new MemoryStream();
