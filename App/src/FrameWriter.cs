@@ -98,9 +98,8 @@ internal sealed class FrameWriter : IDisposable
 
     public void Dispose()
     {
-        // Cancels first so a pending write stops quickly; its cancellation or I/O failure is
-        // swallowed so the buffers and output still get disposed.
-        cancellation.Cancel();
+        // Lets a pending write finish so the last record reaches the output whole; its I/O
+        // failure is swallowed so the buffers and output still get disposed.
         // ReSharper disable once EmptyGeneralCatchClause
         try
         {
@@ -109,6 +108,7 @@ internal sealed class FrameWriter : IDisposable
         catch (Exception)
         {
         }
+        cancellation.Cancel();
         buffer.Dispose();
         compressedBuffer.Dispose();
         output.Dispose();

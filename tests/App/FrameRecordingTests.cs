@@ -149,6 +149,36 @@ namespace Tests.App
         }
     
 
+        [Fact]
+        public async Task LastFrameIsWrittenWhenTheWriterIsDisposedAtOnce()
+        {
+            var output = new SlowStream();
+            using (var writer = new FrameWriter(output, MakeInfo("front")))
+            {
+                var frame = new SkeletonFrameBuffer(MakeInfo("front"));
+                frame.kinectFrames.SetSegment(0, MakePoints(3, 1f));
+                frame.binaryFrames.SetSegment(0, BitConverter.GetBytes(0));
+                frame.IsValid = true;
+                writer.WriteFrame(frame);
+            }
+
+            using (var reader = new FrameStreamReader(new MemoryStream(output.ToArray())))
+            {
+                Assert.True(await reader.ReadNextAsync(CancellationToken.None));
+                Assert.Equal(3, reader.CurrentFrame.kinectFrames[0].Length());
+            }
+        }
+
+        // A destination whose writes take a moment, as a file or network stream's do.
+        private sealed class SlowStream : MemoryStream
+        {
+            public override async Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken token)
+            {
+                await Task.Delay(50, token);
+                Write(buffer, offset, count);
+            }
+        }
+
         // A source that is connected but sends nothing: a read ends only when it is cancelled.
         private sealed class SilentStream : MemoryStream
         {
