@@ -56,15 +56,15 @@ internal sealed class PipeMessageServer : IDisposable
     {
         if (!disposed)
         {
+            // Set before the teardown, so a connection callback that still runs (closing the pipe
+            // completes a pending wait) sees disposed and leaves the closed event alone.
+            disposed = true;
+
             // Cancel before joining so the controller thread's waits return; the join is capped at
             // 100 ms before the thread is aborted.
             tokenSource.Cancel();
             ThreadHelper.JoinOrAbort(controllerThread, 100);
             DisposableHelper.SafeDispose(tokenSource, messagesAvailable, pipeStream);
-
-            // Set only after the handles are disposed, so the connection callback can still see
-            // disposed as false during teardown.
-            disposed = true;
         }
     }
 
