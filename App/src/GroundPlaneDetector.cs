@@ -320,17 +320,18 @@ internal sealed class GroundPlaneDetector
 	private Tuple<int, int>[] CollectContactFrames(ref Plane plane, float scale)
     {
 		List<Tuple<int, int>> contacts = new List<Tuple<int, int>>();
-		bool below = false;
-		bool near = false;
-		float lowestBelow = 0f;
-		float lowestNear = 1000f;
-		int belowFrame = -1;
-		int nearFrame = -1;
 		// 0.1 scaled units counts as touching. With scale 2, this is 0.05 in scene units.
 		float tolerance = 0.1f / scale;
-		bool nearStationary = false;
 		for (int slot = 0; slot < markerIndices.Length; slot++)
 		{
+			// Each marker starts with a fresh stretch state.
+			bool below = false;
+			bool near = false;
+			float lowestBelow = 0f;
+			float lowestNear = 1000f;
+			int belowFrame = -1;
+			int nearFrame = -1;
+			bool nearStationary = false;
 			int marker = markerIndices[slot];
 			for (int frame = beginFrame; frame <= endFrame; frame++)
 			{
