@@ -617,9 +617,6 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             {
                 SetCurrentJob(new CalibrationPoseStep(this));
                 GetCurrentJob().AddTicked(new EventHandler<FramesPerSecondEventArgs>(state.SetMode));
-                // This job is flushed twice on this path, once here and once after the completed
-                // handler is attached.
-                GetCurrentJob().Flush();
             }
             GetCurrentJob().AddCompleted(new EventHandler<FramesPerSecondEventArgs>(state.RaiseStatusChanged));
             GetCurrentJob().Flush();
