@@ -153,12 +153,13 @@ public abstract class RenderPass : IDisposable
     }
 
     /// <summary>
-    /// Draws into b instead of the own target; BindTargets stores b as targetViews, so later Clear
-    /// and BindTargets calls also use b.
+    /// Draws into b instead of the own target; the stored targetViews are put back afterwards, so
+    /// later Clear and BindTargets calls use the pass's own targets again.
     /// </summary>
     protected void Apply4(Texture2DBase a, RenderTarget2D b, Rectangle c, Rectangle d)
     {
 
+        RenderTargetView[] views = this.targetViews;
         this.BindTargets(new RenderTargetView[]
         {
             b
@@ -167,6 +168,7 @@ public abstract class RenderPass : IDisposable
         this.quad.Draw(this.effect, a.Width, a.Height, c, d);
 
         this.OnAfterRender();
+        this.targetViews = views;
 
     }
 

@@ -48,13 +48,42 @@ namespace Tests.App
             Assert.Equal(new Quaternion(2, 0, 0, 1), data[5]);
         }
 
+        [Fact]
+        public void PassDrawsIntoItsOwnTargetAgainAfterDrawingIntoAnother()
+        {
+            var device = GraphicsDevice.New(null);
+            var content = new ContentManager(new DeviceService(device));
+            content.Resolvers.Add(new EmptyAsset());
+            var pass = new BindRecorder(content);
+            var source = Texture2D.New(device, 2, 2, PixelFormats2.R32Float);
+            var rect = new Rectangle(0, 0, 2, 2);
+
+            pass.Draw(source);
+            pass.DrawWithState(source, RenderTarget2D.New(device, 2, 2, PixelFormats2.R32Float), rect, rect);
+            pass.Draw(source);
+
+            // The last draw binds the pass's own targets, as the first did, not the other target.
+            Assert.Same(pass.Bound[0], pass.Bound[2]);
+        }
+
+        private sealed class BindRecorder : TexturePostProcessor
+        {
+            public readonly System.Collections.Generic.List<SharpDX.Direct3D11.RenderTargetView[]> Bound = new System.Collections.Generic.List<SharpDX.Direct3D11.RenderTargetView[]>();
+            public BindRecorder(ContentManager content) : base(content, "Pass", PixelFormats2.R32Float, 2, 2) { }
+            protected override void BindTargets(SharpDX.Direct3D11.RenderTargetView[] a)
+            {
+                Bound.Add(a);
+                base.BindTargets(a);
+            }
+        }
+
         internal sealed class EmptyAsset : IContentResolver
         {
             public bool Exists(string assetName) => true;
             public Stream Resolve(string assetName) => new MemoryStream();
         }
 
-        private sealed class DeviceService : IServiceProvider, IGraphicsDeviceService
+        internal sealed class DeviceService : IServiceProvider, IGraphicsDeviceService
         {
             public DeviceService(GraphicsDevice device) { GraphicsDevice = device; }
             public GraphicsDevice GraphicsDevice { get; }
