@@ -109,11 +109,11 @@ public sealed partial class TextureOverlayRenderer : RenderableBase
 
         if (depthTexture != null)
         {
-            if (_colorizedDepthEffect == null || _colorizedDepthEffect.GetWidth() != colorTexture.Width || _colorizedDepthEffect.GetHeight() != colorTexture.Height)
+            if (_colorizedDepthEffect == null || _colorizedDepthEffect.GetWidth() != _outputWidth || _colorizedDepthEffect.GetHeight() != _outputHeight)
             {
                 if (_colorizedDepthEffect != null)
                     _colorizedDepthEffect.Dispose();
-                _colorizedDepthEffect = new ColorizedDepthEffect(_contentManager, PixelFormats2.Rgba32Float, colorTexture.Width, colorTexture.Height);
+                _colorizedDepthEffect = new ColorizedDepthEffect(_contentManager, PixelFormats2.Rgba32Float, _outputWidth, _outputHeight);
             }
         }
 

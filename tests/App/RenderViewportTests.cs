@@ -118,6 +118,31 @@ namespace Tests.App
             Assert.InRange(projected.Z, 0f, 1f);
         }
 
+        // The depth overlay given a background and a depth image but no colour image, with hidden
+        // background and the coloured point cloud on: the cloud is sized to the background.
+        [Fact]
+        public void DepthOverlayWithoutColourImage_SizesTheColouredCloudToTheBackground()
+        {
+            var device = SharpDX.Toolkit.Graphics.GraphicsDevice.New(null);
+            var content = new SharpDX.Toolkit.Content.ContentManager(new RenderMeshTests.DeviceService(device));
+            content.Resolvers.Add(new RenderMeshTests.EmptyAsset());
+            var scene = new Scene2();
+            typeof(Scene2).GetProperty("Content").SetValue(scene, content);
+            typeof(Scene2).GetProperty("GraphicsDevice").SetValue(scene, device);
+            var overlay = new TextureOverlayRenderer();
+            overlay.ApplyDefaults(scene);
+            overlay.SetDepthEnabled(true);
+            overlay.SetBlendEnabled(true);
+            var background = SharpDX.Toolkit.Graphics.Texture2D.New(device, 4, 2, PixelFormats2.Rgba32Float);
+            var depth = SharpDX.Toolkit.Graphics.Texture2D.New(device, 4, 2, PixelFormats2.Rgba8Unorm);
+
+            overlay.SetSources(null, background, new Camera { ResolutionWidth = 4, ResolutionHeight = 2 }, depth, null, null);
+
+            var cloud = (ColorizedDepthEffect)typeof(TextureOverlayRenderer).GetField("_colorizedDepthEffect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(overlay);
+            Assert.Equal(4, cloud.GetWidth());
+            Assert.Equal(2, cloud.GetHeight());
+        }
+
         // The fused skeleton overlay with one sensor shown: the calibration body was seen only by
         // the other sensor, yet its fused joints are drawn.
         [Fact]
