@@ -159,7 +159,7 @@ public sealed partial class MultiViewRenderer2 : DeformerBase
         ViewTargets = new RenderTarget2D[Cameras.Count];
         ViewDepthBuffers = new DepthStencilBuffer[Cameras.Count];
 
-        ViewOutputs = new Texture2D[Cameras.Count];
+        ViewOutputs = new Texture2DBase[Cameras.Count];
 
         // This 1x1 value of 100 matches the clear value of the per-view targets. A view with no
         // other characters therefore reads the same as a cleared one.
