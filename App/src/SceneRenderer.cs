@@ -139,9 +139,10 @@ public sealed class SceneRenderer : DeformerBase {
         // below.
         base.PrepareBatch(sensor);
 
+        // The batch and the modifier stack are prepared in fallback too: the fallback may be lifted
+        // before the next evaluation, as the viewport does to show the pose mismatch.
         if (this.IsFallbackEnabled()) {
             this.maskModel.PrepareBatch(sensor);
-            return;
         }
 
         this.control.SetSession(this.GetSession());
