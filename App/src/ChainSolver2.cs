@@ -32,14 +32,14 @@ internal sealed class ChainSolver2 : AnimatedElement
     public bool InitializeChain(Bone[] bones, Bone rootBone)
     {
         // Existing Joint objects are kept when the count matches, so per-node settings survive a
-        // re-initialise with the same number of bones.
+        // re-initialise with the same number of bones; a Joint whose bone has changed is made anew.
         if ((this.nodes == null || (this.nodes.Length != bones.Length)))
         {
             nodes = new Joint[bones.Length];
         }
         for (int i = 0; i < bones.Length; i++)
         {
-            if (nodes[i] == null)
+            if (nodes[i] == null || nodes[i].GetNode() != bones[i])
             {
                 nodes[i] = new Joint(bones[i]);
             }

@@ -35,14 +35,14 @@ internal sealed partial class IkChain : ChainBase
     public bool Build(Bone[] bones, Bone reference)
     {
         // Existing nodes are reused when the bone count is unchanged, so any per-node state they
-        // hold survives a rebuild.
+        // hold survives a rebuild; a node whose bone has changed is made anew for the new bone.
         if ((this.acxz == null) || (this.acxz.Length != bones.Length))
         {
             this.acxz = new ChainBase.ChainNode[bones.Length];
         }
         for (int i = 0; i < bones.Length; i++)
         {
-            if (this.acxz[i] == null)
+            if ((this.acxz[i] == null) || (this.acxz[i].xdx() != bones[i]))
             {
                 this.acxz[i] = new ChainBase.ChainNode(bones[i]);
             }
