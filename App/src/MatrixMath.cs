@@ -39,7 +39,7 @@ internal sealed class MatrixMath
 
   public static double[, ] Multiply(double[, ] matrix1, double[, ] matrix2)
   {
-    var ret = new double[matrix1.GetLength(0), matrix1.GetLength(1)];
+    var ret = new double[matrix1.GetLength(0), matrix2.GetLength(1)];
     var work = new double[Math.Max(matrix1.GetLength(0), matrix1.GetLength(1)) + 1];
 
     MatrixOps.matrixmatrixmultiply(ref matrix1, 0, matrix1.GetLength(0) - 1, 0, matrix1.GetLength(1) - 1, false,

@@ -15,5 +15,14 @@ namespace Tests.App
 
             Assert.Equal(-8, MatrixDeterminant.Determinant(a), 9);
         }
+
+        [Fact]
+        public void NonSquareProductTakesTheSecondMatrixsColumns()
+        {
+            var a = new double[,] { { 1, 2, 3 }, { 4, 5, 6 } };
+            var b = new double[,] { { 1, 0, 1, 2 }, { 0, 1, 1, 0 }, { 1, 1, 0, 1 } };
+
+            Assert.Equal(new double[,] { { 4, 5, 3, 5 }, { 10, 11, 9, 14 } }, MatrixMath.Multiply(a, b));
+        }
     }
 }
