@@ -108,7 +108,7 @@ public sealed class SwingTwistSolver
         var elbowTwist = Quaternion.Invert(shldr2) * currentPose.Rotations[upperArm.GetDepth()];
         var elbowTwistSw = upperArm.Joint.GetTwistAngle(elbowTwist, Animation2.JointLimits.JointLimitsType.SWING_TWIST);
         var elbowSw = new SwingTwist(0f, 0f, swingZ - elbowTwistSw);
-        var chest3 = shoulder.Joint.GetExportedLimitedSwingTwistOrientation(elbowSw);
+        var chest3 = upperArm.Joint.GetExportedLimitedSwingTwistOrientation(elbowSw);
         currentPose.Rotations[upperArm.GetDepth()] = elbowTwist * chest3;
 
         if (ui)

@@ -27,5 +27,23 @@ namespace Tests.App
             Assert.True(System.Math.Abs(after) < 1e-3f, $"after {after}");
             Assert.True((c.LForearm.Children[0].GetAbsoluteTransform(pose).TranslationVector - hand).Length() < 1e-4f);
         }
+
+        [Fact]
+        public void UpperArmTwistIsTakenOutAboutItsOwnAxis()
+        {
+            Character3D c = AnimCharacterModelTests.Body();
+            // The forward solver takes the forearm as its upper arm. Its joint frame here points
+            // down, unlike the shoulder's, which points along X.
+            Bone3D upperArm = c.LForearm;
+            upperArm.Joint.SetDir(-Vector3.UnitY);
+            Pose3D pose = c.TPose.Clone();
+            // 0.3 rad stays under the 20-degree bend, so only the twist is taken out.
+            pose.Rotations[upperArm.GetDepth()] = Quaternion.RotationAxis(Vector3.UnitY, 0.3f);
+
+            SwingTwistSolver.CreateForward(c.LClavicle, c.LShoulder, c.LForearm).ApplySwingTwist(pose, false);
+
+            float after = upperArm.Joint.GetTwistAngle(pose.Rotations[upperArm.GetDepth()], LimitsType.SWING_TWIST);
+            Assert.True(System.Math.Abs(after) < 1e-3f, $"after {after}");
+        }
     }
 }
