@@ -177,11 +177,11 @@ internal partial class TwoBoneIkSolver : ChainBase
 		OnPreSolve();
 		GoalPosition = tipJoint.GetBone().Position;
 		targetRotation = tipJoint.GetBone().GetRotation();
-		// The rest frames use the current planeNormal as up, so UpdatePoleVector runs after them
-		// and does not affect this capture.
+		// The rest frames use the limb's plane normal as up, the same up that Solve builds the
+		// root's frame with, so UpdatePoleVector runs before them.
+		UpdatePoleVector();
 		rootJoint.CaptureRestPose(midJoint.GetBone().Position, planeNormal);
 		midJoint.CaptureRestPose(tipJoint.GetBone().Position, planeNormal);
-		UpdatePoleVector();
 	}
 
 	public override void Solve()

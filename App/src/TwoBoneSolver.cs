@@ -131,11 +131,11 @@ internal class TwoBoneSolver : AnimatedElement
         this.OnBeforeReset();
         this.Position = this.tip.GetNode().Position;
         this.TargetRotation = this.tip.GetNode().GetRotation();
-        // The frames are captured while planeNormal is still whatever it was before;
-        // UpdatePlaneNormal runs only afterwards.
+        // The frames are captured with the limb's plane normal, the same normal that Update builds
+        // the root's frame with, so UpdatePlaneNormal runs before them.
+        this.UpdatePlaneNormal();
         this.root.CaptureFrame(this.middle.GetNode().Position, this.planeNormal);
         this.middle.CaptureFrame(this.tip.GetNode().Position, this.planeNormal);
-        this.UpdatePlaneNormal();
     }
     public override void Update()
     {

@@ -45,5 +45,26 @@ namespace Tests.App
             // The shoulder and elbow turns go to the pose; the wrist keeps its own (no orientation).
             Assert.Equal(new[] { 1, 2 }, new List<int>(target.Rotations.Keys).ToArray());
         }
+
+        [Fact]
+        public void BentLimbSolvedToItsOwnTipKeepsItsRotations()
+        {
+            Bone shoulder = Joint(1, BoneId.ShoulderRight, null, Vector3.Zero);
+            Bone elbow = Joint(2, BoneId.ElbowRight, shoulder, new Vector3(0, 3, 0));
+            Bone wrist = Joint(3, BoneId.WristRight, elbow, new Vector3(4, 3, 0));
+            var solver = new TwoBoneIkSolver();
+            var twin = new TwoBoneSolver();
+            Assert.True(solver.Setup(shoulder, elbow, wrist, shoulder));
+            Assert.True(twin.SetJoints(shoulder, elbow, wrist, shoulder));
+
+            solver.Solve();
+            twin.Update();
+
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(System.Math.Abs(Quaternion.Dot(solver.GetJoint(i).SolvedRotation, Quaternion.Identity)) > 0.9999f, $"joint {i}: {solver.GetJoint(i).SolvedRotation}");
+                Assert.True(System.Math.Abs(Quaternion.Dot(twin.GetJoint(i).GetRotation(), Quaternion.Identity)) > 0.9999f, $"twin joint {i}: {twin.GetJoint(i).GetRotation()}");
+            }
+        }
     }
 }
