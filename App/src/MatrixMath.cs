@@ -8,7 +8,7 @@ internal sealed class MatrixMath
 {
   public static double[] SolveLinear(double[] point, double[, ] matrix)
   {
-    var ret = new double[point.GetLength(0)];
+    var ret = new double[matrix.GetLength(0)];
     MatrixOps.matrixvectormultiply(ref matrix, 0, matrix.GetLength(0) - 1, 0, matrix.GetLength(1) - 1, false, ref point, 0, point.Length - 1, 1d, ref ret, 0, ret.Length - 1, 0d);
     return ret;
   }
@@ -30,9 +30,9 @@ internal sealed class MatrixMath
   public static double[, ] Transpose(double[, ] matrix)
   {
     int size = matrix.GetLength(0);
-    var ret = new double[size, size];
+    var ret = new double[matrix.GetLength(1), size];
     for (int i = 0; i < size; i++)
-    for (int j = 0; j < size; j++)
+    for (int j = 0; j < matrix.GetLength(1); j++)
       ret[j, i] = matrix[i, j];
     return ret;
   }

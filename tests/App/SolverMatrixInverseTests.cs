@@ -24,5 +24,14 @@ namespace Tests.App
 
             Assert.Equal(new double[,] { { 4, 5, 3, 5 }, { 10, 11, 9, 14 } }, MatrixMath.Multiply(a, b));
         }
+
+        [Fact]
+        public void NonSquareTransposeAndVectorProductKeepTheMatrixsShape()
+        {
+            var a = new double[,] { { 1, 2, 3 }, { 4, 5, 6 } };
+
+            Assert.Equal(new double[,] { { 1, 4 }, { 2, 5 }, { 3, 6 } }, MatrixMath.Transpose(a));
+            Assert.Equal(new double[] { 14, 32 }, MatrixMath.SolveLinear(new double[] { 1, 2, 3 }, a));
+        }
     }
 }
