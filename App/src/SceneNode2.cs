@@ -298,12 +298,11 @@ using SharpDX.Toolkit.Graphics;
     }
 
     /// <summary>
-    /// Gets the scale vector of the local transform, NOT taking into account parent transformations.
+    /// Gets the translation vector of the local transform, NOT taking into account parent transformations.
     /// </summary>
     /// <returns>A vector taken from the transformation.</returns>
     public Vector3 GetLocalPosition() {
-      // Returns the scale despite the method name.
-      return this.transform.GetScale();
+      return this.transform.GetTranslation();
     }
 
     /// <summary>
@@ -315,12 +314,11 @@ using SharpDX.Toolkit.Graphics;
     }
 
     /// <summary>
-    /// Gets the translation vector of the local transform, NOT taking into account parent transformations.
+    /// Gets the scale vector of the local transform, NOT taking into account parent transformations.
     /// </summary>
     /// <returns>A vector taken from the transformation.</returns>
     public Vector3 GetLocalScale() {
-      // Returns the translation despite the method name.
-      return this.transform.GetTranslation();
+      return this.transform.GetScale();
     }
 
     /// <summary>
