@@ -211,15 +211,15 @@ namespace Shell
                 sceneViewModel.AddSceneLoadedHandler(OnSceneLoaded);
 
                 AnimationEditor.SetZoomHandler((Action<int>)(uiZoomAmountPercent_ => sceneViewModel.SetUiZoom(uiZoomAmountPercent_)));
-            }
 
-            AnimationEditor.Scene.PropertyChanged += delegate (object s, PropertyChangedEventArgs args)
-            {
-                if (args.PropertyName == ResourceStrings4.GetString(-317490667))
+                AnimationEditor.Scene.PropertyChanged += delegate (object s, PropertyChangedEventArgs args)
                 {
-                    boneSelectionView.SelectBone(AnimationEditor.Scene.SelectedBone);
-                }
-            };
+                    if (args.PropertyName == ResourceStrings4.GetString(-317490667))
+                    {
+                        boneSelectionView.SelectBone(AnimationEditor.Scene.SelectedBone);
+                    }
+                };
+            }
 
             FinishLoading();
 
