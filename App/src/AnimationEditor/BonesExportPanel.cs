@@ -314,6 +314,13 @@ namespace AnimationEditor {
             TextProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718368215), typeof(string), typeof(ColorMenuItem));
         }
 
+        public ColorMenuItem() {
+            _colorRectangle = new System.Windows.Shapes.Rectangle { Width = 40, Margin = new System.Windows.Thickness(4, 1, 6, 1) };
+            _accessText = new System.Windows.Controls.AccessText();
+            Header = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Children = { _colorRectangle, _accessText } };
+            Loaded += ColorMenuItem_Loaded;
+        }
+
         public System.Windows.Media.Color Color {
             get { return (System.Windows.Media.Color)GetValue(ColorProperty); }
             set {

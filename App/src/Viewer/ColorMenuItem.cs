@@ -49,6 +49,14 @@ namespace Viewer
 
         #endregion Private fields
 
+        public ColorMenuItem()
+        {
+            colorRectangle = new Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+            accessText = new AccessText();
+            Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { colorRectangle, accessText } };
+            Loaded += OnLoaded;
+        }
+
         #region Private methods
         /// <summary>
         /// Rebuilds both visuals from the current property values, creating a new brush on every

@@ -20,6 +20,14 @@ namespace App.Hints
         readonly Rectangle _swatch;
         readonly AccessText _header;
 
+        public ColorMenuItem()
+        {
+            _swatch = new Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+            _header = new AccessText();
+            Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { _swatch, _header } };
+            Loaded += Color_Header_Loaded;
+        }
+
         void UpdateSwatch()
         {
             _swatch.Fill = new SolidColorBrush(Color);

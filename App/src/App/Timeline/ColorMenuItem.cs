@@ -13,6 +13,14 @@ namespace App.Timeline
         private readonly Rectangle _colorRectangle;
         private readonly AccessText _accessText;
 
+        public ColorMenuItem()
+        {
+            this._colorRectangle = new Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+            this._accessText = new AccessText();
+            this.Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { this._colorRectangle, this._accessText } };
+            this.Loaded += ColorMenuItem_Loaded;
+        }
+
 
         public Color Color
         {

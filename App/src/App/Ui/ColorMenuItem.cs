@@ -34,6 +34,14 @@ namespace App.Ui
 		readonly Rectangle _indicator;
 		readonly AccessText _accessText;
 
+		public ColorMenuItem()
+		{
+			_indicator = new Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+			_accessText = new AccessText();
+			Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { _indicator, _accessText } };
+			Loaded += HandleColorPickerItemLoaded;
+		}
+
 		void UpdateIndicator()
 		{
 			_indicator.Fill = new SolidColorBrush(Color);

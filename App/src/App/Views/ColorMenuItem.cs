@@ -11,6 +11,13 @@ namespace App.Views {
         readonly Rectangle colorRectangle;
         readonly AccessText accessText;
 
+        public ColorMenuItem() {
+            colorRectangle = new Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+            accessText = new AccessText();
+            Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { colorRectangle, accessText } };
+            Loaded += OnLoaded;
+        }
+
         /// <summary>
         /// The setter updates the visuals directly; bindings and styles bypass it, which is why
         /// OnLoaded refreshes too.

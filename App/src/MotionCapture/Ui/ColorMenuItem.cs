@@ -53,6 +53,14 @@ namespace MotionCapture.Ui
         /// </summary>
         private readonly System.Windows.Controls.AccessText textLabel;
 
+        public ColorMenuItem()
+        {
+            colorRectangle = new System.Windows.Shapes.Rectangle { Width = 40, Margin = new Thickness(4, 1, 6, 1) };
+            textLabel = new System.Windows.Controls.AccessText();
+            Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { colorRectangle, textLabel } };
+            Loaded += OnLoaded;
+        }
+
         /// <summary>
         /// Sets the color and the text.
         /// </summary>
