@@ -22,10 +22,10 @@ namespace ActorSetupWizard {
         {
             ColorProperty = DependencyProperty.Register(
                 ResourceStrings4.GetString(-1721297787), typeof (Color),
-                typeof (ColorMenuItem));
+                typeof (ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem) d).UpdateHeader()));
             TextProperty = DependencyProperty.Register(
                 ResourceStrings4.GetString(-1721317154), typeof (string),
-                typeof (ColorMenuItem));
+                typeof (ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem) d).UpdateHeader()));
         }
 
         public ColorMenuItem()

@@ -310,8 +310,8 @@ namespace AnimationEditor {
         private readonly System.Windows.Controls.AccessText _accessText;
 
         static ColorMenuItem() {
-            ColorProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718395527), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
-            TextProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718368215), typeof(string), typeof(ColorMenuItem));
+            ColorProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718395527), typeof(System.Windows.Media.Color), typeof(ColorMenuItem), new System.Windows.PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
+            TextProperty = System.Windows.DependencyProperty.Register(ResourceStrings4.GetString(1718368215), typeof(string), typeof(ColorMenuItem), new System.Windows.PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
         }
 
         public ColorMenuItem() {
@@ -346,8 +346,9 @@ namespace AnimationEditor {
         }
 
         /// <summary>
-        /// Bindings, styles and direct SetValue calls bypass the CLR setters and never reach
-        /// UpdateContent, so the swatch and text are resynced on load.
+        /// Bindings, styles and direct SetValue calls bypass the CLR setters and reach
+        /// UpdateContent through the properties' changed callback; the swatch and text are also
+        /// resynced on load.
         /// </summary>
         private void ColorMenuItem_Loaded(object sender, System.Windows.RoutedEventArgs e) {
             UpdateContent();

@@ -9,16 +9,18 @@ namespace Viewer
         #region Dependency property registration
 
         /// <summary>
-        /// Registered without metadata, so Color defaults to transparent black and Text to null
+        /// Registered with no default value, so Color defaults to transparent black and Text to null
         /// until set.
         /// </summary>
         public static readonly DependencyProperty ColorProperty
             = DependencyProperty.Register(ResourceStrings4.GetString(1188187441),
-            typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
+            typeof(System.Windows.Media.Color), typeof(ColorMenuItem),
+            new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
 
         public static readonly DependencyProperty TextProperty
             = DependencyProperty.Register(ResourceStrings4.GetString(1188209656),
-            typeof(string), typeof(ColorMenuItem));
+            typeof(string), typeof(ColorMenuItem),
+            new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
 
         #endregion Dependency property registration
 
@@ -26,7 +28,8 @@ namespace Viewer
 
         /// <summary>
         /// Values set from XAML, styles or bindings go through SetValue directly and skip these
-        /// setters, so the swatch and caption pick them up only when OnLoaded calls UpdateContent.
+        /// setters; the swatch and caption pick them up when the properties' changed callback calls
+        /// UpdateContent.
         /// </summary>
         public System.Windows.Media.Color Color
         {

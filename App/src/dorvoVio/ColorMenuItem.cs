@@ -11,8 +11,8 @@ namespace dorvoVio
 	/// </summary>
 	public class ColorMenuItem:MenuItem
 	{
-		public static readonly DependencyProperty ColorProperty= DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
-		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+		public static readonly DependencyProperty ColorProperty= DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateUI()));
+		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateUI()));
 
 		public ColorMenuItem()
 		{
@@ -30,8 +30,8 @@ namespace dorvoVio
 		public Color Color
 		{
 			get { return (Color)GetValue(ColorProperty); }
-			// Bindings and styles call SetValue directly and skip UpdateUI; the Loaded handler
-			// applies whatever is set by then.
+			// Bindings and styles call SetValue directly and skip this setter; the property's
+			// changed callback runs UpdateUI for them.
 			set { SetValue(ColorProperty, value); UpdateUI(); }
 		}
 

@@ -7,12 +7,12 @@ namespace App.Hints
 {
     public sealed class ColorMenuItem : MenuItem
     {
-        public static readonly DependencyProperty ColorProp = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
-        public static readonly DependencyProperty TextProp = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+        public static readonly DependencyProperty ColorProp = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateSwatch()));
+        public static readonly DependencyProperty TextProp = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateSwatch()));
 
         /// <summary>
-        /// Only these wrappers refresh the swatch. Values set through SetValue or bindings bypass
-        /// them and show at the next refresh or Loaded.
+        /// Values set through SetValue or bindings bypass these wrappers and refresh the swatch
+        /// through the properties' changed callback.
         /// </summary>
         public Color Color { get { return (Color)GetValue(ColorProp); } set { SetValue(ColorProp, value); UpdateSwatch(); } }
         public string Text { get { return (string)GetValue(TextProp); } set { SetValue(TextProp, value); UpdateSwatch(); } }

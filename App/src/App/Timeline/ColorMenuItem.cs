@@ -7,8 +7,8 @@ namespace App.Timeline
 {
     public sealed class ColorMenuItem : MenuItem
     {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).Update()));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).Update()));
 
         private readonly Rectangle _colorRectangle;
         private readonly AccessText _accessText;
@@ -47,8 +47,8 @@ namespace App.Timeline
 
 
         /// <summary>
-        /// Values set through bindings or styles skip these CLR setters, so copying both properties
-        /// onto the swatch and label is repeated on load to pick them up.
+        /// Copies both properties onto the swatch and label. Values set through bindings or styles
+        /// skip these CLR setters and get here through the properties' changed callback.
         /// </summary>
         private void Update()
         {

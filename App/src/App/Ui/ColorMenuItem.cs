@@ -7,7 +7,7 @@ namespace App.Ui
 {
 	public sealed class ColorMenuItem : MenuItem
 	{
-		public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem));
+		public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateIndicator()));
 
 		public Color Color
 		{
@@ -19,7 +19,7 @@ namespace App.Ui
 			}
 		}
 
-		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem));
+		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateIndicator()));
 
 		public string Text
 		{
@@ -49,8 +49,9 @@ namespace App.Ui
 		}
 
 		/// <summary>
-		/// Values applied by bindings, styles or SetValue bypass the Color and Text setters, so the
-		/// swatch and caption are refreshed again once the item loads.
+		/// Values applied by bindings, styles or SetValue bypass the Color and Text setters and
+		/// refresh the swatch and caption through the properties' changed callback; the item
+		/// refreshes them again once it loads.
 		/// </summary>
 		void HandleColorPickerItemLoaded(object sender, RoutedEventArgs e)
 		{

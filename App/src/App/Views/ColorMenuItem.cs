@@ -5,8 +5,8 @@ using System.Windows.Shapes;
 
 namespace App.Views {
     public sealed class ColorMenuItem : MenuItem {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(1111051050), typeof (Color), typeof (ColorMenuItem));
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(1110992031), typeof (string), typeof (ColorMenuItem));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(1111051050), typeof (Color), typeof (ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem) d).UpdateVisuals()));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(1110992031), typeof (string), typeof (ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem) d).UpdateVisuals()));
 
         readonly Rectangle colorRectangle;
         readonly AccessText accessText;
@@ -19,8 +19,8 @@ namespace App.Views {
         }
 
         /// <summary>
-        /// The setter updates the visuals directly; bindings and styles bypass it, which is why
-        /// OnLoaded refreshes too.
+        /// The setter updates the visuals directly; bindings and styles bypass it and update them
+        /// through the property's changed callback.
         /// </summary>
         public Color Color {
             get { return (Color) GetValue(ColorProperty); }

@@ -7,9 +7,9 @@ namespace App.Views;
 
 public sealed class StudioMenuItem : MenuItem
 {
-    public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194548379), typeof(Color), typeof(StudioMenuItem));
+    public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194548379), typeof(Color), typeof(StudioMenuItem), new PropertyMetadata((d, e) => ((StudioMenuItem)d).UpdateContent()));
 
-    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194589567), typeof(string), typeof(StudioMenuItem));
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-194589567), typeof(string), typeof(StudioMenuItem), new PropertyMetadata((d, e) => ((StudioMenuItem)d).UpdateContent()));
 
     private readonly Rectangle colorRect = new Rectangle
     {
@@ -28,7 +28,8 @@ public sealed class StudioMenuItem : MenuItem
         set
         {
             SetValue(ColorProperty, value);
-            // The header updates here only when the value is set through this property.
+            // The header updates here, and through the property's changed callback when the
+            // value is set another way.
             UpdateContent();
         }
     }
@@ -56,7 +57,8 @@ public sealed class StudioMenuItem : MenuItem
             Children = { colorRect, accessTextCtrl }
         };
         // Bindings, styles and XAML can set Color and Text through SetValue without calling these
-        // wrappers, so the swatch and text are refreshed once more when the item loads.
+        // wrappers; the properties' changed callback refreshes the swatch and text for them, and
+        // they are refreshed once more when the item loads.
         base.Loaded += LocalLoadEvent;
     }
 

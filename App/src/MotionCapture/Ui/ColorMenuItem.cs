@@ -19,22 +19,22 @@ namespace MotionCapture.Ui
         /// <summary>
         /// Color property.
         /// </summary>
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063333340), typeof(System.Windows.Media.Color), typeof(ColorMenuItem));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063333340), typeof(System.Windows.Media.Color), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
         /// <summary>
         /// Color property.
         /// </summary>
         public System.Windows.Media.Color Color
         {
             get { return (System.Windows.Media.Color)GetValue(ColorProperty); }
-            // Values set through bindings, styles or XAML do not pass through this setter, so
-            // UpdateContent runs only when code assigns the property directly.
+            // Values set through bindings, styles or XAML skip this setter; the property's
+            // changed callback runs UpdateContent for them.
             set { SetValue(ColorProperty, value); UpdateContent(); }
         }
 
         /// <summary>
         /// Text property.
         /// </summary>
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063294819), typeof(string), typeof(ColorMenuItem));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(ResourceStrings4.GetString(-2063294819), typeof(string), typeof(ColorMenuItem), new PropertyMetadata((d, e) => ((ColorMenuItem)d).UpdateContent()));
         /// <summary>
         /// Text property.
         /// </summary>
