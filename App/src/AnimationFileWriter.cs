@@ -385,11 +385,11 @@ public sealed partial class AnimationFileWriter : IDisposable
 		}
 		case 8:
 		{
-			RecordChunk chunk = new RecordChunk(3, ((ElementGrid<short>)entry).FetchPrimaryBuffer());
+			RecordChunk chunk = new RecordChunk(1, ((ElementGrid<byte>)entry).FetchPrimaryBuffer());
 			chunk.WriteTo(writer);
 			if (entry.IsComplex())
 			{
-				RecordChunk imaginary = new RecordChunk(3, ((ElementGrid<short>)entry).FetchSecondaryBuffer());
+				RecordChunk imaginary = new RecordChunk(1, ((ElementGrid<byte>)entry).FetchSecondaryBuffer());
 				imaginary.WriteTo(writer);
 			}
 			break;

@@ -89,6 +89,22 @@ namespace Tests.App
         }
 
         [Fact]
+        public void MatFileWritesAByteArrayAsEightBitData()
+        {
+            // A byte grid is an int8 array (class 8): its six values go out as one miINT8 element
+            // (type 1, 6 bytes, padded to 8), which ends exactly where the entry's size says.
+            var stream = new MemoryStream();
+            using (var writer = new AnimationFileWriter(new BinaryWriter(stream)))
+                writer.WriteEntry(new ElementGrid<byte>("b", new byte[] { 1, 2, 3, 4, 5, 6 }, 2, 3));
+
+            byte[] mat = stream.ToArray();
+            Assert.Equal(mat.Length, 8 + BitConverter.ToInt32(mat, 4));
+            Assert.Equal(1, BitConverter.ToInt32(mat, mat.Length - 16));
+            Assert.Equal(6, BitConverter.ToInt32(mat, mat.Length - 12));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, mat.Skip(mat.Length - 8).Take(6));
+        }
+
+        [Fact]
         public void MatFileIsWrittenForChannelsWithNoCommonFrame()
         {
             // Frames 4..6 and 7..9: the metrics list is written empty, each bone's own frames follow.
