@@ -52,7 +52,6 @@ public class BoneAxisFrame
      this.limitDegrees = limitDegrees;
 
      limitRadians = MathUtil.DegreesToRadians(limitDegrees);
-     ApplyPose(character.TPose);
 
      // Side axis is perpendicular to the bone; when the bone lies along Z the cross product
      // vanishes, so Y is used instead.
@@ -67,17 +66,17 @@ public class BoneAxisFrame
      // Rest direction, side axis and normal axis form an orthonormal frame.
      normalAxis = Vector3.Cross(restDirection, sideAxis);
      normalAxis.Normalize();
+     ApplyPose(character.TPose);
    }
 
    /// <summary>
-   /// Replaces the derived axes; the current axes stay as computed by the other constructor's
-   /// ApplyPose and only refresh on the next ApplyPose call.
+   /// Replaces the derived axes; the current axes are then taken again from the given ones.
    /// </summary>
    public BoneAxisFrame(Bone3D bone, Vector3 sideAxis, Vector3 normalAxis, float limitDegrees) : this(bone, limitDegrees)
    {
-     ApplyPose(character.TPose);
      this.sideAxis = sideAxis;
      this.normalAxis = normalAxis;
+     ApplyPose(character.TPose);
    }
 
    public Bone3D Bone()

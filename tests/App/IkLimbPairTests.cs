@@ -55,6 +55,19 @@ namespace Tests.App
             Assert.True((At(c.LForearm, rebuilt) - At(c.LForearm, bent)).Length() < 1e-4f);
             Assert.True((At(c.LHand, rebuilt) - At(c.LHand, bent)).Length() < 1e-4f);
         }
+        [Fact]
+        public void NewAxisFramesSwingAsAfterApplyingTheTPose()
+        {
+            Character3D c = AnimCharacterModelTests.Body();
+            foreach (var frame in new[] { new BoneAxisFrame(c.LShoulder, 10f), new BoneAxisFrame(c.LClavicle, Vector3.UnitY, Vector3.UnitZ, 10f) })
+            {
+                Quaternion fresh = frame.ComputeRotation(1f, 1f);
+                frame.ApplyPose(c.TPose);
+                Quaternion applied = frame.ComputeRotation(1f, 1f);
+                Assert.True(Math.Abs(Quaternion.Dot(fresh, applied)) > 0.99999f, $"{fresh} vs {applied}");
+            }
+        }
+
         // Both arms lowered alike, the left one turned down about -Z and the right about +Z.
         private static Pose3D ArmsDown(Character3D c)
         {
