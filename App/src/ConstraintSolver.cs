@@ -46,10 +46,11 @@ public sealed class ConstraintSolver : ComputeNodeBase
 
     void UpdateLimitConstraint()
     {
-        // No twist targets means the buffers and LimitTargetCount from the previous update are
+        // No twist targets turns the limit pass off; the buffers from the previous update are
         // kept.
         if(GetCharacter().GetMocapData().TwistTargets == null)
         {
+            LimitTargetCount = 0;
             return;
         }
         int target = 0;
@@ -104,6 +105,7 @@ public sealed class ConstraintSolver : ComputeNodeBase
     {
         if(GetCharacter().GetMocapData().RotationTargets == null)
         {
+            HasLimitSingleJoint = false;
             return;
         }
 
