@@ -34,5 +34,20 @@ namespace Tests.App
             actor.PantsColor = Color.White;
             Assert.False(actor.ColorsAreEqualTo(ActorProperties.GetDefaultAppearance(first, 1)));
         }
+
+        [Fact]
+        public void SecondActorsArmsStillMatchTheUnrotatedHandsUnderATShirt()
+        {
+            var first = new ActorAppearance
+            {
+                ClothingModel = ClothingModel.TShirt,
+                HandsColor = new Color(200, 150, 100, 255),
+                ArmsColor = new Color(200, 150, 100, 255),
+            };
+
+            var second = ActorProperties.GetDefaultAppearance(first, 1);
+
+            Assert.Equal(second.HandsColor, second.ArmsColor);
+        }
     }
 }

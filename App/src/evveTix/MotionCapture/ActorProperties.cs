@@ -382,14 +382,14 @@ namespace evveTix.MotionCapture
 		{
 			// Work on a copy so the first actor's appearance is left untouched.
 			ActorAppearance appearance = firstActorAppearance.Clone();
-			// Arm color is fixed to the model first, so the rotation below keeps arms in step with
-			// the shirt or hands they copy.
-			EnsureColorCorrespondenceToClothingModel(appearance);
 
 			// Other actors' colors are derived by rotating the color channels by the actor index
 			appearance.PantsColor = ColorPalettes.RotateChannels(appearance.PantsColor, actorIndex);
 			appearance.ArmsColor = ColorPalettes.RotateChannels(appearance.ArmsColor, actorIndex);
 			appearance.ShirtColor = ColorPalettes.RotateChannels(appearance.ShirtColor, actorIndex);
+			// Arm color is fixed to the model after the rotation, so arms stay in step with the
+			// shirt or the (unrotated) hands they copy.
+			EnsureColorCorrespondenceToClothingModel(appearance);
 
 			return appearance;
 		}
