@@ -188,6 +188,9 @@ public sealed partial class ClothingAppearanceOptimizer : PoseOptimizerBase
     protected override double EvaluateCost(double[] population)
     {
         double value = 0;
+        // The colour-only set holds no camera variables to penalise.
+        if (_variableSet == AppearanceVariant.ColorOnly)
+            return value;
         for (int i = 0; i < _camerasCount; i++)
         {
             double cameraOffset = population[GetFeatureCount() - _camerasCount + i];
