@@ -213,11 +213,12 @@ internal sealed class ColladaModelLoader : AnimationClipBase
             {
                 TextElement3 component = boneNodes[boneIndex].GetComponentAt(k);
                 string target = joint.Name + ResourceStrings4.GetString(-194546447) + component.GetText();
-                // A component with no channel resets this bone's rotation on frames that already
-                // exist. Frames created later start at identity.
+                // A first component with no channel resets this bone's rotation on frames that
+                // already exist; a later one keeps what an earlier animated component applied.
+                // Frames created later start at identity.
                 if (!channels.ContainsKey(target))
                 {
-                    if (GetPoses() != null)
+                    if (GetPoses() != null && k == 0)
                     {
                         for (int frame = 0; frame < GetPoses().Length; frame++)
                         {
