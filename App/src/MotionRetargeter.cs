@@ -439,10 +439,11 @@ public class MotionRetargeter : IBoneProcessor
             _boneToBoneTable_.Add(target.Key, bones);
 
             // A target mapped alone gets full swing and twist, whatever its weights in the
-            // profile, so ComputeBoneRotation returns the pose change unchanged.
+            // profile, so ComputeBoneRotation returns the pose change unchanged. A target that
+            // several source bones map keeps the weights written last.
             if (bones.Count == 1)
             {
-                BoneWeights.Add(bones[0], new Tuple<float, float>(1, 1));
+                BoneWeights[bones[0]] = new Tuple<float, float>(1, 1);
             }
             else
             {
@@ -471,7 +472,7 @@ public class MotionRetargeter : IBoneProcessor
                     var newStat = new Tuple<float, float>(
                         stat.Item1 + ((sumOfSwingWeights > 0) ? item.SwingWeight / sumOfSwingWeights : 0),
                         stat.Item2 + ((sumOfTwistWeights > 0) ? item.TwistWeight / sumOfTwistWeights : 0));
-                    BoneWeights.Add(bone, newStat);
+                    BoneWeights[bone] = newStat;
                 }
             }
         }

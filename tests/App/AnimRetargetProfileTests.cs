@@ -66,6 +66,19 @@ namespace Tests.App
             Assert.True(retargeter.IsEmpty());
         }
 
+        // The bone map editor lets two source bones pick the same target bone; the rebuild from
+        // the edited map keeps the mapping.
+        [Fact]
+        public void TwoSourceBonesPickingOneTargetBoneRebuild()
+        {
+            var retargeter = Retargeter(1, out var body, out _);
+            retargeter.EditableBoneMap.Single(entry => entry.SourceBone.Trim() == "HeadEnd").Targets[0].BoneName = body.Head.Name;
+
+            retargeter.Rebuild();
+
+            Assert.False(retargeter.IsEmpty());
+        }
+
         // The bone map's entries name their mirror source bone, onto whose entry the bone map
         // editor copies a changed entry's targets mirrored (its automatic symmetric assignment).
         [Fact]
