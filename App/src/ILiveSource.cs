@@ -14,7 +14,7 @@ internal interface ILiveSource
     /// </summary>
     bool TryPrepareBroadcast(bool lowResolution, System.TimeSpan? suggestedTimeShift, out System.TimeSpan resultTimeShift, out string errorMessage);
     void SetTransforms(TransformTriple[] transforms, float actorHeight);
-    void StartBroadcast();
+    void StopBroadcast();
     void PrepareRecording(string videoFileName, string recordingId);
     void StartRecording();
     void StopRecording();

@@ -453,7 +453,7 @@ internal sealed class LiveSourceHost : IDisposable, ILiveSourceService
             {
                 try
                 {
-                    this.m_documentProvider.StartBroadcast();
+                    this.m_documentProvider.StopBroadcast();
                 }
                 catch (Exception e)
                 {

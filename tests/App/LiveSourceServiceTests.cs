@@ -12,7 +12,7 @@ namespace Tests.App
         {
             public readonly IPEndPoint StreamEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 31500);
             public string PreparedFile, PreparedId;
-            public int Disconnects;
+            public int Disconnects, BroadcastStops;
 
             public LiveSourceStatus Status => LiveSourceStatus.Broadcasting;
             public float GetLatency() => 29.5f;
@@ -26,7 +26,7 @@ namespace Tests.App
                 return true;
             }
             public void SetTransforms(TransformTriple[] transforms, float actorHeight) { }
-            public void StartBroadcast() { }
+            public void StopBroadcast() => BroadcastStops++;
             public void PrepareRecording(string videoFileName, string recordingId) { PreparedFile = videoFileName; PreparedId = recordingId; }
             public void StartRecording() { }
             public void StopRecording() { }
@@ -73,6 +73,23 @@ namespace Tests.App
             {
                 factory.Abort();
                 serviceHost.Abort();
+            }
+        }
+
+        [Fact]
+        public void StopBroadcasting_OfTheConnectedStudio_StopsTheSourcesBroadcast()
+        {
+            var source = new RecordingSource();
+            ILiveSourceService host = new LiveSourceHost(source);
+            host.Connect("studio", Guid.NewGuid(), out Guid connectionId, out _);
+            try
+            {
+                Assert.True(host.StopBroadcasting(connectionId));
+                Assert.Equal(1, source.BroadcastStops);
+            }
+            finally
+            {
+                ((IDisposable)host).Dispose();
             }
         }
 
