@@ -664,8 +664,8 @@ public sealed class ReprojectionAnalyzer
 
     /// <summary>
     /// Per-marker stats are combined by taking the median across markers. The total validCount is
-    /// only a sum. A marker with no valid samples ends the method early and returns that marker's
-    /// empty stats.
+    /// only a sum. A marker with no valid samples is left out of the medians; if no marker has
+    /// any, the first marker's empty stats are returned.
     /// </summary>
     public ErrorStatistics ComputeErrorStatistics(int camera, out int samplesCount, Func<int, MotionProject, int, int, Vector2> getPosition2D)
     {
@@ -700,7 +700,7 @@ public sealed class ReprojectionAnalyzer
                 }
             }
             if (singleMarker.validCount == 0)
-                return singleMarker;
+                continue;
             singleMarker.meanError /= singleMarker.validCount;
             singleMarker.meanSquaredError /= singleMarker.validCount;
             for (int frame = project.RegionOfInterest.BeginFrame; frame <= project.RegionOfInterest.EndFrame; frame++)
@@ -730,7 +730,9 @@ public sealed class ReprojectionAnalyzer
             }
             allMarkersCalibrated.validCount += singleMarker.validCount;
         }
-        // With one marker, its own stats are returned, not the aggregate.
+        ErrorStatistics[] markersWithData = singleMarkers.Where(s => s.validCount > 0).ToArray();
+        singleMarkers = markersWithData.Length > 0 ? markersWithData : singleMarkers.Take(1).ToArray();
+        // With one marker left, its own stats are returned, not the aggregate.
         if (singleMarkers.Length == 1)
             return singleMarkers[0];
 

@@ -95,6 +95,31 @@ namespace Tests.App
         }
 
         [Fact]
+        public void ErrorStatisticsKeepTheOtherMarkersWhenOneHasNoValidSample()
+        {
+            var project = Project();
+            var seen = project.GetCalibrationFrames();
+            project.SetMarkersPerFrame(2);
+            float[] offsets = { 1, 2, 6 };
+            var frames = new CalibrationFrame[Path.Length];
+            for (int f = 0; f < Path.Length; f++)
+            {
+                frames[f] = new CalibrationFrame(3, 2);
+                frames[f].MarkerPositions2D[1, 0] = seen[f].MarkerPositions2D[1, 0] + new Vector2(0, offsets[f]);
+                frames[f].MarkerPosition3D[0] = Path[f];
+                frames[f].MarkerPosition3DValid[0] = true;
+                frames[f].IsInlier[0] = frames[f].IsInlier[1] = true;
+            }
+            project.SetCalibrationFrames(frames);
+
+            var stats = new ReprojectionAnalyzer(project).ComputeErrorStatistics(1, out int samples, ReprojectionAnalyzer.GetSyncedPosition2D);
+
+            Assert.Equal(3, stats.validCount);
+            Assert.Equal(3, stats.meanError, 2);
+            Assert.Equal(6, stats.maxError, 2);
+        }
+
+        [Fact]
         public void CalibrationStatisticsOfTwoMarkersAverageTheirTwoViewGaps()
         {
             var project = new MotionProject(new ProjectHeader { SubKind = ProjectSubKind.Calibration });
