@@ -136,13 +136,13 @@ internal sealed class SceneSnapshot : IEquatable<SceneSnapshot>
         if (_takes.ApplyTo(session.Takes))
             changed = true;
 
-        // These loops assume the hand-track arrays and the project headers have at least
-        // CharacterCount entries; a larger count would index out of range.
-        for (var index = 0; index < session.CharacterCount; index++)
+        // Hand tracks are applied to the characters that both the snapshot and the project have;
+        // a character added after the snapshot keeps its tracks.
+        for (var index = 0; index < Math.Min(session.CharacterCount, _rightHandTracks.Length); index++)
             if (_rightHandTracks[index].ApplyTo(session.Project.GetCharacters()[index].RHandTrack))
                 changed = true;
 
-        for (var index = 0; index < session.CharacterCount; index++)
+        for (var index = 0; index < Math.Min(session.CharacterCount, _leftHandTracks.Length); index++)
             if (_leftHandTracks[index].ApplyTo(session.Project.GetCharacters()[index].LHandTrack))
                 changed = true;
 
