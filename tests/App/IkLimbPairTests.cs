@@ -55,6 +55,7 @@ namespace Tests.App
             Assert.True((At(c.LForearm, rebuilt) - At(c.LForearm, bent)).Length() < 1e-4f);
             Assert.True((At(c.LHand, rebuilt) - At(c.LHand, bent)).Length() < 1e-4f);
         }
+
         [Fact]
         public void NewAxisFramesSwingAsAfterApplyingTheTPose()
         {
