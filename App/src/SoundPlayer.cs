@@ -1248,7 +1248,7 @@ public sealed class SoundPlayer : IDisposable
                 completed = -1;
             }
             requestEvent = new ManualResetEventSlim();
-            doneEvent = new ManualResetEventSlim();
+            doneEvent = new ManualResetEventSlim(true);
             disposed = false;
             thread = new Thread(Loop);
             thread.Start();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 using ellaZa.Format;
 
@@ -7,7 +8,8 @@ namespace Tests.App
 {
     /// <summary>
     /// Which keyframe of a recording's track carries its frame times (TimingExtensions), and the
-    /// checkpoint writer's refusal to open a block before its header.
+    /// checkpoint writer's refusal to open a block before its header; the player stepping through a
+    /// recording with a read-ahead offset.
     /// </summary>
     public class TrackTimingTests
     {
@@ -49,6 +51,39 @@ namespace Tests.App
             soundOnly.Keyframes.Add(Set(TrackKind.Sound, 1));
             Assert.Equal(-1, soundOnly.FindFirstTrackIndex());
             Assert.Equal(0, soundOnly.GetFirstTrackCount());
+        }
+
+        /// <summary>A recording of ten valid frames and no streams.</summary>
+        private sealed class Frames : IFrameSequence, IResultInfo
+        {
+            public ITimelineTrack GetTrack() => new Track();
+            public ISceneGroup GetGroup() => null;
+            public int GetFrameCount() => 10;
+            public System.DateTime GetTimestamp() => default(System.DateTime);
+            public IResultInfo CurrentFrame => this;
+            public bool TrySeek(int frameIndex) => true;
+            public bool MoveNext() => false;
+            public bool IsAtEnd() => false;
+            public void Dispose() { }
+            public bool IsValid => true;
+            public int GetCount() => 0;
+            public byte[] GetData() => null;
+            public IOException GetError() => null;
+            public void GetIndexRange(int begin, int end, out int first, out int last) { first = last = 0; }
+            public System.TimeSpan? GetDelay(int first, int second) => null;
+        }
+
+        [Fact]
+        public void PlayerWithAReadAheadOffsetStepsOnWithoutASeekRequest()
+        {
+            using (var player = new SoundPlayer(new Frames(), null))
+            {
+                player.SetSeekOffset(1);
+                player.SetFrame(1);
+                // Frame 2 was queued for the seeker but never signalled: the step gives up waiting after about 1 s.
+                Assert.True(Task.Run(() => player.SetFrame(2)).Wait(System.TimeSpan.FromSeconds(10)));
+                Assert.Equal(2, player.GetCurrentFrame());
+            }
         }
 
         [Fact]
