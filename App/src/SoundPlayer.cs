@@ -267,17 +267,19 @@ public sealed class SoundPlayer : IDisposable
     /// </summary>
     public void SetSeekOffset(int offset)
     {
+        // The seeker is created under offsetLock before the offset, so MoveTo never sees an
+        // offset without a seeker.
         lock (offsetLock)
         {
+            if (seeker == null)
+            {
+                seeker = new AsyncSeeker(OnSeek);
+            }
             pendingOffset = offset;
         }
 
         // Clears the old seek target whenever a new offset is set.
         seekTarget = -1;
-        if (seeker == null)
-        {
-            seeker = new AsyncSeeker(OnSeek);
-        }
     }
 
     public void ClearSeekOffset()
