@@ -13,10 +13,10 @@ namespace brideRo
     {
         private static readonly Lazy<CudaStream> cudaStreamLazy = new Lazy<CudaStream>(() => new CudaStream());
         /// <summary>
-        /// Keyed by native texture pointer, so a texture is wrapped only once until
-        /// FreeAllTextureWrappers.
+        /// Keyed by the texture object, so a texture is wrapped only once until
+        /// FreeAllTextureWrappers, and a new texture at a freed one's address gets its own wrapper.
         /// </summary>
-        private static readonly Dictionary<IntPtr, Image> wrappedTexturesMap = new Dictionary<IntPtr, Image>();
+        private static readonly Dictionary<Resource, Image> wrappedTexturesMap = new Dictionary<Resource, Image>();
 
         public static CudaStream CudaStream => cudaStreamLazy.Value;
 
@@ -26,14 +26,13 @@ namespace brideRo
             {
                 var nativePointer = textureD3D11.NativePointer;
 
-                // A freed texture whose address is reused would get back the old wrapper.
-                if (wrappedTexturesMap.TryGetValue(nativePointer, out var cachedImage))
+                if (wrappedTexturesMap.TryGetValue(textureD3D11, out var cachedImage))
                 {
                     return cachedImage;
                 }
 
-                var imageWrap = Image.D3D.TextureAsImage(textureD3D11.NativePointer);
-                wrappedTexturesMap.Add(nativePointer, imageWrap);
+                var imageWrap = Image.D3D.TextureAsImage(nativePointer);
+                wrappedTexturesMap.Add(textureD3D11, imageWrap);
 
                 return imageWrap;
             }
