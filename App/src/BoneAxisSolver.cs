@@ -175,6 +175,6 @@ internal sealed class BoneAxisSolver
         Quaternion upRotation = VectorAngles.RotationBetweenVectors(up, Vector3.UnitY);
         side = Vector3.Transform(side, upRotation);
         Quaternion sideRotation = VectorAngles.RotationBetweenVectors(side, Vector3.UnitX);
-        return EulerAngles123.CreateFrom(upRotation * sideRotation);
+        return EulerAngles123.CreateFrom(sideRotation * upRotation);
     }
 }

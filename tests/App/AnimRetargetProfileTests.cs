@@ -156,6 +156,21 @@ namespace Tests.App
             Assert.Equal(floor, foot.GetWorldMatrix(result).TranslationVector.Y, 3);
         }
 
+        // A target lying with its up along +Z gets the root rotation that stands it up on +Y.
+        [Fact]
+        public void DetectedRootRotationTurnsTheTargetsUpOntoY()
+        {
+            var retargeter = Retargeter(1, out var body, out var target);
+            // Turns X to Y, Y to Z and Z to X, so the arms lie along Y.
+            var turn = Quaternion.RotationAxis(Vector3.Normalize(Vector3.One), MathUtil.TwoPi / 3);
+            target.RefPose.Rotations[body.Root.GetDepth()] = turn;
+
+            Assert.True(retargeter.DetectRootRotation());
+
+            var up = Vector3.Transform(Vector3.Transform(Vector3.UnitY, turn), target.CoordinateSystemRotation);
+            Assert.True((up - Vector3.UnitY).Length() < 1e-3f, up.ToString());
+        }
+
         // The root translation taken out of an exported clip is an offset: a shift of the target's
         // coordinate system leaves it as it is.
         [Fact]
