@@ -87,7 +87,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 
 	private void StartSolvers()
 	{
-		// start solver with the selected character
+		// start solver with the character at characterIndex
 		PoseEvaluator primaryEvaluator = new PoseEvaluator(this.primarySolver, this.skinPass, 32, this.ReloadPrimary);
 		// Evaluators are assigned in order, primary first and then secondary, so the staged solve
 		// runs in that order.
@@ -111,7 +111,7 @@ internal sealed class CharacterPoseSolver : AnimationPlayerBase2
 
 	private void ReloadPrimary()
 	{
-		this.SceneController.LoadFromScene(this.context, this.SceneController.SelectedCharacterIndex);
+		this.SceneController.LoadFromScene(this.context, this.characterIndex);
 		this.skinPass.Prepare(this.SceneController, 32);
 		this.primarySolver.ApplyTo(this.context.Scene);
 	}
