@@ -412,10 +412,10 @@ internal sealed class CameraRigFitter
 
 	private void PrepareSamples()
 	{
-		// Only cameraCount cameras are drawn from cameraIndices, in random order. The reference is
-		// the first of the shuffled cameras, not cameraIndices[0]. At least two are needed,
-		// because cameras[1] is read below.
-		this.shuffledCameras = CameraRigFitter.PickRandom(this.cameraIndices, this.cameraCount);
+		// The first cameraCount cameras of cameraIndices are fitted, in random order, so the
+		// reference cameraIndices[0] is always among them. The pairs are aligned to the first of
+		// the shuffled cameras. At least two are needed, because cameras[1] is read below.
+		this.shuffledCameras = CameraRigFitter.PickRandom(this.cameraIndices.Take(this.cameraCount).ToArray(), this.cameraCount);
 		this.cameras = this.shuffledCameras.Select(this.CloneCamera).ToArray();
 
 		// get initial reference positions

@@ -152,6 +152,34 @@ namespace Tests.App
             Assert.Equal(2 * 0.03 / 6, result.MeanError, 4);
         }
 
+        // The rig fit takes two of the three cameras listed: the first two, so the reference (the
+        // first listed) is among them and a camera listed after them keeps its pose.
+        [Fact]
+        public void RigFitLeavesTheCamerasListedAfterTheFittedOnes()
+        {
+            var project = Project();
+            var frames = new CalibrationFrame[10];
+            for (int f = 0; f < frames.Length; f++)
+            {
+                frames[f] = new CalibrationFrame(3);
+                var marker = new Vector3(0.4f * (f % 3) - 0.4f, 0.5f + 0.15f * f, 0.3f * (f % 4) - 0.45f);
+                for (int c = 0; c < 3; c++)
+                {
+                    Vector3 seen = project.GetCameras()[c].Project(marker);
+                    frames[f].MarkerPositions2D[c, 0] = new Vector2(seen.X, seen.Y);
+                }
+            }
+            project.SetCalibrationFrames(frames);
+            project.FramesCount = frames.Length;
+            project.RegionOfInterest.Duration = System.TimeSpan.FromTicks((frames.Length - 1) * project.GetTimePerFrame().Ticks);
+            Vector3 third = project.GetCameras()[2].Position;
+
+            for (int run = 0; run < 30; run++)
+                new CameraRigFitter(project, new[] { 0, 1, 2 }, 2, 0.01f);
+
+            Assert.Equal(third, project.GetCameras()[2].Position);
+        }
+
         [Fact]
         public void ScalingToASpanMovesCamerasAndMarkersTogether()
         {
