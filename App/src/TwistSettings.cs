@@ -86,6 +86,8 @@ sealed class TwistSettings
     private Quaternion FilterRotation(Quaternion q)
     {
         RotationTransform transform = GetWrist().GetTransform();
+        if (transform == null)
+            return q;
         bool changed;
         return transform.TryApplyRotation(q, false, out changed);
     }

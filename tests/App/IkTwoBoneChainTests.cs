@@ -66,5 +66,19 @@ namespace Tests.App
                 Assert.True(System.Math.Abs(Quaternion.Dot(twin.GetJoint(i).GetRotation(), Quaternion.Identity)) > 0.9999f, $"twin joint {i}: {twin.GetJoint(i).GetRotation()}");
             }
         }
+
+        [Fact]
+        public void WristWithoutARotationTransformIsTurnedByTheArmJoints()
+        {
+            Bone elbow = Joint(2, BoneId.ElbowLeft, null, Vector3.Zero);
+            Bone wrist = Joint(3, BoneId.WristLeft, elbow, Vector3.UnitX);
+            var target = new Target();
+            // The hand lies flat along +X, so the wrist keeps the elbow's turn.
+            var arms = new TwistSettings.ArmJoints { Origin = Vector3.Zero, Target = -Vector3.UnitX, EndA = new Vector3(1, 0, 1), EndB = new Vector3(1, 0, -1) };
+
+            new TwistSettings(wrist, true).SolveRotation(arms, target);
+
+            Assert.True(System.Math.Abs(Quaternion.Dot(target.Rotations[3], Quaternion.Identity)) > 0.9999f, $"wrist {target.Rotations[3]}");
+        }
     }
 }
