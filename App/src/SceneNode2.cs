@@ -118,7 +118,6 @@ using SharpDX.Toolkit.Graphics;
       this.components.Add(child);
       // The component's matrix is multiplied on the left of the current transform, so with
       // row-vector SharpDX matrices a later component is applied before earlier ones.
-      // ClearComponents does not undo this product.
       this.transform.SetMatrix(child.GetMatrix() * this.transform.GetMatrix2());
     }
 
@@ -126,9 +125,9 @@ using SharpDX.Toolkit.Graphics;
     /// Removes all the components.
     /// </summary>
     public void ClearComponents() {
-      // Only the list is emptied; the accumulated local transform keeps the matrices of the
-      // removed components.
+      // The local transform goes back to identity, so components added after this compose anew.
       this.components.Clear();
+      this.transform.SetMatrix(Matrix.Identity);
     }
 
     /// <summary>

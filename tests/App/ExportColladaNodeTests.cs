@@ -19,5 +19,21 @@ namespace Tests.App
             Assert.Equal(new Vector3(1, 2, 3), node.GetLocalPosition());
             Assert.Equal(new Vector3(2, 2, 2), node.GetLocalScale());
         }
+
+        [Fact]
+        public void ComponentsAddedAfterClearingMakeTheWholeLocalTransform()
+        {
+            var old = new XmlDataWriter();
+            old.SetMatrix(Matrix.Translation(5, 0, 0));
+            var component = new XmlDataWriter();
+            component.SetMatrix(Matrix.Translation(1, 2, 3));
+            var node = new SceneNode2();
+            node.AddComponent(old);
+
+            node.ClearComponents();
+            node.AddComponent(component);
+
+            Assert.Equal(new Vector3(1, 2, 3), node.GetLocalPosition());
+        }
     }
 }
