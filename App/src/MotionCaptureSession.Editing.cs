@@ -157,7 +157,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
             Character3D.CurrentPose.Rotations[b2.GetDepth()] = q;
         }
         Character3D.OnCurrentPoseChanged();
-        if (Project.FramesCount > 0)
+        if (Project != null && Project.FramesCount > 0)
         {
             CurrentMocapFrame.KeyPose1 = Character3D.CurrentPose.Clone();
         }
@@ -169,7 +169,7 @@ public sealed partial class MotionCaptureSession : VideoPlayerBase, IDisposable,
     /// </summary>
     public void CommitCurrentPose()
     {
-        if (Project.FramesCount > 0)
+        if (Project != null && Project.FramesCount > 0)
         {
             PoseStore frame = CurrentMocapFrame;
             frame.KeyPose2 = frame.KeyPose1.Clone();
