@@ -712,7 +712,7 @@ internal sealed class ColladaModelLoader : AnimationClipBase
         if (result == null)
         {
             result = MappingFactory.CreateSpineMapping(character, GetRig());
-            if (result != null && document.GetOptions().GetContributor().GetLabel().Contains(ResourceStrings4.GetString(-194547328)))
+            if (result != null && document.GetOptions()?.GetContributor()?.GetLabel()?.Contains(ResourceStrings4.GetString(-194547328)) == true)
             {
                 result.Label = ResourceStrings4.GetString(-194547311);
             }
