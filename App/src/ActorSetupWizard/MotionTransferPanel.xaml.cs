@@ -235,6 +235,7 @@ namespace ActorSetupWizard
                     }
                     break;
                 case "Character3D":
+                case "TargetCharacter3D":
                     UpdateControlStates();
                     break;
             }
